@@ -1,0 +1,4 @@
+using System.Reflection;
+using System.Windows;
+
+[assembly: AssemblyVersion("2.3.3.0")]

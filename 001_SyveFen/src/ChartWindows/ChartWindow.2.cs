@@ -1,0 +1,447 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using SyveFen.Properties;
+using MenuItem = System.Windows.Controls.MenuItem;
+
+namespace ChartWindows
+{
+    public sealed partial class ChartWindow
+    {
+        private void BuildMenus()
+        {
+            // Handlers are attached with +=, so this must run only once per window, or each click
+            // would fire its handler more than once. Any exception here is swallowed and ends the
+            // setup at that point, so the items after the failing line keep their default text,
+            // image and handler.
+            try
+            {
+                closeMenu.Text = Resources.Day;
+                closeMenu.Click += OnOpenTradingClick;
+                closeMenu.Image = Resources.ic_day;
+
+                exitMenu.Click += OnSaveLayoutClick;
+                exitMenu.Image = Resources.icons8_clone;
+
+
+                // The buy entry and licenseMenu share one handler, so both open the same order
+                // menu.
+                buyOrderItem.Click += OnOpenOrderMenuClick;
+                licenseMenu.Click += OnOpenOrderMenuClick;
+
+                // A fixed width of 100 is set for this one item only. The other top-level items
+                // size themselves to 183 x 22 below.
+                addIndicatorMenu.Width = 100;
+                addIndicatorMenu.Click += TogglePanels;
+                addIndicatorMenu.Image = Resources.Settings;
+
+                duplicateMenu.Text = Resources.Route;
+                // The route window opens with true and no second argument, the same as every other
+                // route request made from this menu.
+                duplicateMenu.Click += (e, g) => { OpenRouteWindow(true, null); };
+                duplicateMenu.Image = Resources.folder_20;
+
+
+                moveDownMenu.Text = @"Export to *.CSV";
+                moveDownMenu.Click += (e, g) =>
+                {
+                    // Any failure, whether in building the rows, in the dialog or in the write, is
+                    // dropped with no message, and no file is left behind.
+                    try
+                    {
+                        var tdg = new SaveFileDialog()
+                        {
+                            FileName = "SyveFen.csv",
+                            DefaultExt = ".csv",
+                            Filter = "CSV file|*.csv"
+                        };
+                        // The rows are built before the dialog opens, so the file holds the
+                        // candles as they were at the click, even if more arrive while the dialog
+                        // is open. Prices are stored as tick counts and multiplied by the
+                        // instrument's tick size; for example, a Close of 41250 with a tick size
+                        // of 0.25 is written as 10312.5.
+                        var fc =
+                            new List<string>(
+                                this.Chart.Data.Candles.Select(id => string.Format(
+                                    "{0}, {1}, {2}, {3}, {4}",
+                                    id.BeginTime.ToString("yy/MM/dd HH:mm:ss"),
+                                    id.Open * Chart.Data.Instrument.TickSize,
+                                    id.High * Chart.Data.Instrument.TickSize,
+                                    id.Low * Chart.Data.Instrument.TickSize,
+                                    id.Close * Chart.Data.Instrument.TickSize)));
+
+                        var saveFileDialog = tdg;
+                        var result = saveFileDialog.ShowDialog();
+                        // Cancelling the dialog discards the rows and writes nothing.
+                        if (result == DialogResult.OK)
+                        {
+                            var filename = saveFileDialog.FileName;
+                            // This replaces an existing file of the same name. With no candles it
+                            // still writes a file, which is then empty. Encoding.UTF8 also puts a
+                            // byte order mark at the start of the file.
+                            File.WriteAllLines(filename, fc, Encoding.UTF8);
+                        }
+                    }
+                    catch
+                    {
+                        // ignored
+                    }
+                };
+                moveDownMenu.Image = Resources.ico_save_txt;
+
+
+                moveUpMenu.Text = Resources.ChangeLayout;
+                // The picker is modal, and setting Owner to this window keeps it above the chart
+                // and ties it to this instance.
+                moveUpMenu.Click += (e, g) => { new LayoutPickerWindow(this) { Owner = this }.ShowDialog(); };
+                moveUpMenu.Image = Resources.objects;
+
+                deleteMenu.Image = Resources.mountain__2_;
+                deleteMenu.Text = Resources.ChangeInstrument;
+                // The instrument dialog is opened with null sender and args, so that handler must
+                // not depend on either.
+                deleteMenu.Click += (e, g) => { OnOpenDataDialogClick(null, null); };
+
+                // The order of this array is the order the entries appear in the menu, with the
+                // separators falling between the groups. Items can be added here before they are
+                // configured below, because the menu holds the same objects.
+                chartContextMenu.Items.AddRange(new ToolStripItem[]
+                {
+                    buyOrderItem, licenseMenu, templateSeparator, importMenu, resetMenu, logScaleMenu, backgroundColorMenu, drawingSeparator, undoMenu, loadSeparator, loadTemplateMenu, deleteTemplateMenu, copySeparator, deleteMenu, addIndicatorMenu, moveUpMenu, moveDownMenu
+                });
+
+                // The route and trading entries appear only when trading is enabled and
+                // auto-connect is off. They are added after the fixed block, so they sit just
+                // above the clone entry.
+                if (AppSession.IsTradingEnabled() && !AppSession.IsAutoConnect())
+                {
+                    chartContextMenu.Items.Add(duplicateMenu);
+                    chartContextMenu.Items.Add(closeMenu);
+                }
+
+                // The clone entry is added last in every case, so it is always the bottom item,
+                // whether or not the trading entries are present.
+                chartContextMenu.Items.Add(exitMenu);
+                // The text is set after the item is added, and this works because the menu shows
+                // the same object.
+                exitMenu.Text = Resources.Clone;
+
+                // These names are identifiers only and do not appear in the menu; the visible
+                // label comes from Text.
+                importMenu.Name = "iiu";
+                importMenu.Size = new System.Drawing.Size(183, 22);
+                importMenu.Text = Resources.Indicators;
+                importMenu.Image = Resources.analysis__4_;
+                importMenu.Click += OnRefreshRequested;
+                // These eight period entries appear in this order in the period submenu: 5 s, 15
+                // s, 1 min, 5 min, 15 min, 1 h, daily, custom.
+                resetMenu.DropDownItems.AddRange(new ToolStripItem[]
+                {
+                    lockMenu,
+                    unlockMenu,
+                    minuteMenu,
+                    hideLegendMenu,
+                    zoomInMenu,
+                    zoomOutMenu,
+                    fitToScreenMenu,
+                    autoScaleMenu
+                });
+                resetMenu.Image = Resources.timer;
+                resetMenu.Name = "icPeriod";
+                resetMenu.Size = new System.Drawing.Size(183, 22);
+                resetMenu.Text = Resources.Period;
+                lockMenu.Name = "ic5Seconds";
+                // Submenu items share a width of 116, which is the submenu's own width, separate
+                // from the 183 used at the top level.
+                lockMenu.Size = new System.Drawing.Size(116, 22);
+                lockMenu.Text = @"5 seconds";
+                lockMenu.Click += (e, g) =>
+                {
+                    // The handler reads only the Name of a throwaway WPF MenuItem, so the name
+                    // passed here is what picks the period. That name is "ic5Sec", not this item's
+                    // own Name.
+                    OnMenuItemClick(new MenuItem { Name = "ic5Sec" }, null);
+                };
+
+                unlockMenu.Name = "ic15Seconds";
+                unlockMenu.Size = new System.Drawing.Size(116, 22);
+                unlockMenu.Text = @"15 seconds";
+                unlockMenu.Click += OnAddItemClicked;
+
+                minuteMenu.Name = "ic1Min";
+                minuteMenu.Size = new System.Drawing.Size(116, 22);
+                minuteMenu.Text = @"1 minute";
+                minuteMenu.Click += (e, g) =>
+                {
+                    // This passes the same name the item has, "ic1Min", as the key the handler
+                    // reads.
+                    OnMenuItemClick(new MenuItem { Name = "ic1Min" }, null);
+                };
+
+                hideLegendMenu.Name = "ic5Min";
+                hideLegendMenu.Size = new System.Drawing.Size(116, 22);
+                hideLegendMenu.Text = @"5 minutes";
+                hideLegendMenu.Click += OnRemoveItemClicked;
+
+                zoomInMenu.Name = "ic15Min";
+                zoomInMenu.Size = new System.Drawing.Size(116, 22);
+                zoomInMenu.Text = @"15 minutes";
+                zoomInMenu.Click += OnEditItemClicked;
+
+                zoomOutMenu.Name = "ic1Hour";
+                zoomOutMenu.Size = new System.Drawing.Size(116, 22);
+                zoomOutMenu.Text = @"1 hour";
+                zoomOutMenu.Click += OnResetItemClicked;
+
+                fitToScreenMenu.Name = "icDaily";
+                // autoScaleMenu gets its Name here, ahead of fitToScreenMenu's size and text, and
+                // the rest of its setup follows further down.
+                autoScaleMenu.Name = "ic1Custom";
+                fitToScreenMenu.Size = new System.Drawing.Size(116, 22);
+                fitToScreenMenu.Text = Resources.Daily;
+                fitToScreenMenu.Click += (e, g) =>
+                {
+                    // This passes "icDaily", which matches this item's own Name.
+                    OnMenuItemClick(new MenuItem { Name = "icDaily" }, null);
+                };
+
+                autoScaleMenu.Size = new System.Drawing.Size(116, 22);
+                autoScaleMenu.Text = Resources.Custom;
+                // The custom period item opens the colours dialog with null arguments rather than
+                // going through OnMenuItemClick.
+                autoScaleMenu.Click += (e, g) => { OnOpenColorsDialogClick(null, null); };
+
+                // These are the chart mode entries, in display order: bars, candles, transparent
+                // candles, line, clusters, market profile.
+                logScaleMenu.DropDownItems.AddRange(new ToolStripItem[]
+                {
+                    gridMenu,
+                    volumeMenu,
+                    crosshairMenu,
+                    timeAxisMenu,
+                    priceAxisMenu,
+                    colorsMenu
+                });
+                logScaleMenu.Name = "icMode";
+                logScaleMenu.Size = new System.Drawing.Size(183, 22);
+                logScaleMenu.Text = Resources.Mode;
+                logScaleMenu.Image = Resources.chart_bars;
+                gridMenu.Image = Resources.protractor;
+                gridMenu.Name = "icBars";
+                gridMenu.Size = new System.Drawing.Size(180, 22);
+                gridMenu.Text = Resources.Bars;
+                gridMenu.Click += (e, g) => { OnSelectBarsTypeTwo(null, null); };
+                // Images for the mode entries come from Resources2 rather than Resources, each
+                // through its own getter.
+                volumeMenu.Image = Resources2.GetBitmap27();
+                volumeMenu.Name = "icCandles";
+                volumeMenu.Size = new System.Drawing.Size(180, 22);
+                volumeMenu.Text = Resources.Candles;
+                volumeMenu.Click += OnCopySettingsClicked;
+                crosshairMenu.Image = Resources2.GetBitmap25();
+                crosshairMenu.Name = "icTransparentCandle";
+                crosshairMenu.Size = new System.Drawing.Size(180, 22);
+                crosshairMenu.Text = Resources.Transparentcandles;
+                crosshairMenu.Click += OnPasteSettingsClicked;
+                timeAxisMenu.Image = Resources2.GetBitmap19();
+                timeAxisMenu.Name = "icLine";
+                timeAxisMenu.Size = new System.Drawing.Size(180, 22);
+                timeAxisMenu.Text = Resources.LineChart;
+                timeAxisMenu.Click += (e, g) => { OnSelectBarsTypeOne(null, null); };
+                priceAxisMenu.Image = Resources2.GetBitmap08();
+                priceAxisMenu.Name = "icCluster";
+                priceAxisMenu.Size = new System.Drawing.Size(180, 22);
+                priceAxisMenu.Text = Resources.Clusters;
+                priceAxisMenu.Click += OnExportClicked;
+                colorsMenu.Image = Resources2.GetBitmap22();
+                colorsMenu.Name = "icMarketProfile";
+                colorsMenu.Size = new System.Drawing.Size(180, 22);
+                colorsMenu.Text = Resources.MarketProfile;
+                colorsMenu.Click += (e, g) => { OnSelectVolumeHistogram(null, null); };
+                // The tools submenu lists the drawing tools, the markers submenu, a separator,
+                // delete all, a second separator, and then the copy and paste entries.
+                backgroundColorMenu.DropDownItems.AddRange(new ToolStripItem[]
+                {
+                    gridColorMenu, candleColorMenu, textColorMenu, fontMenu, fontSizeMenu, lineWidthMenu, precisionMenu, timeframeMenu, copyMenu, historySeparator, historyMenu, addIndicatorSeparator,
+                    removeMenu, renameMenu, exportMenu
+                });
+                backgroundColorMenu.Image = Resources.scripts;
+                backgroundColorMenu.Name = "icToolsList";
+                backgroundColorMenu.Size = new System.Drawing.Size(183, 22);
+                backgroundColorMenu.Text = Resources.Tools;
+                gridColorMenu.Image = Resources.Trend_Line;
+                gridColorMenu.Name = "icTrendLine";
+                gridColorMenu.Size = new System.Drawing.Size(219, 22);
+                gridColorMenu.Text = Resources.TrendLine;
+                gridColorMenu.Click += OnImportClicked;
+                candleColorMenu.Image = Resources2.GetBitmap17();
+                candleColorMenu.Name = "icVerticalLine";
+                candleColorMenu.Size = new System.Drawing.Size(219, 22);
+                candleColorMenu.Text = Resources.VerticalLine;
+                candleColorMenu.Click += (e, g) => { OnAddVerticalLineClick(null, null); };
+                textColorMenu.Image = Resources2.GetBitmap15();
+                textColorMenu.Name = "icHorizontalLine";
+                textColorMenu.Size = new System.Drawing.Size(219, 22);
+                textColorMenu.Text = Resources.HorizontalLine;
+                textColorMenu.Click += OnResetDefaultsClicked;
+                fontMenu.Image = Resources2.GetBitmap12();
+                fontMenu.Name = "icFibonacci";
+                fontMenu.Size = new System.Drawing.Size(219, 22);
+                fontMenu.Text = Resources.FibonacciRetracements;
+                fontMenu.Click += (e, g) => { OnAddFiboRetracementClick(null, null); };
+                fontSizeMenu.Image = Resources.Measure;
+                fontSizeMenu.Name = "icRuler";
+                fontSizeMenu.Size = new System.Drawing.Size(219, 22);
+                fontSizeMenu.Text = Resources.Ruler;
+                fontSizeMenu.Click += (e, g) => { OnAddRulerClick(null, null); };
+                lineWidthMenu.Image = Resources.triangle_6;
+                lineWidthMenu.Name = "icTriangle";
+                lineWidthMenu.Size = new System.Drawing.Size(219, 22);
+                lineWidthMenu.Text = Resources.Triangle;
+                lineWidthMenu.Click += (e, g) => { OnAddTriangleClick(null, null); };
+                precisionMenu.Image = Resources.rectangle_8;
+                precisionMenu.Name = "icRectangle";
+                precisionMenu.Size = new System.Drawing.Size(219, 22);
+                precisionMenu.Text = Resources.Rectangle;
+                precisionMenu.Click += OnShowGridClicked;
+                timeframeMenu.Image = Resources.performance_10;
+                timeframeMenu.Name = "icMarketProfile";
+                // This item uses the same Name as colorsMenu in the mode submenu, so a lookup by
+                // Name can match either of the two.
+                timeframeMenu.Size = new System.Drawing.Size(219, 22);
+                timeframeMenu.Text = Resources.MarketProfile;
+                timeframeMenu.Click += OnHideGridClicked;
+                // The markers submenu holds four text and label entries, a separator, and then
+                // five shape markers.
+                copyMenu.DropDownItems.AddRange(new ToolStripItem[]
+                {
+                    pasteMenu, cutMenu, selectAllMenu, printMenu, helpSeparator, helpMenu, aboutMenu, feedbackMenu, shortcutsMenu, tutorialMenu
+                });
+                copyMenu.Image = Resources.toolbars;
+                copyMenu.Name = "icMarkers";
+                copyMenu.Size = new System.Drawing.Size(219, 22);
+                copyMenu.Text = Resources.ChartMarkers;
+                pasteMenu.Image = Resources.element;
+                pasteMenu.Name = "icText";
+                pasteMenu.Size = new System.Drawing.Size(162, 22);
+                pasteMenu.Text = Resources.TextTxt;
+                pasteMenu.Click += OnSelectAllClicked;
+                cutMenu.Image = Resources.FBLabel;
+                cutMenu.Name = "icLabel";
+                cutMenu.Size = new System.Drawing.Size(162, 22);
+                cutMenu.Text = Resources.Label;
+                cutMenu.Click += OnClearSelectionClicked;
+                selectAllMenu.Image = Resources.A_left_1x;
+                selectAllMenu.Name = "icRightPriceLabel";
+                selectAllMenu.Size = new System.Drawing.Size(162, 22);
+                selectAllMenu.Text = Resources.RightPriceLabel;
+                selectAllMenu.Click += (e, g) => { OnAddRightPriceMarkClick(null, null); };
+                printMenu.Image = Resources.A_right_1x;
+                printMenu.Name = "icLeftPriceLabel";
+                printMenu.Size = new System.Drawing.Size(162, 22);
+                printMenu.Text = Resources.LeftPriceLabel;
+                printMenu.Click += OnMoveUpClicked;
+                helpSeparator.Name = "toolStripSeparator4";
+                // Separators are 6 high and 3 narrower than their neighbours (159 against 162),
+                // which keeps them inside the item area.
+                helpSeparator.Size = new System.Drawing.Size(159, 6);
+                helpMenu.Image = Resources.bullet_orange;
+                helpMenu.Name = "icDotMarker";
+                helpMenu.Size = new System.Drawing.Size(162, 22);
+                helpMenu.Text = Resources.DotTxt;
+                helpMenu.Click += OnMoveDownClicked;
+                aboutMenu.Image = Resources.circle;
+                aboutMenu.Name = "icDiamondMarker";
+                aboutMenu.Size = new System.Drawing.Size(162, 22);
+                aboutMenu.Text = Resources.DiamondTxt;
+                aboutMenu.Click += OnDuplicateClicked;
+                feedbackMenu.Image = Resources.icons8_rectangle_50_1_;
+                feedbackMenu.Name = "icSquareMarker";
+                feedbackMenu.Size = new System.Drawing.Size(162, 22);
+                feedbackMenu.Text = Resources.SquareTxt;
+                feedbackMenu.Click += (e, g) => { OnAddSquareClick(null, null); };
+                shortcutsMenu.Image = Resources.A_up;
+                shortcutsMenu.Name = "icUpArrow";
+                shortcutsMenu.Size = new System.Drawing.Size(162, 22);
+                shortcutsMenu.Text = Resources.UpArrow;
+                shortcutsMenu.Click += (e, g) => { OnAddUpArrowClick(null, null); };
+                tutorialMenu.Image = Resources.A_down;
+                tutorialMenu.Name = "icDownMarker";
+                tutorialMenu.Size = new System.Drawing.Size(162, 22);
+                tutorialMenu.Text = Resources.DownArrow;
+                tutorialMenu.Click += (e, g) => { OnAddDownArrowClick(null, null); };
+                historySeparator.Name = "toolStripSeparator3";
+                // This separator is 216 wide to sit inside the 219-wide tools items.
+                historySeparator.Size = new System.Drawing.Size(216, 6);
+
+
+                historyMenu.Image = Resources.trash_12;
+                historyMenu.Name = "icDeleteAll";
+                historyMenu.Size = new System.Drawing.Size(219, 22);
+                historyMenu.Text = Resources.DeleteAll;
+                historyMenu.Click += OnDeleteRowClicked;
+                addIndicatorSeparator.Name = "toolStripSeparator12";
+                addIndicatorSeparator.Size = new System.Drawing.Size(216, 6);
+                removeMenu.Image = Resources.Copy_1_;
+                removeMenu.Name = "icCopyAll";
+                removeMenu.Size = new System.Drawing.Size(219, 22);
+                removeMenu.Text = Resources.CopyAll;
+                removeMenu.Click += OnApplyClicked;
+                renameMenu.Image = Resources._3dots;
+                renameMenu.Name = "icCopySelected";
+                renameMenu.Size = new System.Drawing.Size(219, 22);
+                renameMenu.Text = Resources.CopySelected;
+                renameMenu.Click += (e, g) => { OnDataCommandFiveClick(null, null); };
+                exportMenu.Image = Resources.select_TemplateBoxSelected;
+                exportMenu.Name = "icPaste";
+                exportMenu.Size = new System.Drawing.Size(219, 22);
+                exportMenu.Text = Resources.Paste;
+                exportMenu.Click += (e, g) => { OnPaintChartClick(null, null); };
+                drawingSeparator.Name = "toolStripSeparator1";
+                drawingSeparator.Size = new System.Drawing.Size(180, 6);
+                // The help submenu holds three entries: report a bug, tutorial and about.
+                undoMenu.DropDownItems.AddRange(new ToolStripItem[]
+                {
+                    redoMenu, clearDrawingsMenu, saveTemplateMenu
+                });
+                undoMenu.Image = Resources.AttentionHS;
+                undoMenu.Name = "icHelp";
+                undoMenu.Size = new System.Drawing.Size(183, 22);
+                undoMenu.Text = Resources.Help;
+                redoMenu.Name = "icReportBug";
+                redoMenu.Size = new System.Drawing.Size(139, 22);
+                redoMenu.Text = Resources.ReportaBug;
+                redoMenu.Click += OnZoomInClicked;
+                clearDrawingsMenu.Name = "icTutorial";
+                clearDrawingsMenu.Size = new System.Drawing.Size(139, 22);
+                clearDrawingsMenu.Text = Resources.Tutorial;
+                clearDrawingsMenu.Click += (e, g) => { OnNewTapeWindowClick(null, null); };
+                saveTemplateMenu.Name = "icAbout";
+                saveTemplateMenu.Size = new System.Drawing.Size(139, 22);
+                saveTemplateMenu.Text = Resources.About;
+                saveTemplateMenu.Click += (e, g) => { OnNewSpreadTapeWindowClick(null, null); };
+                loadSeparator.Name = "toolStripSeparator2";
+                loadSeparator.Size = new System.Drawing.Size(180, 6);
+                loadTemplateMenu.Image = Resources.mini_help;
+                // This reuses "icHelp", the Name already given to undoMenu, so the two top-level
+                // items cannot be told apart by Name.
+                loadTemplateMenu.Name = "icHelp";
+                loadTemplateMenu.Size = new System.Drawing.Size(183, 22);
+                loadTemplateMenu.Text = Resources.Templates;
+                loadTemplateMenu.Click += (e, g) => { OnOpenProfileDialogClick(null, null); };
+                deleteTemplateMenu.Image = Resources.browse_update;
+                deleteTemplateMenu.Name = "icVisualSettings";
+                deleteTemplateMenu.Size = new System.Drawing.Size(183, 22);
+                deleteTemplateMenu.Text = Resources.VisualSettings;
+                deleteTemplateMenu.Click += OnZoomOutClicked;
+                copySeparator.Name = "toolStripSeparator6";
+                copySeparator.Size = new System.Drawing.Size(180, 6);
+            }
+            catch
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace TimeAndSales.Windows
+{
+    public sealed partial class InstrumentWindow : Window
+    {
+		private readonly IChartHost2 chartHost;
+		private bool continuousSelected;
+		private readonly WindowKind windowKind;
+		private SyveFen.Instrument pendingInstrument;
+		private InstrumentViewModel viewModel;
+
+		public InstrumentWindow(IChartHost2 host) {
+			this.chartHost = host;
+			this.Setup();
+		}
+
+		public InstrumentWindow(WindowKind kind) {
+			this.windowKind = kind;
+			this.Setup();
+		}
+
+		private void Setup() {
+			InitializeComponent();
+			this.Icon = (ImageSource)MainWindow.LoadIconFrame();
+			this.viewModel = new InstrumentViewModel();
+			this.DataContext = this.viewModel;
+		}
+
+		private void OpenButton_Click(object sender, RoutedEventArgs e) {
+			this.OpenSelected();
+		}
+
+		private void OpenSelected() {
+			// Opening is refused with a message box while the access check fails; no subscription
+			// is made.
+			if (!AppState.AccessState.ace) {
+				Dialogs.dld(StringTable.aba(-1745235511), StringTable.aba(-1745235461), MessageBoxButton.OK, MessageBoxImage.Hand);
+				return;
+			}
+			SyveFen.Instrument instrument = this.viewModel.SelectedInstrument;
+			if (instrument == null)
+				return;
+			// A continuous entry is replaced by the instrument it links to, and the flag travels
+			// to the opened window so it can treat the data as continuous. If the link is null,
+			// nothing opens.
+			if (instrument.Continuous) {
+				instrument = instrument.LinkToOriginal;
+				if (instrument == null)
+					return;
+				// The flag is never reset, so once set it stays true for every later selection in
+				// this window.
+				this.continuousSelected = true;
+			}
+			this.Subscribe(instrument);
+			MainWindow.ShowConnectDialogIfNeeded(instrument);
+		}
+
+		private void GroupTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e) {
+			InstrumentGroup group;
+			if ((group = e.NewValue as InstrumentGroup) != null) {
+				this.viewModel.SelectedInstrumentsGroup = group;
+				InstrumentViewModel model = this.viewModel;
+				IEnumerable<SyveFen.Instrument> groupInstruments = group.GroupInstruments;
+				// Picks the group's first instrument marked as the current contract; if none is
+				// marked, the selection becomes null.
+				model.SelectedInstrument = groupInstruments.ToList<SyveFen.Instrument>().Find(IsCurrentContract);
+			}
+		}
+
+		private void MoveUp_Click(object sender, RoutedEventArgs e) {
+			if (this.GroupList.SelectedIndex == -1)
+				return;
+			int index = this.GroupList.SelectedIndex;
+			// The first row cannot move up; after the swap, selection follows the moved row to
+			// index - 1.
+			if (index > 0) {
+				this.viewModel.bmk(index);
+				this.GroupList.SelectedIndex = index - 1;
+			}
+		}
+
+		private void MoveDown_Click(object sender, RoutedEventArgs e) {
+			if (this.GroupList.SelectedIndex == -1)
+				return;
+			int index = this.GroupList.SelectedIndex;
+			// The last row cannot move down; selection then follows the row to index + 1.
+			if (index < this.GroupList.Items.Count - 1) {
+				this.viewModel.bml(index);
+				this.GroupList.SelectedIndex = index + 1;
+			}
+		}
+
+		private void Subscribe(SyveFen.Instrument instrument) {
+			// An already subscribed instrument opens at once, yet the handler is still attached
+			// and the subscription requested again, so the end-of-subscription event can open it a
+			// second time.
+			if (instrument.Subscribed)
+				this.OpenInstrument(instrument);
+			instrument.OnEndSubscription += new SyveFen.Instrument.EndSubscriptionHandler(this.Instrument_EndSubscription);
+			this.SetStatus(StringTable.aba(-1745256634));
+			// Kept so the end-of-subscription handler, which takes no arguments, knows which
+			// instrument to open.
+			this.pendingInstrument = instrument;
+			AppState.AccessState.aeg(instrument.Id);
+		}
+
+		private void Instrument_EndSubscription() {
+			this.SetStatus(StringTable.aba(-1745256605));
+			this.OpenInstrument(this.pendingInstrument);
+		}
+
+		private void SetStatus(string message) {
+			try {
+				// Posted to the dispatcher so a status update raised from another thread touches
+				// the label only on the UI thread; any exception from posting is dropped.
+				this.Dispatcher.BeginInvoke((Action)(() => this.StatusLabel.Content = (object)message));
+			} catch (Exception) {
+			}
+		}
+
+		private void OpenInstrument(SyveFen.Instrument instrument) {
+			if (this.chartHost != null) {
+				this.Dispatcher.BeginInvoke((Action)(() => {
+					// When a host callback was supplied, the instrument goes back to the caller
+					// instead of opening a window; the picker then closes.
+					this.chartHost(instrument, this.continuousSelected);
+					this.Close();
+				}));
+			} else {
+				// Both branches run through the dispatcher because Instrument_EndSubscription may
+				// be raised off the UI thread.
+				this.Dispatcher.BeginInvoke((Action)(() => {
+					if (this.windowKind == WindowKind.Chart) {
+						ChartWindow chartWindow = new ChartWindow(instrument, null, null, this.continuousSelected);
+						chartWindow.Init();
+						chartWindow.Show();
+						MainWindow.charts.Add(chartWindow);
+					}
+					if (this.windowKind == WindowKind.AllPrice) {
+						AllPriceWindow allPriceWindow = new AllPriceWindow(instrument, null);
+						allPriceWindow.Show();
+						MainWindow.allPriceWindows.Add(allPriceWindow);
+					}
+					if (this.windowKind == WindowKind.TickChart) {
+						TickWindow tickWindow = new TickWindow(instrument, (SyveFen.TickWindowSetting) null);
+						tickWindow.Show();
+						tickWindow.xh();
+						MainWindow.tickCharts.Add(tickWindow);
+					}
+					if (this.windowKind == WindowKind.Tape) {
+						TapeWindow tapeWindow = new TapeWindow(instrument, (SyveFen.TapeWindowSetting) null);
+						tapeWindow.Show();
+						MainWindow.tapes.Add(tapeWindow);
+					}
+					if (this.windowKind == WindowKind.PriceLevels) {
+						PriceSource priceSource = new PriceSource(instrument);
+						PriceWindow priceWindow = new PriceWindow(priceSource, instrument.PriceFormat, instrument.Name, null);
+						priceWindow.Show();
+						MainWindow.domWindows.Add(priceWindow);
+					}
+					if (this.windowKind == WindowKind.SpreadTape) {
+						SpreadTapeWindow spreadTapeWindow = new SpreadTapeWindow(instrument, (SyveFen.SpreadTapeWindowSettings) null);
+						spreadTapeWindow.Show();
+						MainWindow.spreadTapes.Add(spreadTapeWindow);
+					}
+					if (this.windowKind == WindowKind.BigTradeTape) {
+						BigTradeTapeWindow bigTradeTapeWindow = new BigTradeTapeWindow(instrument, null);
+						bigTradeTapeWindow.Show();
+						MainWindow.limitTapes.Add(bigTradeTapeWindow);
+					}
+					if (this.windowKind == WindowKind.TradingDom) {
+						TradingDomWindow tradingDomWindow = new TradingDomWindow(instrument, null);
+						tradingDomWindow.Show();
+						MainWindow.tradingDoms.Add(tradingDomWindow);
+					}
+					if (this.windowKind == WindowKind.BigTrades) {
+						BigTradesWindow bigTradesWindow = new BigTradesWindow(instrument);
+						bigTradesWindow.Show();
+					}
+					this.Close();
+				}));
+			}
+		}
+
+		private void SearchBox_TextChanged(object sender, RoutedEventArgs e) {
+			AutoCompleteBox autoCompleteBox = sender as AutoCompleteBox;
+			if (autoCompleteBox == null)
+				return;
+			string text;
+			// Text equal to this string table entry is ignored and does not change the search
+			// filter.
+			if ((text = autoCompleteBox.Text) == StringTable.aba(-1745256590))
+				return;
+			this.viewModel.SearchText = text;
+		}
+
+		private void SearchBox_PreviewKeyDown(object sender, KeyEventArgs e) {
+			if (e.Key == Key.Return) {
+				// Enter with nothing selected does nothing, so typing a partial name never
+				// triggers the access message.
+				if (this.viewModel.SelectedInstrument == null)
+					return;
+				this.OpenSelected();
+			}
+		}
+
+		private void Window_Closing(object sender, CancelEventArgs e) {
+			// Runs on every close, including the Close calls after an instrument opens.
+			this.viewModel.bmh();
+		}
+
+		private void GroupList_MouseDoubleClick(object sender, MouseButtonEventArgs e) {
+			this.OpenSelected();
+		}
+
+		private void InstrumentList_MouseDoubleClick(object sender, MouseButtonEventArgs e) {
+			this.OpenSelected();
+		}
+
+		/// <summary>
+		/// Used as the Find predicate when a tree group is selected.
+		/// </summary>
+		private static bool IsCurrentContract(SyveFen.Instrument instrument) {
+			return instrument.IsCurrentCont;
+		}
+    }
+}

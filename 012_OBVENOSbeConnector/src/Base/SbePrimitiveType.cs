@@ -1,0 +1,20 @@
+namespace OBVENO.SbeConnector.Base
+{
+	/// <summary>
+	/// Unlike PrimitiveTypeCodec there is no NONE member, so Char is 0.
+	/// </summary>
+	public enum SbePrimitiveType
+	{
+		Char,
+		Int8,
+		Int16,
+		Int32,
+		Int64,
+		UInt8,
+		UInt16,
+		UInt32,
+		UInt64,
+		Float,
+		Double
+	}
+}

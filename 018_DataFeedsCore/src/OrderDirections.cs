@@ -1,0 +1,18 @@
+namespace DataFeedsCore
+{
+    /// <summary>
+    ///     Направление заявления.
+    /// </summary>
+    public enum OrderDirections
+    {
+        /// <summary>
+        ///     Покупка.
+        /// </summary>
+        Buy,
+
+        /// <summary>
+        ///     Продажа.
+        /// </summary>
+        Sell
+    }
+}

@@ -1,0 +1,28 @@
+namespace DataFeedsCore
+{
+    /// <summary>
+    ///     Состояние обработки заявления.
+    /// </summary>
+    public enum OrderStates
+    {
+        /// <summary>
+        ///     Данные не заполнены.
+        /// </summary>
+        None,
+
+        /// <summary>
+        ///     Действующее.
+        /// </summary>
+        Active,
+
+        /// <summary>
+        ///     Обработанное.
+        /// </summary>
+        Done,
+
+        /// <summary>
+        ///     Ошибочное.
+        /// </summary>
+        Failed
+    }
+}

@@ -1,0 +1,33 @@
+namespace DataFeedsCore
+{
+    /// <summary>
+    ///     Тип заявления.
+    /// </summary>
+    public enum OrderTypes
+    {
+        /// <summary>
+        ///     Лимитная.
+        /// </summary>
+        Limit,
+
+        /// <summary>
+        ///     По рыночной цене.
+        /// </summary>
+        Market,
+
+        /// <summary>
+        ///     Стоп заявление по рыночной цене.
+        /// </summary>
+        Stop,
+
+        /// <summary>
+        ///     Стоп заявление с исполнением по лимитной цене.
+        /// </summary>
+        StopLimit,
+
+        /// <summary>
+        ///     Неизвестный тип.
+        /// </summary>
+        Unknown
+    }
+}

@@ -1,0 +1,23 @@
+namespace DataFeedsCore
+{
+    /// <summary>
+    ///     Направление тиковой сделки.
+    /// </summary>
+    public enum TradeDirection
+    {
+        /// <summary>
+        ///     Вверх.
+        /// </summary>
+        Buy = 1,
+
+        /// <summary>
+        ///     Вниз.
+        /// </summary>
+        Sell = 2,
+
+        /// <summary>
+        ///     Внутри текущего стакана.
+        /// </summary>
+        Between = 0
+    }
+}
