@@ -133,7 +133,7 @@ namespace OBVENO.Common.Logging
 
 		private static void SetLoggerLevel(LogImpl loggerImpl, LoggingLevel loggingLevel)
 		{
-			Logger logger = (Logger)loggerImpl.Logger;
+			var logger = (log4net.Repository.Hierarchy.Logger)loggerImpl.Logger;
 
 			// A level already set explicitly in configuration wins; the requested level is applied
 			// only when none is set or the effective level is All.

@@ -7,6 +7,8 @@ namespace OBVENO.Common.Logging
     {
         Config,
         Xml,
-        FileAppender
+        FileAppender,
+        Trace,
+        WithSugarbase
     }
 }

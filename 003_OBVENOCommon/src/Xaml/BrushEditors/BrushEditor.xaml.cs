@@ -22,7 +22,7 @@ namespace OBVENO.Common.Xaml.BrushEditors
 			SystemColors = colors;
 
 			BrushProperty = DependencyProperty.Register(nameof(Brush), typeof(Brush), typeof(BrushEditor), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnBrushChanged));
-			SolidBrushProperty = DependencyProperty.Register(nameof(SolidBrush), typeof(SolidColorBrush), typeof(SolidBrushEditor), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+			SolidBrushProperty = DependencyProperty.Register(nameof(SolidBrush), typeof(SolidColorBrush), typeof(BrushEditor), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 			LinearGradientBrushProperty = DependencyProperty.Register(nameof(LinearGradientBrush), typeof(LinearGradientBrush), typeof(BrushEditor), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 			RadialGradientBrushProperty = DependencyProperty.Register(nameof(RadialGradientBrush), typeof(RadialGradientBrush), typeof(BrushEditor), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 			GradientBrushProperty = DependencyProperty.Register(nameof(GradientBrush), typeof(GradientBrush), typeof(BrushEditor), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
