@@ -1,4 +1,4 @@
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     /// <summary>
     ///     Валюта котировок.
@@ -28,6 +28,11 @@ namespace DataFeedsCore
         /// <summary>
         ///     Рубль.
         /// </summary>
-        RUB
+        RUB,
+
+        /// <summary>
+        ///     Не задана.
+        /// </summary>
+        Undefined
     }
 }

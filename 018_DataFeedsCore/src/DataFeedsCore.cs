@@ -1,4 +1,4 @@
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
 	using System;
 	using System.Linq;
@@ -33,7 +33,7 @@ namespace DataFeedsCore
 	}
 }
 
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
 	using System;
 	using System.Collections.Generic;
@@ -149,7 +149,7 @@ namespace DataFeedsCore
 	/// <summary>
 	/// Information about quotation table.
 	/// </summary>
-	public class MarketDepth
+	public class MarketDepth : IEntity
 	{
 		/// <summary>
 		/// Name of the <see cref="ECN"/> at which the level was detected.
@@ -180,6 +180,8 @@ namespace DataFeedsCore
 		/// Security for which <see cref="MarketDepth"/> is created.
 		/// </summary>
 		public Security Security;
+
+		public EntityType EntityType => EntityType.MarketDepth;
 
 		public override string ToString()
 		{

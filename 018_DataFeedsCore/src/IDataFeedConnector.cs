@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     /// <summary>
     /// Данный интерфейс шлюза к брокеру.
@@ -24,11 +24,6 @@ namespace DataFeedsCore
         bool IsSupportedTradingFunctions { get; }
 
         /// <summary>
-        /// Поддерживается ли брокером получение данных о количествах активных заявлений в различных режимах (<see cref="IDataFeedConnector.MarketDataStreamEnabled"/>).
-        /// </summary>
-        bool IsSupporedOrdersCountData { get; }
-
-        /// <summary>
         /// Установлено ли в данный момент подключение к брокеру.
         /// </summary>
         bool IsConnected { get; }
@@ -47,11 +42,6 @@ namespace DataFeedsCore
         /// Установление подключения к брокеру.
         /// </summary>
         event Action Connected;
-
-        /// <summary>
-        /// Получение данных с биржи.
-        /// </summary>
-        event Action OnLine;
 
         /// <summary>
         /// Разрыв подключения с брокером.
@@ -214,5 +204,35 @@ namespace DataFeedsCore
         /// Коллекция с данными позиций.
         /// </summary>
         IEnumerable<Position> Positions { get; }
+
+        /// <summary>
+        /// Работает ли коннектор в режиме сервера (раздает данные другим программам).
+        /// </summary>
+        bool ServerMode { get; set; }
+
+        /// <summary>
+        /// Фабрика сущностей.
+        /// </summary>
+        IEntityFactory Factory { get; set; }
+
+        /// <summary>
+        /// Получена новость.
+        /// </summary>
+        event Action<News> NewNews;
+
+        /// <summary>
+        /// Маршруты, через которые можно выставить заявление по инструменту.
+        /// </summary>
+        IEnumerable<string> GetRoutes(Security security);
+
+        /// <summary>
+        /// Портфели, в которых можно торговать инструментом.
+        /// </summary>
+        IEnumerable<Portfolio> GetPortfolios(Security security);
+
+        /// <summary>
+        /// Подписаться на рыночные данные инструмента.
+        /// </summary>
+        void SubscribeToMarketData(Security security, SubscriptionType subscriptionTypes);
     }
 }

@@ -1,4 +1,4 @@
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     /// <summary>
     ///     Вид сообщения.

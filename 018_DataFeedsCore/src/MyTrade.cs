@@ -1,4 +1,4 @@
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
 	using System;
 	using System.ComponentModel;
@@ -13,7 +13,7 @@ namespace DataFeedsCore
 	/// Дополнение к <see cref="Trade"/>. Содержит информацию о сделки, совершенной по авторизованному пользователю.
 	/// </summary>
 	[TableName("MyTrade")]
-	public class MyTrade : INotifyPropertyChanged
+	public class MyTrade : INotifyPropertyChanged, IEntity
 	{
 		/// <summary>
 		/// Backing field for SecurityId; unlike Security, setting it raises no change event.
@@ -105,6 +105,14 @@ namespace DataFeedsCore
 		/// </summary>
 		[MapIgnore]
 		public object Parent { get; set; }
+
+		/// <summary>
+		/// Комиссия по сделке.
+		/// </summary>
+		public decimal Commission { get; set; }
+
+		[MapIgnore]
+		public EntityType EntityType => EntityType.MyTrade;
 
 		public override string ToString()
 		{

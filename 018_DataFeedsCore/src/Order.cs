@@ -4,13 +4,13 @@ using System.ComponentModel;
 using BLToolkit.DataAccess;
 using BLToolkit.Mapping;
 
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
 	/// <summary>
 	/// Заявка.
 	/// </summary>
 	[TableName("Orders")]
-	public class Order : INotifyPropertyChanged
+	public class Order : INotifyPropertyChanged, IEntity
 	{
 		/// <summary>
 		/// Направление.
@@ -284,6 +284,14 @@ namespace DataFeedsCore
 		/// </summary>
 		[MapIgnore]// Hack for BLToolkit.
 		public Object Parent { get; set; }
+
+		/// <summary>
+		/// Маршрут (торговая площадка), через который выставляется заявление.
+		/// </summary>
+		public String Route { get; set; }
+
+		[MapIgnore]
+		public EntityType EntityType => EntityType.Order;
 
 		public Int32 QuantityToFill
 		{

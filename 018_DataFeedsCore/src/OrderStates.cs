@@ -1,4 +1,4 @@
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     /// <summary>
     ///     Состояние обработки заявления.
@@ -23,6 +23,16 @@ namespace DataFeedsCore
         /// <summary>
         ///     Ошибочное.
         /// </summary>
-        Failed
+        Failed,
+
+        /// <summary>
+        ///     Отправлено, ждет подтверждения.
+        /// </summary>
+        Pending,
+
+        /// <summary>
+        ///     Отправлен запрос на снятие, ждет подтверждения.
+        /// </summary>
+        PendingCancel
     }
 }

@@ -1,4 +1,4 @@
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     /// <summary>
     ///     Тип заявления.
@@ -28,6 +28,16 @@ namespace DataFeedsCore
         /// <summary>
         ///     Неизвестный тип.
         /// </summary>
-        Unknown
+        Unknown,
+
+        /// <summary>
+        ///     Тип не задан.
+        /// </summary>
+        None,
+
+        /// <summary>
+        ///     Стоп заявление, исполняемое по рыночной цене на бирже.
+        /// </summary>
+        MarketStop
     }
 }

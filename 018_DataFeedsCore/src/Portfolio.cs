@@ -4,13 +4,13 @@ using System.ComponentModel;
 using BLToolkit.DataAccess;
 using BLToolkit.Mapping;
 
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
 	/// <summary>
 	/// Портфель.
 	/// </summary>
 	[TableName("Portfolio")]
-	public class Portfolio : INotifyPropertyChanged
+	public class Portfolio : INotifyPropertyChanged, IEntity
 	{
 		/// <summary>
 		/// Баланс счета.
@@ -102,17 +102,35 @@ namespace DataFeedsCore
 		public String IbId { get; set; }
 
 		/// <summary>
+		/// Broker's own account object or id, kept for the connector.
+		/// </summary>
+		[MapIgnore]
+		public Object Data { get; set; }
+
+		[MapIgnore]
+		public decimal Leverage { get; set; }
+
+		[MapIgnore]
+		public decimal BlockedMargin { get; set; }
+
+		[MapIgnore]
+		public decimal BalancePower { get; set; }
+
+		[MapIgnore]
+		public EntityType EntityType => EntityType.Portfolio;
+
+		/// <summary>
 		/// Excluded from mapping, so the commission total is held only in memory and is not loaded
 		/// from or saved to the Portfolio table.
 		/// </summary>
 		[MapIgnore]
-		public decimal Comissions
+		public decimal Commission
 		{
 			get { return this._commission; }
 			set
 			{
 				this._commission = value;
-				this.OnPropertyChanged("Comissions");
+				this.OnPropertyChanged("Commission");
 			}
 		}
 
@@ -141,7 +159,7 @@ namespace DataFeedsCore
 
 		public override String ToString()
 		{
-			return String.Format ("Code:{0}, Balance:{1}, Closed PnL:{2}, Open PnL:{3}, Commission: {4}", AccountID, Balance, ClosedPnL, OpenPnL, Comissions);
+			return String.Format ("Code:{0}, Balance:{1}, Closed PnL:{2}, Open PnL:{3}, Commission: {4}", AccountID, Balance, ClosedPnL, OpenPnL, Commission);
 
 		}
 

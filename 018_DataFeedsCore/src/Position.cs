@@ -4,13 +4,13 @@ using System.ComponentModel;
 using BLToolkit.DataAccess;
 using BLToolkit.Mapping;
 
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
 	/// <summary>
 	/// Позиция по инструменту.
 	/// </summary>
 	[TableName("Position")]
-	public class Position : INotifyPropertyChanged
+	public class Position : INotifyPropertyChanged, IEntity
 	{
 		/// <summary>
 		/// Цена, по которой осуществлялся вход на рынок.
@@ -138,17 +138,26 @@ namespace DataFeedsCore
 		public Object Parent { get; set; }
 
 		/// <summary>
+		/// Объем позиции на начало торговой сессии.
+		/// </summary>
+		[MapIgnore]
+		public Int32 OpenVolume { get; set; }
+
+		[MapIgnore]
+		public EntityType EntityType => EntityType.Position;
+
+		/// <summary>
 		/// Not mapped, so position commissions live only in memory and are not stored in the
 		/// Position table.
 		/// </summary>
 		[MapIgnore]// Hack for BLToolkit.
-		public decimal Comissions
+		public decimal Commission
 		{
 			get { return this._commission; }
 			set
 			{
 				this._commission = value;
-				this.OnPropertyChanged("Comissions");
+				this.OnPropertyChanged("Commission");
 			}
 		}
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     public class PositionInfo
     {
@@ -98,12 +98,12 @@ namespace DataFeedsCore
         /// </summary>
         private void RecalcUnrealizedPnL()
         {
-            if (Position.Security.BestBid == 0 || Position.Security.BestAsk == 0)
+            if (Position.Security.BestBidPrice == 0 || Position.Security.BestAskPrice == 0)
                 return;
 
             var volume = Position.Volume;
             var absolutVolume = Math.Abs(volume);
-            var price = volume > 0 ? Position.Security.BestBid : Position.Security.BestAsk;
+            var price = volume > 0 ? Position.Security.BestBidPrice : Position.Security.BestAskPrice;
             var unrealizedPnl = volume > 0
                 ? (price - Position.AveragePrice) * absolutVolume
                 : (Position.AveragePrice - price) * absolutVolume;

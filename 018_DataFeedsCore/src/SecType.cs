@@ -1,4 +1,4 @@
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     /// <summary>
     ///     Тип торгового инструмента.
@@ -18,6 +18,21 @@ namespace DataFeedsCore
         /// <summary>
         ///     Акция.
         /// </summary>
-        Stock
+        Stock,
+
+        /// <summary>
+        ///     Контракт на разницу цен.
+        /// </summary>
+        Cfd,
+
+        /// <summary>
+        ///     Опцион.
+        /// </summary>
+        Option,
+
+        /// <summary>
+        ///     Неизвестный тип.
+        /// </summary>
+        Unknown
     }
 }

@@ -3,10 +3,10 @@ using System.Globalization;
 using BLToolkit.DataAccess;
 using BLToolkit.Mapping;
 
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     [TableName("Security")]
-    public class Security
+    public class Security : IEntity
     {
         private decimal _tickSize;
         private string _securityId;
@@ -129,18 +129,33 @@ namespace DataFeedsCore
         }
 
         [MapIgnore]
-        public decimal BestAsk
+        public decimal BestAskPrice
         {
             get { return _bestAsk; }
             set { _bestAsk = value; }
         }
 
         [MapIgnore]
-        public decimal BestBid
+        public decimal BestBidPrice
         {
             get { return _bestBid; }
             set { _bestBid = value; }
         }
+
+        [MapIgnore]
+        public int BestBidVolume { get; set; }
+
+        [MapIgnore]
+        public int BestAskVolume { get; set; }
+
+        public int LotSize { get; set; }
+
+        public int IsinId { get; set; }
+
+        public bool IsForts { get; set; }
+
+        [MapIgnore]
+        public EntityType EntityType => EntityType.Security;
 
         [MapIgnore]
         public object Parent

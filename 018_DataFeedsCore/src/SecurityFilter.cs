@@ -1,4 +1,4 @@
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     /// <summary>
     /// Criteria for selecting securities. ToString lists Id, Code and Exchange but leaves out Type.
@@ -37,6 +37,11 @@ namespace DataFeedsCore
             get { return _type; }
             set { _type = value; }
         }
+
+        /// <summary>
+        /// The security is one the user typed in, not one picked from the broker's list.
+        /// </summary>
+        public bool IsCustomInstrument { get; set; }
 
         public override string ToString()
         {

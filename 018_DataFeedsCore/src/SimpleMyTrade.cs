@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     /// <summary>
     /// Flat, serializable copy of an own execution. Here the security is carried as a string rather

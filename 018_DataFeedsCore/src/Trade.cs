@@ -1,11 +1,11 @@
 using System;
 
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     /// <summary>
     /// A market trade printed for a security, as opposed to an own execution.
     /// </summary>
-    public class Trade
+    public class Trade : IEntity
     {
         private long _id;
         private TradeDirection _orderDirection;
@@ -61,6 +61,8 @@ namespace DataFeedsCore
             get { return _openInterest; }
             set { _openInterest = value; }
         }
+
+        public EntityType EntityType => EntityType.Trade;
 
         public string ECN
         {

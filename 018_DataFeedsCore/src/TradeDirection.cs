@@ -1,4 +1,4 @@
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     /// <summary>
     ///     Направление тиковой сделки.
@@ -18,6 +18,16 @@ namespace DataFeedsCore
         /// <summary>
         ///     Внутри текущего стакана.
         /// </summary>
-        Between = 0
+        Between = 0,
+
+        /// <summary>
+        ///     Неизвестно.
+        /// </summary>
+        Unknown = 3,
+
+        /// <summary>
+        ///     Определить по лучшим котировкам (см. BaseConnector.ProcessTick).
+        /// </summary>
+        Auto = 4
     }
 }

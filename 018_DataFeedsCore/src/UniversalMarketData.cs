@@ -1,6 +1,6 @@
 using System;
 
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     /// <summary>
     /// Mutable market data record with public fields. Copy gives an independent instance before it

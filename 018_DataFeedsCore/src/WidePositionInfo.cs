@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace DataFeedsCore
+namespace OBVENO.DataFeedsCore
 {
     /// <summary>
     /// Дополнительная информация к сделкам, формирующим позицию; используется для расчета средней цены позиции и валутно-денежной оценки.
@@ -129,7 +129,7 @@ namespace DataFeedsCore
         private void RecalcPnL()
         {
             // Without both best quotes, the previous UnrealizedPnL is left as it was.
-            if (Position.Security.BestBid == 0 || Position.Security.BestAsk == 0)
+            if (Position.Security.BestBidPrice == 0 || Position.Security.BestAskPrice == 0)
             {
                 return;
             }
@@ -140,13 +140,13 @@ namespace DataFeedsCore
             // at.
             if (Volume > 0)
             {
-                Position.UnrealizedPnL = (Position.Security.BestBid - Position.AveragePrice)*mult;
+                Position.UnrealizedPnL = (Position.Security.BestBidPrice - Position.AveragePrice)*mult;
             }
             else
             {
                 if (Volume < 0)
                 {
-                    Position.UnrealizedPnL = (Position.AveragePrice - Position.Security.BestAsk)*mult;
+                    Position.UnrealizedPnL = (Position.AveragePrice - Position.Security.BestAskPrice)*mult;
                 }
                 else
                 {

@@ -501,6 +501,8 @@ namespace Garmedex.Messages
     public enum TIMEOUT
     {
         TIMEOUT_IOC = 0,
+        TIMEOUT_SESSION = 99984,
+        TIMEOUT_WEEK = 99985,
         TIMEOUT_OX = 99986,
         TIMEOUT_CX = 99987,
         TIMEOUT_OPG_AT = 99988,

@@ -103,7 +103,7 @@ namespace Garmedex.Messages
     public Property<int> CancelSmartID;
     public Property<int> CancelOrderID;
     public Property<int> CancelAccountID;
-    public Property<AppID> CancelApplID;
+    public Property<APPL_ID> CancelApplID;
     public StringProperty CancelBasketID;
     public StringProperty CancelWaveID;
     public StringProperty CancelServerID;
@@ -263,8 +263,8 @@ namespace Garmedex.Messages
       OrderSide = (OrderSide) BitConverter.ToInt32(buff, i + 28);
       // The legacy layout can carry OrderSide.Undefined. It is mapped to Unknown so callers only
       // ever see Unknown after a legacy read, never Undefined. CancelSide gets no such mapping.
-      if (OrderSide.Value == OrderSide.Undefined)
-        OrderSide = OrderSide.Unknown;
+      if (OrderSide.Value == Garmedex.Types.OrderSide.Undefined)
+        OrderSide = Garmedex.Types.OrderSide.Unknown;
       OrderType = (OrderType) BitConverter.ToInt32(buff, i + 32);
       OrderClientOrderID = BitConverter.ToInt32(buff, i + 36);
       OrderStatus = (OrderStatus) BitConverter.ToInt32(buff, i + 40);
@@ -285,7 +285,7 @@ namespace Garmedex.Messages
       CancelSmartID = BitConverter.ToInt32(buff, i + 148);
       CancelOrderID = BitConverter.ToInt32(buff, i + 152);
       CancelAccountID = BitConverter.ToInt32(buff, i + 156);
-      CancelApplID = (AppID) BitConverter.ToInt32(buff, i + 160);
+      CancelApplID = (APPL_ID) BitConverter.ToInt32(buff, i + 160);
       // The widths 21 and 19 add up to 40. That puts the server ID back on a 4-byte boundary, at
       // 164 + 40 = 204.
       CancelBasketID = OldGetString(buff, i + 164, 21);
@@ -582,7 +582,7 @@ namespace Garmedex.Messages
     {
       // An unset FeedID prints as the UNDEFINED name. Otherwise the int is cast to FeedId for its
       // enum name, and an int with no matching name prints as digits.
-      return !FeedID.IsSet ? FeedId.UNDEFINED.ToString() : ((FeedId) FeedID.Value).ToString();
+      return !FeedID.IsSet ? FeedId.None.ToString() : ((FeedId) FeedID.Value).ToString();
     }
   }
 }

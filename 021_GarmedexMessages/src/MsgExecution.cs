@@ -120,7 +120,7 @@ namespace Garmedex.Messages
       if (Side.IsSet) row["Side"] = Side.ToString();
       if (MarketMaker.IsSet) row["Venue"] = MarketMaker.ToString();
       if (GiveUp.IsSet) row["GiveUp"] = GiveUp.ToString();
-      if (OrderRef.IsSet) row["OrderRef"] = OrderSize.Value;
+      if (OrderRef.IsSet) row["OrderRef"] = OrderRef.ToString();
       if (Status.IsSet) row["Status"] = Status.ToString();
       if (Sequence.IsSet) row["Sequence"] = Sequence.Value;
     }
@@ -505,6 +505,6 @@ namespace Garmedex.Messages
     /// The venue is the feed name, or Unknown when FeedID is unset, followed directly by
     /// MarketMaker with no separator.
     /// </summary>
-    protected string feed() => (FeedID.IsSet ? $"{((FeedId)FeedID.Value)}" : $"{FeedId.Unknown}") + MarketMaker;
+    protected string feed() => (FeedID.IsSet ? $"{((FeedId)FeedID.Value)}" : $"{FeedId.None}") + MarketMaker;
   }
 }

@@ -1,5 +1,5 @@
 using System;
-using Types;
+using Garmedex.Types;
 
 namespace Garmedex.Messages
 {

@@ -1,5 +1,5 @@
 using System;
-using Types;
+using Garmedex.Types;
 
 namespace Garmedex.Messages
 {
@@ -37,12 +37,12 @@ namespace Garmedex.Messages
         {
             base.Deserialize(buffer,index);
 
-            Get(REQID, out ReqID);
-            Get(REQTYPE, out ReqType);
-            Get(STARTDATE, out StartDate);
-            Get(ENDDATE, out EndDate);
-            Get(INTERVAL, out Interval);
-            Get(COOKIE, out Cookie);
+            Get(REQID, ref ReqID);
+            Get(REQTYPE, ref ReqType);
+            Get(STARTDATE, ref StartDate);
+            Get(ENDDATE, ref EndDate);
+            Get(INTERVAL, ref Interval);
+            Get(COOKIE, ref Cookie);
         }
 
         public override void Deserialize(byte[] buff, int index, bool vTable)

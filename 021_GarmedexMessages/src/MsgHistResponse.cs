@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Types;
+using Garmedex.Types;
 
 namespace Garmedex.Messages
 {
@@ -53,19 +53,19 @@ namespace Garmedex.Messages
         {
             base.Deserialize(buffer,index);
 
-            Get(REQID, out ReqID);
-            Get(REQTYPE, out ReqType);
-            Get(STARTDATE, out StartDate);
-            Get(ENDDATE, out EndDate);
-            Get(INTERVAL, out Interval);
-            Get(COOKIE, out Cookie);
+            Get(REQID, ref ReqID);
+            Get(REQTYPE, ref ReqType);
+            Get(STARTDATE, ref StartDate);
+            Get(ENDDATE, ref EndDate);
+            Get(INTERVAL, ref Interval);
+            Get(COOKIE, ref Cookie);
 
-            Get(STATUS, out Status);
-            Get(ERROR, out Error);
-            Get(BARCOUNT, out BarCount);
-            Get(BINARYSIZE, out BinarySize);
+            Get(STATUS, ref Status);
+            Get(ERROR, ref Error);
+            Get(BARCOUNT, ref BarCount);
+            Get(BINARYSIZE, ref BinarySize);
             
-            Get(BARDATA, out RawData);
+            Get(BARDATA, ref RawData);
 
             DeserializeHelper();
         }

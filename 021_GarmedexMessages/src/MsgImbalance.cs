@@ -1,5 +1,5 @@
 using System;
-using Types;
+using Garmedex.Types;
 
 namespace Garmedex.Messages
 {
@@ -46,19 +46,19 @@ namespace Garmedex.Messages
         {
             base.Deserialize(buffer, index);
 
-            Get(TIME, out Time);
-            Get(IMBALANCEVOLUME, out ImbalanceVolume);
-            Get(TOTALVOLUME, out TotalVolume);
-            Get(PAIREDVOLUME, out PairedVolume);
-            Get(REFERENCEPRICE, out ReferencePrice);
-            Get(INITTIME, out InitTime);
-            Get(INITIMBALANCEVOLUME, out InitImbalanceVolume);
-            Get(REGIMBALANCE, out RegImbalance);
-            Get(INITREGIMBALANCE, out InitRegImbalance);
-            Get(CURRREGIMBALANCE, out CurrRegImbalance);
-            Get(CLEARINGPRICE, out ClearingPrice);
-            Get(CLOSINGONLYCLEARINGPRICE, out ClosingOnlyClearingPrice);
-            Get(PREVDAYCLOSE, out PrevDayClose);
+            Get(TIME, ref Time);
+            Get(IMBALANCEVOLUME, ref ImbalanceVolume);
+            Get(TOTALVOLUME, ref TotalVolume);
+            Get(PAIREDVOLUME, ref PairedVolume);
+            Get(REFERENCEPRICE, ref ReferencePrice);
+            Get(INITTIME, ref InitTime);
+            Get(INITIMBALANCEVOLUME, ref InitImbalanceVolume);
+            Get(REGIMBALANCE, ref RegImbalance);
+            Get(INITREGIMBALANCE, ref InitRegImbalance);
+            Get(CURRREGIMBALANCE, ref CurrRegImbalance);
+            Get(CLEARINGPRICE, ref ClearingPrice);
+            Get(CLOSINGONLYCLEARINGPRICE, ref ClosingOnlyClearingPrice);
+            Get(PREVDAYCLOSE, ref PrevDayClose);
         }
 
         public override void Deserialize(byte[] buff, int index, bool vTable)

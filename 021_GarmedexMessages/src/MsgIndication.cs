@@ -1,5 +1,5 @@
 using System;
-using Types;
+using Garmedex.Types;
 
 namespace Garmedex.Messages
 {
@@ -28,9 +28,9 @@ namespace Garmedex.Messages
         {
             base.Deserialize(buffer,index);
 
-            Get(BID, out Bid);
-            Get(ASK, out Ask);
-            Get(CLOSE, out Close);
+            Get(BID, ref Bid);
+            Get(ASK, ref Ask);
+            Get(CLOSE, ref Close);
         }
         public override void Deserialize(byte[] buff, int index, bool vTable)
         {

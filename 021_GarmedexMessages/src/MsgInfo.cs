@@ -1,5 +1,5 @@
 using System;
-using Types;
+using Garmedex.Types;
 
 namespace Garmedex.Messages
 {
@@ -47,20 +47,20 @@ namespace Garmedex.Messages
         {
             base.Deserialize(buffer,index);
 
-            Get(NAME, out Name);
-            Get(EXCHANGE, out Exchange);
-            Get(CATEGORY, out Category);
-            Get(SECURITYSTATUS, out SecurityStatus);
-            Get(HALTCONDITION, out HaltCondition);
-            Get(SECONDCATEGORY, out SecondCategory);
-            Get(TIME, out Time);
-            Get(OPEN, out Open);
-            Get(CLOSE, out Close);
-            Get(HIGH, out High);
-            Get(LOW, out Low);
-            Get(PREVDAYCLOSE, out PrevDayClose);
-            Get(TIERSIZE, out TierSize);
-            Get(HTBSTATUS, out HTBStatus);
+            Get(NAME, ref Name);
+            Get(EXCHANGE, ref Exchange);
+            Get(CATEGORY, ref Category);
+            Get(SECURITYSTATUS, ref SecurityStatus);
+            Get(HALTCONDITION, ref HaltCondition);
+            Get(SECONDCATEGORY, ref SecondCategory);
+            Get(TIME, ref Time);
+            Get(OPEN, ref Open);
+            Get(CLOSE, ref Close);
+            Get(HIGH, ref High);
+            Get(LOW, ref Low);
+            Get(PREVDAYCLOSE, ref PrevDayClose);
+            Get(TIERSIZE, ref TierSize);
+            Get(HTBSTATUS, ref HTBStatus);
         }
 
         public override void Deserialize(byte[] buff, int index, bool vTable)

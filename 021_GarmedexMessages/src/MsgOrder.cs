@@ -218,7 +218,7 @@ namespace Garmedex.Messages
             // Fixed-layout input may carry BUYSTOCKONLY; it is always turned into BUY, so that
             // side value never reaches the rest of the object from this format.
             if ((OrderSide)Side == OrderSide.BUYSTOCKONLY)
-                Side = OrderSide.BUY;
+                Side = OrderSide.Buy;
             OrderType = (OrderType)BitConverter.ToInt32(buff, offset + 32);
             ClientOrderID = BitConverter.ToInt32(buff, offset + 36);
             Status = (OrderStatus)BitConverter.ToInt32(buff, offset + 40);

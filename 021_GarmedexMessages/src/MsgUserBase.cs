@@ -28,7 +28,7 @@ namespace Garmedex.Messages
         public Property<int> SmartID;
         public Property<int> OrderID;
         public Property<int> AccountID;
-        public Property<AppID> ApplicationID;
+        public Property<APPL_ID> ApplicationID;
         public StringProperty BasketID;
         public StringProperty WaveID;
         public StringProperty ServerID;
@@ -73,7 +73,7 @@ namespace Garmedex.Messages
             SmartID = BitConverter.ToInt32(buff, offset += 4);
             OrderID = BitConverter.ToInt32(buff, offset += 4);
             AccountID = BitConverter.ToInt32(buff, offset += 4);
-            ApplicationID = (AppID)BitConverter.ToInt32(buff, offset += 4);
+            ApplicationID = (APPL_ID)BitConverter.ToInt32(buff, offset += 4);
             // String widths 21, 19, 16, 32, 16, 16 and 16 plus five 4-byte ints total 156. This
             // must stay equal to the amount added in OldSize.
             BasketID = OldGetString(buff, offset += 4, 21);
@@ -114,7 +114,7 @@ namespace Garmedex.Messages
             OldSetInt(data, SmartID, offset += 4);
             OldSetInt(data, OrderID, offset += 4);
             OldSetInt(data, AccountID, offset += 4);
-            // The enum is written as its int value so it round-trips through the (AppID) cast in
+            // The enum is written as its int value so it round-trips through the (APPL_ID) cast in
             // the fixed-layout read.
             OldSetInt(data, (int)ApplicationID.Value, offset += 4);
             OldSetString(data, BasketID, offset += 4, 21);
