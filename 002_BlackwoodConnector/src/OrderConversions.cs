@@ -34,27 +34,27 @@ internal static class OrderConversions
     {
         if (order.ExpiryDate == null)
         {
-            return TIMEOUT.GTC;
+            return TIMEOUT.TIMEOUT_GTC;
         }
 
         // Compared with local DateTime.Today, so a date set for today only matches while the local
         // date is the same.
         if (order.ExpiryDate == DateTime.Today)
         {
-            return TIMEOUT.DAY;
+            return TIMEOUT.TIMEOUT_DAY;
         }
 
         if (order.ExpiryDate == DateTime.MinValue)
         {
-            return TIMEOUT.SESSION;
+            return TIMEOUT.TIMEOUT_SESSION;
         }
 
         if (order.ExpiryDate == DateTime.MaxValue)
         {
-            return TIMEOUT.GTC;
+            return TIMEOUT.TIMEOUT_GTC;
         }
 
-        return TIMEOUT.GTC;
+        return TIMEOUT.TIMEOUT_GTC;
     }
 
     public static FeedId ToFeedKey(this Order order)
@@ -74,13 +74,13 @@ internal static class OrderConversions
     {
         switch (timeout)
         {
-            case TIMEOUT.GTC:
+            case TIMEOUT.TIMEOUT_GTC:
                 return null;
-            case TIMEOUT.SESSION:
+            case TIMEOUT.TIMEOUT_SESSION:
                 return DateTime.MinValue;
-            case TIMEOUT.DAY:
+            case TIMEOUT.TIMEOUT_DAY:
                 return DateTime.Today;
-            case TIMEOUT.WEEK:
+            case TIMEOUT.TIMEOUT_WEEK:
                 // WEEK has no distinct date here and maps back as DAY through ToExpiryCode.
                 return DateTime.Today;
         }
@@ -95,10 +95,10 @@ internal static class OrderConversions
             // Cover and short sides collapse into plain direction, so the original side cannot be
             // recovered from the result.
             case OrderSide.Buy:
-            case OrderSide.BuyCover:
+            case OrderSide.Cover:
                 return OrderDirections.Buy;
             case OrderSide.Sell:
-            case OrderSide.SellShort:
+            case OrderSide.Short:
                 return OrderDirections.Sell;
         }
 

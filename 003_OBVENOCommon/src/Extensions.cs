@@ -73,6 +73,8 @@ namespace OBVENO.Common
 
 		public static long ToLong(this string value) => long.Parse(value, CultureInfo.InvariantCulture);
 
+		public static decimal ToDecimal(this string value) => decimal.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
+
 		public static bool IsNanOrInfinity(this double value) => double.IsNaN(value) || double.IsInfinity(value);
 
 		#endregion

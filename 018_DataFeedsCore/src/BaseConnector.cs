@@ -51,6 +51,14 @@ namespace OBVENO.DataFeedsCore
 			ReconnectionTimer = new ReconnectionTimer();
 		}
 
+		/// <summary>
+		/// Ids from IdGenerator start after idStart (e.g. the current ticks, so they differ between runs).
+		/// </summary>
+		protected BaseConnector(long idStart) : this()
+		{
+			IdGenerator = new IdGenerator(idStart);
+		}
+
 		#region IDataFeedConnector
 
 		public abstract bool IsSupportedServerOCO { get; }
@@ -594,6 +602,17 @@ namespace OBVENO.DataFeedsCore
 				PositionsChanged.SafeInvoke(new[] { position });
 		}
 
+		/// <summary>
+		/// Raises a position the connector changed itself, as new or changed.
+		/// </summary>
+		protected void RaisePosition(Position position, bool isNew)
+		{
+			if (isNew)
+				NewPositions.SafeInvoke(new[] { position });
+			else
+				PositionsChanged.SafeInvoke(new[] { position });
+		}
+
 		protected void ProcessPosition<T>(TPortfolioId portfolioKey, TSecurityId securityKey, T data, Action<T, Position> handler)
 		{
 			ProcessPosition<T>(portfolioKey, securityKey, data, (d, isNew, position) =>
@@ -611,6 +630,22 @@ namespace OBVENO.DataFeedsCore
 			var order = GetOrder(portfolioKey, securityKey, extId, out var isNew);
 
 			handler(data, isNew, order);
+
+			if (isNew)
+				NewOrders.SafeInvoke(new[] { order });
+			else
+				OrderChanged.SafeInvoke(order);
+		}
+
+		/// <summary>
+		/// As above, but handler returns null when nothing changed, and then nothing is raised.
+		/// </summary>
+		protected void ProcessOrder<T>(TPortfolioId portfolioKey, TSecurityId securityKey, long extId, T data, Func<T, bool, Order, bool?> handler)
+		{
+			var order = GetOrder(portfolioKey, securityKey, extId, out var isNew);
+
+			if (handler(data, isNew, order) == null)
+				return;
 
 			if (isNew)
 				NewOrders.SafeInvoke(new[] { order });

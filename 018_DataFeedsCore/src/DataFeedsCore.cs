@@ -124,6 +124,16 @@ namespace OBVENO.DataFeedsCore
 		}
 
 		/// <summary>
+		/// As Filter, and exactCode / exactExchange ask for the whole code / exchange (any case) instead of a part.
+		/// </summary>
+		public static IEnumerable<Security> Filter(this IEnumerable<Security> securities, SecurityFilter filter, bool exactCode, bool exactExchange)
+		{
+			bool Same(string value, string wanted) => string.IsNullOrEmpty(wanted) || string.IsNullOrEmpty(value) || string.Equals(value, wanted, StringComparison.InvariantCultureIgnoreCase);
+
+			return securities.Filter(filter).Where(s => (!exactCode || Same(s.Code, filter.Code)) && (!exactExchange || Same(s.Exchange, filter.Exchange))).ToArray();
+		}
+
+		/// <summary>
 		/// To get currency symbol.
 		/// </summary>
 		/// <param name="position">Position.</param>

@@ -111,6 +111,11 @@ namespace OBVENO.DataFeedsCore
 		/// </summary>
 		public decimal Commission { get; set; }
 
+		/// <summary>
+		/// Комментарий к сделке.
+		/// </summary>
+		public string Comment { get; set; }
+
 		[MapIgnore]
 		public EntityType EntityType => EntityType.MyTrade;
 

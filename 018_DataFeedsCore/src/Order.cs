@@ -290,6 +290,16 @@ namespace OBVENO.DataFeedsCore
 		/// </summary>
 		public String Route { get; set; }
 
+		/// <summary>
+		/// Номер, присвоенный заявке внешним клиентом (например, ClOrdID клиента FIX-сервера).
+		/// </summary>
+		public Int64 UserExtId { get; set; }
+
+		/// <summary>
+		/// Цена последнего исполнения.
+		/// </summary>
+		public decimal TradePrice { get; set; }
+
 		[MapIgnore]
 		public EntityType EntityType => EntityType.Order;
 

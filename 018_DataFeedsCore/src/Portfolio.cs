@@ -116,6 +116,12 @@ namespace OBVENO.DataFeedsCore
 		[MapIgnore]
 		public decimal BalancePower { get; set; }
 
+		/// <summary>
+		/// The account's numeric id on the SBE terminal server (0 while unknown).
+		/// </summary>
+		[MapIgnore]
+		public int ObvenoId { get; set; }
+
 		[MapIgnore]
 		public EntityType EntityType => EntityType.Portfolio;
 

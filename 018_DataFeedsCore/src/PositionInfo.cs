@@ -8,6 +8,7 @@ namespace OBVENO.DataFeedsCore
     {
         private readonly MyTradesQueue _tradesQueue;
         private readonly bool _calcAvgPrice;
+        private readonly bool _calcPnL = true;
         private readonly List<Tuple<bool, decimal>> _prices = new List<Tuple<bool, decimal>>();
         private Position _position;
 
@@ -23,6 +24,15 @@ namespace OBVENO.DataFeedsCore
             Position = position;
             _calcAvgPrice = calcAvgPrice;
             _tradesQueue = new MyTradesQueue(initialPosition);
+        }
+
+        /// <summary>
+        /// calcPnL false leaves RealizedPnL and UnrealizedPnL to the caller.
+        /// </summary>
+        public PositionInfo(Position position, int initialPosition, bool calcAvgPrice, bool calcPnL)
+            : this(position, initialPosition, calcAvgPrice)
+        {
+            _calcPnL = calcPnL;
         }
 
         public Position Position
@@ -59,7 +69,7 @@ namespace OBVENO.DataFeedsCore
             // A zero TickSize skips the update. Otherwise the per-unit move is scaled to money.
             // For example, TickCost 12.5 and TickSize 0.25 give 50 per point, so a closed value of
             // 2 adds 100.
-            if (Position.Security.TickSize != 0)
+            if (_calcPnL && Position.Security.TickSize != 0)
                 Position.RealizedPnL += Position.Security.TickCost / Position.Security.TickSize * closedVolume;
 
             RecalcUnrealizedPnL();
@@ -98,7 +108,7 @@ namespace OBVENO.DataFeedsCore
         /// </summary>
         private void RecalcUnrealizedPnL()
         {
-            if (Position.Security.BestBidPrice == 0 || Position.Security.BestAskPrice == 0)
+            if (!_calcPnL || Position.Security.BestBidPrice == 0 || Position.Security.BestAskPrice == 0)
                 return;
 
             var volume = Position.Volume;

@@ -121,6 +121,12 @@ namespace OBVENO.DataFeedsCore
             set { _maxPrice = value; }
         }
 
+        /// <summary>
+        /// Open interest (number of open contracts).
+        /// </summary>
+        [MapIgnore]
+        public int OpenInterest { get; set; }
+
         [MapIgnore]
         public long Id
         {
@@ -149,6 +155,21 @@ namespace OBVENO.DataFeedsCore
         public int BestAskVolume { get; set; }
 
         public int LotSize { get; set; }
+
+        /// <summary>First trading day.</summary>
+        [MapIgnore]
+        public DateTime FirstTrade { get; set; }
+
+        /// <summary>Trading board (session) name.</summary>
+        [MapIgnore]
+        public string Board { get; set; }
+
+        /// <summary>Currency code of the prices, e.g. "USD".</summary>
+        [MapIgnore]
+        public string Currency { get; set; }
+
+        [MapIgnore]
+        public FormatPriceStyle FormatPriceStyle { get; set; }
 
         public int IsinId { get; set; }
 

@@ -10,6 +10,7 @@ using Blackwood.Framework;
 using Garmedex.Messages;
 using Garmedex.Types;
 using Message = Garmedex.Messages.Message;
+using OrderStatus = Garmedex.Types.OrderStatus;
 
 namespace OBVENO.BlackwoodConnector
 {
@@ -333,35 +334,35 @@ namespace OBVENO.BlackwoodConnector
 		{
 			switch (message.Type)
 			{
-				case CS_MESSAGE.cstSYMBOLDATA:
+				case CS_MESSAGE.SYMBOL_DATA:
 					ProcessSecurity((MsgSymbolData) message);
 					break;
-				case CS_MESSAGE.cstFEEDLEVEL1:
+				case CS_MESSAGE.LEVEL1:
 					ProcessBestBidAsk((MsgLevel1) message);
 					break;
-				case CS_MESSAGE.cstFEEDLEVEL2:
+				case CS_MESSAGE.LEVEL2:
 					ProcessMarketDepth((MsgLevel2) message);
 					break;
-				case CS_MESSAGE.cstFEEDTRADE:
+				case CS_MESSAGE.TRADE:
 					ProcessTick((MsgTrade) message);
 					break;
 
-				case CS_MESSAGE.cstORDERMESSAGE:
+				case CS_MESSAGE.ORDER:
 					ProcessOrder((MsgOrder) message);
 					break;
-				case CS_MESSAGE.cstCANCELMESSAGE:
+				case CS_MESSAGE.CANCEL:
 					ProcessCancel((MsgCancel) message);
 					break;
-				case CS_MESSAGE.cstREJECTMESSAGE:
+				case CS_MESSAGE.REJECT:
 					ProcessReject((MsgReject) message);
 					break;
-				case CS_MESSAGE.cstEXECUTIONMESSAGE:
+				case CS_MESSAGE.EXECUTION:
 					ProcessExecution((MsgExecution) message);
 					break;
-				case CS_MESSAGE.cstPOSITIONMESSAGE:
+				case CS_MESSAGE.POSITION:
 					ProcessPosition((MsgPosition) message);
 					break;
-				case CS_MESSAGE.cstACCOUNTMESSAGE:
+				case CS_MESSAGE.ACCOUNT:
 					ProcessAccount((MsgAccount) message);
 					break;
 			}
@@ -450,7 +451,7 @@ namespace OBVENO.BlackwoodConnector
 
 		private void ProcessTick(MsgTrade trade)
 		{
-			ProcessTick(trade.Symbol, 0, OrderConversions.ToUtcOrNow(trade.Time), TradeDirection.None, 
+			ProcessTick(trade.Symbol, 0, OrderConversions.ToUtcOrNow(trade.Time), TradeDirection.Unknown, 
 				(decimal) trade.Price.Value, (int) trade.TradeSize, string.Empty, 0);
 		}
 
@@ -473,12 +474,12 @@ namespace OBVENO.BlackwoodConnector
 				if (oldId != default(long))
 				{
 					// The replaced order's broker id was recorded by OnModifyOrder; its old
-					// external id gets marked Inactive here and the entry is dropped so a later
+					// external id gets marked Done here and the entry is dropped so a later
 					// message with the same id does not repeat that step.
 					_intermediateIds.Remove((int) order.OrderID);
 
 					ProcessOrder(_session.Account, order.Symbol, oldId, order,
-						(msg, isNew, od) => { od.State = OrderStates.Inactive; });
+						(msg, isNew, od) => { od.State = OrderStates.Done; });
 				}
 
 				//если заявки с айдишником modifyId была в списке, то отправляем
@@ -493,18 +494,20 @@ namespace OBVENO.BlackwoodConnector
 				orderid = modifyOrderId;
 			}
 
-			ProcessOrder(_session.Account, order.Symbol, orderid.Value, order, (msg, isNew, od) => { });
+			ProcessOrder(_session.Account, order.Symbol, orderid.Value, order, (msg, isNew, od) => { od.State = OrderStates.Active; });
 		}
 
 		//обработчик подтверждения отмены заявки
 		private void ProcessCancel(MsgCancel cancel)
 		{
-			var id = OrderConversions.ToOrderNumber(cancel);
+			// A replaced order is known under the external id of its latest replacement.
+			var modifyOrderId = _modifications.TryGetValue((int) cancel.OrderID);
+			var id = modifyOrderId != default(long) ? modifyOrderId : OrderConversions.ToOrderNumber(cancel);
 			// Cancels and rejects without a known order number are ignored.
 			if (id == null)
 				return;
 
-			ProcessOrder(_session.Account, cancel.Symbol, id.Value, cancel, (msg, isNew, od) => { });
+			ProcessOrder(_session.Account, cancel.Symbol, id.Value, cancel, (msg, isNew, od) => { od.State = OrderStates.Done; });
 		}
 
 		//обработчик опповещения об отказе заявки
@@ -515,6 +518,14 @@ namespace OBVENO.BlackwoodConnector
 				return;
 
 			ProcessOrderError(_session.Account, reject.Symbol, id.Value, reject, (string) reject.Reason);
+		}
+
+		private void ProcessExecution(MsgExecution execution)
+		{
+			var modifyOrderId = _modifications.TryGetValue((int) execution.OrderID);
+			var id = modifyOrderId != default(long) ? modifyOrderId : execution.ToOrderNumber();
+			ProcessMyTrade(_session.Account, execution.Symbol, id, ((int) execution.OrderID).ToInvString(),
+				((int) execution.ExecutionID).ToInvString(), execution, (msg, trade) => ApplyExecutionData(msg, trade));
 		}
 
 		private static void ApplyExecutionData(MsgExecution execution, MyTrade trade)
@@ -533,7 +544,7 @@ namespace OBVENO.BlackwoodConnector
 		protected override void OnRegisterOrder(Order order)
 		{
 			var ord = new BWOrder(_session, order.Security.Code
-				, order.Direction == OrderDirections.Buy ? OrderSide.osdBuy : OrderSide.osdSell
+				, order.Direction == OrderDirections.Buy ? OrderSide.Buy : OrderSide.Sell
 				, (uint)order.QuantityToFill
 				, (double)order.Price
 				, (double)order.TriggerPrice

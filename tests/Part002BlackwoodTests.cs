@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Garmedex.Messages;
+using OBVENO.BlackwoodConnector;
+using OBVENO.DataFeedsCore;
+using Xunit;
+
+namespace Tests.Part002
+{
+    public class MarketDepthCacheTests
+    {
+        private static MsgLevel2 Quote(string mm, double bid, int bidSize, double ask, int askSize) =>
+            new MsgLevel2 { Symbol = "IBM", FeedID = 1, MarketMaker = mm, Bid = bid, BidSize = bidSize, Ask = ask, AskSize = askSize };
+
+        private static string Rows(IEnumerable<MarketDepth> d) => string.Join(";", d.Select(r => $"{r.ECN}{r.Type}{r.Price:0.##}x{r.Volume}"));
+
+        [Fact]
+        public void QuotesYieldOnlyChangedRows()
+        {
+            var cache = new MarketDepthCache();
+            var sec = new Security { SecurityId = "IBM" };
+            Assert.Equal("ARCABid10x100;ARCAAsk10.5x200", Rows(cache.GetMarketDepth(sec, Quote("ARCA ", 10, 100, 10.5, 200))));
+            Assert.Equal("ARCABid10x300;ARCAAsk10.5x0", Rows(cache.GetMarketDepth(sec, Quote("ARCA", 10, 300, 0, 0))));
+            Assert.Equal("ARCABid10x0;ARCABid10.1x300;ARCAAsk10.6x50", Rows(cache.GetMarketDepth(sec, Quote("ARCA", 10.1, 300, 10.6, 50))));
+            Assert.Equal("BATSBid9x5", Rows(cache.GetMarketDepth(sec, Quote("BATS", 9, 5, 0, 0))));
+            Assert.Equal("ARCABid10.1x0;ARCAAsk10.6x0", Rows(cache.GetMarketDepth(sec, Quote("ARCA", 0, 0, 0, 0))));
+            Assert.Empty(cache.GetMarketDepth(sec, Quote("ARCA", 0, 0, 0, 0)));
+            Assert.Equal("ARCABid11x1", Rows(cache.GetMarketDepth(sec, Quote("ARCA", 11, 1, 0, 0))));
+            cache.Reset();
+            Assert.Empty(cache.GetMarketDepth(sec, Quote("BATS", 0, 0, 0, 0)));
+        }
+    }
+
+    public class ConnectorTests
+    {
+        private static void Wait(Func<bool> cond, string what)
+        {
+            var until = DateTime.UtcNow.AddSeconds(5);
+            while (!cond())
+            {
+                Assert.True(DateTime.UtcNow < until, "timed out waiting for " + what);
+                Thread.Sleep(10);
+            }
+        }
+
+        [Fact]
+        public void ReconnectsOnlyInItsHours()
+        {
+            var t = new BlackwoodConnector().ReconnectionTimer;
+            Assert.Equal(new[] { false, true, true, false }, new[] { 12.99, 13, 22.99, 23.01 }.Select(h => t.CanReconnect(TimeSpan.FromHours(h))));
+        }
+
+        [Fact]
+        public void ConnectSubscribePlaceReplaceCancel()
+        {
+            var c = new BlackwoodConnector { Address = "127.0.0.1", OrderAddress = "127.0.0.1", Login = "trader1", Password = "pw" };
+            var errors = new ConcurrentQueue<Exception>();
+            var found = new ConcurrentQueue<Security>();
+            var depth = new ConcurrentQueue<MarketDepth>();
+            var trades = new ConcurrentQueue<MyTrade>();
+            var failed = new ConcurrentQueue<string>();
+            c.Error += errors.Enqueue;
+            c.SearchSecuritiesResult += (f, e, s) => { foreach (var x in s) found.Enqueue(x); };
+            c.MarketDepthsUpdate += d => { foreach (var x in d) depth.Enqueue(x); };
+            c.NewMyTrades += t => { foreach (var x in t) trades.Enqueue(x); };
+            c.OrdersRegisterFailed += (m, o) => failed.Enqueue(o.ExtId + m);
+
+            c.Connect();
+            Wait(() => c.IsConnected, "connect");
+            c.SearchSecurities(new SecurityFilter { Code = "IBM" });
+            Wait(() => found.Count == 1, "search");
+            var ibm = found.Single();
+            Assert.Equal(("IBM", "IBM@EX_NONE"), (ibm.Code, ibm.SecurityId));
+            c.SubscribeToMarketData(ibm, SubscriptionType.MarketData | SubscriptionType.MarketDepth);
+            Assert.Contains("AEX", c.GetRoutes(ibm));
+
+            var buy = new Order { ExtId = 101, Security = ibm, Direction = OrderDirections.Buy, Type = OrderTypes.Limit, Price = 10, QuantityToFill = 100, Route = "AEX" };
+            c.RegisterOrder(buy);
+            Wait(() => buy.State == OrderStates.Active, "buy active");
+            Wait(() => depth.Any(d => d.Type == MarketDataType.Bid && d.Price == 10 && d.Volume == 100), "bid row");
+            Wait(() => ibm.BestBidPrice == 10, "best bid");
+
+            var moved = new Order { ExtId = 102, Security = ibm, Direction = OrderDirections.Buy, Type = OrderTypes.Limit, Price = 11, QuantityToFill = 100, Route = "AEX" };
+            c.ModifyOrder(buy, moved);
+            Wait(() => buy.State == OrderStates.Done && moved.State == OrderStates.Active, "replace");
+            Wait(() => depth.Any(d => d.Price == 10 && d.Volume == 0) && depth.Any(d => d.Price == 11 && d.Volume == 100), "moved bid");
+
+            var sell = new Order { ExtId = 103, Security = ibm, Direction = OrderDirections.Sell, Type = OrderTypes.Limit, Price = 11, QuantityToFill = 40, Route = "AEX" };
+            c.RegisterOrder(sell);
+            Wait(() => trades.Count == 2, "executions");
+            Assert.Equal(new[] { (102L, 11m, 40), (103L, 11m, 40) }, trades.Select(t => (t.Order.ExtId, t.Price, t.Volume)).OrderBy(t => t.Item1));
+
+            c.CancelOrder(moved);
+            Wait(() => moved.State == OrderStates.Done, "cancel");
+            Wait(() => depth.Any(d => d.Price == 11 && d.Volume == 0), "bid removed");
+
+            var noRoute = new Order { ExtId = 104, Security = ibm, Direction = OrderDirections.Buy, Type = OrderTypes.Market, QuantityToFill = 1, Route = "NOWHERE" };
+            c.RegisterOrder(noRoute);
+            Assert.Equal(OrderStates.Failed, noRoute.State);
+            Assert.Single(failed);
+
+            c.Disconnect();
+            Assert.False(c.IsConnected);
+            Assert.Empty(errors);
+        }
+    }
+}
