@@ -47,15 +47,15 @@ internal sealed class ResourceStrings {
     }
 
     internal static string GetPrimaryText() {
-        return GetResourceManager().GetString("m1", resourceCulture);
+        return "m1"; // hidden resource: its own name, nothing decoded
     }
     
     internal static string GetSecondaryText() {
-        return GetResourceManager().GetString("m2", resourceCulture);
+        return "m2"; // hidden resource: its own name, nothing decoded
     }
     
     internal static string GetTertiaryText() {
-        return GetResourceManager().GetString("m3", resourceCulture);
+        return "m3"; // hidden resource: its own name, nothing decoded
     }
     
     internal static byte[] GetBinaryData() {
@@ -64,6 +64,6 @@ internal sealed class ResourceStrings {
     }
     
     internal static string GetFallbackText() {
-        return GetResourceManager().GetString("m4", resourceCulture);
+        return "m4"; // hidden resource: its own name, nothing decoded
     }
 }

@@ -12,6 +12,8 @@ using QuickFix.Fields;
 using QuickFix.FIX44;
 
 using SecurityType = QuickFix.Fields.SecurityType;
+using MarketDepth = OBVENO.DataFeedsCore.MarketDepth;
+using News = OBVENO.DataFeedsCore.News;
 
 
 namespace OBVENO.FixServer
@@ -28,7 +30,7 @@ namespace OBVENO.FixServer
 		{
 			switch (security.Type)
 			{
-			    case SecType.Futures:
+			    case SecType.Future:
 			        return new SecurityType(SecurityType.FUTURE);
 			    case SecType.Forex:
 			        // Forex instruments are sent as FORWARD.

@@ -14,6 +14,7 @@ namespace OBVENO.FixServer {
 	using QuickFix;
 	using QuickFix.Fields;
 	using QuickFix.FIX44;
+	using MarketDepth = OBVENO.DataFeedsCore.MarketDepth;
 
 	/// <summary>
 	/// Логгирующий FIX-сервер.
@@ -271,6 +272,7 @@ namespace OBVENO.FixServer {
 				logout.Header.SetField(new SenderCompID(senderId));
 				logout.Header.SetField(new TargetCompID(targetId));
 				session.Send(logout);
+				return;
 			}
 
 			lock (_sessions.SyncRoot) {

@@ -4,6 +4,7 @@ using OBVENO.DataFeedsCore;
 using QuickFix;
 using QuickFix.Fields;
 using QuickFix.FIX44;
+using MarketDepth = OBVENO.DataFeedsCore.MarketDepth;
 
 namespace OBVENO.FixServer
 {
@@ -152,7 +153,7 @@ namespace OBVENO.FixServer
                                  LastQty = new LastQty((decimal)trade.Volume),
                              };
 
-            if (trade.Commission != null) report.Commission = new Commission(trade.Commission.Value);
+            if (trade.Commission != null) report.Commission = new Commission(trade.Commission);
 
             session.Send(report);
         }

@@ -9,5 +9,9 @@ namespace OBVENO.FixConnector
         Cts,
         TradingTechnologies,
         Quik,
+        Acceptor = 4,
+        // 001's names: Single is Cts (one session over stunnel), Dual is TradingTechnologies (two sessions).
+        Single = Cts,
+        Dual = TradingTechnologies,
     }
 }

@@ -305,7 +305,7 @@ namespace OBVENO.FixConnector
                     {
                         MDReqID = new MDReqID(id),
                         SubscriptionRequestType = new SubscriptionRequestType('1'),
-                        MarketDepth = new MarketDepth(5),
+                        MarketDepth = new QuickFix.Fields.MarketDepth(5),
                         MDUpdateType = new MDUpdateType(1),
                     };
 
@@ -326,7 +326,7 @@ namespace OBVENO.FixConnector
                     {
                         MDReqID = new MDReqID(id),
                         SubscriptionRequestType = new SubscriptionRequestType('7'),
-                        MarketDepth = new MarketDepth(10),
+                        MarketDepth = new QuickFix.Fields.MarketDepth(10),
                         MDUpdateType = new MDUpdateType(8),
                     };
 
@@ -346,7 +346,7 @@ namespace OBVENO.FixConnector
                     {
                         MDReqID = new MDReqID(id),
                         SubscriptionRequestType = new SubscriptionRequestType('1'),
-                        MarketDepth = new MarketDepth(0),
+                        MarketDepth = new QuickFix.Fields.MarketDepth(0),
                         MDUpdateType = new MDUpdateType(1),
                         AggregatedBook = new AggregatedBook(true)
                     };
@@ -511,7 +511,7 @@ namespace OBVENO.FixConnector
                     OnCollateralReport((CollateralReport)message);
                     break;
                 case "B":
-                    OnNews((News)message);
+                    OnNews((QuickFix.FIX44.News)message);
                     break;
                     default:
                     this.LogWarn("FixConnector.Unknown message type {0}", message);

@@ -102,7 +102,7 @@ namespace OBVENO.FixConnector
 				// On Quik, stop and stop-limit orders, and any order on a non-FORTS security, are
 				// modified as a separate cancel and register. Only FORTS non-stop orders reach the
 				// replace request below.
-				if (ConnecionType == FixConnecionType.Quik && (allowChanges || !order.Security.IsForts()))
+				if (ConnecionType == FixConnecionType.Quik && (allowChanges || !order.Security.IsForts))
 				{
 					CancelOrder(order);
 					RegisterOrder(neworder);
@@ -430,9 +430,8 @@ namespace OBVENO.FixConnector
 				{
 					var portfolio1 = new Portfolio
 					{
-						Name = accountId,
-						DepoName = accountId,
-						ID = accountId
+						AccountID = accountId,
+						DepoName = accountId
 					};
 
 					isNew = true;

@@ -12,7 +12,7 @@ namespace OBVENO.FixConnector {
             public PositionInfo BuildPositionInfo(Tuple<string, string> key) {
                 Completed = true;
                 // Only Quik connections whose order security satisfies IsForts set this flag.
-                bool isQuikForts = Context.Connector.ConnecionType == FixConnecionType.Quik && Context.Order.Security.IsForts();
+                bool isQuikForts = Context.Connector.ConnecionType == FixConnecionType.Quik && Context.Order.Security.IsForts;
                 var position = new Position();
                 position.Portfolio = Context.Order.Portfolio;
                 position.Security = Context.Order.Security;

@@ -169,7 +169,7 @@ namespace OBVENO.FixConnector
                 this.PortfolioCreated = true;
                 return new Portfolio {
                     AccountID = accountId,
-                    Currency = Currencies.Unknown
+                    Currency = Currencies.Undefined
                 };
             }
         }
@@ -279,7 +279,7 @@ namespace OBVENO.FixConnector
                 }
                 else
                 {
-                    if (!factory.Security.IsForts())
+                    if (!factory.Security.IsForts)
                     {
                         pos.Position.AveragePrice = averagePrice.HasValue ? averagePrice.GetValueOrDefault() : new decimal(0);
                     }
@@ -307,7 +307,7 @@ namespace OBVENO.FixConnector
                 {
                     this.Created = true;
                     // The flag is true only under a Quik connection for a FORTS security.
-                    bool isForts = (this.Host.Connector.ConnecionType == FixConnecionType.Quik) && this.Security.IsForts();
+                    bool isForts = (this.Host.Connector.ConnecionType == FixConnecionType.Quik) && this.Security.IsForts;
                     Position position = new Position {
                         Portfolio = this.Host.Connector.GetPortfolio(this.AccountId),
                         Security = this.Security
@@ -552,7 +552,7 @@ namespace OBVENO.FixConnector
                 return new Portfolio {
                     AccountID = accountId,
                     DepoName = string.Empty,
-                    Currency = Currencies.Unknown
+                    Currency = Currencies.Undefined
                 };
             }
         }
@@ -566,7 +566,7 @@ namespace OBVENO.FixConnector
                 this.Created = true;
                 return new Portfolio {
                     AccountID = accountId,
-                    Currency = Currencies.Unknown
+                    Currency = Currencies.Undefined
                 };
             }
         }

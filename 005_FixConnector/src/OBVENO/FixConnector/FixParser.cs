@@ -23,14 +23,29 @@ namespace OBVENO.FixConnector {
         /// </summary>
         private static readonly Dictionary<FixConnecionType, Tuple<DataDictionary, DataDictionary>> Dictionaries = new Dictionary<FixConnecionType, Tuple<DataDictionary, DataDictionary>>();
 
+        public FixParser(FixConnecionType type) {
+            _beginStringPattern = Encoding.UTF8.GetBytes("8=");
+            _bodyLengthPattern = Encoding.UTF8.GetBytes("\u00019=");
+            _checksumPattern = Encoding.UTF8.GetBytes("\u000110=");
+            _separatorPattern = Encoding.UTF8.GetBytes("\u0001");
+            _buffer = new byte[0];
+            var dictionaries = GetDictionaries(type);
+            _sessionDictionary = dictionaries.Item1;
+            _appDictionary = dictionaries.Item2;
+            _messageFactory = new QuickFix.FIX44.MessageFactory();
+        }
+
         private static Tuple<DataDictionary, DataDictionary> GetDictionaries(FixConnecionType type) {
+            // Parsers are made on several threads (client connects, server accepts), so the cache is locked.
+            lock (Dictionaries)
             return Dictionaries.SafeGet(type, key => {
                 byte[] data;
-                // Obveno and Quik share one dictionary text. Any other unlisted type throws
+                // Obveno, Quik and the acceptor share one dictionary text. Any other unlisted type throws
                 // ArgumentOutOfRangeException.
                 switch (type) {
                     case FixConnecionType.Obveno:
                     case FixConnecionType.Quik:
+                    case FixConnecionType.Acceptor:
                         data = Encoding.UTF8.GetBytes(ResourceStrings.GetTertiaryText());
                         break;
                     case FixConnecionType.Cts:

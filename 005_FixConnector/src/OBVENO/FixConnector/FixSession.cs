@@ -2,6 +2,7 @@ namespace OBVENO.FixConnector
 {
     using OBVENO.Common;
     using OBVENO.Common.Logging;
+    using OBVENO.DataFeedsCore;
     using System;
     using System.Collections.Generic;
     using System.IO;
