@@ -60,6 +60,20 @@ namespace OBVENO.Common
 			return value;
 		}
 
+		/// <summary>
+		/// A snapshot of selector over the entries, taken under a lock on the dictionary.
+		/// </summary>
+		public static TResult[] SyncGet<TKey, TValue, TResult>(this IDictionary<TKey, TValue> dictionary, Func<KeyValuePair<TKey, TValue>, TResult> selector)
+		{
+			lock (dictionary)
+			{
+				var result = new List<TResult>(dictionary.Count);
+				foreach (var pair in dictionary)
+					result.Add(selector(pair));
+				return result.ToArray();
+			}
+		}
+
 		#endregion
 
 		#region Invariant conversions

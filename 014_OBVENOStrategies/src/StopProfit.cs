@@ -49,6 +49,8 @@ namespace OBVENO.Strategies
 
 		private bool _cancelOrdersAtDeactivating = true;
 
+		private const string OnError = nameof(StopProfit) + " error";
+
 		#endregion
 
 		#region Public properties

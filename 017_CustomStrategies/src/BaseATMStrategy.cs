@@ -1,6 +1,6 @@
 using OBVENO.Common;
 using OBVENO.Common.Localization;
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -167,6 +167,41 @@ namespace CustomStrategies
 			{
 				SendMessage(ex.ToString());
 			}
+		}
+
+		public void Deactivate()
+		{
+			try
+			{
+				OnDeactivate();
+			}
+			catch (Exception ex)
+			{
+				SendMessage(ex.ToString());
+			}
+		}
+
+		// Working orders the strategy takes over, so their fills count toward its position.
+		public void SetActiveOrders(List<Order> orders)
+		{
+			foreach (Order order in orders)
+			{
+				this.orders.Add(order);
+			}
+		}
+
+		// Fills already seen for this portfolio and security: recorded by Id so a repeated event
+		// for one of them does not change the position again.
+		public void SetTrades(List<MyTrade> trades)
+		{
+			foreach (MyTrade trade in trades.Where(x => x.Portfolio == Portfolio && x.Security == Security && this.myTrades.All(y => y.Id != x.Id)))
+			{
+				this.myTrades.Add(trade);
+			}
+		}
+
+		protected virtual void OnDeactivate()
+		{
 		}
 
 		protected virtual void OnPnLChanged(int ticks)

@@ -1,4 +1,4 @@
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 
 using System;
 

@@ -5,7 +5,7 @@ namespace CustomStrategies
     using System.Linq;
     using System.Threading;
 
-    using DataFeedsCore;
+    using OBVENO.DataFeedsCore;
 
 	using OBVENO.Common.Localization;
 
@@ -215,8 +215,8 @@ namespace CustomStrategies
             SendMessage("Reference price is: " + referencePrice);
 
             // With tick 0.25, Offset 10 and Slippage 5 around 100.25, the buy triggers at 102.75
-            // with a limit of 103.50. The sell mirrors this, triggering at 97.75 with a limit of
-            // 97.00.
+            // with a limit of 104.00. The sell mirrors this, triggering at 97.75 with a limit of
+            // 96.50.
             var limitBuy = new Order
             {
                 Security = Security,

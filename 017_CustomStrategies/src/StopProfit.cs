@@ -5,7 +5,7 @@ namespace CustomStrategies
 	using System.Threading;
 	using OBVENO.Common.Localization;
 	using CustomStrategies.Properties;
-	using DataFeedsCore;
+	using OBVENO.DataFeedsCore;
 
 	/// <summary>
 	/// Keeps one stop order and one limit target sized to the open position, and replaces either

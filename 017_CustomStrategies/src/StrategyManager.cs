@@ -10,7 +10,7 @@ namespace CustomStrategies
 	using System.Runtime.Serialization;
 	using OBVENO.Common;
 	using OBVENO.Common.Logging;
-	using DataFeedsCore;
+	using OBVENO.DataFeedsCore;
 
 	/// <summary>
 	/// Finds strategy types in the plugin folder and turns a strategy plus its settings into a JSON
