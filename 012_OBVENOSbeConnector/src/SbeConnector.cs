@@ -10,6 +10,7 @@ using OBVENO.DataFeedsCore;
 using MessageHeader = OBVENO.SbeConnector.Messages.MessageHeader;
 using News = OBVENO.DataFeedsCore.News;
 using Security = OBVENO.DataFeedsCore.Security;
+using SecType = OBVENO.DataFeedsCore.SecType;
 
 namespace OBVENO.SbeConnector
 {
@@ -388,17 +389,18 @@ namespace OBVENO.SbeConnector
                 // through the captured noRelatedSym2.
                 ProcessSecurity(noRelatedSym2.SecurityId, name, noRelatedSym2, (group, isNew, security) =>
                 {
+                    security.Id = noRelatedSym2.SecurityId;
                     security.FirstTrade = new DateTime(noRelatedSym2.FirstTrade);
-                    security.LastTrade = new DateTime(noRelatedSym2.LastTrade);
+                    security.Expiration = new DateTime(noRelatedSym2.LastTrade);
 
-                    security.PriceStep = (decimal)noRelatedSym2.MinPriceIncrement;
+                    security.TickSize = (decimal)noRelatedSym2.MinPriceIncrement;
                     security.FormatPriceStyle = FormatPriceStyle.Price;
-                    security.Multiplier = (decimal)noRelatedSym2.ContractMultiplier;
+                    security.PriceMultiplier = (decimal)noRelatedSym2.ContractMultiplier;
 
-                    security.Board = noRelatedSym2.GetTradingSession(buffer2, 0);
-                    security.Bpv = (decimal)noRelatedSym2.ContractMultiplier;
-                    security.Currency = noRelatedSym2.GetCurrency(buffer2, 0);
-                    security.MinimumStep = (decimal)noRelatedSym2.MinPriceIncrement;
+                    security.Board = buffer2.GetString(noRelatedSym2.GetTradingSession(buffer2, 0));
+                    security.TickCost = (decimal)noRelatedSym2.ContractMultiplier * security.TickSize;
+                    security.Currency = buffer2.GetString(noRelatedSym2.GetCurrency(buffer2, 0));
+                    security.TickSize = (decimal)noRelatedSym2.MinPriceIncrement;
                     security.MinPrice = (decimal)noRelatedSym2.MinTradePrice;
                     security.MaxPrice = (decimal)noRelatedSym2.MaxTradePrice;
 
@@ -408,10 +410,10 @@ namespace OBVENO.SbeConnector
                     switch (noRelatedSym2.Type)
                     {
                         case SecurityStatus.Active:
-                            security.SecurityType = SecType.Future;
+                            security.Type = SecType.Future;
                             break;
                         case SecurityStatus.TemporarilySuspended:
-                            security.SecurityType = SecType.Option;
+                            security.Type = SecType.Option;
                             break;
                         default:
                             throw new ArgumentOutOfRangeException();
@@ -496,7 +498,7 @@ namespace OBVENO.SbeConnector
                 ProcessPortfolio(message.Id, account, buffer, (pb, portfolio) =>
                 {
                     portfolio.ObvenoId = message.Id;
-                    portfolio.Currency = message.Currency;
+                    portfolio.Currency = (Currencies)message.Currency;
                 });
             }
         }
@@ -628,7 +630,10 @@ namespace OBVENO.SbeConnector
                  orderInfo.AccountId,
                  orderInfo.SecurityId,
                  orderInfo.ExtId, buffer, (b, isNew, order) =>
-                    order.ExtOrderStatus = BaseConnectorExt.ToExtOrderState(orderInfo.ExtOrderState));
+                 {
+                     order.Id = orderInfo.OrderId.ToInvString();
+                     order.State = BaseConnectorExt.ToExtOrderState(orderInfo.State);
+                 });
         }
 
         private void OnOrderRefresh(DirectBuffer buffer)
@@ -641,11 +646,9 @@ namespace OBVENO.SbeConnector
                 buffer, (b, order) =>
                 {
                     order.TradePrice = (decimal)orderInfo.TradePrice;
-                    // Balance is the quantity still open; it is stored as the quantity to fill
-                    // alongside the filled quantity.
-                    order.QuantityToFill = orderInfo.Balance;
-                    order.QuantityExecuted = orderInfo.FilledQuantity;
-                    order.ExtOrderStatus = BaseConnectorExt.ToExtOrderState(orderInfo.ExtOrderState);
+                    // Balance is the quantity still open; the filled quantity follows from it.
+                    order.Unfilled = orderInfo.Balance;
+                    order.State = BaseConnectorExt.ToExtOrderState(orderInfo.State);
                 });
         }
 
@@ -671,7 +674,7 @@ namespace OBVENO.SbeConnector
             ProcessMyTrade(
                 report.ExtId,
                 report.TradeId.ToInvString(), buffer, (buf, trade) =>
-                    trade.Comment = buf.GetString(TradeReport.CommentHeaderLength, report.CommentLength));
+                    trade.Comment = buf.GetString(report.Limit + TradeReport.CommentHeaderLength, report.CommentLength));
         }
 
         #endregion

@@ -158,8 +158,8 @@ namespace OBVENO.SbeConnector
             }
 
             // Size is 8 bytes of fixed body, 10 bytes of header, 3 bytes of group dimension, and
-            // 115 bytes per security. For example, 3 securities need 8 + 10 + 345 + 3 = 366 bytes.
-            var buffer = new DirectBuffer(8 + 10 + securities.Count * 115 + 3);
+            // 182 bytes per security. For example, 3 securities need 8 + 10 + 546 + 3 = 567 bytes.
+            var buffer = new DirectBuffer(8 + 10 + securities.Count * 182 + 3);
             var list = new SecurityList();
             list.WrapForEncode(buffer, 10);
             list.RequestId = requestId;
@@ -175,7 +175,7 @@ namespace OBVENO.SbeConnector
                 entry.SetCode(security.Code.ToByteArray(6), 0);
                 entry.SetExchange(security.Exchange.ToByteArray(12), 0);
                 entry.SetName(security.Instrument.ToByteArray(64), 0);
-                entry.Type = (SecType)(Byte)security.Type;
+                entry.Type = (SecurityStatus)(Byte)security.Type;
                 entry.TickCost = (Double)security.TickCost;
                 entry.TickSize = (Double)security.TickSize;
                 // Expiration is sent as raw DateTime ticks, not as a Unix time.
@@ -482,7 +482,7 @@ namespace OBVENO.SbeConnector
                 throw new ArgumentNullException("order");
             }
 
-            var buffer = new DirectBuffer(22 + 10);
+            var buffer = new DirectBuffer(OrderRefresh.BlockLength + 10);
             var refresh = new OrderRefresh();
             refresh.WrapForEncode(buffer, 10);
             // Refresh uses ExtId, while SendOrder and SendMyTrade use UserExtId.
@@ -494,7 +494,7 @@ namespace OBVENO.SbeConnector
 
             var header = new MessageHeader();
             header.Wrap(buffer, 0, 0);
-            header.BlockLength = 22;
+            header.BlockLength = OrderRefresh.BlockLength;
             header.TemplateId = 42;
             header.SchemaId = 1;
             header.Version = 3;
@@ -546,7 +546,9 @@ namespace OBVENO.SbeConnector
                 throw new ArgumentNullException("trade");
             }
 
-            var buffer = new DirectBuffer(46 + 10);
+            var comment = trade.Comment.ToByteArray();
+            // The trailing 1 byte is the length prefix of the comment.
+            var buffer = new DirectBuffer(46 + 10 + 1 + comment.Length);
             var report = new TradeReport();
             report.WrapForEncode(buffer, 10);
             report.Time = (UInt64)trade.Time.Ticks;
@@ -557,10 +559,9 @@ namespace OBVENO.SbeConnector
             report.Side = (Side)(Byte)trade.OrderDirection;
             report.Price = (Double)trade.Price;
             report.Volume = trade.Volume;
-            // A missing commission is sent as NaN so the receiver can tell it apart from a real
-            // zero.
-            report.Commission = trade.Commission == null ? Double.NaN : (Double)trade.Commission.Value;
-            report.Ecn = (Byte)trade.Route.ToEcn();
+            report.Commission = (Double)trade.Commission;
+            report.Ecn = (Byte)trade.ExchangeID.ToEcn();
+            report.SetComment(comment, 0, comment.Length);
 
             var header = new MessageHeader();
             header.Wrap(buffer, 0, 0);

@@ -38,6 +38,11 @@ namespace OBVENO.DataFeedsCore
         /// <summary>
         ///     Стоп заявление, исполняемое по рыночной цене на бирже.
         /// </summary>
-        MarketStop
+        MarketStop,
+
+        /// <summary>
+        ///     Гарантированный стоп (не переставляется).
+        /// </summary>
+        GuaranteeStop
     }
 }

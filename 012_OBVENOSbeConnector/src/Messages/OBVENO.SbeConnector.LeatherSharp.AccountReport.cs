@@ -12,7 +12,7 @@ namespace OBVENO.SbeConnector.Messages
         public const ushort BlockLength = 4;
         public const ushort TemplateId = 28;
         public const ushort SchemaId = 1;
-        public const ushort Schema_Version = 3;
+        public const ushort SchemaVersion = 3;
         public const string SemanticType = "";
 
         public const int AccountIdId = 1;
@@ -45,7 +45,7 @@ namespace OBVENO.SbeConnector.Messages
             _buffer = buffer;
             _offset = offset;
             _actingBlockLength = BlockLength;
-            _actingVersion = Schema_Version;
+            _actingVersion = SchemaVersion;
 
             Limit = offset + _actingBlockLength;
         }

@@ -10,7 +10,7 @@ namespace OBVENO.SbeConnector.Messages
         public const ushort BlockLength = 13;
         public const ushort TemplateId = 26;
         public const ushort SchemaId = 1;
-        public const ushort Schema_Version = 3;
+        public const ushort SchemaVersion = 3;
         public const string SemanticType = "";
 
         public const int RequestIdId = 1;
@@ -50,7 +50,7 @@ namespace OBVENO.SbeConnector.Messages
             _buffer = buffer;
             _offset = offset;
             _actingBlockLength = BlockLength;
-            _actingVersion = Schema_Version;
+            _actingVersion = SchemaVersion;
 
             Limit = offset + _actingBlockLength;
         }

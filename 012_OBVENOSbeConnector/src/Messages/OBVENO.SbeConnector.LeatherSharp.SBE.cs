@@ -10,7 +10,7 @@ namespace OBVENO.SbeConnector.Messages
         public const ushort BlockLength = 8;
         public const ushort TemplateId = 10;
         public const ushort SchemaId = 1;
-        public const ushort Schema_Version = 3;
+        public const ushort SchemaVersion = 3;
         public const string SemanticType = "0";
 
         public const int RequestIdId = 1;
@@ -42,7 +42,7 @@ namespace OBVENO.SbeConnector.Messages
             _offset = offset;
             // Encoding always uses this schema's own block length and version.
             _actingBlockLength = BlockLength;
-            _actingVersion = Schema_Version;
+            _actingVersion = SchemaVersion;
 
             Limit = offset + _actingBlockLength;
         }

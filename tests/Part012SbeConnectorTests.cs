@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using OBVENO.DataFeedsCore;
+using OBVENO.SbeConnector;
+using OBVENO.SbeConnector.Base;
+using OBVENO.SbeConnector.Messages;
+using SbeServerStandIn;
+using Xunit;
+using SecType = OBVENO.DataFeedsCore.SecType;
+
+namespace Tests.Part012
+{
+    public sealed class Part012SbeConnectorTests : IDisposable
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+        private readonly SbeServer _server = new SbeServer();
+        private readonly SbeConnector _connector = new SbeConnector();
+        private readonly BlockingCollection<Exception> _errors = new BlockingCollection<Exception>();
+
+        public Part012SbeConnectorTests()
+        {
+            _server.AddUser("trader", "secret");
+            var es = _server.AddSecurity(101, "ES", "CME");
+            es.Book.Add(Tuple.Create(MDEntryType.BID, 4000.25, 5));
+            es.Book.Add(Tuple.Create(MDEntryType.OFFER, 4000.5, 7));
+            _server.Start();
+            _connector.Address = "127.0.0.1";
+            _connector.Port = _server.Port;
+            _connector.Login = "trader";
+            _connector.Password = "secret";
+            _connector.Error += _errors.Add;
+        }
+
+        public void Dispose()
+        {
+            _connector.Disconnect();
+            _server.Dispose();
+        }
+
+        private static T Take<T>(BlockingCollection<T> items)
+        {
+            Assert.True(items.TryTake(out var item, Wait), "timed out");
+            return item;
+        }
+
+        private Portfolio LogOn()
+        {
+            var portfolios = new BlockingCollection<Portfolio>();
+            var connected = new ManualResetEventSlim();
+            _connector.Connected += connected.Set;
+            _connector.PortfoliosChanged += p => p.ToList().ForEach(portfolios.Add);
+            _connector.Connect();
+            Assert.True(connected.Wait(Wait));
+            return Take(portfolios);
+        }
+
+        private Security Search(string code)
+        {
+            var results = new BlockingCollection<Tuple<Exception, Security[]>>();
+            _connector.SearchSecuritiesResult += (f, e, s) => results.Add(Tuple.Create(e, s.ToArray()));
+            _connector.SearchSecurities(new SecurityFilter { Code = code, Exchange = "CME" });
+            var r = Take(results);
+            if (r.Item1 != null)
+                throw r.Item1;
+            return r.Item2.Single();
+        }
+
+        [Fact]
+        public void LogonLoadsTheAccountAndLogoutDisconnects()
+        {
+            var portfolio = LogOn();
+            Assert.Equal("SIM-1", portfolio.AccountID);
+            Assert.Equal(7, portfolio.ObvenoId);
+            Assert.Equal(Currencies.USD, portfolio.Currency);
+            Assert.Equal(100000m, portfolio.Balance);
+
+            var disconnected = new ManualResetEventSlim();
+            _connector.Disconnected += disconnected.Set;
+            _connector.Disconnect();
+            Assert.True(disconnected.Wait(Wait));
+            Assert.False(_connector.IsConnected);
+            lock (_server.Received)
+                Assert.Equal(new[] { Logon.TemplateId, AccountsRequest.TemplateId, OrdersRequest.TemplateId, Logout.TemplateId },
+                    _server.Received.Select(t => (ushort)t).ToArray());
+            Assert.Empty(_errors);
+        }
+
+        [Fact]
+        public void WrongPasswordIsRefusedWithTheServersText()
+        {
+            _connector.Password = "wrong";
+            _connector.Connect();
+            Assert.Equal("Invalid login or password", Take(_errors).Message);
+            Assert.False(_connector.IsConnected);
+        }
+
+        [Fact]
+        public void SearchFindsTheSecurityAndAnUnknownCodeIsRejected()
+        {
+            LogOn();
+            var es = Search("ES");
+            Assert.Equal("ES.CME", es.SecurityId);
+            Assert.Equal(0.25m, es.TickSize);
+            Assert.Equal(50m, es.PriceMultiplier);
+            Assert.Equal(SecType.Future, es.Type);
+            Assert.Equal("USD", es.Currency);
+
+            var error = Assert.Throws<InvalidOperationException>(() => Search("ZZ"));
+            Assert.Equal("Unknown security", error.Message);
+        }
+
+        [Fact]
+        public void SnapshotThenTradeReachTheConnectorsEvents()
+        {
+            LogOn();
+            var es = Search("ES");
+            var depths = new BlockingCollection<MarketDepth[]>();
+            var trades = new BlockingCollection<Trade>();
+            _connector.MarketDepthsUpdate += d => depths.Add(d.ToArray());
+            _connector.NewTrades += t => t.ToList().ForEach(trades.Add);
+
+            _connector.SubscribeToMarketData(es, SubscriptionType.All);
+            var book = Take(depths);
+            Assert.Equal(2, book.Length);
+            Assert.Equal(MarketDataType.Bid, book[0].Type);
+            Assert.Equal(4000.25m, book[0].Price);
+            Assert.Equal(MarketDataType.Ask, book[1].Type);
+            Assert.Equal(7, book[1].Volume);
+            Assert.Same(es, book[1].Security);
+
+            _server.PublishTrade(101, 4000.5, 3);
+            var trade = Take(trades);
+            Assert.Equal(4000.5m, trade.Price);
+            Assert.Equal(3, trade.Volume);
+        }
+
+        [Fact]
+        public void OrderIsRegisteredModifiedCancelledAndFilled()
+        {
+            var portfolio = LogOn();
+            var es = Search("ES");
+            var changes = new BlockingCollection<Tuple<long, OrderStates, string>>();
+            var myTrades = new BlockingCollection<MyTrade>();
+            _connector.OrderChanged += o => changes.Add(Tuple.Create(o.ExtId, o.State, o.Id));
+            _connector.NewMyTrades += t => t.ToList().ForEach(myTrades.Add);
+            Order NewOrder(long extId, decimal price) => new Order
+            {
+                ExtId = extId, Portfolio = portfolio, Security = es, Direction = OrderDirections.Buy,
+                Type = OrderTypes.Limit, Price = price, QuantityToFill = 2, Unfilled = 2, Comment = "c"
+            };
+
+            var order = NewOrder(1, 3990m);
+            _connector.RegisterOrder(order);
+            var active = Take(changes);
+            Assert.Equal(1, active.Item1);
+            Assert.Equal(OrderStates.Active, active.Item2);
+            Assert.NotNull(active.Item3);
+
+            var replacement = NewOrder(2, 3995m);
+            _connector.ModifyOrder(order, replacement);
+            Assert.Equal(Tuple.Create(1L, OrderStates.Done), Tuple.Create(Take(changes).Item1, order.State));
+            Assert.Equal(2, Take(changes).Item1);
+            Assert.Equal(OrderStates.Active, replacement.State);
+
+            _connector.CancelOrder(replacement);
+            Take(changes);
+            Assert.Equal(OrderStates.Done, replacement.State);
+
+            var filled = NewOrder(3, 4001m);
+            _connector.RegisterOrder(filled);
+            Take(changes);
+            _server.Fill(3, 4000.5);
+            var trade = Take(myTrades);
+            Assert.Same(filled, trade.Order);
+            Assert.Equal(OrderStates.Done, filled.State);
+            Assert.Equal(2, filled.Filled());
+            Assert.Equal(4000.5m, filled.TradePrice);
+        }
+
+        [Fact]
+        public void OrderForAnUnknownSecurityFailsWithTheServersText()
+        {
+            var portfolio = LogOn();
+            var failed = new BlockingCollection<string>();
+            _connector.OrdersRegisterFailed += (m, o) => failed.Add(m);
+            _connector.RegisterOrder(new Order
+            {
+                ExtId = 9, Portfolio = portfolio, Security = new Security { Id = 999 }, QuantityToFill = 1
+            });
+            Assert.Equal("Unknown security", Take(failed));
+        }
+
+        [Fact]
+        public void Decimal64KeepsScaleAndSign()
+        {
+            var value = new Decimal64();
+            value.Wrap(new DirectBuffer(9), 0, 0);
+            value.SetValue(-123.45m);
+            Assert.Equal(-12345, value.Mantissa);
+            Assert.Equal(2, value.Exponent);
+            Assert.Equal(-123.45m, value.GetValue());
+            value.Exponent = 12;
+            Assert.Throws<ArgumentOutOfRangeException>(() => value.GetValue());
+        }
+
+        [Fact]
+        public void TimeInForceFollowsTheExpiryDate()
+        {
+            Assert.Equal(TimeInForce.GOOD_TILL_CANCEL, new Order { ExpiryDate = null }.GetTimeInForce());
+            Assert.Equal(TimeInForce.DAY, new Order { ExpiryDate = DateTime.Today }.GetTimeInForce());
+            Assert.Equal(TimeInForce.FILL_OR_KILL, new Order { ExpiryDate = DateTime.MinValue }.GetTimeInForce());
+            Assert.Equal(TimeInForce.GOOD_TILL_DATE, new Order { ExpiryDate = DateTime.Today.AddDays(3) }.GetTimeInForce());
+        }
+    }
+}
