@@ -288,7 +288,7 @@ sealed class MarketDataBridge
                     md.Type = MarketDataType.Ask;
                     md.Volume = size;
                     MarketDepth depth = md;
-                    Extensions.SafeInvoke(m_timeAndSales, depth);
+                    OBVENO.Common.Extensions.SafeInvoke(m_timeAndSales, depth);
                 }
                 return;
             }
@@ -304,7 +304,7 @@ sealed class MarketDataBridge
                     md.Type = MarketDataType.Bid;
                     md.Volume = size;
                     MarketDepth depth = md;
-                    Extensions.SafeInvoke(m_timeAndSales, depth);
+                    OBVENO.Common.Extensions.SafeInvoke(m_timeAndSales, depth);
                 }
                 return;
             }
@@ -346,7 +346,7 @@ sealed class MarketDataBridge
     {
         if (m_dictTrades.ContainsKey(tickerId))
         {
-            Extensions.SafeInvoke(m_tradeSubscribers, m_dictTrades[tickerId]);
+            OBVENO.Common.Extensions.SafeInvoke(m_tradeSubscribers, m_dictTrades[tickerId]);
             m_dictTrades.Remove(tickerId);
         }
     }

@@ -114,7 +114,7 @@ internal sealed class IqFeedDataFeed
             {
                 Time = outTime,
                 Price = price,
-                Type = MarketDataType.Last,
+                Type = MarketDataType.Trade,
                 Volume = Convert.ToInt32(updateMessage[3]),
                 Direction = direction,
                 Ecn = ecn,
@@ -194,7 +194,7 @@ internal sealed class IqFeedDataFeed
         if (universalUpdateMessages.Count > 1)
         {
             var newMsgs = new List<UniversalMarketData>();
-            newMsgs.AddRange(universalUpdateMessages.Where(o => o.Type == MarketDataType.Last));
+            newMsgs.AddRange(universalUpdateMessages.Where(o => o.Type == MarketDataType.Trade));
 
             if (LastDirection == TradeDirection.Buy)
             {
@@ -212,7 +212,7 @@ internal sealed class IqFeedDataFeed
 
         foreach (var item in universalUpdateMessages)
         {
-            if (item.Type == MarketDataType.Last)
+            if (item.Type == MarketDataType.Trade)
             {
                 var trade = new Trade
                 {

@@ -524,6 +524,11 @@ namespace IBConnector
 					return;
 				}
 
+				lock (m_securities)
+				{
+					securities.Add(security);
+				}
+
 				var ibContractsList = new List<Contract>();
 				if (m_contractsDetailsOfSecurity.ContainsKey(security))
 				{
@@ -593,6 +598,11 @@ namespace IBConnector
 			{
 				bestBidAskUpdates?.SafeInvoke(md);
 			}
+		}
+
+		public void RegisterSecurity(Security security)
+		{
+			this.SubscribeToMarketData(security, SubscriptionType.All);
 		}
 
 		public void UnsubscribeFromMarketData(Security security, SubscriptionType subscriptionTypes)
@@ -2124,7 +2134,7 @@ namespace IBConnector
 						Portfolio = this.m_portfolios.FirstOrDefault(e => e.AccountID == execution.AcctNumber),
 						OrderDirection = dir,
 						Volume = execution.CumQty,
-						Route = contract.Exchange,
+						ExchangeID = contract.Exchange,
 					};
 
 			lock (m_orders)

@@ -1,0 +1,171 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using IBApi;
+using IBConnector;
+using OBVENO.DataFeedsCore;
+using Xunit;
+using Order = OBVENO.DataFeedsCore.Order;
+
+namespace Tests.Part019
+{
+	// Each test talks to its own stand-in TWS (its own port), so tests do not share orders or books.
+	public class IBConnectorTests
+	{
+		private static T Wait<T>(BlockingCollection<T> q, Func<T, bool> match)
+		{
+			var end = DateTime.UtcNow.AddSeconds(5);
+			while (q.TryTake(out var item, Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds)))
+				if (match(item))
+					return item;
+			throw new TimeoutException("expected event did not arrive");
+		}
+
+		/// <summary>Connects and waits for the start-up load to end with the account balance.</summary>
+		private static IBConnector.IBConnector Connect(int port, int clientId = 1)
+		{
+			var c = new IBConnector.IBConnector { Port = port, ClientId = clientId, MarketDataStreamEnabled = true };
+			var balances = new BlockingCollection<Portfolio>();
+			c.PortfoliosChanged += p => { foreach (var x in p) balances.Add(x); };
+			c.Connect();
+			Wait(balances, p => p.Balance == 100000m);
+			Assert.True(c.IsConnected);
+			return c;
+		}
+
+		private static Security Find(IBConnector.IBConnector c, string code)
+		{
+			var results = new BlockingCollection<Tuple<Exception, Security[]>>();
+			c.SearchSecuritiesResult += (f, e, s) => results.Add(Tuple.Create(e, s.ToArray()));
+			c.SearchSecurities(new SecurityFilter { Code = code, Type = SecType.Future });
+			var r = Wait(results, x => true);
+			return r.Item2.SingleOrDefault();
+		}
+
+		private static Order Limit(IBConnector.IBConnector c, Security s, OrderDirections d, decimal price, int qty, string oca = "") =>
+			new Order { Security = s, Portfolio = c.Portfolios.First(p => p.AccountID == "DU100001"), Direction = d, Type = OrderTypes.Limit, Price = price, QuantityToFill = qty, OCOGroup = oca };
+
+		[Fact]
+		public void ContractQuoteDepthAndOrderPlacedThenCancelled()
+		{
+			var c = Connect(17101);
+			var es = Find(c, "ESZ5");
+			Assert.Equal("GLOBEX", es.Exchange);
+			Assert.Equal(0.25m, es.TickSize);
+			Assert.Equal(12.5m, es.TickCost);
+			Assert.Equal(new[] { "GLOBEX" }, c.GetRoutes(es));
+
+			var depth = new BlockingCollection<MarketDepth>();
+			var best = new BlockingCollection<MarketDepth>();
+			var changes = new BlockingCollection<Order>();
+			c.MarketDepthsUpdate += d => { foreach (var x in d) depth.Add(x); };
+			c.BestBidAskUpdates += best.Add;
+			c.NewOrders += o => { foreach (var x in o) changes.Add(x); };
+			c.OrderChanged += changes.Add;
+			c.SubscribeToMarketData(es, SubscriptionType.All);
+
+			var order = Limit(c, es, OrderDirections.Buy, 4000m, 2);
+			c.RegisterOrder(order);
+			Wait(changes, o => o == order && o.State == OrderStates.Active);
+			Wait(depth, d => d.Type == MarketDataType.Bid && d.Price == 4000m && d.Volume == 2);
+			Wait(best, d => d.Type == MarketDataType.Bid && d.Price == 4000m);
+			Assert.Contains(order, c.Orders);
+
+			c.CancelOrder(order);
+			Wait(changes, o => o == order && o.State == OrderStates.Done);
+			Assert.Equal(4000m, es.BestBidPrice);
+			Wait(depth, d => d.Price == 4000m && d.Volume == 0);
+			c.Disconnect();
+		}
+
+		[Fact]
+		public void UnknownContractGivesEmptyResultWithError()
+		{
+			var c = Connect(17102);
+			var results = new BlockingCollection<Tuple<Exception, Security[]>>();
+			c.SearchSecuritiesResult += (f, e, s) => results.Add(Tuple.Create(e, s.ToArray()));
+			c.SearchSecurities(new SecurityFilter { Code = "ZZZZ9", Type = SecType.Future });
+			var r = Wait(results, x => true);
+			Assert.NotNull(r.Item1);
+			Assert.Empty(r.Item2);
+			c.Disconnect();
+		}
+
+		[Fact]
+		public void CrudePricesAreScaledBy100BothWays()
+		{
+			var c = Connect(17103);
+			var cl = Find(c, "CLZ5");
+			Assert.Equal(1m, cl.TickSize);
+			var depth = new BlockingCollection<MarketDepth>();
+			c.MarketDepthsUpdate += d => { foreach (var x in d) depth.Add(x); };
+			c.SubscribeToMarketData(cl, SubscriptionType.All);
+			c.RegisterOrder(Limit(c, cl, OrderDirections.Sell, 7350m, 1));
+			Wait(depth, d => d.Type == MarketDataType.Ask && d.Price == 7350m);
+			c.Disconnect();
+		}
+
+		[Fact]
+		public void FillCancelsTheRestOfItsOcaGroup()
+		{
+			var c = Connect(17104);
+			var es = Find(c, "ESH6");
+			var changes = new BlockingCollection<Order>();
+			var fills = new BlockingCollection<MyTrade>();
+			c.OrderChanged += changes.Add;
+			c.NewMyTrades += t => { foreach (var x in t) fills.Add(x); };
+			var target = Limit(c, es, OrderDirections.Sell, 4010m, 1, "bracket");
+			var stop = Limit(c, es, OrderDirections.Sell, 3990m, 1, "bracket");
+			stop.Type = OrderTypes.Stop;
+			stop.TriggerPrice = 3990m;
+			c.RegisterOrders(new[] { target, stop });
+			c.RegisterOrder(Limit(c, es, OrderDirections.Buy, 4010m, 1));
+			var fill = Wait(fills, t => t.Order == target);
+			Assert.Equal(4010m, fill.Price);
+			Assert.Equal(OrderDirections.Sell, fill.OrderDirection);
+			Wait(changes, o => o == stop && o.State == OrderStates.Done);
+			c.Disconnect();
+		}
+
+		[Fact]
+		public void StartUpLoadsAdviserProfilesPositionsOpenOrdersAndFills()
+		{
+			var tws = Tws.At(17105);
+			var profile = new AllocationProfile("Group1", 1);
+			profile.Allocations.Add(new Allocation("DU100001", 100));
+			tws.FaXml = "<ListOfAllocationProfiles>" + profile.ToXmlString() + "</ListOfAllocationProfiles>";
+			tws.Accounts["DU100002"] = 5000;
+			var first = Connect(17105);
+			var es = Find(first, "ESM6");
+			var sell = Limit(first, es, OrderDirections.Sell, 4000m, 3);
+			sell.Portfolio = first.Portfolios.First(p => p.AccountID == "DU100002");
+			first.RegisterOrder(sell);
+			first.RegisterOrder(Limit(first, es, OrderDirections.Buy, 4000m, 2));
+			first.Disconnect();
+
+			var c = new IBConnector.IBConnector { Port = 17105, ClientId = 2 };
+			var portfolios = new BlockingCollection<Portfolio>();
+			var positions = new BlockingCollection<Position>();
+			var orders = new BlockingCollection<Order>();
+			var fills = new BlockingCollection<MyTrade>();
+			c.NewPortfolios += p => { foreach (var x in p) portfolios.Add(x); };
+			c.NewPositions += p => { foreach (var x in p) positions.Add(x); };
+			c.NewOrders += o => { foreach (var x in o) orders.Add(x); };
+			c.NewMyTrades += t => { foreach (var x in t) fills.Add(x); };
+			c.Connect();
+			var adviser = Wait(portfolios, p => p.IsAdviserPortfolio);
+			Assert.Equal("Group1", adviser.AccountID);
+			var sub = ((AllocationSubAccounts)adviser.Data).subaccounts.Single();
+			Assert.Equal("DU100001", sub.Key.AccountID);
+			Assert.Equal(100, sub.Value);
+			var pos = Wait(positions, p => p.Portfolio.AccountID == "DU100001");
+			Assert.Equal("ESM6", pos.Security.Code);
+			Assert.Equal(2, pos.Volume);
+			var open = Wait(orders, o => o.Direction == OrderDirections.Sell);
+			Assert.Equal("DU100002", open.Portfolio.AccountID);
+			Assert.Equal(4000m, open.Price);
+			Assert.Equal(2, Wait(fills, t => t.OrderDirection == OrderDirections.Buy).Volume);
+			c.Disconnect();
+		}
+	}
+}
