@@ -10,7 +10,7 @@ namespace OBVENO.Types
 	{
 		public SymbolType Type;
 
-		private readonly Dictionary<int, string> monthCodes;
+		private readonly Dictionary<int, string> monthCodes = new Dictionary<int, string> { { 1, "F" }, { 2, "G" }, { 3, "H" }, { 4, "J" }, { 5, "K" }, { 6, "M" }, { 7, "N" }, { 8, "Q" }, { 9, "U" }, { 10, "V" }, { 11, "X" }, { 12, "Z" } };
 
 		private string code;
 
@@ -182,7 +182,7 @@ namespace OBVENO.Types
 					security.Instrument = contractCode;
 					// Expiration is set to the 15th of the month.
 					security.Expiration = new DateTime(year, month, 15);
-					security.Type = SecType.Futures;
+					security.Type = SecType.Future;
 					security.Exchange = Exchange;
 					security.TickSize = TickSize;
 					security.TickCost = TickCost;
