@@ -163,8 +163,8 @@ internal sealed class DepthManager
                 // revision-100 entry stays.
                 long rev = kvp2.Key;
                 dict.Remove(rev);
-                // Retired entries are queued with their last volume, unlike removals in
-                // ApplyDepthUpdate, which set volume to 0.
+                // Queued zeroed, as removals in ApplyDepthUpdate are.
+                kvp2.Value.Volume = 0;
                 deletes.Add(kvp2.Value);
             }
         }

@@ -7,6 +7,7 @@ using OBVENO.DataFeedsCore;
 using ru.micexrts.cgate;
 using ru.micexrts.cgate.message;
 using Connection = ru.micexrts.cgate.Connection;
+using MessageType = ru.micexrts.cgate.MessageType;
 
 /// <summary>
 /// Owns one connection with its publisher and listener. A background worker keeps them open and

@@ -21,6 +21,11 @@ internal static class PlazaExtensions
 		return value.ToString("0.#####", CultureInfo.InvariantCulture).PadLeft(16, '0');
 	}
 
+	public static StringBuilder AppendLine(this StringBuilder builder, string format, params object[] args)
+	{
+		return builder.AppendFormat(format, args).AppendLine();
+	}
+
 	public static string FormatDate(this DateTime value)
 	{
 		return value.ToString("yyyyMMdd");

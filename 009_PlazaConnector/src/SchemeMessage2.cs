@@ -10,10 +10,10 @@ internal sealed class SchemeMessage2 : Message
     private long _messageId;
 
     /// <summary>
-    /// The base always receives SchemeType.Orders. The requested scheme is kept separately and is
+    /// The base always receives SchemeType.RevisionInfo. The requested scheme is kept separately and is
     /// read through GetSchemeType.
     /// </summary>
-    public SchemeMessage2(SchemeType scheme, long messageId) : base(SchemeType.Orders)
+    public SchemeMessage2(SchemeType scheme, long messageId) : base(SchemeType.RevisionInfo)
     {
         SetSchemeType(scheme);
         SetMessageId(messageId);

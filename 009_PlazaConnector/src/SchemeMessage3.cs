@@ -1,13 +1,13 @@
 using OBVENO.PlazaConnector.Schemas;
 
 /// <summary>
-/// The base always gets SchemeType.Message. The given type is kept separately for ToString.
+/// The base always gets SchemeType.AggrEnd. The given type is kept separately for ToString.
 /// </summary>
 internal sealed class SchemeMessage3 : Message
 {
 	private readonly SchemeType _type;
 
-	public SchemeMessage3(SchemeType type) : base(SchemeType.Message)
+	public SchemeMessage3(SchemeType type) : base(SchemeType.AggrEnd)
 	{
 		_type = type;
 	}

@@ -2,13 +2,13 @@ using OBVENO.DataFeedsCore;
 using OBVENO.PlazaConnector.Schemas;
 
 /// <summary>
-/// Instrument lookup request carrying a filter, sent on the SecurityLookup scheme.
+/// Instrument lookup request carrying a filter, sent on the SecurityFilter scheme.
 /// </summary>
 internal sealed class SecurityFilterMessage : Message
 {
     private SecurityFilter _filter;
 
-    public SecurityFilterMessage(SecurityFilter filter) : base(SchemeType.SecurityLookup)
+    public SecurityFilterMessage(SecurityFilter filter) : base(SchemeType.SecurityFilter)
     {
         SetSecurityFilter(filter);
     }

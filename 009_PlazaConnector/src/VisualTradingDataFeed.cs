@@ -226,7 +226,7 @@ internal sealed class TradeDepthFeed
 		var volume = message.Get<int>(F.FutBaseOrdTable.Balance);
 		var type = message.Get<byte>(F.FutBaseOrdTable.Direction) == 1
 			? MarketDataType.Bid
-			: MarketDataType.Offer;
+			: MarketDataType.Ask;
 
 		// A price level takes its side from the first order that creates it; later orders of the
 		// other side at that price only mark the level dirty.
@@ -365,11 +365,11 @@ internal sealed class SecurityMessage : Message
 	private Security _security;
 
 	/// <summary>
-	/// The base message always uses the OrderLogV3 scheme; the scheme passed in is only stored for
-	/// GetSchemeType.
+	/// The base message always uses the CommitSnapshotFromCache1 scheme; the scheme passed in is
+	/// only stored for GetSchemeType.
 	/// </summary>
 	public SecurityMessage(SchemeType type, Security security)
-		: base(SchemeType.OrderLogV3)
+		: base(SchemeType.CommitSnapshotFromCache1)
 	{
 		this.SetSchemeType(type);
 		this.SetSecurity(security);
@@ -406,7 +406,7 @@ internal sealed class SchemeMessage : Message
 	private SchemeType _schemeType;
 
 	public SchemeMessage(SchemeType type)
-		: base(SchemeType.OptInfoFutInstruments)
+		: base(SchemeType.DataCompleted)
 	{
 		this.SetSchemeType(type);
 	}

@@ -183,6 +183,11 @@ namespace OBVENO.PlazaConnector
             set { _useLocalProtocol = value; }
         }
 
+        /// <summary>
+        /// The router's service address (was soap://www2.plaza.ru/service/FORTS;).
+        /// </summary>
+        public string RouterAddress { get; set; }
+
         public string Login
         {
             get { return _login; }
@@ -317,6 +322,7 @@ namespace OBVENO.PlazaConnector
             DataPath = @"P2Cache";
             UseRouter = false;
             ServerAddresses = new List<string>() { @"localhost:4001" };
+            RouterAddress = @"soap://127.0.0.1/service/FORTS;";
             SetSaveRevisions(new Dictionary<SchemeType, bool>());
             SetTables(new List<Scheme>());
             _futOrLogStream.SubscribeTrades(OnNewTrade);
@@ -469,7 +475,7 @@ namespace OBVENO.PlazaConnector
                 // Router mode permanently overwrites the Key property, choosing by whether
                 // ServerAddresses lists "localhost:4001".
                 Key = ServerAddresses.Contains(@"localhost:4001") ? @"limit_data" : @"stream_md";
-                address = @"soap://www2.plaza.ru/service/FORTS;";
+                address = RouterAddress;
                 localPassword = string.Empty;
             }
 
@@ -599,7 +605,7 @@ namespace OBVENO.PlazaConnector
             this.LogDebug(@"FillInspectors...");
 
             // The deals stream mode must be set before the tables are constructed below.
-            Schemas.Stream.Deals.Mode = UseTradesSnapshot ? StreamMode.TableMode : StreamMode.StreamMode;
+            Schemas.Stream.Deals.Mode = UseTradesSnapshot ? StreamMode.SnapshotOnline : StreamMode.Online;
 
             // The list is rebuilt on every connect, so schemes added to Tables from outside are
             // discarded.
@@ -1187,7 +1193,7 @@ namespace OBVENO.PlazaConnector
                     // one is reported through OrderChanged.
                     foreach (var order in _orders.Values.Where(o => o.State == OrderStates.Active && o.ExpiryDate == null))
                     {
-                        order.State = OrderStates.Disabled;
+                        order.State = OrderStates.Done;
                         ProcessOrder(order, null, false, false);
                     }
                     break;
@@ -1209,7 +1215,7 @@ namespace OBVENO.PlazaConnector
                 const string exchangeFortsLegacy = "FortsLegacy";
                 var shortIsin = message.Get<string>(FutSessContentsTable.ShortIsin);
                 var newSecurity = new Security {
-                    IsinId = isinId,
+                    IsinId = (int)isinId,
                     SecurityId = shortIsin + "." + exchangeFortsLegacy,
                     Code = shortIsin,
                     Exchange = exchangeFortsLegacy,
@@ -1264,7 +1270,7 @@ namespace OBVENO.PlazaConnector
             {
                 // Quote events go out only for subscribed securities.
                 NewQuote(security, MarketDataType.Bid, security.BestBidPrice, message.Get<int>(FutCommonTable.BuyCount));
-                NewQuote(security, MarketDataType.Offer, security.BestAskPrice, message.Get<int>(FutCommonTable.SellCount));
+                NewQuote(security, MarketDataType.Ask, security.BestAskPrice, message.Get<int>(FutCommonTable.SellCount));
             }
 
             // Where is lazy, so Process() runs on each matching position inside the foreach below.
@@ -1304,7 +1310,7 @@ namespace OBVENO.PlazaConnector
                 switch(message.Get<byte>(FutOrdersTable.Action))
                 {
                     case 0: // Cancelled;
-                        order.State = OrderStates.Disabled;
+                        order.State = OrderStates.Done;
                         order.Unfilled = message.Get<int>(FutOrdersTable.Volume);
                         break;
                     case 1: // Registered;
@@ -1316,7 +1322,7 @@ namespace OBVENO.PlazaConnector
                         // disabled once nothing is left.
                         order.Unfilled = message.Get<int>(FutOrdersTable.Balance);
                         if(order.Unfilled == 0)
-                            order.State = OrderStates.Disabled;
+                            order.State = OrderStates.Done;
                         break;
                 }
 
@@ -1366,7 +1372,7 @@ namespace OBVENO.PlazaConnector
                 return new Portfolio
                 {
                     AccountID = key,
-                    Currency = Currencies.Usd
+                    Currency = Currencies.USD
                 };
             });
             if (created)
@@ -1470,7 +1476,7 @@ namespace OBVENO.PlazaConnector
                                                      return new Portfolio
                                                                 {
                                                                     AccountID = code, 
-                                                                    Currency = Currencies.Usd
+                                                                    Currency = Currencies.USD
                                                                 };});
             // SafeGet creates an empty margin map for a new account, so OpenPnL then starts at 0.
             // Otherwise it is the sum of per-instrument variation margins, e.g. 150 and -40 give
@@ -1550,7 +1556,7 @@ namespace OBVENO.PlazaConnector
                 var time = message.Get<DateTime>(FutAggrTable.Time);
                 var price = message.Get<decimal>(FutAggrTable.Price);
                 var vol = message.Get<int>(FutAggrTable.Volume);
-                var direction = message.Get<byte>(FutAggrTable.Direction) == 1 ? MarketDataType.Bid : MarketDataType.Offer;
+                var direction = message.Get<byte>(FutAggrTable.Direction) == 1 ? MarketDataType.Bid : MarketDataType.Ask;
 
                 // Replication id, action and revision are handed to the depth manager unchanged.
                 _futAggrStream.ApplyDepthUpdate(security, id, act, rev, time, price, vol, direction);
@@ -1624,7 +1630,7 @@ namespace OBVENO.PlazaConnector
             security.BestAskPrice = message.Get<decimal>(McxCommonTable.Offer);
 
             NewQuote(security, MarketDataType.Bid, security.BestBidPrice, message.Get<int>(McxCommonTable.BidDepth));
-            NewQuote(security, MarketDataType.Offer, security.BestAskPrice, message.Get<int>(McxCommonTable.OfferDepth));
+            NewQuote(security, MarketDataType.Ask, security.BestAskPrice, message.Get<int>(McxCommonTable.OfferDepth));
         }
 
         private void OnNewMcxTrades(Message message) {
@@ -1666,7 +1672,7 @@ namespace OBVENO.PlazaConnector
 
                 var price = message.Get<decimal>(McxAggrTable.Price);
                 var vol = message.Get<int>(McxAggrTable.Quantity);
-                var direction = message.Get<String>(McxAggrTable.BuySell).CompareInv("S") ? MarketDataType.Bid : MarketDataType.Offer;
+                var direction = message.Get<String>(McxAggrTable.BuySell).CompareInv("S") ? MarketDataType.Bid : MarketDataType.Ask;
 
                 _mcxAggrStream.UpdateDepth(security, id, act, rev, time, price, vol, direction);
             });
@@ -1722,7 +1728,7 @@ namespace OBVENO.PlazaConnector
             security.BestAskPrice = message.Get<decimal>(McxCcCommonTable.Offer);
 
             NewQuote(security, MarketDataType.Bid, security.BestBidPrice, message.Get<int>(McxCcCommonTable.BidDepth));
-            NewQuote(security, MarketDataType.Offer, security.BestAskPrice, message.Get<int>(McxCcCommonTable.OfferDepth));
+            NewQuote(security, MarketDataType.Ask, security.BestAskPrice, message.Get<int>(McxCcCommonTable.OfferDepth));
         }
 
         private void OnNewMcxCcTrades(Message message) {
@@ -1764,7 +1770,7 @@ namespace OBVENO.PlazaConnector
 
                 var price = message.Get<decimal>(McxCcAggrTable.Price);
                 var vol = message.Get<int>(McxCcAggrTable.Quantity);
-                var direction = message.Get<String>(McxCcAggrTable.BuySell).CompareInv("S") ? MarketDataType.Bid : MarketDataType.Offer;
+                var direction = message.Get<String>(McxCcAggrTable.BuySell).CompareInv("S") ? MarketDataType.Bid : MarketDataType.Ask;
 
                 _mcxAggrStream.UpdateDepth(security, id, act, rev, time, price, vol, direction);
             });

@@ -2,6 +2,9 @@ namespace OBVENO.PlazaConnector
 {
     public class TableRevision
     {
+        // XmlSerializer builds the list items through this one.
+        public TableRevision() { }
+
         /// <summary>
         /// Pairs a table name with the last revision read from it; the name has to match
         /// Scheme.TableName for the value to be put back.

@@ -129,6 +129,13 @@ namespace OBVENO.PlazaConnector.Schemas
         /// Аггрегированный стакан (cc_common)
         /// </summary>
         McxCcAggr,
-        
+
+        // Connector's own queue entries: a scheme begun (SchemeMessage3), committed (SchemeMessage),
+        // cleared (SchemeMessage2), a subscription (SecurityMessage), a search (SecurityFilterMessage).
+        AggrEnd,
+        DataCompleted,
+        RevisionInfo,
+        CommitSnapshotFromCache1,
+        SecurityFilter,
     }
 }
