@@ -6,14 +6,12 @@ using OBVENO.QuikConnector.Schemas;
 /// </summary>
 internal interface IMessageBridge
 {
-    Scheme Scheme();
+    Scheme Scheme { get; }
 
-    void SubscribeMessages(Action<Message> handler);
-
-    void UnsubscribeMessages(Action<Message> handler);
+    event Action<Message> SubscribeMessages;
 
     /// <summary>
-    /// Sends a named value through the bridge.
+    /// Hands the data received for the scheme (with its special event, if any) to the bridge.
     /// </summary>
-    void SendMessage(string name, object value);
+    void Process(string role, object data);
 }

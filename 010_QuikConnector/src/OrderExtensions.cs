@@ -5,7 +5,7 @@ using System.Text;
 
 using OBVENO.QuikConnector.Schemas;
 
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 
 internal static class OrderExtensions
 {
@@ -43,7 +43,7 @@ internal static class OrderExtensions
         if (fld_time_mcs != null)
         {
             int micro = message.Get<int>(fld_time_mcs);
-            return result.AddMilliseconds(micro / 1000D);                
+            return result.AddTicks(micro * 10L); // AddMilliseconds rounds to whole ms on .NET Framework                
         }
 
         return result;
@@ -75,10 +75,10 @@ internal static class OrderExtensions
         {
             case "SPBFUT":
             case "SPBOPT":
-                return SecType.Futures;
+                return SecType.Future;
             case "FUT":
             case "OPT":
-                return SecType.Futures;
+                return SecType.Future;
         }
 
         return SecType.Unknown;
@@ -93,7 +93,7 @@ internal static class OrderExtensions
             return OrderStates.None;
         }
 
-        return (origin_state == "снята" || origin_state == "исполнена") ? OrderStates.Completed : OrderStates.Failed;
+        return (origin_state == "снята" || origin_state == "исполнена") ? OrderStates.Done : OrderStates.Failed;
     }
 
     public static string GetSuffixAfterSlash(this Message message, Field specified_sec_code)

@@ -110,7 +110,7 @@ internal sealed class QuikDdeServer : DdeServer
         // Lookup ignores case, so the topic and the registered table name may differ in letter
         // case.
         if (topicSchemaMap.TryGetValue(scheme, out bridge))
-          bridge.OnDataReceived(specialEvent, item.Item2);
+          bridge.Process(specialEvent, item.Item2);
         else
           this.LogWarn("No handler registered for {0}", scheme);
       }

@@ -7,15 +7,19 @@ using OBVENO.QuikConnector.Schemas;
 /// </summary>
 internal sealed class QuikRowHandler : SchemeHandlerBase
 {
+  public QuikRowHandler(Scheme scheme) : base(scheme)
+  {
+  }
+
   protected override void HandleMessage(string item, ByteReader reader, short rowCount, short fieldCount)
   {
-    this.LogDebug("Received {0} message with {1} rows {2} fields", Scheme().TableName, rowCount, fieldCount);
+    this.LogDebug("Received {0} message with {1} rows {2} fields", Scheme.TableName, rowCount, fieldCount);
 
     for (var r = 0; r < rowCount; r++)
     {
       // The row index is stored as the sequence field so consumers can restore the order of rows
       // within a block.
-      var m = new Message(Scheme());
+      var m = new Message(Scheme);
       m.Add(SchemaFields.SequenceField, r);
 
       var fieldIndex = 0;

@@ -71,7 +71,7 @@ internal abstract class SchemeHandlerBase : IMessageBridge
 
         RecordType type = reader.ReadType();
         reader.ReadInt16();
-        if (type != RecordType.table)
+        if (type != RecordType.Table)
             throw new InvalidOperationException("invalid data format for quik message");
 
         short columns = reader.ReadInt16();

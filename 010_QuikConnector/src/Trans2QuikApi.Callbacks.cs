@@ -12,6 +12,10 @@ using OBVENO.QuikConnector.Schemas;
 
 internal sealed class DepthMessageHandler : SchemeHandlerBase
 {
+	public DepthMessageHandler(Scheme scheme) : base(scheme)
+	{
+	}
+
 	#region Overrides
 
 	/// <summary>
@@ -62,7 +66,7 @@ internal sealed class DepthMessageHandler : SchemeHandlerBase
 							{
 								SymbolFilter filter = new SymbolFilter();
 								filter.symbolName = reader.ReadString();
-								fields[column] = Scheme().FirstOrDefault(filter.MatchesSymbol);
+								fields[column] = Scheme.FirstOrDefault(filter.MatchesSymbol);
 								// Counts the string's length byte plus its characters. For
 								// example, "Price" adds 6 bytes toward recordSize.
 								position += 1 + filter.symbolName.Length;
@@ -112,7 +116,7 @@ internal sealed class DepthMessageHandler : SchemeHandlerBase
 			while (column < columnCount);
 		}
 
-		Message message = new(Scheme());
+		Message message = new(Scheme);
 		message.Add(SchemaFields.SymbolField, symbol);
 		message.Add(SchemaFields.QuotesField, quotes);
 		RaiseMessageReceived(message);

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using OBVENO.Common.Logging;
+using OBVENO.QuikConnector;
 
 namespace OBVENO.QuikStarter
 {

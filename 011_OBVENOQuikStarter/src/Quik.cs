@@ -15,7 +15,7 @@ namespace OBVENO.QuikStarter
 	/// Drives the terminal's windows through Win32 messages. Every window lookup is limited to the
 	/// process held in _process.
 	/// </summary>
-	internal sealed class Quik
+	public sealed class Quik
 	{
 		private readonly object _syncRoot = new object();
 		private Process _process;

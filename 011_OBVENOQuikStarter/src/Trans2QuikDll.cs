@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using OBVENO.Common;
 using OBVENO.Common.Logging;
+using OBVENO.QuikConnector;
 using OBVENO.QuikStarter.Properties;
 
 namespace OBVENO.QuikStarter
@@ -199,13 +200,13 @@ namespace OBVENO.QuikStarter
 			switch (status)
 			{
 				case Trans2QuikResult.QuikConnected:
-					StateChanged.SafeInvoke(Trans2QuikState.LoggedIn);
+					StateChanged.SafeInvoke(Trans2QuikState.LoggedIn, null);
 					break;
 				case Trans2QuikResult.DllConnected:
-					StateChanged.SafeInvoke(Trans2QuikState.Connected);
+					StateChanged.SafeInvoke(Trans2QuikState.Connected, null);
 					break;
 				case Trans2QuikResult.DllDisconnected:
-					StateChanged.SafeInvoke(Trans2QuikState.Disconnected);
+					StateChanged.SafeInvoke(Trans2QuikState.Disconnected, null);
 					break;
 			}
 		}
@@ -381,16 +382,5 @@ namespace OBVENO.QuikStarter
 
 		#endregion
 
-	}
-
-	/// <summary>
-	/// Connected means the library reached the terminal. LoggedIn means the terminal reached its
-	/// server.
-	/// </summary>
-	public enum Trans2QuikState
-	{
-		Connected,
-		Disconnected,
-		LoggedIn
 	}
 }

@@ -751,15 +751,15 @@ internal sealed class RapiCallbackHandler : RCallbacks
             Security security = (Security)info.Context;
 
             // The aggressor side is compared as an exact string. Anything other than "B" or "S",
-            // including null or lower case, leaves the direction as other.
-            var direction = TradeDirection.other;
+            // including null or lower case, leaves the direction as Unknown.
+            var direction = TradeDirection.Unknown;
 
 
             if (info.AggressorSide == "B")
-                direction = TradeDirection.buy;
+                direction = TradeDirection.Buy;
 
             if (info.AggressorSide == "S")
-                direction = TradeDirection.sell;
+                direction = TradeDirection.Sell;
 
 
             var trade = new Trade

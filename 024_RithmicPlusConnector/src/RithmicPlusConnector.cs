@@ -8,6 +8,7 @@ using OBVENO.Common;
 using OBVENO.Common.Logging;
 using com.omnesys.rapi;
 using OBVENO.DataFeedsCore;
+using RithmicConnector;
 namespace RithmicPlusConnector
 {
 	public class RithmicPlusConnector : BaseLoggerSource, IDataFeedConnector
@@ -47,6 +48,11 @@ namespace RithmicPlusConnector
 				this.server = value;
 			}
 		}
+
+		/// <summary>
+		/// When set, used instead of the fixed parameter set picked by Server.
+		/// </summary>
+		public RithmicConnectionParams2 ConnectionParams { get; set; }
 
 		public bool IsSupportedServerOCO
 		{
@@ -122,7 +128,7 @@ namespace RithmicPlusConnector
 
 		public IEnumerable<string> GetRoutes(Security security)
 		{
-			return (from t in this.callbacks.ec.TradeRoutes
+			return (from t in this.callbacks.LastTradeRouteList.TradeRoutes
 			where t.Status == Constants.TRADE_ROUTE_STATUS_UP && t.Exchange == security.Exchange
 			select t.TradeRoute).ToList<string>();
 		}
@@ -1213,6 +1219,11 @@ namespace RithmicPlusConnector
 			throw new NotSupportedException();
 		}
 
+		public void RegisterSecurity(Security security)
+		{
+			this.SubscribeToMarketData(security, SubscriptionType.All);
+		}
+
 		public void SubscribeToMarketData(Security security, SubscriptionType subscriptionTypes)
 		{
 			SubscriptionType subscriptionType;
@@ -1489,7 +1500,7 @@ namespace RithmicPlusConnector
 		/// </summary>
 		private string GetTradeRoute(string exchange)
 		{
-			foreach (TradeRouteInfo tradeRouteInfo in this.callbacks.ec.TradeRoutes)
+			foreach (TradeRouteInfo tradeRouteInfo in this.callbacks.LastTradeRouteList.TradeRoutes)
 			{
 				bool flag = tradeRouteInfo.Status != Constants.TRADE_ROUTE_STATUS_UP;
 				if (!flag)
@@ -1533,12 +1544,12 @@ namespace RithmicPlusConnector
 				}
 				LoggerHelper.LogInfo(this, "Getting portfolios and positions...", new object[0]);
 				// Polls until the account list has arrived. No timeout is applied.
-				while (this.callbacks.dt == null)
+				while (this.callbacks.LastAccountList == null)
 				{
 					Thread.Sleep(100);
 				}
 				LoggerHelper.LogInfo(this, "Processing accounts...", new object[0]);
-				foreach (AccountInfo account in this.callbacks.dt.Accounts)
+				foreach (AccountInfo account in this.callbacks.LastAccountList.Accounts)
 				{
 					bool flag4 = this.portfolios.SafeFirstOrDefault((Portfolio p) => p.AccountID == account.AccountId) == null;
 					if (flag4)
@@ -1559,14 +1570,14 @@ namespace RithmicPlusConnector
 					{
 						account.AccountId
 					});
-					j replayRequest = new j();
-					replayRequest.bh = account;
-					j emitter = replayRequest;
+					AccountSession replayRequest = new AccountSession();
+					replayRequest.Account = account;
+					AccountSession emitter = replayRequest;
 					// Replayed order lines are collected first and processed here after the replay
 					// signals completion, on this thread.
 					this.engine.replayAllOrders(account, 0, 0, emitter);
-					emitter.bj.WaitOne();
-					foreach (LineInfo lineInfo in emitter.bi)
+					emitter.ReadyHandle.WaitOne();
+					foreach (LineInfo lineInfo in emitter.Lines)
 					{
 						this.OnLineInfo(lineInfo);
 					}
@@ -2142,10 +2153,10 @@ namespace RithmicPlusConnector
 				// A fresh callback object is created on every connect, so handlers registered
 				// below never pile up across reconnects. The fields filled by the earlier
 				// connection are dropped with it.
-				this.callbacks = new z();
+				this.callbacks = new RapiCallbackHandler();
 				// Live fills are deduplicated by report Id under the myTrades lock. A fill already
 				// added by the execution replay is then neither stored nor raised a second time.
-				this.callbacks.ex(delegate (OrderFillReport report)
+				this.callbacks.AddFillHandler(delegate (OrderFillReport report)
 				{
 					try
 					{
@@ -2170,24 +2181,25 @@ namespace RithmicPlusConnector
 					{
 					}
 				});
-				this.callbacks.ev(new Action<LineInfo>(this.OnLineInfo));
+				this.callbacks.AddLineHandler(new Action<LineInfo>(this.OnLineInfo));
 				// Login processing waits on replies from the engine, so it runs on a pool thread
 				// rather than inside the engine's callback.
-				this.callbacks.ep(delegate ()
+				this.callbacks.AddConnectedHandler(delegate ()
 				{
 					ThreadPool.QueueUserWorkItem(new WaitCallback(this.ProcessLoginCore));
 				});
-				this.callbacks.er(new Action(this.OnDisconnected));
-				this.callbacks.en(new Action<PnlInfo>(this.OnPnl));
-				this.callbacks.eh(delegate (AlertInfo alert)
+				this.callbacks.AddDisconnectedHandler(new Action(this.OnDisconnected));
+				this.callbacks.AddPnlUpdateHandler(new Action<PnlInfo>(this.OnPnl));
+				this.callbacks.AddPnlReplayHandler(new Action<PnlInfo>(this.OnPnl));
+				this.callbacks.AddAlertHandler(delegate (AlertInfo alert)
 				{
 					LoggerHelper.LogInfo(this, alert.Message, new object[0]);
 				});
-				this.callbacks.ej(new Action<string>(this.RaiseError));
+				this.callbacks.AddMessageHandler(new Action<string>(this.RaiseError));
 				// Replayed executions with zero volume are dropped. Only trades whose Id is not
 				// already stored are appended and raised, so a replay overlapping live fills adds
 				// nothing twice.
-				this.callbacks.ef(delegate (ExecutionReplayInfo replay)
+				this.callbacks.AddExecutionReplayHandler(delegate (ExecutionReplayInfo replay)
 				{
 					try
 					{
@@ -2216,7 +2228,7 @@ namespace RithmicPlusConnector
 								}
 								this.myTrades.AddRange(list2);
 							}
-							bool flag2 = m.cg<MyTrade>(list2);
+							bool flag2 = ListChecks.HasElements<MyTrade>(list2);
 							if (flag2)
 							{
 								this.newMyTrades.SafeInvoke(list2);
@@ -2227,11 +2239,11 @@ namespace RithmicPlusConnector
 					{
 					}
 				});
-				this.callbacks.ez(new Action<OrderFailureReport>(this.OnOrderFailure));
-				this.callbacks.fb(new Action<OrderNotCancelledReport>(this.OnOrderNotCancelled));
+				this.callbacks.AddFailureHandler(new Action<OrderFailureReport>(this.OnOrderFailure));
+				this.callbacks.AddNotCancelledHandler(new Action<OrderNotCancelledReport>(this.OnOrderNotCancelled));
 				// The three market-data handlers drop updates while MarketDataStreamEnabled is
 				// false. The engine keeps delivering them; they are simply not forwarded.
-				this.callbacks.ff(delegate (MarketDepth depth)
+				this.callbacks.AddMarketDepthHandler(delegate (MarketDepth depth)
 				{
 					try
 					{
@@ -2245,7 +2257,7 @@ namespace RithmicPlusConnector
 					{
 					}
 				});
-				this.callbacks.fd(delegate (Trade tick)
+				this.callbacks.AddTradeHandler(delegate (Trade tick)
 				{
 					try
 					{
@@ -2262,7 +2274,7 @@ namespace RithmicPlusConnector
 					{
 					}
 				});
-				this.callbacks.fh(delegate (IEnumerable<MarketDepth> depths)
+				this.callbacks.AddDepthBookHandler(delegate (IEnumerable<MarketDepth> depths)
 				{
 					try
 					{
@@ -2289,10 +2301,11 @@ namespace RithmicPlusConnector
 				{
 					rithmicConnectionParams = this.rithmic01ConnectionParams;
 				}
+				rithmicConnectionParams = this.ConnectionParams ?? rithmicConnectionParams;
 				this.engine = new REngine(rithmicConnectionParams.ConnectionParams);
 				// The same login and password are passed for both the market-data and the trading
 				// connections.
-				this.engine.login(this.callbacks, this.Login, this.Password, rithmicConnectionParams.sMdCnnctPt, this.Login, this.Password, rithmicConnectionParams.sTsCnnctPt, rithmicConnectionParams.sPnLCnnctPt, rithmicConnectionParams.sIhCnnctPt);
+				this.engine.login(this.callbacks, this.Login, this.Password, rithmicConnectionParams.MarketDataConnectionPoint, this.Login, this.Password, rithmicConnectionParams.TickerConnectionPoint, rithmicConnectionParams.PnLConnectionPoint, rithmicConnectionParams.OrderHistoryConnectionPoint);
 			}
 			catch (Exception ex)
 			{
@@ -2318,7 +2331,7 @@ namespace RithmicPlusConnector
 
 		private REngine engine;
 
-		private z callbacks = new z();
+		private RapiCallbackHandler callbacks = new RapiCallbackHandler();
 
 		private RithmicServerType server;
 
@@ -2395,13 +2408,13 @@ namespace RithmicPlusConnector
 				CertFile = "rapi.cert.pem",
 				AppName = "MICRORITHMIC:ATSautospot",
 				AppVersion = "4.14.0.0",
-				AdmCallbacks = new n(),
+				AdmCallbacks = new AlertCallbacks(),
 				LogFilePath = string.Empty
 			},
-			sTsCnnctPt = "GW_throughput1.theomne.net:35831",
-			sMdCnnctPt = "GW_market_data3.theomne.net:35833",
-			sIhCnnctPt = "GW_infra1.theomne.net:35841",
-			sPnLCnnctPt = "GW_sbpnl1.theomne.net:35840"
+			TickerConnectionPoint = "GW_throughput1.theomne.net:35831",
+			MarketDataConnectionPoint = "GW_market_data3.theomne.net:35833",
+			OrderHistoryConnectionPoint = "GW_infra1.theomne.net:35841",
+			PnLConnectionPoint = "GW_sbpnl1.theomne.net:35840"
 		};
 
 		private RithmicConnectionParams2 rithmic01ConnectionParams = new RithmicConnectionParams2
@@ -2417,13 +2430,13 @@ namespace RithmicPlusConnector
 				CertFile = "rapi.cert.pem",
 				AppName = "MICRORITHMIC:ATSautospot",
 				AppVersion = "4.14.0.0",
-				AdmCallbacks = new n(),
+				AdmCallbacks = new AlertCallbacks(),
 				LogFilePath = string.Empty
 			},
-			sTsCnnctPt = "66.28.223.100:48024",
-			sMdCnnctPt = "66.28.223.100:48026",
-			sIhCnnctPt = "66.28.223.100:48025",
-			sPnLCnnctPt = "66.28.223.100:48027"
+			TickerConnectionPoint = "66.28.223.100:48024",
+			MarketDataConnectionPoint = "66.28.223.100:48026",
+			OrderHistoryConnectionPoint = "66.28.223.100:48025",
+			PnLConnectionPoint = "66.28.223.100:48027"
 		};
 
 		private RithmicConnectionParams2 mainConnectionParams = new RithmicConnectionParams2
@@ -2439,13 +2452,13 @@ namespace RithmicPlusConnector
 				CertFile = "rapi.cert.pem",
 				AppName = "MICRORITHMIC:ATSautospot",
 				AppVersion = "4.14.0.0",
-				AdmCallbacks = new n(),
+				AdmCallbacks = new AlertCallbacks(),
 				LogFilePath = string.Empty
 			},
-			sTsCnnctPt = "GW_throughput1.theomne.net:35851",
-			sMdCnnctPt = "GW_market_data1.theomne.net:35838",
-			sIhCnnctPt = "GW_infra3.theomne.net:35849",
-			sPnLCnnctPt = "GW_sbpnl3_co.theomne.net:35850"
+			TickerConnectionPoint = "GW_throughput1.theomne.net:35851",
+			MarketDataConnectionPoint = "GW_market_data1.theomne.net:35838",
+			OrderHistoryConnectionPoint = "GW_infra3.theomne.net:35849",
+			PnLConnectionPoint = "GW_sbpnl3_co.theomne.net:35850"
 		};
 
 		private RithmicConnectionParams2 spareConnectionParams1 = new RithmicConnectionParams2
@@ -2461,13 +2474,13 @@ namespace RithmicPlusConnector
 				CertFile = "rapi.cert.pem",
 				AppName = "MICRORITHMIC:ATSautospot",
 				AppVersion = "4.14.0.0",
-				AdmCallbacks = new n(),
+				AdmCallbacks = new AlertCallbacks(),
 				LogFilePath = string.Empty
 			},
-			sTsCnnctPt = "GW_throughput1.theomne.net:35851",
-			sMdCnnctPt = "GW_market_data1.theomne.net:35838",
-			sIhCnnctPt = "GW_infra3.theomne.net:35849",
-			sPnLCnnctPt = "GW_sbpnl3_co.theomne.net:35850"
+			TickerConnectionPoint = "GW_throughput1.theomne.net:35851",
+			MarketDataConnectionPoint = "GW_market_data1.theomne.net:35838",
+			OrderHistoryConnectionPoint = "GW_infra3.theomne.net:35849",
+			PnLConnectionPoint = "GW_sbpnl3_co.theomne.net:35850"
 		};
 
 		private RithmicConnectionParams2 spareConnectionParams2 = new RithmicConnectionParams2
@@ -2483,13 +2496,13 @@ namespace RithmicPlusConnector
 				CertFile = "rapi.cert.pem",
 				AppName = "MICRORITHMIC:ATSautospot",
 				AppVersion = "4.14.0.0",
-				AdmCallbacks = new n(),
+				AdmCallbacks = new AlertCallbacks(),
 				LogFilePath = string.Empty
 			},
-			sTsCnnctPt = "GW_throughput1.theomne.net:35851",
-			sMdCnnctPt = "GW_market_data1.theomne.net:35838",
-			sIhCnnctPt = "GW_infra3.theomne.net:35849",
-			sPnLCnnctPt = "GW_sbpnl3_co.theomne.net:35850"
+			TickerConnectionPoint = "GW_throughput1.theomne.net:35851",
+			MarketDataConnectionPoint = "GW_market_data1.theomne.net:35838",
+			OrderHistoryConnectionPoint = "GW_infra3.theomne.net:35849",
+			PnLConnectionPoint = "GW_sbpnl3_co.theomne.net:35850"
 		};
 
 		private bool marketDataStreamEnabled;

@@ -42,6 +42,11 @@ namespace RithmicConnector
 
     public RithmicServerType Server { get; set; }
 
+    /// <summary>
+    /// When set, used instead of the fixed parameter set picked by Server.
+    /// </summary>
+    public RithmicConnectionParams2 ConnectionParams { get; set; }
+
     public bool IsSupportedServerOCO => false;
 
     public bool IsSupportedStopOrders => true;
@@ -100,10 +105,10 @@ namespace RithmicConnector
         AdmCallbacks = new AlertCallbacks(),
         LogFilePath = string.Empty
       },
-      sTsCnnctPt = "ordplant",
-      sMdCnnctPt = "tickerplant",
-      sIhCnnctPt = "histplant",
-      sPnLCnnctPt = "pnlplant"
+      TickerConnectionPoint = "ordplant",
+      MarketDataConnectionPoint = "tickerplant",
+      OrderHistoryConnectionPoint = "histplant",
+      PnLConnectionPoint = "pnlplant"
     };
 
     private RithmicConnectionParams2 _cpe2 = new RithmicConnectionParams2()
@@ -122,10 +127,10 @@ namespace RithmicConnector
         AdmCallbacks = new AlertCallbacks(),
         LogFilePath = string.Empty
       },
-      sTsCnnctPt = "ordplant",
-      sMdCnnctPt = "tickerplant",
-      sIhCnnctPt = "histplant",
-      sPnLCnnctPt = "pnlplant"
+      TickerConnectionPoint = "ordplant",
+      MarketDataConnectionPoint = "tickerplant",
+      OrderHistoryConnectionPoint = "histplant",
+      PnLConnectionPoint = "pnlplant"
     };
 
     private RithmicConnectionParams2 _cpe3 = new RithmicConnectionParams2()
@@ -144,10 +149,10 @@ namespace RithmicConnector
         AdmCallbacks = new AlertCallbacks(),
         LogFilePath = string.Empty
       },
-      sTsCnnctPt = "ordplant",
-      sMdCnnctPt = "tickerplant",
-      sIhCnnctPt = "histplant",
-      sPnLCnnctPt = "pnlplant"
+      TickerConnectionPoint = "ordplant",
+      MarketDataConnectionPoint = "tickerplant",
+      OrderHistoryConnectionPoint = "histplant",
+      PnLConnectionPoint = "pnlplant"
     };
 
     private List<PnlInfo> _pnlInfos = new List<PnlInfo>();
@@ -349,10 +354,9 @@ namespace RithmicConnector
       // exchanges.
       var name = code.Substring(0, code.IndexOf("-"));
 
-      // Picks the month letter six from the end and the last year digit two from the end, e.g.
-      // "ES--H0015-CME" gives "ESH1"? No: the character two from the end is "M", so the offsets
-      // assume the suffix shape exactly as the server sends it.
-      var instrument = name + code[code.Length - 6] + code[code.Length - 2];
+      // Picks the month letter nine from the end and the last year digit five from the end, e.g.
+      // "ES--H0015-CME" gives "ESH5".
+      var instrument = name + code[code.Length - 9] + code[code.Length - 5];
 
       return instrument;
     }
@@ -612,6 +616,8 @@ namespace RithmicConnector
     {
       throw new NotSupportedException();
     }
+
+    public void RegisterSecurity(Security security) => SubscribeToMarketData(security, SubscriptionType.All);
 
     public void SubscribeToMarketData(Security security, SubscriptionType subscriptionTypes)
     {
@@ -1696,9 +1702,11 @@ namespace RithmicConnector
           cp = _cpe2;
         }
 
+        cp = ConnectionParams ?? cp;
+
         _engine = new REngine(cp.ConnectionParams);
 
-        _engine.login(_callbacks, Login, Password, cp.sMdCnnctPt, Login, Password, cp.sTsCnnctPt, cp.sPnLCnnctPt, cp.sIhCnnctPt);
+        _engine.login(_callbacks, Login, Password, cp.MarketDataConnectionPoint, Login, Password, cp.TickerConnectionPoint, cp.PnLConnectionPoint, cp.OrderHistoryConnectionPoint);
 
         #endregion
       }

@@ -10,7 +10,7 @@ namespace OBVENO.QuikConnector
 	using OBVENO.Common.Logging;
 	using OBVENO.QuikConnector.Schemas;
 
-	using DataFeedsCore;
+	using OBVENO.DataFeedsCore;
 
 	public class QuikConnector : IDataFeedConnector
 	{
@@ -84,7 +84,10 @@ namespace OBVENO.QuikConnector
 		bool isConnected;
 		bool marketDataStreamEnabled;
 
-		readonly SystemScheme systemScheme = new SystemScheme();
+		// Quote windows of registered securities are exported under the depth table's name.
+		static readonly string DepthTableName = new MarketDepthTableScheme().TableName;
+
+		readonly SystemScheme systemScheme = new SystemScheme(nameof(SystemScheme));
 
 		public QuikConnector()
 		{
@@ -1124,8 +1127,8 @@ namespace OBVENO.QuikConnector
 		/// </summary>
 		void RegisterBridge(Scheme scheme, IMessageBridge bridge, Action<Message> r)
 		{
-			bridge.SubscribeMessages(this.ProcessMessage);
-			bridge.SubscribeMessages(r);
+			bridge.SubscribeMessages += this.ProcessMessage;
+			bridge.SubscribeMessages += r;
 			this.messageHandlers[scheme] = r;
 			this.bridges.Add(bridge);
 		}
@@ -1160,8 +1163,8 @@ namespace OBVENO.QuikConnector
 			security.TickCost = m.HasValue(SecuritiesTableScheme.TickCost) ? m.Get<decimal>(SecuritiesTableScheme.TickCost, 1) : security.TickSize;
 			security.MinPrice = m.Get<decimal>(SecuritiesTableScheme.MinPrice, 0);
 			security.MaxPrice = m.Get<decimal>(SecuritiesTableScheme.MaxPrice, 0);
-			security.BestBid = m.Get<decimal>(SecuritiesTableScheme.BestBid, 0);
-			security.BestAsk = m.Get<decimal>(SecuritiesTableScheme.BestAsk, 0);
+			security.BestBidPrice = m.Get<decimal>(SecuritiesTableScheme.BestBid, 0);
+			security.BestAskPrice = m.Get<decimal>(SecuritiesTableScheme.BestAsk, 0);
 			
 			if (isJustCreated)
 			{
@@ -1189,8 +1192,8 @@ namespace OBVENO.QuikConnector
 				// size 100 gives 25, and 150 gives 1. Best bid and ask are raised only for
 				// securities passed to RegisterSecurity.
 				var lotsize = m.Get<int>(SecuritiesTableScheme.LotSize, 1);
-				this.RaiseBestBidAsk(security, MarketDataType.Bid, security.BestBid, m.Get<int>(SecuritiesTableScheme.BestBidVolume, 0) / lotsize);
-				this.RaiseBestBidAsk(security, MarketDataType.Ask, security.BestAsk, m.Get<int>(SecuritiesTableScheme.BestAskVolume, 0) / lotsize);
+				this.RaiseBestBidAsk(security, MarketDataType.Bid, security.BestBidPrice, m.Get<int>(SecuritiesTableScheme.BestBidVolume, 0) / lotsize);
+				this.RaiseBestBidAsk(security, MarketDataType.Ask, security.BestAskPrice, m.Get<int>(SecuritiesTableScheme.BestAskVolume, 0) / lotsize);
 			}
 
 			// PnL по открытым позициям пересчитываем, в обновлениях котировок
@@ -1606,7 +1609,7 @@ namespace OBVENO.QuikConnector
 
 				this.subscribedSecurities.Add(security);
 				this.terminal.AddSecurity(code, this.securities.Count);
-				this.terminal.StartTableExport(SecuritiesTableScheme.TableName, security.Code, code);
+				this.terminal.StartTableExport(DepthTableName, security.Code, code);
 			}
 			catch (Exception error)
 			{
@@ -1712,18 +1715,18 @@ namespace OBVENO.QuikConnector
 			foreach(var bridge in this.bridges.ToArray())
 			{
 				var table = this.ddeServer.GetSubscriptions();
-				table[bridge.Scheme().TableName] = bridge;
+				table[bridge.Scheme.TableName] = bridge;
 
 				if (bridge is QuikRowHandler)
 				{
-					this.terminal.StartTableExport(bridge.Scheme().TableName, null, null);
+					this.terminal.StartTableExport(bridge.Scheme.TableName, null, null);
 				}
 			}
 
 			// Quote exports are restarted for each subscribed security under its terminal code.
 			foreach (var security in this.subscribedSecurities)
 			{
-				this.terminal.StartTableExport(SecuritiesTableScheme.TableName, security.Code, this.securityCodes.TryGetValue(security));
+				this.terminal.StartTableExport(DepthTableName, security.Code, this.securityCodes.TryGetValue(security));
 			}
 		}
 
@@ -1739,12 +1742,12 @@ namespace OBVENO.QuikConnector
 
 			foreach (var security in this.subscribedSecurities)
 			{
-				this.terminal.StopTableExport(SecuritiesTableScheme.TableName, this.securityCodes.TryGetValue(security));
+				this.terminal.StopTableExport(DepthTableName, this.securityCodes.TryGetValue(security));
 			}
 
 			foreach (var tableBridge in this.bridges.OfType<QuikRowHandler>().ToArray())
 			{
-				this.terminal.StopTableExport(tableBridge.Scheme().TableName, null);
+				this.terminal.StopTableExport(tableBridge.Scheme.TableName, null);
 			}
 		}
 
@@ -1946,6 +1949,28 @@ namespace OBVENO.QuikConnector
 				throw new InvalidOperationException($"order '{order.ExtId}' may not have exchange id before it's registration");
 			}
 		}
+		#endregion
+
+		#region Rest of IDataFeedConnector
+
+		public IEntityFactory Factory { get; set; }
+
+		public event Action<News> NewNews;
+
+		public bool ServerMode
+		{
+			get => throw new NotSupportedException();
+			set => throw new NotSupportedException();
+		}
+
+		public IEnumerable<string> GetRoutes(Security security) => new string[0];
+
+		public IEnumerable<Portfolio> GetPortfolios(Security security) => this.Portfolios;
+
+		/// <summary>
+		/// The terminal exports all of a registered security's data, whatever the types asked.
+		/// </summary>
+		public void SubscribeToMarketData(Security security, SubscriptionType subscriptionTypes) => this.RegisterSecurity(security);
 		#endregion
 
 		public override string ToString()

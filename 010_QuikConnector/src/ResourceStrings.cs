@@ -1,0 +1,11 @@
+using System.Globalization;
+
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
+/// <summary>Hidden strings: each call gives its own number as text; nothing is decoded.</summary>
+internal static class ResourceStrings
+{
+    public static string km(int id) => id.ToString(CultureInfo.InvariantCulture);
+
+    public static string Get(int id) => km(id);
+}
