@@ -235,6 +235,7 @@ internal partial class Server
     {
         if (login == "<login>" && password == "<password>")
         {
+            Server._client = client;
             Server._fixServer.SendLogon(client);
         }
         else

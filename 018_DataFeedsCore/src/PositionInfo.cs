@@ -6,7 +6,7 @@ namespace OBVENO.DataFeedsCore
 {
     public class PositionInfo
     {
-        private readonly MyTradesQueue _tradesQueue;
+        private MyTradesQueue _tradesQueue;
         private readonly bool _calcAvgPrice;
         private readonly bool _calcPnL = true;
         private readonly List<Tuple<bool, decimal>> _prices = new List<Tuple<bool, decimal>>();
@@ -23,6 +23,27 @@ namespace OBVENO.DataFeedsCore
 
             Position = position;
             _calcAvgPrice = calcAvgPrice;
+            _tradesQueue = new MyTradesQueue(initialPosition);
+            InitialPosition = initialPosition;
+        }
+
+        /// <summary>
+        /// A null initialPosition is not known yet: trades count from zero until SetInitialPosition.
+        /// </summary>
+        public PositionInfo(Position position, int? initialPosition, bool calcAvgPrice, bool calcPnL)
+            : this(position, initialPosition ?? 0, calcAvgPrice, calcPnL)
+        {
+            InitialPosition = initialPosition;
+        }
+
+        public int? InitialPosition { get; private set; }
+
+        /// <summary>
+        /// Sets the starting position and restarts the trade queue from it.
+        /// </summary>
+        public void SetInitialPosition(int initialPosition)
+        {
+            InitialPosition = initialPosition;
             _tradesQueue = new MyTradesQueue(initialPosition);
         }
 
