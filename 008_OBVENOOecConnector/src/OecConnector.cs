@@ -74,6 +74,8 @@ namespace OBVENO.OecConnector
 		public string Login { get; set; }
 		public string Password { get; set; }
 		public OecAccountType AccountType { get; set; }
+		/// <summary>Server host; when set it replaces the account type's host.</summary>
+		public string Host { get; set; }
 
 		protected override void OnConnect()
 		{
@@ -90,6 +92,9 @@ namespace OBVENO.OecConnector
 				addrport = "API.gainfutures.com";
 				clientAppId = "<developer-client-app-id>";
 			}
+
+			if (!string.IsNullOrEmpty(Host))
+				addrport = Host;
 			// Searches from the previous session are dropped so a fresh lookup is not held back as
 			// already pending.
 			lock (_searchFilters)

@@ -102,6 +102,29 @@ namespace OBVENO.SmartCOMConnector
 			set => _dataPath = value;
 		}
 
+		protected override void OnConnect()
+		{
+			_conn = new StServerClass();
+			_conn.Connected += _conn_Connected;
+			_conn.Disconnected += reason => { this.LogInfo("Disconnected: {0}", reason); OnDisconnected(); };
+			_conn.AddPortfolio += _conn_AddPortfolio;
+			_conn.UpdatePortfolio += _conn_UpdatePortfolio;
+			_conn.AddSymbol += _conn_AddSymbol;
+			_conn.UpdatePosition += _conn_UpdatePortfolio2;
+			_conn.DelOrders += _conn_DelOrders;
+			_conn.Error += _conn_Error;
+			_conn.UpdateOrder += _conn_UpdateOrder;
+			_conn.OrderCancelSucceeded += _conn_CancelOrder;
+			_conn.OrderChanged += _conn_OrderChanged;
+			_conn.NonSystemOrderCanceled += _conn_NonSystemOrderCanceled;
+			_conn.AddTrade += _conn_UpdateTrade;
+			_conn.UpdateQuotes += _conn_UpdateQuotes;
+			_conn.UpdateBidAsk += _conn_UpdateQuotes2;
+			_conn.AddTick += _conn_UpdateTrade;
+			_conn.connect(_address, _port, _login, _password);
+			base.OnConnect();
+		}
+
 		protected override void OnDisconnect()
 		{
 			_disconnectInDoing = true;
@@ -604,7 +627,7 @@ namespace OBVENO.SmartCOMConnector
 				if (force)
 				{
 					if (position2.Volume != 0)
-						SubscribeToMarketData(position.Security, SubscriptionType.BidAndAsk);
+						SubscribeToMarketData(position2.Security, SubscriptionType.BidAndAsk);
 				}
 
 				return p.Process(position1.Volume) || force;
@@ -812,7 +835,7 @@ namespace OBVENO.SmartCOMConnector
 
 		protected override void OnSubscribeMarketData(Security security, SubscriptionType subscriptionTypes)
 		{
-			if ((subscriptionTypes & SubscriptionType.Level1) == SubscriptionType.Level1)
+			if ((subscriptionTypes & SubscriptionType.Trades) == SubscriptionType.Trades)
 				_conn.ListenTicks(security.SecurityId);
 
 			if ((subscriptionTypes & SubscriptionType.BidAndAsk) == SubscriptionType.BidAndAsk)
@@ -824,7 +847,7 @@ namespace OBVENO.SmartCOMConnector
 
 		protected override void OnUnsubscribeMarketData(Security security, SubscriptionType subscriptionTypes)
 		{
-			if ((subscriptionTypes & SubscriptionType.Level1) == SubscriptionType.Level1)
+			if ((subscriptionTypes & SubscriptionType.Trades) == SubscriptionType.Trades)
 				_conn.CancelTicks(security.SecurityId);
 
 			if ((subscriptionTypes & SubscriptionType.BidAndAsk) == SubscriptionType.BidAndAsk)
