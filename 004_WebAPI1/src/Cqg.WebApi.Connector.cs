@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using OBVENO.Common;
 using OBVENO.DataFeedsCore;
-using WebAPI_1;
-using Order = WebAPI_1.Order;
-using OrderStatus = WebAPI_1.OrderStatus;
-using Trade = WebAPI_1.Trade;
+using WebAPI;
+using Order = WebAPI.Order;
+using OrderStatus = WebAPI.OrderStatus;
+using Trade = WebAPI.Trade;
 
 /// <summary>
 /// Extension helpers that translate between the platform's order model and the broker's protobuf

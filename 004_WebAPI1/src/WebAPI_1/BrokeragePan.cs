@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Text;
 using ProtoBuf;
 
-namespace WebAPI_1
+namespace WebAPI
 {
 [global::System.Serializable, global::ProtoBuf.ProtoContract(Name=@"CurrencyRatesReport")]
 public class CurrencyRatesReport : global::ProtoBuf.IExtensible

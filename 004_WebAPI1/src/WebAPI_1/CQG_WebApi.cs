@@ -1,4 +1,4 @@
-namespace WebAPI_1 {
+namespace WebAPI {
   [global::System.Serializable, global::ProtoBuf.ProtoContract(Name=@"LastStatementBalancesReport")]
   public class LastStatementBalancesReport : global::ProtoBuf.IExtensible
   {
@@ -8,12 +8,12 @@ namespace WebAPI_1 {
     /// The list is created once and has no setter; deserialization appends to it and callers add or
     /// clear items rather than replace it. An empty report simply leaves it empty.
     /// </summary>
-    private readonly global::System.Collections.Generic.List<WebAPI_1.Balance> _balance = new global::System.Collections.Generic.List<WebAPI_1.Balance>();
+    private readonly global::System.Collections.Generic.List<WebAPI.Balance> _balance = new global::System.Collections.Generic.List<WebAPI.Balance>();
     /// <summary>
     /// A repeated field: each Balance on the wire adds one item, in arrival order.
     /// </summary>
     [global::ProtoBuf.ProtoMember(1, Name=@"balance", DataFormat = global::ProtoBuf.DataFormat.Default)]
-    public global::System.Collections.Generic.List<WebAPI_1.Balance> balance
+    public global::System.Collections.Generic.List<WebAPI.Balance> balance
     {
       get { return _balance; }
     }

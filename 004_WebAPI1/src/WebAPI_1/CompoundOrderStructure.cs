@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using ProtoBuf;
 
-namespace WebAPI_1
+namespace WebAPI
 {
     [Serializable]
     [ProtoContract(Name = @"CompoundOrderStructure")]

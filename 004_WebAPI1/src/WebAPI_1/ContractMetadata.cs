@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using ProtoBuf;
 using System.Xml.Serialization;
 
-namespace WebAPI_1
+namespace WebAPI
 {
   /// <summary>
   /// Protobuf contract for one tradable contract's description. Field numbers in the ProtoMember

@@ -2,7 +2,7 @@ using System;
 using ProtoBuf;
 using System.Xml.Serialization;
 
-namespace WebAPI_1
+namespace WebAPI
 {
   /// <summary>
   /// Exchange rate for one currency. Numbering starts at 2, and field 1 must not be reused because

@@ -1,4 +1,4 @@
-namespace WebAPI_1
+namespace WebAPI
 {
 	[global::System.Serializable, global::ProtoBuf.ProtoContract(Name="AbortRoutine")]
 	public class AbortRoutine : global::ProtoBuf.IExtensible

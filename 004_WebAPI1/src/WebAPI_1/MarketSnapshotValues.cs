@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using ProtoBuf;
 
-namespace WebAPI_1
+namespace WebAPI
 {
     [ProtoContract(Name = @"MarketSnapshotValues")]
     [Serializable]

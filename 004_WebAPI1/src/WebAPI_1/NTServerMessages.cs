@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using ProtoBuf;
-namespace WebAPI_1
+namespace WebAPI
 {
   /// <summary>
   /// This message carries the identity of the order to amend plus optional changes. Each optional

@@ -1,6 +1,6 @@
 using System;
 
-namespace WebAPI_1
+namespace WebAPI
 {
   using System.Collections.Generic;
   using ProtoBuf;

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using ProtoBuf;
 
-namespace WebAPI_1
+namespace WebAPI
 {
     /// <summary>
     /// Server side of a password change exchange, carrying zero or more password prompts and an

@@ -5,7 +5,7 @@ using System.Text;
 using System.Xml.Serialization;
 using ProtoBuf;
 
-namespace WebAPI_1
+namespace WebAPI
 {
     /// <summary>
     /// Prompt the server sends during login or a password change; request_id ties it to the

@@ -2,7 +2,7 @@ using System;
 using System.Xml.Serialization;
 using ProtoBuf;
 
-namespace WebAPI_1
+namespace WebAPI
 {
     /// <summary>
     /// Client reply to a PasswordRequest; request_id must echo that request's id.

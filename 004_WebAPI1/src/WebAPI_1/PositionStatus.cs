@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using ProtoBuf;
 
-namespace WebAPI_1
+namespace WebAPI
 {
     /// <summary>
     /// Position update for one account and contract, tagged with the subscriptions it serves.

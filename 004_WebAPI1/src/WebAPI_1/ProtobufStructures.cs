@@ -1,4 +1,4 @@
-namespace WebAPI_1
+namespace WebAPI
 {
     [global::System.Serializable, global::ProtoBuf.ProtoContract(Name=@"LogonRoutineServer")]
     public class LogonRoutineServer : global::ProtoBuf.IExtensible
@@ -7,11 +7,11 @@ namespace WebAPI_1
         /// Stays null when the server omits field 1; the DefaultValue(null) tells protobuf-net that
         /// null means nothing to write.
         /// </summary>
-        private WebAPI_1.LogonResult _logon_result;
+        private WebAPI.LogonResult _logon_result;
         private string _trader_agreement_url;
         [global::ProtoBuf.ProtoMember(1, IsRequired = false, Name=@"logon_result", DataFormat = global::ProtoBuf.DataFormat.Default)]
         [global::System.ComponentModel.DefaultValue(null)]
-        public WebAPI_1.LogonResult logon_result
+        public WebAPI.LogonResult logon_result
         {
             get { return _logon_result; }
             set { _logon_result = value; }
@@ -20,9 +20,9 @@ namespace WebAPI_1
         /// Readonly and created up front so decoding can append repeated field 2 entries without a
         /// setter; an empty list writes nothing.
         /// </summary>
-        private readonly global::System.Collections.Generic.List<WebAPI_1.PasswordRequest> _password_request = new global::System.Collections.Generic.List<WebAPI_1.PasswordRequest>();
+        private readonly global::System.Collections.Generic.List<WebAPI.PasswordRequest> _password_request = new global::System.Collections.Generic.List<WebAPI.PasswordRequest>();
         [global::ProtoBuf.ProtoMember(2, Name=@"password_request", DataFormat = global::ProtoBuf.DataFormat.Default)]
-        public global::System.Collections.Generic.List<WebAPI_1.PasswordRequest> password_request
+        public global::System.Collections.Generic.List<WebAPI.PasswordRequest> password_request
         {
             get { return _password_request; }
         }

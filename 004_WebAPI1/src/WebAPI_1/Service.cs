@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using ProtoBuf;
 
-namespace WebAPI_1
+namespace WebAPI
 {
     /// <summary>
     /// Keep-alive probe; token is optional and ping_utc_time always written.

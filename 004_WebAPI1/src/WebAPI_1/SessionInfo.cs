@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using ProtoBuf;
 
-namespace WebAPI_1
+namespace WebAPI
 {
     [ProtoContract(Name = @"SessionInfo")]
     [Serializable]

@@ -1,4 +1,4 @@
-namespace WebAPI_1
+namespace WebAPI
 {
   /// <summary>
   /// Reply holding the session segments for one session_info_id.
@@ -21,9 +21,9 @@ namespace WebAPI_1
     /// <summary>
     /// Never null; when no segments are received it stays empty.
     /// </summary>
-    private readonly global::System.Collections.Generic.List<WebAPI_1.SessionSegment> _session_segment = new global::System.Collections.Generic.List<WebAPI_1.SessionSegment>();
+    private readonly global::System.Collections.Generic.List<WebAPI.SessionSegment> _session_segment = new global::System.Collections.Generic.List<WebAPI.SessionSegment>();
     [global::ProtoBuf.ProtoMember(2, Name=@"session_segment", DataFormat = global::ProtoBuf.DataFormat.Default)]
-    public global::System.Collections.Generic.List<WebAPI_1.SessionSegment> session_segment
+    public global::System.Collections.Generic.List<WebAPI.SessionSegment> session_segment
     {
       get { return _session_segment; }
     }

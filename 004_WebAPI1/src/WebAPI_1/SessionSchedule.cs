@@ -1,4 +1,4 @@
-namespace WebAPI_1
+namespace WebAPI
 {
   /// <summary>
   /// Information about session schedule
@@ -23,16 +23,16 @@ namespace WebAPI_1
     /// Repeated field: the list is created once and exposed without a setter, so deserialization
     /// appends to it and an absent field leaves it empty, never null.
     /// </summary>
-    private readonly global::System.Collections.Generic.List<WebAPI_1.SessionDay> _session_day = new global::System.Collections.Generic.List<WebAPI_1.SessionDay>();
+    private readonly global::System.Collections.Generic.List<WebAPI.SessionDay> _session_day = new global::System.Collections.Generic.List<WebAPI.SessionDay>();
     [global::ProtoBuf.ProtoMember(2, Name=@"session_day", DataFormat = global::ProtoBuf.DataFormat.Default)]
-    public global::System.Collections.Generic.List<WebAPI_1.SessionDay> session_day
+    public global::System.Collections.Generic.List<WebAPI.SessionDay> session_day
     {
       get { return _session_day; }
     }
   
-    private readonly global::System.Collections.Generic.List<WebAPI_1.SessionHoliday> _session_holiday = new global::System.Collections.Generic.List<WebAPI_1.SessionHoliday>();
+    private readonly global::System.Collections.Generic.List<WebAPI.SessionHoliday> _session_holiday = new global::System.Collections.Generic.List<WebAPI.SessionHoliday>();
     [global::ProtoBuf.ProtoMember(3, Name=@"session_holiday", DataFormat = global::ProtoBuf.DataFormat.Default)]
-    public global::System.Collections.Generic.List<WebAPI_1.SessionHoliday> session_holiday
+    public global::System.Collections.Generic.List<WebAPI.SessionHoliday> session_holiday
     {
       get { return _session_holiday; }
     }

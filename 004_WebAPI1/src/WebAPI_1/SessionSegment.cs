@@ -1,4 +1,4 @@
-namespace WebAPI_1
+namespace WebAPI
 {
   /// <summary>
   /// Information about session segment
@@ -103,16 +103,16 @@ namespace WebAPI_1
     /// <summary>
     /// Repeated nested message; the list is never null and received entries are appended.
     /// </summary>
-    private readonly global::System.Collections.Generic.List<WebAPI_1.SessionSchedule> _session_schedule = new global::System.Collections.Generic.List<WebAPI_1.SessionSchedule>();
+    private readonly global::System.Collections.Generic.List<WebAPI.SessionSchedule> _session_schedule = new global::System.Collections.Generic.List<WebAPI.SessionSchedule>();
     [global::ProtoBuf.ProtoMember(5, Name=@"session_schedule", DataFormat = global::ProtoBuf.DataFormat.Default)]
-    public global::System.Collections.Generic.List<WebAPI_1.SessionSchedule> session_schedule
+    public global::System.Collections.Generic.List<WebAPI.SessionSchedule> session_schedule
     {
       get { return _session_schedule; }
     }
   
-    private readonly global::System.Collections.Generic.List<WebAPI_1.TradingDay> _trading_day = new global::System.Collections.Generic.List<WebAPI_1.TradingDay>();
+    private readonly global::System.Collections.Generic.List<WebAPI.TradingDay> _trading_day = new global::System.Collections.Generic.List<WebAPI.TradingDay>();
     [global::ProtoBuf.ProtoMember(6, Name=@"trading_day", DataFormat = global::ProtoBuf.DataFormat.Default)]
-    public global::System.Collections.Generic.List<WebAPI_1.TradingDay> trading_day
+    public global::System.Collections.Generic.List<WebAPI.TradingDay> trading_day
     {
       get { return _trading_day; }
     }
@@ -121,9 +121,9 @@ namespace WebAPI_1
     /// Reuses the SessionHoliday type but under its own tag 7, separate from the holidays inside
     /// each schedule.
     /// </summary>
-    private readonly global::System.Collections.Generic.List<WebAPI_1.SessionHoliday> _daily_holiday = new global::System.Collections.Generic.List<WebAPI_1.SessionHoliday>();
+    private readonly global::System.Collections.Generic.List<WebAPI.SessionHoliday> _daily_holiday = new global::System.Collections.Generic.List<WebAPI.SessionHoliday>();
     [global::ProtoBuf.ProtoMember(7, Name=@"daily_holiday", DataFormat = global::ProtoBuf.DataFormat.Default)]
-    public global::System.Collections.Generic.List<WebAPI_1.SessionHoliday> daily_holiday
+    public global::System.Collections.Generic.List<WebAPI.SessionHoliday> daily_holiday
     {
       get { return _daily_holiday; }
     }

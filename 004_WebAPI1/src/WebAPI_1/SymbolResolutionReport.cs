@@ -1,4 +1,4 @@
-namespace WebAPI_1
+namespace WebAPI
 {
   /// <summary>
   /// Reply to a symbol resolution request carrying the contract details.
@@ -6,13 +6,13 @@ namespace WebAPI_1
   [global::System.Serializable, global::ProtoBuf.ProtoContract(Name=@"SymbolResolutionReport")]
   public class SymbolResolutionReport : global::ProtoBuf.IExtensible
   {
-    private WebAPI_1.ContractMetadata _contract_metadata;
+    private WebAPI.ContractMetadata _contract_metadata;
     /// <summary>
     /// Required field: protobuf-net expects it on the wire, so a null contract_metadata will not
     /// serialize as a valid message.
     /// </summary>
     [global::ProtoBuf.ProtoMember(1, IsRequired = true, Name=@"contract_metadata", DataFormat = global::ProtoBuf.DataFormat.Default)]
-    public WebAPI_1.ContractMetadata contract_metadata
+    public WebAPI.ContractMetadata contract_metadata
     {
       get { return _contract_metadata; }
       set { _contract_metadata = value; }

@@ -1,4 +1,4 @@
-namespace WebAPI_1
+namespace WebAPI
 {
   /// <summary>
   /// One price band of tick sizes: it applies from minimum_price upward.

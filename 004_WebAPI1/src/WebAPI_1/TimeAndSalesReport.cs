@@ -1,4 +1,4 @@
-namespace WebAPI_1 {
+namespace WebAPI {
     using ProtoBuf;
     using System;
     using System.Collections.Generic;

@@ -1,4 +1,4 @@
-namespace WebAPI_1
+namespace WebAPI
 {
   [global::System.Serializable, global::ProtoBuf.ProtoContract(Name=@"TimeBarReport")]
   public partial class TimeBarReport : global::ProtoBuf.IExtensible
@@ -11,7 +11,7 @@ namespace WebAPI_1
     /// The list is readonly and created eagerly, so time_bar is never null; deserialization appends
     /// to it, and an empty report keeps it empty.
     /// </summary>
-    private readonly global::System.Collections.Generic.List<global::WebAPI_1.TimeBar> _time_bar = new global::System.Collections.Generic.List<global::WebAPI_1.TimeBar>();
+    private readonly global::System.Collections.Generic.List<global::WebAPI.TimeBar> _time_bar = new global::System.Collections.Generic.List<global::WebAPI.TimeBar>();
     private long? _up_to_utc_time = null;
     private bool? _is_report_complete = null;
     private string _text_message = null;
@@ -33,7 +33,7 @@ namespace WebAPI_1
     /// There is no setter; callers add to or clear the existing list.
     /// </summary>
     [global::ProtoBuf.ProtoMember(3, Name=@"time_bar", DataFormat = global::ProtoBuf.DataFormat.Default)]
-    public global::System.Collections.Generic.List<global::WebAPI_1.TimeBar> time_bar
+    public global::System.Collections.Generic.List<global::WebAPI.TimeBar> time_bar
     {
       get { return _time_bar; }
     }

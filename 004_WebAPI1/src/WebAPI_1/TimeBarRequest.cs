@@ -1,4 +1,4 @@
-namespace WebAPI_1
+namespace WebAPI
 {
   [global::System.Serializable, global::ProtoBuf.ProtoContract(Name=@"TimeBarRequest")]
   public partial class TimeBarRequest : global::ProtoBuf.IExtensible
@@ -10,7 +10,7 @@ namespace WebAPI_1
     /// time_bar_parameters is optional (null by default); with DefaultValue(null), a null value is
     /// simply omitted when serializing.
     /// </summary>
-    private global::WebAPI_1.TimeBarParameters _time_bar_parameters = null;
+    private global::WebAPI.TimeBarParameters _time_bar_parameters = null;
     private uint? _request_type = null;
     [global::ProtoBuf.ProtoMember(1, IsRequired = true, Name=@"request_id", DataFormat = global::ProtoBuf.DataFormat.TwosComplement)]
     public uint request_id
@@ -20,7 +20,7 @@ namespace WebAPI_1
     }
     [global::System.ComponentModel.DefaultValue(null)]
     [global::ProtoBuf.ProtoMember(2, IsRequired = false, Name=@"time_bar_parameters", DataFormat = global::ProtoBuf.DataFormat.Default)]
-    public global::WebAPI_1.TimeBarParameters time_bar_parameters
+    public global::WebAPI.TimeBarParameters time_bar_parameters
     {
       get { return _time_bar_parameters; }
       set { _time_bar_parameters = value; }

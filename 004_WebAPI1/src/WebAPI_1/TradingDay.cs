@@ -4,7 +4,7 @@ using System.ComponentModel;
 using ProtoBuf;
 using System.Xml.Serialization;
 
-namespace WebAPI_1
+namespace WebAPI
 {
   [Serializable]
   [ProtoContract(Name="TradingDay")]

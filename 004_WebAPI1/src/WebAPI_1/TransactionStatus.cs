@@ -1,4 +1,4 @@
-namespace WebAPI_1 {
+namespace WebAPI {
   [global::ProtoBuf.ProtoContract(Name=@"TransactionStatus")]
   [global::System.Serializable]
   public class TransactionStatus : global::ProtoBuf.IExtensible {
@@ -27,7 +27,7 @@ namespace WebAPI_1 {
     /// the getter, so the list is never null. Decoding into a reused instance adds to the existing
     /// items instead of replacing them.
     /// </summary>
-    private readonly global::System.Collections.Generic.List<WebAPI_1.Trade> _trade = new global::System.Collections.Generic.List<WebAPI_1.Trade>();
+    private readonly global::System.Collections.Generic.List<WebAPI.Trade> _trade = new global::System.Collections.Generic.List<WebAPI.Trade>();
     private uint? _prev_order_qty = default(uint?);
     private uint? _order_qty = default(uint?);
     private int? _prev_limit_price = default(int?);
@@ -300,7 +300,7 @@ namespace WebAPI_1 {
     /// Specified flag for it.
     /// </summary>
     [global::ProtoBuf.ProtoMember(9, Name=@"trade", DataFormat = global::ProtoBuf.DataFormat.Default)]
-    public global::System.Collections.Generic.List<WebAPI_1.Trade> trade
+    public global::System.Collections.Generic.List<WebAPI.Trade> trade
     {
       get { return _trade; }
     }

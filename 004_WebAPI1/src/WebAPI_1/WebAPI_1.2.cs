@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ProtoBuf;
 using WebSocket4Net;
 
-namespace WebAPI_1
+namespace WebAPI
 {
     /// <summary>
     /// Request for named attributes of the current user; the reply is ReadUserAttributeResult
@@ -57,7 +57,7 @@ namespace WebAPI_1
         public ReadUserAttributeResult() { }
 
         private uint _request_id;
-        private readonly global::System.Collections.Generic.List<WebAPI_1.UserAttribute> _user_attribute = new global::System.Collections.Generic.List<WebAPI_1.UserAttribute>();
+        private readonly global::System.Collections.Generic.List<WebAPI.UserAttribute> _user_attribute = new global::System.Collections.Generic.List<WebAPI.UserAttribute>();
 
         [global::ProtoBuf.ProtoMember(1, IsRequired = true, Name = @"request_id", DataFormat = global::ProtoBuf.DataFormat.TwosComplement)]
         public uint request_id
@@ -78,7 +78,7 @@ namespace WebAPI_1
             set { _result_code = value; }
         }
         [global::ProtoBuf.ProtoMember(3, Name = @"user_attribute", DataFormat = global::ProtoBuf.DataFormat.Default)]
-        public global::System.Collections.Generic.List<WebAPI_1.UserAttribute> user_attribute { get { return _user_attribute; } }
+        public global::System.Collections.Generic.List<WebAPI.UserAttribute> user_attribute { get { return _user_attribute; } }
 
         private string _text_message;
 
@@ -238,7 +238,7 @@ namespace WebAPI_1
         public RealTimeMarketData() { }
 
         private uint _contract_id;
-        private readonly global::System.Collections.Generic.List<WebAPI_1.Quote> _quote = new global::System.Collections.Generic.List<WebAPI_1.Quote>();
+        private readonly global::System.Collections.Generic.List<WebAPI.Quote> _quote = new global::System.Collections.Generic.List<WebAPI.Quote>();
 
         [global::ProtoBuf.ProtoMember(1, IsRequired = true, Name = @"contract_id", DataFormat = global::ProtoBuf.DataFormat.TwosComplement)]
         public uint contract_id
@@ -248,7 +248,7 @@ namespace WebAPI_1
         }
 
         [global::ProtoBuf.ProtoMember(2, Name = @"quote", DataFormat = global::ProtoBuf.DataFormat.Default)]
-        public global::System.Collections.Generic.List<WebAPI_1.Quote> quote { get { return _quote; } }
+        public global::System.Collections.Generic.List<WebAPI.Quote> quote { get { return _quote; } }
 
         /// <summary>
         /// Nullable so "not sent" can be told apart from an explicit false.
@@ -295,14 +295,14 @@ namespace WebAPI_1
         private bool ShouldSerializecollapsing_level() { return collapsing_levelSpecified; }
         private void Resetcollapsing_level() { collapsing_levelSpecified = false; }
 
-        private WebAPI_1.MarketValues _market_values;
+        private WebAPI.MarketValues _market_values;
 
         /// <summary>
         /// Optional message field: a null value is simply not written.
         /// </summary>
         [global::ProtoBuf.ProtoMember(5, IsRequired = false, Name = @"market_values", DataFormat = global::ProtoBuf.DataFormat.Default)]
         [global::System.ComponentModel.DefaultValue(null)]
-        public WebAPI_1.MarketValues market_values
+        public WebAPI.MarketValues market_values
         {
             get { return _market_values; }
             set { _market_values = value; }
@@ -445,7 +445,7 @@ namespace WebAPI_1
 
         private int _id;
         private double _realized_profit_loss;
-        private readonly global::System.Collections.Generic.List<WebAPI_1.MatchedTrade> _matched_trade = new global::System.Collections.Generic.List<WebAPI_1.MatchedTrade>();
+        private readonly global::System.Collections.Generic.List<WebAPI.MatchedTrade> _matched_trade = new global::System.Collections.Generic.List<WebAPI.MatchedTrade>();
 
         [global::ProtoBuf.ProtoMember(1, IsRequired = true, Name = @"id", DataFormat = global::ProtoBuf.DataFormat.ZigZag)]
         public int id
@@ -469,7 +469,7 @@ namespace WebAPI_1
         /// Trades matched within this group; empty when none are given.
         /// </summary>
         [global::ProtoBuf.ProtoMember(3, Name = @"matched_trade", DataFormat = global::ProtoBuf.DataFormat.Default)]
-        public global::System.Collections.Generic.List<WebAPI_1.MatchedTrade> matched_trade { get { return _matched_trade; } }
+        public global::System.Collections.Generic.List<WebAPI.MatchedTrade> matched_trade { get { return _matched_trade; } }
 
         private global::ProtoBuf.IExtension extensionObject;
         global::ProtoBuf.IExtension global::ProtoBuf.IExtensible.GetExtensionObject(bool createIfMissing)

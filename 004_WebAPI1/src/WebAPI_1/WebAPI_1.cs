@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using ProtoBuf;
 
-namespace WebAPI_1
+namespace WebAPI
 {
 
     [global::System.Serializable, global::ProtoBuf.ProtoContract(Name=@"ModifyUserAttributeResult")]

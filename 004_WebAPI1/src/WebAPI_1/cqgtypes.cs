@@ -1,4 +1,4 @@
-namespace WebAPI_1
+namespace WebAPI
 {
   /// <summary>
   /// A sales series with its accounts. number and name are required on the wire, so a null in

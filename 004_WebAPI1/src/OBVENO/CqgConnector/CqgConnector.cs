@@ -20,7 +20,7 @@ namespace OBVENO.CqgConnector
         private readonly Dictionary<Position, PositionInfo> _positions = new Dictionary<Position, PositionInfo>();
         private readonly Dictionary<long, SearchInfo> _pendingSearchInfoRepo = new Dictionary<long, SearchInfo>();
         private readonly Dictionary<string, Order> _ocoRepo = new Dictionary<string, Order>();
-        private readonly __BookDepth __bookDepth = new __BookDepth();
+        private readonly MarketDepthBuffer __bookDepth = new MarketDepthBuffer();
         private readonly Queue<DemoCredentials> _demoCredentials = new Queue<DemoCredentials>();
         private readonly object _demoCredentialsSync = new object();
         private WebSocket _webSocket;
@@ -316,9 +316,9 @@ namespace OBVENO.CqgConnector
 
         protected override void OnProcess(WebAPI.ServerMsg message)
         {
-            message.logon_result.__Do(__ProcessLogonResult);
+            message.logon_result.SafeObjectAction(__ProcessLogonResult);
 
-            message.logged_off.__Do(loggedOff =>
+            message.logged_off.SafeObjectAction(loggedOff =>
                                         {
                                             var reason = (WebAPI.LoggedOff.LogoffReason)loggedOff.logoff_reason;
 
@@ -343,9 +343,9 @@ namespace OBVENO.CqgConnector
                                             }
                                         });
 
-            message.information_report.__Do(__ProcessInformationReport);
+            message.information_report.SafeCollectionAction(__ProcessInformationReport);
 
-            message.market_data_subscription_status.__Do(subscriptionStatus =>
+            message.market_data_subscription_status.SafeCollectionAction(subscriptionStatus =>
                                                             {
                                                                 var security = __GetSecurityId(subscriptionStatus.contract_id);
 
@@ -384,9 +384,9 @@ namespace OBVENO.CqgConnector
                                                                 });
                                                             });
 
-            message.real_time_market_data.__Do(__ProcessRealTimeMarketData);
+            message.real_time_market_data.SafeCollectionAction(__ProcessRealTimeMarketData);
 
-            message.trade_subscription_status.__Do(tradeSubscription =>
+            message.trade_subscription_status.SafeCollectionAction(tradeSubscription =>
                                                     {
                                                         var statusCode = (WebAPI.TradeSubscriptionStatus.StatusCode)tradeSubscription.status_code;
 
@@ -396,17 +396,17 @@ namespace OBVENO.CqgConnector
                                                             this.LogInfo(Resources.SubscriptionStatus, tradeSubscription.id, statusCode);
                                                     });
 
-            message.trade_snapshot_completion.__Do(__ProcessTradeSnapshotComplition);
+            message.trade_snapshot_completion.SafeCollectionAction(__ProcessTradeSnapshotComplition);
 
-            message.order_request_reject.__Do(__ProcessOrderRequestReject);
+            message.order_request_reject.SafeCollectionAction(__ProcessOrderRequestReject);
 
-            message.order_status.__Do(__ProcessOrderStatus);
+            message.order_status.SafeCollectionAction(__ProcessOrderStatus);
 
-            message.position_status.__Do(__ProcessPositionStatus);
+            message.position_status.SafeCollectionAction(__ProcessPositionStatus);
 
-            message.collateral_status.__Do(__ProcessCollateralStatus);
+            message.collateral_status.SafeCollectionAction(__ProcessCollateralStatus);
 
-            message.ping.__Do(__ProcessPing);
+            message.ping.SafeObjectAction(__ProcessPing);
         }
 
         private void __ProcessLogonResult(WebAPI.LogonResult logonResult)
@@ -515,8 +515,8 @@ namespace OBVENO.CqgConnector
                 id = IdGenerator.GetUint(),
             };
 
-            subscriptionMsg.subscription_scope.Add((uint)WebAPI.TradeSubscription.SubscriptionScope.POSITION_STATUS);
-            subscriptionMsg.subscription_scope.Add((uint)WebAPI.TradeSubscription.SubscriptionScope.ORDER_STATUS);
+            subscriptionMsg.subscription_scope.Add((uint)WebAPI.TradeSubscription.SubscriptionScope.POSITIONS);
+            subscriptionMsg.subscription_scope.Add((uint)WebAPI.TradeSubscription.SubscriptionScope.ORDERS);
 
             this.LogInfo("TradeSubscriptionMessage,  Id = {0}", subscriptionMsg.id);
 
@@ -610,7 +610,7 @@ namespace OBVENO.CqgConnector
         {
             var symbol = contractMetadata.contract_symbol;
             // формат <descID><exchID>
-            var exchAndSec = contractMetadata.title.__SplitDescAndExch();
+            var exchAndSec = contractMetadata.title.ConvertToCqgSymbol();
             // The security id is the code and the exchange joined by Constants.TitleSeparator.
             var id = exchAndSec.Item1 + Constants.TitleSeparator + exchAndSec.Item2;
 
@@ -642,9 +642,9 @@ namespace OBVENO.CqgConnector
 
             // The security is mapped by contract id. Orders, subscriptions and portfolio lookups
             // all use this IsinId as the contract id.
-            security.IsinId = contractMetadata.contract_id;
+            security.IsinId = (int)contractMetadata.contract_id;
 
-            _contractCurrencies[contractMetadata.contract_id] = new Tuple<string, Currencies>(symbol, contractMetadata.currency.__ToCurrencies());
+            _contractCurrencies[contractMetadata.contract_id] = new Tuple<string, Currencies>(symbol, contractMetadata.currency.ConvertCurrency());
 
             return security;
         }
@@ -680,7 +680,7 @@ namespace OBVENO.CqgConnector
             { 
                 Action<WebAPI.Balance, Portfolio> process = null;
 
-                var currency = balance.currency.__ToCurrencies();
+                var currency = balance.currency.ConvertCurrency();
 
                 var accountId = __GetAccountId(balance.account_id, currency);
 
@@ -772,7 +772,7 @@ namespace OBVENO.CqgConnector
 
         private void __ProcessCollateralStatus(WebAPI.CollateralStatus collateralStatus)
         {
-            var currency = collateralStatus.currency.__ToCurrencies();
+            var currency = collateralStatus.currency.ConvertCurrency();
 
             var accountId = __GetAccountId(collateralStatus.account_id, currency);
 
@@ -781,7 +781,7 @@ namespace OBVENO.CqgConnector
                 ProcessPortfolio(accountId, accountId, collateralStatus, (data, portfolio) =>
                                                                                 {
                                                                                     portfolio.Data = data.account_id;
-                                                                                    portfolio.Currency = collateralStatus.currency.__ToCurrencies();
+                                                                                    portfolio.Currency = collateralStatus.currency.ConvertCurrency();
                                                                                     portfolio.ClosedPnL = (decimal)collateralStatus.total_margin;
                                                                                     portfolio.OpenPnL = (decimal)collateralStatus.ote;
                                                                                 });
@@ -816,7 +816,7 @@ namespace OBVENO.CqgConnector
 
             // This is read before the CANCELLED branch may change the id. It is used only for the
             // rejection text.
-            var transaction = orderStatus.transaction_status.__Peek();
+            var transaction = orderStatus.transaction_status.FirstOrDefault();
 
             var id = orderStatus.order.cl_order_id.ToLong();
 
@@ -880,18 +880,18 @@ namespace OBVENO.CqgConnector
         {
             var order = status.order;
 
-            var orderState = status.__ToOrderState();
+            var orderState = status.ConvertState();
 
-            if (orderState == OrderStates.Unknown)
+            if (orderState == OrderStates.None)
                 return;
 
             ProcessOrder<WebAPI.ServerMsg>(accId, secId, extId, null, (data, isNew, o) =>
                                                             {
                                                                 if (isNew)
                                                                 {
-                                                                    o.Type = order.__ToOrderType();
-                                                                    o.ExpiryDate =  order.__GetGoodThroughDate();
-                                                                    o.Direction =  order.__ToOrderDirection();
+                                                                    o.Type = order.ConvertOrderType();
+                                                                    o.ExpiryDate =  order.ConvertDt();
+                                                                    o.Direction =  order.ConvertOrderDirection();
                                                                     // Prices arrive as integers on the contract's scale
                                                                     // and are turned into real prices by multiplying by
                                                                     // PriceMultiplier. OnModifyOrder divides by the same
@@ -910,7 +910,7 @@ namespace OBVENO.CqgConnector
                                                                 // Null is returned when the state is Unknown.
                                                                 // Unknown states have already been filtered out
                                                                 // above, so isNew is what is returned here.
-                                                                return o.State != OrderStates.Unknown ? isNew : (bool?)null;
+                                                                return o.State != OrderStates.None ? isNew : (bool?)null;
                                                             });
         }
 
@@ -963,7 +963,7 @@ namespace OBVENO.CqgConnector
             {
                 // The shared book is cleared for each message, so GetChanges reports only the
                 // levels carried in this message.
-                __bookDepth.Clear();
+                __bookDepth.Reset();
 
                 var time = DateTime.MinValue;
 
@@ -1017,7 +1017,7 @@ namespace OBVENO.CqgConnector
                     }
                 }
 
-                var depths = __bookDepth.GetChanges();
+                var depths = __bookDepth.Flush();
 
                 if (depths != null)
                 {
@@ -1156,7 +1156,7 @@ namespace OBVENO.CqgConnector
                 id = id,
                 symbol_resolution_request = new WebAPI.SymbolResolutionRequest
                                             {
-                                                symbol = filter.__ToContractSymbol()
+                                                symbol = filter.ConvertToStandardCode()
                                             }
             };
 
@@ -1186,7 +1186,7 @@ namespace OBVENO.CqgConnector
             var msgMaster = new WebAPI.MarketDataSubscription
             {
                 contract_id = (uint)security.IsinId,
-                level = (uint)WebAPI.MarketDataSubscription.Level.QUOTES
+                level = (uint)WebAPI.MarketDataSubscription.Level.TRADES_BBA_DOM
             };
 
             this.LogInfo("MarketDataSubcription Security={0}, Types={1}, Level={2}", security, subscriptionTypes, (WebAPI.MarketDataSubscription.Level)msgMaster.level);
@@ -1290,7 +1290,7 @@ namespace OBVENO.CqgConnector
                     new_order = new WebAPI.NewOrder
                                 { 
                                     suspend = false,
-                                    order = order.__ToNewOrder(accountId, contractId, BaseTime) 
+                                    order = order.ToCqgOrder(accountId, contractId, BaseTime) 
                                 }
                 };
 
@@ -1318,8 +1318,8 @@ namespace OBVENO.CqgConnector
                                                                     cl_compound_id = o.ExtId.ToInvString(),
 				        				                            compound_order_entry =
 				        				                            {
-				        					                            new WebAPI.CompoundOrderEntry { order = o.__ToNewOrder(accountId, contractId, BaseTime) },
-                                                                        new WebAPI.CompoundOrderEntry { order = order.__ToNewOrder(accountId, contractId, BaseTime) }
+				        					                            new WebAPI.CompoundOrderEntry { order = o.ToCqgOrder(accountId, contractId, BaseTime) },
+                                                                        new WebAPI.CompoundOrderEntry { order = order.ToCqgOrder(accountId, contractId, BaseTime) }
 				        				                            }
 				        			                            }
 		        					                        }
@@ -1351,8 +1351,8 @@ namespace OBVENO.CqgConnector
                                 order_id = order.Id,
                                 orig_cl_order_id = order.ExtId.ToInvString(),
                                 cl_order_id = neworder.ExtId.ToInvString(),
-                                duration = (uint)neworder.__ToDuration(),
-                                good_thru_date = neworder.__GetGoodThroughDate(),
+                                duration = (uint)neworder.DurationToCqgType(),
+                                good_thru_date = neworder.ToCqgTime(),
                                 limit_price = (int)(neworder.Price / neworder.Security.PriceMultiplier),
                                 stop_price = (int)(neworder.TriggerPrice / neworder.Security.PriceMultiplier),
                                 qty = (uint)neworder.QuantityToFill
@@ -1630,7 +1630,7 @@ namespace OBVENO.CqgConnector
             private bool _hasOpenPosition;
 
             public PositionInfo(Position position)
-                : base(position, 0, false, false)
+                : base(position, 0, false)
             {
                 // A new PositionInfo starts flagged as open. This lets the first __AutoComplete
                 // call report it once.
@@ -1761,7 +1761,7 @@ namespace OBVENO.CqgConnector
             {
                 // The search result is the accumulated securities passed through the caller's
                 // filter.
-                return Securities.Filter(Filter, false, false);
+                return Securities.Filter(Filter);
             }
         }
         #endregion
