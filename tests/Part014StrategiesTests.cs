@@ -211,5 +211,13 @@ namespace Tests.Part014
 			}
 			finally { try { Directory.Delete(dir, true); } catch { } }
 		}
+
+		[Fact]
+		public void SettingsGridNamesComeFromResources()
+		{
+			var props = System.ComponentModel.TypeDescriptor.GetProperties(typeof(StopProfit));
+			Assert.Equal("StopLoss", props["StopLoss"].DisplayName);
+			Assert.Equal("StopProfitSettings", props["StopLoss"].Category);
+		}
 	}
 }
