@@ -42,6 +42,15 @@ namespace OBVENO.Common
 		}
 
 		/// <summary>
+		/// SafeGet under a lock on the dictionary itself, for a plain dictionary shared between threads.
+		/// </summary>
+		public static TValue SafeGetSync<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, Func<TKey, TValue> create)
+		{
+			lock (dictionary)
+				return dictionary.SafeGet(key, create);
+		}
+
+		/// <summary>
 		/// The value for key, or default when the key is absent.
 		/// </summary>
 		public static TValue TryGetValue<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)

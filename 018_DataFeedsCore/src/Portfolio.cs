@@ -126,6 +126,12 @@ namespace OBVENO.DataFeedsCore
 		public EntityType EntityType => EntityType.Portfolio;
 
 		/// <summary>
+		/// Accounts grouped under this portfolio; an order on it is split among them by Ratio.
+		/// </summary>
+		[MapIgnore]
+		public System.Collections.Generic.List<PortfolioGroup> Accounts { get; set; } = new System.Collections.Generic.List<PortfolioGroup>();
+
+		/// <summary>
 		/// Excluded from mapping, so the commission total is held only in memory and is not loaded
 		/// from or saved to the Portfolio table.
 		/// </summary>

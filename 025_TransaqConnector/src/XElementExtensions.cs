@@ -13,9 +13,9 @@ internal static class XElementExtensions
 	/// The default is used only when the attribute is absent. An empty value still goes to
 	/// ParseValue and can throw.
 	/// </summary>
-	public static T GetValue<T>(this XElement e, string p, T defaultValue)
+	public static T GetAttributeValue<T>(this XElement e, string p, T defaultValue)
 	{
-		string attributeValue = e.GetValue(p);
+		string attributeValue = e.GetAttributeValue(p);
 
 		if (attributeValue == null)
 			return defaultValue;
@@ -23,7 +23,7 @@ internal static class XElementExtensions
 		return ParseValue<T>(attributeValue);
 	}
 
-	public static string GetValue(this XElement e, string p)
+	public static string GetAttributeValue(this XElement e, string p)
 	{
 		if (e == null)
 			throw new ArgumentNullException("e");
@@ -76,7 +76,7 @@ internal static class XElementExtensions
 		if (att == null)
 			return false;
 		
-		return att.GetValue(p) == "true";
+		return att.GetAttributeValue(p) == "true";
 	}
 
 	/// <summary>
@@ -131,11 +131,11 @@ internal static class XElementExtensions
 		switch (marketId)
 		{
 			case "1":
-				return SecType.Futures;
+				return SecType.Future;
 			case "2":
 				return SecType.Stock;
 			case "4":
-				return SecType.Futures;
+				return SecType.Future;
 		}
 
 		// Any market id not listed maps to the value -1, which is not a named SecType.
@@ -184,6 +184,8 @@ internal static class XElementExtensions
 		return OrderStates.None;
 	}
 
+	public static bool IsForts(this Security sec) => sec.Exchange == TransaqConnector.AnswerDescription.NodeWhenNull;
+
 	public static string BuildOrderKey(this Order order, bool withStop)
 	{
 		var sec = order.Security;
@@ -197,7 +199,7 @@ internal static class XElementExtensions
 		res += "<buysell>" + (order.Direction == OrderDirections.Buy ? "B" : "S") + "</buysell>";
 		res += "<use_credit>false</use_credit>";
 
-		if (order.ExpiryDate != null && sec.IsForts())
+		if (order.ExpiryDate != null && IsForts(sec))
 			res += "<expire_date>" + order.ExpiryDate.Value.Date + "</expire_date>";
 
 		if (withStop)
@@ -218,7 +220,7 @@ internal static class XElementExtensions
 		res = res + "<account_id>" + order.AccountID + "</account_id>\n";
 		// On FORTS a market order is sent at the security's MaxPrice for a buy and MinPrice for a
 		// sell, with is_by_price true.
-		if (sec.IsForts())
+		if (IsForts(sec))
 		{
 			res += "<price>" + (order.Direction == OrderDirections.Buy ? sec.MaxPrice : sec.MinPrice).ToInvString() + "</price>";
 			res += "<is_by_price>true</is_by_price>";
@@ -231,7 +233,7 @@ internal static class XElementExtensions
 		res += "<quantity>" + order.QuantityToFill + "</quantity>";
 		res += "<buysell>" + (order.Direction == OrderDirections.Buy ? "B" : "S") + "</buysell>";
 
-		if (order.ExpiryDate != null && sec.IsForts())
+		if (order.ExpiryDate != null && IsForts(sec))
 			res += "<expire_date>" + order.ExpiryDate.Value.Date + "</expire_date>";
 
 		if (withStop)
@@ -293,7 +295,7 @@ internal static class XElementExtensions
 		res = res + "<account_id>" + order.AccountID + "</account_id>\n";
 		res += "<buysell>" + (order.Direction == OrderDirections.Buy ? "B" : "S") + "</buysell>";
 
-		if (order.ExpiryDate != null && sec.IsForts())
+		if (order.ExpiryDate != null && IsForts(sec))
 			res += "<expire_date>" + order.ExpiryDate.Value.Date + "</expire_date>";
 
 		res += "<stoploss>";

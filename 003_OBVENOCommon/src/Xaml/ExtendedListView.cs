@@ -14,6 +14,9 @@ namespace OBVENO.Common.Xaml
 		[DataMember] public double Width { get; set; }
 	}
 
+	/// <summary>A GridView column of an ExtendedListView.</summary>
+	public class ExtendedListViewColumn : GridViewColumn { }
+
 	/// <summary>A ListView whose GridView columns (width, order) can be saved and restored.</summary>
 	public class ExtendedListView : ListView
 	{

@@ -987,21 +987,22 @@ namespace TransaqConnector
 
         protected override void OnUnsubscribeMarketData(Security security, SubscriptionType subscriptionTypes)
         {
+            var exchange = security.Exchange == AnswerDescription.NodeWhenNull ? AnswerDescription.NodeFortsName : security.Exchange;
             var command = SendCommandByTransaqTemplate.UnsubscribeCommand;
 
             if ((subscriptionTypes & SubscriptionType.Quotes) == SubscriptionType.Quotes)
             {
-                command += string.Format(SendCommandByTransaqTemplate.QuotationsCommand, security.Code, security.Exchange);
+                command += string.Format(SendCommandByTransaqTemplate.QuotationsCommand, security.Code, exchange);
             }
 
             if ((subscriptionTypes & SubscriptionType.AllTrades) == SubscriptionType.AllTrades)
             {
-                command += string.Format(SendCommandByTransaqTemplate.AllTradesCommand, security.Code, security.Exchange);
+                command += string.Format(SendCommandByTransaqTemplate.AllTradesCommand, security.Code, exchange);
             }
 
             if ((subscriptionTypes & SubscriptionType.MarketDepths) == SubscriptionType.MarketDepths)
             {
-                command += string.Format(SendCommandByTransaqTemplate.QuotesCommand, security.Code, security.Exchange);
+                command += string.Format(SendCommandByTransaqTemplate.QuotesCommand, security.Code, exchange);
             }
 
             command += SendCommandByTransaqTemplate.EndCommand;
@@ -1056,7 +1057,7 @@ namespace TransaqConnector
             // A futures limit order is moved in place with one command. Every other order is
             // cancelled and then registered again, so a failure on the register step leaves the
             // old order cancelled.
-            bool isForts = order.Security.IsForts(), isLimit = order.Type == OrderTypes.Limit;
+            bool isForts = XElementExtensions.IsForts(order.Security), isLimit = order.Type == OrderTypes.Limit;
 
             //переход от транзакции к ордерноу
             if (isForts && isLimit)
