@@ -183,12 +183,12 @@ public sealed class AppSession
 		AppSession.settingsLoaded = e;
 	}
 
-	public static FeedWindow GetFeedClient()
+	public static TradingCore GetFeedClient()
 	{
 		return AppSession.feedClient;
 	}
 
-	private static void SetFeedClient(FeedWindow e)
+	private static void SetFeedClient(TradingCore e)
 	{
 		AppSession.feedClient = e;
 	}
@@ -323,7 +323,7 @@ public sealed class AppSession
 		AppSession.SetTradingSettings(new TickCache());
 		AppSession.SetDisplaySettings(new CandleCache());
 		AppSession.Instruments = new List<Instrument2>();
-		AppSession.SetFeedClient(new FeedWindow());
+		AppSession.SetFeedClient(new TradingCore());
 		AppSession.Alerts = new AlertWindow();
 		AppSession.SetMarketDataStore(new NewsFeed());
 		// Logging is started before the directories are ensured and before the background task, so
@@ -443,7 +443,7 @@ public sealed class AppSession
 
 	private static bool settingsLoaded;
 
-	private static FeedWindow feedClient;
+	private static TradingCore feedClient;
 
 	private static AlertWindow alerts;
 

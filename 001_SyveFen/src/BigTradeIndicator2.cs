@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -119,7 +120,7 @@ public sealed class BigTradeIndicator2 : SyveFen.Indicators.Indicator
 			
 			// Live trades are always placed on the last candle, whatever their time, and are kept
 			// in bigTrades so a rebuild replays them.
-			instrument.SubscribeBigTrades(temp => 
+			instrument.AddBigTradesHandler(temp => 
             {
                 lock ( syncRoot ) 
                 { 

@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -240,8 +241,8 @@ public sealed class BigTradesIndicator : Indicator
                 // does not subscribe twice.
                 if (_needUpdateSubscriptions)
                 {
-                    _instrument.SubscribeBigTrades(_BigTrades_Updated);
-                    _instrument.SubscribeBigTrade(_BigTrade_Updated);
+                    _instrument.AddBigTradesHandler(_BigTrades_Updated);
+                    _instrument.AddTradeHandler(_BigTrade_Updated);
                     _needUpdateSubscriptions = false;
                 }
                 big = true;
@@ -339,8 +340,8 @@ public sealed class BigTradesIndicator : Indicator
                 if (_add_one)
                 {
                     _add_one = false;
-                    _instrument.UnsubscribeBigTrades(_BigTrades_Updated);
-                    _instrument.UnsubscribeBigTrade(_BigTrade_Updated);
+                    _instrument.RemoveBigTradesHandler(_BigTrades_Updated);
+                    _instrument.RemoveTradeHandler(_BigTrade_Updated);
                 }
                 return;
             }

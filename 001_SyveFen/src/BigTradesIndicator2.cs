@@ -1,3 +1,5 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
+using IndicatorsParameters = SyveFen.Indicators.IndicatorsParameters;
 using SyveFen;
 using SyveFen.Chartingg;
 using SyveFen.Indicators;
@@ -34,7 +36,7 @@ public sealed class BigTradesIndicator2 : Indicator
     private bool lastTradeIsBuy;
     private List<PriceLevel> previousLevels;
     private DateTime lastDisposeCheck;
-    public BigTradesIndicator2(ChartCore chart, IndicatorsParameters.AgressiveTradesSettings settings) : base(chart.Data.cya, settings.ToString(), chart)
+    public BigTradesIndicator2(ChartCore chart, IndicatorsParameters.AgressiveTradesSettings settings) : base(chart.Data.CandleCreator, settings.ToString(), chart)
     {
         syncRoot = new object();
         loadedStdDeviation = -1;
@@ -184,8 +186,8 @@ public sealed class BigTradesIndicator2 : Indicator
     }
     private bool RequestBigTrades()
     {
-        var from = this.chartCore.Data.cya.cde[0].BeginTime;
-        var to = this.chartCore.Data.cya.cde[this.chartCore.Data.cya.cde.Count - 1].LastTime;
+        var from = this.chartCore.Data.CandleCreator.RawCandles[0].BeginTime;
+        var to = this.chartCore.Data.CandleCreator.RawCandles[this.chartCore.Data.CandleCreator.RawCandles.Count - 1].LastTime;
         var settings = (IndicatorsParameters.AgressiveTradesSettings)Settings;
         if (this.loadedFrom.Date == from.Date && this.loadedTo.Date == to.Date && this.loadedStdDeviation == settings.StdDeviation && this.loadedTimeFrom == settings.TimeFrom && this.loadedTimeTo == settings.TimeTo)
             return false;
@@ -258,8 +260,8 @@ public sealed class BigTradesIndicator2 : Indicator
                 this.Refresh();
                 if (this.needSubscribe)
                 {
-                    instrument.fpv(this.OnBigTradesReceived);
-                    instrument.fpx(this.OnBigTradeUpdated);
+                    instrument.AddBigTradesHandler(this.OnBigTradesReceived);
+                    instrument.AddTradeHandler(this.OnBigTradeUpdated);
                     this.needSubscribe = false;
                 }
                 this.isLoaded = true;
@@ -355,8 +357,8 @@ public sealed class BigTradesIndicator2 : Indicator
             {
                 if (this.needUnsubscribe)
                 {
-                    this.instrument.fpw(this.OnBigTradesReceived);
-                    this.instrument.fpy(this.OnBigTradeUpdated);
+                    this.instrument.RemoveBigTradesHandler(this.OnBigTradesReceived);
+                    this.instrument.RemoveTradeHandler(this.OnBigTradeUpdated);
                     this.needUnsubscribe = false;
                 }
                 return;

@@ -10,7 +10,7 @@ using SyveFen.Indicators.other;
 using SyveFen.Alerts;
 using Color = System.Drawing.Color;
 using ColorConverter = System.Windows.Media.ColorConverter;
-using OBVENO.DataFeedsCore.MarketDepth;
+using static OBVENO.DataFeedsCore.MarketDepth;
 using OBVENO.DataFeedsCore;
 using OBVENO.Common.Logging;
 using System.Drawing;
@@ -41,7 +41,7 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
     /// If the chart has no instrument, the first session instrument is used, so
     /// AppSession.Instruments must not be empty at that point.
     /// </summary>
-    public BlackBoxIndicator(ChartCore core, BlackBoxSettings settings) : base(core.Data.cya, "BlackBox")
+    public BlackBoxIndicator(ChartCore core, BlackBoxSettings settings) : base(core.Data.CandleCreator, "BlackBox")
     {
         chartCore = core;
         instrument = core.Data.Instrument;
@@ -64,7 +64,7 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
         // Any settings change rebuilds both series and recalculates from scratch through Load.
         Settings.OnChange += (p, t) => Load();
 
-        chartCore.Data.cya.cdf(this.OnNewObvenoCandle);
+        chartCore.Data.CandleCreator.AddCandleUpdatingHandler(this.OnNewObvenoCandle);
     }
 
     private void Load()
@@ -108,9 +108,9 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
                 // nothing is requested again until Load sets it back.
                 needsFullLoad = false;
                 var candles = new List<TimeStamped>();
-                for (var i = 0; i < chartCore.Data.cya.cde.Count; i++)
+                for (var i = 0; i < chartCore.Data.CandleCreator.RawCandles.Count; i++)
                 {
-                    var candle = chartCore.Data.cya.cde[i];
+                    var candle = chartCore.Data.CandleCreator.RawCandles[i];
                     candles.Add(new TimeStamped { cvp = candle.Close, cvo = candle.BeginTime });
                 }
 
@@ -153,9 +153,9 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
             var candles = new List<TimeStamped>();
             // Takes up to the last 250 candles but leaves out the newest one. For example, with
             // 300 candles it takes indices 50 to 298, which is 249 closes.
-            for (var i = Math.Max(0, chartCore.Data.cya.cde.Count - 250); i < chartCore.Data.cya.cde.Count - 1; i++)
+            for (var i = Math.Max(0, chartCore.Data.CandleCreator.RawCandles.Count - 250); i < chartCore.Data.CandleCreator.RawCandles.Count - 1; i++)
             {
-                var candle = chartCore.Data.cya.cde[i];
+                var candle = chartCore.Data.CandleCreator.RawCandles[i];
                 candles.Add(new TimeStamped { cvp = candle.Close, cvo = candle.BeginTime });
             }
 
@@ -233,18 +233,18 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
 
             // Looks for the bar i whose start time is after the item time while bar i-1 starts at
             // or before it, so the marker goes on bar i-1.
-            for (var i = chartCore.Data.cya.cde.Count - 1; i >= 1; i--)
+            for (var i = chartCore.Data.CandleCreator.RawCandles.Count - 1; i >= 1; i--)
             {
-                if (chartCore.Data.cya.cde[i].BeginTime <= item.Time || chartCore.Data.cya.cde[i - 1].BeginTime > item.Time)
+                if (chartCore.Data.CandleCreator.RawCandles[i].BeginTime <= item.Time || chartCore.Data.CandleCreator.RawCandles[i - 1].BeginTime > item.Time)
                     continue;
 
                 int position;
                 // Buy and SideEnergy markers sit 3 below the low; all other types sit 3 above the
                 // high.
                 if (item.Type == BlackBoxItemType.Buy || item.Type == BlackBoxItemType.SideEnergy)
-                    position = chartCore.Data.cya.cde[i - 1].Low - 3;
+                    position = chartCore.Data.CandleCreator.RawCandles[i - 1].Low - 3;
                 else
-                    position = chartCore.Data.cya.cde[i - 1].High + 3;
+                    position = chartCore.Data.CandleCreator.RawCandles[i - 1].High + 3;
 
                 var value = new SyveFen.Indicators.other.Value
                 {
@@ -268,14 +268,14 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
 
                     // The alert fires at most once per bar, and only when the bar found is the
                     // newest candle.
-                    if (lastAlertBar != i && i == chartCore.Data.cya.cde.Count - 1)
+                    if (lastAlertBar != i && i == chartCore.Data.CandleCreator.RawCandles.Count - 1)
                     {
                         lastAlertBar = i;
                         if (s.UseAlerts)
                         {
                             try
                             {
-                                var alert = new Alert(chartCore.Parameters.fgj)
+                                var alert = new Alert(chartCore.Parameters.Layout)
                                 {
                                     Instrument = chartCore.Data.Instrument.Name,
                                     Time = DateTime.Now,

@@ -16,7 +16,7 @@ using Candle = SyveFen.Candle;
 public sealed class CandleCache
 {
     private readonly object _syncRoot = new object();
-    private readonly string _cachePath = Path.Combine(SettingsStorage.GetDirectory(ResourceStrings.LookupString(-1879446690)), "Cache", 5.ToString());
+    private readonly string _cachePath = Path.Combine(SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879446690)), "Cache", 5.ToString());
     private readonly SyncDictionary<string, List<Tuple<DateTime, string>>> _cache =
         new SyncDictionary<string, List<Tuple<DateTime, string>>>();
     private readonly object _synq = new object();

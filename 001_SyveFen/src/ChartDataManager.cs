@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -261,7 +262,7 @@ public sealed class ChartDataManager
 
                 if (Instrument.flv.ait() != null)
                 {
-                    return (decimal) Instrument.flv.ait().price * (decimal) Instrument.fkm;
+                    return (decimal) Instrument.flv.ait().price * (decimal) Instrument.TickSize;
                 }
             }
             catch
@@ -285,7 +286,7 @@ public sealed class ChartDataManager
 
                 if (Instrument.flv.aiv() != null)
                 {
-                    return (decimal) Instrument.flv.aiv().price * (decimal) Instrument.fkm;
+                    return (decimal) Instrument.flv.aiv().price * (decimal) Instrument.TickSize;
                 }
             }
             catch
@@ -310,7 +311,7 @@ public sealed class ChartDataManager
     {
         if (!HasLiveSource())
         {
-            return Instrument.foq();
+            return Instrument.GetDecimals();
         }
 
         return LiveSource.PriceScale;
@@ -322,7 +323,7 @@ public sealed class ChartDataManager
         {
             if (!HasLiveSource())
             {
-                return Instrument.fkn;
+                return Instrument.TimeZoneOffset;
             }
 
             return 0;
@@ -755,7 +756,7 @@ public sealed class ChartDataManager
         }
         else
         {
-            num = (decimal) Instrument.fkm * (decimal) settings.ChartScale;
+            num = (decimal) Instrument.TickSize * (decimal) settings.ChartScale;
         }
 
         if (settings.chartPeriod == ChartPeriod.TimeFrame)
@@ -1086,7 +1087,7 @@ public sealed class ChartDataManager
             text = LiveSource.Name;
         }
 
-        var codes = AppSession.GetFeedClient().hxe;
+        var codes = AppSession.GetFeedClient().Indicators;
         decimal historyBarsCount = (decimal) settings.minPriceStep;
         MarketDataProvider onlineDataProvider = new MarketDataProvider(Instrument);
         string chartPeriod = settings.chartPeriod.ToString();
@@ -1247,9 +1248,9 @@ public sealed class ChartDataManager
     {
         if (Instrument != null)
         {
-            Instrument.fpz(OnNewTicks);
-            Instrument.fpv(OnBigTrades);
-            Instrument.fpx(OnBigTradeUpdate);
+            Instrument.AddTicksHandler(OnNewTicks);
+            Instrument.AddBigTradesHandler(OnBigTrades);
+            Instrument.AddTradeHandler(OnBigTradeUpdate);
             Instrument.fox(OnHistogramUpdated);
         }
     }
@@ -1258,9 +1259,9 @@ public sealed class ChartDataManager
     {
         if (Instrument != null)
         {
-            Instrument.fqa(OnNewTicks);
-            Instrument.fpw(OnBigTrades);
-            Instrument.fpy(OnBigTradeUpdate);
+            Instrument.RemoveTicksHandler(OnNewTicks);
+            Instrument.RemoveBigTradesHandler(OnBigTrades);
+            Instrument.RemoveTradeHandler(OnBigTradeUpdate);
             Instrument.foy(OnHistogramUpdated);
         }
     }
@@ -1398,7 +1399,7 @@ public sealed class ChartDataManager
                 LastClose = Candles[Candles.Count - 1].Close;
                 if (Instrument != null)
                 {
-                    LastPriceText = FormatPrice((double) lastTick.Print.Price, Instrument.fkm);
+                    LastPriceText = FormatPrice((double) lastTick.Print.Price, Instrument.TickSize);
                 }
                 else
                 {

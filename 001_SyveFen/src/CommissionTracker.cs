@@ -73,11 +73,11 @@ public sealed class CommissionTracker
                     myTrade.Commission = -sign * myTrade.Volume;
                 }
 
-                Portfolio.Commission += myTrade.Commission.Value;
+                Portfolio.Commission += myTrade.Commission;
 
                 if (position != null)
                 {
-                    position.Commission += myTrade.Commission.Value;
+                    position.Commission += myTrade.Commission;
                 }
 
                 result = OperationResult.Added;

@@ -1,14 +1,12 @@
 #region Usings
 using System;
 using System.Windows.Controls;
-using Utils.Common.Attributes;
 using SyveFen.Indicators;
 using SyveFen.Indicators.IndicatorsParameters;
 
 using SyveFen.Chartingg;
 using SyveFen.Indicators.other;
 using System.Drawing;
-using Utils.Common.Localization;
 using OBVENO.Common;
 using OBVENO.Common.Logging;
 #endregion

@@ -438,7 +438,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 		foreach (Instrument2 instrument2 in AppSession.Instruments)
 		{
 			Instrument2 target = instrument2;
-			target.SetExchangeInfo(list.FirstOrDefault((Exchange e) => e.ExchangeCode == target.GetExchangeCode()));
+			target.ExchangeInfo = list.FirstOrDefault((Exchange e) => e.ExchangeCode == target.GetExchangeCode());
 		}
 		foreach (Instrument2 instrument3 in AppSession.Instruments.Where(DataFeedClient.HasNoExchangeInfo))
 		{
@@ -721,7 +721,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 				Instrument2 instrument = new Instrument2(securityShortName, name, num2, num3, num, instrumentClass, DateTime.MinValue, b == 1);
 				instrument.ExchangeName = exchange;
 				instrument.Description = description;
-				instrument.PriceStep = priceStep;
+				instrument.TickSize = priceStep;
 				instrument.Type = symbolType;
 				instrument.SetExchangeCode(text);
 				instrument.Exchange = AppSession.GetDataCache().TryGetInstrumentExchange(securityShortName, text);
@@ -1396,7 +1396,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 
 	private static bool HasNoExchangeInfo(Instrument2 instrument)
 	{
-		return instrument.GetExchangeInfo() == null;
+		return instrument.ExchangeInfo == null;
 	}
 
 	private void ReconnectCallback(object state)

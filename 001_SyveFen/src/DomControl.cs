@@ -322,7 +322,7 @@ public sealed class DomControl : PictureBox, ILoggerSource
 		try
 		{
 			// Any read or parse failure is swallowed, and the current layout stays as it is.
-			string path = SettingsStorage.GetDirectory(ResourceStrings.LookupString(-1879494371));
+			string path = SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879494371));
 			string path2 = Path.Combine(path, ResourceStrings.LookupString(-1879494390));
 			string json = File.ReadAllText(path2);
 			DomTemplate e = JSONHelper.Deserialize<DomTemplate>(json);

@@ -6,7 +6,6 @@ using System.Drawing;
 using OBVENO.Types;
 using SyveFen;
 using SyveFen.DrawingObjects;
-using OBVENO.Indicators.Drawing;
 
 /// <summary>
 /// Class with some drawing tools

@@ -38,11 +38,11 @@ public sealed class DynamicLevelsIndicator : Indicator
 	private int lastApproximationAlertLevelPrice;
 
 	public DynamicLevelsIndicator(ChartCore core, string name, DynamicLevelsSettings set)
-		: base(core.Data.cya, name)
+		: base(core.Data.CandleCreator, name)
 	{
 		Indcore = core;
 		instrumentname = core.Data.Instrument.Name;
-		core.Data.Instrument.fpz(new Instrument2.HandlerWrapper(Instrument_PropertyChanged));
+		core.Data.Instrument.AddTicksHandler(new Instrument2.HandlerWrapper(Instrument_PropertyChanged));
 		// Series order is fixed and read by index: 0 busiest level, 1 and 2 value-area fill, 3 and
 		// 4 value-area lines.
 		DataSerieses.Add(new DataSeries
@@ -275,13 +275,13 @@ public sealed class DynamicLevelsIndicator : Indicator
 				if (st.UseAlerts && bar > lastalert && !Historical)
 				{
 					lastalert = bar;
-					var alert = new Alert(Indcore.Parameters.fgj)
+					var alert = new Alert(Indcore.Parameters.Layout)
 						{
 							Instrument = instrumentname,
 							Time = DateTime.Now,
 							Message = string.Format("New price level appeared: {0}",
-													string.Format(Indcore.Parameters.fim,
-													              maxLevel.Price*Indcore.Parameters.fgt)),
+													string.Format(Indcore.Parameters.Format,
+													              maxLevel.Price*Indcore.Parameters.TickSize)),
 							ForeGround = st.AlertForeColor,
 							BackGround = st.AlertBGColor,
 							SoundPath = st.AlertFile
@@ -313,13 +313,13 @@ public sealed class DynamicLevelsIndicator : Indicator
 			if (Math.Abs(Candles[bar].Close - maxLevel.Price) <= st.ApproximationFilter)
 			{
 				lastApproximationAlertLevelPrice = maxLevel.Price;
-				var alert = new Alert(Indcore.Parameters.fgj)
+				var alert = new Alert(Indcore.Parameters.Layout)
 					{
 						Instrument = instrumentname,
 						Time = DateTime.Now,
 						Message = string.Format("Price moving to have close within {0}",
-												string.Format(Indcore.Parameters.fim,
-												              maxLevel.Price*Indcore.Parameters.fgt)),
+												string.Format(Indcore.Parameters.Format,
+												              maxLevel.Price*Indcore.Parameters.TickSize)),
 						ForeGround = st.AlertForeColor,
 						BackGround = st.AlertBGColor,
 						SoundPath = st.AlertFile
@@ -338,7 +338,7 @@ public sealed class DynamicLevelsIndicator : Indicator
 		base.Delete();
 		try
 		{
-			Indcore.Data.Instrument.fqa(new Instrument2.HandlerWrapper(Instrument_PropertyChanged));
+			Indcore.Data.Instrument.RemoveTicksHandler(new Instrument2.HandlerWrapper(Instrument_PropertyChanged));
 		}
 		catch
 		{

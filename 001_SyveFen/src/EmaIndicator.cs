@@ -1,3 +1,4 @@
+using IndicatorsParameters = SyveFen.Indicators.IndicatorsParameters;
 using System;
 using SyveFen.Indicators;
 using SyveFen.Indicators.other;

@@ -34,7 +34,7 @@ internal sealed class FavouritesManager
 		List<string> names = new List<string>();
 		try
 		{
-			string stored = SettingsStorage.dzz("Favorites", string.Empty);
+			string stored = SettingsStorage.Load("Favorites", string.Empty);
 			p = stored;
 			// An empty stored setting means nothing was saved yet, so the default list is used.
 			if (p == string.Empty)
@@ -92,7 +92,7 @@ internal sealed class FavouritesManager
 	{
 		List<string> names = (from instrument in favourites
 			select GetStorageName(instrument)).ToList();
-		SettingsStorage.dzx("Favorites", string.Empty, OBVENO.Common.JSONHelper.Serialize(names));
+		SettingsStorage.Save("Favorites", string.Empty, OBVENO.Common.JSONHelper.Serialize(names));
 	}
 
 	private static string GetStorageName(Instrument2 e)

@@ -26,14 +26,14 @@ sealed class FloatSetting : ValueNode
         copy.SetRuntimeType(this.GetRuntimeType());
         return (ValueNode)copy;
     }
-    public override ValueKind __nadf396783ab144c2956b1a3e()
+    public override ValueKind GetKind()
     {
         return ValueKind.Float;
     }
     public override ValueNode Merge(ValueNode other)
     {
         this.SetRuntimeType(other.GetRuntimeType());
-        switch (other.__nadf396783ab144c2956b1a3e())
+        switch (other.GetKind())
         {
             case ValueKind.Float:
                 this.SetAmount(((FloatSetting)other).GetAmount());

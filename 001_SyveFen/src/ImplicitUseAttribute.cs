@@ -9,6 +9,11 @@ public sealed class ImplicitUseAttribute : Attribute
 {
     /* ======================================= Methods ======================================= */
 
+    public ImplicitUseAttribute()
+        : this(SyveFen.Annotations.ImplicitUseKindFlags.Default, SyveFen.Annotations.ImplicitUseTargetFlags.Default)
+    {
+    }
+
     public ImplicitUseAttribute(SyveFen.Annotations.ImplicitUseKindFlags kindFlags,
         SyveFen.Annotations.ImplicitUseTargetFlags targetFlags)
     {

@@ -552,7 +552,7 @@ public sealed class IndicatorPanel : SyveFen.Indicators.other.IPanel
       {
         // Each indicator is saved through the feed client in list order, so reloading keeps the
         // current stacking order.
-        result.SerializedIndicators.Add(AppSession.GetFeedClient().hxe.Save(indicator));
+        result.SerializedIndicators.Add(AppSession.GetFeedClient().Indicators.Save(indicator));
       }
     }
 

@@ -197,7 +197,7 @@ internal sealed class DomRow
     public DomRow(OBVENO.Types.PriceInfo priceInfo, ChartWindows.Instrument2 security, int num, int level)
     {
         multiplier = num;
-        priceStep = security.fkm;
+        priceStep = security.TickSize;
         priceFormat = security.fkj;
         Level = level;
         this.Volume = priceInfo.Vol;

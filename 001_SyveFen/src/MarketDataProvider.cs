@@ -39,7 +39,7 @@ public sealed class MarketDataProvider : IOnlineDataProvider
 			// Any depth type other than Bid is treated as Ask.
 			OBVENO.Indicators.MarketDataType dataType = (atasmarketDepthEventArgs.type == OBVENO.Types.MarketDataType.Bid) ? OBVENO.Indicators.MarketDataType.Bid : OBVENO.Indicators.MarketDataType.Ask;
 			// Bid-side depth is given the Sell direction and ask-side depth the Buy direction.
-			OBVENO.Indicators.TradeDirection direction = (atasmarketDepthEventArgs.type == OBVENO.Types.MarketDataType.Bid) ? OBVENO.Indicators.TradeDirection.Sell : OBVENO.Indicators.TradeDirection.Buy;
+			OBVENO.DataFeedsCore.TradeDirection direction = (atasmarketDepthEventArgs.type == OBVENO.Types.MarketDataType.Bid) ? OBVENO.DataFeedsCore.TradeDirection.Sell : OBVENO.DataFeedsCore.TradeDirection.Buy;
 			MarketDataArg marketDataArg = new MarketDataArg
 			{
 				DataType = dataType,
@@ -139,7 +139,7 @@ public sealed class MarketDataProvider : IOnlineDataProvider
 		{
 			return;
 		}
-		key.AddBigTradeHandler(new Instrument2.BigTradeHandler(OnBigTrades));
+		key.AddBigTradesHandler(new Instrument2.BigTradeHandler(OnBigTrades));
 		key.AddDepthHandler(new DepthEventsHandler(OnDepthEvents));
 		key.AddTicksHandler(new Instrument2.HandlerWrapper(OnTicks));
 	}
@@ -152,7 +152,7 @@ public sealed class MarketDataProvider : IOnlineDataProvider
 		}
 		// Removal passes new delegates; delegate equality compares target and method, so they
 		// match the ones added in Subscribe.
-		key.RemoveBigTradeHandler(new Instrument2.BigTradeHandler(OnBigTrades));
+		key.RemoveBigTradesHandler(new Instrument2.BigTradeHandler(OnBigTrades));
 		key.RemoveDepthHandler(new DepthEventsHandler(OnDepthEvents));
 		key.RemoveTicksHandler(new Instrument2.HandlerWrapper(OnTicks));
 	}

@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 using SyveFen.Chartingg;
 using SyveFen.Indicators;
 using SyveFen.Indicators.IndicatorsParameters;
@@ -40,7 +41,7 @@ public sealed class MarketDivergenceIndicator : Indicator
     /// indicator. Changes made through its own Settings trigger a full Recalculate.
     /// </summary>
     public MarketDivergenceIndicator(Instrument2 exchange, ChartCore chart, MarketDivergenceSettings settings)
-        : base(chart.Data.cya, settings.ToString())
+        : base(chart.Data.CandleCreator, settings.ToString())
     {
         this.instrument = exchange;
         this.chart = chart;
@@ -60,10 +61,10 @@ public sealed class MarketDivergenceIndicator : Indicator
     /// </summary>
     private void RequestHistory()
     {
-        DateTime time = this.chart.Data.cya.cde[this.chart.Data.cya.cde.Count - 1].BeginTime;
-        DateTime localTime = time.AddHours((double)this.instrument.fkn);
-        time = this.chart.Data.cya.cde[this.chart.Data.cya.cde.Count - 1].LastTime;
-        DateTime startTime = localTime.Date.AddHours((double)-this.instrument.fkn);
+        DateTime time = this.chart.Data.CandleCreator.RawCandles[this.chart.Data.CandleCreator.RawCandles.Count - 1].BeginTime;
+        DateTime localTime = time.AddHours((double)this.instrument.TimeZoneOffset);
+        time = this.chart.Data.CandleCreator.RawCandles[this.chart.Data.CandleCreator.RawCandles.Count - 1].LastTime;
+        DateTime startTime = localTime.Date.AddHours((double)-this.instrument.TimeZoneOffset);
         DateTime lastTime = time;
         if (this.instrument.Exchange != null)
         {
@@ -127,7 +128,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                 // Live updates are attached only after history is applied, and OnBigTradesUpdated
                 // also checks IsLoaded, so live trades never land before the history they follow.
                 this.IsLoaded = true;
-                this.instrument.fpv(new Instrument2.BigTradeHandler(this.OnBigTradesUpdated));
+                this.instrument.AddBigTradesHandler(new Instrument2.BigTradeHandler(this.OnBigTradesUpdated));
                 this.chart.DrawNow(ChartControl.ChartChangedArgs.ChartCoordinatesChanged);
             }
         }
@@ -199,7 +200,7 @@ public sealed class MarketDivergenceIndicator : Indicator
 
                     if (this.chart.IsDisposed)
                     {
-                        this.chart.Data.Instrument.fpw(new Instrument2.BigTradeHandler(this.OnBigTradesUpdated));
+                        this.chart.Data.Instrument.RemoveBigTradesHandler(new Instrument2.BigTradeHandler(this.OnBigTradesUpdated));
                         return;
                     }
                 }
@@ -293,7 +294,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                     {
                         this.PriceLevels.Add(tick.Print.Price, new PriceLevel3
                         {
-                            fba = tick.Print.Price
+                            Price = tick.Print.Price
                         });
                     }
                 }
@@ -304,7 +305,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                     {
                         this.PriceLevels.Add(zenFireTick.Price, new PriceLevel3
                         {
-                            fba = zenFireTick.Price
+                            Price = zenFireTick.Price
                         });
                     }
                 }
@@ -313,7 +314,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                 {
                     this.PriceLevels.Add(scaledTrade.FirstPrice, new PriceLevel3
                     {
-                        fba = scaledTrade.FirstPrice
+                        Price = scaledTrade.FirstPrice
                     });
                 }
 
@@ -327,16 +328,16 @@ public sealed class MarketDivergenceIndicator : Indicator
                     PriceLevel3 cumulativeLine = this.PriceLevels[scaledTrade.FirstPrice];
                     if (scaledTrade.Direction == TradeDirection.Buy)
                     {
-                        cumulativeLine.fax += scaledTrade.CumulativeVol;
+                        cumulativeLine.CumulativeBuyVolume += scaledTrade.CumulativeVol;
                         // Direction marker for the level: 1 after a buy, -1 after a sell. Draw
                         // shows it in the last-direction column.
-                        cumulativeLine.faz = 1;
+                        cumulativeLine.LastDirection = 1;
                     }
 
                     if (scaledTrade.Direction == TradeDirection.Sell)
                     {
-                        cumulativeLine.fay += scaledTrade.CumulativeVol;
-                        cumulativeLine.faz = -1;
+                        cumulativeLine.CumulativeSellVolume += scaledTrade.CumulativeVol;
+                        cumulativeLine.LastDirection = -1;
                     }
                 }
 
@@ -402,14 +403,14 @@ public sealed class MarketDivergenceIndicator : Indicator
                             hasMatchingPrint = true;
                             if (scaledTrade.Direction == TradeDirection.Buy)
                             {
-                                this.PriceLevels[print.Print.Price].fbi++;
-                                this.PriceLevels[print.Print.Price].fbg += print.Print.Volume;
+                                this.PriceLevels[print.Print.Price].BuyPrintCount++;
+                                this.PriceLevels[print.Print.Price].BuyPrintVolume += print.Print.Volume;
                             }
 
                             if (scaledTrade.Direction == TradeDirection.Sell)
                             {
-                                this.PriceLevels[print.Print.Price].fbh++;
-                                this.PriceLevels[print.Print.Price].fbf += print.Print.Volume;
+                                this.PriceLevels[print.Print.Price].SellPrintCount++;
+                                this.PriceLevels[print.Print.Price].SellPrintVolume += print.Print.Volume;
                             }
                         }
                     }
@@ -424,14 +425,14 @@ public sealed class MarketDivergenceIndicator : Indicator
                             hasMatchingPrint = true;
                             if (scaledTrade.Direction == TradeDirection.Buy)
                             {
-                                this.PriceLevels[zenPrint.Price].fbi++;
-                                this.PriceLevels[zenPrint.Price].fbg += zenPrint.Volume;
+                                this.PriceLevels[zenPrint.Price].BuyPrintCount++;
+                                this.PriceLevels[zenPrint.Price].BuyPrintVolume += zenPrint.Volume;
                             }
 
                             if (scaledTrade.Direction == TradeDirection.Sell)
                             {
-                                this.PriceLevels[zenPrint.Price].fbh++;
-                                this.PriceLevels[zenPrint.Price].fbf += zenPrint.Volume;
+                                this.PriceLevels[zenPrint.Price].SellPrintCount++;
+                                this.PriceLevels[zenPrint.Price].SellPrintVolume += zenPrint.Volume;
                             }
                         }
                     }
@@ -441,10 +442,10 @@ public sealed class MarketDivergenceIndicator : Indicator
                 // filter. A trade whose prints are all filtered out leaves no mark here.
                 if (hasMatchingPrint)
                 {
-                    this.PriceLevels[lastPrice].fbe += scaledTrade.NewAsk.Volume;
-                    this.PriceLevels[lastPrice].fbd += scaledTrade.NewBid.Volume;
-                    this.PriceLevels[lastPrice].fbc++;
-                    this.PriceLevels[lastPrice].fbb += scaledTrade.CumulativeVol;
+                    this.PriceLevels[lastPrice].AskVolume += scaledTrade.NewAsk.Volume;
+                    this.PriceLevels[lastPrice].BidVolume += scaledTrade.NewBid.Volume;
+                    this.PriceLevels[lastPrice].TradeCount++;
+                    this.PriceLevels[lastPrice].TradeVolume += scaledTrade.CumulativeVol;
                 }
             }
             catch (Exception ex)
@@ -627,7 +628,7 @@ public sealed class MarketDivergenceIndicator : Indicator
             }
 
             // The label font is sized to fit the row height.
-            Font f = SettingsStorage.dzm(this.chart.Parameters.labelFont, rowHeight, g);
+            Font f = SettingsStorage.FitFont(this.chart.Parameters.labelFont, rowHeight, g);
             Brush fontBrush = ColorHelper.Brush(settings.FontColor);
             for (int row = 0; row <= v.labelStep; row++)
             {
@@ -642,7 +643,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                     {
                         if (showStrings)
                         {
-                            g.DrawString(cumulativeLine.fbd.ToString(CultureInfo.InvariantCulture), f, fontBrush, (float)ds.rowSlack, (float)textY);
+                            g.DrawString(cumulativeLine.BidVolume.ToString(CultureInfo.InvariantCulture), f, fontBrush, (float)ds.rowSlack, (float)textY);
                         }
                     }
 
@@ -650,7 +651,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                     {
                         if (showStrings)
                         {
-                            g.DrawString(cumulativeLine.fbh.ToString(CultureInfo.InvariantCulture), f, fontBrush, (float)tradesAtBidsX, (float)textY);
+                            g.DrawString(cumulativeLine.SellPrintCount.ToString(CultureInfo.InvariantCulture), f, fontBrush, (float)tradesAtBidsX, (float)textY);
                         }
                     }
 
@@ -666,7 +667,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                     {
                         if (showStrings)
                         {
-                            g.DrawString(cumulativeLine.fbi.ToString(CultureInfo.InvariantCulture), f, fontBrush, (float)tradesAtAsksX, (float)textY);
+                            g.DrawString(cumulativeLine.BuyPrintCount.ToString(CultureInfo.InvariantCulture), f, fontBrush, (float)tradesAtAsksX, (float)textY);
                         }
                     }
 
@@ -674,7 +675,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                     {
                         if (showStrings)
                         {
-                            g.DrawString(cumulativeLine.fbe.ToString(CultureInfo.InvariantCulture), f, fontBrush, (float)asksX, (float)textY);
+                            g.DrawString(cumulativeLine.AskVolume.ToString(CultureInfo.InvariantCulture), f, fontBrush, (float)asksX, (float)textY);
                         }
                     }
 
@@ -682,7 +683,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                     {
                         if (showStrings)
                         {
-                            string s = cumulativeLine.fay.ToString(CultureInfo.InvariantCulture);
+                            string s = cumulativeLine.CumulativeSellVolume.ToString(CultureInfo.InvariantCulture);
                             g.DrawString(s, f, fontBrush, (float)sellsX, (float)textY);
                         }
                     }
@@ -691,7 +692,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                     {
                         if (showStrings)
                         {
-                            g.DrawString(cumulativeLine.fax.ToString(CultureInfo.InvariantCulture), f, fontBrush, (float)buysX, (float)textY);
+                            g.DrawString(cumulativeLine.CumulativeBuyVolume.ToString(CultureInfo.InvariantCulture), f, fontBrush, (float)buysX, (float)textY);
                         }
                     }
 
@@ -699,14 +700,14 @@ public sealed class MarketDivergenceIndicator : Indicator
                     {
                         if (showStrings)
                         {
-                            // A faz of 0 (no direction yet) draws an empty string.
+                            // A LastDirection of 0 (no direction yet) draws an empty string.
                             string value = string.Empty;
-                            if (cumulativeLine.faz == 1)
+                            if (cumulativeLine.LastDirection == 1)
                             {
                                 value = ResourceStrings.LookupString(-1879451287);
                             }
 
-                            if (cumulativeLine.faz == -1)
+                            if (cumulativeLine.LastDirection == -1)
                             {
                                 value = ResourceStrings.LookupString(-1879451605);
                             }
@@ -731,4 +732,22 @@ public sealed class MarketDivergenceIndicator : Indicator
     {
         this.RequestHistory();
     }
+}
+
+/// <summary>What the market divergence study counts at one price.</summary>
+public sealed class PriceLevel3
+{
+    public int Price;
+    public int CumulativeBuyVolume;
+    public int CumulativeSellVolume;
+    /// <summary>1 after a buy, -1 after a sell.</summary>
+    public int LastDirection;
+    public int TradeVolume;
+    public int TradeCount;
+    public int BidVolume;
+    public int AskVolume;
+    public int SellPrintVolume;
+    public int BuyPrintVolume;
+    public int SellPrintCount;
+    public int BuyPrintCount;
 }

@@ -33,7 +33,7 @@ internal sealed class MarketProfileIndicator : SyveFen.Indicators.Indicator
         if (core.Data.Instrument == null)
             return;
         
-        core.Data.Instrument.TickAdd(new Instrument2.HandlerWrapper(OnTicks));
+        core.Data.Instrument.AddTicksHandler(new Instrument2.HandlerWrapper(OnTicks));
     }
 
     private void OnTicks(List<Tick> vvv)
@@ -285,7 +285,7 @@ internal sealed class MarketProfileIndicator : SyveFen.Indicators.Indicator
         {
             // A fresh wrapper is passed for removal, so the unsubscribe relies on the wrapper
             // matching by the handler it wraps.
-            _core.Data.Instrument.TickRemove(new Instrument2.HandlerWrapper(OnTicks));
+            _core.Data.Instrument.RemoveTicksHandler(new Instrument2.HandlerWrapper(OnTicks));
             _rects.ForEach(x => x.Delete());
             _rects.Clear();
         }

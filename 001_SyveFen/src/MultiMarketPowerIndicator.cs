@@ -1,3 +1,5 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
+using IndicatorsParameters = SyveFen.Indicators.IndicatorsParameters;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -226,8 +228,8 @@ public sealed class MultiMarketPowerIndicator : Indicator
 
             // Live-trade handlers are registered on every big-trade callback that passes the
             // first-call check.
-            _instrument.BigTradesUpdate(new Instrument2.BigTradeHandler(OnReceiveMiltiDayBigTrade));
-            _instrument.BigTradeUpdate(new Instrument2.TradeCallback(OnNewBigTrade));
+            _instrument.AddBigTradesHandler(new Instrument2.BigTradeHandler(OnReceiveMiltiDayBigTrade));
+            _instrument.AddTradeHandler(new Instrument2.TradeCallback(OnNewBigTrade));
 
             // Sorting by time lets the candle search go forward only: begin1 never moves back, so
             // each trade is checked from the candle that took the previous one.

@@ -51,9 +51,9 @@ public sealed class EnumDescriptionConverter : EnumConverter
             // Matching ignores case under the given culture. If two values share a description,
             // the first one in enum order wins. Unmatched text falls through to the base
             // converter.
-            EnumValueItem item = this.values.FirstOrDefault<EnumValueItem>((Func<EnumValueItem, bool>)(t => string.Compare(t.fce(), (string)value, true, culture) == 0));
+            EnumValueItem item = this.values.FirstOrDefault<EnumValueItem>((Func<EnumValueItem, bool>)(t => string.Compare(t.Description, (string)value, true, culture) == 0));
             if (item != null)
-                return item.fcc();
+                return item.Value;
         }
         return base.ConvertFrom(context, culture, value);
     }
@@ -64,7 +64,7 @@ public sealed class EnumDescriptionConverter : EnumConverter
         // named field (for example combined flags) makes GetField return null and then throws.
         ChartPeriodTextAttribute attribute = CollectionChecks.FirstOrDefaultOfArray<object>(this.EnumType.GetField(value.ToString()).GetCustomAttributes(typeof(ChartPeriodTextAttribute), false)) as ChartPeriodTextAttribute;
         if (attribute != null)
-            return attribute.ngh;
+            return attribute.Text;
         return Enum.GetName(this.EnumType, value);
     }
 
@@ -93,7 +93,7 @@ internal sealed class AverageTrueRangeIndicator : Indicator
     public AverageTrueRangeIndicator(CandleCreator candleCreator, string name, ATRSettings s, SyveFen.Chartingg.ChartCore chart)
       : base(candleCreator, name)
     {
-        _scale = (double) chart.Parameters.fgt;
+        _scale = (double) chart.Parameters.TickSize;
         this.DataSerieses.Add(new other.DataSeries());
         this.DataSerieses[0].VisualType = other.VisualMode.Line;
         this.DataSerieses[0].OverlayOnPrice = false;
@@ -103,7 +103,7 @@ internal sealed class AverageTrueRangeIndicator : Indicator
             Color = Color.Gray
         }, 0);
         this.DataSerieses[0].Width = s.width;
-        this.DataSerieses[0].Digits = chart.Data.dag() + 3;
+        this.DataSerieses[0].Digits = chart.Data.GetPriceDigits() + 3;
         this.Settings = s.Clone();
         IndicatorSettings settings = this.Settings;
         settings.OnChange += delegate(object param1, EventArgs param2)
@@ -292,7 +292,7 @@ internal sealed class ObjectValueContainer : ValueNode
     }
 
     [SpecialName]
-    public override ValueKind __nadf396783ab144c2956b1a3e()
+    public override ValueKind GetKind()
     {
         return ValueKind.Object;
     }
@@ -512,7 +512,7 @@ internal sealed class IntegerStateItem : NullValue
     }
 
     [SpecialName]
-    public override ValueKind __nadf396783ab144c2956b1a3e()
+    public override ValueKind GetKind()
     {
         return ValueKind.Int32;
     }
@@ -524,7 +524,7 @@ internal sealed class IntegerStateItem : NullValue
     public override ValueNode Merge(ValueNode source)
     {
         this.SetRuntimeType(source.GetRuntimeType());
-        if (source.__nadf396783ab144c2956b1a3e() != ValueKind.Int32)
+        if (source.GetKind() != ValueKind.Int32)
             throw new ArgumentOutOfRangeException();
         // The cast relies on the kind check above. Any node reporting Int32 must be an
         // IntegerStateItem.
@@ -567,7 +567,7 @@ internal sealed class IntegerPairState : ChartSourceBase
     }
 
     [SpecialName]
-    public override ItemKind __n4fc8d720f70f5cece19c1d2c()
+    public override ItemKind GetItemKind()
     {
         return ItemKind.IntegerPair;
     }
@@ -610,46 +610,12 @@ public sealed class BigTradeSnapshot
     }
 }
 
-internal sealed class ResourceLoader
-{
-    /// <summary>
-    /// One OperationSet is shared by every reader. Creation is serialized by the synchronized
-    /// method, which locks on the type.
-    /// </summary>
-    private static OperationSet operations;
-    /// <summary>
-    /// The stream is cached per thread, so each thread opens and keeps its own stream. Callers
-    /// share that stream's position within a thread.
-    /// </summary>
-    [ThreadStatic]
-    private static Stream manifestStream;
-
-    [MethodImpl(MethodImplOptions.Synchronized)]
-    public static ExecutionEngine CreateReader()
-    {
-        if (ResourceLoader.operations != null)
-            return new ExecutionEngine(ResourceLoader.operations);
-        ResourceLoader.operations = new OperationSet();
-        return new ExecutionEngine(ResourceLoader.operations);
-    }
-
-    public static Stream GetManifestStream()
-    {
-        if (ResourceLoader.manifestStream != null)
-            return ResourceLoader.manifestStream;
-        // The stream is null if no resource has this name, and then it is fetched again on the
-        // next call.
-        ResourceLoader.manifestStream = typeof (ResourceLoader).Assembly.GetManifestResourceStream("731697cc159d48799d2b477f5c0c3d86");
-        return ResourceLoader.manifestStream;
-    }
-}
-
 [AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = true)]
 public sealed class MethodIdAttribute : Attribute
 {
     private string methodName;
 
-    public MethodIdAttribute(string methodName)
+    public MethodIdAttribute(string methodName = null)
     {
         this.SetMethodName(methodName);
     }

@@ -40,7 +40,7 @@ internal sealed class ObjectValue : ValueNode
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public override ValueKind __nadf396783ab144c2956b1a3e()
+    public override ValueKind GetKind()
     {
         return ValueKind.ObjectValue;
     }
@@ -52,7 +52,7 @@ internal sealed class ObjectValue : ValueNode
     public override ValueNode Merge(ValueNode source)
     {
         this.SetRuntimeType(source.GetRuntimeType());
-        switch (source.__nadf396783ab144c2956b1a3e())
+        switch (source.GetKind())
         {
             case ValueKind.ObjectValue:
                 if (this.GetValue7() != null)

@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -127,7 +128,7 @@ public sealed class OiClusterIndicator : SyveFen.Indicators.Indicator
             }
         }
 
-        this.instrument.SubscribeBigTrades(from, time, this.eventHub.TrackedIndex, 0, 0, this.chart.Data.TimeFrame, this.eventHub);
+        this.instrument.AddBigTradesHandler(from, time, this.eventHub.TrackedIndex, 0, 0, this.chart.Data.TimeFrame, this.eventHub);
     }
 
     private void OnBigTradesReceived(List<BigTrade> trades, int count)
@@ -147,7 +148,7 @@ public sealed class OiClusterIndicator : SyveFen.Indicators.Indicator
         // Live ticks are subscribed once, after the first applied reply.
         if (!this.ticksSubscribed)
         {
-            this.instrument.SubscribeTicks(new Instrument2.HandlerWrapper(this.ApplyTicks));
+            this.instrument.AddTicksHandler(new Instrument2.HandlerWrapper(this.ApplyTicks));
         }
 
         this.ticksSubscribed = true;
@@ -192,7 +193,7 @@ public sealed class OiClusterIndicator : SyveFen.Indicators.Indicator
         {
             if (this.ticksSubscribed)
             {
-                this.instrument.UnsubscribeTicks(new Instrument2.HandlerWrapper(this.ApplyTicks));
+                this.instrument.RemoveTicksHandler(new Instrument2.HandlerWrapper(this.ApplyTicks));
             }
         }
         catch { }

@@ -468,7 +468,7 @@ public sealed class OrderTicketViewModel : INotifyPropertyChanged
             Portfolio = _selectedPortfolio,
             TriggerPrice = _stopPrice,
             Route = _selectedRoute,
-            ExpiryDate = _selectedTIF == TIF.None ? (DateTime?)null : DateTime.Today,
+            ExpiryDate = _selectedTIF == TIF.GTC ? (DateTime?)null : DateTime.Today,
 
         };
         AppSession.GetFeedClient().RegisterOrder(order);

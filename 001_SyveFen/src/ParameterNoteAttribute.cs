@@ -4,7 +4,7 @@ using System;
 /// Attaches a free-text note to a method parameter.
 /// </summary>
 [AttributeUsage(AttributeTargets.Parameter)]
-public sealed class ParameterNoteAttribute : AttributeBase
+public sealed class ParameterNoteAttribute : Attribute
 {
     #region Fields
 

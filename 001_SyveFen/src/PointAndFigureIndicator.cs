@@ -123,7 +123,7 @@ public sealed class PointAndFigureIndicator : Indicator
 
             // The close is scaled by the chart factor before any use, so every band, oscillator
             // and comparison below works in scaled units.
-            var cl = Candles[bar].Close * Chart.Parameters.fgt;
+            var cl = Candles[bar].Close * Chart.Parameters.TickSize;
             closeSeries.GetValue(bar).value = cl;
 
             // Bar 0 seeds the upper and lower bands with its own close, so the band carry-over

@@ -39,11 +39,8 @@ internal sealed class SettingsEntry : ChartSourceBase
         this.flag = e;
     }
 
-    public override ItemKind Kind
+    public override ItemKind GetItemKind()
     {
-        get
-        {
-            return ItemKind.Entry;
-        }
+        return ItemKind.Entry;
     }
 }

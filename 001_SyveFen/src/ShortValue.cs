@@ -87,7 +87,7 @@ sealed class ShortValue : ValueNode
         return copy;
     }
 
-    public sealed override ValueKind GetValueKind()
+    public sealed override ValueKind GetKind()
     {
         return ValueKind._Int16;
     }
@@ -99,7 +99,7 @@ sealed class ShortValue : ValueNode
     public sealed override ValueNode Merge(ValueNode value)
     {
         SetRuntimeType(value.GetRuntimeType());
-        switch (value.GetValueKind())
+        switch (value.GetKind())
         {
             case ValueKind._Boolean:
                 // The as casts yield null on a type mismatch, which then throws when the getter is

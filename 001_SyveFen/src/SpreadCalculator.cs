@@ -238,8 +238,8 @@ public sealed class SpreadCalculator : BaseLoggerSource
     try
     {
       this.ResolveSymbols();
-      this.bundle = this.parser.Parse(this.LowerFormula);
-      List<string> strings = this.parser.FindSymbols(this.LowerFormula);
+      this.bundle = this.parser.ParseFormula(this.LowerFormula);
+      List<string> strings = this.parser.GetVariableNames(this.LowerFormula);
       string str = ResourceStrings.LookupString(-1879482932);
       foreach (OrderSummary entry in this.bundle.Display.Entries)
       {
@@ -278,7 +278,7 @@ public sealed class SpreadCalculator : BaseLoggerSource
       {
         KeyValuePair<string, Instrument2> pair = keyValuePair;
         pair.Value.AddTradesHandler(new Instrument2.BigTradeHandler(trades => this.ProcessTrades(trades, pair)));
-        pair.Value.AddBigTradeHandler(new Instrument2.TradeCallback(trade => this.OnBigTrade(trade, pair)));
+        pair.Value.AddBigTradesHandler(new Instrument2.TradeCallback(trade => this.OnBigTrade(trade, pair)));
         pair.Value.AddDepthHandler(new DepthEventsHandler(depth => this.OnDepthChanged(pair)));
       }
       // The finest leg precision sets the default tick. For example, a maximum of 2 decimals gives
@@ -299,7 +299,7 @@ public sealed class SpreadCalculator : BaseLoggerSource
         Dictionary<string, PriceTimeEntry> dictionary1 = new Dictionary<string, PriceTimeEntry>();
         // Parsed again into a separate bundle, because the Names edits below must not touch
         // this.bundle.Names used for live evaluation.
-        ConfigBundle parsed = this.parser.Parse(this.LowerFormula);
+        ConfigBundle parsed = this.parser.ParseFormula(this.LowerFormula);
         foreach (KeyValuePair<string, Instrument2> keyValuePair in this.instruments)
         {
           double num3 = this.Config.IsCalculationByPointValue ? keyValuePair.Value.Ratio : 1.0;
@@ -311,16 +311,16 @@ public sealed class SpreadCalculator : BaseLoggerSource
           entry.Price = Convert.ToDecimal(keyValuePair.Value.Price * num4 * num3);
           dictionary1.Add(keyValuePair.Key, entry);
         }
-        PriceTimeEntry left1 = this.parser.Evaluate(parsed.Names, dictionary1);
+        PriceTimeEntry left1 = this.parser.Substitute(parsed.Names, dictionary1);
         // Evaluating again with '-' turned into '+', and then '/' into '*', catches extra decimals
         // that subtraction or division can hide. The largest decimal count of the three results is
         // kept.
         for (int index = 0; index < parsed.Names.Count(); ++index)
           parsed.Names[index] = parsed.Names[index].Replace('-', '+');
-        PriceTimeEntry left2 = this.parser.Evaluate(parsed.Names, dictionary1);
+        PriceTimeEntry left2 = this.parser.Substitute(parsed.Names, dictionary1);
         for (int index = 0; index < parsed.Names.Count(); ++index)
           parsed.Names[index] = parsed.Names[index].Replace('/', '*');
-        PriceTimeEntry left3 = this.parser.Evaluate(parsed.Names, dictionary1);
+        PriceTimeEntry left3 = this.parser.Substitute(parsed.Names, dictionary1);
         int num8 = SpreadCalculator.CountDecimals(Convert.ToDouble(left1.Price));
         int num9 = SpreadCalculator.CountDecimals(Convert.ToDouble(left2.Price));
         int num10 = SpreadCalculator.CountDecimals(Convert.ToDouble(left3.Price));
@@ -351,7 +351,7 @@ public sealed class SpreadCalculator : BaseLoggerSource
       {
         KeyValuePair<string, Instrument2> pair = keyValuePair;
         pair.Value.RemoveTradesHandler(new Instrument2.BigTradeHandler(trades => this.ProcessTrades(trades, pair)));
-        pair.Value.RemoveBigTradeHandler(new Instrument2.TradeCallback(trade => this.OnBigTrade(trade, pair)));
+        pair.Value.RemoveBigTradesHandler(new Instrument2.TradeCallback(trade => this.OnBigTrade(trade, pair)));
         pair.Value.RemoveDepthHandler(new DepthEventsHandler(depth => this.OnDepthChanged(pair)));
       }
     }
@@ -665,7 +665,7 @@ public sealed class SpreadCalculator : BaseLoggerSource
       if (this.allSidesReady)
       {
         dictionary1[pair.Key] = entry;
-        PriceTimeEntry result = this.parser.Evaluate(this.bundle.Names, dictionary1);
+        PriceTimeEntry result = this.parser.Substitute(this.bundle.Names, dictionary1);
         Tick tick = new Tick();
         tick.Time = result.Time;
         tick.Print = new MarketData()

@@ -38,8 +38,8 @@ public sealed class SpreadVolumesIndicator : Indicator
                     this.lastCheck = DateTime.Now;
                     if (this.chart.IsDisposed)
                     {
-                        this.chart.Data.Instrument.fpw(new Instrument2.BigTradeHandler(this.OnBigTrades));
-                        this.chart.Data.Instrument.fpy(new Instrument2.TradeCallback(this.OnTrade));
+                        this.chart.Data.Instrument.RemoveBigTradesHandler(new Instrument2.BigTradeHandler(this.OnBigTrades));
+                        this.chart.Data.Instrument.RemoveTradeHandler(new Instrument2.TradeCallback(this.OnTrade));
                         return;
                     }
                 }
@@ -174,8 +174,8 @@ public sealed class SpreadVolumesIndicator : Indicator
     {
         try
         {
-            this.chart.Data.Instrument.fpw(new Instrument2.BigTradeHandler(this.OnBigTrades));
-            this.chart.Data.Instrument.fpy(new Instrument2.TradeCallback(this.OnTrade));
+            this.chart.Data.Instrument.RemoveBigTradesHandler(new Instrument2.BigTradeHandler(this.OnBigTrades));
+            this.chart.Data.Instrument.RemoveTradeHandler(new Instrument2.TradeCallback(this.OnTrade));
         }
         catch (Exception ex)
         {

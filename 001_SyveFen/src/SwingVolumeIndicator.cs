@@ -1,3 +1,4 @@
+using IndicatorsParameters = SyveFen.Indicators.IndicatorsParameters;
 using System;
 using SyveFen;
 using SyveFen.Chartingg;

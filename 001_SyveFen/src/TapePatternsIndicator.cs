@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 using System;
 using System.Linq;
 using System.Collections.Generic;
@@ -131,7 +132,7 @@ public sealed class TapePatternsIndicator : Indicator
     public override void Delete()
     {
         if (!_chart.Data.Historical && !_firstLoad)
-            _instrument.UnsubscribeNewTrades(new Instrument2.HandlerWrapper(SnapShotDataChanged));
+            _instrument.RemoveTicksHandler(new Instrument2.HandlerWrapper(SnapShotDataChanged));
 
         base.Delete();
     }
@@ -180,7 +181,7 @@ public sealed class TapePatternsIndicator : Indicator
             if (_firstLoad)
             {
                 if (!_chart.Data.Historical)
-                    _instrument.SubscribeNewTrades(new Instrument2.HandlerWrapper(SnapShotDataChanged));
+                    _instrument.AddTicksHandler(new Instrument2.HandlerWrapper(SnapShotDataChanged));
                 _firstLoad = false;
             }
 

@@ -15,11 +15,8 @@ internal sealed class TextHolder : ChartSourceBase
 		text = e;
 	}
 
-	public override ItemKind Kind
-	{
-		get
-		{
-			return ItemKind.Text;
-		}
-	}
+	public override ItemKind GetItemKind()
+    {
+        return ItemKind.Text;
+    }
 }

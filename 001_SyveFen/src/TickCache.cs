@@ -16,7 +16,7 @@ public sealed class TickCache
 
     public TickCache()
     {
-        this.dataFolder = SettingsStorage.GetFolderPath(ResourceStrings.LookupString(-1879446690));
+        this.dataFolder = SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879446690));
     }
 
     public List<SerializedBar> MergeRecords(string key, List<SerializedBar> records)

@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -125,8 +126,8 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 					lastSubscriptionCheck = DateTime.Now;
 					if (chart.IsDisposed)
 					{
-						chart.Data.Instrument.RemoveBigTradeHandler(OnBigTrades);
-						chart.Data.Instrument.RemoveTradeCallback(OnTrade);
+						chart.Data.Instrument.RemoveBigTradesHandler(OnBigTrades);
+						chart.Data.Instrument.RemoveTradeHandler(OnTrade);
 						return;
 					}
 				}
@@ -392,8 +393,8 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 
 		try
 		{
-			chart.Data.Instrument.RemoveBigTradeHandler(OnBigTrades);
-			chart.Data.Instrument.RemoveTradeCallback(OnTrade);
+			chart.Data.Instrument.RemoveBigTradesHandler(OnBigTrades);
+			chart.Data.Instrument.RemoveTradeHandler(OnTrade);
 		}
 		catch (Exception ex)
 		{

@@ -6,7 +6,7 @@ using System.Linq;
 /// Chart settings shared by the chart window; property setters for scale, colour and cluster
 /// settings raise PropertyChanged, while most fields are public and change silently.
 /// </summary>
-public sealed class TimeAndSalesSettings : System.ComponentModel.INotifyPropertyChanged
+public sealed partial class TimeAndSalesSettings : System.ComponentModel.INotifyPropertyChanged
 {
     private Action<SyveFen.BarsType> barsTypeChanged;
 

@@ -1,3 +1,4 @@
+using IndicatorsParameters = SyveFen.Indicators.IndicatorsParameters;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -121,21 +122,21 @@ public sealed class TimeSalesIndicator : SyveFen.Indicators.Indicator
                 if (preset.Mode != ResourceStrings.LookupString(-1879464716))
                 {
                     object[] parts = new object[5];
-                    parts[0] = Chart.Parameters.fhx;
+                    parts[0] = Chart.Parameters.rangeUsBars;
                     parts[1] = ResourceStrings.LookupString(-1879445994);
-                    parts[2] = Chart.Parameters.fhy;
+                    parts[2] = Chart.Parameters.TickTrend;
                     parts[3] = ResourceStrings.LookupString(-1879445994);
-                    parts[4] = Chart.Parameters.fhz;
-                    // Timeframe text is fhx, fhy and fhz joined by one looked-up separator,
+                    parts[4] = Chart.Parameters.TickReversal;
+                    // Timeframe text is rangeUsBars, TickTrend and TickReversal joined by one looked-up separator,
                     // matched against Suffix as a whole string.
                     var timeFrame = (string.Concat(parts));
-                    if (Chart.Parameters.fic != ChartPeriod.RangeUS ||
+                    if (Chart.Parameters.ChartType != ChartPeriod.RangeUS ||
                         timeFrame != preset.Suffix)
                     {
                         this.warningMessage = ResourceStrings.LookupString(-1879464812) + preset.Message;
                     }
                 }
-                else if (Chart.Parameters.fic != ChartPeriod.RangeXV || Chart.Parameters.fig.ToString() !=
+                else if (Chart.Parameters.ChartType != ChartPeriod.RangeXV || Chart.Parameters.RangePeriod.ToString() !=
                          preset.Suffix)
                 {
                     this.warningMessage =
@@ -245,7 +246,7 @@ public sealed class TimeSalesIndicator : SyveFen.Indicators.Indicator
             // gives -1 and the exception is only logged.
             bar = bar - 1;
             settings = (IndicatorsParameters.LRSSettings) this.Settings;
-            scaledCloseSeries.GetValue(bar).value = this.Candles[bar].Close * Chart.Parameters.fgt;
+            scaledCloseSeries.GetValue(bar).value = this.Candles[bar].Close * Chart.Parameters.TickSize;
             linRegValue = linRegSeries.GetValue(bar);
             linRegValue.value =
                 MovingCalculations.CalcLinearRegressionEnd(bar, scaledCloseSeries, linRegSeries, settings.POfLinReg);

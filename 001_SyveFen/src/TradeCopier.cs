@@ -15,7 +15,6 @@ using OBVENO.Common.Logging;
 using OBVENO.DataFeedsCore;
 using OBVENO.View.WPFMessageBox;
 using ChartWindows;
-using ToastNotifications;
 
 public sealed class TradeCopier : INotifyPropertyChanged
 {

@@ -10,14 +10,14 @@ internal sealed class TradeNameStore
 
 	public static void LoadNames()
 	{
-		names = SettingsStorage.eaa(ResourceStrings.LookupString(-1879447105), string.Empty).ToList();
+		names = SettingsStorage.LoadLines(ResourceStrings.LookupString(-1879447105), string.Empty).ToList();
 	}
 
 	public static void AddName(string name)
 	{
 		// Duplicates are not filtered, so adding the same name twice stores it twice.
 		names.Add(name);
-		SettingsStorage.dzy(ResourceStrings.LookupString(-1879447105), string.Empty, names.ToArray());
+		SettingsStorage.SaveLines(ResourceStrings.LookupString(-1879447105), string.Empty, names.ToArray());
 	}
 
 	public static bool ContainsName(string name)

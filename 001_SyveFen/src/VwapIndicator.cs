@@ -1,3 +1,4 @@
+using IndicatorsParameters = SyveFen.Indicators.IndicatorsParameters;
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;

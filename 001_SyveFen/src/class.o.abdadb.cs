@@ -36,7 +36,7 @@ public sealed class ChartLayout
         this.ПозицияЛевойСвечи = row;
     }
     
-    public int GetRowY(int row, bool top)
+    public int GetRowY(int row, bool top = false)
     {
         return this.GetRowYClamped(row, top, true);
     }
@@ -119,7 +119,7 @@ public sealed class ChartLayout
     /// Returns -1 when the column lies outside (0, anchor X). With left false it returns the
     /// column's centre instead of its edge.
     /// </summary>
-    public int FindColumnAt(int position, bool left)
+    public int FindColumnAt(int position, bool left = false)
     {
         int column = this.VPaintVars.minTradeSize - position;
         int num = this.GetColumnX(column);

@@ -12,7 +12,7 @@ using OBVENO.View.WPFMessageBox;
 
 namespace ChartWindows
 {
-	public sealed partial class ATDesigner : StyledWindow, ILoggerSource, INotifyPropertyChanged
+	public sealed partial class MainWindow : StyledWindow, ILoggerSource, INotifyPropertyChanged
 	{
 		/// <summary>
 		/// Closing asks up to two questions in order: first about active orders or open positions,
@@ -89,7 +89,7 @@ namespace ChartWindows
 				string value = string.Format(ResourceStrings.LookupString(-1879459235), new object[] { AppSession.Login, AppSession.Password, AppSession.GetLicenseKey(), ServerName });
 				if (num)
 				{
-					SettingsStorage.SetValue(ResourceStrings.LookupString(-1879459273), value);
+					SettingsStorage.Save(ResourceStrings.LookupString(-1879459273), value);
 				}
 			}
 			trayIcon.Dispose();

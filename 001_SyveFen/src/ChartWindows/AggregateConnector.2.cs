@@ -10,7 +10,7 @@ using OBVENO.DataFeedsCore.Statistics;
 
 namespace ChartWindows
 {
-    public sealed partial class AggregateConnector : BaseLoggerSource, IDataFeedConnector
+    public sealed partial class TradingCore : BaseLoggerSource, IDataFeedConnector
     {
         #region Nested Types
 
@@ -49,7 +49,7 @@ namespace ChartWindows
         private sealed class ConnectState
         {
             public IDataFeedConnector connector;
-            public AggregateConnector owner;
+            public TradingCore owner;
             public IConnectionParams connectionParams;
 
             public void Reconnect()
@@ -204,7 +204,7 @@ namespace ChartWindows
             }
 
 
-            private readonly AggregateConnector owner;
+            private readonly TradingCore owner;
 
             public Portfolio Portfolio { get; private set; }
             public Security Security { get; private set; }
@@ -254,7 +254,7 @@ namespace ChartWindows
             /// <summary>
             /// The position must not be null, since its Portfolio and Security are read at once.
             /// </summary>
-            public OrderGroup(AggregateConnector parent, Position position)
+            public OrderGroup(TradingCore parent, Position position)
             {
                 owner = parent;
 
@@ -267,6 +267,12 @@ namespace ChartWindows
 
                 SetGroupNames(new HashSet<string>());
                 SetPositions(new HashSet<Position>());
+            }
+
+            /// <summary>A group for an order not yet tied to a position: a flat one is made for it.</summary>
+            public OrderGroup(TradingCore parent, Portfolio portfolio, Security security)
+                : this(parent, new Position { Portfolio = portfolio, Security = security })
+            {
             }
 
 

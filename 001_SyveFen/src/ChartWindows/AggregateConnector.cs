@@ -12,7 +12,7 @@ using System.Linq;
 
 namespace ChartWindows
 {
-	public sealed partial class AggregateConnector : BaseLoggerSource, IDataFeedConnector
+	public sealed partial class TradingCore : BaseLoggerSource, IDataFeedConnector
 	{
 		/// <summary>
 		/// Each order group holding the trade's order gets the trade forwarded, followed by its
@@ -144,7 +144,7 @@ namespace ChartWindows
 				{
 					if (item.ConnectOnStartUp)
 					{
-						ConnectIfDisconnected(item);
+						Connect(item);
 					}
 				}
 				catch
@@ -202,7 +202,7 @@ namespace ChartWindows
 
 		private sealed class SearchContext
 		{
-			public AggregateConnector Owner;
+			public TradingCore Owner;
 			public SecurityFilter Filter;
 
 			public bool MatchesCode(Security security)
@@ -265,7 +265,7 @@ namespace ChartWindows
 		/// </summary>
 		private sealed class CancelState
 		{
-			public AggregateConnector Owner;
+			public TradingCore Owner;
 			public Order Order;
 
 			public OrderGroup CreateTrackedOrder(Tuple<string, string> key)

@@ -98,7 +98,7 @@ namespace ChartWindows
                             // The serialized connection list is encrypted with the value from
                             // GetBackupUrl as the key argument before it is written to settings.
                             var text = EncryptionHelper.Encrypt(JSONHelper.Serialize(connectionWindowParameters), AppSession.GetBackupUrl());
-                            SettingsStorage.SetValue(ResourceStrings.LookupString(-1879457015), string.Empty, text);
+                            SettingsStorage.Save(ResourceStrings.LookupString(-1879457015), string.Empty, text);
                         }
 
                         resultReceived.Set();

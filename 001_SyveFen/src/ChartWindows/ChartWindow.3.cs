@@ -1,17 +1,15 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 using System;
 using System.ComponentModel;
 using System.Windows;
 using SyveFen;
 using SyveFen.Chartingg;
-using SyveFen.DataStructures;
 using SyveFen.DrawingObjects;
 using SyveFen.Indicators.other;
-using SyveFen.Totals;
 using OBVENO.Common;
 using OBVENO.Common.Logging;
 using OBVENO.DataFeedsCore;
 using OBVENO.View;
-using OBVENO.VisualElements.Helper;
 
 namespace ChartWindows
 {

@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 namespace ChartWindows
 {
     using OBVENO.Common;

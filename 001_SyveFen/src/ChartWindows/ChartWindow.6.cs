@@ -14,18 +14,18 @@ namespace ChartWindows
     {
         private TradeMarkerItem CreateHistoryRequest()
         {
-            // The history window ends at fio and starts fip days earlier, e.g. an end on day 10
-            // with fip 3 starts on day 7.
+            // The history window ends at Enddate and starts DaysToLoad days earlier, e.g. an end on day 10
+            // with DaysToLoad 3 starts on day 7.
             return new TradeMarkerItem(
                 Chart.Data.cyb,
-                Chart.Parameters.fjd(),
+                Chart.Parameters.GetPeriodValue(),
                 chartLoader,
-                Chart.Parameters.fio.AddDays(-Chart.Parameters.fip),
-                Chart.Parameters.fio,
-                (int)Chart.Parameters.fic,
-                Chart.Parameters.fih,
-                Chart.Parameters.fhy,
-                Chart.Parameters.fhz);
+                Chart.Parameters.Enddate.AddDays(-Chart.Parameters.DaysToLoad),
+                Chart.Parameters.Enddate,
+                (int)Chart.Parameters.ChartType,
+                Chart.Parameters.ReversalBarsProveValue,
+                Chart.Parameters.TickTrend,
+                Chart.Parameters.TickReversal);
         }
 
         private TradeSession CreateChartLayout()
@@ -33,14 +33,14 @@ namespace ChartWindows
             return new TradeSession(
                 Chart.Data.Instrument,
                 eventSource.TrackedIndex,
-                Chart.Parameters.fip,
-                Chart.Parameters.fio,
-                Chart.Parameters.fjd(),
-                Chart.Parameters.fic,
-                Chart.Parameters.fih,
+                Chart.Parameters.DaysToLoad,
+                Chart.Parameters.Enddate,
+                Chart.Parameters.GetPeriodValue(),
+                Chart.Parameters.ChartType,
+                Chart.Parameters.ReversalBarsProveValue,
                 Chart.Data.cye,
-                Chart.Parameters.fhy,
-                Chart.Parameters.fhz,
+                Chart.Parameters.TickTrend,
+                Chart.Parameters.TickReversal,
                 Chart.Parameters.ChartScale,
                 Chart.Parameters.ScaleByLowerValue);
         }
@@ -63,7 +63,7 @@ namespace ChartWindows
             {
                 // dap runs inside the try, so its exceptions are logged the same way.
                 Chart.Data.dap();
-                string json = SettingsStorage.dzz(fileName, ResourceStrings.LookupString(-1879441842));
+                string json = SettingsStorage.Load(fileName, ResourceStrings.LookupString(-1879441842));
 
                 string oldValue = ResourceStrings.LookupString(-1879441858);
                 string newValue = ResourceStrings.LookupString(-1879441888);

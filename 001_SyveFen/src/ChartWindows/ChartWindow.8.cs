@@ -100,7 +100,7 @@ namespace ChartWindows
 					// than the template, so edits in the grids change the live chart settings.
 					Owner.ClusterSettingsGrid.SelectedObject = Owner.Chart.Parameters.ClusterSettings;
 					Owner.SettingsGrid.SelectedObject = Owner.Chart.Parameters.Settings;
-					Owner.UpdateBarsVisibility(Owner.Chart.Parameters.fit);
+					Owner.UpdateBarsVisibility(Owner.Chart.Parameters.BarsType);
 					Owner.UpdatePaintingModeIcons();
 				}
 				catch
@@ -561,7 +561,7 @@ namespace ChartWindows
 		private bool IsCandleAfterStart(Candle candle)
 		{
 			// A candle beginning exactly at fio counts as after the start.
-			return candle.BeginTime >= Chart.Parameters.fio;
+			return candle.BeginTime >= Chart.Parameters.Enddate;
 		}
 
 		private void EnableMenu()
@@ -571,7 +571,7 @@ namespace ChartWindows
 
 		private void UpdateCaption()
 		{
-			Caption = Chart.Parameters.fjc(Chart.Data, this);
+			Caption = Chart.Parameters.BuildInstrumentLabels(Chart.Data, this);
 		}
 
 		private void DisableMenu()

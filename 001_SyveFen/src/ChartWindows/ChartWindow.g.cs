@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 namespace ChartWindows {
     using System;
     using System.Collections.Generic;
@@ -196,7 +197,7 @@ namespace ChartWindows {
                 CountOpenedWindows = CountOpenedWindows + 1;
                 TickClusterWindow window = new TickClusterWindow(Chart.Data.Instrument, (TickWindowSetting)null);
                 window.Show();
-                window.AttachTo(this);
+                window.LinkToChart(this);
                 openedWindows.Add(window);
             } catch {
             }

@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -20,7 +21,7 @@ namespace ChartWindows
                 // The decoded text goes through several fixed string replacements before JSON
                 // parsing. Their order matters if one replacement's output contains another's
                 // search text.
-                var content1 = SettingsStorage.HelpersDecode(inp, ResourceStrings.LookupString(-1879457394));
+                var content1 = SettingsStorage.Load(inp, ResourceStrings.LookupString(-1879457394));
                 string oldValue = ResourceStrings.LookupString(-1879457410);
                 string oldValue1 = ResourceStrings.LookupString(-1879457443);
                 string value = content1.Replace(oldValue, oldValue1);
@@ -87,7 +88,7 @@ namespace ChartWindows
             var def = new ChartTemplate();
             try
             {
-                string content1 = SettingsStorage.HelpersDecode(inp, ResourceStrings.LookupString(-1879441842));
+                string content1 = SettingsStorage.Load(inp, ResourceStrings.LookupString(-1879441842));
                 text = content1;
                 ChartTemplate def0 = JSONHelper.Deserialize<ChartTemplate>(text);
                 if (def0 != null)

@@ -11,7 +11,7 @@ namespace ChartWindows
     using System.Collections.Generic;
     using System.Linq;
 
-    public sealed partial class CompositeConnector : BaseLoggerSource, IDataFeedConnector
+    public sealed partial class TradingCore : BaseLoggerSource, IDataFeedConnector
     {
         public void RegisterOrders(IEnumerable<Order> orders)
         {

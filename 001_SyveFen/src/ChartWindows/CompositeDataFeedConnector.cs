@@ -8,7 +8,7 @@ using OBVENO.DataFeedsCore;
 
 namespace ChartWindows
 {
-    public sealed partial class CompositeDataFeedConnector : BaseLoggerSource, IDataFeedConnector
+    public sealed partial class TradingCore : BaseLoggerSource, IDataFeedConnector
     {
         /// <summary>
         /// Forwards a batch of depth updates to subscribers first, then applies each to its

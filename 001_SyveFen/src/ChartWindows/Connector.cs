@@ -12,7 +12,7 @@ using OBVENO.DataFeedsCore;
 
 namespace ChartWindows
 {
-	public sealed partial class Connector : BaseLoggerSource, IDataFeedConnector
+	public sealed partial class TradingCore : BaseLoggerSource, IDataFeedConnector
 	{
 		#region Nested types
 
@@ -72,6 +72,10 @@ namespace ChartWindows
 				#endregion
 
 				#region Private methods
+
+				private static Func<Order, List<MyTrade>> createTradeList;
+				private static Func<MyTrade, int> getTradeVolume;
+				private static Func<MyTrade, int> getTradeQuantity;
 
 				private static bool IsNotFilled(Order order)
 				{

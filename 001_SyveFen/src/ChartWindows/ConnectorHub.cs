@@ -12,13 +12,13 @@ using RIC = RithmicConnector.RithmicConnector;
 
 namespace ChartWindows
 {
-    public sealed partial class ConnectorHub : BaseLoggerSource, IDataFeedConnector
+    public sealed partial class TradingCore : BaseLoggerSource, IDataFeedConnector
     {
         #region IDataFeedConnector Members
 
         #region Other
 
-        public void Connect2(IConnectionParams parameters)
+        public void AddConnection(IConnectionParams parameters)
         {
             var state = new ConnectState();
             state.connectionParams = parameters;
@@ -118,7 +118,7 @@ namespace ChartWindows
             AddPositions(state.connector.Positions, state.connector);
         }
 
-        public void Disconnect2(IConnectionParams parameters)
+        public void RemoveConnection(IConnectionParams parameters)
         {
             try
             {
@@ -135,9 +135,9 @@ namespace ChartWindows
             }
         }
 
-        public void ConnectIfDisconnected(IConnectionParams parameters)
+        public void Connect(IConnectionParams parameters)
         {
-            // Only one ConnectIfDisconnected runs at a time; a second caller throws at once
+            // Only one Connect(parameters) runs at a time; a second caller throws at once
             // instead of blocking while the first waits up to a minute for its connection.
             if (!Monitor.TryEnter(syncRoot))
                 throw new Exception(ResourceStrings.LookupString(-1879453988));
@@ -197,7 +197,7 @@ namespace ChartWindows
             throw new Exception(waiter.ErrorMessage);
         }
 
-        public void DisconnectWithLogging(IConnectionParams parameters)
+        public void Disconnect(IConnectionParams parameters)
         {
             try
             {
@@ -216,7 +216,7 @@ namespace ChartWindows
                 List<IDataFeedConnector> ids;
 
                 // The list is copied under the lock, so Disconnect calls run without holding it
-                // and cannot deadlock against Connect2 or Disconnect2. Any failure stops the loop
+                // and cannot deadlock against AddConnection or RemoveConnection. Any failure stops the loop
                 // without being reported.
                 lock (connectors)
                     ids = connectors.GetRange(0, connectors.Count);

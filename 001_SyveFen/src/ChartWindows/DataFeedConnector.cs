@@ -9,7 +9,7 @@ using SyveFen.ConnectionWindows;
 
 namespace ChartWindows
 {
-    public sealed partial class DataFeedConnector : BaseLoggerSource, IDataFeedConnector
+    public sealed partial class TradingCore : BaseLoggerSource, IDataFeedConnector
     {
         private sealed partial class PositionFilter
         {
@@ -30,7 +30,7 @@ namespace ChartWindows
         {
             public OrderContext Context;
             public Position ReferencePosition;
-            public DataFeedConnector Owner;
+            public TradingCore Owner;
 
             /// <summary>
             /// The key tuple is ignored; the new group is built from the captured owner and
@@ -99,7 +99,7 @@ namespace ChartWindows
 
         private sealed class ModifyOrderContext
         {
-            public DataFeedConnector Owner;
+            public TradingCore Owner;
             public Order Order;
 
             /// <summary>
@@ -146,7 +146,7 @@ namespace ChartWindows
 
         private sealed class ConnectionHandler
         {
-            public DataFeedConnector Owner;
+            public TradingCore Owner;
             public IConnectionParams ConnectionParams;
 
             /// <summary>
@@ -166,7 +166,7 @@ namespace ChartWindows
                     ConnectionParams.ConnectionState = ResourceStrings.LookupString(-1879453885);
                     Owner.EnsureConnectorActive();
                     Owner.UpdateConnectionState();
-                    Extensions.SafeInvoke(Owner.connectorAddedHandlers, connector);
+                    OBVENO.Common.Extensions.SafeInvoke(Owner.connectorAddedHandlers, connector);
                 }
                 catch (Exception ex)
                 {
@@ -183,7 +183,7 @@ namespace ChartWindows
 
         private sealed class PositionKeyBuilder
         {
-            public DataFeedConnector Owner;
+            public TradingCore Owner;
             public Order Order;
 
             public OrderGroup BuildPositionKey(Tuple<string, string> e)
@@ -205,7 +205,7 @@ namespace ChartWindows
         private sealed class InstrumentStartContext
         {
             public Instrument2 Source;
-            public DataFeedConnector Target;
+            public TradingCore Target;
 
             public void ForwardTicks(List<Tick> e)
             {
@@ -216,7 +216,7 @@ namespace ChartWindows
         private sealed class InstrumentTickRelay
         {
             public NetPositionSecurity Source;
-            public DataFeedConnector Owner;
+            public TradingCore Owner;
 
             public bool MatchesInstrument(NetPositionSecurity e)
             {
@@ -301,7 +301,7 @@ namespace ChartWindows
         {
             public List<string> Symbols;
             public List<Order> Orders2;
-            public DataFeedConnector Owner;
+            public TradingCore Owner;
 
             /// <summary>
             /// Returns true as soon as any symbol satisfies MatchesGroup for this order; with an

@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 using System.Windows;
 using System.Windows.Input;
 using SyveFen;

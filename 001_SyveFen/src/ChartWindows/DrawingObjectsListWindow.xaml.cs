@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 using SyveFen.Chartingg;
 using SyveFen.DrawingObjects;
 using OBVENO.View;

@@ -22,5 +22,7 @@ namespace ChartWindows
 			}
 			return new System.Windows.Media.FontFamily(font.FontFamily.Name);
 		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
 	}
 }

@@ -102,7 +102,7 @@ namespace ChartWindows
 			{
 				// Stored text is used only if it contains the marker "ResetToDefaultSettings";
 				// otherwise the bundled defaults replace it.
-				string keyconf = SettingsStorage.GetValue("KeysConfigurations", string.Empty);
+				string keyconf = SettingsStorage.Load("KeysConfigurations", string.Empty);
 				if (!keyconf.Contains("ResetToDefaultSettings"))
 					keyconf = Resources.Keys;
 				// A parse failure is swallowed and leaves the empty dictionary set above; a null
@@ -123,7 +123,7 @@ namespace ChartWindows
 			try
 			{
 				string str = OBVENO.Common.JSONHelper.Serialize(hotKeys);
-				SettingsStorage.SetValue("KeysConfigurations", string.Empty, str);
+				SettingsStorage.Save("KeysConfigurations", string.Empty, str);
 			}
 			catch { }
 		}

@@ -67,16 +67,16 @@ namespace ChartWindows
 			this.ServerComboBox.SelectedIndex = 0;
 			try
 			{
-				string[] array = SettingsStorage.Read(ResourceStrings.LookupString(-1879459273)).Split(new char[]
+				string[] array = SettingsStorage.Load(ResourceStrings.LookupString(-1879459273)).Split(new char[]
 				{
 					';'
 				});
-				string text = SettingsStorage.Read(ResourceStrings.LookupString(-1879475745));
+				string text = SettingsStorage.Load(ResourceStrings.LookupString(-1879475745));
 				if (text != string.Empty)
 				{
 					this.RememberCheckBox.IsChecked = new bool?(Convert.ToBoolean(text));
 				}
-				SettingsStorage.Write(ResourceStrings.LookupString(-1879475745), this.RememberCheckBox.IsChecked.ToString());
+				SettingsStorage.Save(ResourceStrings.LookupString(-1879475745), this.RememberCheckBox.IsChecked.ToString());
 				this.LoginTextBox.Text = array[0];
 				this.PasswordBox.Password = array[1];
 				string text2 = array[2];
@@ -102,8 +102,8 @@ namespace ChartWindows
 				if (array[3] == ResourceStrings.LookupString(-1879451629))
 				{
 					isDefaultAccount = true;
-					string text3 = SettingsStorage.ReadOrDefault(ResourceStrings.LookupString(-1879505871), string.Empty);
-					SettingsStorage.WritePath(ResourceStrings.LookupString(-1879505875), ResourceStrings.LookupString(-1879460791), text3);
+					string text3 = SettingsStorage.Load(ResourceStrings.LookupString(-1879505871), string.Empty);
+					SettingsStorage.Save(ResourceStrings.LookupString(-1879505875), ResourceStrings.LookupString(-1879460791), text3);
 					accountName = ResourceStrings.LookupString(-1879459228);
 				}
 				else
@@ -115,8 +115,8 @@ namespace ChartWindows
 			{
 				LoggerHelper.LogDebug(this, ex.Message, new object[0]);
 				isDefaultFolder = true;
-				string defaultDataFolder = SettingsStorage.GetDefaultDataFolder();
-				SettingsStorage.WritePath(ResourceStrings.LookupString(-1879505917), ResourceStrings.LookupString(-1879460791), defaultDataFolder);
+				string defaultDataFolder = SettingsStorage.GetDataPath();
+				SettingsStorage.Save(ResourceStrings.LookupString(-1879505917), ResourceStrings.LookupString(-1879460791), defaultDataFolder);
 				accountName = ResourceStrings.LookupString(-1879504903);
 			}
 			object[] serverInfo = SettingsStorage.GetServerInfo();
@@ -135,7 +135,7 @@ namespace ChartWindows
 			}
 			try
 			{
-				string folder = SettingsStorage.ReadPath(ResourceStrings.LookupString(-1879460791));
+				string folder = SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879460791));
 				List<string> list = Directory.GetFiles(folder).Select(new Func<string, string>(System.IO.Path.GetFileNameWithoutExtension)).ToList<string>();
 				if (list.Contains(ResourceStrings.LookupString(-1879459228)))
 				{
@@ -328,7 +328,7 @@ namespace ChartWindows
 			{
 				AppSession.SetReady(SettingsStorage.IsReady());
 			}
-			TimeWindow2 timeWindow = new TimeWindow2(this.feedClient, accountName, this.marketDataClient);
+			MainWindow timeWindow = new MainWindow(this.feedClient, accountName, this.marketDataClient);
 			timeWindow.Show();
 			Application application = Application.Current;
 			application.MainWindow = timeWindow;
@@ -349,9 +349,9 @@ namespace ChartWindows
 						this.ServerTextBox.Text,
 						text
 					});
-					SettingsStorage.Write(ResourceStrings.LookupString(-1879459273), value);
+					SettingsStorage.Save(ResourceStrings.LookupString(-1879459273), value);
 				}
-				SettingsStorage.Write(ResourceStrings.LookupString(-1879475745), this.RememberCheckBox.IsChecked.ToString());
+				SettingsStorage.Save(ResourceStrings.LookupString(-1879475745), this.RememberCheckBox.IsChecked.ToString());
 			}
 			catch (Exception ex)
 			{

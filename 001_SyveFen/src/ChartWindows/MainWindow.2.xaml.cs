@@ -97,7 +97,7 @@ namespace ChartWindows
                 var state = EncryptionHelper.Encrypt(settings, AppSession.GetBackupUrl());
                 // The save is not awaited, and any failure here is swallowed, leaving the previous
                 // stored data in place.
-                SettingsStorage.SaveDataAsync(ResourceStrings.LookupString(-1879457015), string.Empty, state);
+                SettingsStorage.SaveAsync(ResourceStrings.LookupString(-1879457015), string.Empty, state);
             }
             catch (System.Exception)
             {

@@ -209,7 +209,7 @@ namespace ChartWindows
 				}
 				if (useStorage)
 				{
-					SettingsStorage.Write(path, name, text);
+					SettingsStorage.Save(path, name, text);
 				}
 				else
 				{

@@ -27,7 +27,7 @@ namespace ChartWindows
 			try
             {
 				LoggerHelper.LogInfo(this, "Try to import from OBVENO "+ twsName);
-				twsfContent = SettingsStorage.ReadText(twsName, twsUserName);
+				twsfContent = SettingsStorage.Load(twsName, twsUserName);
 				// An empty read means there is nothing to import. No layout list is published and
 				// no layout is loaded.
 				if(twsfContent == string.Empty)
@@ -278,12 +278,12 @@ namespace ChartWindows
 			string json = string.Empty;
 			try
 			{
-				json = SettingsStorage.ReadText(ResourceStrings.LookupString(-1879459268), string.Empty);
+				json = SettingsStorage.Load(ResourceStrings.LookupString(-1879459268), string.Empty);
 				if (json != string.Empty)
                 {
 					TimeZoneItems = JSONHelper.Deserialize<List<TimeDiff.TimeZoneItem>>(json);
 				}
-				json = SettingsStorage.ReadText(ResourceStrings.LookupString(-1879459298), string.Empty);
+				json = SettingsStorage.Load(ResourceStrings.LookupString(-1879459298), string.Empty);
 				if (json != string.Empty)
 					SelectedTimeZones = JSONHelper.Deserialize<List<TimeDiff.TimeZoneItem>>(json);
 				// Both lists end up non-null even when nothing is stored or deserialization yields
@@ -325,7 +325,7 @@ namespace ChartWindows
 			{
 				return;
 			}
-			var fileLocation = System.IO.Path.Combine(SettingsStorage.GetFolder(string.Empty), ResourceStrings.LookupString(-1879457015));
+			var fileLocation = System.IO.Path.Combine(SettingsStorage.GetDataPath(string.Empty), ResourceStrings.LookupString(-1879457015));
 			if (System.IO.File.Exists(fileLocation))
 			{
 				return;
@@ -422,7 +422,7 @@ namespace ChartWindows
 			// is created on the UI thread from the history-complete callback.
 			Action completeAction = delegate
 			{
-				window = new ChartWindow(instrument, chartSettings);
+				window = new ChartWindow(instrument, null, chartSettings, chartSettings.IsContinious);
 				window.Show();
 				window.InitializeLayout();
 				window.UpdateChart();
@@ -461,7 +461,7 @@ namespace ChartWindows
 				{
 					Action completeAction = delegate
 					{
-						ChartWindow window = new ChartWindow(structuresStack, chartSettings);
+						ChartWindow window = new ChartWindow(null, structuresStack, chartSettings, false);
 						window.Show();
 						window.InitializeLayout();
 						window.UpdateChart();

@@ -269,7 +269,7 @@ namespace ChartWindows
 		public static List<SpreadTapeWindow> PanelLayouts = new List<SpreadTapeWindow>();
 		public static List<AllPriceWindow> AllPriceWindows = new List<AllPriceWindow>();
 		public static List<DialogLayoutWindow> AccountItems = new List<DialogLayoutWindow>();
-		public static List<RowItem> Rows = new List<RowItem>();
+		public static List<NewsWindow> Rows = new List<NewsWindow>();
 		public static readonly List<StyledWindow> OpenWindows = new List<StyledWindow>();
 		/// <summary>
 		/// Lock-free add: the delegate is rebuilt and swapped in with CompareExchange, retrying if

@@ -27,9 +27,9 @@ namespace ChartWindows
                     topmostMenuItem.IsChecked = true;
                 }
             }
-            // The window registers itself in ChartWindows2.Rows on construction and removes itself
+            // The window registers itself in MainWindow.Rows on construction and removes itself
             // on Closed, so every instance must be closed to leave the list.
-            ChartWindows2.Rows.Add(this);
+            MainWindow.Rows.Add(this);
         }
 
         public string LayoutName
@@ -52,9 +52,9 @@ namespace ChartWindows
 
         private void NewsWindow_Closed(object sender, EventArgs e)
         {
-            if (ChartWindows2.Rows.Contains(this))
+            if (MainWindow.Rows.Contains(this))
             {
-                ChartWindows2.Rows.Remove(this);
+                MainWindow.Rows.Remove(this);
             }
         }
 
@@ -64,7 +64,7 @@ namespace ChartWindows
         /// </summary>
         public void UpdateVisibility()
         {
-            if (LayoutName != ChartWindows2.CurrentLayout)
+            if (LayoutName != MainWindow.CurrentLayout)
             {
                 ShowInTaskbar = false;
                 Hide();

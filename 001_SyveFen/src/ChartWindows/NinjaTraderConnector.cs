@@ -14,7 +14,7 @@ namespace ChartWindows {
 
         private bool isExpanded;
 
-        private ObservableCollection<CategoryInstrument> categoryInstruments = new ObservableCollection<CategoryInstrument>();
+        private ObservableCollection<InstrumentGroup> categoryInstruments = new ObservableCollection<InstrumentGroup>();
 
         private InstrumentCategoryGroup() {
         }
@@ -52,7 +52,7 @@ namespace ChartWindows {
                 {
                     displayName = string.Format(ResourceStrings.LookupString(-1879462058), first.Exchange, first.Class);
                 }
-                this.categoryInstruments.Add(new CategoryInstrument(displayName, first.Name, first.Class, item.ToList<Instrument2>()));
+                this.categoryInstruments.Add(new InstrumentGroup(displayName, first.Name, first.Class, item.ToList<Instrument2>()));
             }
         }
 
@@ -66,7 +66,7 @@ namespace ChartWindows {
                 this.RaisePropertyChanged(ResourceStrings.LookupString(-1879506245));
             }
         }
-        public ObservableCollection<CategoryInstrument> CategoryInstruments
+        public ObservableCollection<InstrumentGroup> CategoryInstruments
         {
             get
             {

@@ -189,7 +189,7 @@ namespace ChartWindows
                 floating.Save();
             }
             // Rows are only closed or shown and hidden here, and are never saved.
-            foreach (RowWindow row in Rows)
+            foreach (NewsWindow row in Rows)
             {
                 if (!Layouts.Contains(row.LayoutName))
                 {

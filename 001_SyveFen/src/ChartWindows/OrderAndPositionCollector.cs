@@ -9,14 +9,13 @@ using System.Linq;
 using System.Threading;
 using OBVENO.Common;
 using OBVENO.Common.Collections;
-using OBVENO.DataFeedsCore.Properties;
 
 namespace ChartWindows
 {
     /// <summary>
     /// Enumerates data feed accounts and orders. An application can use this class to get the results of the enumeration.
     /// </summary>
-    public sealed partial class OrderAndPositionCollector : BaseLoggerSource, IDataFeedConnector
+    public sealed partial class TradingCore : BaseLoggerSource, IDataFeedConnector
     {
         private void ProcessOrders(IEnumerable<Order> e)
         {

@@ -46,7 +46,7 @@ namespace ChartWindows
 			try
 			{
 				pageList.Items.Clear();
-				string folder = SettingsStorage.GetDirectory(ResourceStrings.LookupString(-1879460791));
+				string folder = SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879460791));
 				string[] files = Directory.GetFiles(folder);
 				foreach (string file in files)
 				{
@@ -79,7 +79,7 @@ namespace ChartWindows
 			try
 			{
 				string pageName = pageList.SelectedItem.ToString();
-				string folder = SettingsStorage.GetDirectory(ResourceStrings.LookupString(-1879460791));
+				string folder = SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879460791));
 				string path = Path.Combine(folder, pageName + ResourceStrings.LookupString(-1879460797));
 				File.Delete(path);
 				LoadPages();
@@ -129,7 +129,7 @@ namespace ChartWindows
 				dialog.DefaultExt = ResourceStrings.LookupString(-1879460797);
 				if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 				{
-					string folder = SettingsStorage.GetDirectory(ResourceStrings.LookupString(-1879460791));
+					string folder = SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879460791));
 					string pageName = Path.GetFileNameWithoutExtension(dialog.FileName);
 					string target = Path.Combine(folder, pageName + ResourceStrings.LookupString(-1879460797));
 					File.Copy(dialog.FileName, target, true);

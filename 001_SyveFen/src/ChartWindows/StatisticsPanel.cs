@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using OBVENO.Strategies.Chart;
 using OBVENO.DataFeedsCore;
 using OBVENO.DataFeedsCore.Statistics;
 using OBVENO.Indicators;

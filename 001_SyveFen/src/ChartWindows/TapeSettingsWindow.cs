@@ -172,7 +172,7 @@ namespace ChartWindows
 			try
 			{
 				this.ProfilesCombo.Items.Clear();
-				string directory = SettingsStorage.dzv(ResourceStrings.LookupString(-1879457997));
+				string directory = SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879457997));
 				string[] files = Directory.GetFiles(directory);
 				string[] array = files;
 				for(int index = 0; index < array.Length; index++)

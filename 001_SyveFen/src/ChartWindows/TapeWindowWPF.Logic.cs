@@ -2,7 +2,6 @@ namespace ChartWindows
 {
     using SyveFen;
     using SyveFen.NewTape;
-    using SyveFen.Tape;
     using OBVENO.Common;
     using OBVENO.Common.Logging;
     using OBVENO.View;
@@ -72,7 +71,7 @@ namespace ChartWindows
         {
             try
             {
-                string folderPath = SettingsStorage.GetFolder(ResourceStrings.LookupString(-1879457997));
+                string folderPath = SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879457997));
                 string path = Path.Combine(folderPath, fileName);
                 string json = File.ReadAllText(path);
                 TapeWindowSetting setting = JSONHelper.Deserialize<TapeWindowSetting>(json);
@@ -110,7 +109,7 @@ namespace ChartWindows
         {
             try
             {
-                string folderPath = SettingsStorage.GetFolder(ResourceStrings.LookupString(-1879457997));
+                string folderPath = SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879457997));
                 string path = Path.Combine(folderPath, fileName);
                 string json = JSONHelper.Serialize<WPFTapeSettings>((WPFTapeSettings) this.SaveSettings());
                 File.WriteAllText(path, json);
@@ -148,7 +147,7 @@ namespace ChartWindows
 
         private void LoadSettingsFromFile()
         {
-            string folderPath = SettingsStorage.GetFolder(ResourceStrings.LookupString(-1879457997));
+            string folderPath = SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879457997));
             string path = Path.Combine(folderPath, ResourceStrings.LookupString(-1879458001));
             // With no default file present, the market maker column starts hidden.
             if (File.Exists(path))

@@ -1,6 +1,5 @@
 namespace ChartWindows
 {
-    using SyveFen.Tape;
     using OBVENO.Common;
     using OBVENO.Common.Logging;
     using OBVENO.DataFeedsCore;

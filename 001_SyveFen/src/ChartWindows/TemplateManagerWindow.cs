@@ -34,7 +34,7 @@ namespace ChartWindows
 			settingList.Items.Clear();
 			templateFiles.Clear();
 			settingFiles.Clear();
-			string text = ml.dzv(ResourceStrings.LookupString(-1879441842));
+			string text = SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879441842));
 			string[] files = Directory.GetFiles(text);
 			string value;
 			foreach (string text2 in files)
@@ -46,7 +46,7 @@ namespace ChartWindows
 					templateList.Items.Add(value);
 				}
 			}
-			text = ml.dzv(ResourceStrings.LookupString(-1879457394));
+			text = SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879457394));
 			files = Directory.GetFiles(text, ResourceStrings.LookupString(-1879497084));
 			string text3;
 			foreach (string text4 in files)
@@ -179,7 +179,7 @@ namespace ChartWindows
 			try
 			{
 				string msg = JSONHelper.Serialize<ChartWindowSetting>(chartWindow.GetWindowSettings());
-				ml.dzx(fileName, ResourceStrings.LookupString(-1879457394), msg);
+				SettingsStorage.Save(fileName, ResourceStrings.LookupString(-1879457394), msg);
 			}
 			catch (Exception ex)
 			{
@@ -192,7 +192,7 @@ namespace ChartWindows
 			try
 			{
 				string msg = JSONHelper.Serialize<ChartTemplate>(chartWindow.ResolveTemplate());
-				ml.dzx(fileName, ResourceStrings.LookupString(-1879441842), msg);
+				SettingsStorage.Save(fileName, ResourceStrings.LookupString(-1879441842), msg);
 				RefreshLists();
 			}
 			catch (Exception ex)
@@ -211,12 +211,12 @@ namespace ChartWindows
 					string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(openFileDialog.FileName);
 					if (File.ReadAllText(openFileDialog.FileName).Contains(ResourceStrings.LookupString(-1879497153)))
 					{
-						File.Copy(openFileDialog.FileName, Path.Combine(ml.dzv(ResourceStrings.LookupString(-1879457394)), fileNameWithoutExtension), true);
+						File.Copy(openFileDialog.FileName, Path.Combine(SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879457394)), fileNameWithoutExtension), true);
 						chartWindow.ApplySettings(fileNameWithoutExtension);
 					}
 					else
 					{
-						File.Copy(openFileDialog.FileName, Path.Combine(ml.dzv(ResourceStrings.LookupString(-1879441842)), fileNameWithoutExtension), true);
+						File.Copy(openFileDialog.FileName, Path.Combine(SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879441842)), fileNameWithoutExtension), true);
 						chartWindow.ImportTemplate(fileNameWithoutExtension);
 					}
 					Close();
@@ -290,7 +290,7 @@ namespace ChartWindows
 						{
 							return;
 						}
-						ml.dzw((string)templateList.SelectedItem, ResourceStrings.LookupString(-1879441842));
+						SettingsStorage.Delete((string)templateList.SelectedItem, ResourceStrings.LookupString(-1879441842));
 						templateList.Items.Clear();
 					}
 					else
@@ -299,7 +299,7 @@ namespace ChartWindows
 						{
 							return;
 						}
-						ml.dzw(settingNameBox.Text + ResourceStrings.LookupString(-1879497078), ResourceStrings.LookupString(-1879457394));
+						SettingsStorage.Delete(settingNameBox.Text + ResourceStrings.LookupString(-1879497078), ResourceStrings.LookupString(-1879457394));
 						settingList.Items.Clear();
 					}
 					RefreshLists();

@@ -13,7 +13,7 @@ namespace ChartWindows
     {
         #region Private fields
 
-        private SyveFen _syveFen;
+        private MainWindow _syveFen;
         private TimeZoneItem _currentTimeZoneItem;
 
 
@@ -42,7 +42,7 @@ namespace ChartWindows
 
         #region Construnctor
 
-        public TimeZoneWindow(SyveFen syveFen)
+        public TimeZoneWindow(MainWindow syveFen)
         {
             _syveFen = syveFen;
 
@@ -103,8 +103,8 @@ namespace ChartWindows
                 var coll_2 = _tztInstrumentsCollection.ToList();
                 _syveFen.SelectedTimeZones = coll_2.GetRange(0, coll_2.Count);
 
-                SettingsStorage.SetValue("TimeZoneByExchange", string.Empty, JSONHelper.Serialize(_syveFen.TimeZoneItems));
-                SettingsStorage.SetValue("TimeZoneBySymbol", string.Empty, JSONHelper.Serialize(_syveFen.SelectedTimeZones));
+                SettingsStorage.Save("TimeZoneByExchange", string.Empty, JSONHelper.Serialize(_syveFen.TimeZoneItems));
+                SettingsStorage.Save("TimeZoneBySymbol", string.Empty, JSONHelper.Serialize(_syveFen.SelectedTimeZones));
                 _syveFen.LoadTimeZones();
             }
             catch { }

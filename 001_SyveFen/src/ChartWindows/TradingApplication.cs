@@ -63,7 +63,7 @@ namespace ChartWindows
       };
       AppDomain.CurrentDomain.UnhandledException += OnDomainUnhandledException;
       TaskScheduler.UnobservedTaskException += OnUnobservedTaskException;
-      dje_qE25HX9FMTGHS32MLAQAMS94UM7CDV9XS6UP8R2Y3Y59JHX68RKWUSPHLGP65BJ5KNW2LC8VYETSBUCL3SJSAVUXEN5HC7R9GT6ZAA4A_ejd.ApplyCulture(Settings.Default.UserCulture ?? Settings.Default.DefaultCulture);
+      CultureResources.ApplyCulture(Settings.Default.UserCulture ?? Settings.Default.DefaultCulture);
     }
 
     private static void OnDomainUnhandledException(object sender, UnhandledExceptionEventArgs e)

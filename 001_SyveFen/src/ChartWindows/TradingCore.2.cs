@@ -21,7 +21,7 @@ namespace ChartWindows
 			}
 		}
 
-		public IEnumerable<string> GetRoutesForPortfolio(Security security, Portfolio portfolio)
+		public IEnumerable<string> GetRoutes(Security security, Portfolio portfolio)
 		{
 			var connector = FindConnector(portfolio);
 			if (connector != null)
@@ -30,7 +30,7 @@ namespace ChartWindows
 			return new string[0];
 		}
 
-		public void SearchSecuritiesOnConnector(SecurityFilter filter, Portfolio portfolio)
+		public void SearchSecurities(SecurityFilter filter, Portfolio portfolio)
 		{
 			try
 			{

@@ -24,7 +24,7 @@ namespace ChartWindows
 		/// it. Several accounts may map to the same connector.
 		/// </summary>
 		private readonly SyncDictionary<string, IDataFeedConnector> connectorsByAccount = new SyncDictionary<string, IDataFeedConnector>();
-		private readonly Dictionary<MarketInstrument, ConnectorSecurity> itemsByKey = new Dictionary<MarketInstrument, ConnectorSecurity>();
+		private readonly Dictionary<SpreadCalculator, NetPositionSecurity> itemsByKey = new Dictionary<SpreadCalculator, NetPositionSecurity>();
 		/// <summary>
 		/// Keyed by a pair of strings. Tuple compares by value, so two lookups built from equal
 		/// strings find the same group.
@@ -44,7 +44,7 @@ namespace ChartWindows
 		/// repeat ids from an earlier run that used the same generator.
 		/// </summary>
 		private readonly IdGenerator idGenerator = new IdGenerator(DateTime.Now.Ticks);
-		private readonly List<ConnectorSecurity> connectorSecurities = new List<ConnectorSecurity>();
+		private readonly List<NetPositionSecurity> connectorSecurities = new List<NetPositionSecurity>();
 		private readonly List<IConnectionParams> connectionParams = new List<IConnectionParams>();
 		/// <summary>
 		/// Shared lock object for the plain List and Dictionary collections, which are not
@@ -168,6 +168,15 @@ namespace ChartWindows
 		private bool isStopping;
 
 		private bool isReloading;
+
+		// Delegates cached on first use by the hub's methods.
+		private Func<Order, Portfolio> orderPortfolioSelector;
+		private Func<IDataFeedConnector, List<Security>> connectorSecuritiesSelector;
+		private Func<Order, bool> isOrderActive;
+		private Func<IDataFeedConnector, bool> isConnectorConnected;
+		private Func<IDataFeedConnector, bool> isConnectorReady;
+		private static Func<IDataFeedConnector, bool> connectorFilter;
+		private static Func<Portfolio, bool> isPortfolioOpen;
 
 		public TradingCore()
 		{

@@ -14,14 +14,14 @@ using Order = OBVENO.DataFeedsCore.Order;
 
 namespace ChartWindows
 {
-	public sealed partial class TradingCoreConnector : BaseLoggerSource, IDataFeedConnector
+	public sealed partial class TradingCore : BaseLoggerSource, IDataFeedConnector
 	{
 		/// <summary>
 		/// Copies the list under its own lock so callers can enumerate the snapshot while other
 		/// threads add or remove connection params. Any exception yields an empty list rather than
 		/// propagating.
 		/// </summary>
-		public List<IConnectionParams> GetConnectionParamsSnapshot()
+		public List<IConnectionParams> GetConnections()
 		{
 			bool flag = false;
 			List<IConnectionParams> result;
@@ -122,12 +122,12 @@ namespace ChartWindows
 			try
 			{
 				Monitor.Enter(this.connectors, ref flag);
-				bool flag2 = TradingCoreConnector.connectorFilter == null;
+				bool flag2 = TradingCore.connectorFilter == null;
 				if (flag2)
 				{
-					TradingCoreConnector.connectorFilter = new Func<IDataFeedConnector, bool>(this.IsRithmicConnected);
+					TradingCore.connectorFilter = new Func<IDataFeedConnector, bool>(IsRithmicConnected);
 				}
-				IDataFeedConnector dataFeedConnector = this.connectors.FirstOrDefault(TradingCoreConnector.connectorFilter);
+				IDataFeedConnector dataFeedConnector = this.connectors.FirstOrDefault(TradingCore.connectorFilter);
 				this.SetReadyFlag(dataFeedConnector != null);
 			}
 			finally
@@ -152,7 +152,7 @@ namespace ChartWindows
 				bool flag = AppSession.GetAccountPermission() == (AccountPermission)4;
 				if (flag)
 				{
-					this.Connect2(new SBEConnectionParams
+					this.AddConnection(new SBEConnectionParams
 					{
 						ConnectOnStartUp = true,
 						IsDataFeedSource = true,
@@ -167,7 +167,7 @@ namespace ChartWindows
 					bool flag2 = AppSession.IsActivated();
 					if (flag2)
 					{
-						this.Connect2(new RithmicConnectionParams
+						this.AddConnection(new RithmicConnectionParams
 						{
 							ConnectOnStartUp = true,
 							IsDataFeedSource = true,
@@ -179,7 +179,7 @@ namespace ChartWindows
 					}
 					else
 					{
-						string text = SettingsStorage.dzz(ResourceStrings.LookupString(-1879457015), string.Empty);
+						string text = SettingsStorage.Load(ResourceStrings.LookupString(-1879457015), string.Empty);
 						bool flag3 = text != string.Empty;
 						if (flag3)
 						{
@@ -195,14 +195,14 @@ namespace ChartWindows
 							foreach (IConnectionParams connectionParams in connectionWindowParameters.connections)
 							{
 								// Every restored connection gets the same initial state string
-								// before Connect2, whatever state was saved with it.
+								// before AddConnection, whatever state was saved with it.
 								connectionParams.ConnectionState = ResourceStrings.LookupString(-1879457724);
-								this.Connect2(connectionParams);
+								this.AddConnection(connectionParams);
 							}
 						}
 						else
 						{
-							string text2 = SettingsStorage.dzz(ResourceStrings.LookupString(-1879453202), string.Empty);
+							string text2 = SettingsStorage.Load(ResourceStrings.LookupString(-1879453202), string.Empty);
 							bool flag5 = text2 == string.Empty;
 							if (!flag5)
 							{
@@ -214,7 +214,7 @@ namespace ChartWindows
 								{
 									NinjaConnectionParams ninjaConnectionParams = new NinjaConnectionParams();
 									ninjaConnectionParams.IsDataFeedSource = true;
-									this.Connect2(ninjaConnectionParams);
+									this.AddConnection(ninjaConnectionParams);
 									break;
 								}
 								case DataFeedConnectionParams.DataFeedType.Rithmic:
@@ -224,7 +224,7 @@ namespace ChartWindows
 									rithmicConnectionParams.Password = dataFeedConnectionParams.RithmicPassword;
 									rithmicConnectionParams.Server = dataFeedConnectionParams.RithmicServer;
 									rithmicConnectionParams.IsDataFeedSource = true;
-									this.Connect2(rithmicConnectionParams);
+									this.AddConnection(rithmicConnectionParams);
 									break;
 								}
 								case DataFeedConnectionParams.DataFeedType.IQFeed:
@@ -233,7 +233,7 @@ namespace ChartWindows
 									iqfeedConnectionParams.Login = dataFeedConnectionParams.IQFeedLogin;
 									iqfeedConnectionParams.Password = dataFeedConnectionParams.IQFeedPass;
 									iqfeedConnectionParams.IsDataFeedSource = true;
-									this.Connect2(iqfeedConnectionParams);
+									this.AddConnection(iqfeedConnectionParams);
 									break;
 								}
 								}
@@ -255,9 +255,9 @@ namespace ChartWindows
 		public void Initialize()
 		{
 			this.LoadConnectionParams();
-			this.Indicators = new IndicatorManager(SettingsStorage.dzv(ResourceStrings.LookupString(-1879454698)));
+			this.Indicators = new IndicatorManager(SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879454698)));
 			this.SetIsConnected(true);
-			this.Strategies = new StrategyManager(SettingsStorage.dzv(ResourceStrings.LookupString(-1879453247)));
+			this.Strategies = new StrategyManager(SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879453247)));
 			this.StrategyTypes.AddRange(this.Strategies.StrategyTypes);
 			this.LoadPortfolios();
 			ThreadPool.QueueUserWorkItem(new WaitCallback(this.ConnectOnStartup));
@@ -268,7 +268,7 @@ namespace ChartWindows
 				// are still hooked.
 				try
 				{
-					TradingCoreConnector.InstrumentStartContext startContext = new TradingCoreConnector.InstrumentStartContext();
+					TradingCore.InstrumentStartContext startContext = new TradingCore.InstrumentStartContext();
 					startContext.Target = this;
 					startContext.Source = instrument;
 					instrument.fpz(new Instrument2.HandlerWrapper(startContext.ForwardTicks));
@@ -287,12 +287,12 @@ namespace ChartWindows
 		private void LoadPortfolios()
 		{
 			ICollection<Portfolio> portfolios = AppSession.GetDataCache().GetPortfolios();
-			bool flag = TradingCoreConnector.isPortfolioOpen == null;
+			bool flag = TradingCore.isPortfolioOpen == null;
 			if (flag)
 			{
-				TradingCoreConnector.isPortfolioOpen = new Func<Portfolio, bool>(this.HasUnlockedAccount);
+				TradingCore.isPortfolioOpen = new Func<Portfolio, bool>(HasUnlockedAccount);
 			}
-			Portfolio[] array = portfolios.Where(TradingCoreConnector.isPortfolioOpen).ToArray<Portfolio>();
+			Portfolio[] array = portfolios.Where(TradingCore.isPortfolioOpen).ToArray<Portfolio>();
 			bool flag2 = false;
 			try
 			{
@@ -312,22 +312,22 @@ namespace ChartWindows
 			IEnumerable<MyTrade> openedMyTrades = AppSession.GetDataCache().GetOpenedMyTrades();
 			foreach (Portfolio portfolio in array)
 			{
-				TradingCoreConnector.OrderContext orderContext = new TradingCoreConnector.OrderContext();
+				TradingCore.OrderContext orderContext = new TradingCore.OrderContext();
 				orderContext.TargetPortfolio = portfolio;
 				ICollection<Position> positions = AppSession.GetDataCache().GetPositions(orderContext.TargetPortfolio.AccountID);
 				foreach (Position securityPosition in positions)
 				{
-					TradingCoreConnector.PositionContext positionContext = new TradingCoreConnector.PositionContext();
+					TradingCore.PositionContext positionContext = new TradingCore.PositionContext();
 					positionContext.Context = orderContext;
 					positionContext.Owner = this;
 					positionContext.ReferencePosition = securityPosition;
-					Dictionary<Tuple<string, string>, TradingCoreConnector.OrderGroup> dictionary = this.orderGroups;
+					Dictionary<Tuple<string, string>, TradingCore.OrderGroup> dictionary = this.orderGroups;
 					Tuple<string, string> tuple = new Tuple<string, string>(positionContext.ReferencePosition.AccountID, positionContext.ReferencePosition.SecurityId);
-					Func<Tuple<string, string>, TradingCoreConnector.OrderGroup> func = new Func<Tuple<string, string>, TradingCoreConnector.OrderGroup>(positionContext.BuildSubscriptionKey);
+					Func<Tuple<string, string>, TradingCore.OrderGroup> func = new Func<Tuple<string, string>, TradingCore.OrderGroup>(positionContext.BuildSubscriptionKey);
 					// One order group per (AccountID, SecurityId) pair. SafeGet creates the group
 					// with BuildSubscriptionKey only when the key is missing, so later positions
 					// with the same pair reuse it.
-					TradingCoreConnector.OrderGroup orderGroup = dictionary.SafeGet(tuple, func);
+					TradingCore.OrderGroup orderGroup = dictionary.SafeGet(tuple, func);
 					foreach (PortfolioGroup portfolioGroup in orderContext.TargetPortfolio.Accounts)
 					{
 						// The group name joins account id and security id with no separator. For
@@ -407,7 +407,7 @@ namespace ChartWindows
 		{
 			get
 			{
-				TradingCoreConnector connector = this;
+				TradingCore connector = this;
 				return connector.isReloading;
 			}
 			set
@@ -431,6 +431,24 @@ namespace ChartWindows
 		}
 
 		public void UnsubscribeFromMarketData(Security security, SubscriptionType subscriptionType)
+		{
+		}
+
+		// The hub routes per portfolio (GetRoutes/SearchSecurities with a portfolio); the plain
+		// interface forms do nothing, like SubscribeToMarketData above.
+		IEntityFactory IDataFeedConnector.Factory { get; set; }
+
+		bool IDataFeedConnector.ServerMode { get; set; }
+
+		IEnumerable<string> IDataFeedConnector.GetRoutes(Security security) => new string[0];
+
+		IEnumerable<Portfolio> IDataFeedConnector.GetPortfolios(Security security) => Portfolios;
+
+		void IDataFeedConnector.RegisterSecurity(Security security)
+		{
+		}
+
+		void IDataFeedConnector.SearchSecurities(SecurityFilter filter)
 		{
 		}
 
@@ -473,9 +491,9 @@ namespace ChartWindows
 		/// </summary>
 		public void ProcessTrade(MyTrade myTrade)
 		{
-			TradingCoreConnector.TradeMatchContext tradeMatchContext = new TradingCoreConnector.TradeMatchContext();
+			TradingCore.TradeMatchContext tradeMatchContext = new TradingCore.TradeMatchContext();
 			tradeMatchContext.Trade = myTrade;
-			foreach (KeyValuePair<Tuple<string, string>, TradingCoreConnector.OrderGroup> keyValuePair in 
+			foreach (KeyValuePair<Tuple<string, string>, TradingCore.OrderGroup> keyValuePair in 
 				from t in this.orderGroups
 				where tradeMatchContext.MatchesPortfolioSecurity(t)
 				select t)
@@ -498,9 +516,9 @@ namespace ChartWindows
 
 		private void ProcessOrder(Order order)
 		{
-			TradingCoreConnector.OrderMatchContext2 orderMatchContext = new TradingCoreConnector.OrderMatchContext2();
+			TradingCore.OrderMatchContext2 orderMatchContext = new TradingCore.OrderMatchContext2();
 			orderMatchContext.Order = order;
-			foreach (KeyValuePair<Tuple<string, string>, TradingCoreConnector.OrderGroup> keyValuePair in 
+			foreach (KeyValuePair<Tuple<string, string>, TradingCore.OrderGroup> keyValuePair in 
 				from t in this.orderGroups
 				where orderMatchContext.MatchesOrder(t)
 				select t)
@@ -522,9 +540,9 @@ namespace ChartWindows
 		/// </summary>
 		private void ProcessOrderAction(Order order, string reason, bool isRejected)
 		{
-			TradingCoreConnector.OrderRequestContext orderRequestContext = new TradingCoreConnector.OrderRequestContext();
+			TradingCore.OrderRequestContext orderRequestContext = new TradingCore.OrderRequestContext();
 			orderRequestContext.Order = order;
-			foreach (KeyValuePair<Tuple<string, string>, TradingCoreConnector.OrderGroup> keyValuePair in 
+			foreach (KeyValuePair<Tuple<string, string>, TradingCore.OrderGroup> keyValuePair in 
 				from t in this.orderGroups
 				where orderRequestContext.MatchesOrder(t)
 				select t)

@@ -9,7 +9,7 @@ namespace ChartWindows
     using System.Linq;
     using System.Threading;
 
-    public sealed partial class TradingCoreConnector : BaseLoggerSource, IDataFeedConnector
+    public sealed partial class TradingCore : BaseLoggerSource, IDataFeedConnector
     {
         public void RemoveConnectorMessageHandler(Action<IDataFeedConnector, string> handler)
         {
@@ -351,7 +351,7 @@ namespace ChartWindows
                 // Returns true as soon as any connector satisfies SupportsTrading, and false for
                 // an empty list. The predicate delegate is built lazily once and reused on later
                 // calls.
-                flag2 = this.connectors.Any<IDataFeedConnector>(this.isConnectorConnected ?? (this.isConnectorConnected = new Func<IDataFeedConnector, bool>(this.SupportsTrading)));
+                flag2 = this.connectors.Any<IDataFeedConnector>(this.isConnectorConnected ?? (this.isConnectorConnected = new Func<IDataFeedConnector, bool>(SupportsTrading)));
             }
             finally
             {
@@ -387,7 +387,7 @@ namespace ChartWindows
                 // predicate used in HasActiveConnector, so the two methods can disagree about
                 // which connectors count. The predicate delegate is created once and cached in the
                 // field.
-                foreach (IDataFeedConnector connector in this.connectors.Where<IDataFeedConnector>(this.isConnectorReady ?? (this.isConnectorReady = new Func<IDataFeedConnector, bool>(this.GetConnectedState))))
+                foreach (IDataFeedConnector connector in this.connectors.Where<IDataFeedConnector>(this.isConnectorReady ?? (this.isConnectorReady = new Func<IDataFeedConnector, bool>(GetConnectedState))))
                 {
                     if (instrument.frs().ContainsKey(connector))
                     {

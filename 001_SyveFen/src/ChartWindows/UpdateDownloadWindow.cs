@@ -16,7 +16,7 @@ namespace ChartWindows
 			InitializeComponent();
 			try
 			{
-				string folder = global::System.IO.Path.Combine(SettingsStorage.GetDataFolder(), ResourceStrings.LookupString(-1879493496));
+				string folder = global::System.IO.Path.Combine(SettingsStorage.GetDataPath(), ResourceStrings.LookupString(-1879493496));
 				if (!System.IO.Directory.Exists(folder))
 				{
 					System.IO.Directory.CreateDirectory(folder);

@@ -112,7 +112,7 @@ namespace ChartWindows
 
     private void OnSaveClick(object sender, RoutedEventArgs e)
     {
-      string tempPath = SettingsStorage.GetPath("Templates");
+      string tempPath = SettingsStorage.GetDataPath("Templates");
       string serialized = JSONHelper.Serialize(EventModule.CreateTemplate());
       File.WriteAllText(Path.Combine(tempPath, "DefaultTemplate.djs"), serialized);
     }
@@ -283,7 +283,7 @@ namespace ChartWindows
 
     private void OnSaveStyleClick(object senderObj, RoutedEventArgs eObj)
     {
-      string tempPath = SettingsStorage.GetPath("Templates");
+      string tempPath = SettingsStorage.GetDataPath("Templates");
       string serialized = JSONHelper.Serialize(EventModule.CreateTemplate());
 
       // The template file is named from the text box and overwritten without a further check once
@@ -307,7 +307,7 @@ namespace ChartWindows
       {
         TemplatesListBox.Items.Clear();
 
-        string path = SettingsStorage.GetPath("Templates");
+        string path = SettingsStorage.GetDataPath("Templates");
         var files = Directory.GetFiles(path, "*.djs");
 
         foreach (string file in files)
@@ -337,7 +337,7 @@ namespace ChartWindows
     {
       try
       {
-        string tempPath = SettingsStorage.GetPath("Templates");
+        string tempPath = SettingsStorage.GetDataPath("Templates");
         string filename = TemplatesListBox.SelectedItem.ToString();
         var dialog = WPFMessageBox.Show(this, string.Format(Resources.mkv(), filename),
           string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question);
@@ -391,7 +391,7 @@ namespace ChartWindows
           return;
         }
 
-        string tempPath = SettingsStorage.GetPath("Templates");
+        string tempPath = SettingsStorage.GetDataPath("Templates");
         string shortName = Path.GetFileNameWithoutExtension(fileDialog.FileName);
 
         string destPath = Path.Combine(tempPath, shortName + ".djs");
@@ -450,7 +450,7 @@ namespace ChartWindows
 
     private void LoadTemplate(string name)
     {
-      var tempPath = SettingsStorage.GetPath("Templates");
+      var tempPath = SettingsStorage.GetDataPath("Templates");
       string path = Path.Combine(tempPath, name + ".djs");
 
       // If the file does not exist, nothing is applied, but the column list and the settings grid

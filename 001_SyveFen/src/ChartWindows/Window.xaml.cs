@@ -142,7 +142,7 @@ namespace ChartWindows {
             }
         }
 
-        private void OnConnectionStateChanged(TradingCoreClient.TradingCoreConnectionState state, string message) {
+        private void OnConnectionStateChanged(TradingCore.TradingCoreConnectionState state, string message) {
             Extensions.GuiAsync(Dispatcher, () => {
                 if (AppSession.GetFeedClient().HasActiveConnector() == false) {
                     ContentGrid.IsEnabled = false;

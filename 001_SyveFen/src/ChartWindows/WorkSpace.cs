@@ -18,7 +18,7 @@ namespace ChartWindows
     using System.Threading;
     using System.Windows;
 
-    public sealed partial class WorkSpace : StyledWindow, ILoggerSource, INotifyPropertyChanged
+    public sealed partial class MainWindow : StyledWindow, ILoggerSource, INotifyPropertyChanged
     {
         private sealed partial class LayoutRestorer
         {
@@ -161,7 +161,7 @@ namespace ChartWindows
                             StyledWindow window2 = (StyledWindow) Activator.CreateInstance(type1);
                             // The window is added to OpenWindows before Load and Show run, so it
                             // stays in the list even when either of them throws.
-                            WorkSpace.OpenWindows.Add(window2);
+                            MainWindow.OpenWindows.Add(window2);
                             window2.Load(settings7);
                             window2.Show();
                         }
@@ -267,7 +267,7 @@ namespace ChartWindows
         [CompilerGenerated]
         private sealed class MyTradeRefresh
         {
-            public WorkSpace ParentWindow;
+            public MainWindow ParentWindow;
             public IEnumerable<MyTrade> Trades;
 
             [CompilerGenerated]
@@ -282,7 +282,7 @@ namespace ChartWindows
                     {
                         while (enumerator.MoveNext())
                         {
-                            WorkSpace.MyTradeRefresh.TradeMatcher matcher = new WorkSpace.MyTradeRefresh.TradeMatcher();
+                            MainWindow.MyTradeRefresh.TradeMatcher matcher = new MainWindow.MyTradeRefresh.TradeMatcher();
                             matcher.Parent = this;
                             matcher.Trade = enumerator.Current;
                             // A trade is new only when no stored trade has both the same Id and
@@ -307,7 +307,7 @@ namespace ChartWindows
             [CompilerGenerated]
             internal sealed class TradeMatcher
             {
-                public WorkSpace.MyTradeRefresh Parent;
+                public MainWindow.MyTradeRefresh Parent;
                 public MyTrade Trade;
 
                 [CompilerGenerated]
@@ -335,7 +335,7 @@ namespace ChartWindows
         [CompilerGenerated]
         private sealed class PositionRefresh
         {
-            public WorkSpace OwnerWindow;
+            public MainWindow OwnerWindow;
             public IEnumerable<Position> Positions;
 
             [CompilerGenerated]
@@ -371,7 +371,7 @@ namespace ChartWindows
         [CompilerGenerated]
         private sealed class ConnectionResultHandler
         {
-            public WorkSpace ConnectionOwner;
+            public MainWindow ConnectionOwner;
             public ConnectionResult Result;
 
             [CompilerGenerated]
@@ -384,7 +384,7 @@ namespace ChartWindows
                 {
                     SoundsSettings.Connect();
                     this.ConnectionOwner.ServerIsConnected = true;
-                    WorkSpace.LogToView("SYVEFEN: " + Resources.ServerName(), Resources.ConnectedMessage(), false);
+                    MainWindow.LogToView("SYVEFEN: " + Resources.ServerName(), Resources.ConnectedMessage(), false);
                     return;
                 }
                 if (this.Result == ConnectionResult.SecondConnection)
@@ -399,7 +399,7 @@ namespace ChartWindows
                 {
                     // Results other than SecondConnection and Kicked show no message box; they are
                     // only logged to the view as a failed connection.
-                    WorkSpace.LogToView("SYVEFEN: " + Resources.ServerName(), Resources.ConnectionFailedMessage(), true);
+                    MainWindow.LogToView("SYVEFEN: " + Resources.ServerName(), Resources.ConnectionFailedMessage(), true);
                 }
                 SoundsSettings.Disconnect();
                 this.ConnectionOwner.ServerIsConnected = false;
@@ -409,8 +409,8 @@ namespace ChartWindows
         [CompilerGenerated]
         private sealed class ConnectionStateHandler
         {
-            public WorkSpace StatusOwner;
-            public TradingCoreClient.TradingCoreConnectionState State;
+            public MainWindow StatusOwner;
+            public TradingCore.TradingCoreConnectionState State;
             public string Tooltip;
 
             [CompilerGenerated]
@@ -418,11 +418,11 @@ namespace ChartWindows
             {
                 // States other than Connected and Disconnected leave DataFeedIsConnected
                 // unchanged, while the tooltip is updated for every state.
-                if (this.State == TradingCoreClient.TradingCoreConnectionState.Disconnected)
+                if (this.State == TradingCore.TradingCoreConnectionState.Disconnected)
                 {
                     this.StatusOwner.DataFeedIsConnected = false;
                 }
-                if (this.State == TradingCoreClient.TradingCoreConnectionState.Connected)
+                if (this.State == TradingCore.TradingCoreConnectionState.Connected)
                 {
                     this.StatusOwner.DataFeedIsConnected = true;
                 }
@@ -457,7 +457,7 @@ namespace ChartWindows
             public string LayoutName;
 
             [CompilerGenerated]
-            public bool MatchesActiveLayout(LayoutItem e)
+            public bool MatchesActiveLayout(IChartWindow e)
             {
                 // Disposed items are excluded, so a layout name that is still held by a disposed
                 // item does not match.
@@ -465,7 +465,7 @@ namespace ChartWindows
             }
 
             [CompilerGenerated]
-            public bool MatchesLayoutWindow(ChildWindow e)
+            public bool MatchesLayoutWindow(TickClusterWindow e)
             {
                 return (!e.IsDisposed && (e.LayoutName == this.LayoutName));
             }

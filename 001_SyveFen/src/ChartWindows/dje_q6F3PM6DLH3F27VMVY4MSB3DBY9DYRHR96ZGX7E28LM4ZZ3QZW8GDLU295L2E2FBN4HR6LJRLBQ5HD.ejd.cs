@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -20,6 +21,8 @@ using Xceed.Wpf.Toolkit.PropertyGrid;
 using ContextMenuStrip = System.Windows.Forms.ContextMenuStrip;
 using ToolStripMenuItem = System.Windows.Forms.ToolStripMenuItem;
 using ToolStripSeparator = System.Windows.Forms.ToolStripSeparator;
+using Label = System.Windows.Controls.Label;
+using PropertyGrid = Xceed.Wpf.Toolkit.PropertyGrid.PropertyGrid;
 
 namespace ChartWindows
 {

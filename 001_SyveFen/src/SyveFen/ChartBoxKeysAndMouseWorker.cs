@@ -1,11 +1,9 @@
 using OBVENO.Common.Logging;
 
 using SyveFen.Chartingg.ChartControl;
-using SyveFen.Drawing;
 using SyveFen.DrawingObjects;
 using SyveFen.Indicators.other;
 
-using Custom_Indicators;
 
 using System;
 using System.Collections.Generic;

@@ -149,7 +149,7 @@ namespace SyveFen
             {
                 // This key must be the same one SetAsDefault writes under; otherwise saved
                 // defaults are never picked up by new settings.
-                var json = SettingsStorage.GetValue(ResourceStrings.LookupString(-1879447003), string.Empty);
+                var json = SettingsStorage.Load(ResourceStrings.LookupString(-1879447003), string.Empty);
                 if (!string.IsNullOrWhiteSpace(json))
                 {
                     var settings = JSONHelper.Deserialize<ChartColorSettings>(json);
@@ -172,7 +172,7 @@ namespace SyveFen
                 var json = JSONHelper.Serialize(this);
                 // The whole object is serialized, including options that SetSettings does not copy
                 // back on load.
-                SettingsStorage.SetValue(ResourceStrings.LookupString(-1879447003), string.Empty, json);
+                SettingsStorage.Save(ResourceStrings.LookupString(-1879447003), string.Empty, json);
             }
             catch (Exception exception)
             {

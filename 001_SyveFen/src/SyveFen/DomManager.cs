@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
+using OBVENO.DataFeedsCore;
 
 using OBVENO.Types;
 

@@ -6,7 +6,7 @@ using System.Threading;
 using OBVENO.Common;
 using OBVENO.Common.Collections;
 using OBVENO.Common.Logging;
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 using OBVENO.Types;
 
 namespace SyveFen
@@ -273,7 +273,7 @@ namespace SyveFen
                 OrdersCount = obj.OrdersCount,
                 price = Convert.ToInt32(Convert.ToDouble(obj.Price) / TickSize),
                 Volume = obj.Volume,
-                type = obj.Type == DataFeedsCore.MarketDataType.Ask ? OBVENO.Types.MarketDataType.Ask : OBVENO.Types.MarketDataType.Bid
+                type = obj.Type == OBVENO.DataFeedsCore.MarketDataType.Ask ? OBVENO.Types.MarketDataType.Ask : OBVENO.Types.MarketDataType.Bid
             };
             if (marketDepthEventArgs.type == OBVENO.Types.MarketDataType.Ask)
                 Dom.BestAsk = marketDepthEventArgs;
@@ -287,7 +287,7 @@ namespace SyveFen
                 return;
             var marketData = new UniversalMarketData
             {
-                Type = DataFeedsCore.MarketDataType.Trade,
+                Type = OBVENO.DataFeedsCore.MarketDataType.Trade,
                 Price = trade.Price,
                 Time = trade.Time,
                 Volume = trade.Volume,
@@ -306,7 +306,7 @@ namespace SyveFen
                 OrdersCount = marketDepth.OrdersCount,
                 price = Convert.ToInt32(Convert.ToDouble(marketDepth.Price) / TickSize),
                 Volume = marketDepth.Volume,
-                type = marketDepth.Type == DataFeedsCore.MarketDataType.Ask ? OBVENO.Types.MarketDataType.Ask : OBVENO.Types.MarketDataType.Bid
+                type = marketDepth.Type == OBVENO.DataFeedsCore.MarketDataType.Ask ? OBVENO.Types.MarketDataType.Ask : OBVENO.Types.MarketDataType.Bid
             };
             ReceiveDOM(new List<OBVENOMarketDepthEventArgs> {marketDepthEventArgs});
         }
@@ -321,7 +321,7 @@ namespace SyveFen
             if (currDayReceiver == null)
             {
                 currDayReceiver = new BigTradeSubscription(this);
-                currDayReceiver.SubscribeCandles(GetCurrDayhCandles);
+                currDayReceiver.AddCandlesHandler(GetCurrDayhCandles);
             }
 
             // Requests 60-minute candles from five days before LastPos up to one day after it.
@@ -866,8 +866,8 @@ namespace SyveFen
 
                 if (qtick.Time == qBigTrade.FirstTick.Time && qtick.Direction == qBigTrade.FirstTick.Direction)
                 {
-                    if (qtick.Direction == TradeDirection.Buy && qtick.Print.price >= qBigTrade.LastTick.Print.price ||
-                        qtick.Direction == TradeDirection.Sell && qtick.Print.price <= qBigTrade.LastTick.Print.price)
+                    if (qtick.Direction == TradeDirection.Buy && qtick.Print.Price >= qBigTrade.LastTick.Print.Price ||
+                        qtick.Direction == TradeDirection.Sell && qtick.Print.Price <= qBigTrade.LastTick.Print.Price)
                     {
                         qBigTrade.AddTick(qtick);
                         if (agrState == 0)
@@ -947,10 +947,10 @@ namespace SyveFen
                 {
                     // Ticks before the first one with a previous ask are dropped, since no trade
                     // can start without a quote.
-                    if (currentBigTrade == null && tick.PrevAsk.price == 0)
+                    if (currentBigTrade == null && tick.PrevAsk.Price == 0)
                         continue;
 
-                    if (tick.PrevAsk.price != 0)
+                    if (tick.PrevAsk.Price != 0)
                         currentBigTrade = new BigTrade(tick.PrevBid, tick.PrevAsk) {ID = GetCounter()};
 
                     if (currentBigTrade != null)
@@ -1259,7 +1259,7 @@ namespace SyveFen
                 if (localqtickList.Count != 0)
                 {
                     LastPos = localqtickList[localqtickList.Count - 1].Time;
-                    LastPrice = localqtickList[localqtickList.Count - 1].Print.price;
+                    LastPrice = localqtickList[localqtickList.Count - 1].Print.Price;
                 }
             }
             catch (Exception ex)

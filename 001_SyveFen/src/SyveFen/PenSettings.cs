@@ -19,7 +19,7 @@ namespace SyveFen
 	/// pen.
 	/// </summary>
 	[ExpandableObject]
-	[Editor(typeof(OBVENOEditorAttribute), typeof(OBVENOEditorAttribute))]
+	[Editor(typeof(ChartWindows.PenSettingsEditor), typeof(ChartWindows.PenSettingsEditor))]
 	public class PenSettings : INotifyPropertyChanged
 	{
 		private int _width = 1;

@@ -18,9 +18,9 @@ namespace SyveFen
     {
         private readonly SpreadCalculator _data = new SpreadCalculator();
         private readonly Dictionary<string, Instrument> _exchangeInstruments = new Dictionary<string, Instrument>();
-        private readonly Dictionary<string, TimedValue> _lasts = new Dictionary<string, TimedValue>();
-        private readonly Dictionary<string, TimedValue> _longs = new Dictionary<string, TimedValue>();
-        private readonly Dictionary<string, TimedValue> _shorts = new Dictionary<string, TimedValue>();
+        private readonly Dictionary<string, PriceTimeEntry> _lasts = new Dictionary<string, PriceTimeEntry>();
+        private readonly Dictionary<string, PriceTimeEntry> _longs = new Dictionary<string, PriceTimeEntry>();
+        private readonly Dictionary<string, PriceTimeEntry> _shorts = new Dictionary<string, PriceTimeEntry>();
         private readonly List<Action> _detachHandlers = new List<Action>();
         private Action _subscribed;
         private Action<bool> _initResult;
@@ -439,14 +439,14 @@ namespace SyveFen
                     // Auto tick size: evaluates the formula on the last prices three times, with
                     // '-' turned into '+' and then '/' into '*', and takes the largest decimal
                     // count among the results.
-                    var lasts = new Dictionary<string, TimedValue>();
+                    var lasts = new Dictionary<string, PriceTimeEntry>();
 
                     var p = _data.Parse(Input);
                     foreach (var i in _exchangeInstruments)
                     {
                         var pointValue = Settings.IsCalculationByPointValue ? i.Value.PointValue : 1;
                         var tick = i.Value.TickSize;
-                        var ss = new TimedValue {ell = DateTime.Now, elk = Convert.ToDecimal(i.Value.LastPrice * tick * pointValue)};
+                        var ss = new PriceTimeEntry {Time = DateTime.Now, Price = Convert.ToDecimal(i.Value.LastPrice * tick * pointValue)};
                         lasts.Add(i.Key, ss);
                     }
 
@@ -468,9 +468,9 @@ namespace SyveFen
 
                     var bids = _data.GetLongOrShort(p.ejv, lasts);
 
-                    var dd1 = CalcDigits(Convert.ToDouble(asks.elk));
-                    var dd2 = CalcDigits(Convert.ToDouble(bars.elk));
-                    var dd3 = CalcDigits(Convert.ToDouble(bids.elk));
+                    var dd1 = CalcDigits(Convert.ToDouble(asks.Price));
+                    var dd2 = CalcDigits(Convert.ToDouble(bars.Price));
+                    var dd3 = CalcDigits(Convert.ToDouble(bids.Price));
 
                     Digits = Math.Max(Math.Max(dd1, dd2), dd3);
                     TickSize = Math.Pow(10, -Digits);
@@ -543,8 +543,8 @@ namespace SyveFen
         /// </summary>
         private void SubscribeData(KeyValuePair<string, Instrument> ii)
         {
-            var spreads = new List<TimedValue>();
-            var askes = new List<TimedValue>();
+            var spreads = new List<PriceTimeEntry>();
+            var askes = new List<PriceTimeEntry>();
 
             var inverse = _spreadTradeParams.ejw[ii.Key];
 
@@ -561,24 +561,24 @@ namespace SyveFen
                 // stays in use.
                 if (ii.Value.Dom.BestAsk != null && ii.Value.Dom.BestAsk.price != 0)
                 {
-                    spreads.Add(new TimedValue {elk = Convert.ToDecimal(ii.Value.Dom.BestAsk.price * ii.Value.TickSize * pointValue), ell = ii.Value.Dom.BestAsk.time});
+                    spreads.Add(new PriceTimeEntry {Price = Convert.ToDecimal(ii.Value.Dom.BestAsk.price * ii.Value.TickSize * pointValue), Time = ii.Value.Dom.BestAsk.time});
                 }
 
                 if (ii.Value.Dom.BestBid != null && ii.Value.Dom.BestBid.price != 0)
                 {
-                    askes.Add(new TimedValue {elk = Convert.ToDecimal(ii.Value.Dom.BestBid.price * ii.Value.TickSize * pointValue), ell = ii.Value.Dom.BestBid.time});
+                    askes.Add(new PriceTimeEntry {Price = Convert.ToDecimal(ii.Value.Dom.BestBid.price * ii.Value.TickSize * pointValue), Time = ii.Value.Dom.BestBid.time});
                 }
             }
             else
             {
                 if (ii.Value.Dom.BestBid != null && ii.Value.Dom.BestBid.price != 0)
                 {
-                    spreads.Add(new TimedValue {elk = Convert.ToDecimal(ii.Value.Dom.BestBid.price * ii.Value.TickSize * pointValue), ell = ii.Value.Dom.BestBid.time});
+                    spreads.Add(new PriceTimeEntry {Price = Convert.ToDecimal(ii.Value.Dom.BestBid.price * ii.Value.TickSize * pointValue), Time = ii.Value.Dom.BestBid.time});
                 }
 
                 if (ii.Value.Dom.BestAsk != null && ii.Value.Dom.BestAsk.price != 0)
                 {
-                    askes.Add(new TimedValue {elk = Convert.ToDecimal(ii.Value.Dom.BestAsk.price * ii.Value.TickSize * pointValue), ell = ii.Value.Dom.BestAsk.time});
+                    askes.Add(new PriceTimeEntry {Price = Convert.ToDecimal(ii.Value.Dom.BestAsk.price * ii.Value.TickSize * pointValue), Time = ii.Value.Dom.BestAsk.time});
                 }
             }
 
@@ -596,9 +596,9 @@ namespace SyveFen
 
         private void SubscribeData(IEnumerable<BigTrade> e, KeyValuePair<string, Instrument> ii)
         {
-            var s = new List<TimedValue>();
-            var a = new List<TimedValue>();
-            var l = new List<TimedValue>();
+            var s = new List<PriceTimeEntry>();
+            var a = new List<PriceTimeEntry>();
+            var l = new List<PriceTimeEntry>();
 
             var inverse = _spreadTradeParams.ejw[ii.Key];
 
@@ -613,26 +613,26 @@ namespace SyveFen
             {
                 // The last value is recorded only when it differs from the first, so one print
                 // does not produce a duplicate spread tick.
-                l.Add(new TimedValue { elk = Convert.ToDecimal(i.FirstPrice * ii.Value.TickSize * pointValue), ell = i.Time });
+                l.Add(new PriceTimeEntry { Price = Convert.ToDecimal(i.FirstPrice * ii.Value.TickSize * pointValue), Time = i.Time });
 
                 if (i.LastPrice != i.FirstPrice)
                 {
-                    l.Add(new TimedValue {elk = Convert.ToDecimal(i.LastPrice * ii.Value.TickSize * pointValue), ell = i.Time});
+                    l.Add(new PriceTimeEntry {Price = Convert.ToDecimal(i.LastPrice * ii.Value.TickSize * pointValue), Time = i.Time});
                 }
 
                 if (inverse)
                 {
-                    s.Add(new TimedValue {elk = Convert.ToDecimal(i.PrevAsk.price * ii.Value.TickSize * pointValue), ell = i.Time});
-                    s.Add(new TimedValue {elk = Convert.ToDecimal(i.NewAsk.price * ii.Value.TickSize * pointValue), ell = i.Time});
-                    a.Add(new TimedValue {elk = Convert.ToDecimal(i.PrevBid.price * ii.Value.TickSize * pointValue), ell = i.Time});
-                    a.Add(new TimedValue {elk = Convert.ToDecimal(i.NewBid.price * ii.Value.TickSize * pointValue), ell = i.Time});
+                    s.Add(new PriceTimeEntry {Price = Convert.ToDecimal(i.PrevAsk.Price * ii.Value.TickSize * pointValue), Time = i.Time});
+                    s.Add(new PriceTimeEntry {Price = Convert.ToDecimal(i.NewAsk.Price * ii.Value.TickSize * pointValue), Time = i.Time});
+                    a.Add(new PriceTimeEntry {Price = Convert.ToDecimal(i.PrevBid.Price * ii.Value.TickSize * pointValue), Time = i.Time});
+                    a.Add(new PriceTimeEntry {Price = Convert.ToDecimal(i.NewBid.Price * ii.Value.TickSize * pointValue), Time = i.Time});
                 }
                 else
                 {
-                    s.Add(new TimedValue {elk = Convert.ToDecimal(i.PrevBid.price * ii.Value.TickSize * pointValue), ell = i.Time});
-                    s.Add(new TimedValue {elk = Convert.ToDecimal(i.NewBid.price * ii.Value.TickSize * pointValue), ell = i.Time});
-                    a.Add(new TimedValue {elk = Convert.ToDecimal(i.PrevAsk.price * ii.Value.TickSize * pointValue), ell = i.Time});
-                    a.Add(new TimedValue {elk = Convert.ToDecimal(i.NewAsk.price * ii.Value.TickSize * pointValue), ell = i.Time});
+                    s.Add(new PriceTimeEntry {Price = Convert.ToDecimal(i.PrevBid.Price * ii.Value.TickSize * pointValue), Time = i.Time});
+                    s.Add(new PriceTimeEntry {Price = Convert.ToDecimal(i.NewBid.Price * ii.Value.TickSize * pointValue), Time = i.Time});
+                    a.Add(new PriceTimeEntry {Price = Convert.ToDecimal(i.PrevAsk.Price * ii.Value.TickSize * pointValue), Time = i.Time});
+                    a.Add(new PriceTimeEntry {Price = Convert.ToDecimal(i.NewAsk.Price * ii.Value.TickSize * pointValue), Time = i.Time});
                 }
             }
 
@@ -669,7 +669,7 @@ namespace SyveFen
 
                 bt.LastPrice = bt.FirstPrice = tick.dup.Print.price;
 
-                bt.PrevBid = bt.PrevAsk = bt.NewAsk = bt.NewBid = new MarketData {price = tick.dup.Print.price, volume = 1};
+                bt.PrevBid = bt.PrevAsk = bt.NewAsk = bt.NewBid = new MarketData {price = tick.dup.Print.Price, volume = 1};
 
                 var b = new List<BigTrade>();
 
@@ -772,9 +772,9 @@ namespace SyveFen
         /// Tick values go into _shorts, Long values into _lasts and Short values into _longs.
         /// Nothing is computed until every leg has a value in all three dictionaries.
         /// </summary>
-        private void ChangeSpreads(IEnumerable<TimedValue> spreads, KeyValuePair<string, Instrument> instr, Spreads.SpreadSettings.SpreadType type)
+        private void ChangeSpreads(IEnumerable<PriceTimeEntry> spreads, KeyValuePair<string, Instrument> instr, Spreads.SpreadSettings.SpreadType type)
         {
-            Dictionary<string, TimedValue> dict = _shorts;
+            Dictionary<string, PriceTimeEntry> dict = _shorts;
 
             if (type == Spreads.SpreadSettings.SpreadType.Long)
                 dict = _lasts;
@@ -813,28 +813,28 @@ namespace SyveFen
                     var spr = _data.GetLongOrShort(_spreadTradeParams.ejv, dict);
                     // The spread value is converted to an integer count of ticks; Convert.ToInt32
                     // rounds to nearest, with halves going to even.
-                    var tick = new Tick {Time = spr.ell, Print = new MarketData {price = Convert.ToInt32(Convert.ToDouble(spr.elk) / TickSize)}};
+                    var tick = new Tick {Time = spr.Time, Print = new MarketData {price = Convert.ToInt32(Convert.ToDouble(spr.Price) / TickSize)}};
 
                     // A spread of exactly zero ticks is not published as a print, but Ask, Bid and
                     // Last still take the value 0.
-                    if (tick.Print.price != 0)
+                    if (tick.Print.Price != 0)
                     {
                         lastTicks.Add(tick);
                     }
 
                     if (type == Spreads.SpreadSettings.SpreadType.Long)
                     {
-                        Ask = tick.Print.price;
+                        Ask = tick.Print.Price;
                         alreadyChanged = true;
                     }
                     else if (type == Spreads.SpreadSettings.SpreadType.Short)
                     {
-                        Bid = tick.Print.price;
+                        Bid = tick.Print.Price;
                         alreadyChanged = true;
                     }
                     else
                     {
-                        Last = tick.Print.price;
+                        Last = tick.Print.Price;
                     }
                 }
             }

@@ -5,7 +5,6 @@ using OBVENO.Common.Logging;
 using OBVENO.Common.Localization;
 using OBVENO.View;
 using SyveFen.Properties;
-using OBVENO.Common.PropertyGrid;
 
 namespace SyveFen
 {
@@ -46,7 +45,7 @@ namespace SyveFen
             {
                 // A missing entry returns the empty default, which leaves the field initialisers
                 // in place.
-                string s = SettingsStorage.Get("TVSLimitTape", string.Empty);
+                string s = SettingsStorage.Load("TVSLimitTape", string.Empty);
                 if (s == string.Empty) return;
 
                 // Any deserialisation failure is only logged, so a corrupt saved entry silently
@@ -67,7 +66,7 @@ namespace SyveFen
                 // Stores every serialised member under the same key that SetStartingState reads
                 // back.
                 string s = JSONHelper.Serialize<TapeLimitSettings>(this);
-                SettingsStorage.Set("TVSLimitTape", string.Empty, s);
+                SettingsStorage.Save("TVSLimitTape", string.Empty, s);
             }
             catch (Exception ex)
             {
@@ -82,7 +81,7 @@ namespace SyveFen
                 // The result of this read is discarded; the reset copies values from a fresh
                 // instance rather than from storage, so the saved entry is neither used nor
                 // removed.
-                SettingsStorage.Get("TVSLimitTape", string.Empty);
+                SettingsStorage.Load("TVSLimitTape", string.Empty);
                 TapeLimitSettings settings = new TapeLimitSettings();
                 this.SetSettings(settings);
             }

@@ -82,7 +82,7 @@ namespace SyveFen
 			// colours unchanged.
 			try
 			{
-				var value = SettingsStorage.Get(ResourceStrings.LookupString(-1879496179), string.Empty);
+				var value = SettingsStorage.Load(ResourceStrings.LookupString(-1879496179), string.Empty);
 				var temp = JSONHelper.Deserialize<TickClusterColorSettings>(value);
 				SetSettings(temp);
 			}
@@ -101,7 +101,7 @@ namespace SyveFen
 			try
 			{
 				var json = JSONHelper.Serialize(this);
-				SettingsStorage.Set(ResourceStrings.LookupString(-1879496179), string.Empty, json);
+				SettingsStorage.Save(ResourceStrings.LookupString(-1879496179), string.Empty, json);
 			}
 			catch (Exception ex)
 			{
@@ -117,7 +117,7 @@ namespace SyveFen
 		{
 			try
 			{
-				var value = SettingsStorage.Get(ResourceStrings.LookupString(-1879495201), string.Empty);
+				var value = SettingsStorage.Load(ResourceStrings.LookupString(-1879495201), string.Empty);
 				var temp = JSONHelper.Deserialize<TickClusterColorSettings>(value);
 				SetSettings(temp);
 			}

@@ -4,20 +4,6 @@ using System.Xml.Serialization;
 
 namespace SyveFen {
 
-    /// <summary>
-    /// Range of trade history that price totals are built from; Custom leaves the range to be set
-    /// elsewhere rather than derived from the calendar.
-    /// </summary>
-    public enum AllPriceInterval {
-        Contract,
-        CurrentWeek,
-        CurrentDay,
-        CurrentMonth,
-        LastWeek,
-        LastDay,
-        LastMonth,
-        Custom
-    }
 
 }
 namespace TimeAndSales.Windows {

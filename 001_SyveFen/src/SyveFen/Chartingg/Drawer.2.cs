@@ -731,11 +731,11 @@ namespace SyveFen.Chartingg
                                     {
                                         if (excNum && clusterSettings.MaxLevelBold)
                                         {
-                                            textStyle.Font = SettingsStorage.CreateDefaultFont(clusterSettings.ClustersBoldFont, rowHeight, context);
+                                            textStyle.Font = SettingsStorage.FitFont(clusterSettings.ClustersBoldFont, rowHeight, context);
                                         }
                                         else
                                         {
-                                            textStyle.Font = SettingsStorage.CreateDefaultFont(textStyle.Font, rowHeight, context);
+                                            textStyle.Font = SettingsStorage.FitFont(textStyle.Font, rowHeight, context);
                                         }
                                     }
                                     // Fonts of 5 points or less are treated as unreadable, and no
@@ -776,7 +776,7 @@ namespace SyveFen.Chartingg
                                                     gradientRate = 30d;
                                                 }
                                             }
-                                            cellBrush = ColorHelper.GetGradientBrush(clusterBidColor, cellBackColor, gradientRate);
+                                            cellBrush = (SolidBrush)ColorHelper.GetGradientBrush(clusterBidColor, cellBackColor, gradientRate);
                                         }
                                         else if (painter.Info.Delta >= 0 && totalPosDeltaForEveryCell != 0)
                                         {
@@ -800,7 +800,7 @@ namespace SyveFen.Chartingg
                                                     gradientRate = 30d;
                                                 }
                                             }
-                                            cellBrush = ColorHelper.GetGradientBrush(clusterAskColor, cellBackColor, gradientRate);
+                                            cellBrush = (SolidBrush)ColorHelper.GetGradientBrush(clusterAskColor, cellBackColor, gradientRate);
                                         }
                                     }
                                     else if (visualization == ClusterVisualizationType.GraduatedVolume)
@@ -811,7 +811,7 @@ namespace SyveFen.Chartingg
                                         if (volumeColor.A != 0)
                                         {
                                             gradientRate = DrawingHelpers.CalculateClusterStep(Parameters, painter.Info.Vol, totalVolsForEveryCell);
-                                            cellBrush = ColorHelper.GetGradientBrush(volumeColor, cellBackColor, gradientRate);
+                                            cellBrush = (SolidBrush)ColorHelper.GetGradientBrush(volumeColor, cellBackColor, gradientRate);
                                         }
                                         else
                                         {
@@ -824,7 +824,7 @@ namespace SyveFen.Chartingg
                                         if (volumeColor.A != 0)
                                         {
                                             gradientRate = DrawingHelpers.CalculateClusterStep(Parameters, painter.Info.Ticks, totalTradesForEveryCell);
-                                            cellBrush = ColorHelper.GetGradientBrush(volumeColor, cellBackColor, gradientRate);
+                                            cellBrush = (SolidBrush)ColorHelper.GetGradientBrush(volumeColor, cellBackColor, gradientRate);
                                         }
                                         else
                                         {
@@ -837,7 +837,7 @@ namespace SyveFen.Chartingg
                                         if (volumeColor.A != 0)
                                         {
                                             gradientRate = DrawingHelpers.CalculateClusterStep(Parameters, painter.Info.Time, totalTimeForEveryCell);
-                                            cellBrush = ColorHelper.GetGradientBrush(volumeColor, cellBackColor, gradientRate);
+                                            cellBrush = (SolidBrush)ColorHelper.GetGradientBrush(volumeColor, cellBackColor, gradientRate);
                                         }
                                         else
                                         {
@@ -1195,7 +1195,7 @@ namespace SyveFen.Chartingg
                                             if (!TooSmall)
                                             {
                                                 FillRectangleIfChanged(context, cellBrush, rect16);
-                                                context.DrawRectangle(new Pen(ColorHelper.GetGradientBrush(clusterBackColor, clusterForeColor, 50d)), rect16);
+                                                context.DrawRectangle(new Pen((SolidBrush)ColorHelper.GetGradientBrush(clusterBackColor, clusterForeColor, 50d)), rect16);
                                             }
                                             else
                                             {
@@ -1306,7 +1306,7 @@ namespace SyveFen.Chartingg
                                             else
                                             {
                                                 FillRectangleIfChanged(context, cellBrush, rect22);
-                                                context.DrawRectangle(new Pen(ColorHelper.GetGradientBrush(clusterBackColor, clusterForeColor, 50d)), rect22);
+                                                context.DrawRectangle(new Pen((SolidBrush)ColorHelper.GetGradientBrush(clusterBackColor, clusterForeColor, 50d)), rect22);
                                             }
                                         }
                                         else
@@ -1566,7 +1566,7 @@ namespace SyveFen.Chartingg
                                         // The value area overlay spans the rows between the two
                                         // bounds as returned, at a fixed opacity over the cells.
                                         Rectangle ValueRectangle = new Rectangle(cellX + 1, YStart, clusterWidth, Math.Abs(YStart - YFinish));
-                                        FillRectangleIfChanged(context, ColorHelper.GetGradientBrushOpacility(ValueAreaColor, ValueAreaColor, 100d, 25), ValueRectangle);
+                                        FillRectangleIfChanged(context, (SolidBrush)ColorHelper.GetGradientBrushOpacility(ValueAreaColor, ValueAreaColor, 100d, 25), ValueRectangle);
                                     }
                                 }
                                 if (clusterSettings.BorderType != ClusterSettings.ClusterBorderType.None)
@@ -2273,7 +2273,7 @@ namespace SyveFen.Chartingg
                                                     {
                                                         continue;
                                                     }
-                                                    SolidBrush bigTradeColor = ColorHelper.GetGradientBrushOpacility(AH3.Color, FadeColor, 100d, AH3.CLusterGradientRate);
+                                                    SolidBrush bigTradeColor = (SolidBrush)ColorHelper.GetGradientBrushOpacility(AH3.Color, FadeColor, 100d, AH3.CLusterGradientRate);
                                                     int yH = GetLayout().GetRowY(cRectangle2.Price, true) + 1;
                                                     // The lower edge uses OpenPrice - 1 because GetRowY
                                                     // with true appears to return the top of a row, so
@@ -2292,7 +2292,7 @@ namespace SyveFen.Chartingg
                                                     }
                                                     Point p = new Point(columnBounds.RectX, yH);
                                                     int heightOfRec = yL - p.Y;
-                                                    Brush GradientBrushBt = ColorHelper.GetGradientBrushOpacility(AH3.Color, FadeColor, 100d, AH3.GradientRate);
+                                                    Brush GradientBrushBt = (SolidBrush)ColorHelper.GetGradientBrushOpacility(AH3.Color, FadeColor, 100d, AH3.GradientRate);
                                                     // candleCount is used as the width of the highlight
                                                     // rectangle despite the variable's name. It is
                                                     // forced to at least 1 so the rectangle is never
@@ -2600,7 +2600,7 @@ namespace SyveFen.Chartingg
                                     AllPoints.AddRange(lindi);
                                     // The band between panel upper and lower lines is filled with
                                     // a translucent blend of the band colour.
-                                    context.FillPolygon(ColorHelper.GetGradientBrushOpacility(FadeColor, WhiteColor, 1d, 30), AllPoints.ToArray());
+                                    context.FillPolygon((SolidBrush)ColorHelper.GetGradientBrushOpacility(FadeColor, WhiteColor, 1d, 30), AllPoints.ToArray());
                                 }
                                 if (item.ShowLegend)
                                 {

@@ -1,12 +1,10 @@
 using SyveFen.DrawingObjects;
 using SyveFen.Indicators.other;
 using OBVENO.Common;
-using OBVENO.Common.Enums;
 using OBVENO.Common.Logging;
 using OBVENO.Indicators;
 using OBVENO.Indicators.Technical;
 using OBVENO.Types;
-using Messages.Types;
 using MoreLinq;
 using System;
 using System.Collections.Generic;
@@ -128,7 +126,7 @@ namespace SyveFen.Chartingg
                 {
                     foreach (IPanel item in Data.Panels)
                         if (item.OnTopOfPrice)
-                            item.Draw(g, item, GetChart(), Parameters);
+                            item.Draw(g, item, GetLayout(), Parameters);
                 }
             }
             catch (Exception ex)
@@ -154,14 +152,14 @@ namespace SyveFen.Chartingg
                 var colorse = Parameters.Settings;
                 // The marked level, its callout and the related grid line are shown only when
                 // painting is on, auto-fit is set and the chart is not tick-based.
-                if (Parameters.paintingMode != PaintingMode.Off && Parameters.autoFit && !GetChart().IsTickPeriod)
+                if (Parameters.paintingMode != PaintingMode.Off && Parameters.autoFit && !Core.IsTickPeriod)
                 {
                     int bar = Core.KeysWorker.НомерСтолбцагдебыламышь;
                     DrawTimeGridLine(Parameters.origin.X, priceLinePen, bar, g, true);
                     // Keeps the marker origin from going below the chart panel's bottom edge.
-                    if (Parameters.origin.Y > GetChart().ChartPanel.Y)
+                    if (Parameters.origin.Y > GetLayout().offsetPoint.Y)
                     {
-                        Parameters.origin.Y = GetChart().ChartPanel.Y;
+                        Parameters.origin.Y = GetLayout().offsetPoint.Y;
                     }
 
                     if (Parameters.topMargin != 0)
@@ -172,21 +170,21 @@ namespace SyveFen.Chartingg
                         // between those two lines.
                         if (colorse.PriceBorder && Parameters.topMargin > Parameters.gridStep)
                         {
-                            int y1 = GetChart().GetPriceY(Parameters.topMargin, true);
-                            int y2 = GetChart().GetPriceY(Parameters.topMargin - 1, true);
+                            int y1 = GetLayout().GetRowY(Parameters.topMargin, true);
+                            int y2 = GetLayout().GetRowY(Parameters.topMargin - 1, true);
                             y = y1 + ((y2 - y1) / 2);
                             g.DrawLine(priceLinePen,
                                 new Point(0, y1),
-                                new Point(GetChart().ChartPanel.X, y1));
+                                new Point(GetLayout().offsetPoint.X, y1));
                             g.DrawLine(priceLinePen,
                                 new Point(0, y2),
-                                new Point(GetChart().ChartPanel.X, y2));
+                                new Point(GetLayout().offsetPoint.X, y2));
                         }
                         else
                         {
                             g.DrawLine(priceLinePen,
                                 new Point(0, Parameters.origin.Y),
-                                new Point(GetChart().ChartPanel.X, Parameters.origin.Y));
+                                new Point(GetLayout().offsetPoint.X, Parameters.origin.Y));
                         }
 
                         var lastLevelForegroundSolidBrush =
@@ -194,14 +192,14 @@ namespace SyveFen.Chartingg
                         string ttt = Data.FormatPrice(Parameters.topMargin);
                         // When the origin is below the drawing area, the callout shows the value
                         // under the origin instead of the level's price.
-                        if (Parameters.origin.Y > GetChart().DrawPanel.Height)
+                        if (Parameters.origin.Y > GetLayout().plotArea.Height)
                         {
                             ttt = GetValueText(Parameters.origin.Y);
                         }
 
                         DrawCallout(ttt, y, axisBorderPen,
                             lastLevelForegroundSolidBrush, labelBrush, g,
-                            GetChart().ChartPanel.X, axisLabelFormat, false, 1, true, DashStyle.Solid);
+                            GetLayout().offsetPoint.X, axisLabelFormat, false, 1, true, DashStyle.Solid);
                     }
                 }
 
@@ -232,8 +230,8 @@ namespace SyveFen.Chartingg
                             Parameters.origin.Y + 7,
                             (int)(measStr.Width + 3), (int)(measStr.Height + 3));
 
-                        int xCross = GetChart().GetChartX(Data.CrossHair.FirstBar, false);
-                        int yCross = GetChart().GetPriceY(Data.CrossHair.FirstPrice, false);
+                        int xCross = GetLayout().FindColumnAt(Data.CrossHair.FirstBar, false);
+                        int yCross = GetLayout().GetRowY(Data.CrossHair.FirstPrice, false);
 
                         var myp = new Pen(textBrush, 2);
 
@@ -253,18 +251,18 @@ namespace SyveFen.Chartingg
                 }
 
 
-                int x = (int) (GetChart().DrawPanel.Width * 0.2);
-                if (Parameters.origin.Y < GetChart().DrawPanel.Height &&
+                int x = (int) (GetLayout().plotArea.Width * 0.2);
+                if (Parameters.origin.Y < GetLayout().plotArea.Height &&
                     Parameters.showImbalance &&
                     Parameters.paintingMode != PaintingMode.Off &&
-                    !GetChart().IsTickPeriod)
+                    !Core.IsTickPeriod)
                 {
                     int priceY = Parameters.origin.Y - 15;
 
                     if (Parameters.Settings.PriceBorder && Parameters.topMargin > Parameters.gridStep)
-                        priceY = GetChart().GetPriceY(Parameters.topMargin, true) - 15;
+                        priceY = GetLayout().GetRowY(Parameters.topMargin, true) - 15;
                     Rectangle forText = new Rectangle(
-                        new Point(GetChart().ChartPanelLeft + x, priceY),
+                        new Point(GetLayout().paddingTop + x, priceY),
                         new Size(250, 15));
 
                     SolidBrush brushText = new SolidBrush(Parameters.Settings.TextHistogramColor.To());
@@ -273,7 +271,7 @@ namespace SyveFen.Chartingg
                         g.DrawString(GetClusterText(), Parameters.labelFont, brushText, forText, RightFormat);
 
                         string ttt = Data.FormatPrice(Parameters.topMargin);
-                        if (Parameters.origin.Y + 25 < GetChart().DrawPanel.Height)
+                        if (Parameters.origin.Y + 25 < GetLayout().plotArea.Height)
                         {
                             g.DrawString(ttt, Parameters.labelFont, brushText, forText.X,
                                 Parameters.origin.Y + 7, RightFormat);
@@ -281,7 +279,7 @@ namespace SyveFen.Chartingg
                     }
                 }
 
-                DrawingHelpers.DrawHistoryDiapason(Data.VisibleRange, g, GetChart(), Parameters);
+                DrawingHelpers.DrawHistoryDiapason(Data.VisibleRange, g, GetLayout(), Parameters);
                 
                 // On a demo feed, an image is drawn in the top left corner when there is no
                 // instrument or trading is unavailable for it.
@@ -349,14 +347,14 @@ namespace SyveFen.Chartingg
                         SizeF bounds = g.MeasureString(lbPr.subtitle, lbPr.font);
                         bounds = new SizeF(bounds.Width + 5f, bounds.Height);
 
-                        int top = GetChart().GetPriceY(lbPr.top, false)
+                        int top = GetLayout().GetRowY(lbPr.top, false)
                                   + lbPr.width;
                         // A visible label is moved up by its own height, so it sits above its
                         // price level.
                         if (lbPr.isVisible)
                             top -= (int)bounds.Height;
 
-                        int left = GetChart().GetChartX(lbPr.left, true);
+                        int left = GetLayout().FindColumnAt(lbPr.left, true);
                         // GetChartX returns -1 for a bar it cannot place, and such labels are
                         // skipped.
                         if (left != -1)
@@ -391,12 +389,12 @@ namespace SyveFen.Chartingg
                 backgroundBrush);
 
             g.DrawLine(axisPen,
-                GetChart().HorisontalAxle,
-                GetChart().ChartPanel);
+                GetLayout().anchorPoint,
+                GetLayout().offsetPoint);
 
             g.DrawLine(axisPen,
-                GetChart().ChartPanel,
-                new Point(0, GetChart().ChartPanel.Y));
+                GetLayout().offsetPoint,
+                new Point(0, GetLayout().offsetPoint.Y));
 
             // A fully transparent session line color turns off the session labels entirely.
             if (Parameters.Settings.NewSessionLineColor.A != 0)
@@ -410,7 +408,7 @@ namespace SyveFen.Chartingg
             if (Parameters.showLabels)
             {
                 Rectangle Position = new Rectangle(
-                    new Point(GetChart().ChartPanelWidthReserved - 15, 2),
+                    new Point(GetLayout().lastBoundary - 15, 2),
                     new Size(12, 12)
                 );
 
@@ -423,7 +421,7 @@ namespace SyveFen.Chartingg
             else if (Parameters.Settings.ChartOffset != 30)
             {
                 var lineRect = new Rectangle(
-                    new Point(GetChart().ChartPanelWidthReserved - 15, 2),
+                    new Point(GetLayout().lastBoundary - 15, 2),
                     new Size(12, 12)
                 );
 
@@ -462,12 +460,12 @@ namespace SyveFen.Chartingg
         
             // The scroll-to-end marker shows when the newest bar is not the last one in view or
             // when the right offset differs from its default.
-            if (lastBarIndex != Data.Candles.Count - 1 || Parameters.maxTradeSize + GetChart().ChartRightMargin != Parameters.DefaultoffsetX)
+            if (lastBarIndex != Data.Candles.Count - 1 || Parameters.maxTradeSize + GetLayout().columnOffset != Parameters.DefaultoffsetX)
             {
                 Pen scalToolPen = new Pen(ColorHelper.InvertAColour(Parameters.Settings.BackGround.To()), 1);
                 SolidBrush scalToolPenBrush = new SolidBrush(scalToolPen.Color);
 
-                var rectScal = new Rectangle(GetChart().DrawPanel.Width - 30, 5, 20, 20);
+                var rectScal = new Rectangle(GetLayout().plotArea.Width - 30, 5, 20, 20);
                 g.DrawRectangle(scalToolPen, rectScal);
 
                 var scalePoints = new Point[3];
@@ -640,11 +638,11 @@ namespace SyveFen.Chartingg
                             }
                         }
 
-                        int xind = GetChart().GetVerticalLineX(i);
+                        int xind = GetLayout().GetColumnX(i);
 
                         if (firstvisual == Data.Candles.Count - 1)
                         {
-                            GetChart().SetLastBarX(xind);
+                            Core.SetLastBarX(xind);
                         }
 
                         vertParams.StartX = xind + halfBar;
@@ -657,7 +655,7 @@ namespace SyveFen.Chartingg
 
                         // Lines are produced right to left from the newest bar, so the first one
                         // past the horizontal axis ends the loop.
-                        if (vertParams.StartX > GetChart().HorisontalAxle.X)
+                        if (vertParams.StartX > GetLayout().anchorPoint.X)
                             break;
 
                         // Drops a line whose x is closer than one half-label width to the last
@@ -686,7 +684,7 @@ namespace SyveFen.Chartingg
 
                 // The strip along the time axis is queued before any label, so the background fill
                 // runs first and the labels are drawn on top of it.
-                state.Bounds = new Rectangle(new Point(0, GetChart().VerticalAxle - Parameters.defaultLength), new Size(GetChart().DrawPanel.Width, Parameters.defaultLength));
+                state.Bounds = new Rectangle(new Point(0, GetLayout().overflowMarker - Parameters.defaultLength), new Size(GetLayout().plotArea.Width, Parameters.defaultLength));
                 horizontalGrid.Enqueue(state.FillBounds);
 
                 lastUsedX = 0;
@@ -702,7 +700,7 @@ namespace SyveFen.Chartingg
                         vw.X = st.Key;
                         horizontalGrid.Enqueue(vw.DrawLeader);
 
-                        vw.Bounds = new Rectangle(new Point(vw.X - approxTextWidth, GetChart().ChartPanel.Y + 6), new Size(approxTextWidth * 2, Parameters.defaultLength - 8));
+                        vw.Bounds = new Rectangle(new Point(vw.X - approxTextWidth, GetLayout().offsetPoint.Y + 6), new Size(approxTextWidth * 2, Parameters.defaultLength - 8));
                         lastUsedX = vw.Bounds.X;
                         vw.Label = st;
                         horizontalGrid.Enqueue(vw.DrawLabel);
@@ -736,7 +734,7 @@ namespace SyveFen.Chartingg
 
         private void DrawAxisLabel(Point lineDrawPoint, Size lineSize, Pen timeScalePen, Brush timeScaleSolidBrushScale, Graphics g, int price, string roundedPrice)
         {
-            int y = GetChart().GetPriceY(price, false);
+            int y = GetLayout().GetRowY(price, false);
 
             lineDrawPoint.Y = y - (lineSize.Height / 2);
             Rectangle priceTitlePosition = new Rectangle(lineDrawPoint, lineSize);
@@ -748,7 +746,7 @@ namespace SyveFen.Chartingg
             
             DrawCallout(roundedPrice, resultY, timeScalePen,
                 new SolidBrush(Parameters.Settings.AxisCurrentForeColor.To()), timeScaleSolidBrushScale, g,
-                GetChart().ChartPanel.X, axisLabelFormat, false, 1, true, DashStyle.Solid);
+                GetLayout().offsetPoint.X, axisLabelFormat, false, 1, true, DashStyle.Solid);
         }
     }
 }

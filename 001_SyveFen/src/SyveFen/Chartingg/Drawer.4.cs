@@ -1,7 +1,6 @@
 namespace SyveFen.Chartingg
 {
 	using OBVENO.Common.Logging;
-	using OBVENO.Indicators.Filters.Settings;
 	using OBVENO.Types;
 	using System;
 	using System.Collections.Generic;
@@ -87,9 +86,9 @@ namespace SyveFen.Chartingg
 		{
 			// The grid line is drawn only left of ChartEnd.X. The label is still drawn whenever it
 			// is requested and the index is valid.
-			if (x < GetLayout().ChartEnd.X)
+			if (x < GetLayout().offsetPoint.X)
 			{
-				graphics.DrawLine(pen, new Point(x, 0), new Point(x, GetLayout().ChartEnd.Y));
+				graphics.DrawLine(pen, new Point(x, 0), new Point(x, GetLayout().offsetPoint.Y));
 			}
 			// candleIndex is checked against the candle list, so callers may pass positions
 			// outside the data.
@@ -121,10 +120,10 @@ namespace SyveFen.Chartingg
 			int halfWidth = Convert.ToInt32(graphics.MeasureString(text, Parameters.titleFont).Width / 2f);
 			// A 6 px tick is drawn below the chart end, and the label box starts right at its
 			// bottom.
-			graphics.DrawLine(new Pen(lineBrush), x, GetLayout().ChartEnd.Y, x, GetLayout().ChartEnd.Y + 6);
+			graphics.DrawLine(new Pen(lineBrush), x, GetLayout().offsetPoint.Y, x, GetLayout().offsetPoint.Y + 6);
 			// The label height is defaultLength - 8, so defaultLength must be above 8 for the box
 			// to have a positive height.
-			Rectangle labelRect = new Rectangle(new Point(x - halfWidth, GetLayout().ChartEnd.Y + 6), new Size(2 * halfWidth + 3, Parameters.defaultLength - 8));
+			Rectangle labelRect = new Rectangle(new Point(x - halfWidth, GetLayout().offsetPoint.Y + 6), new Size(2 * halfWidth + 3, Parameters.defaultLength - 8));
 			FillRectangleIfChanged(graphics, backgroundBrush, labelRect);
 			graphics.DrawRectangle(new Pen(lineBrush), labelRect);
 			graphics.DrawString(text, Parameters.titleFont, lineBrush, labelRect, CenteredFormat);
@@ -136,7 +135,7 @@ namespace SyveFen.Chartingg
 			SolidBrush backgroundBrush = new SolidBrush(CurrentBarColor);
 			SolidBrush textBrush = new SolidBrush(ColorHelper.To(Parameters.Settings.AxisCurrentForeColor));
 			int halfWidth = Convert.ToInt32(graphics.MeasureString(text, Parameters.titleFont).Width / 2f);
-			Rectangle labelRect = new Rectangle(new Point(x - halfWidth, GetLayout().ChartEnd.Y + 6), new Size(2 * halfWidth + 3, Parameters.defaultLength - 8));
+			Rectangle labelRect = new Rectangle(new Point(x - halfWidth, GetLayout().offsetPoint.Y + 6), new Size(2 * halfWidth + 3, Parameters.defaultLength - 8));
 			FillRectangleIfChanged(graphics, backgroundBrush, labelRect);
 			graphics.DrawString(text, Parameters.titleFont, textBrush, labelRect, CenteredFormat);
 		}
@@ -192,7 +191,7 @@ namespace SyveFen.Chartingg
 					Candle candle = Data.GetPriceInterval() == AllPriceInterval.All ? Data.SelectionCandle : Data.HistogramCandle;
 					// The histogram takes 20% of the layout width. Example: bounds 500 px wide
 					// give width 100.
-					int width = (int)(GetLayout().Bounds.Width * 0.2);
+					int width = (int)(GetLayout().plotArea.Width * 0.2);
 					int maxValue = candle.MaxVolLevel.Vol;
 					int maxBid = candle.MaxBidLevel.Bid;
 					int maxAsk = candle.MaxAskLevel.Ask;
@@ -222,7 +221,7 @@ namespace SyveFen.Chartingg
 					// The row height is the pixel distance between two adjacent levels minus 1,
 					// clamped to at least 1. Rows of 3 px or less switch to compact mode, where
 					// outline points are collected instead of one rectangle per row.
-					int rowHeight = Math.Abs(GetLayout().GetY(Parameters.gridStep + 1, true, false) - GetLayout().GetY(Parameters.gridStep, true, false)) - 1;
+					int rowHeight = Math.Abs(GetLayout().GetRowYClamped(Parameters.gridStep + 1, true, false) - GetLayout().GetRowYClamped(Parameters.gridStep, true, false)) - 1;
 					if (rowHeight < 1)
 					{
 						rowHeight = 1;
@@ -234,7 +233,7 @@ namespace SyveFen.Chartingg
 					// Values are printed only on rows taller than 8 px, where a fitted font can
 					// still be read.
 					bool showText = rowHeight > 8;
-					Font font = SettingsStorage.GetFittingFont(Parameters.labelFont, rowHeight, graphics);
+					Font font = SettingsStorage.FitFont(Parameters.labelFont, rowHeight, graphics);
 					Brush textBrush = new SolidBrush(ColorHelper.To(Parameters.Settings.HistogramTextColor));
 					List<Point> outline = new List<Point>();
 					List<Point> bidOutline = new List<Point>();
@@ -243,9 +242,9 @@ namespace SyveFen.Chartingg
 					// The loop visits labelStep + 1 levels, starting from the first visible level.
 					for (int index = 0; index <= Parameters.labelStep; index++)
 					{
-						int level = GetLayout().GetFirstVisibleLevel() + index;
-						int top = GetLayout().GetY(level, true) + 1;
-						int previousTop = GetLayout().GetY(level - 1, true) + 1;
+						int level = GetLayout().GetFirstVisibleRow() + index;
+						int top = GetLayout().GetRowY(level, true) + 1;
+						int previousTop = GetLayout().GetRowY(level - 1, true) + 1;
 						// In normal mode the height is recomputed for each row, because the level
 						// spacing can vary. Compact mode keeps the height measured once.
 						if (!compact)
@@ -273,8 +272,8 @@ namespace SyveFen.Chartingg
 							int barWidth = Convert.ToInt32(info.Vol * (width - 1) / maxValue);
 							if (!compact)
 							{
-								SolidBrush barBrush = ColorHelper.GetGradientBrushOpacility(Parameters.clusterType == ClusterType.BidAsk ? AskColor : histogramColor, FadeColor, percent, 100, Parameters.showDelta);
-								Rectangle barRect = new Rectangle(new Point(GetLayout().HistogramLeft, top), new Size(barWidth, rowHeight));
+								SolidBrush barBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(Parameters.clusterType == ClusterType.BidAsk ? AskColor : histogramColor, FadeColor, percent, 100, Parameters.showDelta);
+								Rectangle barRect = new Rectangle(new Point(GetLayout().plotArea.X, top), new Size(barWidth, rowHeight));
 								FillRectangleIfChanged(graphics, barBrush, barRect);
 								if (Parameters.clusterType == ClusterType.Volume)
 								{
@@ -290,10 +289,10 @@ namespace SyveFen.Chartingg
 								// Each level adds points at its previous top and its own top,
 								// which traces a stepped right edge for the compact polygon. When
 								// both y values match, only one point is added.
-								outline.Add(new Point(GetLayout().HistogramLeft + barWidth, previousTop));
+								outline.Add(new Point(GetLayout().plotArea.X + barWidth, previousTop));
 								if (previousTop != top)
 								{
-									outline.Add(new Point(GetLayout().HistogramLeft + barWidth, top));
+									outline.Add(new Point(GetLayout().plotArea.X + barWidth, top));
 								}
 							}
 						}
@@ -303,14 +302,14 @@ namespace SyveFen.Chartingg
 							int barWidth = Convert.ToInt32(info.Ticks * (width - 1) / maxTicks);
 							if (!compact)
 							{
-								SolidBrush barBrush = ColorHelper.GetGradientBrushOpacility(histogramColor, FadeColor, percent, 100, Parameters.showDelta);
+								SolidBrush barBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(histogramColor, FadeColor, percent, 100, Parameters.showDelta);
 								// The level holding the most ticks is filled with the solid
 								// histogram colour instead of a faded one.
 								if (maxTicks == info.Ticks)
 								{
 									barBrush = new SolidBrush(histogramColor);
 								}
-								Rectangle barRect = new Rectangle(new Point(GetLayout().HistogramLeft, top), new Size(barWidth, rowHeight));
+								Rectangle barRect = new Rectangle(new Point(GetLayout().plotArea.X, top), new Size(barWidth, rowHeight));
 								FillRectangleIfChanged(graphics, barBrush, barRect);
 								if (showText)
 								{
@@ -320,10 +319,10 @@ namespace SyveFen.Chartingg
 							}
 							else
 							{
-								outline.Add(new Point(barWidth + GetLayout().HistogramLeft, previousTop));
+								outline.Add(new Point(barWidth + GetLayout().plotArea.X, previousTop));
 								if (previousTop != top)
 								{
-									outline.Add(new Point(barWidth + GetLayout().HistogramLeft, top));
+									outline.Add(new Point(barWidth + GetLayout().plotArea.X, top));
 								}
 							}
 						}
@@ -338,29 +337,29 @@ namespace SyveFen.Chartingg
 							if (delta < 0 && maxNegativeDelta != 0)
 							{
 								percent = -info.Delta * 100d / maxNegativeDelta;
-								deltaBrush = ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, percent, 100, Parameters.showDelta);
+								deltaBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, percent, 100, Parameters.showDelta);
 								// With showVolume on, the fade is fixed at 30% and the bar becomes
 								// a fixed 50 px box, independent of the delta size.
 								if (Parameters.showVolume)
 								{
-									deltaBrush = ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, 30.0, 100, Parameters.showDelta);
+									deltaBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, 30.0, 100, Parameters.showDelta);
 								}
 								barWidth = Convert.ToInt32(-info.Delta * (width - 1) / maxDelta);
 							}
 							if (delta > 0 && maxPositiveDelta != 0)
 							{
 								percent = info.Delta * 100d / maxPositiveDelta;
-								deltaBrush = ColorHelper.GetGradientBrushOpacility(AskColor, FadeColor, percent, 100, Parameters.showDelta);
+								deltaBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(AskColor, FadeColor, percent, 100, Parameters.showDelta);
 								if (Parameters.showVolume)
 								{
-									deltaBrush = ColorHelper.GetGradientBrushOpacility(AskColor, FadeColor, 30.0, 100, Parameters.showDelta);
+									deltaBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(AskColor, FadeColor, 30.0, 100, Parameters.showDelta);
 								}
 								barWidth = Convert.ToInt32(info.Delta * (width - 1) / maxDelta);
 							}
-							Rectangle barRect = new Rectangle(new Point(GetLayout().HistogramLeft, top), new Size(barWidth, rowHeight));
+							Rectangle barRect = new Rectangle(new Point(GetLayout().plotArea.X, top), new Size(barWidth, rowHeight));
 							if (Parameters.showVolume)
 							{
-								barRect = new Rectangle(new Point(GetLayout().HistogramLeft, top), new Size(50, rowHeight));
+								barRect = new Rectangle(new Point(GetLayout().plotArea.X, top), new Size(50, rowHeight));
 								RightFormat = CenteredFormat;
 							}
 							// A zero delta fills nothing, but its text is still drawn.
@@ -380,8 +379,8 @@ namespace SyveFen.Chartingg
 							int bidWidth = Convert.ToInt32(info.Bid * (width - 1) / maxValue);
 							if (!compact)
 							{
-								SolidBrush bidBrush = ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, percent, 100, Parameters.showDelta);
-								Rectangle bidRect = new Rectangle(new Point(GetLayout().HistogramLeft, top), new Size(bidWidth, rowHeight));
+								SolidBrush bidBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, percent, 100, Parameters.showDelta);
+								Rectangle bidRect = new Rectangle(new Point(GetLayout().plotArea.X, top), new Size(bidWidth, rowHeight));
 								FillRectangleIfChanged(graphics, bidBrush, bidRect);
 								if (showText)
 								{
@@ -391,10 +390,10 @@ namespace SyveFen.Chartingg
 							}
 							else
 							{
-								bidOutline.Add(new Point(bidWidth + GetLayout().HistogramLeft, previousTop));
+								bidOutline.Add(new Point(bidWidth + GetLayout().plotArea.X, previousTop));
 								if (previousTop != top)
 								{
-									bidOutline.Add(new Point(bidWidth + GetLayout().HistogramLeft, top));
+									bidOutline.Add(new Point(bidWidth + GetLayout().plotArea.X, top));
 								}
 							}
 						}
@@ -403,8 +402,8 @@ namespace SyveFen.Chartingg
 							// The bid area's share of the width follows maxBid / (maxBid +
 							// maxAsk). Example: maxBid 60, maxAsk 40 and width 100 give 60*99/100
 							// = 59, so splitX is HistogramLeft + 60 and the ask area is 40 px.
-							int splitX = GetLayout().HistogramLeft + 1 + Convert.ToInt32(maxBid * (width - 1) / (maxAsk + maxBid));
-							int bidAreaWidth = splitX - GetLayout().HistogramLeft;
+							int splitX = GetLayout().plotArea.X + 1 + Convert.ToInt32(maxBid * (width - 1) / (maxAsk + maxBid));
+							int bidAreaWidth = splitX - GetLayout().plotArea.X;
 							int askAreaWidth = width - bidAreaWidth;
 							double bidPercent = 0.0;
 							double askPercent = 0.0;
@@ -428,18 +427,18 @@ namespace SyveFen.Chartingg
 							{
 								bidPercent = 50.0;
 							}
-							SolidBrush bidBrush = ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, bidPercent, 100, Parameters.showDelta);
-							SolidBrush askBrush = ColorHelper.GetGradientBrushOpacility(AskColor, FadeColor, askPercent, 100, Parameters.showDelta);
+							SolidBrush bidBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, bidPercent, 100, Parameters.showDelta);
+							SolidBrush askBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(AskColor, FadeColor, askPercent, 100, Parameters.showDelta);
 							// Bid bars grow to the left from splitX and ask bars grow to the right
 							// from it, so the two sides meet at the split.
 							Rectangle bidRect = new Rectangle(new Point(splitX - bidWidth, top), new Size(bidWidth, rowHeight));
 							Rectangle askRect = new Rectangle(new Point(splitX, top), new Size(askWidth, rowHeight));
 							if (Parameters.showVolume)
 							{
-								bidRect = new Rectangle(new Point(GetLayout().HistogramLeft, top), new Size(50, rowHeight));
-								askRect = new Rectangle(new Point(GetLayout().HistogramLeft + 50, top), new Size(50, rowHeight));
-								askBrush = ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, 30.0, 100, Parameters.showDelta);
-								bidBrush = ColorHelper.GetGradientBrushOpacility(AskColor, FadeColor, 30.0, 100, Parameters.showDelta);
+								bidRect = new Rectangle(new Point(GetLayout().plotArea.X, top), new Size(50, rowHeight));
+								askRect = new Rectangle(new Point(GetLayout().plotArea.X + 50, top), new Size(50, rowHeight));
+								askBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, 30.0, 100, Parameters.showDelta);
+								bidBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(AskColor, FadeColor, 30.0, 100, Parameters.showDelta);
 							}
 							if (info.Bid != 0)
 							{
@@ -456,8 +455,8 @@ namespace SyveFen.Chartingg
 					// histogram's left edge at the first and last y values.
 					if (compact && outline.Count != 0)
 					{
-						outline.Insert(0, new Point(GetLayout().HistogramLeft, outline[0].Y));
-						outline.Add(new Point(GetLayout().HistogramLeft, outline[outline.Count - 1].Y));
+						outline.Insert(0, new Point(GetLayout().plotArea.X, outline[0].Y));
+						outline.Add(new Point(GetLayout().plotArea.X, outline[outline.Count - 1].Y));
 						SolidBrush fillBrush = deltaBrush;
 						Color lineColor = histogramColor;
 						if (Parameters.clusterType == ClusterType.BidAsk)
@@ -471,8 +470,8 @@ namespace SyveFen.Chartingg
 						if (bidOutline.Count != 0)
 						{
 							Brush bidBrush = new SolidBrush(BidColor);
-							bidOutline.Insert(0, new Point(GetLayout().HistogramLeft, bidOutline[0].Y));
-							bidOutline.Add(new Point(GetLayout().HistogramLeft, bidOutline[bidOutline.Count - 1].Y));
+							bidOutline.Insert(0, new Point(GetLayout().plotArea.X, bidOutline[0].Y));
+							bidOutline.Add(new Point(GetLayout().plotArea.X, bidOutline[bidOutline.Count - 1].Y));
 							graphics.FillPolygon(bidBrush, bidOutline.ToArray());
 						}
 					}
@@ -490,28 +489,28 @@ namespace SyveFen.Chartingg
 							valueAreaMediaColor.A = 100;
 						}
 						Color valueAreaColor = ColorHelper.To(valueAreaMediaColor);
-						int lineY = GetLayout().GetY(valueArea[0], true);
+						int lineY = GetLayout().GetRowY(valueArea[0], true);
 						// Extend options stretch the band to the right edge of the bounds.
 						// Otherwise the band is limited to the histogram width.
-						int areaWidth = GetLayout().Bounds.Width - GetLayout().HistogramLeft;
+						int areaWidth = GetLayout().plotArea.Width - GetLayout().plotArea.X;
 						if (!Parameters.Settings.ExtendValueArea)
 						{
 							areaWidth = width;
 						}
-						Rectangle areaRect = new Rectangle(new Point(GetLayout().HistogramLeft, lineY + 1), new Size(areaWidth, rowHeight));
+						Rectangle areaRect = new Rectangle(new Point(GetLayout().plotArea.X, lineY + 1), new Size(areaWidth, rowHeight));
 						// A band whose bottom would fall below the layout bounds is skipped, label
 						// included.
-						if (areaRect.Y + areaRect.Height <= GetLayout().Bounds.Height)
+						if (areaRect.Y + areaRect.Height <= GetLayout().plotArea.Height)
 						{
 							FillRectangleIfChanged(graphics, new SolidBrush(valueAreaColor), areaRect);
-							graphics.DrawString(ResourceStrings.LookupString(-1879444676), Parameters.labelFont, new SolidBrush(valueAreaColor), GetLayout().HistogramLeft + width - 28, lineY - 15);
+							graphics.DrawString(ResourceStrings.LookupString(-1879444676), Parameters.labelFont, new SolidBrush(valueAreaColor), GetLayout().plotArea.X + width - 28, lineY - 15);
 						}
-						lineY = GetLayout().GetY(valueArea[1], true);
-						areaRect = new Rectangle(new Point(GetLayout().HistogramLeft, lineY + 1), new Size(areaWidth, rowHeight));
-						if (areaRect.Y + areaRect.Height <= GetLayout().Bounds.Height)
+						lineY = GetLayout().GetRowY(valueArea[1], true);
+						areaRect = new Rectangle(new Point(GetLayout().plotArea.X, lineY + 1), new Size(areaWidth, rowHeight));
+						if (areaRect.Y + areaRect.Height <= GetLayout().plotArea.Height)
 						{
 							FillRectangleIfChanged(graphics, new SolidBrush(valueAreaColor), areaRect);
-							graphics.DrawString(ResourceStrings.LookupString(-1879444702), Parameters.labelFont, new SolidBrush(valueAreaColor), GetLayout().HistogramLeft + width - 28, lineY - 15);
+							graphics.DrawString(ResourceStrings.LookupString(-1879444702), Parameters.labelFont, new SolidBrush(valueAreaColor), GetLayout().plotArea.X + width - 28, lineY - 15);
 						}
 					}
 
@@ -520,17 +519,17 @@ namespace SyveFen.Chartingg
 						Color pocColor = ColorHelper.To(Parameters.Settings.PocColor);
 						// The point-of-control band sits on the level with the highest volume and
 						// follows the same width and bounds rules as the value area.
-						int pocY = GetLayout().GetY(candle.MaxVolumeLevelPrice, true);
-						int pocWidth = GetLayout().Bounds.Width - GetLayout().HistogramLeft;
+						int pocY = GetLayout().GetRowY(candle.MaxVolumeLevelPrice, true);
+						int pocWidth = GetLayout().plotArea.Width - GetLayout().plotArea.X;
 						if (!Parameters.Settings.ExtendPoc)
 						{
 							pocWidth = width;
 						}
-						Rectangle pocRect = new Rectangle(new Point(GetLayout().HistogramLeft, pocY + 1), new Size(pocWidth, rowHeight));
-						if (pocRect.Y + pocRect.Height <= GetLayout().Bounds.Height)
+						Rectangle pocRect = new Rectangle(new Point(GetLayout().plotArea.X, pocY + 1), new Size(pocWidth, rowHeight));
+						if (pocRect.Y + pocRect.Height <= GetLayout().plotArea.Height)
 						{
 							FillRectangleIfChanged(graphics, new SolidBrush(pocColor), pocRect);
-							graphics.DrawString(ResourceStrings.LookupString(-1879444696), Parameters.labelFont, new SolidBrush(pocColor), GetLayout().HistogramLeft + width, pocY - 15);
+							graphics.DrawString(ResourceStrings.LookupString(-1879444696), Parameters.labelFont, new SolidBrush(pocColor), GetLayout().plotArea.X + width, pocY - 15);
 						}
 					}
 
@@ -542,11 +541,11 @@ namespace SyveFen.Chartingg
 						int bidWidth = 1 + Convert.ToInt32((double)candle.Bid / (double)(candle.Bid + candle.Ask) * (width - 1));
 						int askWidth = width - bidWidth;
 						// The 14 px totals strip starts 12 px above the bottom of the bounds.
-						int barTop = GetLayout().Bounds.Y + GetLayout().Bounds.Height - 12;
-						Rectangle bidRect = new Rectangle(new Point(GetLayout().HistogramLeft, barTop), new Size(bidWidth, 14));
-						FillRectangleIfChanged(graphics, ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, 30.0, 100, true), bidRect);
-						Rectangle askRect = new Rectangle(new Point(GetLayout().HistogramLeft + bidWidth, barTop), new Size(askWidth, 14));
-						FillRectangleIfChanged(graphics, ColorHelper.GetGradientBrushOpacility(AskColor, FadeColor, 30.0, 100, true), askRect);
+						int barTop = GetLayout().plotArea.Y + GetLayout().plotArea.Height - 12;
+						Rectangle bidRect = new Rectangle(new Point(GetLayout().plotArea.X, barTop), new Size(bidWidth, 14));
+						FillRectangleIfChanged(graphics, (SolidBrush)ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, 30.0, 100, true), bidRect);
+						Rectangle askRect = new Rectangle(new Point(GetLayout().plotArea.X + bidWidth, barTop), new Size(askWidth, 14));
+						FillRectangleIfChanged(graphics, (SolidBrush)ColorHelper.GetGradientBrushOpacility(AskColor, FadeColor, 30.0, 100, true), askRect);
 						graphics.DrawString(candle.Bid.ToString(CultureInfo.InvariantCulture), Parameters.labelFont, new SolidBrush(BidColor), bidRect, LeftFormat);
 						graphics.DrawString(candle.Ask.ToString(CultureInfo.InvariantCulture), Parameters.labelFont, new SolidBrush(AskColor), askRect, RightFormat);
 						int delta = candle.Ask - candle.Bid;

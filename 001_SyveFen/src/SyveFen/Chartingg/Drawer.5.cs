@@ -134,7 +134,7 @@ namespace SyveFen.Chartingg
             // edge. For example, with a cluster width of 20 and a bar at x = 100, the left edge is
             // at 90 and the right edge at 100.
             var koefRectangleWidth = Parameters.clusterWidth / 2;
-            var candleLeft = this.GetChart().GetBar(this.Core.KeysWorker.НомерОтображенногоСтолбца) - koefRectangleWidth;
+            var candleLeft = this.Core.GetBar(this.Core.KeysWorker.НомерОтображенногоСтолбца) - koefRectangleWidth;
             var candleRight = candleLeft + koefRectangleWidth;
 
             // Markers for all series are drawn on this single x position, so every value of the
@@ -221,7 +221,7 @@ namespace SyveFen.Chartingg
                                 label = string.Format(simpleSeries.StringFormat, v);
                             }
 
-                            var y = this.GetChart().GetY(v, panel);
+                            var y = GetLayout().ValueToPanelY(v, panel);
                             this.DrawValueMarker(new Pen(simpleSeries.Color.To()), candleMiddle, y, g, label, panel);
                         }
                     }
@@ -269,7 +269,7 @@ namespace SyveFen.Chartingg
                                     continue;
                                 }
 
-                                var lineY = panel.OverlayOnPrice ? this.GetChart().GetY(value.value) : panel.GetYByValue(value.value);
+                                var lineY = panel.OverlayOnPrice ? GetLayout().ValueToY(value.value) : panel.GetYByValue(value.value);
                                 var Label = panel.OverlayOnPrice ? this.Data.FormatPrice(value.value) : string.Format(series.StringFormat, value.value);
 
                                 // On separate panels, markers whose y falls outside the panel are

@@ -15,7 +15,7 @@ namespace SyveFen.Chartingg
         private readonly BitmapCanvas overlayLayer = new BitmapCanvas();
         private readonly BitmapCanvas drawingObjectsLayer = new BitmapCanvas();
         private readonly BitmapCanvas indicatorsLayer = new BitmapCanvas();
-        private List<MarkerStyle> markers = new List<MarkerStyle>();
+        private List<MarkerStyle> polylines = new List<MarkerStyle>();
         
         public Drawer(ChartCore core)
         {
@@ -211,39 +211,42 @@ namespace SyveFen.Chartingg
         public ChartCore Core;
 
         public bool NeedUpdateMain = true;
-        private Dictionary<int, DateTime> timeStamps = new Dictionary<int, DateTime>();
-        private Pen grayPen = new System.Drawing.Pen(Color.Gray, 1f);
+        private Dictionary<int, DateTime> sessionStarts = new Dictionary<int, DateTime>();
+        private Pen axisBorderPen = new System.Drawing.Pen(Color.Gray, 1f);
         /// <summary>
         /// Pens.Black is a shared system pen. It must not be disposed, and its properties cannot be
         /// changed.
         /// </summary>
-        private Pen blackPen = Pens.Black;
-        private Color foregroundColor = Color.Gray;
-        private Color borderColor = Color.Gray;
-        private Color upColor = Color.Green;
-        private Color downColor = Color.Red;
-        private Color highlightColor = Color.FromArgb(150, 0x47, 6);
-        private Color fontColor = Color.Black;
-        private Color outlineColor = Color.Black;
-        private Color secondaryColor = Color.Gray;
+        private Pen axisPen = Pens.Black;
+        private Color FadeColor = Color.Gray;
+        private Color cellBorderColor = Color.Gray;
+        private Color AskColor = Color.Green;
+        private Color BidColor = Color.Red;
+        private Color CurrentBarColor = Color.FromArgb(150, 0x47, 6);
+        private Color axisTextColor = Color.Black;
+        private Color crosshairColor = Color.Black;
+        private Color axisColor = Color.Gray;
         private SolidBrush axisBackgroundBrush = new System.Drawing.SolidBrush(Color.Black);
-        private Point lastPoint = new Point();
-        private Size cellSize = new Size(1, 1);
+        private Point labelLocation = new Point();
+        private Size labelSize = new Size(1, 1);
         private object updateLock = new object();
         private Pen linePen = Pens.Black;
-        private Pen accentPen = Pens.Black;
+        private Pen priceLinePen = Pens.Black;
+        private Pen minorGridPen = Pens.Gray;
+        private Func<SyveFen.DrawingObjects.DrawingObject, bool> belowChartFilter;
+        private SolidBrush labelBrush = new SolidBrush(Color.Black);
         private SolidBrush fillBrush = new SolidBrush(Color.Black);
         private SolidBrush textBrush = new SolidBrush(Color.Black);
-        private readonly ActionQueue pendingActions = new ActionQueue();
-        private readonly ActionQueue pendingRepaints = new ActionQueue();
-        private readonly StringFormat leftNoWrapFormat = new StringFormat { Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.NoWrap };
-        private readonly StringFormat leftWrapFormat = new StringFormat { Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter };
-        private StringFormat leftFormat = new StringFormat { Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.NoWrap };
-        private readonly StringFormat rightNoWrapFormat = new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.NoWrap };
+        private readonly ActionQueue horizontalGrid = new ActionQueue();
+        private readonly ActionQueue verticalGrid = new ActionQueue();
+        public readonly StringFormat LeftFormat = new StringFormat { Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.NoWrap };
+        public readonly StringFormat axisLabelFormat = new StringFormat { Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter };
+        public StringFormat CenteredFormat = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.NoWrap };
+        public readonly StringFormat RightFormat = new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.NoWrap };
         private Point origin = new System.Drawing.Point(0, 0);
-        private int counter;
+        private int lastBarIndex;
         private SolidBrush backgroundBrush = new System.Drawing.SolidBrush(Color.Black);
-        private Rectangle clipRectangle;
+        private Rectangle lastBounds;
         public ChartDataManager Data
         {
             get

@@ -1,5 +1,4 @@
-using DataFeedsCore;
-using DataFeedsCore.Commands;
+using OBVENO.DataFeedsCore;
 using System;
 
 namespace SyveFen.Chartingg
@@ -13,8 +12,8 @@ namespace SyveFen.Chartingg
         string Caption { get; set; }
         string GetCaptionText();
         void SetCaptionText(string value);
-        void ClosePosition(DataFeedsCore.Position position);
-        void ModifyOrder(DataFeedsCore.Order order, DataFeedsCore.Order newOrder);
+        void ClosePosition(OBVENO.DataFeedsCore.Position position);
+        void ModifyOrder(OBVENO.DataFeedsCore.Order order, OBVENO.DataFeedsCore.Order newOrder);
         void Recalculate();
         void SetFocus();
         void Init();

@@ -4,11 +4,11 @@ namespace SyveFen.ConnectionWindows
 {
     /// <summary>
     /// Holds the logging level a connection setting passes to its connector; it defaults to
-    /// Information until changed.
+    /// Info until changed.
     /// </summary>
     public class BaseConnectionParam
     {
-        private LoggingLevel logLevel = LoggingLevel.Information;
+        private LoggingLevel logLevel = LoggingLevel.Info;
 
         public LoggingLevel LogLevel
         {

@@ -168,7 +168,7 @@ namespace SyveFen.ConnectionWindows
         {
             // The data path is set only here, so it is in place before the connector is returned
             // for use.
-            connector.DataPath = SettingsStorage.PathSave(ResourceStrings.LookupString(-1879457756));
+            connector.DataPath = SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879457756));
             ApplyParams();
 
             return connector;

@@ -139,7 +139,7 @@ namespace SyveFen.ConnectionWindows
 
         public void ShowConnectionWindow(Window owner, bool isnew)
         {
-            var winCon = new CqgConnectionWindow(this, isnew) { Owner = owner };
+            var winCon = new CQGConnectionWindow(this, isnew) { Owner = owner };
             winCon.ShowDialog();
         }
     }

@@ -71,6 +71,11 @@ namespace SyveFen.ConnectionWindows
             }
         }
         
+        /// <summary>DDE server name and depo account, kept with the entry.</summary>
+        public string DDE { get; set; }
+
+        public string DepoName { get; set; }
+
         public string Type { get; } = "QUIK";
 
         /// <summary>
@@ -149,7 +154,7 @@ namespace SyveFen.ConnectionWindows
         public void ShowConnectionWindow(Window ownerWindow, bool isReadOnly)
         {
             // Show is modeless, so the caller continues while the settings window stays open.
-            var view = new QuikSettingsView(this, isReadOnly)
+            var view = new QuikConnectionWindow(this, isReadOnly)
             {
                 Owner = ownerWindow
             };

@@ -143,7 +143,7 @@ namespace SyveFen.ConnectionWindows
 
             // Server is stored as an integer and cast to this connector's own server enumeration,
             // separate from the one in RithmicConnectionParams.
-            connector.Server =(RithmicPlusConnector.RithmicServerType) Server;
+            connector.Server =(RithmicConnector.RithmicServerType) Server;
             connector.MarketDataStreamEnabled = IsDataFeedSource;
         }
 

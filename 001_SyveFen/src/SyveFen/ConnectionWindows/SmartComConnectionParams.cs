@@ -163,7 +163,7 @@ namespace SyveFen.ConnectionWindows
         {
             // DataPath is set here rather than in UpdateParams, so it is only filled once a
             // connector is requested.
-            this.connector.DataPath = dzv(LookupString(-1879456568));
+            this.connector.DataPath = SettingsStorage.GetDataPath(LookupString(-1879456568));
             this.UpdateParams();
             return this.connector;
         }

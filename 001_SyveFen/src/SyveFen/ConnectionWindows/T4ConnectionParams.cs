@@ -193,7 +193,7 @@ namespace SyveFen.ConnectionWindows
             // value on every update.
             connector.Address = LookupString(-1879455843);
             connector.Port = 10443;
-            connector.StunnelPath = dzv(LookupString(-1879455208));
+            connector.StunnelPath = SettingsStorage.GetDataPath(LookupString(-1879455208));
             connector.MarketDataStreamEnabled = this.IsDataFeedSource;
             connector.LoggingLevel = this.LogLevel;
         }
@@ -206,7 +206,7 @@ namespace SyveFen.ConnectionWindows
 
         public void ShowConnectionWindow(Window owner, bool save)
         {
-            var wnd = new T4ConnectionForm(this, save) { Owner = owner };
+            var wnd = new T4ConnectionPage(this, save) { Owner = owner };
             wnd.ShowDialog();
         }
 		#endregion

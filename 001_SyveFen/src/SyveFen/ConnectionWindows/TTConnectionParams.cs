@@ -268,7 +268,7 @@ namespace SyveFen.ConnectionWindows
 
         public void ShowConnectionWindow(Window owner, bool save)
         {
-            var wnd = new TTConnectionForm(this, save) { Owner = owner };
+            var wnd = new TTSetting(this, save) { Owner = owner };
             wnd.ShowDialog();
         }
 		#endregion

@@ -172,14 +172,14 @@ namespace SyveFen.ConnectionWindows
         public IDataFeedConnector GetDataFeedConnector()
         {
             // DataPath is derived from the same resource string that the Type property returns.
-            this.Connector.DataPath = dzv(LookupString(-1879456570));
+            this.Connector.DataPath = SettingsStorage.GetDataPath(LookupString(-1879456570));
             this.UpdateParams();
             return this.Connector;
         }
 
         public void ShowConnectionWindow(Window owner, bool save)
         {
-            var wnd = new TransaqConnectionForm(this, save) { Owner = owner };
+            var wnd = new TransaqConnectionWindow(this, save) { Owner = owner };
             wnd.ShowDialog();
         }
         #endregion

@@ -1,5 +1,5 @@
 using OBVENO.Indicators.Technical;
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -240,7 +240,7 @@ namespace SyveFen.DrawingObjects
                 _instrument = chartbox.Instrument;
                 _bigTradesReceiver = new BigTradeSubscription(_instrument);
                    
-                _bigTradesReceiver.OnHistoryBigTrades += BigTradesReceiver_OnHistoryBigTrades;
+                _bigTradesReceiver.AddBigTradesHandler(BigTradesReceiver_OnHistoryBigTrades);
             }
 
             base.Draw(g, chartbox);
@@ -650,7 +650,7 @@ namespace SyveFen.DrawingObjects
                 // one. The results arrive in BigTradesReceiver_OnHistoryBigTrades.
                 if (_lastrequestedfirst != _firstTime || _lastrequestedsecond != _secondTime)
                 {
-                    _instrument.GetBigTrades(_firstTime, _secondTime, _bigTradesReceiver._localId, 0, 0);
+                    _instrument.GetBigTrades(_firstTime, _secondTime, _bigTradesReceiver.ReceiverId, 0, 0);
                 }
             }
 
@@ -726,7 +726,7 @@ namespace SyveFen.DrawingObjects
 
                 var created = JSONHelper.Serialize(this);
 
-                CursorHelper.SaveData(defaultPath, defaultFileName, created);
+                SettingsStorage.Save(defaultPath, defaultFileName, created);
             }
             catch (Exception exception)
             {
@@ -743,7 +743,7 @@ namespace SyveFen.DrawingObjects
             {
                 // Defaults are read back as RectangleObj, so only the fields that ApplySettings
                 // copies are restored.
-                var data = CursorHelper.ReadData("DefaultSettings", "AboveAskBelowBidObj");
+                var data = SettingsStorage.Load("DefaultSettings", "AboveAskBelowBidObj");
 
                 var settings = JSONHelper.Deserialize<RectangleObj>(data);
 
@@ -782,7 +782,7 @@ namespace SyveFen.DrawingObjects
         private void BigTradesReceiver_OnHistoryBigTrades(List<BigTrade> list, int receiverID)
         {
             // The event is shared, so replies for other receivers are ignored.
-            if (receiverID != _bigTradesReceiver._localId)
+            if (receiverID != _bigTradesReceiver.ReceiverId)
                 return;
 
             try
@@ -858,12 +858,12 @@ namespace SyveFen.DrawingObjects
                     if (trade.Direction == TradeDirection.Buy)
                     {
                         //  на аске
-                        if (item.Price == trade.PrevAsk.price)
+                        if (item.Price == trade.PrevAsk.Price)
                         {
                             k.AtAsk += item.Volume;
                         }
                         // над аском
-                        if (item.Price > trade.PrevAsk.price)
+                        if (item.Price > trade.PrevAsk.Price)
                         {
                             k.AboveAsk += item.Volume;
                         }
@@ -880,12 +880,12 @@ namespace SyveFen.DrawingObjects
                     if (trade.Direction == TradeDirection.Sell)
                     {
                         // на биде
-                        if (item.Price == trade.PrevBid.price)
+                        if (item.Price == trade.PrevBid.Price)
                         {
                             k.AtBid += item.Volume;
                         }
                         // под бидом
-                        if (item.Price < trade.PrevBid.price)
+                        if (item.Price < trade.PrevBid.Price)
                         {
                             k.BelowBid += item.Volume;
                         }
@@ -902,23 +902,23 @@ namespace SyveFen.DrawingObjects
                 foreach (Tick item in trade.Prints)
                 {
                     // добавляем принт
-                    if (!AllPrice.ContainsKey(item.Print.price))
-                        AllPrice.Add(item.Print.price, new PriceLevelStats());
-                    z = AllPrice[item.Print.price];
+                    if (!AllPrice.ContainsKey(item.Print.Price))
+                        AllPrice.Add(item.Print.Price, new PriceLevelStats());
+                    z = AllPrice[item.Print.Price];
                     if (trade.Direction == TradeDirection.Buy)
                     {
                         //  на аске
-                        if (item.Print.price == trade.PrevAsk.price)
+                        if (item.Print.Price == trade.PrevAsk.Price)
                         {
-                            z.AtAsk += item.Print.volume;
+                            z.AtAsk += item.Print.Volume;
                         }
                         // над аском
-                        if (item.Print.price > trade.PrevAsk.price)
+                        if (item.Print.Price > trade.PrevAsk.Price)
                         {
-                            z.AboveAsk += item.Print.volume;
+                            z.AboveAsk += item.Print.Volume;
                         }
 
-                        if (item.Print.volume > MinPrintFilter)
+                        if (item.Print.Volume > MinPrintFilter)
                         {
                             z.BigAskPrints++;
                         }
@@ -926,21 +926,21 @@ namespace SyveFen.DrawingObjects
                     if (trade.Direction == TradeDirection.Sell)
                     {
                         // на биде
-                        if (item.Print.price == trade.PrevBid.price)
+                        if (item.Print.Price == trade.PrevBid.Price)
                         {
-                            z.AtBid += item.Print.volume;
+                            z.AtBid += item.Print.Volume;
                         }
                         // под бидом
-                        if (item.Print.price < trade.PrevBid.price)
+                        if (item.Print.Price < trade.PrevBid.Price)
                         {
-                            z.BelowBid += item.Print.volume;
+                            z.BelowBid += item.Print.Volume;
                         }
-                        if (item.Print.volume > MinPrintFilter)
+                        if (item.Print.Volume > MinPrintFilter)
                         {
                             z.BigBidPrints++;
                         }
                     }
-                    z.Volume += item.Print.volume;
+                    z.Volume += item.Print.Volume;
 
                 }
 
@@ -1055,7 +1055,7 @@ namespace SyveFen.DrawingObjects
                     draw_vol = false;
 
                 // выясняем свойства шрифта для прорисовки
-                var font = CursorHelper.Fitting(_chartBox.TxtFont, ratio, g);
+                var font = SettingsStorage.FitFont(_chartBox.TxtFont, ratio, g);
                 // кисти для прорисовки
                 System.Drawing.SolidBrush whiteBrush = new System.Drawing.SolidBrush(System.Drawing.Color.White);
 
@@ -1141,5 +1141,23 @@ namespace SyveFen.DrawingObjects
             BottomLeft = 4,
             TopRight = 5
         }
+    }
+}
+
+namespace SyveFen.DrawingObjects
+{
+    /// <summary>Volumes traded at one price, split by where each print hit the quotes.</summary>
+    public class PriceLevelStats
+    {
+        public int AtAsk;
+        public int AboveAsk;
+        public int BigAskPrints;
+        public int AtBid;
+        public int BelowBid;
+        public int BigBidPrints;
+        public int Volume;
+
+        /// <summary>Volume bought at or above the ask less volume sold at or below the bid.</summary>
+        public int delta => AtAsk + AboveAsk - AtBid - BelowBid;
     }
 }

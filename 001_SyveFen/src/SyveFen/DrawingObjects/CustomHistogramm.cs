@@ -1,5 +1,4 @@
 using OBVENO.Common;
-using OBVENO.Common.Interfaces;
 using OBVENO.Common.Localization;
 using OBVENO.Types;
 using System;
@@ -12,7 +11,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using SyveFen.Chartingg;
-using SyveFen.Indicators.CustomHistogramm;
 using SyveFen.Properties;
 using ColorHelper = OBVENO.Types.ColorHelper;
 using Point = System.Drawing.Point;
@@ -468,7 +466,7 @@ namespace SyveFen.DrawingObjects
             var areaBrush = new SolidBrush(ColorHelper.ColorWithoutTransparency(_areaColor));
             // When the range ends before this bound, only the extended value area and maximum
             // level lines are drawn, at x = 0, and nothing else.
-            if (Math.Max(FirstPos, SecondPos) < Parameters.fgk - Parameters.fgv)
+            if (Math.Max(FirstPos, SecondPos) < Parameters.НомерПоследнейСвечки - (int)Parameters.BarsPerPage)
             {
                 if (ExtendLines)
                 {
@@ -484,8 +482,8 @@ namespace SyveFen.DrawingObjects
                 return;
             }
 
-            StartX = Coordinates.dmf(FirstPos, true);
-            EndX = Coordinates.dmf(SecondPos + 1, true);
+            StartX = Coordinates.FindColumnAt(FirstPos, true);
+            EndX = Coordinates.FindColumnAt(SecondPos + 1, true);
 
             if (UseAdditionalProportion)
             {
@@ -505,15 +503,15 @@ namespace SyveFen.DrawingObjects
             bool dir = EndX > StartX;
             System.Drawing.Point p1 = ПравыйНижнийУгол;
             int pane = p1.X;
-            bool on = Parameters.fit == BarsType.Clusters;
+            bool on = Parameters.barsType == BarsType.Clusters;
 
             double maxprice = Math.Max(FirstPrice, SecondPrice);
             double minprice = Math.Min(FirstPrice, SecondPrice);
 
 
             int xx = Math.Min(StartX, EndX);
-            StartY = Coordinates.dly(System.Convert.ToInt32(minprice - (on ? 1 : 0)), on, false);
-            EndY = Coordinates.dly(System.Convert.ToInt32(maxprice), on, false);
+            StartY = Coordinates.GetRowYClamped(System.Convert.ToInt32(minprice - (on ? 1 : 0)), on, false);
+            EndY = Coordinates.GetRowYClamped(System.Convert.ToInt32(maxprice), on, false);
             int height = ОбластьОтрисовкиКластеров.Height;
 
             // Corner handles are drawn only for corners inside the pane. Hidden corners get an
@@ -638,8 +636,8 @@ namespace SyveFen.DrawingObjects
 
             if (ShowHighLowPrices)
             {
-                g.DrawString(GetPriceString(maxprice1), Parameters.fgz, txtBrush, x, rectangle.Y - 15);
-                g.DrawString(GetPriceString(minprice1), Parameters.fgz, txtBrush, x, rectangle.Y + rectangle.Height + 2);
+                g.DrawString(GetPriceString(maxprice1), Parameters.Font, txtBrush, x, rectangle.Y - 15);
+                g.DrawString(GetPriceString(minprice1), Parameters.Font, txtBrush, x, rectangle.Y + rectangle.Height + 2);
             }
 
 
@@ -655,10 +653,10 @@ namespace SyveFen.DrawingObjects
                 else if (_type == ProfileType.Delta)
                     txt = ResourceStrings.LookupString(-1879444663) + _candle.Delta;
 
-                var size = g.MeasureString(txt, Parameters.fgz);
+                var size = g.MeasureString(txt, Parameters.Font);
                 // The total is right-aligned to the visible end of the area, just under its bottom
                 // edge.
-                g.DrawString(txt, Parameters.fgz, txtBrush, (endpos) - size.Width - 2, rectangle.Y + rectangle.Height + 2);
+                g.DrawString(txt, Parameters.Font, txtBrush, (endpos) - size.Width - 2, rectangle.Y + rectangle.Height + 2);
             }
 
             if (Selected)
@@ -726,7 +724,7 @@ namespace SyveFen.DrawingObjects
                 maxvolume = max22;
             }
 
-            Font font = SettingsStorage.dzm(Parameters.fgz, y2, g);
+            Font font = SettingsStorage.FitFont(Parameters.Font, y2, g);
 
             List<Point> lines = new List<Point>();
             List<Rectangle> filteredValues = new List<Rectangle>();
@@ -734,12 +732,12 @@ namespace SyveFen.DrawingObjects
             {
                 // Only price levels in the visible vertical window are drawn. The levels run
                 // upward, so the first level above the window ends the loop.
-                if (bar1 < Coordinates.dmh())
+                if (bar1 < Coordinates.GetCurrentRow())
                 {
                     continue;
                 }
 
-                if (bar1 > Coordinates.dmh() + Parameters.fgp)
+                if (bar1 > Coordinates.GetCurrentRow() + (int)Parameters.BarsPerPage)
                 {
                     break;
                 }
@@ -750,8 +748,8 @@ namespace SyveFen.DrawingObjects
                     continue;
 
                 int line, line2;
-                line = Coordinates.dly(bar1, true) + 1;
-                line2 = Coordinates.dly(bar1 - 1, true) + 1;
+                line = Coordinates.GetRowY(bar1, true) + 1;
+                line2 = Coordinates.GetRowY(bar1 - 1, true) + 1;
                 // Pixel height of one price row, minus one to leave a gap between rows. A value of
                 // 0 means the rows are too thin for rectangles.
                 int height1 = Math.Abs(line - line2) - 1;
@@ -947,7 +945,7 @@ namespace SyveFen.DrawingObjects
             }
             // The grid is drawn only when both row height and the fhg value are above 4, so the
             // lines do not crowd together.
-            if (ShowGrid && Parameters.fhg > 4 && Parameters.ВысотаСтрок > 4)
+            if (ShowGrid && Parameters.BarWidth > 4 && Parameters.ВысотаСтрок > 4)
             {
                 Pen gridPen = new Pen(this.GridColor);
 
@@ -955,7 +953,7 @@ namespace SyveFen.DrawingObjects
                 // StartY offset.
                 for (int bar = miny - (on ? 1 : 0); bar <= maxy; bar++)
                 {
-                    int barHeight = Coordinates.dly(bar, on, false);
+                    int barHeight = Coordinates.GetRowYClamped(bar, on, false);
 
                     if (barHeight > height)
                         continue;
@@ -965,7 +963,7 @@ namespace SyveFen.DrawingObjects
 
                 for (int bar = Math.Min(FirstPos, SecondPos); bar <= Math.Max(FirstPos, SecondPos) + 1; bar++)
                 {
-                    int barHeight = Coordinates.dmf(bar, true);
+                    int barHeight = Coordinates.FindColumnAt(bar, true);
 
                     // This return ends Draw itself. Column lines from this point on are not drawn.
                     if (barHeight > pane)
@@ -1003,7 +1001,7 @@ namespace SyveFen.DrawingObjects
                     g.DrawString(txt, fontValue1, new SolidBrush(_maxLevelColor), xx + dx1 - size.Width, pos2 - size.Height + 3);
             }
 
-            if (ExtendLines && realvalue >= Coordinates.dmh())
+            if (ExtendLines && realvalue >= Coordinates.GetCurrentRow())
             {
                 if(inarea)
                     НарисоватьЦенуНаОси(GetPriceString(realvalue), pos2 + Math.Abs(pos1 - pos2) / 2, new Pen(fil), txtBrush, fil, g, Coordinates.dll.X, StringAxisFormat, false, 0, false, DashStyle.Dot);
@@ -1106,13 +1104,13 @@ namespace SyveFen.DrawingObjects
                     g.FillRectangle(fil2, rectif2);
                 if (ExtendLines)
                 {
-                    if (vah >= Coordinates.dmh())
+                    if (vah >= Coordinates.GetCurrentRow())
                     {
                         if (inareah)
                             НарисоватьЦенуНаОси(GetPriceString(vah), pos2 + Math.Abs(pos2 - pos1) / 2, new Pen(fil2), txtBrush, fil, g, Coordinates.dll.X, StringAxisFormat, false, 0, false, DashStyle.Dot);
                     }
 
-                    if (val >= Coordinates.dmh())
+                    if (val >= Coordinates.GetCurrentRow())
                     {
                         if (inareal)
                             НарисоватьЦенуНаОси(GetPriceString(val), pos4 + Math.Abs(pos4 - pos3) / 2, new Pen(fil2), txtBrush, fil, g, Coordinates.dll.X, StringAxisFormat, false, 0, false, DashStyle.Dot);
@@ -1198,7 +1196,7 @@ namespace SyveFen.DrawingObjects
                 var folder = ResourceStrings.LookupString(-1879453470);
                 var filename = ResourceStrings.LookupString(-1879453476);
                 string text = JSONHelper.Serialize(this);
-                SettingsStorage.dzx(folder, filename, text);
+                SettingsStorage.Save(folder, filename, text);
             }
             catch (Exception e)
             {
@@ -1213,7 +1211,7 @@ namespace SyveFen.DrawingObjects
             {
                 var folder = ResourceStrings.LookupString(-1879453470);
                 var filename = ResourceStrings.LookupString(-1879453476);
-                string text = SettingsStorage.dzz(folder, filename);
+                string text = SettingsStorage.Load(folder, filename);
 
                 // A missing or unreadable file is logged and leaves the current settings
                 // unchanged.

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using ChartWindows;
 using SyveFen.Chartingg;
-using SyveFen.ExceptionWindow;
 using SyveFen.Indicators.other;
 using SyveFen.Properties;
 using OBVENO.Common;
@@ -64,7 +63,7 @@ namespace SyveFen.DrawingObjects
         [DataMember] 
         public bool Pressed;
         [DataMember] 
-        private int _size = 6;
+        protected int _size = 6;
         [LocalizedDisplayName(typeof(Resources), "Size")]
         [DataMember]
         public int Sizee
@@ -78,8 +77,8 @@ namespace SyveFen.DrawingObjects
             }
         }
 
-        private Color _color = System.Drawing.Color.Gray;
-        private System.Drawing.Rectangle _rectangle;
+        protected Color _color = System.Drawing.Color.Gray;
+        protected System.Drawing.Rectangle _rectangle;
 
         public Diamond(ChartCore chartbox) : base(chartbox)
         {
@@ -95,8 +94,8 @@ namespace SyveFen.DrawingObjects
 
             // Price is truncated to an int before mapping to Y, so fractional prices land on the
             // same pixel row as their integer part.
-            centrY = Coordinates.dly(Convert.ToInt32(Price), false);
-            int centrX = Coordinates.dmf(FirstPos, false);
+            centrY = Coordinates.GetRowY(Convert.ToInt32(Price), false);
+            int centrX = Coordinates.FindColumnAt(FirstPos, false);
 
             // Points outside the cluster area or right of the bottom-right corner are skipped, and
             // _rectangle keeps its last drawn bounds.
@@ -157,7 +156,7 @@ namespace SyveFen.DrawingObjects
                     
                     // If the click lands on an existing object the placement is declined and the
                     // marker stays under the cursor.
-                    var point = Data.das(e.Y,Parameters.fit);
+                    var point = Data.FindPanelAt(e.Y,Parameters.barsType);
                     if (point != null)
                     {
                         
@@ -168,8 +167,8 @@ namespace SyveFen.DrawingObjects
                     // default colour.
                     IsUnderCursor = false;
                     Color = DefaultLineColor;
-                    Price = Parameters.fhq;
-                    FirstPos = Parameters.fha;
+                    Price = Parameters.topMargin;
+                    FirstPos = Parameters.bottomMargin;
                     _firstTime = GetTimeByPos(FirstPos);
                     return true;
                 }
@@ -277,8 +276,8 @@ namespace SyveFen.DrawingObjects
 
                 // Inside a panel the price comes from that panel's Y scale; otherwise the cursor
                 // price from chart parameters is used.
-                Price = Owner != null ? ((IPanel)Owner).GetValueByY(e.Y) : Parameters.fhq;
-                FirstPos = Parameters.fha;
+                Price = Owner != null ? ((IPanel)Owner).GetValueByY(e.Y) : Parameters.topMargin;
+                FirstPos = Parameters.bottomMargin;
                 _firstTime = GetTimeByPos(FirstPos);
                 return true;
             }
@@ -325,7 +324,7 @@ namespace SyveFen.DrawingObjects
                 string name = ResourceStrings.LookupString(-1879453512);
                 string file = ResourceStrings.LookupString(-1879453476);
                 string data = JSONHelper.Serialize(this);
-                SettingsStorage.dzx(name, file, data);
+                SettingsStorage.Save(name, file, data);
             }
             catch (Exception ex)
             {
@@ -337,7 +336,7 @@ namespace SyveFen.DrawingObjects
         {
             try
             {
-                string data = SettingsStorage.dzz(ResourceStrings.LookupString(-1879453512), ResourceStrings.LookupString(-1879453476));
+                string data = SettingsStorage.Load(ResourceStrings.LookupString(-1879453512), ResourceStrings.LookupString(-1879453476));
                 var settings = JSONHelper.Deserialize<Diamond>(data);
                 ApplySettings(settings);
             }

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using ChartWindows;
 using SyveFen.Chartingg;
-using SyveFen.ExceptionWindow;
 using SyveFen.Indicators.other;
 using SyveFen.Properties;
 using OBVENO.Common;
@@ -84,9 +83,9 @@ namespace SyveFen.DrawingObjects
             System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(_color);
 
             // Price is truncated to an int before conversion to a pixel row.
-            centrY = Coordinates.dly(Convert.ToInt32(Price), false);
+            centrY = Coordinates.GetRowY(Convert.ToInt32(Price), false);
 
-            int centrX = Coordinates.dmf(FirstPos, false);
+            int centrX = Coordinates.FindColumnAt(FirstPos, false);
 
             // Off-area points are not drawn, and _rectangle keeps its previous bounds for hit
             // testing.
@@ -138,7 +137,7 @@ namespace SyveFen.DrawingObjects
                 {
                     
                     // Clicking over an existing object leaves the dot unplaced.
-                    var point = Data.das(e.Y,Parameters.fit);
+                    var point = Data.FindPanelAt(e.Y,Parameters.barsType);
                     if (point != null)
                     {
                         
@@ -148,8 +147,8 @@ namespace SyveFen.DrawingObjects
                     // Placement fixes the dot at the cursor price and bar with the default colour.
                     IsUnderCursor = false;
                     Color = DefaultLineColor;
-                    Price = Parameters.fhq;
-                    FirstPos = Parameters.fha;
+                    Price = Parameters.topMargin;
+                    FirstPos = Parameters.bottomMargin;
                     _firstTime = GetTimeByPos(FirstPos);
                     return true;
                 }
@@ -250,8 +249,8 @@ namespace SyveFen.DrawingObjects
                 }
 
                 // Panel-owned dots read the price from the panel's Y scale.
-                Price = Owner != null ? ((IPanel) Owner).GetValueByY(e.Y) : Parameters.fhq;
-                FirstPos = Parameters.fha;
+                Price = Owner != null ? ((IPanel) Owner).GetValueByY(e.Y) : Parameters.topMargin;
+                FirstPos = Parameters.bottomMargin;
                 _firstTime = GetTimeByPos(FirstPos);
                 return true;
             }
@@ -296,7 +295,7 @@ namespace SyveFen.DrawingObjects
                 string name = ResourceStrings.LookupString(-1879453567);
                 string file = ResourceStrings.LookupString(-1879453476);
                 string data = JSONHelper.Serialize(this);
-                SettingsStorage.dzx(name, file, data);
+                SettingsStorage.Save(name, file, data);
             }
             catch (Exception ex)
             {
@@ -308,7 +307,7 @@ namespace SyveFen.DrawingObjects
         {
             try
             {
-                string data = SettingsStorage.dzz(ResourceStrings.LookupString(-1879453567), ResourceStrings.LookupString(-1879453476));
+                string data = SettingsStorage.Load(ResourceStrings.LookupString(-1879453567), ResourceStrings.LookupString(-1879453476));
                 var settings = JSONHelper.Deserialize<Dot>(data);
                 ApplySettings(settings);
             }

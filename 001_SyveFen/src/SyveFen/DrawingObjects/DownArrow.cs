@@ -278,7 +278,7 @@ public class DownArrow : DrawingObject
 			string name = ResourceStrings.LookupString(-1879453598);
 			string key = ResourceStrings.LookupString(-1879453476);
 			string value = OBVENO.Common.JSONHelper.Serialize(this);
-			SettingsStorage.SetValue(name, key, value);
+			SettingsStorage.Save(name, key, value);
 		}
 		catch (Exception ex)
 		{
@@ -291,7 +291,7 @@ public class DownArrow : DrawingObject
 	{
 		try
 		{
-			string text = SettingsStorage.GetValue(ResourceStrings.LookupString(-1879453598), ResourceStrings.LookupString(-1879453476));
+			string text = SettingsStorage.Load(ResourceStrings.LookupString(-1879453598), ResourceStrings.LookupString(-1879453476));
 			DownArrow settings = OBVENO.Common.JSONHelper.Deserialize<DownArrow>(text);
 			ApplySettings(settings);
 		}

@@ -134,6 +134,16 @@ public class DrawingObject
 
 	protected TimeAndSalesSettings Parameters => ChartCore.Parameters;
 
+	public DrawingObject()
+	{
+	}
+
+	/// <summary>An object placed on the given chart.</summary>
+	public DrawingObject(SyveFen.Chartingg.ChartCore chartcore)
+	{
+		Init(chartcore);
+	}
+
 	public void Init(SyveFen.Chartingg.ChartCore chartcore)
 	{
 		ChartCore = chartcore;
@@ -148,6 +158,14 @@ public class DrawingObject
 	}
 
 	public virtual void Draw(Graphics g)
+	{
+	}
+
+	/// <summary>Drawing on the older WinForms chart (ChartBox); by default as on any chart.</summary>
+	public virtual void Draw(Graphics g, SyveFen.Chartingg.ChartControl.ChartBox chartbox) => Draw(g);
+
+	/// <summary>Layout on the older WinForms chart; objects placed there override it.</summary>
+	public virtual void Recalculate(SyveFen.Chartingg.ChartControl.ChartBox box)
 	{
 	}
 

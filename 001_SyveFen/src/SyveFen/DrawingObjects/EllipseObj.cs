@@ -31,10 +31,10 @@ namespace SyveFen.DrawingObjects
 
                 if (FirstPos < 0 && SecondPos < 0) return;
 
-                StartX = Coordinates.dmf(FirstPos, true);
+                StartX = Coordinates.FindColumnAt(FirstPos, true);
                 // One is added to SecondPos so the right edge reaches past the last bar in the
                 // range.
-                EndX = Coordinates.dmf(SecondPos + 1, true);
+                EndX = Coordinates.FindColumnAt(SecondPos + 1, true);
 
                 точкаПравогоНижнегоУгла = ПравыйНижнийУгол;
                 maxRightValue = точкаПравогоНижнегоУгла.X;
@@ -44,17 +44,17 @@ namespace SyveFen.DrawingObjects
                 maxHighPriceValue = Convert.ToInt32(Math.Max(FirstPrice, SecondPrice));
                 minLowPriceValue = Convert.ToInt32(Math.Min(FirstPrice, SecondPrice));
 
-                if (Parameters.fit == BarsType.Clusters || Parameters.fit == BarsType.Line)
+                if (Parameters.barsType == BarsType.Clusters || Parameters.barsType == BarsType.Line)
                 {
                     // In Clusters and Line modes the low price is taken one step lower and dly
                     // gets true as its second argument.
-                    StartY = Coordinates.dly(Convert.ToInt32(minLowPriceValue - 1), true, false);
-                    EndY = Coordinates.dly(Convert.ToInt32(maxHighPriceValue), true, false);
+                    StartY = Coordinates.GetRowYClamped(Convert.ToInt32(minLowPriceValue - 1), true, false);
+                    EndY = Coordinates.GetRowYClamped(Convert.ToInt32(maxHighPriceValue), true, false);
                 }
                 else
                 {
-                    StartY = Coordinates.dly(Convert.ToInt32(minLowPriceValue), false, false);
-                    EndY = Coordinates.dly(Convert.ToInt32(maxHighPriceValue), false, false);
+                    StartY = Coordinates.GetRowYClamped(Convert.ToInt32(minLowPriceValue), false, false);
+                    EndY = Coordinates.GetRowYClamped(Convert.ToInt32(maxHighPriceValue), false, false);
                 }
 
                 int JtCoordY = ОбластьОтрисовкиКластеров.Height;

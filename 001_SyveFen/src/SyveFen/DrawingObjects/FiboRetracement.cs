@@ -1042,9 +1042,9 @@ namespace SyveFen.DrawingObjects
 
             // Pixel x and y are recomputed from bar positions and prices on every paint, so
             // scrolling and zooming move the drawing without touching the stored anchors.
-            _x = Coordinates.dmf(FirstPos);
+            _x = Coordinates.FindColumnAt(FirstPos);
 
-            _x1 = Coordinates.dmf(SecondPos);
+            _x1 = Coordinates.FindColumnAt(SecondPos);
 
             _maxX = ПравыйНижнийУгол.X;
 
@@ -1055,9 +1055,9 @@ namespace SyveFen.DrawingObjects
             // fails for any other type.
             if (Owner == null)
             {
-                _y = Coordinates.dly(Convert.ToInt32(FirstPrice));
+                _y = Coordinates.GetRowY(Convert.ToInt32(FirstPrice));
 
-                _y1 = Coordinates.dly(Convert.ToInt32(SecondPrice));
+                _y1 = Coordinates.GetRowY(Convert.ToInt32(SecondPrice));
 
                 _maxY = ОбластьОтрисовкиКластеров.Height;
             }
@@ -1216,7 +1216,7 @@ namespace SyveFen.DrawingObjects
             var percentText = string.Format(ResourceStrings.LookupString(-1879452776), percentage) + ResourceStrings.LookupString(-1879443535);
 
             var y = Owner == null
-                ? Coordinates.dly(Convert.ToInt32(level))
+                ? Coordinates.GetRowY(Convert.ToInt32(level))
                 : ((IPanel) Owner).GetYByValue(level);
 
             // A level whose y lies outside the panel is skipped entirely, including its label.
@@ -1257,7 +1257,7 @@ namespace SyveFen.DrawingObjects
 
             // d is the label width in pixels. It is used to right-align the text for the Right
             // locations.
-            var d = (int) g.MeasureString(ResourceStrings.LookupString(-1879452806) + getlocation + ResourceStrings.LookupString(-1879452822), Parameters.fgz).Width;
+            var d = (int) g.MeasureString(ResourceStrings.LookupString(-1879452806) + getlocation + ResourceStrings.LookupString(-1879452822), Parameters.Font).Width;
 
             if (Textlocation == TextLocation.InsideLeft)
                 width_t = Math.Min(_x, _x1);
@@ -1275,7 +1275,7 @@ namespace SyveFen.DrawingObjects
             // The per-level flag arrives as hidetext, so a true value suppresses only that level's
             // label while the line is still drawn.
             if (Textlocation != TextLocation.DoNotShow && !hidetext)
-                g.DrawString(percentText + ResourceStrings.LookupString(-1879452846) + getlocation + ResourceStrings.LookupString(-1879452822), Parameters.fgz,
+                g.DrawString(percentText + ResourceStrings.LookupString(-1879452846) + getlocation + ResourceStrings.LookupString(-1879452822), Parameters.Font,
                     new SolidBrush(color), width_t, y - 15);
 
             g.DrawLine(pen, toX, y, max, y);
@@ -1296,17 +1296,17 @@ namespace SyveFen.DrawingObjects
                 // click clears _autoSetSecondPos.
                 if (IsUnderCursor)
                 {
-                    var panel = Data.das(e.Y, Parameters.fit);
+                    var panel = Data.FindPanelAt(e.Y, Parameters.barsType);
 
                     IsUnderCursor = false;
 
-                    FirstPos = SecondPos = Parameters.fha;
+                    FirstPos = SecondPos = Parameters.bottomMargin;
 
                     _firstTime = _secondTime = GetTimeByPos(FirstPos);
 
                     Owner = panel;
 
-                    FirstPrice = SecondPrice = panel == null ? Parameters.fhq : panel.GetValueByY(e.Y);
+                    FirstPrice = SecondPrice = panel == null ? Parameters.topMargin : panel.GetValueByY(e.Y);
 
                     _autoSetSecondPos = true;
 
@@ -1337,11 +1337,11 @@ namespace SyveFen.DrawingObjects
             // return below keeps the base class from handling the move during that time.
             if (_autoSetSecondPos)
             {
-                SecondPos = Parameters.fha;
+                SecondPos = Parameters.bottomMargin;
 
                 _secondTime = GetTimeByPos(SecondPos);
 
-                SecondPrice = Owner == null ? Parameters.fhq : ((IPanel)Owner).GetValueByY(e.Y);
+                SecondPrice = Owner == null ? Parameters.topMargin : ((IPanel)Owner).GetValueByY(e.Y);
             }
 
             if (_pressedElement != Selection.NONE)
@@ -1370,22 +1370,22 @@ namespace SyveFen.DrawingObjects
 
                 if (_pressedElement == Selection.FirstRect)
                 {
-                    FirstPos = Parameters.fha;
+                    FirstPos = Parameters.bottomMargin;
 
                     _firstTime = GetTimeByPos(FirstPos);
 
-                    FirstPrice = Owner == null ? Parameters.fhq : ((IPanel) Owner).GetValueByY(e.Y);
+                    FirstPrice = Owner == null ? Parameters.topMargin : ((IPanel) Owner).GetValueByY(e.Y);
 
                     return true;
                 }
 
                 if (_pressedElement == Selection.SecondRect)
                 {
-                    SecondPos = Parameters.fha;
+                    SecondPos = Parameters.bottomMargin;
 
                     _secondTime = GetTimeByPos(SecondPos);
 
-                    SecondPrice = Owner == null ? Parameters.fhq : ((IPanel) Owner).GetValueByY(e.Y);
+                    SecondPrice = Owner == null ? Parameters.topMargin : ((IPanel) Owner).GetValueByY(e.Y);
 
                     return true;
                 }
@@ -1396,10 +1396,10 @@ namespace SyveFen.DrawingObjects
                 // press point then resets so the next move is relative again.
                 if (_pressedElement == Selection.Line)
                 {
-                    var mouseVal = Owner == null ? Parameters.fhq : ((IPanel) Owner).GetValueByY(e.Y);
+                    var mouseVal = Owner == null ? Parameters.topMargin : ((IPanel) Owner).GetValueByY(e.Y);
 
                     var over_p = (_pressedPrice - mouseVal);
-                    var over_bar = (_pressedBar - Parameters.fha);
+                    var over_bar = (_pressedBar - Parameters.bottomMargin);
 
                     FirstPos -= over_bar;
                     SecondPos -= over_bar;
@@ -1414,7 +1414,7 @@ namespace SyveFen.DrawingObjects
                     _firstTime = GetTimeByPos(FirstPos);
 
                     _pressedPrice = mouseVal;
-                    _pressedBar = Parameters.fha;
+                    _pressedBar = Parameters.bottomMargin;
 
                     return true;
                 }
@@ -1448,9 +1448,9 @@ namespace SyveFen.DrawingObjects
 
                 _pressedElement = GetMouseOverObject(e);
 
-                _pressedPrice = Owner == null ? Parameters.fhq : ((IPanel) Owner).GetValueByY(e.Y);
+                _pressedPrice = Owner == null ? Parameters.topMargin : ((IPanel) Owner).GetValueByY(e.Y);
 
-                _pressedBar = Parameters.fha;
+                _pressedBar = Parameters.bottomMargin;
             }
 
             return base.ProcessMouseDown(e);
@@ -1572,7 +1572,7 @@ namespace SyveFen.DrawingObjects
 
                 var data = JSONHelper.Serialize(this);
 
-                SettingsStorage.dzx(name, file, data);
+                SettingsStorage.Save(name, file, data);
             }
             catch (Exception ex)
             {
@@ -1592,7 +1592,7 @@ namespace SyveFen.DrawingObjects
 
                 var file = ResourceStrings.LookupString(-1879453476);
 
-                var data = SettingsStorage.dzz(name, file);
+                var data = SettingsStorage.Load(name, file);
 
 
                 var p = JSONHelper.Deserialize<FiboRetracement>(data);

@@ -210,16 +210,16 @@ namespace SyveFen.DrawingObjects
         [LocalizedCategory(typeof(Resources), "Pricesettings")]
         public double VisualPrice
         {
-            // When Owner is null, Price is stored in scaled units and Parameters.fgt converts it
+            // When Owner is null, Price is stored in scaled units and Parameters.TickSize converts it
             // to the displayed price; with an owner panel, Price is already in display units. The
             // setter applies the inverse, so reading back a written value returns it unchanged
             // apart from rounding.
-            get => Owner == null ? Price * Parameters.fgt : Price;
+            get => Owner == null ? Price * Parameters.TickSize : Price;
             set
             {
                 if (Owner == null)
                 {
-                    Price = value / Parameters.fgt;
+                    Price = value / Parameters.TickSize;
                 }
                 else
                 {
@@ -261,7 +261,7 @@ namespace SyveFen.DrawingObjects
 
                 _lastAlertPrice = Price;
                 AlertWindow alertWindow = AppSession.Alerts;
-                Alert alert = new Alert(Parameters.fgj);
+                Alert alert = new Alert(Parameters.Layout);
                 alert.Instrument = Data.Instrument.Name;
                 alert.Time = DateTime.Now;
                 alert.Message = string.Format(ResourceStrings.LookupString(-1879452885), GetPriceString(Price));
@@ -288,24 +288,24 @@ namespace SyveFen.DrawingObjects
                 string priceString = GetPriceString(Price);
                 // Returns early when the line's Y lies below the cluster drawing area, which skips
                 // both the axis label and the selection handles.
-                value = Coordinates.dly(Convert.ToInt32(Price), false);
+                value = Coordinates.GetRowY(Convert.ToInt32(Price), false);
                 if (value > ОбластьОтрисовкиКластеров.Height)
                 {
                     return;
                 }
 
-                if (Parameters.fit == BarsType.Clusters && Parameters.Settings.AutoTransformHorizontalLines)
+                if (Parameters.barsType == BarsType.Clusters && Parameters.Settings.AutoTransformHorizontalLines)
                 {
-                    int item = Coordinates.dly(Convert.ToInt32(Price),true);
-                    int num = Coordinates.dly(Convert.ToInt32(Price) + 1, true);
+                    int item = Coordinates.GetRowY(Convert.ToInt32(Price),true);
+                    int num = Coordinates.GetRowY(Convert.ToInt32(Price) + 1, true);
                     // The band height covers exactly one price step, from Price to Price + 1, and
                     // is never thinner than 1 pixel.
                     int height2 = Math.Max(1, Math.Abs(num - item));
-                    SizeF sizeF = g.MeasureString(priceString, Parameters.fgz);
+                    SizeF sizeF = g.MeasureString(priceString, Parameters.Font);
                     int num2 = Convert.ToInt32(7);
                     Rectangle rect = new Rectangle(new Point(ПравыйНижнийУгол.X + 7, value - num2), new Size(Convert.ToInt32(sizeF.Width) + 7, 2 * num2));
-                    Rectangle rect2 = new Rectangle(new Point(ПравыйНижнийУгол.X, value - num2), new Size(Parameters.fgx, 2 * num2));
-                    Rectangle rect3 = new Rectangle(0, item, ОбластьОтрисовкиКластеров.Width + Parameters.fgx, height2);
+                    Rectangle rect2 = new Rectangle(new Point(ПравыйНижнийУгол.X, value - num2), new Size(Parameters.DefaultoffsetX, 2 * num2));
+                    Rectangle rect3 = new Rectangle(0, item, ОбластьОтрисовкиКластеров.Width + Parameters.DefaultoffsetX, height2);
                     // When the axis label box, 14 pixels high, is taller than the price band, the
                     // band stops at the chart edge and a separate filled box is drawn under the
                     // axis label instead.
@@ -329,7 +329,7 @@ namespace SyveFen.DrawingObjects
                         g.FillRectangle(brush2, rect2);
                     }
 
-                    g.DrawString(priceString, Parameters.fgz, new SolidBrush(ColorHelper.To(Parameters.Settings.AxisCurrentForeColor)), rect, StringAxisFormat);
+                    g.DrawString(priceString, Parameters.Font, new SolidBrush(ColorHelper.To(Parameters.Settings.AxisCurrentForeColor)), rect, StringAxisFormat);
                 }
                 else
                 {
@@ -383,11 +383,11 @@ namespace SyveFen.DrawingObjects
             // A null Text also passes this check and reaches MeasureString.
             if (Text != string.Empty)
             {
-                SizeF sizeF2 = g.MeasureString(Text, Parameters.fgz);
+                SizeF sizeF2 = g.MeasureString(Text, Parameters.Font);
                 int num3 = (int)sizeF2.Height + 3;
                 int num4 = (int)sizeF2.Width + 3;
                 Rectangle rect3 = new Rectangle(Coordinates.dlr.Width - num4, value - num3, num4, num3);
-                g.DrawString(Text, Parameters.fgz, brush, rect3);
+                g.DrawString(Text, Parameters.Font, brush, rect3);
             }
         }
 
@@ -426,15 +426,15 @@ namespace SyveFen.DrawingObjects
                 if (IsUnderCursor)
                 {
                     // Placement attaches the line to the panel under the cursor, if there is one;
-                    // otherwise it goes on the main chart using Parameters.fhq as the price. The
+                    // otherwise it goes on the main chart using Parameters.topMargin as the price. The
                     // current defaults are applied before Owner is set.
-                    IPanel panel = Data.das(e.Y, Parameters.fit);
+                    IPanel panel = Data.FindPanelAt(e.Y, Parameters.barsType);
                     IsUnderCursor = false;
                     Color = DefaultLineColor;
                     Width = DefaultWidth;
                     Style = DefaultStyle;
                     Owner = panel;
-                    Price = ((panel != null) ? panel.GetValueByY(e.Y) : Parameters.fhq);
+                    Price = ((panel != null) ? panel.GetValueByY(e.Y) : Parameters.topMargin);
                     return true;
                 }
             }
@@ -520,8 +520,8 @@ namespace SyveFen.DrawingObjects
                 }
 
                 // Dragging sets Price from the cursor on the owner panel; on the main chart it
-                // uses Parameters.fhq.
-                Price = ((Owner != null) ? (((IPanel)Owner).GetValueByY(e.Y)) : (Parameters.fhq));
+                // uses Parameters.topMargin.
+                Price = ((Owner != null) ? (((IPanel)Owner).GetValueByY(e.Y)) : (Parameters.topMargin));
                 return true;
             }
 
@@ -563,7 +563,7 @@ namespace SyveFen.DrawingObjects
                 // The whole object is serialized, but only the fields listed in ApplySettings are
                 // read back on load. Price and position are not restored.
                 string value = JSONHelper.Serialize(this);
-                SettingsStorage.dzx(serviceName, fileKey, value);
+                SettingsStorage.Save(serviceName, fileKey, value);
             }
             catch (Exception e)
             {
@@ -577,7 +577,7 @@ namespace SyveFen.DrawingObjects
         {
             try
             {
-                string data = SettingsStorage.dzz("Settings", "DefaultHLine");
+                string data = SettingsStorage.Load("Settings", "DefaultHLine");
                 HLine settings = JSONHelper.Deserialize<HLine>(data);
                 ApplySettings(settings);
             }

@@ -111,7 +111,7 @@ namespace SyveFen.DrawingObjects
                     // keeps using the previous bounds.
                     if (Text != string.Empty)
                     {
-                        Font font = new Font(Parameters.fgz.FontFamily, (float)_textSize);
+                        Font font = new Font(Parameters.Font.FontFamily, (float)_textSize);
                         SizeF stringSize = g.MeasureString(Text, font);
                         // The right-edge test uses Location.X plus the full text width, although
                         // the box is centred on Location.
@@ -160,7 +160,7 @@ namespace SyveFen.DrawingObjects
                 {
                     // A click over a panel does not place the label. Returning false leaves
                     // IsUnderCursor set, so a later click can still place it.
-                    var panel = Data.GetPanelUnderCursor(e.Y, Parameters.fit);
+                    var panel = Data.FindPanelAt(e.Y, Parameters.barsType);
                     if (panel != null) return false;
 
                     // Placement ends first, then the static defaults are taken. Going through the
@@ -288,7 +288,7 @@ namespace SyveFen.DrawingObjects
                 string objectName = ResourceStrings.LookupString(-1879453476);
 
                 var value = OBVENO.Common.JSONHelper.Serialize(this);
-                SettingsStorage.Set(sectionName, objectName, value);
+                SettingsStorage.Save(sectionName, objectName, value);
             }
             catch (Exception ex)
             {
@@ -303,7 +303,7 @@ namespace SyveFen.DrawingObjects
                 string sectionName = ResourceStrings.LookupString(-1879452971);
                 string objectName = ResourceStrings.LookupString(-1879453476);
 
-                var value = SettingsStorage.Get(sectionName, objectName);
+                var value = SettingsStorage.Load(sectionName, objectName);
                 var obj = OBVENO.Common.JSONHelper.Deserialize<Label>(value);
 
                 // Only Color and TextSize, plus whatever ApplyDefault copies, are taken from the

@@ -94,13 +94,13 @@ namespace SyveFen.DrawingObjects
                 // moves left by half of fhg.
                 int actualCellX = Coordinates.GetXByBarPos(FirstPos + 1) - 1;
 
-                if (Parameters.fit == BarsType.Clusters)
-                    actualCellX -= (int) Parameters.fhg / 2;
+                if (Parameters.barsType == BarsType.Clusters)
+                    actualCellX -= (int) Parameters.BarWidth / 2;
 
                 if (yPos > ОбластьОтрисовкиКластеров.Height || yPos < 0) return;
 
                 // The tick is at least 5 px long, even when fhg is smaller.
-                int width = (int) Parameters.fhg;
+                int width = (int) Parameters.BarWidth;
                 if (width < 5) width = 5;
 
                 Pen pen = new Pen(brush);
@@ -108,7 +108,7 @@ namespace SyveFen.DrawingObjects
                 // the text is skipped.
                 g.DrawLine(pen, actualCellX - width, yPos, actualCellX, yPos);
 
-                Font font = new Font(Parameters.fgz.FontFamily, (float)_textSize);
+                Font font = new Font(Parameters.Font.FontFamily, (float)_textSize);
 
                 SizeF stringSize = g.MeasureString(textPrice, font);
 
@@ -154,16 +154,16 @@ namespace SyveFen.DrawingObjects
             {
                 if (IsUnderCursor)
                 {
-                    var panel = Data.GetPanelUnderCursor(e.Y, Parameters.fit);
+                    var panel = Data.FindPanelAt(e.Y, Parameters.barsType);
                     if (panel != null) return false;
 
                     IsUnderCursor = false;
                     Color = DefaultLineColor;
-                    // Placement takes price and bar from chart parameters. FirstPos is fha - 1
-                    // here, whereas dragging uses fha.
-                    Price = Parameters.fhq;
+                    // Placement takes price and bar from chart parameters. FirstPos is bottomMargin (the bar under the mouse) - 1
+                    // here, whereas dragging uses bottomMargin.
+                    Price = Parameters.topMargin;
                     TextSize = DefaultTextSize;
-                    FirstPos = Parameters.fha - 1;
+                    FirstPos = Parameters.bottomMargin - 1;
                     // The time is captured now so the mark follows its bar after reloads or
                     // shifts.
                     _firstTime = GetTimeByPos(FirstPos);
@@ -243,9 +243,9 @@ namespace SyveFen.DrawingObjects
                     return true;
                 }
 					
-                // The price comes from the owning panel when there is one, otherwise from fhq.
-                Price = Owner != null ? ((IPanel)Owner).GetValueByY(e.Y) : Parameters.fhq;
-                FirstPos = Parameters.fha;
+                // The price comes from the owning panel when there is one, otherwise from topMargin (the price under the mouse).
+                Price = Owner != null ? ((IPanel)Owner).GetValueByY(e.Y) : Parameters.topMargin;
+                FirstPos = Parameters.bottomMargin;
                 _firstTime = GetTimeByPos(FirstPos);
 
                 return true;
@@ -295,7 +295,7 @@ namespace SyveFen.DrawingObjects
                 string objectName = ResourceStrings.LookupString(-1879453476);
 
                 var value = OBVENO.Common.JSONHelper.Serialize(this);
-                SettingsStorage.Set(sectionName, objectName, value);
+                SettingsStorage.Save(sectionName, objectName, value);
             }
             catch (Exception ex)
             {
@@ -310,7 +310,7 @@ namespace SyveFen.DrawingObjects
 				string sectionName = ResourceStrings.LookupString(-1879453006);
                 string objectName = ResourceStrings.LookupString(-1879453476);
 
-                var value = SettingsStorage.Get(sectionName, objectName);
+                var value = SettingsStorage.Load(sectionName, objectName);
                 var obj = OBVENO.Common.JSONHelper.Deserialize<LeftPriceMetka>(value);
 
                 ApplySettings(obj);

@@ -68,7 +68,7 @@ namespace SyveFen.DrawingObjects
             if (_bar == -1)
             {
                 _bar = Data.GetBarPosByTime(_trade.Time);
-                _price = Convert.ToInt32((double)_trade.Price/Parameters.fgt);
+                _price = Convert.ToInt32((double)_trade.Price/Parameters.TickSize);
             }
 				
             var actualCellY = Coordinates.GetYByValue(_price);
@@ -97,10 +97,10 @@ namespace SyveFen.DrawingObjects
 
             // The tooltip shows when fhp falls within the triangle's X span and on the same side
             // of the apex as the triangle.
-            if (Parameters.fhp.X >= actualCellX - _size && Parameters.fhp.X <= actualCellX + _size)
+            if (Parameters.LastMousePosition.X >= actualCellX - _size && Parameters.LastMousePosition.X <= actualCellX + _size)
             {
-                if (_trade.OrderDirection == OrderDirections.Buy && Parameters.fhp.Y > actualCellY && Parameters.fhp.Y <= actualCellY + _size ||
-                    _trade.OrderDirection == OrderDirections.Sell && Parameters.fhp.Y > actualCellY - _size && Parameters.fhp.Y <= actualCellY)
+                if (_trade.OrderDirection == OrderDirections.Buy && Parameters.LastMousePosition.Y > actualCellY && Parameters.LastMousePosition.Y <= actualCellY + _size ||
+                    _trade.OrderDirection == OrderDirections.Sell && Parameters.LastMousePosition.Y > actualCellY - _size && Parameters.LastMousePosition.Y <= actualCellY)
                 {
 					string helpText = string.Format(ResourceStrings.LookupString(-1879453056), _trade.Security, Environment.NewLine,
 						_trade.Price, _trade.Volume, _trade.OrderDirection, _trade.Time.ToString(ResourceStrings.LookupString(-1879453078)));

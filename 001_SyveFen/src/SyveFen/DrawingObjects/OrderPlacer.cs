@@ -8,7 +8,6 @@ namespace SyveFen.DrawingObjects
 	
 	using OBVENO.Common;
 	using OBVENO.DataFeedsCore;
-	using OBVENO.Strategies.Chart;
 	using OBVENO.Types;
 	
 	using SyveFen.Chartingg;
@@ -88,7 +87,7 @@ namespace SyveFen.DrawingObjects
 			if (top > ОбластьОтрисовкиКластеров.Height)
 				return;
 
-			if (Parameters.origin.X > Coordinates.ChartAreaBounds.X)
+			if (Parameters.origin.X > Coordinates.plotArea.X)
 				return;
 			
 			// Labels appear only outside the range. A price strictly between low and high draws
@@ -165,9 +164,9 @@ namespace SyveFen.DrawingObjects
 			
 			// If the second box would pass ChartAreaBounds.X, it is pushed left to end there, and
 			// the first box is placed directly before it.
-			if (second + firstSize.Width + spacing*2 > Coordinates.ChartAreaBounds.X)
+			if (second + firstSize.Width + spacing*2 > Coordinates.plotArea.X)
 			{
-				second = Coordinates.ChartAreaBounds.X - (int)firstSize.Width - spacing*2;
+				second = Coordinates.plotArea.X - (int)firstSize.Width - spacing*2;
 				firstTextRectangle.X = second - firstTextRectangle.Width;
 			}
 			
@@ -227,7 +226,7 @@ namespace SyveFen.DrawingObjects
 			if (Parameters.origin.Y >= ОбластьОтрисовкиКластеров.Height)
 				return false;
 
-			if (Parameters.origin.X >= Coordinates.ChartAreaBounds.X)
+			if (Parameters.origin.X >= Coordinates.plotArea.X)
 				return false;
 
 			_lastScale = Parameters.ChartScale;
@@ -308,7 +307,7 @@ namespace SyveFen.DrawingObjects
 				return base.GetCursor(e);
 			}
 			
-			if (Parameters.origin.X > Coordinates.ChartAreaBounds.X)
+			if (Parameters.origin.X > Coordinates.plotArea.X)
 			{
 				return base.GetCursor(e);
 			}

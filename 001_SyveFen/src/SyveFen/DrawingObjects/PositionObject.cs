@@ -7,7 +7,6 @@ namespace SyveFen.DrawingObjects
 	
 	using OBVENO.Common.Logging;
 	using OBVENO.DataFeedsCore;
-	using OBVENO.Strategies.Chart;
 	using OBVENO.Types;
 	
 	using SyveFen.Chartingg;

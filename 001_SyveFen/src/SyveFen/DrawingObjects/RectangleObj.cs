@@ -186,10 +186,10 @@ namespace SyveFen.DrawingObjects
                 int kk = Data.Candles[Math.Max(FirstPos, 0)].Open;
                 int cc = Data.Candles[Math.Min(SecondPos, Data.Candles.Count - 1)].Close;
 
-                StartX = Coordinates.GetXByBar(FirstPos);
+                StartX = Coordinates.GetColumnCenter(FirstPos);
                 // SecondPos + 1 makes the right edge the end of the last bar, so a one-bar
                 // rectangle still has width.
-                EndX = Coordinates.GetXByBar(SecondPos + 1);
+                EndX = Coordinates.GetColumnCenter(SecondPos + 1);
 
                 if (UseAdditionalProportion)
                 {
@@ -218,30 +218,30 @@ namespace SyveFen.DrawingObjects
 
                 if (Parameters.ChartType == BarsType.Clusters)
                 {
-                    StartY = Coordinates.GetYByPrice(Convert.ToInt32(level_min), true);
-                    EndY = Coordinates.GetYByPrice(Convert.ToInt32(level_max), true);
+                    StartY = Coordinates.GetRowY(Convert.ToInt32(level_min), true);
+                    EndY = Coordinates.GetRowY(Convert.ToInt32(level_max), true);
 
-                    Y3 = Coordinates.GetYByPrice(Convert.ToInt32(kj), true);
-                    Y2 = Coordinates.GetYByPrice(Convert.ToInt32(gg), true);
+                    Y3 = Coordinates.GetRowY(Convert.ToInt32(kj), true);
+                    Y2 = Coordinates.GetRowY(Convert.ToInt32(gg), true);
                 }
                 else
                 if (Parameters.ChartType != BarsType.Line)
                 {
                     // For non-cluster charts one level is subtracted at the bottom so the lowest
                     // price level is included in the box.
-                    StartY = Coordinates.GetYByPrice(Convert.ToInt32(level_min - 1), true, false);
-                    EndY = Coordinates.GetYByPrice(Convert.ToInt32(level_max), true, false);
+                    StartY = Coordinates.GetRowYClamped(Convert.ToInt32(level_min - 1), true, false);
+                    EndY = Coordinates.GetRowYClamped(Convert.ToInt32(level_max), true, false);
 
-                    Y3 = Coordinates.GetYByPrice(Convert.ToInt32(kj), true, false);
-                    Y2 = Coordinates.GetYByPrice(Convert.ToInt32(gg - 1), true, false);
+                    Y3 = Coordinates.GetRowYClamped(Convert.ToInt32(kj), true, false);
+                    Y2 = Coordinates.GetRowYClamped(Convert.ToInt32(gg - 1), true, false);
                 }
                 else
                 {//line
-                    StartY = Coordinates.GetYByPrice(Convert.ToInt32(level_min - 1), true);
-                    EndY = Coordinates.GetYByPrice(Convert.ToInt32(level_max), true);
+                    StartY = Coordinates.GetRowY(Convert.ToInt32(level_min - 1), true);
+                    EndY = Coordinates.GetRowY(Convert.ToInt32(level_max), true);
 
-                    Y3 = Coordinates.GetYByPrice(Convert.ToInt32(kj), true);
-                    Y2 = Coordinates.GetYByPrice(Convert.ToInt32(gg - 1), true);
+                    Y3 = Coordinates.GetRowY(Convert.ToInt32(kj), true);
+                    Y2 = Coordinates.GetRowY(Convert.ToInt32(gg - 1), true);
                 }
 
                 int ClusterH = ОбластьОтрисовкиКластеров.Height;
@@ -340,7 +340,7 @@ namespace SyveFen.DrawingObjects
 
                     for (int i = level_min - 1; i <= level_max; i++)
                     {
-                        int Y4 = Coordinates.GetYByPrice(i);
+                        int Y4 = Coordinates.GetRowY(i);
 
                         if (Y4 <= ClusterH)
                             g.DrawLine(GridPen, myrectY, Y4, myrectY + rect.Width, Y4);
@@ -348,7 +348,7 @@ namespace SyveFen.DrawingObjects
 
                     for (int x = Math.Min(FirstPos, SecondPos); x <= Math.Max(FirstPos, SecondPos) + 1; x++)
                     {
-                        int X4 = Coordinates.GetXByBar(x);
+                        int X4 = Coordinates.GetColumnCenter(x);
 
                         if (X4 > barend)
                             break;
@@ -438,9 +438,9 @@ namespace SyveFen.DrawingObjects
                     // opacity.
                     _rate = Rate;
                     AreaColor = _textDefaultColor;
-                    FirstPos = SecondPos = Parameters.MouseBar;
+                    FirstPos = SecondPos = Parameters.bottomMargin;
                     _firstTime = _secondTime = GetTimeByPos(FirstPos);
-                    FirstPrice = Parameters.MousePrice;
+                    FirstPrice = Parameters.topMargin;
                     _autoSetSecondPos = true;
                     Size = Math.Abs((FirstPrice - SecondPrice) * (FirstPos - SecondPos));
                     return true;
@@ -491,9 +491,9 @@ namespace SyveFen.DrawingObjects
             // While placing, the free corner follows the mouse until the placing click ends it.
             if (_autoSetSecondPos)
             {
-                SecondPos = Parameters.MouseBar;
+                SecondPos = Parameters.bottomMargin;
                 _secondTime = GetTimeByPos(SecondPos);
-                SecondPrice = Parameters.MousePrice;
+                SecondPrice = Parameters.topMargin;
                 return true;
             }
             if (_pressedElement != Selection.NONE)
@@ -514,45 +514,45 @@ namespace SyveFen.DrawingObjects
 
                 if (_pressedElement == Selection.FirstRect)
                 {
-                    FirstPos = Parameters.MouseBar;
+                    FirstPos = Parameters.bottomMargin;
                     _firstTime = GetTimeByPos(FirstPos);
-                    FirstPrice = Parameters.MousePrice;
+                    FirstPrice = Parameters.topMargin;
                     return true; 
                 }
                 else
                 if (_pressedElement == Selection.SecondRect)
                 {
-                    SecondPos = Parameters.MouseBar;
+                    SecondPos = Parameters.bottomMargin;
                     _secondTime = GetTimeByPos(SecondPos);
-                    SecondPrice = Parameters.MousePrice;
+                    SecondPrice = Parameters.topMargin;
                     return true;
                 }
                 else
                 if (_pressedElement == Selection.ThirdRect)
                 {
-                    FirstPos = Parameters.MouseBar;
+                    FirstPos = Parameters.bottomMargin;
                     _firstTime = GetTimeByPos(FirstPos);
-                    SecondPrice = Parameters.MousePrice;
+                    SecondPrice = Parameters.topMargin;
                     return true;
                 }
                 else
                 if (_pressedElement == Selection.FourthRect)
                 {
-                    SecondPos = Parameters.MouseBar;
+                    SecondPos = Parameters.bottomMargin;
                     _secondTime = GetTimeByPos(SecondPos);
-                    FirstPrice = Parameters.MousePrice;
+                    FirstPrice = Parameters.topMargin;
                     return true;
                 }
                 else
                 if (_pressedElement == Selection.Line)
                 {
-                    double rr = Parameters.MousePrice;
+                    double rr = Parameters.topMargin;
 
                     // Moving the body shifts both corners by the mouse delta since the last move,
                     // then resets the reference point so the shifts do not add up.
                     double delta_Y = _pressedPrice - rr;
 
-                    int delta_X = _pressedBar - Parameters.MouseBar;
+                    int delta_X = _pressedBar - Parameters.bottomMargin;
 
                     FirstPos -= delta_X;
                     SecondPos -= delta_X;
@@ -561,7 +561,7 @@ namespace SyveFen.DrawingObjects
                     _secondTime = GetTimeByPos(SecondPos);
                     _firstTime = GetTimeByPos(FirstPos);
                     _pressedPrice = rr;
-                    _pressedBar = Parameters.MouseBar;
+                    _pressedBar = Parameters.bottomMargin;
                     return true;
 
                 }
@@ -586,8 +586,8 @@ namespace SyveFen.DrawingObjects
                 if (KeyWorker.PressedKey != null && KeyWorker.CtrlPressed)
                     CTRLPressed = true;
                 _pressedElement = GetMouseOverObject(e);
-                _pressedPrice = Parameters.MousePrice;
-                _pressedBar = Parameters.MouseBar;
+                _pressedPrice = Parameters.topMargin;
+                _pressedBar = Parameters.bottomMargin;
 
             }
             return base.ProcessMouseDown(e);
@@ -713,7 +713,7 @@ namespace SyveFen.DrawingObjects
 #pragma warning disable 618
                 string file = JSONHelper.Serialize(this);
 #pragma warning restore 618
-                SettingsStorage.SaveData(folder, name, file);
+                SettingsStorage.Save(folder, name, file);
             }
             catch (Exception ex)
             {
@@ -728,7 +728,7 @@ namespace SyveFen.DrawingObjects
                 string folder = ResourceStrings.LookupString(-1879452615);
                 string name = ResourceStrings.LookupString(-1879453476);
 
-                string data = SettingsStorage.LoadData(folder, name);
+                string data = SettingsStorage.Load(folder, name);
 
 #pragma warning disable 618
                 RectangleObj settings = JSONHelper.Deserialize<RectangleObj>(data);

@@ -96,11 +96,11 @@ namespace SyveFen.DrawingObjects
                 var priceString = GetPriceString(Price);
 
                 var pen = new System.Drawing.Pen(brush);
-                var y = Coordinates.dly(Convert.ToInt32(Price), false);
-                var x = Coordinates.dmf(FirstPos - 1, false);
-                if (Parameters.fit == BarsType.Clusters)
+                var y = Coordinates.GetRowY(Convert.ToInt32(Price), false);
+                var x = Coordinates.FindColumnAt(FirstPos - 1, false);
+                if (Parameters.barsType == BarsType.Clusters)
                 {
-                    x += Parameters.fhg / 2;
+                    x += Parameters.BarWidth / 2;
                 }
 
                 // Nothing is drawn when the price row lies above or below the drawing area.
@@ -110,7 +110,7 @@ namespace SyveFen.DrawingObjects
                 }
 
                 // The tick is at least 5 pixels long, so it stays visible at narrow bar widths.
-                var tipSize = Parameters.fhg;
+                var tipSize = Parameters.BarWidth;
                 if (tipSize < 5)
                 {
                     tipSize = 5;
@@ -118,7 +118,7 @@ namespace SyveFen.DrawingObjects
 
                 g.DrawLine(pen, x, y, x + tipSize, y);   
                 var font = new Font(
-                    Parameters.fgz.FontFamily,
+                    Parameters.Font.FontFamily,
                     (float)_textSize);
                 var size = g.MeasureString(priceString, font);
 
@@ -176,7 +176,7 @@ namespace SyveFen.DrawingObjects
 				{
 					// Placement is refused when the click lands on a panel, so the label is only
 					// dropped on the main chart area.
-					var panel = Data.das(e.Y, Parameters.fit);
+					var panel = Data.FindPanelAt(e.Y, Parameters.barsType);
 					if (panel != null)
 					{
 						return false;
@@ -186,9 +186,9 @@ namespace SyveFen.DrawingObjects
 					// Setting Color and TextSize through their properties also updates the shared
 					// defaults, so the next new label starts with this style.
 					Color = DefaultLineColor;
-					Price = Parameters.fhq;
+					Price = Parameters.topMargin;
 					TextSize = DefaultTextSize;
-					FirstPos = Parameters.fha + 1;
+					FirstPos = Parameters.bottomMargin + 1;
 					this._firstTime = GetTimeByPos(FirstPos);
 					return true;
 				}
@@ -276,8 +276,8 @@ namespace SyveFen.DrawingObjects
 					return true;
 				}
 
-				this.Price = this.Owner != null ? ((IPanel)this.Owner).GetValueByY(e.Y) : Parameters.fhq;
-				this.FirstPos = Parameters.fha;
+				this.Price = this.Owner != null ? ((IPanel)this.Owner).GetValueByY(e.Y) : Parameters.topMargin;
+				this.FirstPos = Parameters.bottomMargin;
 				this._firstTime = GetTimeByPos(FirstPos);
 
 				return true;
@@ -322,7 +322,7 @@ namespace SyveFen.DrawingObjects
 				var name = ResourceStrings.LookupString(-1879453476);
 
 				var json = JSONHelper.Serialize(this);
-				SettingsStorage.dzx(folder, name, json);
+				SettingsStorage.Save(folder, name, json);
 			}
 			catch (Exception ex)
 			{
@@ -334,7 +334,7 @@ namespace SyveFen.DrawingObjects
 		{
 			try
 			{
-				var json = SettingsStorage.dzz(ResourceStrings.LookupString(-1879452669), ResourceStrings.LookupString(-1879453476));
+				var json = SettingsStorage.Load(ResourceStrings.LookupString(-1879452669), ResourceStrings.LookupString(-1879453476));
 				var settings = JSONHelper.Deserialize<RightPriceMetka>(json);
 				this.ApplySettings(settings);
 			}

@@ -214,16 +214,16 @@ namespace SyveFen.DrawingObjects
 		{
 			if (IsUnderCursor) return;
 			if (_clicks < 1) return;
-			_x = Coordinates.GetXByBar(FirstPos, false);
-			_x1 = Coordinates.GetXByBar(SecondPos, false);
-			_x2 = Coordinates.GetXByBar(ThirdPos, false);
+			_x = Coordinates.GetColumnCenter(FirstPos, false);
+			_x1 = Coordinates.GetColumnCenter(SecondPos, false);
+			_x2 = Coordinates.GetColumnCenter(ThirdPos, false);
 			int rightBorder = ПравыйНижнийУгол.X;
 			int upBorder = 0;
 			// Prices are rounded to whole numbers before conversion to screen y, so fractional
 			// prices snap to the nearest whole price.
-			_y = Coordinates.GetYByPrice(Convert.ToInt32(FirstPrice), false, false);
-			_y1 = Coordinates.GetYByPrice(Convert.ToInt32(SecondPrice), false, false);
-			_y2 = Coordinates.GetYByPrice(Convert.ToInt32(ThirdPrice), false, false);
+			_y = Coordinates.GetRowYClamped(Convert.ToInt32(FirstPrice), false, false);
+			_y1 = Coordinates.GetRowYClamped(Convert.ToInt32(SecondPrice), false, false);
+			_y2 = Coordinates.GetRowYClamped(Convert.ToInt32(ThirdPrice), false, false);
 			int downBorder = ОбластьОтрисовкиКластеров.Height;
 			// Nothing is drawn if either end lies right of the drawing area, even when the other
 			// end is inside.
@@ -416,9 +416,9 @@ namespace SyveFen.DrawingObjects
 					ShowTime = _showTimeDefault;
 					ShowPriceChange = _showPriceChangeDefault;
 					ShowTotalVolume = _showVolumeDefault;
-					FirstPos = SecondPos = ThirdPos = Parameters.MouseBar;
+					FirstPos = SecondPos = ThirdPos = Parameters.bottomMargin;
 					_firstTime = _secondTime = _thirdTime = GetTimeByPos(FirstPos);
-					FirstPrice = SecondPrice = ThirdPrice = Parameters.MousePrice;
+					FirstPrice = SecondPrice = ThirdPrice = Parameters.topMargin;
 					return true;
 				}
 			}
@@ -438,16 +438,16 @@ namespace SyveFen.DrawingObjects
 			{
 				if (_clicks == 1)
 				{
-					ThirdPos = SecondPos = Parameters.MouseBar;
-					ThirdPrice = SecondPrice = Parameters.MousePrice;
+					ThirdPos = SecondPos = Parameters.bottomMargin;
+					ThirdPrice = SecondPrice = Parameters.topMargin;
 					_secondTime = GetTimeByPos(SecondPos);
 					UpdateParams();
 				}
 				else if (_clicks == 2)
 				{
-					ThirdPos = Parameters.MouseBar;
+					ThirdPos = Parameters.bottomMargin;
 					_thirdTime = GetTimeByPos(ThirdPos);
-					ThirdPrice = Parameters.MousePrice;
+					ThirdPrice = Parameters.topMargin;
 					UpdateParams();
 				}
 			}
@@ -468,25 +468,25 @@ namespace SyveFen.DrawingObjects
 				}
 				if (_pressedElement == Selection.FirstRect)
 				{
-					FirstPos = Parameters.MouseBar;
+					FirstPos = Parameters.bottomMargin;
 					_firstTime = GetTimeByPos(FirstPos);
-					FirstPrice = Parameters.MousePrice;
+					FirstPrice = Parameters.topMargin;
 					UpdateParams();
 					return true;
 				}
 				else if (_pressedElement == Selection.SecondRect)
 				{
-					SecondPos = Parameters.MouseBar;
+					SecondPos = Parameters.bottomMargin;
 					_secondTime = GetTimeByPos(SecondPos);
-					SecondPrice = Parameters.MousePrice;
+					SecondPrice = Parameters.topMargin;
 					UpdateParams();
 					return true;
 				}
 				else if (_pressedElement == Selection.ThirdRect)
 				{
-					ThirdPos = Parameters.MouseBar;
+					ThirdPos = Parameters.bottomMargin;
 					_thirdTime = GetTimeByPos(ThirdPos);
-					ThirdPrice = Parameters.MousePrice;
+					ThirdPrice = Parameters.topMargin;
 					return true;
 				}
 				else if (_pressedElement == Selection.Line)
@@ -494,10 +494,10 @@ namespace SyveFen.DrawingObjects
 					// Whole-ruler drag moves every point by the change since the last move event,
 					// then saves the current mouse position as the new base so steps do not add up
 					// twice.
-					var yLast = Parameters.MousePrice;
+					var yLast = Parameters.topMargin;
 					double diff = _pressedPrice - yLast;
 
-					var xLast = Parameters.MouseBar;
+					var xLast = Parameters.bottomMargin;
 					var dX = _pressedBar - xLast;
 					
 					FirstPos -= dX;
@@ -542,8 +542,8 @@ namespace SyveFen.DrawingObjects
 					CTRLPressed = true;
 				}
 				_pressedElement = GetMouseOverObject(e);
-				_pressedPrice = Parameters.MousePrice;
-				_pressedBar = Parameters.MouseBar;
+				_pressedPrice = Parameters.topMargin;
+				_pressedBar = Parameters.bottomMargin;
 			}
 			return base.ProcessMouseDown(e);
 		}
@@ -686,7 +686,7 @@ namespace SyveFen.DrawingObjects
 				string settingsFolder = "OBVENO/SyveFen";
 				string rulerFileName = "ruler.json";
 				var serializedSettings = JSONHelper.Serialize(this);
-				SettingsStorage.WriteData(settingsFolder, rulerFileName, serializedSettings);
+				SettingsStorage.Save(settingsFolder, rulerFileName, serializedSettings);
 			}
 			catch (Exception ex)
 			{
@@ -699,7 +699,7 @@ namespace SyveFen.DrawingObjects
 			string rulerFileName = "ruler.json";
 			try
 			{
-				var serializedSettings = SettingsStorage.ReadData(settingsFolder, rulerFileName);
+				var serializedSettings = SettingsStorage.Load(settingsFolder, rulerFileName);
 				var settings = JSONHelper.Deserialize<Ruler>(serializedSettings);
 				this.ApplySettings(settings);
 			}

@@ -119,8 +119,8 @@ namespace SyveFen.DrawingObjects
                  var hdsaf = new SolidBrush(_color);
                     // Price is truncated to an int before being mapped to a Y pixel, so fractional
                     // prices snap to whole units on screen.
-                    price = Coordinates.dly(Convert.ToInt32(Price));
-                    var xPos = Coordinates.dmf(FirstPos);
+                    price = Coordinates.GetRowY(Convert.ToInt32(Price));
+                    var xPos = Coordinates.FindColumnAt(FirstPos);
 
                     // Markers whose centre is above or below the cluster area are skipped. A
                     // centre exactly on an edge is still drawn, so half of it may overhang.
@@ -198,7 +198,7 @@ namespace SyveFen.DrawingObjects
                 {
                     // If the click lands on another panel, placement is refused and the marker
                     // stays attached to the cursor.
-                    var panel = Data.das(e.Y, Parameters.fit);
+                    var panel = Data.FindPanelAt(e.Y, Parameters.barsType);
                     if (panel!=null)
                     {
                         return false;
@@ -210,8 +210,8 @@ namespace SyveFen.DrawingObjects
                     // default.
                     Color = DefaultLineColor;
 
-                    Price = Parameters.fhq;
-                    FirstPos = Parameters.fha;
+                    Price = Parameters.topMargin;
+                    FirstPos = Parameters.bottomMargin;
                     // Store the bar's time as well as its index, because indexes shift when bars
                     // are added or the view changes.
                     _firstTime = GetTimeByPos(FirstPos);
@@ -327,8 +327,8 @@ namespace SyveFen.DrawingObjects
 
                 // If the object has an owner panel, it converts Y into a price. Otherwise the
                 // chart's current cursor price is used.
-                Price = Owner?.GetValueByY(e.Y) ?? Parameters.fhq;
-                FirstPos = Parameters.fha;
+                Price = Owner?.GetValueByY(e.Y) ?? Parameters.topMargin;
+                FirstPos = Parameters.bottomMargin;
                 _firstTime = GetTimeByPos(FirstPos);
 
                 return true;
@@ -383,7 +383,7 @@ namespace SyveFen.DrawingObjects
                 var content = ResourceStrings.LookupString(-1879451867);
                 var name = ResourceStrings.LookupString(-1879453476);
                 var line = JSONHelper.Serialize(this);
-                SettingsStorage.dzx(content, name, line);
+                SettingsStorage.Save(content, name, line);
             }
             catch (Exception ex)
             {
@@ -397,7 +397,7 @@ namespace SyveFen.DrawingObjects
         {
             try
             {
-                var content = SettingsStorage.dzz(ResourceStrings.LookupString(-1879451867),
+                var content = SettingsStorage.Load(ResourceStrings.LookupString(-1879451867),
                     ResourceStrings.LookupString(-1879453476));
 
                 // If the stored content is missing or unreadable, the exception is caught below

@@ -113,14 +113,14 @@ namespace SyveFen.DrawingObjects
                 // Labels that have an owner panel are never drawn here.
                 if (Owner == null)
                 {
-                    price = Coordinates.dly(Convert.ToInt32(Price));
+                    price = Coordinates.GetRowY(Convert.ToInt32(Price));
                     // Unlike Square, the vertical check runs before xPos is computed, so
                     // off-screen labels skip text measuring.
                     if (price > ОбластьОтрисовкиКластеров.Height || price < 0)
                     {
                         return;
                     }
-                    var xPos = Coordinates.dmf(FirstPos);
+                    var xPos = Coordinates.FindColumnAt(FirstPos);
                     // An empty label draws nothing and leaves _rectangle as it was. For a label
                     // that has never been drawn, that is an empty rectangle at the origin, which
                     // can still be hit within 3 px.
@@ -128,7 +128,7 @@ namespace SyveFen.DrawingObjects
                     {
                         // The font comes from the chart font's family at the label's own size, so
                         // changing TextSize only changes the scale.
-                        var font = new Font(Parameters.fgz.FontFamily, (float)_textSize);
+                        var font = new Font(Parameters.Font.FontFamily, (float)_textSize);
                         var textSize = g.MeasureString(Text, font);
                         // The horizontal check uses the text width added to xPos, so labels whose
                         // right edge would pass the plot area are hidden, not clipped.
@@ -190,7 +190,7 @@ namespace SyveFen.DrawingObjects
             {
                 if (IsUnderCursor)
                 {
-                    var panel = Data.das(e.Y, Parameters.fit);
+                    var panel = Data.FindPanelAt(e.Y, Parameters.barsType);
                     if (panel!=null)
                     {
                         return false;
@@ -199,11 +199,11 @@ namespace SyveFen.DrawingObjects
                     IsUnderCursor = false;
                     Color = DefaultLineColor;
 
-                    Price = Parameters.fhq;
+                    Price = Parameters.topMargin;
                     // A new label takes the current default text size, then the dialog opens right
                     // away so the text can be entered.
                     TextSize = DefaultTextSize;
-                    FirstPos = Parameters.fha;
+                    FirstPos = Parameters.bottomMargin;
                     _firstTime = GetTimeByPos(FirstPos);
 
                     var li = new ChartWindows.DrawingObjectWindow(OwnerWindow, this);
@@ -317,8 +317,8 @@ namespace SyveFen.DrawingObjects
                     return true;
                 }
 
-                    Price = Owner?.GetValueByY(e.Y) ?? Parameters.fhq;
-                    FirstPos = Parameters.fha;
+                    Price = Owner?.GetValueByY(e.Y) ?? Parameters.topMargin;
+                    FirstPos = Parameters.bottomMargin;
                     _firstTime = GetTimeByPos(FirstPos);
                 
                 return true;
@@ -370,7 +370,7 @@ namespace SyveFen.DrawingObjects
                 var content = ResourceStrings.LookupString(-1879451904);
                 var name = ResourceStrings.LookupString(-1879453476);
                 var line = JSONHelper.Serialize(this);
-                SettingsStorage.dzx(content, name, line);
+                SettingsStorage.Save(content, name, line);
             }
             catch (Exception ex)
             {
@@ -382,7 +382,7 @@ namespace SyveFen.DrawingObjects
         {
             try
             {
-                var content = SettingsStorage.dzz(ResourceStrings.LookupString(-1879451904),
+                var content = SettingsStorage.Load(ResourceStrings.LookupString(-1879451904),
                     ResourceStrings.LookupString(-1879453476));
 
                 // Any failure in reading or deserialising is caught and only logged, which leaves

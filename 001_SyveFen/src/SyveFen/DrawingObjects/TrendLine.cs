@@ -23,7 +23,7 @@ namespace SyveFen.DrawingObjects
 {
     [KnownType(typeof(DrawingObject))]
     [DataContract]
-    class TrendLine : DrawingObject
+    public class TrendLine : DrawingObject
     {
         [DataMember]
         public static int DefaultWidth = 1;
@@ -201,8 +201,8 @@ namespace SyveFen.DrawingObjects
 
             var _right = ПравыйНижнийУгол.X;
 
-            _x = Coordinates.GetXByBar(FirstPos, false);
-            _x1 = Coordinates.GetXByBar(SecondPos, false);
+            _x = Coordinates.GetColumnCenter(FirstPos, false);
+            _x1 = Coordinates.GetColumnCenter(SecondPos, false);
             int min = 0;
             int max = 0;
 
@@ -211,8 +211,8 @@ namespace SyveFen.DrawingObjects
             if (Owner == null)
             {
                 // On the main chart the price is rounded to an int before being converted to y.
-                _y = Coordinates.GetYByPrice(Convert.ToInt32(FirstPrice), false, false);
-                _y1 = Coordinates.GetYByPrice(Convert.ToInt32(SecondPrice), false, false);
+                _y = Coordinates.GetRowYClamped(Convert.ToInt32(FirstPrice), false, false);
+                _y1 = Coordinates.GetRowYClamped(Convert.ToInt32(SecondPrice), false, false);
                 max = this.ОбластьОтрисовкиКластеров.Height;
             }
             else
@@ -371,7 +371,7 @@ namespace SyveFen.DrawingObjects
                 // next left click clears _autoSetSecondPos.
                 if (IsUnderCursor)
                 {
-                    var panel = Data.GetPanelByY(e.Y, Parameters.PanelsArea);
+                    var panel = Data.FindPanelAt(e.Y, Parameters.PanelsArea);
                     IsUnderCursor = false;
                     // Each of these setters also writes back into the static defaults, so placing
                     // a line re-saves the same defaults.
@@ -379,10 +379,10 @@ namespace SyveFen.DrawingObjects
                     Style = DefaultStyle;
 					Width = DefaultWidth;
 					Ray = DefaultIsRay;
-					FirstPos = SecondPos = Parameters.MouseBar;
+					FirstPos = SecondPos = Parameters.bottomMargin;
 					_firstTime = _secondTime = this.GetTimeByPos(FirstPos);
 					Owner = panel;
-                    FirstPrice = SecondPrice = panel == null ? Parameters.MousePrice : panel.GetValueByY(e.Y);
+                    FirstPrice = SecondPrice = panel == null ? Parameters.topMargin : panel.GetValueByY(e.Y);
                     this.UpdateDiff();
                     _autoSetSecondPos = true;
                     return true;
@@ -411,9 +411,9 @@ namespace SyveFen.DrawingObjects
         {
             if (_autoSetSecondPos)
             {
-                SecondPos = Parameters.MouseBar;
+                SecondPos = Parameters.bottomMargin;
                 _secondTime = this.GetTimeByPos(SecondPos);
-                SecondPrice = Owner == null ? Parameters.MousePrice : ((IPanel)Owner).GetValueByY(e.Y);
+                SecondPrice = Owner == null ? Parameters.topMargin : ((IPanel)Owner).GetValueByY(e.Y);
             }
             if (_pressedElement != Selection.NONE)
             {
@@ -432,9 +432,9 @@ namespace SyveFen.DrawingObjects
                 }
                 if (_pressedElement == Selection.FirstRect)
                 {
-                    FirstPos = Parameters.MouseBar;
+                    FirstPos = Parameters.bottomMargin;
                     _firstTime = this.GetTimeByPos(FirstPos);
-                    FirstPrice = Owner == null ? Parameters.MousePrice : ((IPanel)Owner).GetValueByY(e.Y);
+                    FirstPrice = Owner == null ? Parameters.topMargin : ((IPanel)Owner).GetValueByY(e.Y);
                     this.UpdateDiff();
                     return true;
                 }
@@ -442,9 +442,9 @@ namespace SyveFen.DrawingObjects
                 // the next drag of the first point or of the whole line.
                 if (_pressedElement == Selection.SecondRect)
                 {
-                    SecondPos = Parameters.MouseBar;
+                    SecondPos = Parameters.bottomMargin;
                     _secondTime = this.GetTimeByPos(SecondPos);
-                    SecondPrice = Owner == null ? Parameters.MousePrice : ((IPanel)Owner).GetValueByY(e.Y);
+                    SecondPrice = Owner == null ? Parameters.topMargin : ((IPanel)Owner).GetValueByY(e.Y);
                     return true;
                 }
                 // A whole-line drag shifts both points by the mouse's change in bar and price
@@ -452,9 +452,9 @@ namespace SyveFen.DrawingObjects
                 // movement is never applied twice.
                 if (_pressedElement == Selection.Line)
                 {
-                    var pri = Owner == null ? Parameters.MousePrice : ((IPanel)Owner).GetValueByY(e.Y);
+                    var pri = Owner == null ? Parameters.topMargin : ((IPanel)Owner).GetValueByY(e.Y);
                     var dp = this._pressedPrice - pri;
-                    var bar = this._pressedBar - Parameters.MouseBar;
+                    var bar = this._pressedBar - Parameters.bottomMargin;
                     this.FirstPos -= bar;
                     this.SecondPos -= bar;
                     this.FirstPrice -= dp;
@@ -462,7 +462,7 @@ namespace SyveFen.DrawingObjects
                     this._firstTime = this.GetTimeByPos(FirstPos);
                     this._secondTime = this.GetTimeByPos(SecondPos);
                     this._pressedPrice = pri;
-                    this._pressedBar = Parameters.MouseBar;
+                    this._pressedBar = Parameters.bottomMargin;
                     this.UpdateDiff();
                     return true;
                 }
@@ -490,8 +490,8 @@ namespace SyveFen.DrawingObjects
                     CTRLPressed = true;
                 }
                 _pressedElement = this.GetMouseOverObject(e);
-                _pressedPrice = Owner == null ? Parameters.MousePrice : ((IPanel)Owner).GetValueByY(e.Y);
-                _pressedBar = Parameters.MouseBar;
+                _pressedPrice = Owner == null ? Parameters.topMargin : ((IPanel)Owner).GetValueByY(e.Y);
+                _pressedBar = Parameters.bottomMargin;
             }
             return base.ProcessMouseDown(e);
         }

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Color = System.Windows.Media.Color;
 using Colors = System.Windows.Media.Colors;
 using SyveFen.Chartingg;
-using SyveFen.Common;
 using SyveFen.Indicators.other;
 using SyveFen.Properties;
 using OBVENO.Common;
@@ -297,7 +296,7 @@ namespace SyveFen.DrawingObjects
                 var key = "AttendedMarkDefaultSettings";
                 var value = JSONHelper.Serialize(this);
 
-                SettingsStorage.SetValue(key, module, value);
+                SettingsStorage.Save(key, module, value);
             }
             catch (Exception ex)
             {
@@ -312,7 +311,7 @@ namespace SyveFen.DrawingObjects
             {
                 var module = "SyveFen";
                 var key = "AttendedMarkDefaultSettings";
-                var value = SettingsStorage.GetValue(key, module);
+                var value = SettingsStorage.Load(key, module);
 
                 var defaultSettings = JSONHelper.Deserialize<UpArrow>(value);
                 var currentSettings = this;

@@ -8,7 +8,6 @@ using Color = System.Windows.Media.Color;
 using Colors = System.Windows.Media.Colors;
 using Size = System.Drawing.Size;
 using SyveFen.Chartingg;
-using SyveFen.Common;
 using SyveFen.Indicators.other;
 using SyveFen.Properties;
 using OBVENO.Common;
@@ -281,7 +280,7 @@ namespace SyveFen.DrawingObjects
                 var key = "VerticalLineDefaultSettings";
                 var value = JSONHelper.Serialize(this);
 
-                SettingsStorage.SetValue(key, module, value);
+                SettingsStorage.Save(key, module, value);
             }
             catch (Exception ex)
             {
@@ -295,7 +294,7 @@ namespace SyveFen.DrawingObjects
             {
                 var module = "SyveFen";
                 var key = "VerticalLineDefaultSettings";
-                var value = SettingsStorage.GetValue(key, module);
+                var value = SettingsStorage.Load(key, module);
 
                 var defaultSettings = JSONHelper.Deserialize<VerticalLine>(value);
                 var currentSettings = this;

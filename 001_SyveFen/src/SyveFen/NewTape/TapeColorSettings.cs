@@ -16,7 +16,7 @@ namespace SyveFen.NewTape
     /// property-grid category, and every setter raises OnChangeProperty.
     /// </summary>
     [DisplayName("Color Settings")]
-    public class TapeColorSettings : Settings
+    public class TapeColorSettings : SyveFen.Settings
     {
         private Color _aboveAskBelowBelowBidColor = Colors.MidnightBlue;
 
@@ -184,7 +184,7 @@ namespace SyveFen.NewTape
             TapeColorSettings startingState;
             try
             {
-                value = SettingsStorage.GetValue(ResourceStrings.LookupString(-1879457913), string.Empty);
+                value = SettingsStorage.Load(ResourceStrings.LookupString(-1879457913), string.Empty);
                 startingState = JSONHelper.Deserialize<TapeColorSettings>(value);
                 // Deserialization can return null, for example when nothing is stored. Null is
                 // treated as "no saved state" and changes nothing.
@@ -209,7 +209,7 @@ namespace SyveFen.NewTape
             try
             {
                 strSettings = JSONHelper.Serialize(this);
-                SettingsStorage.SetValue(ResourceStrings.LookupString(-1879457913), string.Empty, strSettings);
+                SettingsStorage.Save(ResourceStrings.LookupString(-1879457913), string.Empty, strSettings);
             }
             catch (Exception e)
             {
@@ -228,7 +228,7 @@ namespace SyveFen.NewTape
             TapeColorSettings startingState;
             try
             {
-                value = SettingsStorage.GetValue(ResourceStrings.LookupString(-1879457937), string.Empty);
+                value = SettingsStorage.Load(ResourceStrings.LookupString(-1879457937), string.Empty);
                 startingState = JSONHelper.Deserialize<TapeColorSettings>(value);
                 if (startingState != null)
                 {

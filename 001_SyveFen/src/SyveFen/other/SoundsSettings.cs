@@ -41,7 +41,7 @@ namespace SyveFen.other
 
 			try
 			{
-				string text = SettingsStorage.ReadValue(ResourceStrings.LookupString(-1879502927), string.Empty);
+				string text = SettingsStorage.Load(ResourceStrings.LookupString(-1879502927), string.Empty);
 				// An empty value, a failed deserialization, a null result or an exception all fall
 				// through to the built-in defaults below.
 				if (text != string.Empty)
@@ -156,7 +156,7 @@ namespace SyveFen.other
 				string text = OBVENO.Common.JSONHelper.Serialize<SoundsSettings>(AppSession.SoundsSettings);
 				// The same key as in Load is used, so a saved value is read back on the next load.
 				// This writes AppSession.SoundsSettings, not necessarily this instance.
-				SettingsStorage.WriteValue(ResourceStrings.LookupString(-1879502927), string.Empty, text);
+				SettingsStorage.Save(ResourceStrings.LookupString(-1879502927), string.Empty, text);
 			}
 			catch
 			{

@@ -12,7 +12,7 @@ namespace TimeAndSales.Windows
         public LicenseInfoWindow()
         {
             this.InitializeComponent();
-            SyveFen.other.POINT point = CursorHelper.GetCursorPosition();
+            OBVENO.View.POINT point = SettingsStorage.GetCursorPosition();
             base.Top = (double)point.Y;
             base.Left = (double)point.X;
             // VersionLabel receives the licence time in invariant short-time format ("t"), not a

@@ -2,7 +2,7 @@ namespace TimeAndSales.Windows
 {
     using SyveFen;
     using CustomStrategies;
-    using DataFeedsCore;
+    using OBVENO.DataFeedsCore;
     using System;
     using System.CodeDom.Compiler;
     using System.ComponentModel;
@@ -19,7 +19,7 @@ namespace TimeAndSales.Windows
     {
         public bool IsShutdownRequested;
         private string layoutName = StringTable.aba(-1745239451);
-        private PriceViewModel viewModel;
+        private TradePrintsViewModel viewModel;
         private Instrument instrument;
         internal AllPriceWindow RootWindow;
         internal Border HeaderBorder;
@@ -51,7 +51,7 @@ namespace TimeAndSales.Windows
             this.instrument = instrument;
             this.InitializeComponent();
             this.LayoutName = MainWindow.layoutName;
-            this.viewModel = new PriceViewModel(this.instrument);
+            this.viewModel = new TradePrintsViewModel(this.instrument);
             if (settings != null)
             {
                 this.LayoutName = settings.LayoutName;
@@ -85,9 +85,9 @@ namespace TimeAndSales.Windows
         internal Delegate CreateEventDelegate(Type delegateType, string handler) => 
             Delegate.CreateDelegate(delegateType, this, handler);
 
-        public void SetInstrument(Instrument instrument, bool isNew)
+        public void SelectionChanged(Instrument instrument, bool isNew)
         {
-            this.viewModel.ede(instrument);
+            this.viewModel.SetDataSource(instrument);
         }
 
         public string LayoutName
@@ -116,7 +116,9 @@ namespace TimeAndSales.Windows
             }
         }
 
-        public void ShowLayout(string layout)
+        public string GetLayoutName() => this.LayoutName;
+
+        public void ApplyLayout(string layout)
         {
             this.LayoutName = layout;
             this.UpdateVisibility();
@@ -143,7 +145,7 @@ namespace TimeAndSales.Windows
 
         private void OnResetClick(object sender, RoutedEventArgs e)
         {
-            this.viewModel.edo();
+            this.viewModel.ReloadPrints();
         }
 
         private void OnPanelClick(object sender, RoutedEventArgs e)

@@ -16,7 +16,7 @@ namespace TimeAndSales.Windows
         {
             this.host = chartHost;
             this.InitializeComponent();
-            SyveFen.other.POINT point = CursorHelper.GetCursorPosition();
+            OBVENO.View.POINT point = SettingsStorage.GetCursorPosition();
             base.Top = (double)point.Y;
             base.Left = (double)point.X;
             base.Icon = MainWindow.LoadIconFrame();
@@ -30,9 +30,9 @@ namespace TimeAndSales.Windows
                 // the list is never left empty on success.
                 if (MainWindow.layoutNameList.Count == 0)
                 {
-                    this.ItemsListBox.Items.Add(this.host.GetCurrentLayoutName());
+                    this.ItemsListBox.Items.Add(this.host.GetLayoutName());
                 }
-                this.ItemsListBox.SelectedItem = this.host.GetCurrentLayoutName();
+                this.ItemsListBox.SelectedItem = this.host.GetLayoutName();
             }
             catch
             {
@@ -46,7 +46,7 @@ namespace TimeAndSales.Windows
                 // Applies a layout only when the selection differs from the current one. With
                 // nothing selected, SelectedItem is null, the exception is swallowed and the
                 // window stays open.
-                if (this.host.GetCurrentLayoutName() != this.ItemsListBox.SelectedItem.ToString())
+                if (this.host.GetLayoutName() != this.ItemsListBox.SelectedItem.ToString())
                 {
                     this.host.ApplyLayout(this.ItemsListBox.SelectedItem.ToString());
                 }

@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 #pragma warning disable 1591
 
 namespace TimeAndSales.Windows {

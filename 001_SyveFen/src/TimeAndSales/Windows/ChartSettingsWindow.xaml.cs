@@ -23,7 +23,7 @@ namespace TimeAndSales.Windows
         public ChartSettingsWindow(ChartBox box)
         {
             InitializeComponent();
-            var position = CursorHelper.GetCursorPosition();
+            var position = SettingsStorage.GetCursorPosition();
             Top = position.Y;
             Left = position.X;
             Icon = (ImageSource)MainWindow.LoadIconFrame();

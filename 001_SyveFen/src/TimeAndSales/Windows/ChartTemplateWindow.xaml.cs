@@ -27,7 +27,7 @@ namespace TimeAndSales.Windows
             this.InitializeComponent();
             // The window opens at the cursor; the XAML uses WindowStartupLocation Manual so these
             // values are kept.
-            var position = CursorHelper.GetCursorPosition();
+            var position = SettingsStorage.GetCursorPosition();
             this.Top = position.Y;
             this.Left = position.X;
 
@@ -239,7 +239,7 @@ namespace TimeAndSales.Windows
                 var text = json;
                 // "snapshot_template" and "chart_template" choose the storage kind under the given
                 // name.
-                CursorHelper.SaveToStorage(snapshotName, "snapshot_template", text);
+                SettingsStorage.Save(snapshotName, "snapshot_template", text);
             }
             catch (Exception ex)
             {
@@ -256,7 +256,7 @@ namespace TimeAndSales.Windows
             {
                 var json = JSONHelper.Serialize(_chartBox.GetTemplate());
                 var text = json;
-                CursorHelper.SaveToStorage(templateName, "chart_template", text);
+                SettingsStorage.Save(templateName, "chart_template", text);
             }
             catch (Exception ex)
             {

@@ -38,5 +38,7 @@ namespace TimeAndSales.Windows
 
             return title;
         }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture) => throw new NotSupportedException();
     }
 }

@@ -10,7 +10,7 @@ using SyveFen.other;
 using OBVENO.Common;
 using OBVENO.Common.Logging;
 using OBVENO.Types;
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 
 namespace TimeAndSales.Windows
 {
@@ -155,7 +155,7 @@ namespace TimeAndSales.Windows
 			}
 		}
 
-		private void OnSecuritiesChanged(IEnumerable<DataFeedsCore.Security> securities)
+		private void OnSecuritiesChanged(IEnumerable<OBVENO.DataFeedsCore.Security> securities)
 		{
 			try
 			{

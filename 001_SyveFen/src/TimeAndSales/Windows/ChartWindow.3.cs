@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Forms;
 using OBVENO.Common;
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 using Candle = SyveFen.Candle;
 using MenuItem = System.Windows.Controls.MenuItem;
 

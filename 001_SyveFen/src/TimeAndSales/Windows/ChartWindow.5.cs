@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 using SyveFen;
 using SyveFen.Chartingg;
 

@@ -37,19 +37,19 @@ namespace TimeAndSales.Windows {
             }
             try {
                 bool lockTaken = false;
-                System.Collections.Generic.List<DataFeedsCore.Order> ordersLock = null;
-                System.Collections.Generic.List<DataFeedsCore.Order> ordersToCancel;
+                System.Collections.Generic.List<OBVENO.DataFeedsCore.Order> ordersLock = null;
+                System.Collections.Generic.List<OBVENO.DataFeedsCore.Order> ordersToCancel;
                 try {
                     // The registry's order list is also the lock object. Matching orders are
                     // copied under the lock, and CancelOrder runs after the lock is released, so
                     // the lock is never held during cancel calls.
                     ordersLock = AppState.FeedRegistry.Orders;
                     System.Threading.Monitor.Enter(ordersLock, ref lockTaken);
-                    System.Collections.Generic.List<DataFeedsCore.Order> allOrders = AppState.FeedRegistry.Orders;
+                    System.Collections.Generic.List<OBVENO.DataFeedsCore.Order> allOrders = AppState.FeedRegistry.Orders;
                     // Matches only active Buy orders for this window's portfolio and security.
                     // Portfolio and Security are compared with != and ==, not by value.
-                    System.Func<DataFeedsCore.Order, bool> predicate = (DataFeedsCore.Order order) => {
-                        if (order.Direction != DataFeedsCore.OrderDirections.Buy)
+                    System.Func<OBVENO.DataFeedsCore.Order, bool> predicate = (OBVENO.DataFeedsCore.Order order) => {
+                        if (order.Direction != OBVENO.DataFeedsCore.OrderDirections.Buy)
                         {
                             return false;
                         }
@@ -57,14 +57,14 @@ namespace TimeAndSales.Windows {
                         {
                             return false;
                         }
-                        if (order.State == DataFeedsCore.OrderStates.Active)
+                        if (order.State == OBVENO.DataFeedsCore.OrderStates.Active)
                         {
                             return order.Security == security;
                         }
                         return false;
                     };
 
-                    ordersToCancel = System.Linq.Enumerable.ToList<DataFeedsCore.Order>(System.Linq.Enumerable.Where<DataFeedsCore.Order>(allOrders, predicate));
+                    ordersToCancel = System.Linq.Enumerable.ToList<OBVENO.DataFeedsCore.Order>(System.Linq.Enumerable.Where<OBVENO.DataFeedsCore.Order>(allOrders, predicate));
                 }
                 finally
                 {
@@ -75,7 +75,7 @@ namespace TimeAndSales.Windows {
                 }
                 // Iterates the copy, not the registry list, so changes the registry makes while
                 // cancelling do not affect this loop.
-                foreach (DataFeedsCore.Order item in ordersToCancel)
+                foreach (OBVENO.DataFeedsCore.Order item in ordersToCancel)
                 {
                     AppState.FeedRegistry.CancelOrder(item);
                 }
@@ -90,17 +90,17 @@ namespace TimeAndSales.Windows {
                 }
 
                 bool lockTaken = false;
-                System.Collections.Generic.List<DataFeedsCore.Order> ordersLock = null;
-                System.Collections.Generic.List<DataFeedsCore.Order> ordersToCancel;
+                System.Collections.Generic.List<OBVENO.DataFeedsCore.Order> ordersLock = null;
+                System.Collections.Generic.List<OBVENO.DataFeedsCore.Order> ordersToCancel;
                 try
                 {
                     ordersLock = AppState.FeedRegistry.Orders;
                     System.Threading.Monitor.Enter(ordersLock, ref lockTaken);
-                    System.Collections.Generic.List<DataFeedsCore.Order> allOrders = AppState.FeedRegistry.Orders;
+                    System.Collections.Generic.List<OBVENO.DataFeedsCore.Order> allOrders = AppState.FeedRegistry.Orders;
                     // Same as the buy case but for Sell orders: active, with the same portfolio
                     // and security.
-                    System.Func<DataFeedsCore.Order, bool> predicate = (DataFeedsCore.Order order) => {
-                        if (order.Direction != DataFeedsCore.OrderDirections.Sell)
+                    System.Func<OBVENO.DataFeedsCore.Order, bool> predicate = (OBVENO.DataFeedsCore.Order order) => {
+                        if (order.Direction != OBVENO.DataFeedsCore.OrderDirections.Sell)
                         {
                             return false;
                         }
@@ -108,14 +108,14 @@ namespace TimeAndSales.Windows {
                         {
                             return false;
                         }
-                        if (order.State == DataFeedsCore.OrderStates.Active)
+                        if (order.State == OBVENO.DataFeedsCore.OrderStates.Active)
                         {
                             return order.Security == security;
                         }
                         return false;
                     };
 
-                    ordersToCancel = System.Linq.Enumerable.ToList<DataFeedsCore.Order>(System.Linq.Enumerable.Where<DataFeedsCore.Order>(allOrders, predicate));
+                    ordersToCancel = System.Linq.Enumerable.ToList<OBVENO.DataFeedsCore.Order>(System.Linq.Enumerable.Where<OBVENO.DataFeedsCore.Order>(allOrders, predicate));
                 }
                 finally
                 {
@@ -124,7 +124,7 @@ namespace TimeAndSales.Windows {
                         System.Threading.Monitor.Exit(ordersLock);
                     }
                 }
-                foreach (DataFeedsCore.Order item in ordersToCancel)
+                foreach (OBVENO.DataFeedsCore.Order item in ordersToCancel)
                 {
                     AppState.FeedRegistry.CancelOrder(item);
                 }
@@ -138,34 +138,34 @@ namespace TimeAndSales.Windows {
                     return;
                 }
                 bool lockTaken = false;
-                System.Collections.Generic.List<DataFeedsCore.Order> ordersLock = null;
-                System.Collections.Generic.List<DataFeedsCore.Order> ordersToCancel;
+                System.Collections.Generic.List<OBVENO.DataFeedsCore.Order> ordersLock = null;
+                System.Collections.Generic.List<OBVENO.DataFeedsCore.Order> ordersToCancel;
                 try {
                     ordersLock = AppState.FeedRegistry.Orders;
                     System.Threading.Monitor.Enter(ordersLock, ref lockTaken);
-                    System.Collections.Generic.List<DataFeedsCore.Order> allOrders = AppState.FeedRegistry.Orders;
+                    System.Collections.Generic.List<OBVENO.DataFeedsCore.Order> allOrders = AppState.FeedRegistry.Orders;
                     // Direction is not checked here, so every active order for this portfolio and
                     // security is cancelled.
-                    System.Func<DataFeedsCore.Order, bool> predicate = (DataFeedsCore.Order order) => {
+                    System.Func<OBVENO.DataFeedsCore.Order, bool> predicate = (OBVENO.DataFeedsCore.Order order) => {
                         if (order.Portfolio != portfolio)
                         {
                             return false;
                         }
-                        if (order.State == DataFeedsCore.OrderStates.Active)
+                        if (order.State == OBVENO.DataFeedsCore.OrderStates.Active)
                         {
                             return order.Security == security;
                         }
                         return false;
                     };
 
-                    ordersToCancel = System.Linq.Enumerable.ToList<DataFeedsCore.Order>(System.Linq.Enumerable.Where<DataFeedsCore.Order>(allOrders, predicate));
+                    ordersToCancel = System.Linq.Enumerable.ToList<OBVENO.DataFeedsCore.Order>(System.Linq.Enumerable.Where<OBVENO.DataFeedsCore.Order>(allOrders, predicate));
                 } finally {
                     if (lockTaken)
                     {
                         System.Threading.Monitor.Exit(ordersLock);
                     }
                 }
-                foreach (DataFeedsCore.Order item in ordersToCancel)
+                foreach (OBVENO.DataFeedsCore.Order item in ordersToCancel)
                 {
                     AppState.FeedRegistry.CancelOrder(item);
                 }
@@ -178,12 +178,12 @@ namespace TimeAndSales.Windows {
                 // in the opposite direction.
                 if (currentPosition.Volume != 0) {
                     OBVENO.Common.Logging.LoggerHelper.LogInfo(this, "btReverse_Click", new object[0]);
-                    DataFeedsCore.OrderDirections direction = DataFeedsCore.OrderDirections.Sell;
+                    OBVENO.DataFeedsCore.OrderDirections direction = OBVENO.DataFeedsCore.OrderDirections.Sell;
                     if (currentPosition.Volume <= 0) {
-                        direction = DataFeedsCore.OrderDirections.Buy;
+                        direction = OBVENO.DataFeedsCore.OrderDirections.Buy;
                     }
 
-                    DataFeedsCore.OrderTypes type = DataFeedsCore.OrderTypes.Market;
+                    OBVENO.DataFeedsCore.OrderTypes type = OBVENO.DataFeedsCore.OrderTypes.Market;
                     decimal price = new decimal(0);
                     // Twice the absolute volume first closes the position and then opens the same
                     // size the other way. For example, long 3 sells 6 and ends short 3; short 3
@@ -209,13 +209,13 @@ namespace TimeAndSales.Windows {
                 }
 
                 bool lockTaken = false;
-                System.Collections.Generic.List<DataFeedsCore.Order> ordersLock = null;
-                System.Collections.Generic.List<DataFeedsCore.Order> ordersToCancel;
+                System.Collections.Generic.List<OBVENO.DataFeedsCore.Order> ordersLock = null;
+                System.Collections.Generic.List<OBVENO.DataFeedsCore.Order> ordersToCancel;
                 try {
                     ordersLock = AppState.FeedRegistry.Orders;
                     System.Threading.Monitor.Enter(ordersLock, ref lockTaken);
-                    System.Collections.Generic.List<DataFeedsCore.Order> allOrders = AppState.FeedRegistry.Orders;
-                    System.Func<DataFeedsCore.Order, bool> predicate = (DataFeedsCore.Order order) => {
+                    System.Collections.Generic.List<OBVENO.DataFeedsCore.Order> allOrders = AppState.FeedRegistry.Orders;
+                    System.Func<OBVENO.DataFeedsCore.Order, bool> predicate = (OBVENO.DataFeedsCore.Order order) => {
                         // Matching is by AccountID, not by the Portfolio object, so active orders
                         // for this security in any portfolio object that carries the same account
                         // ID are cancelled.
@@ -223,21 +223,21 @@ namespace TimeAndSales.Windows {
                         {
                             return false;
                         }
-                        if (order.State == DataFeedsCore.OrderStates.Active)
+                        if (order.State == OBVENO.DataFeedsCore.OrderStates.Active)
                         {
                             return order.Security == security;
                         }
                         return false;
                     };
 
-                    ordersToCancel = System.Linq.Enumerable.ToList<DataFeedsCore.Order>(System.Linq.Enumerable.Where<DataFeedsCore.Order>(allOrders, predicate));
+                    ordersToCancel = System.Linq.Enumerable.ToList<OBVENO.DataFeedsCore.Order>(System.Linq.Enumerable.Where<OBVENO.DataFeedsCore.Order>(allOrders, predicate));
                 } finally {
                     if (lockTaken)
                     {
                         System.Threading.Monitor.Exit(ordersLock);
                     }
                 }
-                foreach (DataFeedsCore.Order item in ordersToCancel)
+                foreach (OBVENO.DataFeedsCore.Order item in ordersToCancel)
                 {
                     AppState.FeedRegistry.CancelOrder(item);
                 }
@@ -245,7 +245,7 @@ namespace TimeAndSales.Windows {
                 // that. This order is submitted without a second confirmation, because the dialog
                 // above already covered it.
                 if (currentPosition.Volume != 0) {
-                    DataFeedsCore.Order order = AppState.FeedRegistry.gpw(currentPosition);
+                    OBVENO.DataFeedsCore.Order order = AppState.FeedRegistry.gpw(currentPosition);
                     this.SubmitOrder(order);
                 }
             } catch {}
@@ -256,7 +256,7 @@ namespace TimeAndSales.Windows {
         /// quantity is optional; when it is null, defaultQuantity is used. An empty
         /// confirmationText means a generated prompt.
         /// </summary>
-        private void PlaceOrder(DataFeedsCore.OrderDirections direction, DataFeedsCore.OrderTypes orderType, decimal price, int? quantity, string confirmationText) {
+        private void PlaceOrder(OBVENO.DataFeedsCore.OrderDirections direction, OBVENO.DataFeedsCore.OrderTypes orderType, decimal price, int? quantity, string confirmationText) {
             try {
                 decimal tickSize = new decimal(0);
                 // A spread chart uses the spread instrument's tick size; otherwise the single
@@ -277,14 +277,14 @@ namespace TimeAndSales.Windows {
                 // The unadjusted tick price is kept because it becomes the trigger price, while
                 // price itself may be shifted or zeroed.
                 decimal rawPrice = price;
-                if (orderType == DataFeedsCore.OrderTypes.Stop) {
+                if (orderType == OBVENO.DataFeedsCore.OrderTypes.Stop) {
                     // In stop-limit mode, a stop order becomes a stop-limit order. The limit is
                     // moved past the trigger by the slippage, up for buys and down for sells. For
                     // example, a buy trigger at 1000 ticks with a slippage of 2 gives a limit of
                     // 1002 ticks.
                     if (this.IsStopLimitMode()) {
-                        orderType = DataFeedsCore.OrderTypes.StopLimit;
-                        if (direction == DataFeedsCore.OrderDirections.Buy) {
+                        orderType = OBVENO.DataFeedsCore.OrderTypes.StopLimit;
+                        if (direction == OBVENO.DataFeedsCore.OrderDirections.Buy) {
                             price = rawPrice + this.GetSlippage();
                         } else {
                             price -= this.GetSlippage();
@@ -301,7 +301,7 @@ namespace TimeAndSales.Windows {
                     volume = quantity.Value;
                 }
 
-                var order = new DataFeedsCore.Order();
+                var order = new OBVENO.DataFeedsCore.Order();
                 order.Direction = direction;
                 order.Security = security;
                 order.Type = orderType;
@@ -315,7 +315,7 @@ namespace TimeAndSales.Windows {
                 order.OCOGroup = ocoGroup;
 
                 // Limit orders carry no trigger, so the trigger copied from rawPrice is cleared.
-                if (order.Type == DataFeedsCore.OrderTypes.Limit)
+                if (order.Type == OBVENO.DataFeedsCore.OrderTypes.Limit)
                 {
                     order.TriggerPrice = 0;
                 }
@@ -334,7 +334,7 @@ namespace TimeAndSales.Windows {
             } catch {}
         }
 
-        private void SubmitOrder(DataFeedsCore.Order order) {
+        private void SubmitOrder(OBVENO.DataFeedsCore.Order order) {
             try {
                 // When a strategy is attached, it takes the order instead of the registry. If the
                 // strategy throws, the error is shown and the order is not registered.
@@ -351,20 +351,20 @@ namespace TimeAndSales.Windows {
             } catch {}
         }
 
-        private string BuildOrderText(DataFeedsCore.Order order) {
+        private string BuildOrderText(OBVENO.DataFeedsCore.Order order) {
             // Builds the confirmation prompt from the order itself. Any order type not listed here
             // returns an empty string.
-            if (order.Type == DataFeedsCore.OrderTypes.Market) {
-                return string.Format("Do you want to place {0} {1} order on the market?", order.Direction == DataFeedsCore.OrderDirections.Buy ? "Buy" : "Sell", order.QuantityToFill);
+            if (order.Type == OBVENO.DataFeedsCore.OrderTypes.Market) {
+                return string.Format("Do you want to place {0} {1} order on the market?", order.Direction == OBVENO.DataFeedsCore.OrderDirections.Buy ? "Buy" : "Sell", order.QuantityToFill);
             }
-            if (order.Type == DataFeedsCore.OrderTypes.Limit) {
-                return string.Format("Do you want to place {0} {1} order on {2} price?", order.Direction == DataFeedsCore.OrderDirections.Buy ? "Buy" : "Sell", order.QuantityToFill, order.Price);
+            if (order.Type == OBVENO.DataFeedsCore.OrderTypes.Limit) {
+                return string.Format("Do you want to place {0} {1} order on {2} price?", order.Direction == OBVENO.DataFeedsCore.OrderDirections.Buy ? "Buy" : "Sell", order.QuantityToFill, order.Price);
             }
-            if (order.Type == DataFeedsCore.OrderTypes.Stop) {
-                return string.Format("Do you want to place {0} {1} limit order on {2} price?", order.Direction == DataFeedsCore.OrderDirections.Buy ? "Buy" : "Sell", order.QuantityToFill, order.Price);
+            if (order.Type == OBVENO.DataFeedsCore.OrderTypes.Stop) {
+                return string.Format("Do you want to place {0} {1} limit order on {2} price?", order.Direction == OBVENO.DataFeedsCore.OrderDirections.Buy ? "Buy" : "Sell", order.QuantityToFill, order.Price);
             }
-            if (order.Type == DataFeedsCore.OrderTypes.StopLimit) {
-                return string.Format("Do you want to place {0} {1} stop limit order on {2} price?", order.Direction == DataFeedsCore.OrderDirections.Buy ? "Buy" : "Sell", order.QuantityToFill, order.Price);
+            if (order.Type == OBVENO.DataFeedsCore.OrderTypes.StopLimit) {
+                return string.Format("Do you want to place {0} {1} stop limit order on {2} price?", order.Direction == OBVENO.DataFeedsCore.OrderDirections.Buy ? "Buy" : "Sell", order.QuantityToFill, order.Price);
             }
             return string.Empty;
         }

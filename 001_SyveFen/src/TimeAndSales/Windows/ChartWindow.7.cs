@@ -747,7 +747,7 @@ namespace TimeAndSales.Windows
                             // The cast assumes every item in the account list is a Portfolio. Any
                             // other item throws, the catch swallows it, and nothing after this
                             // line runs, so the chart keeps the previous account.
-                            this.portfolio = (DataFeedsCore.Portfolio) this.accountComboBox.SelectedItem;
+                            this.portfolio = (OBVENO.DataFeedsCore.Portfolio) this.accountComboBox.SelectedItem;
                             if (!this.isSpread)
                             {
                                 // A spread window looks up its security from the spread instrument
@@ -805,21 +805,21 @@ namespace TimeAndSales.Windows
                                 // Positions are matched by account id and instrument rather than
                                 // by object reference, so a position held under a different
                                 // Portfolio or Security instance is still found.
-                                List<DataFeedsCore.Position> list2 = AppState.FeedRegistry.Positions.Where<DataFeedsCore.Position>(entry => ((entry.Portfolio.AccountID == this.portfolio.AccountID) && (entry.Security.Instrument == this.security.Instrument))).ToList<DataFeedsCore.Position>();
+                                List<OBVENO.DataFeedsCore.Position> list2 = AppState.FeedRegistry.Positions.Where<OBVENO.DataFeedsCore.Position>(entry => ((entry.Portfolio.AccountID == this.portfolio.AccountID) && (entry.Security.Instrument == this.security.Instrument))).ToList<OBVENO.DataFeedsCore.Position>();
                                 // When no position exists, an empty one for this security and
                                 // portfolio is added. This makes the chart's PnL and the positions
                                 // view reset for the new account instead of keeping the old
                                 // figures.
-                                if (!CollectionHelpers.HasItems<DataFeedsCore.Position>(list2))
+                                if (!CollectionHelpers.HasItems<OBVENO.DataFeedsCore.Position>(list2))
                                 {
-                                    list2.Add(new DataFeedsCore.Position { 
+                                    list2.Add(new OBVENO.DataFeedsCore.Position { 
                                         Security = this.security,
                                         Portfolio = this.portfolio
                                     });
                                 }
                                 // Each position is sent to the chart in turn, so currentPosition
                                 // ends up holding the last one in the list.
-                                foreach (DataFeedsCore.Position position in list2)
+                                foreach (OBVENO.DataFeedsCore.Position position in list2)
                                 {
                                     this.currentPosition = position;
                                     this.chartBox.ReceivePnL(position);

@@ -1,8 +1,9 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 namespace TimeAndSales.Windows
 {
     public sealed partial class ChartWindow : System.Windows.Window, IChartHost, OBVENO.Common.Logging.ILoggerSource, IChartHost2, SyveFen.Chartingg.IChart, System.Windows.Markup.IComponentConnector {
         
-        private readonly SyveFen.other.WindowPlacementPosition placementPosition;
+        private readonly OBVENO.View.WindowPlacementPosition placementPosition;
         
         private readonly SyveFen.SpreadInstrument spreadInstrument;
         
@@ -40,9 +41,9 @@ namespace TimeAndSales.Windows
         
         private System.Action closedCallback;
         
-        private DataFeedsCore.Security security;
+        private OBVENO.DataFeedsCore.Security security;
         
-        private DataFeedsCore.Portfolio portfolio;
+        private OBVENO.DataFeedsCore.Portfolio portfolio;
         
         private bool isSubscribed;
         
@@ -250,7 +251,7 @@ namespace TimeAndSales.Windows
         
         private bool isInitialized;
         
-        private System.Collections.Generic.List<DataFeedsCore.Portfolio> portfolioList;
+        private System.Collections.Generic.List<OBVENO.DataFeedsCore.Portfolio> portfolioList;
         
         private SyveFen.ChartTemplate template;
         
@@ -265,7 +266,7 @@ namespace TimeAndSales.Windows
         /// Keyed first by portfolio, then by security, so each portfolio and security pair maps to
         /// at most one strategy.
         /// </summary>
-        private readonly System.Collections.Generic.Dictionary<DataFeedsCore.Portfolio, System.Collections.Generic.Dictionary<DataFeedsCore.Security, CustomStrategies.IStrategy>> strategiesByPortfolio = new System.Collections.Generic.Dictionary<DataFeedsCore.Portfolio, System.Collections.Generic.Dictionary<DataFeedsCore.Security, CustomStrategies.IStrategy>>();
+        private readonly System.Collections.Generic.Dictionary<OBVENO.DataFeedsCore.Portfolio, System.Collections.Generic.Dictionary<OBVENO.DataFeedsCore.Security, CustomStrategies.IStrategy>> strategiesByPortfolio = new System.Collections.Generic.Dictionary<OBVENO.DataFeedsCore.Portfolio, System.Collections.Generic.Dictionary<OBVENO.DataFeedsCore.Security, CustomStrategies.IStrategy>>();
         
         private readonly System.Collections.Generic.List<CustomStrategies.IStrategy> pendingStrategies = new System.Collections.Generic.List<CustomStrategies.IStrategy>();
         
@@ -405,9 +406,9 @@ namespace TimeAndSales.Windows
         
         private string displayName = string.Empty;
         
-        private System.Collections.Generic.List<DataFeedsCore.Order> orders = new System.Collections.Generic.List<DataFeedsCore.Order>();
+        private System.Collections.Generic.List<OBVENO.DataFeedsCore.Order> orders = new System.Collections.Generic.List<OBVENO.DataFeedsCore.Order>();
         
-        private System.Collections.Generic.List<DataFeedsCore.Portfolio> portfolios = new System.Collections.Generic.List<DataFeedsCore.Portfolio>();
+        private System.Collections.Generic.List<OBVENO.DataFeedsCore.Portfolio> portfolios = new System.Collections.Generic.List<OBVENO.DataFeedsCore.Portfolio>();
         
         /// <summary>
         /// Starts at one contract when no saved volume is restored.
@@ -421,7 +422,7 @@ namespace TimeAndSales.Windows
         /// <summary>
         /// Starts as an empty Position so it is never null before feed positions arrive.
         /// </summary>
-        private DataFeedsCore.Position currentPosition = new DataFeedsCore.Position();
+        private OBVENO.DataFeedsCore.Position currentPosition = new OBVENO.DataFeedsCore.Position();
         
         /// <summary>
         /// Left at DateTime's default, year 1, until the first refresh.
@@ -434,7 +435,7 @@ namespace TimeAndSales.Windows
         /// </summary>
         [System.Runtime.InteropServices.DllImportAttribute("user32.dll", EntryPoint="SetWindowPlacement")]
         [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Bool)]
-        private static extern bool SetWindowPlacement(System.IntPtr hWnd, [System.Runtime.InteropServices.InAttribute()] ref SyveFen.other.WINDOWPLACEMENT lpwndpl);
+        private static extern bool SetWindowPlacement(System.IntPtr hWnd, [System.Runtime.InteropServices.InAttribute()] ref OBVENO.View.WINDOWPLACEMENT lpwndpl);
         
         /// <summary>
         /// Win32 call that reads the window's current placement into a WINDOWPLACEMENT through the
@@ -442,7 +443,7 @@ namespace TimeAndSales.Windows
         /// </summary>
         [System.Runtime.InteropServices.DllImportAttribute("user32.dll", EntryPoint="GetWindowPlacement")]
         [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.Bool)]
-        private static extern bool GetWindowPlacement(System.IntPtr hWnd, out SyveFen.other.WINDOWPLACEMENT lpwndpl);
+        private static extern bool GetWindowPlacement(System.IntPtr hWnd, out OBVENO.View.WINDOWPLACEMENT lpwndpl);
         
         /// <summary>
         /// Builds the chart for either a single instrument or a spread, wires it to the data feed,
@@ -468,7 +469,7 @@ namespace TimeAndSales.Windows
                 // Orders started from the chart are logged and then sent through PlaceOrder with
                 // the chart's volume, direction and order type. No price is passed, and the last
                 // argument is an empty string.
-                this.chartBox.OrderPlacer.OnCallOpenOrder += new System.Action<int, DataFeedsCore.OrderDirections, DataFeedsCore.OrderTypes>(((volume, direction, orderType) => {
+                this.chartBox.OrderPlacer.OnCallOpenOrder += new System.Action<int, OBVENO.DataFeedsCore.OrderDirections, OBVENO.DataFeedsCore.OrderTypes>(((volume, direction, orderType) => {
                     OBVENO.Common.Logging.LoggerHelper.LogInfo(this, string.Concat(new object[] {
                             StringTable.aba(-1745234971), volume, StringTable.aba(-1745239876), orderType, StringTable.aba(-1745239876), direction}), new object[0]);
                     this.PlaceOrder(direction, orderType, volume, null, string.Empty);
@@ -508,27 +509,27 @@ namespace TimeAndSales.Windows
                     this.instrument.OnNewDepthData += new DepthDataHandler(this.UpdateDepthLabels);
                     // Raised when the instrument resolves its feed security, together with the
                     // connector that supplied it.
-                    this.instrument.SecurityReceived += new System.Action<SyveFen.Instrument, DataFeedsCore.Security, DataFeedsCore.IDataFeedConnector>(this.OnSecurityReceived);
+                    this.instrument.SecurityReceived += new System.Action<SyveFen.Instrument, OBVENO.DataFeedsCore.Security, OBVENO.DataFeedsCore.IDataFeedConnector>(this.OnSecurityReceived);
                 }
                 this.Icon = MainWindow.LoadIconFrame();
                 // These subscriptions attach to the shared AppState.FeedRegistry, so the registry
                 // keeps a reference to this window through the handlers.
-                AppState.FeedRegistry.NewSecurities += new System.Action<System.Collections.Generic.IEnumerable<DataFeedsCore.Security>>(this.OnSecuritiesChanged);
-                AppState.FeedRegistry.gop(new System.Action<DataFeedsCore.IDataFeedConnector>(this.OnConnectionChanged));
-                AppState.FeedRegistry.gor(new System.Action<DataFeedsCore.IDataFeedConnector>(this.OnConnectionChanged));
-                AppState.FeedRegistry.PositionsChanged += new System.Action<System.Collections.Generic.IEnumerable<DataFeedsCore.Position>>(this.ReceivePositions);
-                AppState.FeedRegistry.NewPositions += new System.Action<System.Collections.Generic.IEnumerable<DataFeedsCore.Position>>(this.ReceivePositions);
-                AppState.FeedRegistry.OrderChanged += new System.Action<DataFeedsCore.Order>(this.faz);
-                AppState.FeedRegistry.NewOrders += new System.Action<System.Collections.Generic.IEnumerable<DataFeedsCore.Order>>(this.ReceiveOrders);
+                AppState.FeedRegistry.NewSecurities += new System.Action<System.Collections.Generic.IEnumerable<OBVENO.DataFeedsCore.Security>>(this.OnSecuritiesChanged);
+                AppState.FeedRegistry.gop(new System.Action<OBVENO.DataFeedsCore.IDataFeedConnector>(this.OnConnectionChanged));
+                AppState.FeedRegistry.gor(new System.Action<OBVENO.DataFeedsCore.IDataFeedConnector>(this.OnConnectionChanged));
+                AppState.FeedRegistry.PositionsChanged += new System.Action<System.Collections.Generic.IEnumerable<OBVENO.DataFeedsCore.Position>>(this.ReceivePositions);
+                AppState.FeedRegistry.NewPositions += new System.Action<System.Collections.Generic.IEnumerable<OBVENO.DataFeedsCore.Position>>(this.ReceivePositions);
+                AppState.FeedRegistry.OrderChanged += new System.Action<OBVENO.DataFeedsCore.Order>(this.faz);
+                AppState.FeedRegistry.NewOrders += new System.Action<System.Collections.Generic.IEnumerable<OBVENO.DataFeedsCore.Order>>(this.ReceiveOrders);
                 // Portfolio lists are packed into a PortfolioUpdate and handed to the window's
                 // Dispatcher through GuiAsync, so they are applied on the UI thread.
-                AppState.FeedRegistry.NewPortfolios += new System.Action<System.Collections.Generic.IEnumerable<DataFeedsCore.Portfolio>>(((p) => {
+                AppState.FeedRegistry.NewPortfolios += new System.Action<System.Collections.Generic.IEnumerable<OBVENO.DataFeedsCore.Portfolio>>(((p) => {
                     PortfolioUpdate update = new PortfolioUpdate();
                     update.fdz = p;
                     update.fdy = this;
                     OBVENO.Common.Extensions.GuiAsync(this.Dispatcher, new System.Action(update.fea));
                 }));
-                AppState.FeedRegistry.NewMyTrades += new System.Action<System.Collections.Generic.IEnumerable<DataFeedsCore.MyTrade>>(this.FilterMyTrades);
+                AppState.FeedRegistry.NewMyTrades += new System.Action<System.Collections.Generic.IEnumerable<OBVENO.DataFeedsCore.MyTrade>>(this.FilterMyTrades);
                 // Called once with no connector so the connection-dependent state is set up before
                 // any connector event arrives.
                 this.OnConnectionChanged(null);
@@ -662,11 +663,11 @@ namespace TimeAndSales.Windows
         /// Returns the same list instance held by the window. It is null until SetPortfolios is
         /// called.
         /// </summary>
-        public System.Collections.Generic.List<DataFeedsCore.Portfolio> GetPortfolios() {
+        public System.Collections.Generic.List<OBVENO.DataFeedsCore.Portfolio> GetPortfolios() {
             return this.portfolioList;
         }
         
-        public void SetPortfolios(System.Collections.Generic.List<DataFeedsCore.Portfolio> list) {
+        public void SetPortfolios(System.Collections.Generic.List<OBVENO.DataFeedsCore.Portfolio> list) {
             this.portfolioList = list;
         }
         

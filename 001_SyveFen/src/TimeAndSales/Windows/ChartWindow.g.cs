@@ -1,6 +1,6 @@
 using System.Linq;
 using OBVENO.Common;
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 
 namespace TimeAndSales.Windows {
     
@@ -26,7 +26,7 @@ namespace TimeAndSales.Windows {
             
             System.IntPtr oWindowHandle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
             
-            SyveFen.other.WINDOWPLACEMENT placement = new SyveFen.other.WINDOWPLACEMENT();
+            OBVENO.View.WINDOWPLACEMENT placement = new OBVENO.View.WINDOWPLACEMENT();
             
             GetWindowPlacement(oWindowHandle, out placement);
             
@@ -126,7 +126,7 @@ namespace TimeAndSales.Windows {
             
             if ((this.WindowState != System.Windows.WindowState.Minimized)) {
                 
-                settings.WindowPosition = new SyveFen.other.WindowPlacementPosition {
+                settings.WindowPosition = new OBVENO.View.WindowPlacementPosition {
                     Placement = placement,
                 };
             }
@@ -275,7 +275,7 @@ namespace TimeAndSales.Windows {
                     
                     this.instrument.OnNewDepthData -= new DepthDataHandler(this.UpdateDepthLabels);
                     
-                    this.instrument.SecurityReceived -= new System.Action<SyveFen.Instrument, DataFeedsCore.Security, DataFeedsCore.IDataFeedConnector>(this.OnSecurityReceived);
+                    this.instrument.SecurityReceived -= new System.Action<SyveFen.Instrument, OBVENO.DataFeedsCore.Security, OBVENO.DataFeedsCore.IDataFeedConnector>(this.OnSecurityReceived);
                 }
                 catch (System.Exception) {
                 }
@@ -284,7 +284,7 @@ namespace TimeAndSales.Windows {
                 
                 this.instrument.OnNewDepthData += new DepthDataHandler(this.UpdateDepthLabels);
                 
-                this.instrument.SecurityReceived += new System.Action<SyveFen.Instrument, DataFeedsCore.Security, DataFeedsCore.IDataFeedConnector>(this.OnSecurityReceived);
+                this.instrument.SecurityReceived += new System.Action<SyveFen.Instrument, OBVENO.DataFeedsCore.Security, OBVENO.DataFeedsCore.IDataFeedConnector>(this.OnSecurityReceived);
                 
                 this.fullInit = _continious;
                 
@@ -312,7 +312,7 @@ namespace TimeAndSales.Windows {
                     
                     this.ReloadInstrumentState(this.instrument);
                     
-                    this.orders = new System.Collections.Generic.List<DataFeedsCore.Order>(AppState.FeedRegistry.Orders);
+                    this.orders = new System.Collections.Generic.List<OBVENO.DataFeedsCore.Order>(AppState.FeedRegistry.Orders);
                     
                     this.ReceiveOrders(this.orders);
                     
@@ -370,7 +370,7 @@ namespace TimeAndSales.Windows {
         }
         
         
-        private void OnSecurityReceived(SyveFen.Instrument receivedInstrument, DataFeedsCore.Security receivedSecurity, DataFeedsCore.IDataFeedConnector connector) {
+        private void OnSecurityReceived(SyveFen.Instrument receivedInstrument, OBVENO.DataFeedsCore.Security receivedSecurity, OBVENO.DataFeedsCore.IDataFeedConnector connector) {
             
             if (((receivedInstrument == this.instrument) 
                         && (this.security == null))) {
@@ -397,7 +397,7 @@ namespace TimeAndSales.Windows {
                 
                 if (flag) {
                     
-                    this.portfolios = new System.Collections.Generic.List<DataFeedsCore.Portfolio>(AppState.FeedRegistry.GetPortfolios());
+                    this.portfolios = new System.Collections.Generic.List<OBVENO.DataFeedsCore.Portfolio>(AppState.FeedRegistry.GetPortfolios());
                     
                     if (((this.portfolios.Count != 0) 
                                 && (this.portfolio == null))) {
@@ -407,18 +407,18 @@ namespace TimeAndSales.Windows {
                     
                     this.security = (this.isSpread) ? AppState.FeedRegistry.GetSpreadSecurity(this.spreadInstrument) : AppState.FeedRegistry.GetSecurity(e, this.portfolio);
                     
-                    System.Collections.Generic.List<DataFeedsCore.Position> instrumentPositions = System.Linq.Enumerable.ToList<DataFeedsCore.Position>(System.Linq.Enumerable.Where<DataFeedsCore.Position>(AppState.FeedRegistry.Positions, x => ((x.Portfolio == this.portfolio) 
+                    System.Collections.Generic.List<OBVENO.DataFeedsCore.Position> instrumentPositions = System.Linq.Enumerable.ToList<OBVENO.DataFeedsCore.Position>(System.Linq.Enumerable.Where<OBVENO.DataFeedsCore.Position>(AppState.FeedRegistry.Positions, x => ((x.Portfolio == this.portfolio) 
                                             && (x.Security == this.security))));
                     
-                    if ((CollectionUtils.HasItems<DataFeedsCore.Position>(instrumentPositions) == false)) {
+                    if ((CollectionUtils.HasItems<OBVENO.DataFeedsCore.Position>(instrumentPositions) == false)) {
                         
-                        instrumentPositions.Add(new DataFeedsCore.Position {
+                        instrumentPositions.Add(new OBVENO.DataFeedsCore.Position {
                             Security = this.security,
                             Portfolio = this.portfolio,
                         });
                     }
                     
-                    foreach (DataFeedsCore.Position pos in instrumentPositions) {
+                    foreach (OBVENO.DataFeedsCore.Position pos in instrumentPositions) {
                         
                         this.chartBox.ReceivePnL(pos);
                         
@@ -435,7 +435,7 @@ namespace TimeAndSales.Windows {
         }
         
         
-        private void OnConnectionChanged(DataFeedsCore.IDataFeedConnector connector) {
+        private void OnConnectionChanged(OBVENO.DataFeedsCore.IDataFeedConnector connector) {
             
             this.Dispatcher.GuiAsync(() => {
                 
@@ -463,7 +463,7 @@ namespace TimeAndSales.Windows {
                 
                 this.portfolios = AppState.FeedRegistry.GetPortfolios();
                 
-                DataFeedsCore.Portfolio selectedTemp = null;
+                OBVENO.DataFeedsCore.Portfolio selectedTemp = null;
                 
                 if ((this.accountComboBox.Text != string.Empty)) {
                     
@@ -472,7 +472,7 @@ namespace TimeAndSales.Windows {
                 
                 this.accountComboBox.Items.Clear();
                 
-                foreach (DataFeedsCore.Portfolio portfolio in this.portfolios) {
+                foreach (OBVENO.DataFeedsCore.Portfolio portfolio in this.portfolios) {
                     
                     if ((portfolio.ToString() == this.selectedAccount)) {
                         
@@ -508,7 +508,7 @@ namespace TimeAndSales.Windows {
         }
         
         
-        private void ReceivePositions(System.Collections.Generic.IEnumerable<DataFeedsCore.Position> positions) {
+        private void ReceivePositions(System.Collections.Generic.IEnumerable<OBVENO.DataFeedsCore.Position> positions) {
             
             try {
                 
@@ -519,9 +519,9 @@ namespace TimeAndSales.Windows {
                 
                 bool positionFounded = false;
                 
-                positions = new System.Collections.Generic.List<DataFeedsCore.Position>(AppState.FeedRegistry.Positions);
+                positions = new System.Collections.Generic.List<OBVENO.DataFeedsCore.Position>(AppState.FeedRegistry.Positions);
                 
-                foreach (DataFeedsCore.Position position in positions) {
+                foreach (OBVENO.DataFeedsCore.Position position in positions) {
                     
                     if (((this.portfolio != null) 
                                 && ((position.Portfolio.AccountID == this.portfolio.AccountID) 
@@ -539,7 +539,7 @@ namespace TimeAndSales.Windows {
                 
                 if ((positionFounded == false)) {
                     
-                    this.currentPosition = new DataFeedsCore.Position();
+                    this.currentPosition = new OBVENO.DataFeedsCore.Position();
                     
                     this.chartBox.ReceivePnL(this.currentPosition);
                 }
@@ -577,7 +577,7 @@ namespace TimeAndSales.Windows {
         }
         
         
-        private void ReceiveOrders(System.Collections.Generic.IEnumerable<DataFeedsCore.Order> orders) {
+        private void ReceiveOrders(System.Collections.Generic.IEnumerable<OBVENO.DataFeedsCore.Order> orders) {
             
             try {
                 
@@ -586,7 +586,7 @@ namespace TimeAndSales.Windows {
                     return;
                 }
                 
-                this.chartBox.ReceiveOrders(System.Linq.Enumerable.ToList<DataFeedsCore.Order>(System.Linq.Enumerable.Where<DataFeedsCore.Order>(AppState.FeedRegistry.Orders, x => (!(x.Security == null) 
+                this.chartBox.ReceiveOrders(System.Linq.Enumerable.ToList<OBVENO.DataFeedsCore.Order>(System.Linq.Enumerable.Where<OBVENO.DataFeedsCore.Order>(AppState.FeedRegistry.Orders, x => (!(x.Security == null) 
                                 && (x.Security.Instrument == this.security.Instrument)))));
             }
             catch (System.Exception) {
@@ -650,7 +650,7 @@ namespace TimeAndSales.Windows {
             
             OBVENO.Common.Logging.LoggerHelper.LogInfo(this, "Sell Market Action executed.");
             
-            this.PlaceOrder(DataFeedsCore.OrderDirections.Buy, DataFeedsCore.OrderTypes.Market, new decimal(0), null, string.Empty);
+            this.PlaceOrder(OBVENO.DataFeedsCore.OrderDirections.Buy, OBVENO.DataFeedsCore.OrderTypes.Market, new decimal(0), null, string.Empty);
         }
         
         
@@ -658,7 +658,7 @@ namespace TimeAndSales.Windows {
             
             OBVENO.Common.Logging.LoggerHelper.LogInfo(this, "Buy Market Action executed.");
             
-            this.PlaceOrder(DataFeedsCore.OrderDirections.Sell, DataFeedsCore.OrderTypes.Market, new decimal(0), null, string.Empty);
+            this.PlaceOrder(OBVENO.DataFeedsCore.OrderDirections.Sell, OBVENO.DataFeedsCore.OrderTypes.Market, new decimal(0), null, string.Empty);
         }
         
         
@@ -671,7 +671,7 @@ namespace TimeAndSales.Windows {
             
             OBVENO.Common.Logging.LoggerHelper.LogInfo(this, "Sell Limit Action executed.");
             
-            this.PlaceOrder(DataFeedsCore.OrderDirections.Buy, DataFeedsCore.OrderTypes.Limit, this.GetBestAskPrice(), null, string.Empty);
+            this.PlaceOrder(OBVENO.DataFeedsCore.OrderDirections.Buy, OBVENO.DataFeedsCore.OrderTypes.Limit, this.GetBestAskPrice(), null, string.Empty);
         }
         
         
@@ -684,7 +684,7 @@ namespace TimeAndSales.Windows {
             
             OBVENO.Common.Logging.LoggerHelper.LogInfo(this, "Buy Limit Action executed.");
             
-            this.PlaceOrder(DataFeedsCore.OrderDirections.Sell, DataFeedsCore.OrderTypes.Limit, this.GetBestAskPrice(), null, string.Empty);
+            this.PlaceOrder(OBVENO.DataFeedsCore.OrderDirections.Sell, OBVENO.DataFeedsCore.OrderTypes.Limit, this.GetBestAskPrice(), null, string.Empty);
         }
         
         
@@ -697,7 +697,7 @@ namespace TimeAndSales.Windows {
             
             OBVENO.Common.Logging.LoggerHelper.LogInfo(this, "Sell Stop Action executed.");
             
-            this.PlaceOrder(DataFeedsCore.OrderDirections.Buy, DataFeedsCore.OrderTypes.Limit, this.GetBestBidPrice(), null, string.Empty);
+            this.PlaceOrder(OBVENO.DataFeedsCore.OrderDirections.Buy, OBVENO.DataFeedsCore.OrderTypes.Limit, this.GetBestBidPrice(), null, string.Empty);
         }
         
         
@@ -710,7 +710,7 @@ namespace TimeAndSales.Windows {
             
             OBVENO.Common.Logging.LoggerHelper.LogInfo(this, "Buy Stop Action executed.");
             
-            this.PlaceOrder(DataFeedsCore.OrderDirections.Sell, DataFeedsCore.OrderTypes.Limit, this.GetBestBidPrice(), null, string.Empty);
+            this.PlaceOrder(OBVENO.DataFeedsCore.OrderDirections.Sell, OBVENO.DataFeedsCore.OrderTypes.Limit, this.GetBestBidPrice(), null, string.Empty);
         }
     }
 }

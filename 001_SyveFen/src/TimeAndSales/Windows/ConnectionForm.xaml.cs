@@ -8,7 +8,7 @@ using System.Windows.Input;
 using OBVENO.Common;
 using OBVENO.Types;
 using SyveFen.ConnectionWindows;
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 
 namespace TimeAndSales.Windows
 {
@@ -102,7 +102,7 @@ namespace TimeAndSales.Windows
 
                 var text = DataProtector.Encode(JSONHelper.Serialize(config), AppState.ConfigKey);
 
-                CursorHelper.WriteText("ConnectionForm", string.Empty, text);
+                SettingsStorage.Save("ConnectionForm", string.Empty, text);
             }
             catch 
             {

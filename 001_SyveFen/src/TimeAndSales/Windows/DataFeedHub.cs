@@ -7,7 +7,7 @@ using SyveFen.ConnectionWindows;
 using OBVENO.Common;
 using OBVENO.Common.Collections;
 using OBVENO.Common.Logging;
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 using Instrument = SyveFen.Instrument;
 using SpreadInstrument = SyveFen.SpreadInstrument;
 using SoundsSettings = SyveFen.other.SoundsSettings;
@@ -974,7 +974,7 @@ namespace TimeAndSales.Windows
         {
             try
             {
-                var data = CursorHelper.GetValue("ConnectorsParameters1", string.Empty);
+                var data = SettingsStorage.Load("ConnectorsParameters1", string.Empty);
 
                 if (data != string.Empty)
                 {
@@ -992,7 +992,7 @@ namespace TimeAndSales.Windows
                 }
                 else
                 {
-                    var dataFeedData = CursorHelper.GetValue(StringTable.Get(-1745227918), string.Empty);
+                    var dataFeedData = SettingsStorage.Load(StringTable.Get(-1745227918), string.Empty);
 
                     if (dataFeedData != string.Empty)
                     {

@@ -1,3 +1,4 @@
+using ChartControl = SyveFen.Chartingg.ChartControl;
 using System;
 using System.Windows;
 using OBVENO.Common.Logging;

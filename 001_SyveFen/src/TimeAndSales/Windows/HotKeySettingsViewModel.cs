@@ -103,7 +103,7 @@ namespace TimeAndSales.Windows
             _keysConfigs = new Dictionary<string, HotKeyBinding>();
             try
             {
-                String jsonObj = CursorHelper.bkc(gv.kfk, string.Empty);
+                String jsonObj = SettingsStorage.Load(gv.kfk, string.Empty);
 
                 // Saved data lacking an "Instrument" entry is treated as absent and replaced by
                 // the built-in defaults.
@@ -124,7 +124,7 @@ namespace TimeAndSales.Windows
             try
             {
                 String jsonObj = OBVENO.Common.JSONHelper.Serialize(_keysConfigs);
-                CursorHelper.bka(gv.kfk, string.Empty, jsonObj);
+                SettingsStorage.Save(gv.kfk, string.Empty, jsonObj);
             }
             catch
             { }

@@ -13,16 +13,16 @@ namespace TimeAndSales.Windows
     {
 		private readonly IChartHost2 chartHost;
 		private bool continuousSelected;
-		private readonly WindowKind windowKind;
+		private readonly SyveFen.ViewModel.Support.WindowType windowKind;
 		private SyveFen.Instrument pendingInstrument;
-		private InstrumentViewModel viewModel;
+		private InstrumentsViewModel viewModel;
 
 		public InstrumentWindow(IChartHost2 host) {
 			this.chartHost = host;
 			this.Setup();
 		}
 
-		public InstrumentWindow(WindowKind kind) {
+		public InstrumentWindow(SyveFen.ViewModel.Support.WindowType kind) {
 			this.windowKind = kind;
 			this.Setup();
 		}
@@ -30,7 +30,7 @@ namespace TimeAndSales.Windows
 		private void Setup() {
 			InitializeComponent();
 			this.Icon = (ImageSource)MainWindow.LoadIconFrame();
-			this.viewModel = new InstrumentViewModel();
+			this.viewModel = new InstrumentsViewModel();
 			this.DataContext = this.viewModel;
 		}
 
@@ -67,7 +67,7 @@ namespace TimeAndSales.Windows
 			InstrumentGroup group;
 			if ((group = e.NewValue as InstrumentGroup) != null) {
 				this.viewModel.SelectedInstrumentsGroup = group;
-				InstrumentViewModel model = this.viewModel;
+				InstrumentsViewModel model = this.viewModel;
 				IEnumerable<SyveFen.Instrument> groupInstruments = group.GroupInstruments;
 				// Picks the group's first instrument marked as the current contract; if none is
 				// marked, the selection becomes null.
@@ -82,7 +82,7 @@ namespace TimeAndSales.Windows
 			// The first row cannot move up; after the swap, selection follows the moved row to
 			// index - 1.
 			if (index > 0) {
-				this.viewModel.bmk(index);
+				this.viewModel.MoveFavouriteUp(index);
 				this.GroupList.SelectedIndex = index - 1;
 			}
 		}
@@ -93,7 +93,7 @@ namespace TimeAndSales.Windows
 			int index = this.GroupList.SelectedIndex;
 			// The last row cannot move down; selection then follows the row to index + 1.
 			if (index < this.GroupList.Items.Count - 1) {
-				this.viewModel.bml(index);
+				this.viewModel.MoveFavouriteDown(index);
 				this.GroupList.SelectedIndex = index + 1;
 			}
 		}
@@ -131,58 +131,58 @@ namespace TimeAndSales.Windows
 				this.Dispatcher.BeginInvoke((Action)(() => {
 					// When a host callback was supplied, the instrument goes back to the caller
 					// instead of opening a window; the picker then closes.
-					this.chartHost(instrument, this.continuousSelected);
+					this.chartHost.SelectionChanged(instrument, this.continuousSelected);
 					this.Close();
 				}));
 			} else {
 				// Both branches run through the dispatcher because Instrument_EndSubscription may
 				// be raised off the UI thread.
 				this.Dispatcher.BeginInvoke((Action)(() => {
-					if (this.windowKind == WindowKind.Chart) {
+					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.Chart) {
 						ChartWindow chartWindow = new ChartWindow(instrument, null, null, this.continuousSelected);
 						chartWindow.Init();
 						chartWindow.Show();
 						MainWindow.charts.Add(chartWindow);
 					}
-					if (this.windowKind == WindowKind.AllPrice) {
+					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.AllPrice) {
 						AllPriceWindow allPriceWindow = new AllPriceWindow(instrument, null);
 						allPriceWindow.Show();
 						MainWindow.allPriceWindows.Add(allPriceWindow);
 					}
-					if (this.windowKind == WindowKind.TickChart) {
+					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.TickCluster) {
 						TickWindow tickWindow = new TickWindow(instrument, (SyveFen.TickWindowSetting) null);
 						tickWindow.Show();
 						tickWindow.xh();
 						MainWindow.tickCharts.Add(tickWindow);
 					}
-					if (this.windowKind == WindowKind.Tape) {
+					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.Tape) {
 						TapeWindow tapeWindow = new TapeWindow(instrument, (SyveFen.TapeWindowSetting) null);
 						tapeWindow.Show();
 						MainWindow.tapes.Add(tapeWindow);
 					}
-					if (this.windowKind == WindowKind.PriceLevels) {
+					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.SmartDom) {
 						PriceSource priceSource = new PriceSource(instrument);
 						PriceWindow priceWindow = new PriceWindow(priceSource, instrument.PriceFormat, instrument.Name, null);
 						priceWindow.Show();
 						MainWindow.domWindows.Add(priceWindow);
 					}
-					if (this.windowKind == WindowKind.SpreadTape) {
+					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.SpreadTape) {
 						SpreadTapeWindow spreadTapeWindow = new SpreadTapeWindow(instrument, (SyveFen.SpreadTapeWindowSettings) null);
 						spreadTapeWindow.Show();
 						MainWindow.spreadTapes.Add(spreadTapeWindow);
 					}
-					if (this.windowKind == WindowKind.BigTradeTape) {
+					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.TapeLimit) {
 						BigTradeTapeWindow bigTradeTapeWindow = new BigTradeTapeWindow(instrument, null);
 						bigTradeTapeWindow.Show();
 						MainWindow.limitTapes.Add(bigTradeTapeWindow);
 					}
-					if (this.windowKind == WindowKind.TradingDom) {
+					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.TradingDOM) {
 						TradingDomWindow tradingDomWindow = new TradingDomWindow(instrument, null);
 						tradingDomWindow.Show();
 						MainWindow.tradingDoms.Add(tradingDomWindow);
 					}
-					if (this.windowKind == WindowKind.BigTrades) {
-						BigTradesWindow bigTradesWindow = new BigTradesWindow(instrument);
+					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.TapeVizualizer) {
+						BigTradeWindow bigTradesWindow = new BigTradeWindow(instrument);
 						bigTradesWindow.Show();
 					}
 					this.Close();
@@ -214,7 +214,7 @@ namespace TimeAndSales.Windows
 
 		private void Window_Closing(object sender, CancelEventArgs e) {
 			// Runs on every close, including the Close calls after an instrument opens.
-			this.viewModel.bmh();
+			this.viewModel.SaveFavourites();
 		}
 
 		private void GroupList_MouseDoubleClick(object sender, MouseButtonEventArgs e) {

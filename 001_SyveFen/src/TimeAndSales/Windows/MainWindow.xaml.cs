@@ -14,7 +14,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using OBVENO.Common;
 using OBVENO.Common.Logging;
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 using SyveFen;
 using SyveFen.Alerts;
 using SyveFen.Chartingg;
@@ -881,7 +881,7 @@ namespace TimeAndSales.Windows
                 // useStorage writes through CursorHelper with the given extension. Otherwise path
                 // is used as a plain file path and the extension is ignored.
                 if (useStorage)
-                    CursorHelper.SaveData(path, extension, json);
+                    SettingsStorage.Save(path, extension, json);
                 else
                     File.WriteAllText(path, json);
             }
@@ -897,7 +897,7 @@ namespace TimeAndSales.Windows
             {
                 LoggerHelper.LogInfo(this, StringTable.Get(-1745253034) + path);
                 var instrumentNames = new List<string>();
-                var content = CursorHelper.LoadData(path, extension);
+                var content = SettingsStorage.Load(path, extension);
                 if (content == string.Empty)
                 {
                     LoggerHelper.LogInfo(this, StringTable.Get(-1745252995));
@@ -1113,7 +1113,7 @@ namespace TimeAndSales.Windows
                 SaveWorkspace(workspaceName + StringTable.Get(-1745252480), StringTable.Get(-1745252458), true);
                 var workspaceKey = string.Format(StringTable.Get(-1745253099), AppState.CompanyName, AppState.ProductName, AppState.ProductVersion, workspaceName);
                 if (rememberWorkspace)
-                    CursorHelper.SaveValue(StringTable.Get(-1745253057), workspaceKey);
+                    SettingsStorage.Save(StringTable.Get(-1745253057), workspaceKey);
             }
             // Feeds are shut down on every exit that is not cancelled, after any save.
             AppState.FeedRegistry.Shutdown();
@@ -1173,11 +1173,11 @@ namespace TimeAndSales.Windows
         {
             try
             {
-                var content = CursorHelper.LoadData(StringTable.Get(-1745253068), string.Empty);
+                var content = SettingsStorage.Load(StringTable.Get(-1745253068), string.Empty);
                 if (content != string.Empty)
                     timeZones = JSONHelper.Deserialize<List<TimeZoneItem>>(content);
 
-                content = CursorHelper.LoadData(StringTable.Get(-1745255722), string.Empty);
+                content = SettingsStorage.Load(StringTable.Get(-1745255722), string.Empty);
                 if (content != string.Empty)
                     timeZoneOverrides = JSONHelper.Deserialize<List<TimeZoneItem>>(content);
 

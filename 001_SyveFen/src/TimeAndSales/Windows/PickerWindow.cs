@@ -20,7 +20,7 @@ public sealed partial class PickerWindow : System.Windows.Window {
 
     public PickerWindow() {
         this.InitializeComponent();
-        var loc = CursorHelper.bjo();
+        var loc = SettingsStorage.GetCursorPosition();
         this.Top  = loc.Y;
         this.Left = loc.X;
     }

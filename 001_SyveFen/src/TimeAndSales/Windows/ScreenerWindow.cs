@@ -27,7 +27,7 @@ namespace TimeAndSales.Windows
             this.InitializeComponent();
             base.DataContext = ViewModel;
             base.Icon = MainWindow.LoadIconFrame();
-            POINT cursorPosition = CursorHelper.bjo();
+            POINT cursorPosition = SettingsStorage.GetCursorPosition();
             base.Top = (double) cursorPosition.Y;
             base.Left = (double) cursorPosition.X;
         }

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using OBVENO.Types;
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 using SyveFen;
 using SyveFen.Chartingg.ChartControl;
 
@@ -59,7 +59,7 @@ namespace TimeAndSales.Windows
         readonly List<BigTrade> bigTrades = new List<BigTrade>();
         public bool isClosed = false;
 
-        public STapeSettings tapeSettings;
+        public TapeLimitSettings tapeSettings;
 
         readonly ChartBox chartBox;
 

@@ -8,7 +8,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using OBVENO.Common.Logging;
 using OBVENO.Types;
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
+using SyveFen;
 
 namespace TimeAndSales.Windows
 {

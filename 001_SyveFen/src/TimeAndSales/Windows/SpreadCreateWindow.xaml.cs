@@ -16,7 +16,7 @@ namespace TimeAndSales.Windows
         {
             InitializeComponent();
             // Opens the window at the mouse cursor.
-            var pos = CursorHelper.GetCursorPosition();
+            var pos = SettingsStorage.GetCursorPosition();
             Top = pos.Y;
             Left = pos.X;
         }

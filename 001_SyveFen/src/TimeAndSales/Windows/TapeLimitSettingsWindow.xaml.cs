@@ -11,7 +11,7 @@ namespace TimeAndSales.Windows
         {
             InitializeComponent();
             // Opens the window at the current cursor position.
-            var pos = CursorHelper.bjo();
+            var pos = SettingsStorage.GetCursorPosition();
             Top = pos.Y;
             Left = pos.X;
             settings = size;

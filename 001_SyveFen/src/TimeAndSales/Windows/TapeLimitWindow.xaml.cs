@@ -3,7 +3,7 @@ namespace TimeAndSales.Windows
     using SyveFen;
     using OBVENO.Indicators;
     using OBVENO.Types;
-    using DataFeedsCore;
+    using OBVENO.DataFeedsCore;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -431,7 +431,7 @@ namespace TimeAndSales.Windows
             Show();
         }
 
-        public void ApplyLayoutName(string name)
+        public void ApplyLayout(string name)
         {
             SetLayoutName(name);
             ApplyTaskbarVisibility();

@@ -11,7 +11,7 @@ using OBVENO.Common;
 using OBVENO.Common.Logging;
 using OBVENO.Types;
 using CustomStrategies;
-using DataFeedsCore;
+using OBVENO.DataFeedsCore;
 using SyveFen.TradingModule;
 using SyveFen.TradingModule.Columns;
 using SyveFen.TradingModule.Controls;
@@ -19,7 +19,7 @@ using AppResources = SyveFen.Properties.Resources;
 
 namespace TimeAndSales.Windows
 {
-    public sealed partial class TradingDomWindow : Window, IChartHost, IChartHost2, IDomHost
+    public sealed partial class TradingDomWindow : Window, IChartHost, IChartHost2
     {
         /// <summary>
         /// The ladder control hosted in formsHost; it is created in the constructor and is the
@@ -55,7 +55,7 @@ namespace TimeAndSales.Windows
 
         public bool IsClosing;
 
-        private readonly HotkeyHandler hotkeys = new HotkeyHandler();
+        private readonly HotKeyHandler hotkeys = new HotKeyHandler();
 
         private readonly List<IStrategy> strategies = new List<IStrategy>();
 
@@ -93,7 +93,7 @@ namespace TimeAndSales.Windows
         /// Chosen in timeInForceCombo; GoodTillCancel gives orders an expiry of DateTime.MaxValue,
         /// Day gives today's date.
         /// </summary>
-        private ExpirationMode expirationMode = ExpirationMode.Day;
+        private SyveFen.TradingModule.TIF expirationMode = SyveFen.TradingModule.TIF.DAY;
 
         /// <summary>
         /// A null settings means a new window: the instrument is selected at the end. With
@@ -211,7 +211,7 @@ namespace TimeAndSales.Windows
                 });
                 if (settings == null)
                     SelectInstrument(instrument);
-                SyveFen.View.ThemeSelector.ThemeChanged += OnThemeChanged;
+                OBVENO.View.Themes.ThemeSelector.ThemeChanged += OnThemeChanged;
             }
             catch
             {
@@ -459,7 +459,7 @@ namespace TimeAndSales.Windows
             try
             {
                 var expiryDate = DateTime.Today;
-                if (expirationMode == ExpirationMode.GoodTillCancel)
+                if (expirationMode == SyveFen.TradingModule.TIF.GTC)
                     expiryDate = DateTime.MaxValue;
 
                 var triggerPrice = price;
@@ -739,7 +739,7 @@ namespace TimeAndSales.Windows
         private void OnTimeInForceChanged(object sender, SelectionChangedEventArgs e)
         {
             var item = (ComboBoxItem)e.AddedItems[0];
-            expirationMode = (string)item.Content == "GTC" ? ExpirationMode.GoodTillCancel : ExpirationMode.Day;
+            expirationMode = (string)item.Content == "GTC" ? SyveFen.TradingModule.TIF.GTC : SyveFen.TradingModule.TIF.DAY;
         }
 
         private void OnFormsHostSizeChanged(object sender, SizeChangedEventArgs e)
@@ -860,7 +860,7 @@ namespace TimeAndSales.Windows
                 }
 
                 var direction = orderTypeCombo.SelectedIndex > 2 ? OrderDirections.Sell : OrderDirections.Buy;
-                var expiryDate = expirationMode == ExpirationMode.GoodTillCancel ? DateTime.MaxValue : DateTime.Today;
+                var expiryDate = expirationMode == SyveFen.TradingModule.TIF.GTC ? DateTime.MaxValue : DateTime.Today;
                 // A trigger price is taken only for stop-limit orders, and otherwise is 0.
                 var triggerPrice = type == OrderTypes.StopLimit && triggerPriceInput.Value.HasValue
                     ? triggerPriceInput.Value.Value

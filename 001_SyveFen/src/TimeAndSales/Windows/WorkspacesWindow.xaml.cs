@@ -18,7 +18,7 @@ namespace TimeAndSales.Windows
         public WorkspacesWindow(MainWindow view)
         {
             InitializeComponent();
-            var pos = CursorHelper.bjo();
+            var pos = SettingsStorage.GetCursorPosition();
             Top = pos.Y;
             Left = pos.X;
             mainWindow = view;

@@ -498,9 +498,9 @@ namespace SyveFen.Chartingg.ChartControl
                     // Cumulative trades charts load only the last day of big trades; every other
                     // type requests history over BeginDate to Enddate.
                     if (ChartType != ChartPeriod.CumulativeTrades)
-                        AppState.AccessState.LoadHistory(new HistoryRequest(Instrument.Id, instrumentFeed.RequestId, BeginDate, Enddate, GetChartPeriod(), (int)ChartType, ReversalBarsProveValue, _isContinious, TickTrend, TickReversal, ChartScale, ScaleByLowerValue));
+                        AppState.AccessState.LoadHistory(new HistoryRequest(Instrument.Id, instrumentFeed.ReceiverId, BeginDate, Enddate, GetChartPeriod(), (int)ChartType, ReversalBarsProveValue, _isContinious, TickTrend, TickReversal, ChartScale, ScaleByLowerValue));
                     else
-                        Instrument.GetBigTrades(Enddate.AddDays(-1), Enddate, cumulativeFeed.RequestId, CumulativeTradesFilter, MaxCumulativeTradesFilter);
+                        Instrument.GetBigTrades(Enddate.AddDays(-1), Enddate, cumulativeFeed.ReceiverId, CumulativeTradesFilter, MaxCumulativeTradesFilter);
                 }
                 return true;
             }

@@ -120,7 +120,7 @@ namespace SyveFen.Chartingg.ChartControl
 				{
 					if (CandleCreator != null)
 					{
-						CandleCreator.OnNewOBVENOCandle -= OnNewCandle;
+						CandleCreator.RemoveCandleUpdatingHandler(OnNewCandle);
 					}
 					if (Instrument != null)
 					{
@@ -249,10 +249,10 @@ namespace SyveFen.Chartingg.ChartControl
 					Step = Instrument.TickSize * ChartScale;
 
 					CandleCreator.AddCandles(candles); // добавим в форматирователь свечек
-					Candles = CandleCreator.OBVENOCandles;
-					CandleCreator.OnNewOBVENOCandle += OnNewCandle; // добавим событие появления новой свечки
+					Candles = CandleCreator.RawCandles;
+					CandleCreator.AddCandleUpdatingHandler(OnNewCandle); // добавим событие появления новой свечки
 
-					CandleCreator.OnRemoveOBVENOCandle += (c) =>
+					CandleCreator.AddCandleRemovingHandler((c) =>
 																 {
 																	 // When the view is near the right edge, within five
 																	 // candles, it follows the end of the chart as old
@@ -265,7 +265,7 @@ namespace SyveFen.Chartingg.ChartControl
 																	 }
 																	 catch { }
 																	 DrawNow(false);
-																 };
+																 });
 
 					// если офлайн то будем отрисовывать из истории
 					if (!Historical && candles.Count != 0)
@@ -283,7 +283,7 @@ namespace SyveFen.Chartingg.ChartControl
 				else
 				{
 					CandleCreator.AddCandles(candles); // добавим в форматирователь свечек
-					Candles = CandleCreator.OBVENOCandles;
+					Candles = CandleCreator.RawCandles;
 
 					// если офлайн то будем отрисовывать из истории
 
@@ -305,7 +305,7 @@ namespace SyveFen.Chartingg.ChartControl
 
 					_spread.OnSpreadTicks += OnSpreadTicks; // добавим событие приёма новых сделок
 
-					CandleCreator.OnNewOBVENOCandle += OnNewCandle; // добавим событие появления новой свечки
+					CandleCreator.AddCandleUpdatingHandler(OnNewCandle); // добавим событие появления новой свечки
 				}
 
 				if (Candles.Count != 0)
@@ -393,7 +393,7 @@ namespace SyveFen.Chartingg.ChartControl
 		{
 			try
 			{
-				CandleCreator.UpdateBigTrade(bt);
+				CandleCreator.OnBigTradeUpdate(bt);
 			}
 			catch { return; }
 		}
@@ -441,7 +441,7 @@ namespace SyveFen.Chartingg.ChartControl
 			{
 				foreach (BigTrade big in bts)
 				{
-					CandleCreator.AddBigTrade(big);
+					CandleCreator.OnBigTrade(big);
 				}
 			}
 			catch { }
@@ -461,7 +461,7 @@ namespace SyveFen.Chartingg.ChartControl
 				if (ChartType == ChartPeriod.Time)
 				{
 					if (MinuteInterval != -1)
-						CandleCreator = new TimeFrameCandleCreator(MinuteInterval, Шаг);
+						CandleCreator = new TimeFrameCandleCreator(MinuteInterval, Шаг, null);
 					else
 						CandleCreator = new CustomTimePeriodCandleCreator(CustomMinuteInterval, Шаг);
 				}
@@ -561,7 +561,7 @@ namespace SyveFen.Chartingg.ChartControl
 				_lastPrice = Candles[Candles.Count - 1].Close;
 
 				if (ticks.Count != 0)
-					_priceString = GetPriceString(ticks[ticks.Count - 1].Print.price, _spread.TickSize);
+					_priceString = GetPriceString(ticks[ticks.Count - 1].Print.Price, _spread.TickSize);
 
 				DrawNow(false);
 			}

@@ -17,7 +17,7 @@ namespace SyveFen.Chartingg.ChartControl
 		{
 			try
 			{
-				string json = CursorHelper.ReadFile(filename, StringTable.Get(-1745238275));
+				string json = SettingsStorage.Load(filename, StringTable.Get(-1745238275));
 				json = json.Replace(StringTable.Get(-1745238387), StringTable.Get(-1745238356));
 				json = json.Replace(StringTable.Get(-1745238456), StringTable.Get(-1745238438));
 				json = json.Replace(StringTable.Get(-1745238419), StringTable.Get(-1745238401));
@@ -57,7 +57,7 @@ namespace SyveFen.Chartingg.ChartControl
 			ChartTemplate template = new ChartTemplate();
 			try
 			{
-				string json = CursorHelper.ReadFile(filename, StringTable.Get(-1745238291));
+				string json = SettingsStorage.Load(filename, StringTable.Get(-1745238291));
 				template = JSONHelper.Deserialize<ChartTemplate>(json) ?? new ChartTemplate();
 			}
 			catch
@@ -71,7 +71,7 @@ namespace SyveFen.Chartingg.ChartControl
 			try
 			{
 				DeletePanels();
-				string json = CursorHelper.ReadFile(filename, StringTable.Get(-1745238291));
+				string json = SettingsStorage.Load(filename, StringTable.Get(-1745238291));
 				json = json.Replace(StringTable.Get(-1745238456), StringTable.Get(-1745238438));
 				json = json.Replace(StringTable.Get(-1745238419), StringTable.Get(-1745238401));
 				json = json.Replace(StringTable.Get(-1745238513), StringTable.Get(-1745238527));

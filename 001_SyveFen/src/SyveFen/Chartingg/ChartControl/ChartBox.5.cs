@@ -1,17 +1,9 @@
 namespace SyveFen.Chartingg.ChartControl
 {
     using SyveFen;
-    using SyveFen.Batching;
     using SyveFen.Chartingg.ChartControl;
-    using SyveFen.Chartingg.Interfaces;
-    using SyveFen.Chartingg.Models;
-    using SyveFen.ChartObjectsTabs;
-    using SyveFen.Core.Enums;
     using SyveFen.DrawingObjects;
     using SyveFen.Indicators.other;
-    using SyveFen.Settings;
-    using SyveFen.Settings.ColorSettings;
-    using SyveFen.Settings.General;
     using OBVENO.Common;
     using OBVENO.Common.Logging;
     using OBVENO.Indicators;

@@ -58,15 +58,15 @@ namespace SyveFen.Chartingg.ChartControl
 					Context = context
 				};
 				Dictionary<int, string> labels = new Dictionary<int, string>();
-				this.gridBatch.dat.Clear();
-				this.axisBatch.dat.Clear();
+				this.gridBatch.Actions.Clear();
+				this.axisBatch.Actions.Clear();
 				int halfBarWidth = this.ШиринаБаров / 2;
 				int gridStep = this.Settings.CustomVertGridStep;
 				DateTime origin = default(DateTime);
 				int lastX = 0;
 				TimeVisualType timeFormat = this.Settings.TimeFormat;
 				bool isDaily = this.ChartType == ChartPeriod.TimeFrame && this.MinuteInterval == OBVENO.Types.TF.Days;
-				string format = CursorHelper.bjp(timeFormat, isDaily, this.ChartType == ChartPeriod.TimeFrame);
+				string format = SettingsStorage.GetTimeFormat(timeFormat, isDaily, this.ChartType == ChartPeriod.TimeFrame);
 				// Half the label width comes from measuring a default DateTime in the current
 				// format, plus 5 pixels of margin, so every label is assumed to be about that
 				// wide.
@@ -89,7 +89,7 @@ namespace SyveFen.Chartingg.ChartControl
 					{
 						ChartBox.BarDrawState state = new ChartBox.BarDrawState
 						{
-							igl = background,
+							Background = background,
 							Context = context
 						};
 						candle--;
@@ -138,35 +138,35 @@ namespace SyveFen.Chartingg.ChartControl
 						{
 							this.FirstBarX = barX;
 						}
-						state.ign = barX + halfBarWidth;
-						state.X = state.ign;
+						state.LineX = barX + halfBarWidth;
+						state.X = state.LineX;
 						// Cluster bars anchor their guide at the bar's left edge, while the label
-						// stays centred at ign.
+						// stays centred at LineX.
 						if (this.BarsType == BarsType.Clusters)
 						{
 							state.X = barX;
 						}
 						// Past the right edge of the plot nothing more can fit, so the loop stops.
-						if (state.ign > this.ПравыйВерхнийУгол.X)
+						if (state.LineX > this.ПравыйВерхнийУгол.X)
 						{
 							break;
 						}
 						// Labels closer than half a label width to the previous one are dropped;
 						// lastX starts at 0, so a bar within that distance of the left edge is
 						// also dropped.
-						if (Math.Abs(lastX - state.ign) < halfLabelWidth)
+						if (Math.Abs(lastX - state.LineX) < halfLabelWidth)
 						{
 							continue;
 						}
-						lastX = state.ign;
-						this.gridBatch.dau(new Action(state.igp));
+						lastX = state.LineX;
+						this.gridBatch.Add(new Action(state.DrawTick));
 						if (this.Settings.ShowVericalGrid)
 						{
-							this.gridBatch.dau(new Action(state.DrawVerticalGuide));
+							this.gridBatch.Add(new Action(state.DrawVerticalGuide));
 						}
 						// Keyed by pixel X; a duplicate X would throw, and that exception is only
 						// logged and skips the bar.
-						labels.Add(state.ign, this.Candles[candle].BeginTime.AddHours((double)this.TimeZone).ToString(format));
+						labels.Add(state.LineX, this.Candles[candle].BeginTime.AddHours((double)this.TimeZone).ToString(format));
 					}
 					catch (Exception ex)
 					{
@@ -176,7 +176,7 @@ namespace SyveFen.Chartingg.ChartControl
 				// The background covers the full control width across the bottom axis strip and is
 				// queued before the labels so they draw on top.
 				background.Bounds = new Rectangle(new Point(0, base.Height - this.ВысотаНижнейОси), new Size(base.Width, this.ВысотаНижнейОси));
-				this.axisBatch.dau(new Action(background.FillBackground));
+				this.axisBatch.Add(new Action(background.FillBackground));
 				lastX = 0;
 				foreach (KeyValuePair<int, string> label in labels)
 				{
@@ -190,11 +190,11 @@ namespace SyveFen.Chartingg.ChartControl
 					if (label.Key + halfLabelWidth <= lastX || lastX == 0)
 					{
 						labelState.X = label.Key;
-						this.axisBatch.dau(new Action(labelState.DrawTickMark));
+						this.axisBatch.Add(new Action(labelState.DrawTickMark));
 						labelState.Area = new Rectangle(new Point(labelState.X - halfLabelWidth, this.ПравыйНижнийУгол.Y + 6), new Size(halfLabelWidth * 2, this.ВысотаНижнейОси - 8));
 						lastX = labelState.Area.X;
 						labelState.Label = label;
-						this.axisBatch.dau(new Action(labelState.DrawAxisLabel));
+						this.axisBatch.Add(new Action(labelState.DrawAxisLabel));
 					}
 				}
 			}
@@ -211,10 +211,10 @@ namespace SyveFen.Chartingg.ChartControl
 			this.DrawTimeAxis(g, i, o, p, t);
 			if (e)
 			{
-				this.gridBatch.dav();
+				this.gridBatch.Play();
 				return;
 			}
-			this.axisBatch.dav();
+			this.axisBatch.Play();
 		}
 		private void DrawPriceLabel(System.Drawing.Point e, System.Drawing.Size g, System.Drawing.Pen i, System.Drawing.Brush o, System.Drawing.Graphics p, int t, string x)
 		{

@@ -172,7 +172,7 @@ namespace SyveFen.Chartingg.ChartControl
                     // Numbers are written inside bars only when a row is taller than 8 px.
                     bool InTime = cy > 8;
                     // txtZoom is the text font sized to fit the row height cy.
-                    var txtZoom = CursorHelper.bjr(TxtFont, cy, e);
+                    var txtZoom = SettingsStorage.FitFont(TxtFont, cy, e);
                     SolidBrush whiteBrush = new SolidBrush(ColorHelper.ColorConverter(Settings.HistogramTextColor));
                     var noFillPoints = new List<Point>();
                     var noFillPointsVol = new List<Point>();

@@ -280,19 +280,19 @@ namespace SyveFen.Chartingg.ChartControl
     {
       return obj.GetType() == typeof(MyTradeObject);
     }
-    private static bool IsActiveOrder(DataFeedsCore.Order order)
+    private static bool IsActiveOrder(OBVENO.DataFeedsCore.Order order)
     {
-      return order.State == DataFeedsCore.OrderStates.Active;
+      return order.State == OBVENO.DataFeedsCore.OrderStates.Active;
     }
     private static bool IsOrderObject(DrawingObject obj)
     {
       return obj.GetType() == typeof(OrderObject);
     }
-    private bool IsPortfolioLimitOrder(DataFeedsCore.Order order)
+    private bool IsPortfolioLimitOrder(OBVENO.DataFeedsCore.Order order)
     {
       if (order.Portfolio == portfolio)
       {
-        return order.Type == DataFeedsCore.OrderTypes.Limit;
+        return order.Type == OBVENO.DataFeedsCore.OrderTypes.Limit;
       }
       return false;
     }

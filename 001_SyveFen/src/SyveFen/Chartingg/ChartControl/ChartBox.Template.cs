@@ -412,7 +412,7 @@ namespace SyveFen.Chartingg.ChartControl
 			{
 				var path = filename;
 				var delt = "-=@!_Super_OBVENO_Templae_!@=-";
-				CursorHelper.DeleteFile(path, delt);
+				SettingsStorage.Delete(path, delt);
 			}
 			catch
 			{
@@ -425,7 +425,7 @@ namespace SyveFen.Chartingg.ChartControl
 			{
 				var path = filename;
 				var delt = "did_you_next_for_this_file";
-				CursorHelper.DeleteFile(path, delt);
+				SettingsStorage.Delete(path, delt);
 			}
 			catch
 			{

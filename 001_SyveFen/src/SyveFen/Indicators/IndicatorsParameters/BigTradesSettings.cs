@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Media;
 using SyveFen.Chartingg;
-using SyveFen.Indicators.Visuals;
 using SyveFen.Indicators.other;
 using OBVENO.Common.Localization;
 using OBVENO.Indicators;

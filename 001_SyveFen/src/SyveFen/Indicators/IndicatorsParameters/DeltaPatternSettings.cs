@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Media;
-using SyveFen.Chartingg.ChartControl;
+using SyveFen.Chartingg;
 using SyveFen.Indicators.other;
 using OBVENO.Common.Localization;
 using OBVENO.Indicators;
@@ -22,11 +22,11 @@ namespace SyveFen.Indicators.IndicatorsParameters
 		/// <summary>
 		/// Overlays the pattern markers on the price area rather than a separate pane.
 		/// </summary>
-		public override Panel GetPanel(ChartBox e)
+		public override Panel GetPanel(ChartCore e)
 		{
 			return new Panel
 			{
-				Indicator = new DeltaPatternIndicator(e.CandleCreator, StringTable.Get(-1745225289), this),
+				Indicator = new DeltaPatternIndicator(e.Data.CandleCreator, StringTable.Get(-1745225289), this),
 				OverlayOnPrice = true
 			};
 		}

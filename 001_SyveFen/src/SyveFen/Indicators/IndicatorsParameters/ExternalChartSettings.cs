@@ -39,7 +39,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
         {
             Panel result = new ()
             {
-                Indicator = new ExternalChartIndicator(e.Data.cya, this, e),
+                Indicator = new ExternalChartIndicator(e.Data.CandleCreator, this, e),
                 OverlayOnPrice = true
             };
             return result;

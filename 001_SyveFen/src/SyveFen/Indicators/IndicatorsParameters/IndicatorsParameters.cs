@@ -342,7 +342,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
             // OverlayOnPrice is false, so the study gets a pane of its own.
             return new Panel()
             {
-                Indicator = new PointAndFigureIndicator(e.Data.cya,  "MCPNF Indicator", this, e),
+                Indicator = new PointAndFigureIndicator(e.Data.CandleCreator,  "MCPNF Indicator", this, e),
                 OverlayOnPrice = false
             };
         }

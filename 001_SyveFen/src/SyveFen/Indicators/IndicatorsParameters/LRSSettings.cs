@@ -40,7 +40,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
         public override Panel GetPanel(ChartCore e)
         {
             // The chart is given to the constructor and is also assigned to Chart afterwards.
-            var indicator = new TimeSalesIndicator(e.Data.cya, ResourceStrings.LookupString(-1879465198), this, e.Data.Instrument, e);
+            var indicator = new TimeSalesIndicator(e.Data.CandleCreator, ResourceStrings.LookupString(-1879465198), this, e.Data.Instrument, e);
             indicator.Chart = e;
             // OverlayOnPrice is false, so the signals get their own panel rather than drawing over
             // price.

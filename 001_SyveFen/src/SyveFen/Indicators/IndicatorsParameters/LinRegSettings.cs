@@ -14,7 +14,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
             // Uses the same resource string as ToString, drawn over price.
             Panel result = new ()
             {
-                Indicator = new LinearRegressionIndicator(chartBox.Data.cya, ResourceStrings.LookupString(-1879465192), this),
+                Indicator = new LinearRegressionIndicator(chartBox.Data.CandleCreator, ResourceStrings.LookupString(-1879465192), this),
                 OverlayOnPrice = true
             };
             return result;

@@ -88,7 +88,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
             // receives this settings object to read the row flags.
             return new Indicators.other.Panel
             {
-                Indicator = new ClusterBigTradeIndicator(e.Data.cya, "MarketInterest", this, e),
+                Indicator = new ClusterBigTradeIndicator(e.Data.CandleCreator, "MarketInterest", this, e),
                 ShowLegend = false,
                 ShowDigits = false,
                 CustomDrawing = true

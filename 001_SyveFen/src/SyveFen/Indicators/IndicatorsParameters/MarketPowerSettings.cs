@@ -76,7 +76,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
             Panel panel = new Panel();
             // Each call builds a new panel and indicator bound to this settings object, so later
             // property changes reach the indicator through the shared instance.
-            panel.Indicator = new MarketPowerIndicator(e.Data.cya, ResourceStrings.LookupString(-1879465285), this, e);
+            panel.Indicator = new MarketPowerIndicator(e.Data.CandleCreator, ResourceStrings.LookupString(-1879465285), this, e);
             // The indicator gets its own pane below the price chart instead of being drawn over
             // prices.
             panel.OverlayOnPrice = false;

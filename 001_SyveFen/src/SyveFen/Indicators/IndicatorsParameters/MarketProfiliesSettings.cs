@@ -3,7 +3,7 @@ using OBVENO.Common.Localization;
 using OBVENO.Types;
 using System;
 using System.Runtime.Serialization;
-using SyveFen.DrawingObjects.CustomHistogramm;
+using static SyveFen.DrawingObjects.CustomHistogramm;
 using SyveFen.Properties;
 
 namespace SyveFen.Indicators.IndicatorsParameters

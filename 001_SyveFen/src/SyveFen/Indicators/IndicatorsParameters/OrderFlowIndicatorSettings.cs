@@ -291,7 +291,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 		{
 			var p = new Panel
 			{
-				Indicator = new TimeAndSalesIndicator(e.Data.cya, ResourceStrings.LookupString(-1879465467), this, e),
+				Indicator = new TimeAndSalesIndicator(e.Data.CandleCreator, ResourceStrings.LookupString(-1879465467), this, e),
 				OverlayOnPrice = true
 			};
 

@@ -71,7 +71,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 		{
 			var p = new Panel
 			{
-				Indicator = new RsiIndicator(chartBox.Data.cya, ResourceStrings.LookupString(-1879464454), this)
+				Indicator = new RsiIndicator(chartBox.Data.CandleCreator, ResourceStrings.LookupString(-1879464454), this)
 			};
 
 			return p;

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Media;
-using SyveFen.Chartingg.ChartControl;
+using SyveFen.Chartingg;
 using SyveFen.Indicators.other;
 using OBVENO.Common.Localization;
 using OBVENO.Types;
@@ -21,11 +21,11 @@ namespace SyveFen.Indicators.IndicatorsParameters
 		/// Draws in its own pane below price rather than overlaying it, and passes the chart box to
 		/// the indicator as well as the candle creator.
 		/// </summary>
-		public override Panel GetPanel(ChartBox chartBox)
+		public override Panel GetPanel(ChartCore chartBox)
 		{
 			return new Panel
 			{
-				Indicator = new RetailOpenInterestIndicator(chartBox.CandleCreator, StringTable.Get(-1745223725), this, chartBox),
+				Indicator = new RetailOpenInterestIndicator(chartBox.Data.CandleCreator, StringTable.Get(-1745223725), this, chartBox),
 				OverlayOnPrice = false
 			};
 		}

@@ -98,7 +98,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 		{
 			var p = new Panel
 			{
-				Indicator = new SmaIndicator(chartBox.Data.cya, ResourceStrings.LookupString(-1879464480), this),
+				Indicator = new SmaIndicator(chartBox.Data.CandleCreator, ResourceStrings.LookupString(-1879464480), this),
 				OverlayOnPrice = true
 			};
 

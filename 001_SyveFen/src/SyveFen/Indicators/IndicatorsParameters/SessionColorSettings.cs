@@ -88,7 +88,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 		{
 			var p = new Panel
 			{
-				Indicator = new SessionColorIndicator(chartBox.Data.cya, this, chartBox) { OnTopOfPrice = false },
+				Indicator = new SessionColorIndicator(chartBox.Data.CandleCreator, this, chartBox) { OnTopOfPrice = false },
 				OverlayOnPrice = true
 			};
 

@@ -70,7 +70,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 		{
 			var p = new Panel
 			{
-				Indicator = new SessionDeltaIndicator(e.Data.cya, this, e.Data.Instrument),
+				Indicator = new SessionDeltaIndicator(e.Data.CandleCreator, this, e.Data.Instrument),
 			};
 
 			return p;

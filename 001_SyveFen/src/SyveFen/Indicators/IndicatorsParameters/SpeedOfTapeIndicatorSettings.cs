@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Media;
-using SyveFen.AdditionalTypes;
 using SyveFen.Chartingg;
 using SyveFen.Indicators.other;
 using OBVENO.Common;

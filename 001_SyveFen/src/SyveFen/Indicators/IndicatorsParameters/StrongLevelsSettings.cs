@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Windows.Media;
 using SyveFen.Chartingg;
-using SyveFen.DataStructs;
 using SyveFen.Indicators.other;
 using OBVENO.Common;
 using OBVENO.Common.Localization;

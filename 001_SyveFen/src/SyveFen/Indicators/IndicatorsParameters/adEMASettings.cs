@@ -16,7 +16,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 		{
 			// The indicator is fed the chart's own data and keeps these settings, then is bound to
 			// the chart before the panel wraps it so it draws over the price area.
-			EmaIndicator2 indicator = new EmaIndicator2(e.Data.cya, "Adaptive EMA", this);
+			EmaIndicator2 indicator = new EmaIndicator2(e.Data.CandleCreator, "Adaptive EMA", this);
 			indicator.Chart = e;
 			return new Panel
 			{

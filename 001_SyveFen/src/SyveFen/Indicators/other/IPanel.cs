@@ -13,7 +13,7 @@ namespace SyveFen.Indicators.other
     /// </summary>
     public interface IPanel
     {
-        event Action<Indicator> OnChangingPanel;
+        event Action<OBVENO.Indicators.Indicator> OnChangingPanel;
         double CashMaxValue { get; set; }
         double CashMinValue { get; set; }
         Point ChartPoint { get; set; }
@@ -57,7 +57,7 @@ namespace SyveFen.Indicators.other
         /// When false, AddIndicator should not be given a second indicator.
         /// </summary>
         bool IsSupportedMultiIndicators { get; }
-        void AddIndicator(Indicator indicator);
+        void AddIndicator(OBVENO.Indicators.Indicator indicator);
         bool RemoveIndicator(object indicator);
         bool IsEmpty { get; }
         List<object> GetListOfObjects { get; }

@@ -86,7 +86,7 @@ namespace SyveFen.TradingModule.Columns
 		[LocalizedCategory(typeof(Resources), "Header")]
 		[LocalizedDisplayName(typeof(Resources), "Font")]
 		[PropertyOrder(30)]
-		[Editor(typeof(ChartWindows.CustomFontEditor), typeof(UITypeEditor))]
+		[Editor(typeof(ChartWindows.FontEditor), typeof(UITypeEditor))]
 		public Font HeaderFont
 		{
 			get
@@ -124,7 +124,7 @@ namespace SyveFen.TradingModule.Columns
 		[LocalizedCategory(typeof(Resources), "CommonSettings")]
 		[LocalizedDisplayName(typeof(Resources), "Font")]
 		[PropertyOrder(100)]
-		[Editor(typeof(ChartWindows.CustomFontEditor), typeof(UITypeEditor))]
+		[Editor(typeof(ChartWindows.FontEditor), typeof(UITypeEditor))]
 		public Font Font
 		{
 			get { return _font; }

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Drawing.Design;
 using System.Linq;
 using System.Windows.Forms;
-using SyveFen.DOMModule;
 using OBVENO.Common.Localization;
 using OBVENO.DataFeedsCore;
 using OBVENO.Types;

@@ -128,7 +128,7 @@ namespace SyveFen.TradingModule.Columns {
 			}
 		}
 
-		[Editor(typeof (FontListEditor), typeof (UITypeEditor))]
+		[Editor(typeof (ChartWindows.FontEditor), typeof (UITypeEditor))]
 		[LocalizedDisplayName(typeof(Resources), "Font")]
 		[PropertyOrder(30)]
 		[LocalizedCategory(typeof(Resources), "Button")]

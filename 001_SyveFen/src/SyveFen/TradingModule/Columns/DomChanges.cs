@@ -158,7 +158,7 @@ namespace SyveFen.TradingModule.Columns
             }
         }
 
-        [PropertyOrder(30), EditorAttribute(typeof(DotNETFontPickerEditor), typeof(UITypeEditor)), LocalizedCategory(typeof(Resources), "Button"), LocalizedDisplayName(typeof(Resources), "Font")]
+        [PropertyOrder(30), EditorAttribute(typeof(ChartWindows.FontEditor), typeof(UITypeEditor)), LocalizedCategory(typeof(Resources), "Button"), LocalizedDisplayName(typeof(Resources), "Font")]
         public Font ButtonFont
         {
             get
