@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,22 +9,56 @@ using System.Threading;
 using NDde.Client;
 using OBVENO.DataFeedsCore;
 using OBVENO.QuikConnector;
+using Trans2Quik;
 using Xunit;
 
 namespace Tests.Part010
 {
+    /// <summary>A running terminal for the TRANS2QUIK stand-in: a process info.exe (a copy of sleep) in its own folder.</summary>
+    public sealed class QuikTerminal : IDisposable
+    {
+        public readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "quik-" + Guid.NewGuid().ToString("N"))).FullName;
+        public string Exe => Path.Combine(Dir, "info.exe");
+        readonly Process process;
+
+        public QuikTerminal()
+        {
+            File.Copy("/bin/sleep", Exe);
+            process = Process.Start(new ProcessStartInfo(Exe, "300") { UseShellExecute = false });
+            // the library file is loaded as found (the stand-in takes the loader's place)
+            File.WriteAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TRANS2QUIK.DLL"), new byte[0]);
+        }
+
+        public void Dispose()
+        {
+            process.Kill();
+            process.WaitForExit(2000);
+            Directory.Delete(Dir, true);
+        }
+    }
+
+    [CollectionDefinition("TRANS2QUIK")]
+    public class Trans2QuikCollection : ICollectionFixture<QuikTerminal> { }
+
+    [Collection("TRANS2QUIK")]
     public class QuikConnectorTests : IDisposable
     {
-        readonly QuikConnector c = new QuikConnector { MarketDataStreamEnabled = true };
+        readonly QuikConnector c;
+        readonly QuikTerminal terminal;
         readonly List<Exception> errors = new List<Exception>();
 
-        public QuikConnectorTests() { c.Error += errors.Add; }
+        public QuikConnectorTests(QuikTerminal terminal)
+        {
+            c = new QuikConnector { MarketDataStreamEnabled = true, QuikPath = terminal.Exe };
+            c.Error += errors.Add;
+            Trans2QuikLibrary.Terminals[terminal.Dir] = true;
+            this.terminal = terminal;
+        }
 
         public void Dispose() => c.Disconnect();
 
-        /// <summary>What TRANS2QUIK's connection callback reports once it reaches the terminal.</summary>
-        void DllConnected() => typeof(QuikConnector).GetMethod("OnConnectionStateChanged", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(c, new object[] { Trans2QuikState.Connected, null });
+        /// <summary>Connect: the terminal is found running, TRANS2QUIK reaches it and reports the connection.</summary>
+        void DllConnected() => Wait<object>(h => { c.Connected += () => h(c); c.Connect(); });
 
         /// <summary>A table block in XlTable format; consecutive cells of one type share a record.</summary>
         static byte[] Xl(params object[][] rows)
@@ -67,10 +102,14 @@ namespace Tests.Part010
         [Fact]
         public void ConnectedDllRegistersDdeServerAndStartsExports()
         {
-            var connected = false;
-            c.Connected += () => connected = true;
+            Trans2QuikLibrary.Terminals.TryRemove(terminal.Dir, out _); // a folder TRANS2QUIK doesn't know
+            c.Connect();
+            Assert.IsType<InvalidOperationException>(errors.Single());
+            Assert.False(c.IsConnected);
+
+            Trans2QuikLibrary.Terminals[terminal.Dir] = false; // running, not logged on to its server
             DllConnected();
-            Assert.True(connected && c.IsConnected);
+            Assert.True(c.IsConnected);
             Assert.Contains(errors, e => e.Message.Contains("Логин")); // not logged on, no credentials
             var exports = ((QuikTerminalController)typeof(QuikConnector).GetField("terminal", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c)).Exports;
             Assert.Contains("Заявки", exports.Values);
@@ -199,6 +238,29 @@ namespace Tests.Part010
             c.OrdersCancelFailed += (m, o) => failure = m;
             c.CancelOrder(new Order { Security = new Security(), Portfolio = new Portfolio(), Id = "5", State = OrderStates.Active });
             Assert.Equal("QUIK is not started", failure);
+        }
+
+        [Fact]
+        public void OrdersAreSentThroughTrans2Quik()
+        {
+            DllConnected();
+            var failed = new List<Order>();
+            c.OrdersRegisterFailed += (m, o) => failed.Add(o);
+            var ok = NewOrder(OrderTypes.Limit, "TQBR");
+            var zero = NewOrder(OrderTypes.Limit, "TQBR");
+            ok.ExtId = zero.ExtId = 0;
+            ok.Id = zero.Id = "";
+            zero.QuantityToFill = 0;
+            c.RegisterOrder(ok);
+            // the server refuses the zero quantity; replies come in order, so the first one was accepted
+            var refused = Wait<string>(h => { c.OrdersRegisterFailed += (m, o) => h(m); c.RegisterOrder(zero); });
+            Assert.Contains("QUANTITY", refused);
+            Assert.Equal(new[] { zero }, failed);
+
+            ok.Id = "999"; // an exchange id the server never gave
+            ok.State = OrderStates.Active;
+            var cancel = Wait<string>(h => { c.OrdersCancelFailed += (m, o) => h(m); c.CancelOrder(ok); });
+            Assert.Contains("999 not found", cancel);
         }
 
         static Order NewOrder(OrderTypes type, string cls) => new Order

@@ -2,6 +2,7 @@
 
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -9,6 +10,8 @@ using System.Threading;
 using OBVENO.Common;
 using OBVENO.Common.Logging;
 using OBVENO.QuikConnector;
+
+using Trans2Quik;
 
 #endregion
 
@@ -21,14 +24,12 @@ internal sealed class QuikDllWrapper
 {
 	#region Import dll methods
 
-	[DllImport("kernel32", EntryPoint = "LoadLibrary")]
-	private static extern nint LoadLibrary(string fileName);
+	// The library is reached through its stand-in (stubs/TRANS2QUIK), which takes the OS loader's place.
+	private static nint LoadLibrary(string fileName) => Trans2QuikLibrary.LoadLibrary(fileName);
 
-	[DllImport("kernel32.dll", EntryPoint = "FreeLibrary")]
-	private static extern int FreeLibrary(nint module);
+	private static int FreeLibrary(nint module) => Trans2QuikLibrary.FreeLibrary(module);
 
-	[DllImport("kernel32.dll", EntryPoint = "GetProcAddress")]
-	private static extern nint GetProcAddress(nint module, string procName);
+	private static MethodInfo GetProcAddress(nint module, string procName, Type type) => Trans2QuikLibrary.GetProcAddress(module, procName, type);
 
 	#endregion Import dll methods
 
@@ -379,14 +380,14 @@ internal sealed class QuikDllWrapper
 
 	private T GetFunction<T>(string name)
 	{
-		nint address = GetProcAddress(libraryHandle, name);
+		MethodInfo address = GetProcAddress(libraryHandle, name, typeof(T));
 
 		// A missing export fails here with the function name in the message, before any call
 		// through a null delegate can happen.
-		if (address == 0)
+		if (address == null)
 			throw new InvalidOperationException(string.Format(ResourceStrings.km(427178677), name));
 
-		return (T)(object)Marshal.GetDelegateForFunctionPointer(address, typeof(T));
+		return (T)(object)Delegate.CreateDelegate(typeof(T), address);
 	}
 
 	private int CallIsDllConnected(ref long extendedErrorCode, StringBuilder errorMessage, uint errorMessageSize)

@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using OBVENO.Common;
 using OBVENO.Common.Logging;
 using OBVENO.QuikConnector;
 using OBVENO.QuikStarter.Properties;
+using Trans2Quik;
 
 namespace OBVENO.QuikStarter
 {
@@ -56,14 +58,12 @@ namespace OBVENO.QuikStarter
 		/// </summary>
 		private ConnectionStatusCallback _connectionStatusHandler;
 
-		[DllImport("kernel32", SetLastError = true)]
-		private static extern IntPtr LoadLibrary(string fileName);
+		// The library is reached through its stand-in (stubs/TRANS2QUIK), which takes the OS loader's place.
+		private static IntPtr LoadLibrary(string fileName) => Trans2QuikLibrary.LoadLibrary(fileName);
 
-		[DllImport("kernel32.dll", SetLastError = true)]
-		private static extern int FreeLibrary(IntPtr handle);
+		private static int FreeLibrary(IntPtr handle) => Trans2QuikLibrary.FreeLibrary(handle);
 
-		[DllImport("kernel32.dll", CharSet = CharSet.Ansi, ExactSpelling = true, SetLastError = true)]
-		private static extern IntPtr GetProcAddress(IntPtr handle, string procedureName);
+		private static MethodInfo GetProcAddress(IntPtr handle, string procedureName) => Trans2QuikLibrary.GetProcAddress(handle, procedureName);
 
 		public event Action<Trans2QuikState, Exception> StateChanged;
 
@@ -268,10 +268,10 @@ namespace OBVENO.QuikStarter
 
 			// A missing export is an error, so a library lacking any of these functions fails the
 			// whole connect.
-			if (method == IntPtr.Zero)
+			if (method == null)
 				throw new InvalidOperationException(string.Format("Метод {0} не найден.", name));
 
-			return (T)(object)Marshal.GetDelegateForFunctionPointer(method, typeof(T));
+			return (T)(object)Delegate.CreateDelegate(typeof(T), method);
 		}
 
 		#region Delegates
