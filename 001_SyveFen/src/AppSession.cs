@@ -39,9 +39,9 @@ public sealed class AppSession
 	public static void SetDataFeedType(DataFeedType e)
 	{
 		AppSession.dataFeedType = e;
-		// Any feed other than SMC sets the closing flag on the feed client. GetFeedClient is null
+		// Any feed other than the client feed sets the closing flag on the feed client. GetFeedClient is null
 		// until Initialize has run, so calling this earlier throws.
-		if (AppSession.dataFeedType != DataFeedType.SMC)
+		if (AppSession.dataFeedType != DataFeedType.ClientDataFeed)
 		{
 			AppSession.GetFeedClient().SetClosingFlag(true);
 		}
@@ -386,7 +386,7 @@ public sealed class AppSession
 		{
 			path = ResourceStrings.LookupString(-1879454645) + path;
 		}
-		AppSession.SetDataCache(new Cache(new SQLiteDataProvider(), ResourceStrings.LookupString(-1879454670) + path));
+		AppSession.SetDataCache(new Cache(SQLiteTools.GetDataProvider(SQLiteProvider.Microsoft, null, null, null), ResourceStrings.LookupString(-1879454670) + path));
 		AppSession.GetDataCache().Init(false);
 	}
 

@@ -12,18 +12,27 @@ using OBVENO.Common.Logging;
 /// </summary>
 public sealed class BarTimerIndicator : Indicator
 {
+    public BarTimerIndicator(CandleCreator candleCreator, string name, BarTimerIndicatorSettings settings, ChartCore chart)
+        : base(candleCreator, name, chart)
+    {
+        chartCore = chart;
+        format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+        Settings = settings.Clone();
+        Settings.OnChange += OnIndicatorSettingsChanged;
+    }
+
     public override void CalculateBar(int i)
     {
         // Only the last candle matters, since the countdown tracks the bar still forming.
         if (i != Candles.Count - 1)
             return;
 
-        if (Chart.Parameters.chartPeriod != ChartPeriod.Seconds && Chart.Parameters.chartPeriod != ChartPeriod.Minutes)
+        if (Chart.Parameters.chartPeriod != ChartPeriod.Seconds && Chart.Parameters.chartPeriod != ChartPeriod.TimeFrame)
             return;
 
         if (Chart.Parameters.chartPeriod == ChartPeriod.Seconds)
             lastCandleEndTime = Candles[i].BeginTime.AddSeconds(Chart.Parameters.secondsPeriod);
-        else if (Chart.Parameters.chartPeriod == ChartPeriod.Minutes)
+        else if (Chart.Parameters.chartPeriod == ChartPeriod.TimeFrame)
         {
             // A time frame cast to -1 means the minute count comes from timeFrameMinutes instead
             // of the enum value, e.g. 7 gives a close 7 minutes after BeginTime.
@@ -43,7 +52,7 @@ public sealed class BarTimerIndicator : Indicator
     /// <inheritdoc />
     public override void Draw(Graphics g, SyveFen.Indicators.other.IPanel panel, ChartLayout layout, TimeAndSalesSettings chartSettings)
     {
-        if (chartSettings.chartPeriod != ChartPeriod.Seconds && chartSettings.chartPeriod != ChartPeriod.Minutes)
+        if (chartSettings.chartPeriod != ChartPeriod.Seconds && chartSettings.chartPeriod != ChartPeriod.TimeFrame)
             return;
 
         try

@@ -20,7 +20,7 @@ public sealed class BigTradeIndicator2 : SyveFen.Indicators.Indicator
 	private object syncRoot = new object();
 	
 	public BigTradeIndicator2(Instrument2 dir, SyveFen.Chartingg.ChartCore db, MarketSpreaderSettings set) : 
-	base(db.Data.ChartInfo, ResourceStrings.LookupString(-1879465342))
+	base(db.Data.CandleCreator, ResourceStrings.LookupString(-1879465342))
 	{			
 		chart = db;
 		instrument = dir;
@@ -48,9 +48,9 @@ public sealed class BigTradeIndicator2 : SyveFen.Indicators.Indicator
 		DateTime startTime;
     	DateTime endTime;
 
-        var shifted  = chart.Data.ChartInfo.Candles[chart.Data.ChartInfo.Candles.Count - 1].BeginTime.AddHours(instrument.TimeZoneOffset);
+        var shifted  = chart.Data.CandleCreator.RawCandles[chart.Data.CandleCreator.RawCandles.Count - 1].BeginTime.AddHours(instrument.TimeZoneOffset);
         startTime = shifted.Date.AddHours(-instrument.TimeZoneOffset);
-        endTime = chart.Data.ChartInfo.Candles[chart.Data.ChartInfo.Candles.Count - 1].LastTime;
+        endTime = chart.Data.CandleCreator.RawCandles[chart.Data.CandleCreator.RawCandles.Count - 1].LastTime;
 		
 		if (instrument.Exchange != null)
 		{

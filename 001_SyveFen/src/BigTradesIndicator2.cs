@@ -83,11 +83,11 @@ public sealed class BigTradesIndicator2 : Indicator
             if (value.AdditionalObj != null)
             {
                 var cluster = (ClusterData2)value.AdditionalObj;
-                cluster.fbn = settings.VisualType;
-                cluster.fbl = this.GetObjectSize(cluster.fbk);
-                cluster.fbm = true;
-                cluster.fbo = settings.MaxSize;
-                cluster.fbp = settings.MinSize;
+                cluster.VisualType = settings.VisualType;
+                cluster.Size = this.GetObjectSize(cluster.MinBigTrade);
+                cluster.FixedSizes = true;
+                cluster.MaxSize = settings.MaxSize;
+                cluster.MinSize = settings.MinSize;
                 value.Color = ColorHelper.To(settings.buycolor);
             }
             value = this.DataSerieses[1].GetValue(bar);
@@ -96,11 +96,11 @@ public sealed class BigTradesIndicator2 : Indicator
             if (value.AdditionalObj != null)
             {
                 var cluster = (ClusterData2)value.AdditionalObj;
-                cluster.fbn = settings.VisualType;
-                cluster.fbl = this.GetObjectSize(cluster.fbk);
-                cluster.fbm = true;
-                cluster.fbo = settings.MaxSize;
-                cluster.fbp = settings.MinSize;
+                cluster.VisualType = settings.VisualType;
+                cluster.Size = this.GetObjectSize(cluster.MinBigTrade);
+                cluster.FixedSizes = true;
+                cluster.MaxSize = settings.MaxSize;
+                cluster.MinSize = settings.MinSize;
                 value.Color = ColorHelper.To(settings.sellcolor);
             }
             this.CalculateBar(bar);
@@ -292,9 +292,9 @@ public sealed class BigTradesIndicator2 : Indicator
                 var series = DataSerieses[lastTradeIsBuy ? 0 : 1];
                 var value = series.GetValue(this.lastTradeBar);
                 var cluster = (ClusterData2)(value.AdditionalObj);
-                cluster.fbj.Clear();
+                cluster.Values.Clear();
                 foreach (var level in previousLevels)
-                    cluster.fbj.Add(level);
+                    cluster.Values.Add(level);
             }
             this.AddTrade(trade, Candles.Count - 1);
         }
@@ -373,13 +373,13 @@ public sealed class BigTradesIndicator2 : Indicator
             {
                 buyValue.AdditionalObj = new ClusterData2
                 {
-                    fbk = scaledTrade.CumulativeVol,
-                    fbj = new List<PriceLevel>(),
-                    fbn = settings.VisualType,
-                    fbl = this.GetObjectSize(scaledTrade.CumulativeVol),
-                    fbm = true,
-                    fbo = settings.MaxSize,
-                    fbp = settings.MinSize
+                    MinBigTrade = scaledTrade.CumulativeVol,
+                    Values = new List<PriceLevel>(),
+                    VisualType = settings.VisualType,
+                    Size = this.GetObjectSize(scaledTrade.CumulativeVol),
+                    FixedSizes = true,
+                    MaxSize = settings.MaxSize,
+                    MinSize = settings.MinSize
                 };
                 buyValue.Color = ColorHelper.To(settings.buycolor);
             }
@@ -388,9 +388,9 @@ public sealed class BigTradesIndicator2 : Indicator
             {
                 this.lastTradeIsBuy = true;
                 this.previousLevels = new List<PriceLevel>();
-                foreach (var level in buyCluster.fbj)
+                foreach (var level in buyCluster.Values)
                     this.previousLevels.Add(level.Clone());
-                buyCluster.fbj.Add(new PriceLevel
+                buyCluster.Values.Add(new PriceLevel
                 {
                     Price = scaledTrade.Maxprice,
                     OpenPrice = scaledTrade.Minprice,
@@ -405,13 +405,13 @@ public sealed class BigTradesIndicator2 : Indicator
             {
                 sellValue.AdditionalObj = new ClusterData2
                 {
-                    fbk = scaledTrade.CumulativeVol,
-                    fbj = new List<PriceLevel>(),
-                    fbn = settings.VisualType,
-                    fbl = this.GetObjectSize(scaledTrade.CumulativeVol),
-                    fbm = true,
-                    fbo = settings.MaxSize,
-                    fbp = settings.MinSize
+                    MinBigTrade = scaledTrade.CumulativeVol,
+                    Values = new List<PriceLevel>(),
+                    VisualType = settings.VisualType,
+                    Size = this.GetObjectSize(scaledTrade.CumulativeVol),
+                    FixedSizes = true,
+                    MaxSize = settings.MaxSize,
+                    MinSize = settings.MinSize
                 };
                 sellValue.Color = ColorHelper.To(settings.sellcolor);
             }
@@ -420,9 +420,9 @@ public sealed class BigTradesIndicator2 : Indicator
             {
                 this.lastTradeIsBuy = false;
                 this.previousLevels = new List<PriceLevel>();
-                foreach (var level in sellCluster.fbj)
+                foreach (var level in sellCluster.Values)
                     this.previousLevels.Add(level.Clone());
-                sellCluster.fbj.Add(new PriceLevel
+                sellCluster.Values.Add(new PriceLevel
                 {
                     Price = scaledTrade.Maxprice,
                     OpenPrice = scaledTrade.Minprice,

@@ -56,10 +56,10 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
         DataSerieses.Add(new DataSeries());
 
         DataSerieses[0].OverlayOnPrice = true;
-        DataSerieses[0].VisualType = VisualMode.Dots;
+        DataSerieses[0].VisualType = SyveFen.Indicators.other.VisualMode.Dots;
 
         DataSerieses[1].OverlayOnPrice = true;
-        DataSerieses[1].VisualType = VisualMode.Arrows;
+        DataSerieses[1].VisualType = SyveFen.Indicators.other.VisualMode.Arrows;
 
         // Any settings change rebuilds both series and recalculates from scratch through Load.
         Settings.OnChange += (p, t) => Load();
@@ -77,9 +77,9 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
             DataSerieses[1] = new DataSeries();
 
             DataSerieses[0].OverlayOnPrice = true;
-            DataSerieses[0].VisualType = VisualMode.Dots;
+            DataSerieses[0].VisualType = SyveFen.Indicators.other.VisualMode.Dots;
             DataSerieses[1].OverlayOnPrice = true;
-            DataSerieses[1].VisualType = VisualMode.Arrows;
+            DataSerieses[1].VisualType = SyveFen.Indicators.other.VisualMode.Arrows;
             // canUpdate stays false during the reload so that OnNewObvenoCandle does not start an
             // incremental request in the middle of it.
             canUpdate = false;
@@ -111,7 +111,7 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
                 for (var i = 0; i < chartCore.Data.CandleCreator.RawCandles.Count; i++)
                 {
                     var candle = chartCore.Data.CandleCreator.RawCandles[i];
-                    candles.Add(new TimeStamped { cvp = candle.Close, cvo = candle.BeginTime });
+                    candles.Add(new TimeStamped { Close = candle.Close, Time = candle.BeginTime });
                 }
 
                 if (candles.Count < 201)
@@ -156,7 +156,7 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
             for (var i = Math.Max(0, chartCore.Data.CandleCreator.RawCandles.Count - 250); i < chartCore.Data.CandleCreator.RawCandles.Count - 1; i++)
             {
                 var candle = chartCore.Data.CandleCreator.RawCandles[i];
-                candles.Add(new TimeStamped { cvp = candle.Close, cvo = candle.BeginTime });
+                candles.Add(new TimeStamped { Close = candle.Close, Time = candle.BeginTime });
             }
 
             // At this point canUpdate is already false and no request is sent, so updates stay

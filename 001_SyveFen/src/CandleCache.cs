@@ -8,6 +8,7 @@ using OBVENO.Common.Logging;
 using OBVENO.Types;
 using ChartWindows;
 using Candle = SyveFen.Candle;
+using ChartPeriod = SyveFen.ChartPeriod;
 
 /// <summary>
 /// Caches downloaded candles on disk, one folder per session key and one file per trading day named
@@ -91,7 +92,7 @@ public sealed class CandleCache
                 date = instance.Exchange.ToUtcTime(candleRange.Item1);
 
                 // if we reached current trading day then stop cache
-                if (settings.periodKind == IntervalType.Minute 
+                if (settings.periodKind == ChartPeriod.TimeFrame 
                     && settings.interval >= 1440 
                     && candle.LastTime.Date == instance.CurrentTime.Date
                     || range != null && candleRange.Item1 == range.Item1)
@@ -156,7 +157,7 @@ public sealed class CandleCache
             // With no cache for this key, intervals over 1440 minutes, or caching turned off, the
             // whole range becomes a single download group.
             if (!_cache.ContainsKey(cacheKey) 
-                || settings.periodKind == IntervalType.Minute && settings.interval > 1440 
+                || settings.periodKind == ChartPeriod.TimeFrame && settings.interval > 1440 
                 || !SyveFen.Properties.Settings.Default.UseCache)
             {
                 settings.Series.Add(new CandleGroup(settings.Clone(), false));

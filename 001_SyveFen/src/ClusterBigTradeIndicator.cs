@@ -155,8 +155,8 @@ public sealed class ClusterBigTradeIndicator : SyveFen.Indicators.Indicator
 		// Start of the request window. The last candle's begin time is shifted into exchange-local
 		// time, truncated to the date and shifted back. With AddHoursForTimeSpan = 3, a begin of
 		// 22:00 UTC becomes 01:00 local on the next day, truncates to 00:00, and yields 21:00 UTC.
-		DateTime utcTime = _chart.Data.ChartInfo.RawCandles[_chart.Data.ChartInfo.RawCandles.Count - 1].BeginTime.AddHours((double)_instrument.AddHoursForTimeSpan).Date.AddHours(-(double)_instrument.AddHoursForTimeSpan);
-		DateTime time = _chart.Data.ChartInfo.RawCandles[_chart.Data.ChartInfo.RawCandles.Count - 1].LastTime;
+		DateTime utcTime = _chart.Data.CandleCreator.RawCandles[_chart.Data.CandleCreator.RawCandles.Count - 1].BeginTime.AddHours((double)_instrument.AddHoursForTimeSpan).Date.AddHours(-(double)_instrument.AddHoursForTimeSpan);
+		DateTime time = _chart.Data.CandleCreator.RawCandles[_chart.Data.CandleCreator.RawCandles.Count - 1].LastTime;
 		if (_instrument.Exchange != null)
 		{
 			// When the exchange reports a session for the last candle's time, its bounds replace
@@ -207,7 +207,7 @@ public sealed class ClusterBigTradeIndicator : SyveFen.Indicators.Indicator
 		_tick = true;
 		// Live trades are taken only after history is applied, which keeps historic and live
 		// volumes from being summed in the wrong order.
-		_instrument.SubscribeOnProcessTrade(RequestBigTrade);
+		_instrument.AddBigTradesHandler(RequestBigTrade);
 		_chart.DrawNow(SyveFen.Chartingg.ChartControl.ChartChangedArgs.ChartCoordinatesChanged);
 	}
 
@@ -222,7 +222,7 @@ public sealed class ClusterBigTradeIndicator : SyveFen.Indicators.Indicator
 				_lastDraw = DateTime.Now;
 				if (_chart.IsDisposed)
 				{
-					_chart.Data.Instrument.UnsubscribeOnProcessTrade(RequestBigTrade);
+					_chart.Data.Instrument.RemoveBigTradesHandler(RequestBigTrade);
 					return;
 				}
 			}
@@ -408,7 +408,7 @@ public sealed class ClusterBigTradeIndicator : SyveFen.Indicators.Indicator
 					maxX = columnX;
 				}
 				int rowY = top;
-				Brush brush = ColorHelper.GetGradientBrush(arg.ClusterSettings.Ask, arg.Settings.BackGround, 30.0);
+				Brush brush = ColorHelper.GetGradientBrush(arg.ClusterSettings.Ask.To(), arg.Settings.BackGround.To(), 30.0);
 				// The value rows here and the label rows below must test the same flags in the
 				// same order, or labels would sit beside the wrong values.
 				if (settings.ShowMiAsk)

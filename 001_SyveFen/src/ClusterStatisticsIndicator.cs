@@ -207,7 +207,7 @@ public sealed class ClusterStatisticsIndicator : Indicator
                     double sessionDeltaPercent = this.ScalePercent(Math.Abs(sessionDeltaValue), this.maxSessionDelta);
                     // Session delta gets its own shading, scaled against the largest absolute
                     // session delta seen so far.
-                    gradientBrush = ColorHelper.GetGradientBrush((sessionDeltaValue > 0.0) ? chartSettings.ClusterSettings.Ask : chartSettings.ClusterSettings.Bid, chartSettings.Settings.BackGround, sessionDeltaPercent);
+                    gradientBrush = ColorHelper.GetGradientBrush(((sessionDeltaValue > 0.0) ? chartSettings.ClusterSettings.Ask : chartSettings.ClusterSettings.Bid).To(), chartSettings.Settings.BackGround.To(), sessionDeltaPercent);
                     Rectangle rectangle5 = new Rectangle(columnX, y, chartSettings.candleCount, rowHeight);
                     graphics.FillRectangle(gradientBrush, rectangle5);
                     graphics.DrawString(sessionDeltaValue.ToString(CultureInfo.InvariantCulture), chartSettings.labelFont, new System.Drawing.SolidBrush(ColorHelper.To(chartSettings.ClusterSettings.Foreground)), rectangle5, DrawingHelpers.NoWrapLeftStringFormat);
@@ -224,7 +224,7 @@ public sealed class ClusterStatisticsIndicator : Indicator
                 if (settings.ShowVolume)
                 {
                     double volumePercent = this.ScalePercent(volume, this.maxVolume);
-                    gradientBrush = ColorHelper.GetGradientBrush(chartSettings.ClusterSettings.Volumes, chartSettings.Settings.BackGround, volumePercent);
+                    gradientBrush = ColorHelper.GetGradientBrush(chartSettings.ClusterSettings.Volumes.To(), chartSettings.Settings.BackGround.To(), volumePercent);
                     Rectangle rectangle7 = new Rectangle(columnX, y, chartSettings.candleCount, rowHeight);
                     graphics.FillRectangle(gradientBrush, rectangle7);
                     graphics.DrawString(volume.ToString(CultureInfo.InvariantCulture), chartSettings.labelFont, new System.Drawing.SolidBrush(ColorHelper.To(chartSettings.ClusterSettings.Foreground)), rectangle7, DrawingHelpers.NoWrapLeftStringFormat);
@@ -237,7 +237,7 @@ public sealed class ClusterStatisticsIndicator : Indicator
                     // the last calculated bar, not a maximum. Older sessions can therefore exceed
                     // 100.
                     double sessionVolumePercent = this.ScalePercent(sessionVolumeValue, this.sessionVolume);
-                    gradientBrush = ColorHelper.GetGradientBrush(chartSettings.ClusterSettings.Volumes, chartSettings.Settings.BackGround, sessionVolumePercent);
+                    gradientBrush = ColorHelper.GetGradientBrush(chartSettings.ClusterSettings.Volumes.To(), chartSettings.Settings.BackGround.To(), sessionVolumePercent);
                     Rectangle rectangle8 = new Rectangle(columnX, y, chartSettings.candleCount, rowHeight);
                     graphics.FillRectangle(gradientBrush, rectangle8);
                     graphics.DrawString(sessionVolumeValue.ToString(CultureInfo.InvariantCulture), chartSettings.labelFont, new System.Drawing.SolidBrush(ColorHelper.To(chartSettings.ClusterSettings.Foreground)), rectangle8, DrawingHelpers.NoWrapLeftStringFormat);
@@ -247,7 +247,7 @@ public sealed class ClusterStatisticsIndicator : Indicator
                 {
                     double timeVolume = base.DataSerieses[6].GetValue(barIndex).value;
                     double timePercent = this.ScalePercent(timeVolume, this.sessionVolume);
-                    gradientBrush = ColorHelper.GetGradientBrush(chartSettings.ClusterSettings.Volumes, chartSettings.Settings.BackGround, timePercent);
+                    gradientBrush = ColorHelper.GetGradientBrush(chartSettings.ClusterSettings.Volumes.To(), chartSettings.Settings.BackGround.To(), timePercent);
                     Rectangle rectangle9 = new Rectangle(columnX, y, chartSettings.candleCount, rowHeight);
                     graphics.FillRectangle(gradientBrush, rectangle9);
                     // The time cell reuses the session volume shading, and its text is the bar

@@ -31,6 +31,15 @@ public sealed class DailyChangeIndicator : Indicator
 
     #endregion
 
+    public DailyChangeIndicator(CandleCreator candleCreator, string name, DailyChangeIndicatorSettings settings, ChartCore chart)
+        : base(candleCreator, name, chart)
+    {
+        _charting = chart;
+        _format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+        Settings = settings.Clone();
+        Settings.OnChange += _sourceData_CandlesCleared;
+    }
+
     public override void CalculateBar(int bar)
     {
         // Before any day boundary has been seen, the first calculated bar's open serves as the
@@ -104,13 +113,13 @@ public sealed class DailyChangeIndicator : Indicator
             {
                 text = String.Format(ResourceStrings.LookupString(-1879465748), preffix, _delta);
             }
-            else if (s._changeType == DailyChangeIndicatorSettings.ChangeType.Percents)
+            else if (s._changeType == DailyChangeIndicatorSettings.ChangeType.Percent)
             {
                 text = String.Format(ResourceStrings.LookupString(-1879465767), preffix, _percent.ToString(ResourceStrings.LookupString(-1879444497)));
             }
             else
             {
-                text = String.Format(ResourceStrings.LookupString(-1879465782), preffix, _charting.Data.dbl(_delta));
+                text = String.Format(ResourceStrings.LookupString(-1879465782), preffix, _charting.Data.FormatPrice(_delta));
             }
 
             var sizeTxt = g.MeasureString(text, format);

@@ -301,7 +301,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 				}
 				DataFeedClient.LastLatency = value;
 				this.SetConnected(true);
-				Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.Connected);
+				OBVENO.Common.Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.Connected);
 				LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879453885), new object[0]);
 			}
 			else
@@ -313,7 +313,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 					AppSession.SetAccountPermission(default(AccountPermission));
 					AppSession.SetTradingEnabled(false);
 					this.SetConnected(true);
-					Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.DublicatedDemo);
+					OBVENO.Common.Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.DublicatedDemo);
 					LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879484865), new object[0]);
 				}
 				else
@@ -321,13 +321,13 @@ internal sealed class DataFeedClient : BaseLoggerSource
 					bool flag8 = b == 1;
 					if (flag8)
 					{
-						Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.LoginFailed);
+						OBVENO.Common.Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.LoginFailed);
 						LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879484887), new object[0]);
 					}
 					bool flag9 = b == 3;
 					if (flag9)
 					{
-						Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.ProgramIsOutdated);
+						OBVENO.Common.Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.ProgramIsOutdated);
 						LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879484922), new object[0]);
 					}
 					this.SetConnected(false);
@@ -425,7 +425,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 		List<Exchange> list = JSONHelper.Deserialize<List<Exchange>>(json);
 		foreach (Exchange current in list)
 		{
-			bool flag = AppSession.GetDataCache().TryGetExchange(current.Code) != null;
+			bool flag = AppSession.GetDataCache().TryGetExchange(current.ExchangeCode) != null;
 			if (!flag)
 			{
 				AppSession.GetDataCache().Save(current.Clone(), false);
@@ -463,7 +463,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 			CQGRequestParam parameters = this.pendingRequests[jsonBaseResponse.id];
 			this.pendingRequests.Remove(jsonBaseResponse.id);
 			CQGResponse cqgresponse = JSONHelper.Deserialize<CQGResponse>(json);
-			Extensions.SafeInvoke<CQGRequestParam, CQGResult>(this.orderResultHandler, parameters, cqgresponse.Result);
+			OBVENO.Common.Extensions.SafeInvoke<CQGRequestParam, CQGResult>(this.orderResultHandler, parameters, cqgresponse.Result);
 		}
 	}
 
@@ -725,7 +725,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 				instrument.Type = symbolType;
 				instrument.SetExchangeCode(text);
 				instrument.Exchange = AppSession.GetDataCache().TryGetInstrumentExchange(securityShortName, text);
-				Extensions.SafeInvoke<Instrument2>(this.instrumentAddedHandler, instrument);
+				OBVENO.Common.Extensions.SafeInvoke<Instrument2>(this.instrumentAddedHandler, instrument);
 				list.Add(instrument);
 			}
 			catch (Exception exception)
@@ -736,7 +736,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 		try
 		{
 			AppSession.Instruments.AddRange(list);
-			Extensions.SafeInvoke<List<Instrument2>>(this.instrumentsUpdatedHandler, list);
+			OBVENO.Common.Extensions.SafeInvoke<List<Instrument2>>(this.instrumentsUpdatedHandler, list);
 			LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879484190), new object[]
 			{
 				list.Count
@@ -858,7 +858,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 				{
 					this.pendingSessions.Remove(session);
 				}
-				Extensions.SafeInvoke<string>(this.logMessageHandler, string.Empty);
+				OBVENO.Common.Extensions.SafeInvoke<string>(this.logMessageHandler, string.Empty);
 				LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879484358), new object[]
 				{
 					session.period
@@ -868,7 +868,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 			}
 			else
 			{
-				Extensions.SafeInvoke<string>(this.logMessageHandler, string.Format(ResourceStrings.LookupString(-1879484405), session.candleCount, session.period, instrument.Name));
+				OBVENO.Common.Extensions.SafeInvoke<string>(this.logMessageHandler, string.Format(ResourceStrings.LookupString(-1879484405), session.candleCount, session.period, instrument.Name));
 			}
 		}
 		catch (Exception ex)
@@ -1009,7 +1009,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 		{
 			16
 		};
-		list.AddRange(Extensions.GetBytes(str));
+		list.AddRange(OBVENO.Common.StringExtensions.ToByteArray(str));
 		this.Send(list.ToArray(), false);
 	}
 
@@ -1044,7 +1044,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 			{
 				15
 			};
-			list.AddRange(Extensions.GetBytes(value));
+			list.AddRange(OBVENO.Common.StringExtensions.ToByteArray(value));
 			this.Send(list.ToArray(), false);
 		}
 		catch (Exception)
@@ -1056,7 +1056,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 	{
 		try
 		{
-			AppSession.GetDisplaySettings().RegisterSession(session);
+			AppSession.GetDisplaySettings().FillCacheGaps(session);
 			bool flag = session.Series.Count((CandleGroup g) => !g.IsClosed) == 0;
 			if (flag)
 			{
@@ -1219,7 +1219,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 			bool flag3 = this.IsConnected();
 			if (flag3)
 			{
-				Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.Disconnected);
+				OBVENO.Common.Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.Disconnected);
 			}
 			this.SetConnected(false);
 			bool flag4 = this.disconnectRequested;
@@ -1241,14 +1241,14 @@ internal sealed class DataFeedClient : BaseLoggerSource
 			bool flag5 = this.HasDuplicateSession;
 			if (flag5)
 			{
-				Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.SecondConnection);
+				OBVENO.Common.Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.SecondConnection);
 				Monitor.Exit(this.reconnectLock);
 				return;
 			}
 			bool flag6 = this.IsKicked;
 			if (flag6)
 			{
-				Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.Kicked);
+				OBVENO.Common.Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.Kicked);
 				Monitor.Exit(this.reconnectLock);
 				return;
 			}
@@ -1284,7 +1284,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 							LoggerHelper.LogDebug(this, ex2.Message, new object[0]);
 						}
 						this.SetConnected(true);
-						Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.Connected);
+						OBVENO.Common.Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.Connected);
 						foreach (Instrument2 instrument2 in AppSession.Instruments.Where(DataFeedClient.IsSubscribedInstrument))
 						{
 							bool flag9 = instrument2.GetUpdateSubscriberCount() > 0;
@@ -1300,20 +1300,20 @@ internal sealed class DataFeedClient : BaseLoggerSource
 						if (flag10)
 						{
 							this.SetConnected(true);
-							Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.Connected);
+							OBVENO.Common.Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.Connected);
 						}
 						else
 						{
 							bool flag11 = b == 1;
 							if (flag11)
 							{
-								Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.LoginFailed);
+								OBVENO.Common.Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.LoginFailed);
 								return;
 							}
 							bool flag12 = b == 3;
 							if (flag12)
 							{
-								Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.ProgramIsOutdated);
+								OBVENO.Common.Extensions.SafeInvoke<ConnectionResult>(this.connectionResultHandler, ConnectionResult.ProgramIsOutdated);
 							}
 						}
 					}

@@ -35,7 +35,7 @@ public sealed class DepthOfMarketIndicator : Indicator
 			Instrument2 depthInstrument = chartCore.Data.Instrument;
 			// Raises the instrument's depth subscriber count. Delete lowers it by one again, so
 			// the two must stay paired.
-			depthInstrument.SetDepthSubscribers(depthInstrument.GetDepthSubscribers() + 1);
+			depthInstrument.SetListenerCount(depthInstrument.GetListenerCount() + 1);
 			// Two hidden series overlaid on price hold the book's highest and lowest price for
 			// each bar. This lets the overlay take part in the chart's scaling.
 			List<DataSeries> dataSerieses = base.DataSerieses;
@@ -69,19 +69,19 @@ public sealed class DepthOfMarketIndicator : Indicator
 	{
 		try
 		{
-			List<OBVENOMarketDepthEventArgs> askList = Chart.Data.Instrument.MarketDepth.GetAsks();
+			List<OBVENOMarketDepthEventArgs> askList = Chart.Data.Instrument.Depth.TryGetAsksSnapshot();
 			// A null list from the book keeps the last snapshot, so Draw never sees a null list.
 			if (askList != null)
 			{
 				this.asks = askList;
 			}
-			List<OBVENOMarketDepthEventArgs> bidList = Chart.Data.Instrument.MarketDepth.GetBids();
+			List<OBVENOMarketDepthEventArgs> bidList = Chart.Data.Instrument.Depth.TryGetBidsSnapshot();
 			if (bidList != null)
 			{
 				this.bids = bidList;
 			}
-			int maxPrice = Chart.Data.Instrument.MarketDepth.GetMaxPrice();
-			int minPrice = Chart.Data.Instrument.MarketDepth.GetMinPrice();
+			int maxPrice = Chart.Data.Instrument.Depth.HighestAskPrice();
+			int minPrice = Chart.Data.Instrument.Depth.LowestBidPrice();
 			// Because && binds tighter than ||, a minimum price below gridStep forces a full
 			// high/low redraw on its own, whatever the other conditions are.
 			bool outOfRange = base.UseScale && Chart.Parameters.НомерПоследнейСвечки == Candles.Count - 1 && !Chart.Parameters.showLabels && maxPrice > Chart.Parameters.gridStep + Chart.Parameters.labelStep || minPrice < Chart.Parameters.gridStep;
@@ -125,13 +125,13 @@ public sealed class DepthOfMarketIndicator : Indicator
 			bool manualRange = !base.Chart.Data.IsAuto;
 			if (manualRange)
 			{
-				maxMin.Maximum = ChartScaling.TickToPrice(base.Chart.Data.Instrument.MarketDepth.GetMaxPrice(), base.Chart.Parameters);
-				maxMin.Minimum = ChartScaling.TickToPrice(base.Chart.Data.Instrument.MarketDepth.GetMinPrice(), base.Chart.Parameters);
+				maxMin.Maximum = ChartScaling.TickToPrice(base.Chart.Data.Instrument.Depth.HighestAskPrice(), base.Chart.Parameters);
+				maxMin.Minimum = ChartScaling.TickToPrice(base.Chart.Data.Instrument.Depth.LowestBidPrice(), base.Chart.Parameters);
 			}
 			Value value = base.DataSerieses[0].GetValue(i);
-			value.value = ChartScaling.TickToPrice(base.Chart.Data.Instrument.MarketDepth.GetMaxPrice(), Chart.Parameters);
+			value.value = ChartScaling.TickToPrice(base.Chart.Data.Instrument.Depth.HighestAskPrice(), Chart.Parameters);
 			Value value2 = base.DataSerieses[1].GetValue(i);
-			value2.value = ChartScaling.TickToPrice(base.Chart.Data.Instrument.MarketDepth.GetMinPrice(), Chart.Parameters);
+			value2.value = ChartScaling.TickToPrice(base.Chart.Data.Instrument.Depth.LowestBidPrice(), Chart.Parameters);
 		}
 	}
 
@@ -154,16 +154,16 @@ public sealed class DepthOfMarketIndicator : Indicator
 		try
 		{
 			int width = domsettings.Width;
-			int proportion = Chart.Data.Instrument.MarketDepth.MaxVolume;
+			int proportion = Chart.Data.Instrument.Depth.maxVolume;
 			int bestAsk = 0;
-			if (Chart.Data.Instrument.MarketDepth.GetBestAsk() != null)
+			if (Chart.Data.Instrument.Depth.BestAsk() != null)
 			{
-				bestAsk = Chart.Data.Instrument.MarketDepth.GetBestAsk().price;
+				bestAsk = Chart.Data.Instrument.Depth.BestAsk().price;
 			}
 			int bestBid = 0;
-			if (Chart.Data.Instrument.MarketDepth.GetBestBid() != null)
+			if (Chart.Data.Instrument.Depth.BestBid() != null)
 			{
-				bestBid = Chart.Data.Instrument.MarketDepth.GetBestBid().price;
+				bestBid = Chart.Data.Instrument.Depth.BestBid().price;
 			}
 			// Top of the row just above the last close, shifted up by one custom row.
 			// Custom-height rows are stacked from this point.
@@ -200,12 +200,12 @@ public sealed class DepthOfMarketIndicator : Indicator
 			// When both sides have levels, the bar scale is the average volume per bid level plus
 			// the average per ask level. Example: 600 over 3 bid levels plus 400 over 4 ask levels
 			// gives 200 + 100 = 300.
-			bool hasLevels = Chart.Data.Instrument.MarketDepth.BidLevelCount != 0 && Chart.Data.Instrument.MarketDepth.AskLevelCount != 0;
+			bool hasLevels = Chart.Data.Instrument.Depth.bidCount != 0 && Chart.Data.Instrument.Depth.askCount != 0;
 			if (hasLevels)
 			{
 				// Integer division. If both sides are small enough to round to 0, the proportion
 				// is 0 and the bar-width division throws. The outer catch then ends the draw.
-				proportion = Chart.Data.Instrument.MarketDepth.BidVolume / Chart.Data.Instrument.MarketDepth.BidLevelCount + Chart.Data.Instrument.MarketDepth.AskVolume / Chart.Data.Instrument.MarketDepth.AskLevelCount;
+				proportion = Chart.Data.Instrument.Depth.bidVolume / Chart.Data.Instrument.Depth.bidCount + Chart.Data.Instrument.Depth.askVolume / Chart.Data.Instrument.Depth.askCount;
 			}
 			bool fixedProportion = !domsettings.AutoProportion;
 			if (fixedProportion)
@@ -326,19 +326,19 @@ public sealed class DepthOfMarketIndicator : Indicator
 			}
 			// The totals bar spans 20% of the plot width along the bottom, 13 pixels high.
 			width = Convert.ToInt32(scale.plotArea.Width * 0.2);
-			if (Chart.Data.Instrument.MarketDepth.BidLevelCount + Chart.Data.Instrument.MarketDepth.AskLevelCount != 0)
+			if (Chart.Data.Instrument.Depth.bidCount + Chart.Data.Instrument.Depth.askCount != 0)
 			{
 				// The bid share of the bar is bidVolume*(width-1)/total. Example: width 200, bid
 				// 300 and ask 100 give 149, and the ask share is 51.
-				int bidShare = Convert.ToInt32(Chart.Data.Instrument.MarketDepth.BidVolume * (width - 1) / (Chart.Data.Instrument.MarketDepth.AskVolume + Chart.Data.Instrument.MarketDepth.BidVolume));
+				int bidShare = Convert.ToInt32(Chart.Data.Instrument.Depth.bidVolume * (width - 1) / (Chart.Data.Instrument.Depth.askVolume + Chart.Data.Instrument.Depth.bidVolume));
 				int askShare = Convert.ToInt32(width - bidShare);
 				int barY = scale.plotArea.Y + scale.plotArea.Height - 13;
 				rectangle = new Rectangle(new Point(Convert.ToInt32(scale.plotArea.Width - width), barY), new Size(askShare, 13));
 				graphics.FillRectangle(ColorHelper.GetGradientBrushOpacility(domsettings.BuyColor, ColorHelper.To(container.Settings.BackGround), 30.0, 100, true), rectangle);
 				Rectangle bidRectangle = new Rectangle(new Point(scale.plotArea.Width - bidShare, barY), new Size(bidShare, 13));
 				graphics.FillRectangle(ColorHelper.GetGradientBrushOpacility(domsettings.SellColor, ColorHelper.To(container.Settings.BackGround), 30.0, 100, true), bidRectangle);
-				graphics.DrawString(Chart.Data.Instrument.MarketDepth.AskVolume.ToString(CultureInfo.InvariantCulture), container.labelFont, new SolidBrush(domsettings.SellColor), rectangle, DrawingHelpers.NoWrapRightStringFormat);
-				graphics.DrawString(Chart.Data.Instrument.MarketDepth.BidVolume.ToString(CultureInfo.InvariantCulture), container.labelFont, new SolidBrush(domsettings.BuyColor), bidRectangle, DrawingHelpers.NoWrapLeftStringFormat);
+				graphics.DrawString(Chart.Data.Instrument.Depth.askVolume.ToString(CultureInfo.InvariantCulture), container.labelFont, new SolidBrush(domsettings.SellColor), rectangle, DrawingHelpers.NoWrapRightStringFormat);
+				graphics.DrawString(Chart.Data.Instrument.Depth.bidVolume.ToString(CultureInfo.InvariantCulture), container.labelFont, new SolidBrush(domsettings.BuyColor), bidRectangle, DrawingHelpers.NoWrapLeftStringFormat);
 			}
 		}
 		catch (Exception ex)
@@ -357,7 +357,7 @@ public sealed class DepthOfMarketIndicator : Indicator
 				// Errors during unsubscription are swallowed so that base.Delete always runs.
 				this.instrument.RemoveDepthHandler(new DepthEventsHandler(this.OnMarketDepth));
 				Instrument2 depthInstrument = this.instrument;
-				depthInstrument.SetDepthSubscribers(depthInstrument.GetDepthSubscribers() - 1);
+				depthInstrument.SetListenerCount(depthInstrument.GetListenerCount() - 1);
 			}
 			catch
 			{

@@ -25,7 +25,7 @@ using MessageBox = OBVENO.View.WPFMessageBox.WPFMessageBox;
 /// topPrice, book levels and best bid and ask are counted in ticks; multiplying by TickSize gives
 /// the real price.
 /// </summary>
-public sealed class DomControl : PictureBox, ILoggerSource
+public sealed partial class DomControl : PictureBox, ILoggerSource
 {
 	private Action<int, bool> widthChanged;
 

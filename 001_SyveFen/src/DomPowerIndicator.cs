@@ -32,7 +32,7 @@ public sealed class DomPowerIndicator : Indicator
         var inst = Chart.Data.Instrument;
         // The instrument counter is raised here and lowered in Delete on _createdOnTimeframe, so
         // both must refer to the same instrument.
-        inst.IndicatorsCount = inst.IndicatorsCount + 1;
+        inst.SetListenerCount(inst.GetListenerCount() + 1);
         _createdOnTimeframe = instrument;
         _marketEventHub = new MarketEventHub(instrument);
         DataSerieses.Add(new DataSeries());
@@ -60,7 +60,7 @@ public sealed class DomPowerIndicator : Indicator
         State = string.Empty;
         // This realtime handler is added here and again each time MarketDepthDelta finishes;
         // Delete removes one subscription per call.
-        _createdOnTimeframe.OnMarketDepthUpdated += new DepthEventsHandler(MarketDepthDeltaRealtime);
+        _createdOnTimeframe.AddDepthHandler(new DepthEventsHandler(MarketDepthDeltaRealtime));
     }
 
     public override void CalculateBar(int bar)
@@ -98,8 +98,8 @@ public sealed class DomPowerIndicator : Indicator
     {
         try
         {
-            _createdOnTimeframe.OnMarketDepthUpdated -= new DepthEventsHandler(MarketDepthDeltaRealtime);
-            _createdOnTimeframe.IndicatorsCount = _createdOnTimeframe.IndicatorsCount - 1;
+            _createdOnTimeframe.RemoveDepthHandler(new DepthEventsHandler(MarketDepthDeltaRealtime));
+            _createdOnTimeframe.SetListenerCount(_createdOnTimeframe.GetListenerCount() - 1);
             base.Delete();
         }
         catch (Exception ex)
@@ -276,7 +276,7 @@ public sealed class DomPowerIndicator : Indicator
             }
 
             State = string.Empty;
-            _createdOnTimeframe.OnMarketDepthUpdated += new DepthEventsHandler(MarketDepthDeltaRealtime);
+            _createdOnTimeframe.AddDepthHandler(new DepthEventsHandler(MarketDepthDeltaRealtime));
         }
         catch (Exception ex)
         {

@@ -161,7 +161,7 @@ public sealed class DynamicLevelsIndicator : Indicator
 
 		if (st.period == DynamicLevelsSettings.Period.Daily)
 		{
-			if (Indcore.Data.dbj(Candles[bar - 1].BeginTime, Candles[bar].BeginTime, true))
+			if (Indcore.Data.IsNewSession(Candles[bar - 1].BeginTime, Candles[bar].BeginTime, true))
 			{
 				sessioncandle = new Candle();
 			}

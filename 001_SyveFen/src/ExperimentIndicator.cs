@@ -24,7 +24,7 @@ public sealed class BigTradeIndicator : Indicator
     private object lockObj = new object();
 
     public BigTradeIndicator(Instrument2 info, ChartCore chart, MarketStopSettings marketStopSettings)
-        : base(chart.Data.InstrumentInfo, "SyveFen")
+        : base(chart.Data.CandleCreator, "SyveFen")
     {
         chartCore = chart;
         _instrument = info;
@@ -69,11 +69,11 @@ public sealed class BigTradeIndicator : Indicator
         // The range starts at the instrument's local midnight, expressed back in chart time. For
         // example, with TimeOffset 3 and a bar start of 22:00, adding 3 gives 01:00 the next day,
         // the date gives 00:00, and subtracting 3 gives 21:00.
-        dateTo = chartCore.Data.InstrumentInfo.Candles[chartCore.Data.InstrumentInfo.Candles.Count - 1].BeginTime;
-        dateFrom = dateTo.AddHours(_instrument.TimeOffset);
-        dateFrom = dateFrom.Date.AddHours(-_instrument.TimeOffset);
+        dateTo = chartCore.Data.CandleCreator.RawCandles[chartCore.Data.CandleCreator.RawCandles.Count - 1].BeginTime;
+        dateFrom = dateTo.AddHours(_instrument.TimeZoneOffset);
+        dateFrom = dateFrom.Date.AddHours(-_instrument.TimeZoneOffset);
 
-        dateTo = chartCore.Data.InstrumentInfo.Candles[chartCore.Data.InstrumentInfo.Candles.Count - 1].LastTime;
+        dateTo = chartCore.Data.CandleCreator.RawCandles[chartCore.Data.CandleCreator.RawCandles.Count - 1].LastTime;
 
         if (_instrument.Exchange != null)
         {
@@ -213,9 +213,9 @@ public sealed class BigTradeIndicator : Indicator
         {
             ask.AdditionalObj = new ClusterData2
             {
-                TradeFilter = settings.AskFilter,
-                Consolidation = new List<PriceLevel>(),
-                Type = settings.VisualType,
+                MinBigTrade = settings.AskFilter,
+                Values = new List<PriceLevel>(),
+                VisualType = settings.VisualType,
                 Size = settings.Size,
                 FixedSizes = settings.FixedSizes
             };
@@ -225,7 +225,7 @@ public sealed class BigTradeIndicator : Indicator
 
         var askAdd = (ClusterData2) ask.AdditionalObj;
         var currentBaseAsk =
-            askAdd.Consolidation.FirstOrDefault(e => e.Price == bigTrade.FirstPrice);
+            askAdd.Values.FirstOrDefault(e => e.Price == bigTrade.FirstPrice);
 
 
         var bid = DataSerieses[1].GetValue(index);
@@ -233,9 +233,9 @@ public sealed class BigTradeIndicator : Indicator
         {
             bid.AdditionalObj = new ClusterData2
             {
-                TradeFilter = settings.BidFilter,
-                Consolidation = new List<PriceLevel>(),
-                Type = settings.VisualType,
+                MinBigTrade = settings.BidFilter,
+                Values = new List<PriceLevel>(),
+                VisualType = settings.VisualType,
                 Size = settings.Size,
                 FixedSizes = settings.FixedSizes
             };
@@ -245,7 +245,7 @@ public sealed class BigTradeIndicator : Indicator
         var bidAdd = (ClusterData2) bid.AdditionalObj;
 
         var currentBaseSell =
-            bidAdd.Consolidation.FirstOrDefault(e => e.Price == bigTrade.FirstPrice);
+            bidAdd.Values.FirstOrDefault(e => e.Price == bigTrade.FirstPrice);
 
 
         // An ask level is recorded only when the ask price did not move between the previous and
@@ -262,7 +262,7 @@ public sealed class BigTradeIndicator : Indicator
                     MaxVolume = bigTrade.NewAsk.Volume,
                     Text = getConsolidationText(bigTrade) + Environment.NewLine
                 };
-                askAdd.Consolidation.Add(currentBaseAsk);
+                askAdd.Values.Add(currentBaseAsk);
             }
             else
             {
@@ -285,7 +285,7 @@ public sealed class BigTradeIndicator : Indicator
                     MaxVolume = bigTrade.NewBid.Volume,
                     Text = getConsolidationText(bigTrade) + Environment.NewLine
                 };
-                bidAdd.Consolidation.Add(currentBaseSell);
+                bidAdd.Values.Add(currentBaseSell);
             }
             else
             {
@@ -307,9 +307,9 @@ public sealed class BigTradeIndicator : Indicator
             {
                 both.AdditionalObj = new ClusterData2
                 {
-                    TradeFilter = settings.BidFilter,
-                    Consolidation = new List<PriceLevel>(),
-                    Type = settings.VisualType,
+                    MinBigTrade = settings.BidFilter,
+                    Values = new List<PriceLevel>(),
+                    VisualType = settings.VisualType,
                     Size = settings.Size,
                     FixedSizes = settings.FixedSizes
                 };
@@ -319,7 +319,7 @@ public sealed class BigTradeIndicator : Indicator
             }
 
             var bothObj = (ClusterData2) both.AdditionalObj;
-            var currnetBoth = bothObj.Consolidation.FirstOrDefault(e => e.Price == bigTrade.FirstPrice);
+            var currnetBoth = bothObj.Values.FirstOrDefault(e => e.Price == bigTrade.FirstPrice);
             if (currnetBoth == null)
             {
                 var c = new PriceLevel()
@@ -329,7 +329,7 @@ public sealed class BigTradeIndicator : Indicator
                     MaxVolume = Math.Max(settings.AskFilter, settings.BidFilter)
                 };
 
-                bothObj.Consolidation.Add(c);
+                bothObj.Values.Add(c);
             }
         }
     }

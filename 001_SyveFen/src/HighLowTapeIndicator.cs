@@ -16,7 +16,7 @@ public sealed class HighLowTapeIndicator : SyveFen.Indicators.Indicator
     private int prevDayMedian;
     private DateTime lastDate = default(DateTime);
 
-    public HighLowTapeIndicator(string name, SyveFen.Indicators.IndicatorsParameters.HighLowSettings param, ChartCore chartCore): base(chartCore.Data.InstrumentInfo, name)
+    public HighLowTapeIndicator(string name, SyveFen.Indicators.IndicatorsParameters.HighLowSettings param, ChartCore chartCore): base(chartCore.Data.CandleCreator, name)
     {
         chart = chartCore;
         this.Settings = param.Clone();

@@ -169,11 +169,11 @@ public sealed class MarketDataClient : BaseLoggerSource
 			// days past the stored range end.
 			if (request.IsHighlighted && list2.Count != 0)
 			{
-				AppSession.GetTradingSettings().UpdateHistoricalBarsAfter(request.Label);
+				AppSession.GetTradingSettings().DeleteCache(request.Label);
 			}
 			// The full received list, including the first bar, is merged into the stored data, and
 			// the result is cut back to the requested start..end window.
-			List<SerializedBar> barsData = AppSession.GetTradingSettings().UpdateBarsData(request.Label, list);
+			List<SerializedBar> barsData = AppSession.GetTradingSettings().MergeRecords(request.Label, list);
 			List<SerializedBar> list3 = barsData.Where((SerializedBar a) => a.Time >= request.StartTime && a.Time <= request.EndTime).ToList<SerializedBar>();
 			tuple = Tuple.Create(list3, tuple.Item2);
 			LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879450168), new object[] { request.Counter });
@@ -469,14 +469,14 @@ public sealed class MarketDataClient : BaseLoggerSource
 		DateTime newTimeStart = message.StartTime;
 		DateTime newTimeEnd = message.EndTime;
 		LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879450622), new object[] { message.Counter, message.Label });
-		SessionRange range = AppSession.GetTradingSettings().GetSessionRange(message.Label);
+		SessionRange range = AppSession.GetTradingSettings().ReadCacheInfo(message.Label);
 		if (range.IsEnabled)
 		{
 			// When the whole window lies strictly inside the stored range, the reply is built
 			// locally and nothing is sent. bars[Count - 1] throws if the filter leaves no bars.
 			if (this.IsDateInBounds(newTimeStart, range.StartTime, range.EndTime) && this.IsDateInBounds(newTimeEnd, range.StartTime, range.EndTime))
 			{
-				List<SerializedBar> bars = AppSession.GetTradingSettings().UpdateBarsData(message.Label, new List<SerializedBar>())
+				List<SerializedBar> bars = AppSession.GetTradingSettings().MergeRecords(message.Label, new List<SerializedBar>())
 					.Where((SerializedBar a) => a.Time >= message.StartTime && a.Time <= message.EndTime)
 					.ToList<SerializedBar>();
 				Tuple<List<SerializedBar>, DateTime> data = new Tuple<List<SerializedBar>, DateTime>(bars, bars[bars.Count - 1].Time);

@@ -75,7 +75,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                 lastTime = this.instrument.Exchange.ToUtcTime(workingDateTime.Item2);
             }
         }
-        this.instrument.fqv(startTime, lastTime, this.eventHub.TrackedIndex, 0, 0, this.chart.Data.cyc, this.eventHub);
+        this.instrument.fqv(startTime, lastTime, this.eventHub.TrackedIndex, 0, 0, this.chart.Data.IsHistoryOnly, this.eventHub);
     }
 
     public override void CalculateBar(int i)
@@ -182,7 +182,7 @@ public sealed class MarketDivergenceIndicator : Indicator
         try
         {
             // When cyc is true, live trades are ignored.
-            if (this.chart.Data.cyc)
+            if (this.chart.Data.IsHistoryOnly)
             {
                 return;
             }
@@ -258,7 +258,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                 // Year 1 means sessionStart was never set (default DateTime). Otherwise dbj
                 // decides whether this trade starts a new session; if so, all data from the
                 // previous session is dropped and this trade becomes the first of the new one.
-                if (this.sessionStart.Year == 1 || this.chart.Data.dbj(this.sessionStart, scaledTrade.Time, true))
+                if (this.sessionStart.Year == 1 || this.chart.Data.IsNewSession(this.sessionStart, scaledTrade.Time, true))
                 {
                     this.MaxPrice = this.MinPrice = 0;
                     this.bigTrades.Clear();

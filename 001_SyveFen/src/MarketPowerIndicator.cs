@@ -81,7 +81,7 @@ public sealed class MarketPowerIndicator : Indicator
 		this._data3.SetValue(new Value() { value = (double)0.0, Color = Color.Gray }, 0);
 		this.DataSerieses.Add((DataSeries)this._data3);
 		this._data2.Width = mp.width;
-		this._data2.Digits = this.instrument.PriceRoundingDigits() + 3;
+		this._data2.Digits = this.instrument.GetDecimals() + 3;
 		this._data40 = new DataSeries();
 		this._data40.VisualType = VisualMode.Hide;
 		this.DataSerieses.Add((DataSeries)this._data40);
@@ -131,10 +131,10 @@ public sealed class MarketPowerIndicator : Indicator
 		// Start with the last candle's begin time, push it forward by PlayBackHours, then step
 		// back PlayBackHours from that day's midnight. When the exchange reports a working
 		// session, its bounds in UTC replace this window.
-		DateTime PlayBackTimeFrom = this.chart.Data.ContextMain.RawCandles[this.chart.Data.ContextMain.RawCandles.Count - 1].BeginTime;
+		DateTime PlayBackTimeFrom = this.chart.Data.CandleCreator.RawCandles[this.chart.Data.CandleCreator.RawCandles.Count - 1].BeginTime;
 		DateTime PlayBackTimeTo = PlayBackTimeFrom.AddHours(this.instrument.PlayBackHours);
 		PlayBackTimeFrom = PlayBackTimeTo.Date.AddHours(-this.instrument.PlayBackHours);
-		PlayBackTimeTo = this.chart.Data.ContextMain.RawCandles[this.chart.Data.ContextMain.RawCandles.Count - 1].LastTime;
+		PlayBackTimeTo = this.chart.Data.CandleCreator.RawCandles[this.chart.Data.CandleCreator.RawCandles.Count - 1].LastTime;
 		if (instrument.Exchange != null)
 		{
 			var workingDateTime = instrument.Exchange.GetWorkingDateTime(PlayBackTimeTo, true);
@@ -144,7 +144,7 @@ public sealed class MarketPowerIndicator : Indicator
 				PlayBackTimeTo = instrument.Exchange.ToUtcTime(workingDateTime.Item2);
 			}
 		}
-		this.instrument.GetHistory(PlayBackTimeFrom, PlayBackTimeTo, this._HMarket.TrackedIndex, 0, 0, chart.Data.IsHistorical, this._HMarket);
+		this.instrument.GetHistory(PlayBackTimeFrom, PlayBackTimeTo, this._HMarket.TrackedIndex, 0, 0, chart.Data.IsHistoryOnly, this._HMarket);
 	}
 	private void StartUpdate()
 	{
@@ -178,8 +178,8 @@ public sealed class MarketPowerIndicator : Indicator
 				GetBigTradesHistory();
 				return;
 			}
-			this.instrument.NewBigTradesEvent(new Instrument2.BigTradeHandler(QuerySetUpdate));
-			this.instrument.NewBigTradeEvent(new Instrument2.TradeCallback(OnNewTrade));
+			this.instrument.AddBigTradesHandler(new Instrument2.BigTradeHandler(QuerySetUpdate));
+			this.instrument.AddTradeHandler(new Instrument2.TradeCallback(OnNewTrade));
 			// Trades are sorted by time so the candle search can resume from startFrom and never
 			// rescan earlier candles.
 			incoming = incoming.OrderBy(sBigTrade => sBigTrade.Time).ToList<BigTrade>();
@@ -295,7 +295,7 @@ public sealed class MarketPowerIndicator : Indicator
 		{
 			lock (obj)
 			{
-				if (this.chart.Data.IsHistorical)
+				if (this.chart.Data.IsHistoryOnly)
 					return;
 				if (!this.FirstLoad)
 					return;

@@ -263,7 +263,7 @@ internal sealed class MarketProfileIndicator : SyveFen.Indicators.Indicator
     {
         // The session offset is applied before bucketing, so the period boundaries follow the
         // instrument's session and not midnight.
-        dt = dt.AddHours(_core.Data.Instrument.SessionOffset);
+        dt = dt.AddHours(_core.Data.Instrument.TimeZoneOffset);
         if (period == 40320)
             return new DateTime(dt.Year, dt.Month, 1);
 

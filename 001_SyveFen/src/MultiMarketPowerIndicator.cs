@@ -65,7 +65,7 @@ public sealed class MultiMarketPowerIndicator : Indicator
     #region Constructors
 
     public MultiMarketPowerIndicator(IndicatorsParameters.MultiMarketPowerSettings m, ChartCore wcc)
-        : base(wcc.Data.Chart, m.ToString())
+        : base(wcc.Data.CandleCreator, m.ToString())
     {
         _workspace = wcc;
         _instrument = wcc.Data.Instrument;
@@ -137,7 +137,7 @@ public sealed class MultiMarketPowerIndicator : Indicator
         // Three more digits than the price precision, so small volume sums still show on the
         // scale.
         _ds1.Digits = _ds2.Digits = _ds3.Digits = _ds4.Digits = _ds5.Digits =
-                        wcc.Data.Instrument.GetPriceRoundFractionDigits() + 3;
+                        wcc.Data.Instrument.GetDecimals() + 3;
 
         Settings = m.Clone();
         UpdateRender();
@@ -185,10 +185,10 @@ public sealed class MultiMarketPowerIndicator : Indicator
     {
         // The session window is taken from the last raw candle, shifted by the instrument's
         // session begin hour.
-        var endTime = _workspace.Data.Chart.RawCandles[_workspace.Data.Chart.RawCandles.Count - 1].BeginTime
+        var endTime = _workspace.Data.CandleCreator.RawCandles[_workspace.Data.CandleCreator.RawCandles.Count - 1].BeginTime
             .AddHours((double)_instrument.SessionBeginHour);
         var beginTime = endTime.Date.AddHours(-(double)_instrument.SessionBeginHour);
-        var last = _workspace.Data.Chart.RawCandles[_workspace.Data.Chart.RawCandles.Count - 1].LastTime;
+        var last = _workspace.Data.CandleCreator.RawCandles[_workspace.Data.CandleCreator.RawCandles.Count - 1].LastTime;
 
         // Exchange working hours, when known, replace that estimate with UTC begin and end times.
         if (_instrument.Exchange != null)

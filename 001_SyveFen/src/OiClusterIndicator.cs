@@ -32,6 +32,20 @@ public sealed class OiClusterIndicator : SyveFen.Indicators.Indicator
     private DateTime lastTickTime;
     private int rowHeight;
 
+    public OiClusterIndicator(CandleCreator candleCreator, string name, ChartCore chart, OIAnalyzerSettings settings)
+        : base(candleCreator, name, chart)
+    {
+        this.chart = chart;
+        this.instrument = chart.Data.Instrument;
+        this.eventHub = new MarketEventHub(this.instrument);
+        this.pendingTicks = new List<OBVENO.Types.Tick>();
+        this.series = new DataSeries { VisualType = settings.ClustersMode ? VisualMode.Hide : VisualMode.Candle };
+        this.DataSerieses.Add(this.series);
+        this.Settings = settings.Clone();
+        this.Settings.OnChange += OISettingsChanged;
+        this.pendingLoad = true;
+    }
+
     /* ======================================= Methods ======================================= */
 
     void OISettingsChanged(object sender, EventArgs args)
@@ -47,7 +61,7 @@ public sealed class OiClusterIndicator : SyveFen.Indicators.Indicator
         }
 
         OIAnalyzerSettings current = (OIAnalyzerSettings)this.Settings;
-        this.series.VisualType = current.ClustersMode ? VisualMode.Hide : VisualMode.Candles;
+        this.series.VisualType = current.ClustersMode ? VisualMode.Hide : VisualMode.Candle;
     }
 
     void RebuildFromTicks()
@@ -115,8 +129,8 @@ public sealed class OiClusterIndicator : SyveFen.Indicators.Indicator
         // 01:30 next day, so from is 21:00 UTC. An exchange working session replaces both ends.
         // Needs at least one candle.
         DateTime dateTime = candles[candles.Count - 1].BeginTime;
-        DateTime localTime = dateTime.AddHours((double) this.instrument.UtcOffset);
-        DateTime from = localTime.Date.AddHours((double) (-this.instrument.UtcOffset));
+        DateTime localTime = dateTime.AddHours((double) this.instrument.TimeZoneOffset);
+        DateTime from = localTime.Date.AddHours((double) (-this.instrument.TimeZoneOffset));
         DateTime time = candles[candles.Count - 1].LastTime;
         if (this.instrument.Exchange != null)
         {
@@ -260,7 +274,7 @@ public sealed class OiClusterIndicator : SyveFen.Indicators.Indicator
                 oi = tick.OI - this.lastOpenInterest;
                 if (oi != 0)
                 {
-                    if ((((OIAnalyzerSettings) this.Settings).OIMode == OIAnalyzerSettings.Mode.Buyers &&
+                    if ((((OIAnalyzerSettings) this.Settings).OIMode == OIAnalyzerSettings.Mode.Buys &&
                          tick.Direction == TradeDirection.Buy) ||
                         (((OIAnalyzerSettings) this.Settings).OIMode == OIAnalyzerSettings.Mode.Sells &&
                          tick.Direction == TradeDirection.Sell))

@@ -40,7 +40,7 @@ public sealed class SpeedOfTapeIndicator : Indicator
                 var diff = Candles[i].BeginTime - Candles[LastTime].BeginTime;
 				if (diff.TotalSeconds < param.Sec) 
                 {
-                    if (param.type == SpeedOfTapeType.Volumes)
+                    if (param.type == SpeedOfTapeType.Volume)
                         longCurrent += Candles[LastTime].Volume;
                     if (param.type == SpeedOfTapeType.Ticks)
                         longCurrent += Candles[LastTime].Ticks;

@@ -16,6 +16,20 @@ public sealed class SpreadVolumesIndicator : Indicator
     private PositionBounds currentLevel;
     private readonly List<PositionBounds> levels;
 
+    public SpreadVolumesIndicator(CandleCreator candleCreator, string name, SpreadVolumesIndicatorSettings settings, SyveFen.Chartingg.ChartCore chart)
+        : base(candleCreator, name, chart)
+    {
+        this.chart = chart;
+        this.stringFormat = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+        this.lastAsk = new OBVENO.Types.MarketData();
+        this.lastBid = new OBVENO.Types.MarketData();
+        this.levels = new List<PositionBounds>();
+        base.Settings = settings.Clone();
+        base.Settings.OnChange += this.OnRefreshRequested;
+        chart.Data.Instrument.AddBigTradesHandler(this.OnBigTrades);
+        chart.Data.Instrument.AddTradeHandler(this.OnTrade);
+    }
+
     /// <summary>
     /// Trades are received and ignored.
     /// </summary>
@@ -117,7 +131,7 @@ public sealed class SpreadVolumesIndicator : Indicator
     {
         try
         {
-            if (!this.chart.Data.cyc)
+            if (!this.chart.Data.IsHistoryOnly)
             {
                 if (layout.GetCurrentRow() >= 0)
                 {
@@ -142,7 +156,7 @@ public sealed class SpreadVolumesIndicator : Indicator
                         int num3 = layout.GetRowY(level.Width, true);
                         // The cell height is the pixel distance between the ask price and that
                         // price plus 1, and the same height is used for the bid cell.
-                        int num4 = num3 - layout.GetRowY(level.Width + (decimal)1, true);
+                        int num4 = num3 - layout.GetRowY(level.Width + 1, true);
                         int num5 = layout.GetRowY(level.X, true);
                         Rectangle rectangle = new Rectangle(num2, num3, spreadVolumesIndicatorSettings.Width, num4);
                         Rectangle rectangle2 = new Rectangle(num2, num5, spreadVolumesIndicatorSettings.Width, num4);

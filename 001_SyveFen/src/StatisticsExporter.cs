@@ -152,7 +152,7 @@ internal static class StatisticsExporter
             statsheets.AddCell(index, 5, trade.Price, 0, style1.ID);
             statsheets.AddCell(index, 6, trade.Volume, 0, style1.ID);
             statsheets.AddCell(index, 7, trade.Route ?? string.Empty, 0, style1.ID);
-            statsheets.AddCell(index, 8, trade.Commission ?? 0, 0, style1.ID);
+            statsheets.AddCell(index, 8, trade.Commission, 0, style1.ID);
             index++;
         }
 

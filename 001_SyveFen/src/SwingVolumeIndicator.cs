@@ -22,6 +22,17 @@ public sealed class SwingVolumeIndicator : Indicator
     private ChartCore _chart;
     private int _lastBar;
 
+    public SwingVolumeIndicator(string name, IndicatorsParameters.HRangesSettings settings, ChartCore chart)
+        : base(chart.Data.CandleCreator, name, chart)
+    {
+        _syncRoot = new object();
+        _chart = chart;
+        Settings = settings.Clone();
+        var reset = new ResetHandler { Owner = this, RangeSettings = (IndicatorsParameters.HRangesSettings)Settings };
+        Settings.OnChange += reset.HandleReset;
+        reset.HandleReset(this, EventArgs.Empty);
+    }
+
     /// <summary>
     /// Works on the last closed bar, one before index, and runs once per bar. Errors are only
     /// logged, so a bad bar leaves the state as it was at the throw.

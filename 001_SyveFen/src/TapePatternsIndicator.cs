@@ -47,7 +47,7 @@ public sealed class TapePatternsIndicator : Indicator
     #endregion
 
     #region ctor
-    public TapePatternsIndicator(Instrument2 instrument, ChartCore chart, TapePatternsSettings currentInfo) : base(chart.Data.Candles, ResourceStrings.LookupString(-1879464654))
+    public TapePatternsIndicator(Instrument2 instrument, ChartCore chart, TapePatternsSettings currentInfo) : base(chart.Data.CandleCreator, ResourceStrings.LookupString(-1879464654))
     {
         _chart = chart;
 
@@ -91,13 +91,13 @@ public sealed class TapePatternsIndicator : Indicator
     {
         DateTime from, to;
 
-        var time = _chart.Data.Candles.Items[_chart.Data.Candles.Items.Count - 1].BeginTime;
+        var time = _chart.Data.Candles[_chart.Data.Candles.Count - 1].BeginTime;
 
         var diff = time.AddHours(_instrument.TimeZoneOffset);
 
         from = diff.Date.AddHours(-_instrument.TimeZoneOffset);
 
-        to = _chart.Data.Candles.Items[_chart.Data.Candles.Items.Count - 1].LastTime;
+        to = _chart.Data.Candles[_chart.Data.Candles.Count - 1].LastTime;
 
         if (_instrument.Exchange != null)
         {
@@ -109,7 +109,7 @@ public sealed class TapePatternsIndicator : Indicator
             }
         }
 
-        _instrument.GetRangeAsync(from, to, _eventHub.TrackedIndex, 0, 0, _chart.Data.Historical, _eventHub);
+        _instrument.GetRangeAsync(from, to, _eventHub.TrackedIndex, 0, 0, _chart.Data.IsHistoryOnly, _eventHub);
     }
 
     private void SubscribeAndDownload()
@@ -131,7 +131,7 @@ public sealed class TapePatternsIndicator : Indicator
 
     public override void Delete()
     {
-        if (!_chart.Data.Historical && !_firstLoad)
+        if (!_chart.Data.IsHistoryOnly && !_firstLoad)
             _instrument.RemoveTicksHandler(new Instrument2.HandlerWrapper(SnapShotDataChanged));
 
         base.Delete();
@@ -180,7 +180,7 @@ public sealed class TapePatternsIndicator : Indicator
             // non-historical charts; Delete unsubscribes under the same conditions.
             if (_firstLoad)
             {
-                if (!_chart.Data.Historical)
+                if (!_chart.Data.IsHistoryOnly)
                     _instrument.AddTicksHandler(new Instrument2.HandlerWrapper(SnapShotDataChanged));
                 _firstLoad = false;
             }
@@ -337,8 +337,8 @@ public sealed class TapePatternsIndicator : Indicator
         if (lastValue.AdditionalObj == null)
             lastValue.AdditionalObj = new ClusterData2
             {
-                FilterSettings = _settings.MinCumulativeVolume,
-                Arias = new List<PriceLevel>(),
+                MinBigTrade = _settings.MinCumulativeVolume,
+                Values = new List<PriceLevel>(),
                 VisualType = _settings.VisualType,
                 Size = _settings.Size,
                 FixedSizes = _settings.FixedSizes,
@@ -360,7 +360,7 @@ public sealed class TapePatternsIndicator : Indicator
                 MaxVolume = _sumVol
             };
 
-            tapeAdd.Arias.Add(_lastObj);
+            tapeAdd.Values.Add(_lastObj);
         }
         var ratio = 0;
         // Delta as a whole percent of total, e.g. delta -30 over 120 gives -25.

@@ -126,9 +126,9 @@ public sealed class TickCache
                     FileStream input = new FileStream(text2, FileMode.Open, FileAccess.Read,
                         FileShare.Read | FileShare.Write | FileShare.Delete);
                     BinaryReader binaryReader = new BinaryReader(input);
-                    id.StartTime = binaryReader.ReadInt32().ConvertTime();
+                    id.StartTime = TimeHelper.ConvertTime(binaryReader.ReadInt32());
                     input.Position = offset;
-                    id.EndTime = binaryReader.ReadInt32().ConvertTime();
+                    id.EndTime = TimeHelper.ConvertTime(binaryReader.ReadInt32());
                     id.IsEnabled = true;
                     binaryReader.Close();
                     input.Close();

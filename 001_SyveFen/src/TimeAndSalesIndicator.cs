@@ -31,6 +31,20 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 
 	private readonly List<OBVENO.Types.BigTrade> trades;
 
+	public TimeAndSalesIndicator(CandleCreator candleCreator, string name, SyveFen.Indicators.IndicatorsParameters.OrderFlowIndicatorSettings settings, ChartCore chart)
+		: base(candleCreator, name, chart)
+	{
+		this.chart = chart;
+		stringFormat = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+		trades = new List<OBVENO.Types.BigTrade>();
+		registerRedraw = true;
+		Settings = settings.Clone();
+		speedInterval = settings.SpeedInterval;
+		Settings.OnChange += OnSettingsChanged;
+		chart.Data.Instrument.AddBigTradesHandler(OnBigTrades);
+		chart.Data.Instrument.AddTradeHandler(OnTrade);
+	}
+
 	private void OnTrade(OBVENO.Types.BigTrade e)
 	{
 		OBVENO.Types.BigTrade trade = chart.Parameters.ChartScale != 1 ? e.ScaleIt(chart.Parameters.ChartScale, chart.Parameters.ScaleByLowerValue) : e;
@@ -112,7 +126,7 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 		if (registerRedraw)
 		{
 			registerRedraw = false;
-			ThreadHelper.AddShutdownHandler(Redraw);
+			ChartWindows.MainWindow.AddShutdownHandler(Redraw);
 		}
 
 		try
@@ -241,7 +255,7 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 				// (bars) as the last drawn one is folded in and takes no new slot.
 				if (settings.CombineSmallTrades && !isBig && previous != null)
 				{
-					if (settings.Mode == SyveFen.Indicators.IndicatorsParameters.OrderFlowIndicatorSettings.VisualMode.Dots &&
+					if (settings.Mode == SyveFen.Indicators.IndicatorsParameters.OrderFlowIndicatorSettings.VisualMode.Circles &&
 						previous.FirstPrice == trade.FirstPrice)
 					{
 						previous = trade;
@@ -260,7 +274,7 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 				count++;
 				var left = 0;
 				var brush = trade.Direction == OBVENO.DataFeedsCore.TradeDirection.Sell ? new SolidBrush(settings.SellColor) : new SolidBrush(settings.BuyColor);
-				if (settings.Mode == SyveFen.Indicators.IndicatorsParameters.OrderFlowIndicatorSettings.VisualMode.Dots)
+				if (settings.Mode == SyveFen.Indicators.IndicatorsParameters.OrderFlowIndicatorSettings.VisualMode.Circles)
 				{
 					left = x - count * settings.Spacing;
 					var y = i.GetRowY(items[index].FirstPrice, false);
@@ -323,7 +337,7 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 			// With more than two points, a start point at the right edge is prepended so the line
 			// begins at the anchor.
 			if (points.Count > 2) points.Insert(0, new Point(startX - settings.Offset, firstY));
-			if (settings.Mode == SyveFen.Indicators.IndicatorsParameters.OrderFlowIndicatorSettings.VisualMode.Dots)
+			if (settings.Mode == SyveFen.Indicators.IndicatorsParameters.OrderFlowIndicatorSettings.VisualMode.Circles)
 			{
 				if (points.Count > 3) e.DrawLines(new Pen(settings.LineColor, settings.width), points.ToArray());
 				foreach (var shape in shapes.Where(s => s.Thickness == 0))
@@ -384,7 +398,7 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 			// The flag is cleared only after the handler was added, so removal is tried only then.
 			if (!registerRedraw)
 			{
-				ThreadHelper.RemoveShutdownHandler(Redraw);
+				ChartWindows.MainWindow.RemoveShutdownHandler(Redraw);
 			}
 		}
 		catch

@@ -46,14 +46,14 @@ public sealed class TradeSession
     public TradeSession(Instrument2 source, int sessionPeriod, int days, DateTime time, int barInterval, ChartPeriod kind, int reversal, bool history, int range, int step, int limit, bool isRealtime)
     {
         this.instrument = source;
-        // When auto-connect is on, a requested date at or past the instrument's fki date is
+        // When auto-connect is on, a requested date at or past the instrument's current date is
         // clamped to just before the day before that date.
         if (AppSession.IsAutoConnect())
         {
             DateTime date = time.Date;
-            if (date >= this.instrument.fki.Date)
+            if (date >= this.instrument.CurrentTime.Date)
             {
-                date = this.instrument.fki.Date;
+                date = this.instrument.CurrentTime.Date;
                 time = date.AddDays(-1.0).AddMilliseconds(-1.0);
             }
         }
@@ -155,7 +155,7 @@ public sealed class TradeSession
         {
             2
         };
-        list.AddRange(BitConverter.GetBytes(this.instrument.fke));
+        list.AddRange(BitConverter.GetBytes(this.instrument.InstrumentId));
         list.Add((byte)(this.includeHistory ? 1 : 0));
         list.AddRange(BitConverter.GetBytes(this.barLimit));
         list.Add((byte)(this.realtime ? 1 : 0));
@@ -211,7 +211,7 @@ public sealed class TradeSession
         if (isFinal)
         {
             // A final single daily candle that ends before the session start is dropped.
-            if (candles.Count == 1 && group.Source.periodKind == ChartPeriod.Time && group.Source.interval == 1440 && candles[0].LastTime < group.Source.startTime)
+            if (candles.Count == 1 && group.Source.periodKind == ChartPeriod.TimeFrame && group.Source.interval == 1440 && candles[0].LastTime < group.Source.startTime)
             {
                 candles.Clear();
             }
@@ -231,7 +231,7 @@ public sealed class TradeSession
         this.candleCount += candles.Count;
         if (isFinal)
         {
-            AppSession.GetDisplaySettings().acj(group.CandleList, group.Source, instr);
+            AppSession.GetDisplaySettings().SaveCandles(group.CandleList, group.Source, instr);
             group.IsLocked = true;
             using (List<CandleGroup>.Enumerator enumerator = this.Series.GetEnumerator())
             {
@@ -262,7 +262,7 @@ public sealed class TradeSession
         {
             if (current.IsClosed)
             {
-                list.AddRange(AppSession.GetDisplaySettings().acm(this, current.Source.startTime.Date));
+                list.AddRange(AppSession.GetDisplaySettings().LoadCandles(this, current.Source.startTime.Date));
             }
             else
             {

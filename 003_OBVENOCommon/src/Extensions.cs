@@ -60,6 +60,15 @@ namespace OBVENO.Common
 		}
 
 		/// <summary>
+		/// TryGetValue under a lock on the dictionary itself.
+		/// </summary>
+		public static TValue TryGetValueSync<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+		{
+			lock (dictionary)
+				return dictionary.TryGetValue(key);
+		}
+
+		/// <summary>
 		/// Removes key and returns its value, or default when the key is absent.
 		/// </summary>
 		public static TValue TryGetAndRemove<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)

@@ -17,6 +17,8 @@ namespace OBVENO.Types
 
 		public double Milliseconds;
 
+		public PriceInfo() { }
+
 		/// <summary>
 		/// Reads record number "number" from a packed array: new layout is 24 bytes per record, old
 		/// is 36, so record 2 starts at byte 48 or 72.

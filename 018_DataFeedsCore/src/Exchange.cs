@@ -48,6 +48,8 @@ namespace OBVENO.DataFeedsCore
 			return TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(exchangeTime, DateTimeKind.Unspecified), Zone);
 		}
 
+		public Exchange Clone() => (Exchange)MemberwiseClone();
+
 		public override string ToString() => ExchangeCode;
 	}
 }

@@ -116,6 +116,12 @@ namespace OBVENO.DataFeedsCore
 		/// </summary>
 		public string Comment { get; set; }
 
+		/// <summary>Volume of this trade not yet closed by opposite trades (statistics).</summary>
+		public int OpenVolume { get; set; }
+
+		/// <summary>Route of the order the trade was made by.</summary>
+		public string Route { get; set; }
+
 		[MapIgnore]
 		public EntityType EntityType => EntityType.MyTrade;
 

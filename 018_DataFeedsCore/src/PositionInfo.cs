@@ -185,7 +185,7 @@ namespace OBVENO.DataFeedsCore
 
                 var queue = new MyTradesQueue(0);
 
-                foreach (var p in correctPriceList.Reverse())
+                foreach (var p in correctPriceList.AsEnumerable().Reverse())
                 {
                     queue.Process(new MyTrade { OrderDirection = p.Item1 ? OrderDirections.Buy : OrderDirections.Sell, Price = p.Item2, Volume = 1 });
                 }

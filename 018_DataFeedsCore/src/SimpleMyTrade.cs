@@ -110,5 +110,10 @@ namespace OBVENO.DataFeedsCore
                 "Id = {0} AccountID = {1} ExchangeID = {2} OrderDirection = {3} Security = {4} Price = {5} Volume = {6}",
                 Id, AccountID, ExchangeID, OrderDirection, Security, Price, Volume);
         }
+
+        /// <summary>The program's login, version and whether the trade opens or closes a position (trade report to the data server).</summary>
+        [DataMember] public string OBVENOLogin { get; set; }
+        [DataMember] public string OBVENOVersion { get; set; }
+        [DataMember] public string Type { get; set; }
     }
 }

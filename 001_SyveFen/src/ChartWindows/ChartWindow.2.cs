@@ -18,12 +18,12 @@ namespace ChartWindows
             // image and handler.
             try
             {
-                closeMenu.Text = Resources.Day;
+                closeMenu.Text = SyveFen.Properties.Resources.Day();
                 closeMenu.Click += OnOpenTradingClick;
-                closeMenu.Image = Resources.ic_day;
+                closeMenu.Image = SyveFen.Properties.Resources.ic_day;
 
                 exitMenu.Click += OnSaveLayoutClick;
-                exitMenu.Image = Resources.icons8_clone;
+                exitMenu.Image = SyveFen.Properties.Resources.icons8_clone;
 
 
                 // The buy entry and licenseMenu share one handler, so both open the same order
@@ -35,13 +35,13 @@ namespace ChartWindows
                 // size themselves to 183 x 22 below.
                 addIndicatorMenu.Width = 100;
                 addIndicatorMenu.Click += TogglePanels;
-                addIndicatorMenu.Image = Resources.Settings;
+                addIndicatorMenu.Image = SyveFen.Properties.Resources.Settings;
 
-                duplicateMenu.Text = Resources.Route;
+                duplicateMenu.Text = SyveFen.Properties.Resources.Route;
                 // The route window opens with true and no second argument, the same as every other
                 // route request made from this menu.
                 duplicateMenu.Click += (e, g) => { OpenRouteWindow(true, null); };
-                duplicateMenu.Image = Resources.folder_20;
+                duplicateMenu.Image = SyveFen.Properties.Resources.folder_20;
 
 
                 moveDownMenu.Text = @"Export to *.CSV";
@@ -75,7 +75,7 @@ namespace ChartWindows
                         var saveFileDialog = tdg;
                         var result = saveFileDialog.ShowDialog();
                         // Cancelling the dialog discards the rows and writes nothing.
-                        if (result == DialogResult.OK)
+                        if (result == System.Windows.Forms.DialogResult.OK)
                         {
                             var filename = saveFileDialog.FileName;
                             // This replaces an existing file of the same name. With no candles it
@@ -89,17 +89,17 @@ namespace ChartWindows
                         // ignored
                     }
                 };
-                moveDownMenu.Image = Resources.ico_save_txt;
+                moveDownMenu.Image = SyveFen.Properties.Resources.ico_save_txt;
 
 
-                moveUpMenu.Text = Resources.ChangeLayout;
+                moveUpMenu.Text = SyveFen.Properties.Resources.ChangeLayout;
                 // The picker is modal, and setting Owner to this window keeps it above the chart
                 // and ties it to this instance.
                 moveUpMenu.Click += (e, g) => { new LayoutPickerWindow(this) { Owner = this }.ShowDialog(); };
-                moveUpMenu.Image = Resources.objects;
+                moveUpMenu.Image = SyveFen.Properties.Resources.objects;
 
-                deleteMenu.Image = Resources.mountain__2_;
-                deleteMenu.Text = Resources.ChangeInstrument;
+                deleteMenu.Image = SyveFen.Properties.Resources.mountain__2_;
+                deleteMenu.Text = SyveFen.Properties.Resources.ChangeInstrument;
                 // The instrument dialog is opened with null sender and args, so that handler must
                 // not depend on either.
                 deleteMenu.Click += (e, g) => { OnOpenDataDialogClick(null, null); };
@@ -126,14 +126,14 @@ namespace ChartWindows
                 chartContextMenu.Items.Add(exitMenu);
                 // The text is set after the item is added, and this works because the menu shows
                 // the same object.
-                exitMenu.Text = Resources.Clone;
+                exitMenu.Text = SyveFen.Properties.Resources.Clone;
 
                 // These names are identifiers only and do not appear in the menu; the visible
                 // label comes from Text.
                 importMenu.Name = "iiu";
                 importMenu.Size = new System.Drawing.Size(183, 22);
-                importMenu.Text = Resources.Indicators;
-                importMenu.Image = Resources.analysis__4_;
+                importMenu.Text = SyveFen.Properties.Resources.Indicators;
+                importMenu.Image = SyveFen.Properties.Resources.analysis__4_;
                 importMenu.Click += OnRefreshRequested;
                 // These eight period entries appear in this order in the period submenu: 5 s, 15
                 // s, 1 min, 5 min, 15 min, 1 h, daily, custom.
@@ -148,10 +148,10 @@ namespace ChartWindows
                     fitToScreenMenu,
                     autoScaleMenu
                 });
-                resetMenu.Image = Resources.timer;
+                resetMenu.Image = SyveFen.Properties.Resources.timer;
                 resetMenu.Name = "icPeriod";
                 resetMenu.Size = new System.Drawing.Size(183, 22);
-                resetMenu.Text = Resources.Period;
+                resetMenu.Text = SyveFen.Properties.Resources.Period;
                 lockMenu.Name = "ic5Seconds";
                 // Submenu items share a width of 116, which is the submenu's own width, separate
                 // from the 183 used at the top level.
@@ -200,7 +200,7 @@ namespace ChartWindows
                 // the rest of its setup follows further down.
                 autoScaleMenu.Name = "ic1Custom";
                 fitToScreenMenu.Size = new System.Drawing.Size(116, 22);
-                fitToScreenMenu.Text = Resources.Daily;
+                fitToScreenMenu.Text = SyveFen.Properties.Resources.Daily;
                 fitToScreenMenu.Click += (e, g) =>
                 {
                     // This passes "icDaily", which matches this item's own Name.
@@ -208,7 +208,7 @@ namespace ChartWindows
                 };
 
                 autoScaleMenu.Size = new System.Drawing.Size(116, 22);
-                autoScaleMenu.Text = Resources.Custom;
+                autoScaleMenu.Text = SyveFen.Properties.Resources.Custom;
                 // The custom period item opens the colours dialog with null arguments rather than
                 // going through OnMenuItemClick.
                 autoScaleMenu.Click += (e, g) => { OnOpenColorsDialogClick(null, null); };
@@ -226,39 +226,39 @@ namespace ChartWindows
                 });
                 logScaleMenu.Name = "icMode";
                 logScaleMenu.Size = new System.Drawing.Size(183, 22);
-                logScaleMenu.Text = Resources.Mode;
-                logScaleMenu.Image = Resources.chart_bars;
-                gridMenu.Image = Resources.protractor;
+                logScaleMenu.Text = SyveFen.Properties.Resources.Mode;
+                logScaleMenu.Image = SyveFen.Properties.Resources.chart_bars;
+                gridMenu.Image = SyveFen.Properties.Resources.protractor;
                 gridMenu.Name = "icBars";
                 gridMenu.Size = new System.Drawing.Size(180, 22);
-                gridMenu.Text = Resources.Bars;
+                gridMenu.Text = SyveFen.Properties.Resources.Bars;
                 gridMenu.Click += (e, g) => { OnSelectBarsTypeTwo(null, null); };
                 // Images for the mode entries come from Resources2 rather than Resources, each
                 // through its own getter.
                 volumeMenu.Image = Resources2.GetBitmap27();
                 volumeMenu.Name = "icCandles";
                 volumeMenu.Size = new System.Drawing.Size(180, 22);
-                volumeMenu.Text = Resources.Candles;
+                volumeMenu.Text = SyveFen.Properties.Resources.Candles;
                 volumeMenu.Click += OnCopySettingsClicked;
                 crosshairMenu.Image = Resources2.GetBitmap25();
                 crosshairMenu.Name = "icTransparentCandle";
                 crosshairMenu.Size = new System.Drawing.Size(180, 22);
-                crosshairMenu.Text = Resources.Transparentcandles;
+                crosshairMenu.Text = SyveFen.Properties.Resources.Transparentcandles;
                 crosshairMenu.Click += OnPasteSettingsClicked;
                 timeAxisMenu.Image = Resources2.GetBitmap19();
                 timeAxisMenu.Name = "icLine";
                 timeAxisMenu.Size = new System.Drawing.Size(180, 22);
-                timeAxisMenu.Text = Resources.LineChart;
+                timeAxisMenu.Text = SyveFen.Properties.Resources.LineChart;
                 timeAxisMenu.Click += (e, g) => { OnSelectBarsTypeOne(null, null); };
                 priceAxisMenu.Image = Resources2.GetBitmap08();
                 priceAxisMenu.Name = "icCluster";
                 priceAxisMenu.Size = new System.Drawing.Size(180, 22);
-                priceAxisMenu.Text = Resources.Clusters;
+                priceAxisMenu.Text = SyveFen.Properties.Resources.Clusters;
                 priceAxisMenu.Click += OnExportClicked;
                 colorsMenu.Image = Resources2.GetBitmap22();
                 colorsMenu.Name = "icMarketProfile";
                 colorsMenu.Size = new System.Drawing.Size(180, 22);
-                colorsMenu.Text = Resources.MarketProfile;
+                colorsMenu.Text = SyveFen.Properties.Resources.MarketProfile;
                 colorsMenu.Click += (e, g) => { OnSelectVolumeHistogram(null, null); };
                 // The tools submenu lists the drawing tools, the markers submenu, a separator,
                 // delete all, a second separator, and then the copy and paste entries.
@@ -267,51 +267,51 @@ namespace ChartWindows
                     gridColorMenu, candleColorMenu, textColorMenu, fontMenu, fontSizeMenu, lineWidthMenu, precisionMenu, timeframeMenu, copyMenu, historySeparator, historyMenu, addIndicatorSeparator,
                     removeMenu, renameMenu, exportMenu
                 });
-                backgroundColorMenu.Image = Resources.scripts;
+                backgroundColorMenu.Image = SyveFen.Properties.Resources.scripts;
                 backgroundColorMenu.Name = "icToolsList";
                 backgroundColorMenu.Size = new System.Drawing.Size(183, 22);
-                backgroundColorMenu.Text = Resources.Tools;
-                gridColorMenu.Image = Resources.Trend_Line;
+                backgroundColorMenu.Text = SyveFen.Properties.Resources.Tools;
+                gridColorMenu.Image = SyveFen.Properties.Resources.Trend_Line;
                 gridColorMenu.Name = "icTrendLine";
                 gridColorMenu.Size = new System.Drawing.Size(219, 22);
-                gridColorMenu.Text = Resources.TrendLine;
+                gridColorMenu.Text = SyveFen.Properties.Resources.TrendLine;
                 gridColorMenu.Click += OnImportClicked;
                 candleColorMenu.Image = Resources2.GetBitmap17();
                 candleColorMenu.Name = "icVerticalLine";
                 candleColorMenu.Size = new System.Drawing.Size(219, 22);
-                candleColorMenu.Text = Resources.VerticalLine;
+                candleColorMenu.Text = SyveFen.Properties.Resources.VerticalLine;
                 candleColorMenu.Click += (e, g) => { OnAddVerticalLineClick(null, null); };
                 textColorMenu.Image = Resources2.GetBitmap15();
                 textColorMenu.Name = "icHorizontalLine";
                 textColorMenu.Size = new System.Drawing.Size(219, 22);
-                textColorMenu.Text = Resources.HorizontalLine;
+                textColorMenu.Text = SyveFen.Properties.Resources.HorizontalLine;
                 textColorMenu.Click += OnResetDefaultsClicked;
                 fontMenu.Image = Resources2.GetBitmap12();
                 fontMenu.Name = "icFibonacci";
                 fontMenu.Size = new System.Drawing.Size(219, 22);
-                fontMenu.Text = Resources.FibonacciRetracements;
+                fontMenu.Text = SyveFen.Properties.Resources.FibonacciRetracements;
                 fontMenu.Click += (e, g) => { OnAddFiboRetracementClick(null, null); };
-                fontSizeMenu.Image = Resources.Measure;
+                fontSizeMenu.Image = SyveFen.Properties.Resources.Measure;
                 fontSizeMenu.Name = "icRuler";
                 fontSizeMenu.Size = new System.Drawing.Size(219, 22);
-                fontSizeMenu.Text = Resources.Ruler;
+                fontSizeMenu.Text = SyveFen.Properties.Resources.Ruler;
                 fontSizeMenu.Click += (e, g) => { OnAddRulerClick(null, null); };
-                lineWidthMenu.Image = Resources.triangle_6;
+                lineWidthMenu.Image = SyveFen.Properties.Resources.triangle_6;
                 lineWidthMenu.Name = "icTriangle";
                 lineWidthMenu.Size = new System.Drawing.Size(219, 22);
-                lineWidthMenu.Text = Resources.Triangle;
+                lineWidthMenu.Text = SyveFen.Properties.Resources.Triangle;
                 lineWidthMenu.Click += (e, g) => { OnAddTriangleClick(null, null); };
-                precisionMenu.Image = Resources.rectangle_8;
+                precisionMenu.Image = SyveFen.Properties.Resources.rectangle_8;
                 precisionMenu.Name = "icRectangle";
                 precisionMenu.Size = new System.Drawing.Size(219, 22);
-                precisionMenu.Text = Resources.Rectangle;
+                precisionMenu.Text = SyveFen.Properties.Resources.Rectangle;
                 precisionMenu.Click += OnShowGridClicked;
-                timeframeMenu.Image = Resources.performance_10;
+                timeframeMenu.Image = SyveFen.Properties.Resources.performance_10;
                 timeframeMenu.Name = "icMarketProfile";
                 // This item uses the same Name as colorsMenu in the mode submenu, so a lookup by
                 // Name can match either of the two.
                 timeframeMenu.Size = new System.Drawing.Size(219, 22);
-                timeframeMenu.Text = Resources.MarketProfile;
+                timeframeMenu.Text = SyveFen.Properties.Resources.MarketProfile;
                 timeframeMenu.Click += OnHideGridClicked;
                 // The markers submenu holds four text and label entries, a separator, and then
                 // five shape markers.
@@ -319,85 +319,85 @@ namespace ChartWindows
                 {
                     pasteMenu, cutMenu, selectAllMenu, printMenu, helpSeparator, helpMenu, aboutMenu, feedbackMenu, shortcutsMenu, tutorialMenu
                 });
-                copyMenu.Image = Resources.toolbars;
+                copyMenu.Image = SyveFen.Properties.Resources.toolbars;
                 copyMenu.Name = "icMarkers";
                 copyMenu.Size = new System.Drawing.Size(219, 22);
-                copyMenu.Text = Resources.ChartMarkers;
-                pasteMenu.Image = Resources.element;
+                copyMenu.Text = SyveFen.Properties.Resources.ChartMarkers;
+                pasteMenu.Image = SyveFen.Properties.Resources.element;
                 pasteMenu.Name = "icText";
                 pasteMenu.Size = new System.Drawing.Size(162, 22);
-                pasteMenu.Text = Resources.TextTxt;
+                pasteMenu.Text = SyveFen.Properties.Resources.TextTxt;
                 pasteMenu.Click += OnSelectAllClicked;
-                cutMenu.Image = Resources.FBLabel;
+                cutMenu.Image = SyveFen.Properties.Resources.FBLabel;
                 cutMenu.Name = "icLabel";
                 cutMenu.Size = new System.Drawing.Size(162, 22);
-                cutMenu.Text = Resources.Label;
+                cutMenu.Text = SyveFen.Properties.Resources.Label;
                 cutMenu.Click += OnClearSelectionClicked;
-                selectAllMenu.Image = Resources.A_left_1x;
+                selectAllMenu.Image = SyveFen.Properties.Resources.A_left_1x;
                 selectAllMenu.Name = "icRightPriceLabel";
                 selectAllMenu.Size = new System.Drawing.Size(162, 22);
-                selectAllMenu.Text = Resources.RightPriceLabel;
+                selectAllMenu.Text = SyveFen.Properties.Resources.RightPriceLabel;
                 selectAllMenu.Click += (e, g) => { OnAddRightPriceMarkClick(null, null); };
-                printMenu.Image = Resources.A_right_1x;
+                printMenu.Image = SyveFen.Properties.Resources.A_right_1x;
                 printMenu.Name = "icLeftPriceLabel";
                 printMenu.Size = new System.Drawing.Size(162, 22);
-                printMenu.Text = Resources.LeftPriceLabel;
+                printMenu.Text = SyveFen.Properties.Resources.LeftPriceLabel;
                 printMenu.Click += OnMoveUpClicked;
                 helpSeparator.Name = "toolStripSeparator4";
                 // Separators are 6 high and 3 narrower than their neighbours (159 against 162),
                 // which keeps them inside the item area.
                 helpSeparator.Size = new System.Drawing.Size(159, 6);
-                helpMenu.Image = Resources.bullet_orange;
+                helpMenu.Image = SyveFen.Properties.Resources.bullet_orange;
                 helpMenu.Name = "icDotMarker";
                 helpMenu.Size = new System.Drawing.Size(162, 22);
-                helpMenu.Text = Resources.DotTxt;
+                helpMenu.Text = SyveFen.Properties.Resources.DotTxt;
                 helpMenu.Click += OnMoveDownClicked;
-                aboutMenu.Image = Resources.circle;
+                aboutMenu.Image = SyveFen.Properties.Resources.circle;
                 aboutMenu.Name = "icDiamondMarker";
                 aboutMenu.Size = new System.Drawing.Size(162, 22);
-                aboutMenu.Text = Resources.DiamondTxt;
+                aboutMenu.Text = SyveFen.Properties.Resources.DiamondTxt;
                 aboutMenu.Click += OnDuplicateClicked;
-                feedbackMenu.Image = Resources.icons8_rectangle_50_1_;
+                feedbackMenu.Image = SyveFen.Properties.Resources.icons8_rectangle_50_1_;
                 feedbackMenu.Name = "icSquareMarker";
                 feedbackMenu.Size = new System.Drawing.Size(162, 22);
-                feedbackMenu.Text = Resources.SquareTxt;
+                feedbackMenu.Text = SyveFen.Properties.Resources.SquareTxt;
                 feedbackMenu.Click += (e, g) => { OnAddSquareClick(null, null); };
-                shortcutsMenu.Image = Resources.A_up;
+                shortcutsMenu.Image = SyveFen.Properties.Resources.A_up;
                 shortcutsMenu.Name = "icUpArrow";
                 shortcutsMenu.Size = new System.Drawing.Size(162, 22);
-                shortcutsMenu.Text = Resources.UpArrow;
+                shortcutsMenu.Text = SyveFen.Properties.Resources.UpArrow;
                 shortcutsMenu.Click += (e, g) => { OnAddUpArrowClick(null, null); };
-                tutorialMenu.Image = Resources.A_down;
+                tutorialMenu.Image = SyveFen.Properties.Resources.A_down;
                 tutorialMenu.Name = "icDownMarker";
                 tutorialMenu.Size = new System.Drawing.Size(162, 22);
-                tutorialMenu.Text = Resources.DownArrow;
+                tutorialMenu.Text = SyveFen.Properties.Resources.DownArrow;
                 tutorialMenu.Click += (e, g) => { OnAddDownArrowClick(null, null); };
                 historySeparator.Name = "toolStripSeparator3";
                 // This separator is 216 wide to sit inside the 219-wide tools items.
                 historySeparator.Size = new System.Drawing.Size(216, 6);
 
 
-                historyMenu.Image = Resources.trash_12;
+                historyMenu.Image = SyveFen.Properties.Resources.trash_12;
                 historyMenu.Name = "icDeleteAll";
                 historyMenu.Size = new System.Drawing.Size(219, 22);
-                historyMenu.Text = Resources.DeleteAll;
+                historyMenu.Text = SyveFen.Properties.Resources.DeleteAll;
                 historyMenu.Click += OnDeleteRowClicked;
                 addIndicatorSeparator.Name = "toolStripSeparator12";
                 addIndicatorSeparator.Size = new System.Drawing.Size(216, 6);
-                removeMenu.Image = Resources.Copy_1_;
+                removeMenu.Image = SyveFen.Properties.Resources.Copy_1_;
                 removeMenu.Name = "icCopyAll";
                 removeMenu.Size = new System.Drawing.Size(219, 22);
-                removeMenu.Text = Resources.CopyAll;
+                removeMenu.Text = SyveFen.Properties.Resources.CopyAll;
                 removeMenu.Click += OnApplyClicked;
-                renameMenu.Image = Resources._3dots;
+                renameMenu.Image = SyveFen.Properties.Resources._3dots;
                 renameMenu.Name = "icCopySelected";
                 renameMenu.Size = new System.Drawing.Size(219, 22);
-                renameMenu.Text = Resources.CopySelected;
+                renameMenu.Text = SyveFen.Properties.Resources.CopySelected;
                 renameMenu.Click += (e, g) => { OnDataCommandFiveClick(null, null); };
-                exportMenu.Image = Resources.select_TemplateBoxSelected;
+                exportMenu.Image = SyveFen.Properties.Resources.select_TemplateBoxSelected;
                 exportMenu.Name = "icPaste";
                 exportMenu.Size = new System.Drawing.Size(219, 22);
-                exportMenu.Text = Resources.Paste;
+                exportMenu.Text = SyveFen.Properties.Resources.Paste;
                 exportMenu.Click += (e, g) => { OnPaintChartClick(null, null); };
                 drawingSeparator.Name = "toolStripSeparator1";
                 drawingSeparator.Size = new System.Drawing.Size(180, 6);
@@ -406,35 +406,35 @@ namespace ChartWindows
                 {
                     redoMenu, clearDrawingsMenu, saveTemplateMenu
                 });
-                undoMenu.Image = Resources.AttentionHS;
+                undoMenu.Image = SyveFen.Properties.Resources.AttentionHS;
                 undoMenu.Name = "icHelp";
                 undoMenu.Size = new System.Drawing.Size(183, 22);
-                undoMenu.Text = Resources.Help;
+                undoMenu.Text = SyveFen.Properties.Resources.Help;
                 redoMenu.Name = "icReportBug";
                 redoMenu.Size = new System.Drawing.Size(139, 22);
-                redoMenu.Text = Resources.ReportaBug;
+                redoMenu.Text = SyveFen.Properties.Resources.ReportaBug;
                 redoMenu.Click += OnZoomInClicked;
                 clearDrawingsMenu.Name = "icTutorial";
                 clearDrawingsMenu.Size = new System.Drawing.Size(139, 22);
-                clearDrawingsMenu.Text = Resources.Tutorial;
+                clearDrawingsMenu.Text = SyveFen.Properties.Resources.Tutorial;
                 clearDrawingsMenu.Click += (e, g) => { OnNewTapeWindowClick(null, null); };
                 saveTemplateMenu.Name = "icAbout";
                 saveTemplateMenu.Size = new System.Drawing.Size(139, 22);
-                saveTemplateMenu.Text = Resources.About;
+                saveTemplateMenu.Text = SyveFen.Properties.Resources.About;
                 saveTemplateMenu.Click += (e, g) => { OnNewSpreadTapeWindowClick(null, null); };
                 loadSeparator.Name = "toolStripSeparator2";
                 loadSeparator.Size = new System.Drawing.Size(180, 6);
-                loadTemplateMenu.Image = Resources.mini_help;
+                loadTemplateMenu.Image = SyveFen.Properties.Resources.mini_help;
                 // This reuses "icHelp", the Name already given to undoMenu, so the two top-level
                 // items cannot be told apart by Name.
                 loadTemplateMenu.Name = "icHelp";
                 loadTemplateMenu.Size = new System.Drawing.Size(183, 22);
-                loadTemplateMenu.Text = Resources.Templates;
+                loadTemplateMenu.Text = SyveFen.Properties.Resources.Templates;
                 loadTemplateMenu.Click += (e, g) => { OnOpenProfileDialogClick(null, null); };
-                deleteTemplateMenu.Image = Resources.browse_update;
+                deleteTemplateMenu.Image = SyveFen.Properties.Resources.browse_update;
                 deleteTemplateMenu.Name = "icVisualSettings";
                 deleteTemplateMenu.Size = new System.Drawing.Size(183, 22);
-                deleteTemplateMenu.Text = Resources.VisualSettings;
+                deleteTemplateMenu.Text = SyveFen.Properties.Resources.VisualSettings;
                 deleteTemplateMenu.Click += OnZoomOutClicked;
                 copySeparator.Name = "toolStripSeparator6";
                 copySeparator.Size = new System.Drawing.Size(180, 6);

@@ -19,8 +19,8 @@ namespace ChartWindows
             case 1:
             this.windowRoot = ((ChartWindow)(target));
             this.windowRoot.Closed += new EventHandler(this.OnWindowClosing);
-            this.windowRoot.KeyDown += new KeyEventHandler(this.OnControlKeyDown);
-            this.windowRoot.KeyUp += new KeyEventHandler(this.OnControlKeyUp);
+            this.windowRoot.KeyDown += new KeyEventHandler(this.OnPreviewKeyDown);
+            this.windowRoot.KeyUp += new KeyEventHandler(this.OnPreviewKeyUp);
             return;
             case 2:
             this.rootGrid = ((Grid)(target));
@@ -169,7 +169,7 @@ namespace ChartWindows
             case 46:
             ((MenuItem)(target)).Click += new RoutedEventHandler(
             delegate (object sender, RoutedEventArgs e) {
-                DrawingObjectsWindow dialog = new DrawingObjectsWindow(this.Chart.Data.DrawingObjects, this.Chart);
+                DrawingObjectsListWindow dialog = new DrawingObjectsListWindow(this.Chart.Data.DrawingObjects, this.Chart);
                 dialog.Owner = this;
                 dialog.ShowDialog();
             }
@@ -317,14 +317,14 @@ namespace ChartWindows
             return;
             case 69:
             this.sizeMenu = ((MenuItem)(target));
-            this.sizeMenu.Click += new RoutedEventHandler(this.OnSizeMenuClick);
+            this.sizeMenu.Click += new RoutedEventHandler(this.OnChartTraderToggleClick);
             return;
             case 70:
             ((MenuItem)(target)).Click += new RoutedEventHandler(this.OnTogglePropertyPanelClick);
             return;
             case 71:
             this.styleMenu = ((MenuItem)(target));
-            this.styleMenu.Click += new RoutedEventHandler(this.OnStyleMenuClick);
+            this.styleMenu.Click += new RoutedEventHandler(this.OnShowStrategiesTabClick);
             return;
             case 72:
             this.periodUpDown = ((Xceed.Wpf.Toolkit.IntegerUpDown)(target));
@@ -338,7 +338,7 @@ namespace ChartWindows
                 try {
                     this.Chart.Parameters.ChartScale = Convert.ToInt32(this.periodUpDown.Value);
                     this.Chart.Parameters.ScaleByLowerValue = Convert.ToBoolean(this.enableAlertsCheckBox.IsChecked);
-                    this.RefreshChartScale(true, null);
+                    this.LoadChart(true, null);
                 }
                 catch (Exception) {
                 }
@@ -490,7 +490,7 @@ namespace ChartWindows
             this.canvasHost = ((DesignerCanvas)(target));
             return;
             case 111:
-            ((MenuItem)(target)).Click += new RoutedEventHandler(this.OnCanvasMenuClick);
+            ((MenuItem)(target)).Click += new RoutedEventHandler(this.OnIgnoredClick);
             return;
             case 112:
             this.footerMenu = ((MenuItem)(target));
@@ -502,47 +502,47 @@ namespace ChartWindows
             return;
             case 113:
             this.okButton = ((Button)(target));
-            this.okButton.Click += new RoutedEventHandler(this.OnOkButtonClick);
+            this.okButton.Click += new RoutedEventHandler(this.OnBuyMarketClick);
             return;
             case 114:
             this.cancelButton = ((Button)(target));
-            this.cancelButton.Click += new RoutedEventHandler(this.OnCancelButtonClick);
+            this.cancelButton.Click += new RoutedEventHandler(this.OnSellMarketClick);
             return;
             case 115:
             this.applyButton = ((Button)(target));
-            this.applyButton.Click += new RoutedEventHandler(this.OnApplyButtonClick);
+            this.applyButton.Click += new RoutedEventHandler(this.OnBuyAskClick);
             return;
             case 116:
             this.resetButton = ((Button)(target));
-            this.resetButton.Click += new RoutedEventHandler(this.OnResetButtonClick);
+            this.resetButton.Click += new RoutedEventHandler(this.OnSellAskClick);
             return;
             case 117:
             this.addButton = ((Button)(target));
-            this.addButton.Click += new RoutedEventHandler(this.OnAddButtonClick);
+            this.addButton.Click += new RoutedEventHandler(this.OnBuyBidClick);
             return;
             case 118:
             this.removeButton = ((Button)(target));
-            this.removeButton.Click += new RoutedEventHandler(this.OnRemoveButtonClick);
+            this.removeButton.Click += new RoutedEventHandler(this.OnSellBidClick);
             return;
             case 119:
             this.upButton = ((Button)(target));
-            this.upButton.Click += new RoutedEventHandler(this.OnUpButtonClick);
+            this.upButton.Click += new RoutedEventHandler(this.OnCancelBidsClick);
             return;
             case 120:
             this.downButton = ((Button)(target));
-            this.downButton.Click += new RoutedEventHandler(this.OnDownButtonClick);
+            this.downButton.Click += new RoutedEventHandler(this.OnCancelAsksClick);
             return;
             case 121:
             this.editButton = ((Button)(target));
-            this.editButton.Click += new RoutedEventHandler(this.OnEditButtonClick);
+            this.editButton.Click += new RoutedEventHandler(this.OnCancelAllClick);
             return;
             case 122:
             this.refreshButton = ((Button)(target));
-            this.refreshButton.Click += new RoutedEventHandler(this.OnRefreshButtonClick);
+            this.refreshButton.Click += new RoutedEventHandler(this.OnReverseClick);
             return;
             case 123:
             this.helpButton = ((Button)(target));
-            this.helpButton.Click += new RoutedEventHandler(this.OnHelpButtonClick);
+            this.helpButton.Click += new RoutedEventHandler(this.OnFlattenClick);
             return;
             case 124:
             this.titleLabel = ((Label)(target));
@@ -573,14 +573,14 @@ namespace ChartWindows
             return;
             case 133:
             this.accountBox = ((ComboBox)(target));
-            this.accountBox.KeyDown += new KeyEventHandler(this.OnControlKeyDown);
-            this.accountBox.KeyUp += new KeyEventHandler(this.OnControlKeyUp);
-            this.accountBox.PreviewMouseWheel += new MouseWheelEventHandler(this.OnControlPreviewMouseWheel);
+            this.accountBox.KeyDown += new KeyEventHandler(this.OnPreviewKeyDown);
+            this.accountBox.KeyUp += new KeyEventHandler(this.OnPreviewKeyUp);
+            this.accountBox.PreviewMouseWheel += new MouseWheelEventHandler(this.OnPreviewMouseWheel);
             this.accountBox.SelectionChanged += new SelectionChangedEventHandler(this.OnAccountSelectionChanged);
             return;
             case 134:
             this.widthUpDown = ((Xceed.Wpf.Toolkit.IntegerUpDown)(target));
-            this.widthUpDown.PreviewMouseWheel += new MouseWheelEventHandler(this.OnControlPreviewMouseWheel);
+            this.widthUpDown.PreviewMouseWheel += new MouseWheelEventHandler(this.OnPreviewMouseWheel);
             this.widthUpDown.ValueChanged += new RoutedPropertyChangedEventHandler<object>(
             delegate (object sender, RoutedPropertyChangedEventArgs<object> e) {
                 try {
@@ -593,8 +593,8 @@ namespace ChartWindows
                 }
             }
             );
-            this.widthUpDown.KeyDown += new KeyEventHandler(this.OnControlKeyDown);
-            this.widthUpDown.KeyUp += new KeyEventHandler(this.OnControlKeyUp);
+            this.widthUpDown.KeyDown += new KeyEventHandler(this.OnPreviewKeyDown);
+            this.widthUpDown.KeyUp += new KeyEventHandler(this.OnPreviewKeyUp);
             return;
             case 135:
             this.opacityLabel = ((Label)(target));
@@ -604,10 +604,10 @@ namespace ChartWindows
             return;
             case 137:
             this.fontComboBox = ((ComboBox)(target));
-            this.fontComboBox.KeyDown += new KeyEventHandler(this.OnControlKeyDown);
-            this.fontComboBox.KeyUp += new KeyEventHandler(this.OnControlKeyUp);
-            this.fontComboBox.PreviewMouseWheel += new MouseWheelEventHandler(this.OnControlPreviewMouseWheel);
-            this.fontComboBox.SelectionChanged += new SelectionChangedEventHandler(this.OnFontSelectionChanged);
+            this.fontComboBox.KeyDown += new KeyEventHandler(this.OnPreviewKeyDown);
+            this.fontComboBox.KeyUp += new KeyEventHandler(this.OnPreviewKeyUp);
+            this.fontComboBox.PreviewMouseWheel += new MouseWheelEventHandler(this.OnPreviewMouseWheel);
+            this.fontComboBox.SelectionChanged += new SelectionChangedEventHandler(this.OnTifSelectionChanged);
             return;
             case 138:
             this.previewBorder = ((Border)(target));
@@ -631,9 +631,9 @@ namespace ChartWindows
             return;
             case 142:
             this.StrategyBox = ((ComboBox)(target));
-            this.StrategyBox.KeyDown += new KeyEventHandler(this.OnControlKeyDown);
-            this.StrategyBox.KeyUp += new KeyEventHandler(this.OnControlKeyUp);
-            this.StrategyBox.PreviewMouseWheel += new MouseWheelEventHandler(this.OnControlPreviewMouseWheel);
+            this.StrategyBox.KeyDown += new KeyEventHandler(this.OnPreviewKeyDown);
+            this.StrategyBox.KeyUp += new KeyEventHandler(this.OnPreviewKeyUp);
+            this.StrategyBox.PreviewMouseWheel += new MouseWheelEventHandler(this.OnPreviewMouseWheel);
             this.StrategyBox.SelectionChanged += new SelectionChangedEventHandler(
             delegate (object sender, SelectionChangedEventArgs e) {
                 try {
@@ -705,23 +705,23 @@ namespace ChartWindows
             return;
             case 145:
             this.enableToggle = ((OBVENO.View.ToggleSwitch)(target));
-            this.enableToggle.Checked += new RoutedEventHandler(this.OnEnableToggleChanged);
-            this.enableToggle.Unchecked += new RoutedEventHandler(this.OnEnableToggleChanged);
+            this.enableToggle.Checked += new RoutedEventHandler(this.OnOrderPlacerToggled);
+            this.enableToggle.Unchecked += new RoutedEventHandler(this.OnOrderPlacerToggled);
             return;
             case 146:
             this.toggleBorder = ((Border)(target));
             return;
             case 147:
             this.timeframeComboBox = ((ComboBox)(target));
-            this.timeframeComboBox.SelectionChanged += new SelectionChangedEventHandler(this.OnTimeframeSelectionChanged);
+            this.timeframeComboBox.SelectionChanged += new SelectionChangedEventHandler(this.OnRouteSelectionChanged);
             return;
             case 148:
             this.PropertyPanel = ((Grid)(target));
             return;
             case 149:
             this.mainTabControl = ((TabControl)(target));
-            this.mainTabControl.KeyDown += new KeyEventHandler(this.OnControlKeyDown);
-            this.mainTabControl.KeyUp += new KeyEventHandler(this.OnControlKeyUp);
+            this.mainTabControl.KeyDown += new KeyEventHandler(this.OnPreviewKeyDown);
+            this.mainTabControl.KeyUp += new KeyEventHandler(this.OnPreviewKeyUp);
             return;
             case 150:
             this.generalTab = ((TabItem)(target));

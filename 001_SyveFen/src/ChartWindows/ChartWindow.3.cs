@@ -17,18 +17,18 @@ namespace ChartWindows
 	{
 		private void OnOpenTradingClick(object e, EventArgs g)
 		{
-			// With a live source, a history request is queued by its label. Without one, the
-			// current layout is saved instead. ApplyChanges runs in both cases.
+			// With a live source, the tick cache under the request's label is dropped; without one,
+			// the candle cache of the session. The chart is then reloaded in both cases.
 			if (this.Chart.Data.HasLiveSource())
 			{
 				TradeMarkerItem item = this.CreateHistoryRequest();
-				AppSession.GetTradingSettings().Enqueue(item.Label);
+				AppSession.GetTradingSettings().DeleteCache(item.Label);
 			}
 			else
 			{
-				AppSession.GetDisplaySettings().SaveLayout(this.CreateChartLayout());
+				AppSession.GetDisplaySettings().RemoveCache(this.CreateChartLayout());
 			}
-			this.ApplyChanges(true, null);
+			this.LoadChart(true, null);
 		}
 
 		private void OnSaveLayoutClick(object e, EventArgs g)
@@ -149,7 +149,7 @@ namespace ChartWindows
 					bool flag3 = this.Chart.Data.Instrument != null;
 					if (flag3)
 					{
-						this.Chart.Data.Instrument.SetObserverCount(this.Chart.Data.Instrument.GetObserverCount() - 1);
+						this.Chart.Data.Instrument.SetListenerCount(this.Chart.Data.Instrument.GetListenerCount() - 1);
 					}
 				}
 				// SafeInvoke is used so that an unset onApply does not stop the teardown.

@@ -216,31 +216,31 @@ namespace ChartWindows
                 {
                     buyOrderItem.Text = string.Format(ResourceStrings.LookupString(-1879442287), price);
                     buyOrderItem.Tag = price;
-                    buyOrderItem.Image = Resources.ArrowUp();
+                    buyOrderItem.Image = SyveFen.Properties.Resources.ArrowUp();
                     licenseMenu.Text = string.Format(ResourceStrings.LookupString(-1879442295), price);
                     licenseMenu.Tag = price;
-                    licenseMenu.Image = Resources.ArrowDown();
+                    licenseMenu.Image = SyveFen.Properties.Resources.ArrowDown();
                 }
                 else
                 {
                     buyOrderItem.Text = string.Format(ResourceStrings.LookupString(-1879442333), price);
                     buyOrderItem.Tag = price;
-                    buyOrderItem.Image = Resources.ArrowDown();
+                    buyOrderItem.Image = SyveFen.Properties.Resources.ArrowDown();
                     licenseMenu.Text = string.Format(ResourceStrings.LookupString(-1879442340), price);
                     licenseMenu.Tag = price;
-                    licenseMenu.Image = Resources.ArrowUp();
+                    licenseMenu.Image = SyveFen.Properties.Resources.ArrowUp();
                 }
                 // The label offers the opposite of the current state: "show" while isDragging is
                 // true, "hide" otherwise. TogglePanels flips the same flag.
                 if (isDragging)
                 {
-                    addIndicatorMenu.Text = Resources.ShowPanelsText();
-                    addIndicatorMenu.Image = Resources.ShowPanelsImage();
+                    addIndicatorMenu.Text = SyveFen.Properties.Resources.ShowPanelsText();
+                    addIndicatorMenu.Image = SyveFen.Properties.Resources.ShowPanelsImage();
                 }
                 else
                 {
-                    addIndicatorMenu.Text = Resources.HidePanelsText();
-                    addIndicatorMenu.Image = Resources.HidePanelsImage();
+                    addIndicatorMenu.Text = SyveFen.Properties.Resources.HidePanelsText();
+                    addIndicatorMenu.Image = SyveFen.Properties.Resources.HidePanelsImage();
                 }
                 chartContextMenu.Show(chartRefresher, x, y);
             }
@@ -615,7 +615,7 @@ namespace ChartWindows
         {
             // With no live source, trading is treated as allowed. With one, the feed client
             // decides.
-            bool canTrade = !Chart.Data.HasLiveSource() || AppSession.GetFeedClient().CanTrade(Chart.Data.LiveSource);
+            bool canTrade = !Chart.Data.HasLiveSource() || AppSession.GetFeedClient().RegisterInstrument(Chart.Data.LiveSource);
             if (!canTrade)
             {
                 return;
@@ -625,8 +625,8 @@ namespace ChartWindows
                 return;
             }
             Chart.TradingManager.Security = Chart.Data.HasLiveSource()
-                ? AppSession.GetFeedClient().FindSecurity(Chart.Data.LiveSource)
-                : AppSession.GetFeedClient().FindSecurity(instrument, Chart.TradingManager.SelectedPortfolio);
+                ? AppSession.GetFeedClient().FindSecurityByInstrument(Chart.Data.LiveSource)
+                : AppSession.GetFeedClient().FindSecurityForPortfolio(instrument, Chart.TradingManager.SelectedPortfolio);
             // Trading subscriptions and lists are refreshed only once a security has been found.
             if (Chart.TradingManager.Security == null)
             {

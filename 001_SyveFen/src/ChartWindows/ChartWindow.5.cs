@@ -49,7 +49,7 @@ namespace ChartWindows
                 // swallowed, which leaves Tif unchanged.
                 System.Windows.Controls.ComboBoxItem item = (System.Windows.Controls.ComboBoxItem)args.AddedItems[0];
                 // Any item text other than the looked-up Day label selects GTC.
-                this.Chart.TradingManager.Tif = (string)item.Content == ResourceStrings.LookupString(-1879442406) ? SyveFen.TradingModule.TIF.Day : SyveFen.TradingModule.TIF.GTC;
+                this.Chart.TradingManager.Tif = (string)item.Content == ResourceStrings.LookupString(-1879442406) ? SyveFen.TradingModule.TIF.DAY : SyveFen.TradingModule.TIF.GTC;
             }
             catch
             {
@@ -157,14 +157,14 @@ namespace ChartWindows
                     this.ContentGrid.Visibility = System.Windows.Visibility.Visible;
                     if (this.Chart.Data.Instrument != null)
                     {
-                        this.Chart.Data.Instrument.fqg((int)this.Chart.Data.Instrument.fqf() + 1);
+                        this.Chart.Data.Instrument.SetListenerCount(this.Chart.Data.Instrument.GetListenerCount() + 1);
                     }
                 }
                 else
                 {
                     if (this.Chart.Data.Instrument != null)
                     {
-                        Chart.Data.Instrument.fqg((int)this.Chart.Data.Instrument.fqf() - 1);
+                        Chart.Data.Instrument.SetListenerCount(this.Chart.Data.Instrument.GetListenerCount() - 1);
                     }
                     this.ContentGrid.Visibility = System.Windows.Visibility.Collapsed;
                 }
@@ -318,8 +318,8 @@ namespace ChartWindows
                     // The minimum price step is the instrument's step times the chart scale, so
                     // the template scale must be set first.
                     this.Chart.Parameters.minPriceStep = this.Chart.Data.Instrument.fkm * this.Chart.Parameters.ChartScale;
-                    this.Chart.Data.CandleCreator.cdr(candles);
-                    this.Chart.Data.Candles = this.Chart.Data.CandleCreator.cde;
+                    this.Chart.Data.CandleCreator.AddCandles(candles);
+                    this.Chart.Data.Candles = this.Chart.Data.CandleCreator.RawCandles;
                     // Only when live data is wanted and candles exist: ticks after the last
                     // candle's time are replayed and instrument events subscribed, so no gap is
                     // left between history and live.
@@ -336,8 +336,8 @@ namespace ChartWindows
                 }
                 // The add and remove handlers are attached after the initial candles are set, so
                 // building the history does not raise them per candle.
-                this.Chart.Data.CandleCreator.cdf(new CandleHandler(this.Chart.Data.OnCandleAdded));
-                this.Chart.Data.CandleCreator.cdh(new CandleHandler(this.Chart.Data.OnCandleRemoved));
+                this.Chart.Data.CandleCreator.AddCandleUpdatingHandler(new CandleHandler(this.Chart.Data.OnCandleAdded));
+                this.Chart.Data.CandleCreator.AddCandleRemovingHandler(new CandleHandler(this.Chart.Data.OnCandleRemoved));
                 if (this.Chart.Data.Candles.Count != 0)
                 {
                     this.Chart.Data.LastClose = this.Chart.Data.Candles[this.Chart.Data.Candles.Count - 1].Close;
@@ -361,11 +361,11 @@ namespace ChartWindows
                     int num  = this.Chart.Data.GetPanelsHeight(this.Chart.Parameters.barsType);
                     // The plot area height is floored at 30 pixels, so a small window or tall
                     // panels cannot give it zero or negative height.
-                    this.Chart.Coordinates.dlr = new System.Drawing.Rectangle(new System.Drawing.Point(0, 0), new System.Drawing.Size(this.chartRefresher.Width - this.Chart.Parameters.defaultOffset, System.Math.Max(this.chartRefresher.Height - this.Chart.Parameters.defaultLength - num, 30)));
+                    this.Chart.Coordinates.plotArea = new System.Drawing.Rectangle(new System.Drawing.Point(0, 0), new System.Drawing.Size(this.chartRefresher.Width - this.Chart.Parameters.defaultOffset, System.Math.Max(this.chartRefresher.Height - this.Chart.Parameters.defaultLength - num, 30)));
                     this.Chart.Drawer.ChangeSize(this.chartRefresher.Width, this.chartRefresher.Height);
                     this.Chart.UpdateCoordinates();
-                    int num2  = this.Chart.Coordinates.dmc();
-                    int num3  = this.Chart.Coordinates.dmg();
+                    int num2  = this.Chart.Coordinates.GetVisibleRowCount();
+                    int num3  = this.Chart.Coordinates.GetColumnIndexAt();
                     int num4  = 0;
                     int num5  = 0;
                     // Walks back from the last candle over at most num3 candles. The break stops
@@ -449,7 +449,7 @@ namespace ChartWindows
                 this.Chart.DrawNow(SyveFen.Chartingg.ChartControl.ChartChangedArgs.ChartCoordinatesChanged);
                 // Loading is refused, with an error box, when this check fails. No menu is
                 // disabled in that case.
-                if(!AppSession.GetSoundPlayer().exh()) {
+                if(!AppSession.GetSoundPlayer().IsConnected()) {
                     OBVENO.View.WPFMessageBox.WPFMessageBox.Show(SyveFen.Properties.Resources.mwa(), SyveFen.Properties.Resources.mvz(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                     return false;
                 }
@@ -547,11 +547,11 @@ namespace ChartWindows
                         this.Chart.Parameters.lastUpdate = this.Chart.Data.LiveSource.LastTradeTime;
                         this.Chart.Parameters.timeFrameUnit = 3;
                     }
-                    AppSession.GetChartSettings().alu(this.CreateHistoryRequest());
+                    AppSession.GetChartSettings().EnqueueBarsRequest(this.CreateHistoryRequest());
                 }
                 else if (this.Chart.Parameters.chartPeriod != SyveFen.ChartPeriod.CumulativeTrades)
                 {
-                    AppSession.GetSoundPlayer().eyv(this.CreateChartLayout());
+                    AppSession.GetSoundPlayer().QueueHistoryRequest(this.CreateChartLayout());
                 }
                 else
                 {

@@ -17,7 +17,7 @@ namespace ChartWindows
             // The history window ends at Enddate and starts DaysToLoad days earlier, e.g. an end on day 10
             // with DaysToLoad 3 starts on day 7.
             return new TradeMarkerItem(
-                Chart.Data.cyb,
+                Chart.Data.LiveSource,
                 Chart.Parameters.GetPeriodValue(),
                 chartLoader,
                 Chart.Parameters.Enddate.AddDays(-Chart.Parameters.DaysToLoad),
@@ -38,7 +38,7 @@ namespace ChartWindows
                 Chart.Parameters.GetPeriodValue(),
                 Chart.Parameters.ChartType,
                 Chart.Parameters.ReversalBarsProveValue,
-                Chart.Data.cye,
+                Chart.Data.IsHistoryOnly,
                 Chart.Parameters.TickTrend,
                 Chart.Parameters.TickReversal,
                 Chart.Parameters.ChartScale,
@@ -54,15 +54,15 @@ namespace ChartWindows
                 return currentTemplate;
             }
 
-            return Chart.Data.dbi(OnTop, Chart.TradingManager.TradingSettings);
+            return Chart.Data.CreateTemplate(OnTop, Chart.TradingManager.TradingSettings);
         }
 
         public void ImportTemplate(string fileName)
         {
             try
             {
-                // dap runs inside the try, so its exceptions are logged the same way.
-                Chart.Data.dap();
+                // ClearPanels runs inside the try, so its exceptions are logged the same way.
+                Chart.Data.ClearPanels();
                 string json = SettingsStorage.Load(fileName, ResourceStrings.LookupString(-1879441842));
 
                 string oldValue = ResourceStrings.LookupString(-1879441858);

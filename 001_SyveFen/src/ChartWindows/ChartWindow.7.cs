@@ -50,7 +50,7 @@ namespace ChartWindows
 				this.DispatchTemplateUpdate(chartTemplates);
 
 				// Heatmap and Historgram settings
-				this.Chart.Data.SetHeatMapInterval(chartTemplates.histogramInterval);
+				this.Chart.Data.UpdatePriceInterval(chartTemplates.histogramInterval);
 				// These are assigned again after the control update is dispatched, with the same
 				// template values as above.
 				this.Chart.Parameters.clusterType = chartTemplates.typeHistogram;
@@ -137,7 +137,7 @@ namespace ChartWindows
 						// applies.
 						if (isOscillatorFilter == null)
 							isOscillatorFilter = new Func<IndicatorTypeInfo, bool>(IsSmaIndicator);
-						IndicatorTypeInfo itype = AppSession.GetFeedClient().IndicatorManager.Types.FirstOrDefault<IndicatorTypeInfo>(isOscillatorFilter);
+						IndicatorTypeInfo itype = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault<IndicatorTypeInfo>(isOscillatorFilter);
 						// If no matching indicator type is registered, this entry adds no panel.
 						if (itype != null)
 						{
@@ -161,7 +161,7 @@ namespace ChartWindows
 
 						if (emaTypeFilter == null)
 							emaTypeFilter = new Func<IndicatorTypeInfo, bool>(IsEmaIndicator);
-						IndicatorTypeInfo itype = AppSession.GetFeedClient().IndicatorManager.Types.FirstOrDefault<IndicatorTypeInfo>(emaTypeFilter);
+						IndicatorTypeInfo itype = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault<IndicatorTypeInfo>(emaTypeFilter);
 						if (itype != null)
 						{
 							IndicatorPanel panel = new IndicatorPanel(ResourceStrings.LookupString(-1879445608))
@@ -183,7 +183,7 @@ namespace ChartWindows
 					else if (baseIndicatorSettings1.GetType() == typeof(LinRegSettings))
 					{
 						LinRegSettings lrset = (LinRegSettings)baseIndicatorSettings1;
-						IndicatorTypeInfo itype = AppSession.GetFeedClient().IndicatorManager.Types.FirstOrDefault<IndicatorTypeInfo>((Func<IndicatorTypeInfo, bool>)(ind => ind.Type == typeof(LinearReg)));
+						IndicatorTypeInfo itype = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault<IndicatorTypeInfo>((Func<IndicatorTypeInfo, bool>)(ind => ind.Type == typeof(LinearReg)));
 						if (itype != null)
 						{
 							IndicatorPanel panel = new IndicatorPanel(ResourceStrings.LookupString(-1879445608))
@@ -206,7 +206,7 @@ namespace ChartWindows
 					else if (baseIndicatorSettings1.GetType() == typeof(BBandsSetting))
 					{
 						BBandsSetting bbset = (BBandsSetting)baseIndicatorSettings1;
-						IndicatorTypeInfo itype = AppSession.GetFeedClient().IndicatorManager.Types.FirstOrDefault<IndicatorTypeInfo>((Func<IndicatorTypeInfo, bool>)(ind => ind.Type == typeof(BollingerBands)));
+						IndicatorTypeInfo itype = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault<IndicatorTypeInfo>((Func<IndicatorTypeInfo, bool>)(ind => ind.Type == typeof(BollingerBands)));
 						if (itype != null)
 						{
 							IndicatorPanel panel = new IndicatorPanel(ResourceStrings.LookupString(-1879445608))
@@ -249,7 +249,7 @@ namespace ChartWindows
 						ATRSettings atrSettings = (ATRSettings)baseIndicatorSettings1;
 						if (atrTypeFilter == null)
 							atrTypeFilter = new Func<IndicatorTypeInfo, bool>(IsAtrIndicator);
-						IndicatorTypeInfo itype = AppSession.GetFeedClient().IndicatorManager.Types.FirstOrDefault<IndicatorTypeInfo>(atrTypeFilter);
+						IndicatorTypeInfo itype = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault<IndicatorTypeInfo>(atrTypeFilter);
 						if (itype != null)
 						{
 							// ATR and RSI panels share one counter and are named by it in list
@@ -275,7 +275,7 @@ namespace ChartWindows
 					else if (baseIndicatorSettings1.GetType() == typeof(RSISettings))
 					{
 						RSISettings rsiSettings = (RSISettings)baseIndicatorSettings1;
-						IndicatorTypeInfo itype = AppSession.GetFeedClient().IndicatorManager.Types.FirstOrDefault<IndicatorTypeInfo>((Func<IndicatorTypeInfo, bool>)(ind => ind.Type == typeof(RSI)));
+						IndicatorTypeInfo itype = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault<IndicatorTypeInfo>((Func<IndicatorTypeInfo, bool>)(ind => ind.Type == typeof(RSI)));
 						if (itype != null)
 						{
 							++num;
@@ -333,7 +333,7 @@ namespace ChartWindows
 							{
 								// Each serialized indicator loads on its own data provider.
 								IndicatorDataProvider dataProvider = this.Chart.Data.CreateDataProvider(null);
-								Indicator indicator = AppSession.GetFeedClient().IndicatorManager.Load(serializedIndicator, (IDataProvider)dataProvider);
+								Indicator indicator = AppSession.GetFeedClient().Indicators.Load(serializedIndicator, (IDataProvider)dataProvider);
 								// When online, loading an indicator with this name stops the loop
 								// and the whole panel is dropped. This includes indicators already
 								// loaded for it.
@@ -392,21 +392,21 @@ namespace ChartWindows
 					}
 					
 					// Runs once, after all panels are added and drawing objects are reattached.
-					this.Chart.Data.RecalculatePanels();
+					this.Chart.Data.RenumberPanels();
 					
 					// The maximum proportion over all bars is recomputed only when both the
 					// proportional histogram and proportion-by-all-bars are enabled.
 					if (this.Chart.Parameters.ClusterSettings.ProportionalHistogram && this.Chart.Parameters.ClusterSettings.ProportionByAllBars)
-						this.Chart.Data.CalculateMaxProportion();
+						this.Chart.Data.RecalculateAllClusters();
 
 					// The height coefficient is recomputed only when one of the two scale settings
 					// changed, not on every template apply.
 					if (flag)
-						this.SetChartHeigthCoefficient(true, null);
+						this.LoadChart(true, null);
 
 					// Read after panel recalculation and the possible height change, which come
 					// before it.
-					this.Chart.Parameters.labelStep = this.Chart.Coordinates.getPriceScaleWidth();
+					this.Chart.Parameters.labelStep = this.Chart.Coordinates.GetVisibleRowCount();
 
 					// The scroll happens only when a keys worker is present.
 					if (this.Chart.KeysWorker != null)

@@ -238,7 +238,7 @@ namespace ChartWindows
 				// loaders cannot interleave clearing and adding items.
 				lock (Owner.timeframeComboBox)
 				{
-					IEnumerable<string> routes = AppSession.GetFeedClient().hyr(Security, Owner.Chart.TradingManager.SelectedPortfolio);
+					IEnumerable<string> routes = AppSession.GetFeedClient().GetRoutes(Security, Owner.Chart.TradingManager.SelectedPortfolio);
 					// The route selector is only shown when there is an actual choice of more than
 					// one route.
 					if (routes.Count() > 1)
@@ -279,9 +279,9 @@ namespace ChartWindows
 			{
 				try
 				{
-					// When dah() holds, every portfolio from the feed is listed; otherwise only
-					// those returned by hyq for the chart's instrument.
-					List<Portfolio> list = (Owner.Chart.Data.dah() ? AppSession.GetFeedClient().Portfolios.ToList() : AppSession.GetFeedClient().hyq(Owner.Chart.Data.Instrument).ToList());
+					// When HasLiveSource() holds, every portfolio from the feed is listed; otherwise only
+					// those returned by GetPortfoliosBySecurity for the chart's instrument.
+					List<Portfolio> list = (Owner.Chart.Data.HasLiveSource() ? AppSession.GetFeedClient().Portfolios.ToList() : AppSession.GetFeedClient().GetPortfoliosBySecurity(Owner.Chart.Data.Instrument).ToList());
 					Portfolio value = null;
 					// Text typed into the account box is remembered in templateName before the
 					// list is cleared, unless KeepTypedText asks to leave templateName as it is.
@@ -393,11 +393,11 @@ namespace ChartWindows
 			{
 				StrategyBox.Items.RemoveAt(StrategyBox.Items.Count - 1);
 			}
-			foreach (IStrategy item in AppSession.GetFeedClient().hyy(Chart.TradingManager.Security, Chart.TradingManager.SelectedPortfolio))
+			foreach (IStrategy item in AppSession.GetFeedClient().GetStrategiesForSecurity(Chart.TradingManager.Security, Chart.TradingManager.SelectedPortfolio))
 			{
 				StrategyBox.Items.Add(item);
 			}
-			IStrategy strategy = AppSession.GetFeedClient().hyx(Chart.TradingManager.Security, Chart.TradingManager.SelectedPortfolio);
+			IStrategy strategy = AppSession.GetFeedClient().GetBoundStrategy(Chart.TradingManager.Security, Chart.TradingManager.SelectedPortfolio);
 			// With no active strategy for this security and portfolio, the first fixed entry is
 			// selected.
 			if (strategy == null)

@@ -126,7 +126,7 @@ namespace ChartWindows
 				Chart.KeysWorker.OpenIndicatorSettings += new System.Action<SyveFen.Indicators.other.IPanel>(ShowIndicatorSettings);
 				// Panel state and bar type handlers are registered before the data source is
 				// assigned, so they are already in place when the assignment raises changes.
-				Chart.Data.AddPanelStateHandler(new System.Action<int, bool>(RefreshPanels));
+				Chart.Data.AddLastCandleHandler(new System.Action<int, bool>(RefreshPanels));
 				Chart.Parameters.AddBarsTypeHandler(new System.Action<SyveFen.BarsType>((SyveFen.BarsType barsType) =>
 				{
 					// The main menu is shown only for cluster bars and collapsed for every other
@@ -239,18 +239,18 @@ namespace ChartWindows
 				{
 					Chart.KeysWorker.OnMouseWheell(args.Delta);
 				});
-				// IsContinuous and Spread are set before Instrument, so that by the time the
+				// IsInitialized and LiveSource are set before Instrument, so that by the time the
 				// instrument is assigned, IsSpread and the continuous mode already reflect this
 				// chart.
-				Chart.Data.IsContinuous = isContinuous;
-				Chart.Data.Spread = spread;
+				Chart.Data.IsInitialized = isContinuous;
+				Chart.Data.LiveSource = spread;
 				Chart.Data.Instrument = instrument;
-				OBVENO.Common.Logging.LoggerHelper.LogInfo((object)this, ResourceStrings.LookupString(-1879443561), new object[]{Chart.Data.IsSpread() ? Chart.Data.Spread.Name : instrument.Name});
-				if (Chart.Data.IsSpread())
+				OBVENO.Common.Logging.LoggerHelper.LogInfo((object)this, ResourceStrings.LookupString(-1879443561), new object[]{Chart.Data.HasLiveSource() ? Chart.Data.LiveSource.Name : instrument.Name});
+				if (Chart.Data.HasLiveSource())
 				{
 					// A spread gets an empty price listener, and only a single instrument gets
 					// depth and update handlers.
-					Chart.Data.Spread.AddPriceListener(new System.Action<int, int>((int first, int second) =>
+					Chart.Data.LiveSource.AddPriceListener(new System.Action<int, int>((int first, int second) =>
 					{
 					}));
 				}
@@ -266,7 +266,7 @@ namespace ChartWindows
 				if (settings != null)
 				{
 					// Saved spread charts always restore with the crosshair off.
-					if (Chart.Data.IsSpread())
+					if (Chart.Data.HasLiveSource())
 					{
 						showCrosshair = false;
 					}
@@ -281,13 +281,13 @@ namespace ChartWindows
 						ContentGrid.Visibility = System.Windows.Visibility.Visible;
 						if ((object)instrument != null)
 						{
-							instrument.SetChartTraderCount(instrument.GetChartTraderCount() + 1);
+							instrument.SetListenerCount(instrument.GetListenerCount() + 1);
 						}
 					}
 					templateName = settings.SelectedAccount;
 					((Xceed.Wpf.Toolkit.Primitives.UpDownBase<System.Nullable<int>>)widthUpDown).Value = new System.Nullable<int>(settings.Volume);
 					fontComboBox.SelectedIndex = settings.TIF;
-					Chart.Data.IsContinuous = settings.IsContinious;
+					Chart.Data.IsInitialized = settings.IsContinious;
 					LayoutName = settings.LayoutName;
 					// Older WinForms settings store the location, the size and a FormWindowState.
 					// Only Maximized and Minimized are mapped, and any other state keeps the
@@ -333,7 +333,7 @@ namespace ChartWindows
 					// same ticks, with no time zone shift applied.
 					if (settings.EndDate.Year > 2001)
 					{
-						Chart.Data.HasEndDate = true;
+						Chart.Data.IsHistoryOnly = true;
 						if (settings.EndDate.Kind == System.DateTimeKind.Local)
 						{
 							settings.EndDate = new System.DateTime(settings.EndDate.Ticks, System.DateTimeKind.Utc);

@@ -217,7 +217,7 @@ namespace ChartWindows
                         {
                             this.Chart.AutoScaleChart();
                             this.Chart.UpdateCoordinates();
-                            this.Chart.Data.CutOutRepeatedFilteredObjects();
+                            this.Chart.Data.RecalculateProportional();
                             needsUpdateMain = true;
                             // Read in the branch below to time its pause.
                             this.lastAutoScaleTime = DateTime.Now;

@@ -41,7 +41,7 @@ namespace ChartWindows
 		private void OnDeleteClick(object o, RoutedEventArgs e)
 		{
 			((SyveFen.DrawingObjects.DrawingObject)PropertyEditor.SelectedObject).Delete();
-			drawingObject.Data.cxz.Remove((SyveFen.DrawingObjects.DrawingObject)PropertyEditor.SelectedObject);
+			drawingObject.Data.DrawingObjects.Remove((SyveFen.DrawingObjects.DrawingObject)PropertyEditor.SelectedObject);
 			Close();
 		}
 

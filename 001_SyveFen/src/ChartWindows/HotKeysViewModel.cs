@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows.Input;
 using OBVENO.Common;
 using SyveFen.Properties;
+using Strings = SyveFen.Properties.Resources;
 using OBVENO.Common.Collections;
 
 namespace ChartWindows

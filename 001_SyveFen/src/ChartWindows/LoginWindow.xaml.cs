@@ -442,7 +442,7 @@ namespace ChartWindows
 							this.Window.showDemoMessage = false;
 							if (AppSession.AccountType == AccountType.Demo)
 							{
-								WPFMessageBox.Show(this.Window, Resources.DemoAccountMessage(), Resources.DemoAccountCaption(), MessageBoxButton.OK);
+								WPFMessageBox.Show(this.Window, SyveFen.Properties.Resources.DemoAccountMessage(), SyveFen.Properties.Resources.DemoAccountCaption(), MessageBoxButton.OK);
 							}
 						}
 					}

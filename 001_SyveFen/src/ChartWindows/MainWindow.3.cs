@@ -156,11 +156,11 @@ namespace ChartWindows
 				}
 				foreach (ToolWindow item in sTapes)
 				{
-					workSpace.sTapes.Add(item.GetSettings());
+					workSpace.sTapes.Add(item.GetWindowSettings());
 				}
 				foreach (DialogWindow item2 in aPrices)
 				{
-					workSpace.aPrices.Add(item2.GetSettings());
+					workSpace.aPrices.Add(item2.SaveSettings());
 				}
 				// Disposed DOM windows are filtered out a second time, in case one was disposed
 				// after the first list was taken.
@@ -169,14 +169,14 @@ namespace ChartWindows
 														select dom).ToList<ActiveWindow>();
 				foreach (ActiveWindow tradingDom in enumerable)
 				{
-					workSpace.TradingDOMs.Add(tradingDom.GetSettings());
+					workSpace.TradingDOMs.Add(tradingDom.CreateSettings());
 				}
 				IEnumerable<AccountItem> enumerable2 = from fy in ltapes
 													   where !fy.IsDisposed
 													   select fy;
 				foreach (AccountItem ltape in enumerable2)
 				{
-					workSpace.ltapes.Add(ltape.GetSettings());
+					workSpace.ltapes.Add(ltape.CaptureWindowSettings());
 				}
 				// News windows are saved without any disposal check, and through CreateSettings
 				// rather than GetSettings.
@@ -195,7 +195,7 @@ namespace ChartWindows
 				if (AppSession.Alerts.IsVisible)
 				{
 					workSpace.ShowAlert = true;
-					workSpace.AlertWindow = AppSession.Alerts.GetSettings();
+					workSpace.AlertWindow = AppSession.Alerts.GetWindowSettings();
 				}
 				string text = JSONHelper.Serialize<WorkSpace>(workSpace);
 				// An empty serialization result is treated as a failure: nothing is written, so an

@@ -118,7 +118,7 @@ namespace ChartWindows
 
             public bool MatchesLayoutName(SpreadTapeWindow e)
             {
-                return !e.IsDisposed && e.LayoutName == this.ExpectedLayoutName;
+                return !e.IsDisposed && e.GetLayoutName() == this.ExpectedLayoutName;
             }
 
             public bool MatchesLayoutName(AllPriceWindow e)
@@ -128,12 +128,12 @@ namespace ChartWindows
 
             public bool MatchesLayoutName(FloatLayoutWindow e)
             {
-                return !e.IsDisposed && e.LayoutName == this.ExpectedLayoutName;
+                return !e.IsDisposed && e.GetLayoutName() == this.ExpectedLayoutName;
             }
 
             public bool MatchesLayoutName(DialogLayoutWindow e)
             {
-                return !e.IsDisposed && e.LayoutName == this.ExpectedLayoutName;
+                return !e.IsDisposed && e.GetLayoutName() == this.ExpectedLayoutName;
             }
 
             public string ExpectedLayoutName;

@@ -170,7 +170,7 @@ namespace ChartWindows
 				MainWindow.ConnectionResultHandler handler = new MainWindow.ConnectionResultHandler();
 				handler.Result = result;
 				handler.ConnectionOwner = this;
-				Extensions.GuiAsync(base.Dispatcher, handler.HandleConnectionResult);
+				OBVENO.Common.Extensions.GuiAsync(base.Dispatcher, handler.HandleConnectionResult);
 				// A second connection or a kick requests feed shutdown straight away on the
 				// callback thread, while the UI update is only queued.
 				if (handler.Result == ConnectionResult.SecondConnection || handler.Result == ConnectionResult.Kicked)
@@ -182,7 +182,7 @@ namespace ChartWindows
 				MainWindow.ConnectionErrorHandler errorHandler = new MainWindow.ConnectionErrorHandler();
 				errorHandler.Message = message;
 				errorHandler.Owner = this;
-				Extensions.GuiAsync(base.Dispatcher, errorHandler.ShowError);
+				OBVENO.Common.Extensions.GuiAsync(base.Dispatcher, errorHandler.ShowError);
 			});
 			AppSession.GetFeedClient().AddConnectionStateHandler(OnConnectionStateChanged);
 			AppSession.GetFeedClient().NewSecurities += delegate(IEnumerable<Security> securities)
@@ -374,7 +374,7 @@ namespace ChartWindows
 			{
 				LogToView(string.Format(ResourceStrings.LookupString(-1879459672), handler.News.Type, handler.News.Source), handler.News.Title, false);
 			}
-			Extensions.GuiAsync(base.Dispatcher, handler.DisplayNews);
+			OBVENO.Common.Extensions.GuiAsync(base.Dispatcher, handler.DisplayNews);
 		}
 		/// <summary>
 		/// Runs for the life of the process; each pass invokes the current handler chain, which may
@@ -390,7 +390,7 @@ namespace ChartWindows
 					// A local copy is read so the chain cannot change between reading and invoking
 					// it.
 					Action action = ShutdownHandlers;
-					Extensions.SafeInvoke(action);
+					OBVENO.Common.Extensions.SafeInvoke(action);
 				}
 				catch (Exception ex)
 				{
@@ -445,7 +445,7 @@ namespace ChartWindows
 			handler.State = state;
 			handler.Tooltip = tooltip;
 			handler.StatusOwner = this;
-			Extensions.GuiAsync(base.Dispatcher, handler.UpdateConnectionStatus);
+			OBVENO.Common.Extensions.GuiAsync(base.Dispatcher, handler.UpdateConnectionStatus);
 		}
 		/// <summary>
 		/// The removed connector is logged before a refresh is scheduled.

@@ -20,7 +20,7 @@ namespace ChartWindows
 		{
 			this.InitializeComponent();
 			base.DataContext = this.viewModel;
-			this.LayoutName = LayoutManager.CurrentLayout;
+			this.LayoutName = MainWindow.CurrentLayout;
 			AppSession.GetFeedClient().MarketDepthsUpdate += this.OnMarketDepthsUpdate;
 			AppSession.GetFeedClient().NewPositions += this.OnPositionsChanged;
 			AppSession.GetFeedClient().PositionsChanged += this.OnPositionsChanged;
@@ -287,9 +287,9 @@ namespace ChartWindows
 			{
 				this.LayoutName = settings.Layout;
 				// A layout named in settings is registered so that it can still be picked.
-				if (!LayoutManager.Layouts.Contains(this.LayoutName))
+				if (!MainWindow.Layouts.Contains(this.LayoutName))
 				{
-					LayoutManager.Layouts.Add(this.LayoutName);
+					MainWindow.Layouts.Add(this.LayoutName);
 				}
 			}
 		}
@@ -316,7 +316,7 @@ namespace ChartWindows
 		{
 			// Windows belonging to another layout are hidden and taken off the taskbar rather than
 			// closed.
-			if (this.LayoutName != LayoutManager.CurrentLayout)
+			if (this.LayoutName != MainWindow.CurrentLayout)
 			{
 				base.ShowInTaskbar = false;
 				base.Hide();
@@ -339,7 +339,7 @@ namespace ChartWindows
 			// The copy gets this window's saved settings before it moves to the target layout.
 			var list = base.Save();
 			var newtab = new Level2Window();
-			LayoutManager.OpenWindows.Add(newtab);
+			MainWindow.OpenWindows.Add(newtab);
 			newtab.Load(list);
 			newtab.Show();
 			newtab.SetLayout(layout);
@@ -366,7 +366,7 @@ namespace ChartWindows
 			// The copy is shifted by 20 so that it does not sit exactly on top of this window.
 			var savew = base.Save();
 			var duplitab = new Level2Window();
-			LayoutManager.OpenWindows.Add(duplitab);
+			MainWindow.OpenWindows.Add(duplitab);
 			duplitab.Load(savew);
 			duplitab.Show();
 			duplitab.Top += 20.0;

@@ -65,8 +65,8 @@ namespace ChartWindows
             }
             foreach (DialogLayoutWindow dialog in dialogs)
             {
-                dialog.LayoutName = newName;
-                dialog.Save();
+                dialog.SetLayoutName(newName);
+                dialog.ApplyTaskbarVisibility();
             }
             foreach (IChartWindow chart in charts)
             {
@@ -80,18 +80,18 @@ namespace ChartWindows
             }
             foreach (SpreadTapeWindow spread in spreads)
             {
-                spread.LayoutName = newName;
-                spread.Save();
+                spread.SetLayoutName(newName);
+                spread.UpdateVisibility();
             }
             foreach (AllPriceWindow allPrice in allPrices)
             {
                 allPrice.LayoutName = newName;
-                allPrice.Save();
+                allPrice.UpdateVisibility();
             }
             foreach (FloatLayoutWindow floating in floats)
             {
-                floating.LayoutName = newName;
-                floating.Save();
+                floating.SetLayoutName(newName);
+                floating.ApplyVisibility();
             }
             // The layout buttons are rebuilt only while the panel is alive, so they show the new
             // name.
@@ -140,11 +140,11 @@ namespace ChartWindows
             }
             foreach (DialogLayoutWindow dialog in dialogs)
             {
-                if (!Layouts.Contains(dialog.LayoutName))
+                if (!Layouts.Contains(dialog.GetLayoutName()))
                 {
                     dialog.Close();
                 }
-                dialog.Save();
+                dialog.ApplyTaskbarVisibility();
             }
             foreach (IChartWindow chart in charts)
             {
@@ -166,11 +166,11 @@ namespace ChartWindows
             }
             foreach (SpreadTapeWindow spread in spreads)
             {
-                if (!Layouts.Contains(spread.LayoutName))
+                if (!Layouts.Contains(spread.GetLayoutName()))
                 {
                     spread.Close();
                 }
-                spread.Save();
+                spread.UpdateVisibility();
             }
             foreach (AllPriceWindow allPrice in allPrices)
             {
@@ -178,15 +178,15 @@ namespace ChartWindows
                 {
                     allPrice.Close();
                 }
-                allPrice.Save();
+                allPrice.UpdateVisibility();
             }
             foreach (FloatLayoutWindow floating in floats)
             {
-                if (!Layouts.Contains(floating.LayoutName))
+                if (!Layouts.Contains(floating.GetLayoutName()))
                 {
                     floating.Close();
                 }
-                floating.Save();
+                floating.ApplyVisibility();
             }
             // Rows are only closed or shown and hidden here, and are never saved.
             foreach (NewsWindow row in Rows)

@@ -1,5 +1,6 @@
 namespace ChartWindows
 {
+    using Strings = SyveFen.Properties.Resources;
     using SyveFen.NewTape;
 
     public sealed partial class TapeWindow

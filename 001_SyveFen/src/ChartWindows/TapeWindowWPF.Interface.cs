@@ -22,7 +22,7 @@ namespace ChartWindows
         /// </summary>
         public void UpdateVisibility()
         {
-            if (this.LayoutName != TapeCore.CurrentLayout)
+            if (this.LayoutName != MainWindow.CurrentLayout)
             {
                 base.ShowInTaskbar = false;
                 base.Hide();
@@ -46,7 +46,7 @@ namespace ChartWindows
         {
             StyledWindowSettings settings = base.Save();
             TapeWindow window = new TapeWindow();
-            TapeCore.OpenWindows.Add(window);
+            MainWindow.OpenWindows.Add(window);
             window.Load(settings);
             window.Show();
             window.ApplyLayout(layoutName);

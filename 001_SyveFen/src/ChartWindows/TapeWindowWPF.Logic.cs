@@ -1,5 +1,6 @@
 namespace ChartWindows
 {
+    using Strings = SyveFen.Properties.Resources;
     using SyveFen;
     using SyveFen.NewTape;
     using OBVENO.Common;
@@ -19,7 +20,7 @@ namespace ChartWindows
         public void BindInstrument(Instrument2 instrument, TapeWindowSetting setting)
         {
             this.Instrument = instrument;
-            this.LayoutName = TapeCore.CurrentLayout;
+            this.LayoutName = MainWindow.CurrentLayout;
             this._viewmodel.SetInstrument(instrument);
             if (setting != null)
             {
@@ -36,7 +37,7 @@ namespace ChartWindows
         public void BindKey(ChartWindow ins, TapeWindowSetting setting)
         {
             this.Instrument = ins.Chart.Data.Instrument;
-            this.LayoutName = TapeCore.CurrentLayout;
+            this.LayoutName = MainWindow.CurrentLayout;
             this.key = ins;
             this._viewmodel.SetInstrument(ins.Chart.Data.Instrument);
             base.Title = ins.Chart.Data.Instrument.Name + " " + Strings.Tape;

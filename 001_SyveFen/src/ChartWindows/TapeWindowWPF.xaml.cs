@@ -1,5 +1,6 @@
 namespace ChartWindows
 {
+    using Strings = SyveFen.Properties.Resources;
     using OBVENO.Common;
     using OBVENO.Common.Logging;
     using OBVENO.DataFeedsCore;
@@ -215,7 +216,7 @@ namespace ChartWindows
         {
             StyledWindowSettings settings = base.Save();
             TapeWindow window = new TapeWindow();
-            TapeCore.OpenWindows.Add(window);
+            MainWindow.OpenWindows.Add(window);
             window.Load(settings);
             window.Show();
             window.Top += 20.0;
@@ -285,12 +286,12 @@ namespace ChartWindows
             if (!string.IsNullOrWhiteSpace(settings2.Layout))
             {
                 this.LayoutName = settings2.Layout;
-                if (!TapeCore.Layouts.Contains(this.LayoutName))
+                if (!MainWindow.Layouts.Contains(this.LayoutName))
                 {
-                    TapeCore.Layouts.Add(this.LayoutName);
+                    MainWindow.Layouts.Add(this.LayoutName);
                 }
             }
-            Instrument2 instrument = TapeCore.FindInstrument(settings2.InstrumentName, settings2.IsContinuous);
+            Instrument2 instrument = MainWindow.FindInstrument(settings2.InstrumentName, settings2.IsContinuous);
             if (instrument == null)
             {
                 this._isClossing = true;

@@ -19,7 +19,7 @@ namespace ChartWindows {
             BorderHighlighter highlighter = new BorderHighlighter();
             highlighter.IsHighlighted = highlighted;
             highlighter.Owner = this;
-            Extensions.GuiAsync(Dispatcher, () => highlighter.UpdateBackground());
+            OBVENO.Common.Extensions.GuiAsync(Dispatcher, () => highlighter.UpdateBackground());
         }
 
         private void OpenChartOptions(IPanel grouped) {
@@ -92,14 +92,14 @@ namespace ChartWindows {
             if (por != Chart.TradingManager.SelectedPortfolio) return;
             if (sec != Chart.TradingManager.Security) return;
             if (context.Strategy == Chart.TradingManager.SelectedStrategy) return;
-            Extensions.GuiAsync(Dispatcher, () => context.SyncStrategyList());
+            OBVENO.Common.Extensions.GuiAsync(Dispatcher, () => context.SyncStrategyList());
         }
 
         private void OnSecurityChanged(Security value) {
             RouteListLoader loader = new RouteListLoader();
             loader.Security = value;
             loader.Owner = this;
-            Extensions.GuiAsync(Dispatcher, () => loader.LoadRoutes());
+            OBVENO.Common.Extensions.GuiAsync(Dispatcher, () => loader.LoadRoutes());
         }
 
         private void OnStrategyAdded(IStrategy str)
@@ -109,11 +109,11 @@ namespace ChartWindows {
             context.Owner = this;
             if (context.Strategy.Portfolio != Chart.TradingManager.SelectedPortfolio) return;
             if (context.Strategy.Security != Chart.TradingManager.Security) return;
-            Extensions.GuiAsync(Dispatcher, () => context.EnsureStrategyItem());
+            OBVENO.Common.Extensions.GuiAsync(Dispatcher, () => context.EnsureStrategyItem());
         }
 
         private void OnStrategiesChanged() {
-            Extensions.GuiAsync(Dispatcher, () => RebuildStrategyList());
+            OBVENO.Common.Extensions.GuiAsync(Dispatcher, () => RebuildStrategyList());
         }
 
         private void SubscribeTrading() {
@@ -129,7 +129,7 @@ namespace ChartWindows {
                 if (updater.FirstDepthArgs.price != dragStartX || updater.FirstDepthArgs.Volume != dragStartY) {
                     dragStartX = updater.FirstDepthArgs.price;
                     dragStartY = updater.FirstDepthArgs.Volume;
-                    Extensions.GuiAsync(Dispatcher, () => updater.UpdateFirstPrice());
+                    OBVENO.Common.Extensions.GuiAsync(Dispatcher, () => updater.UpdateFirstPrice());
                 }
             }
             updater.SecondDepthArgs = Chart.Data.Instrument.MarketDepth.GetBestAsk();
@@ -137,13 +137,13 @@ namespace ChartWindows {
                 if (updater.SecondDepthArgs.price != lastMouseX || updater.SecondDepthArgs.Volume != lastMouseY) {
                     lastMouseX = updater.SecondDepthArgs.price;
                     lastMouseY = updater.SecondDepthArgs.Volume;
-                    Extensions.GuiAsync(Dispatcher, () => updater.UpdateSecondPrice());
+                    OBVENO.Common.Extensions.GuiAsync(Dispatcher, () => updater.UpdateSecondPrice());
                 }
             }
         }
 
         private void OnConnectionStateChanged(TradingCore.TradingCoreConnectionState state, string message) {
-            Extensions.GuiAsync(Dispatcher, () => {
+            OBVENO.Common.Extensions.GuiAsync(Dispatcher, () => {
                 if (AppSession.GetFeedClient().HasActiveConnector() == false) {
                     ContentGrid.IsEnabled = false;
                     if (ContentGrid.Visibility == Visibility.Collapsed) {

@@ -384,22 +384,22 @@ namespace ChartWindows
                 {
                     SoundsSettings.Connect();
                     this.ConnectionOwner.ServerIsConnected = true;
-                    MainWindow.LogToView("SYVEFEN: " + Resources.ServerName(), Resources.ConnectedMessage(), false);
+                    MainWindow.LogToView("SYVEFEN: " + SyveFen.Properties.Resources.ServerName(), SyveFen.Properties.Resources.ConnectedMessage(), false);
                     return;
                 }
                 if (this.Result == ConnectionResult.SecondConnection)
                 {
-                    WPFMessageBox.Show(this.ConnectionOwner, Resources.SecondConnectionMessage(), Resources.ErrorCaption(), MessageBoxButton.OK, MessageBoxImage.Hand);
+                    WPFMessageBox.Show(this.ConnectionOwner, SyveFen.Properties.Resources.SecondConnectionMessage(), SyveFen.Properties.Resources.ErrorCaption(), MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
                 else if (this.Result == ConnectionResult.Kicked)
                 {
-                    WPFMessageBox.Show(this.ConnectionOwner, "Your workspace has been unassigned by administrator", Resources.ErrorCaption(), MessageBoxButton.OK, MessageBoxImage.Hand);
+                    WPFMessageBox.Show(this.ConnectionOwner, "Your workspace has been unassigned by administrator", SyveFen.Properties.Resources.ErrorCaption(), MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
                 else
                 {
                     // Results other than SecondConnection and Kicked show no message box; they are
                     // only logged to the view as a failed connection.
-                    MainWindow.LogToView("SYVEFEN: " + Resources.ServerName(), Resources.ConnectionFailedMessage(), true);
+                    MainWindow.LogToView("SYVEFEN: " + SyveFen.Properties.Resources.ServerName(), SyveFen.Properties.Resources.ConnectionFailedMessage(), true);
                 }
                 SoundsSettings.Disconnect();
                 this.ConnectionOwner.ServerIsConnected = false;

@@ -9,7 +9,7 @@ namespace SyveFen.Properties
     /// The program's resources: texts from Resources.resx (each key asked for, its own name as text), plain icons,
     /// and an empty cache database.
     /// </summary>
-    public class Resources
+    public partial class Resources
     {
         private static ResourceManager resourceMan;
 

@@ -11,5 +11,7 @@ namespace SyveFen
         public int Secondpos = -1;
         public DateTime FistTime = new DateTime(2000, 1, 1);
         public DateTime SecondTime = new DateTime(2000, 1, 1);
+        public bool FirstBarSelected;
+        public bool SecondBarSelected;
     }
 }

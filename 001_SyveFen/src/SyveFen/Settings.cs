@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 
 namespace SyveFen
 {
@@ -12,6 +13,10 @@ namespace SyveFen
         public delegate void SettingChangingHandler();
 
         public event SettingChangingHandler OnPropertyChanging;
+
+        /// <summary>Title of the settings window that edits this object.</summary>
+        [Browsable(false)]
+        public string Caption { get; set; }
 
         protected void OnChangeProperty() => OnPropertyChanging?.Invoke();
 

@@ -31,6 +31,16 @@ namespace OBVENO.Common.Xaml
 			return Grid.Columns.Select((c, i) => new ListViewColumnSettings { Index = original.IndexOf(c), DisplayIndex = i, Width = c.Width }).ToList();
 		}
 
+		/// <summary>Raised when a column is taken out.</summary>
+		public event System.Action ChangedColumns;
+
+		public void RemoveColumn(GridViewColumn column)
+		{
+			if (Grid == null) return;
+			original = original ?? Grid.Columns.ToList();
+			if (Grid.Columns.Remove(column)) ChangedColumns?.Invoke();
+		}
+
 		public void Load(List<ListViewColumnSettings> columns)
 		{
 			if (Grid == null) return;

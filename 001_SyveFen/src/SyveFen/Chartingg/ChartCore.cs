@@ -39,6 +39,9 @@ namespace SyveFen.Chartingg
 		
 		public Drawer				   Drawer;
 		public bool					 IsDisposed;
+		// X of the last bar, kept by the drawer on each paint.
+		public int LastBarX;
+		public void SetLastBarX(int x) => LastBarX = x;
 		#endregion Fields
 
 		#region Properties

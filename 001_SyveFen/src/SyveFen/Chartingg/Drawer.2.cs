@@ -36,7 +36,7 @@ namespace SyveFen.Chartingg
                 GetLayout().rowSlack = 0;
                 // A cluster chart with no cluster data falls back to candles. This changes the
                 // stored parameter, not just this frame.
-                if (Parameters.barsType == BarsType.Clusters && Data.HasNoClusterData())
+                if (Parameters.barsType == BarsType.Clusters && Data.HasLiveSource())
                 {
                     Parameters.barsType = BarsType.Candles;
                 }
@@ -64,7 +64,7 @@ namespace SyveFen.Chartingg
 
                 // The price axis widens when the formatted last price plus 5 pixels no longer
                 // fits. The offset is set to the text width plus 5.
-                SizeF lastPriceSize = context.MeasureString(Data.FormatPrice((double)Data.LastPrice), Parameters.titleFont);
+                SizeF lastPriceSize = context.MeasureString(Data.FormatPrice((double)Data.LastClose), Parameters.titleFont);
                 if (lastPriceSize.Width + 5f > Parameters.defaultOffset)
                 {
                     // The expression reduces to defaultOffset = width + 5. For example, an offset
@@ -215,7 +215,7 @@ namespace SyveFen.Chartingg
                     DrawGridLines(true, context, axisBorderPen, minorGridPen, textBrush, backgroundBrush);
                     // Maximum levels are computed before any bar is drawn, since the chart-wide
                     // maxima read below depend on them.
-                    Data.CalculateMaxLevels();
+                    Data.RecalculateProportional();
                     MarkerStyle lineMarker = new MarkerStyle();
                     lineMarker.Color = ColorHelper.To(set.CellBorderColor);
                     // barIndex starts one past the last visible bar because the column loop
@@ -228,7 +228,7 @@ namespace SyveFen.Chartingg
                     int totalAsksForEveryCell = Data.GetMaxAsk();
                     int totalNegDeltaForEveryCell = Data.GetMaxNegativeDelta();
                     int totalPosDeltaForEveryCell = Data.GetMaxPositiveDelta();
-                    int totalTradesForEveryCell = Data.GetMaxTicks();
+                    int totalTradesForEveryCell = Data.GetMaxTickCount();
                     clusterStyle.Visualization = Parameters.clusterVisualization;
                     clusterStyle.Format = RightFormat;
                     ClusterVisualizationType visualization = clusterStyle.Visualization;
@@ -308,7 +308,7 @@ namespace SyveFen.Chartingg
 
                             // Session filtering is skipped on daily (1440-minute) charts, where
                             // every bar would be judged by a time-of-day window.
-                            if (Parameters.chartPeriod != BarsPeriodType.Minute || (int)Parameters.timeFrame != 1440)
+                            if (Parameters.chartPeriod != ChartPeriod.TimeFrame || (int)Parameters.timeFrame != 1440)
                             {
                                 if (set.UseSessionTime)
                                 {
@@ -387,9 +387,9 @@ namespace SyveFen.Chartingg
                             // Session lines need the previous bar, and barIndex > 1 also skips bar
                             // 1. Each separator's X is recorded so session times can be labelled
                             // later.
-                            if (barIndex > 1 && Data.IsNewSessionBar(Data.Candles[barIndex - 1].BeginTime, candle.BeginTime, true))
+                            if (barIndex > 1 && Data.IsNewSession(Data.Candles[barIndex - 1].BeginTime, candle.BeginTime, true))
                             {
-                                if (Parameters.chartPeriod != BarsPeriodType.Minute || (int)Parameters.timeFrame != 1440)
+                                if (Parameters.chartPeriod != ChartPeriod.TimeFrame || (int)Parameters.timeFrame != 1440)
                                 {
                                     SolidBrush sessionBrush = new SolidBrush(ColorHelper.To(set.NewSessionLineColor));
                                     Pen sessionSeparator = new Pen(sessionBrush);
@@ -698,7 +698,7 @@ namespace SyveFen.Chartingg
                                             excNum = true;
                                         }
                                     }
-                                    else if (clusterSettings.MaxVolType == ClusterSettings.MaxVolSelectionType.Vol)
+                                    else if (clusterSettings.MaxVolType == ClusterSettings.MaxVolSelectionType.Volume)
                                     {
                                         if (painter.Info.Vol == MaxVolLevel.Vol)
                                         {
@@ -1601,7 +1601,7 @@ namespace SyveFen.Chartingg
                         // widths added back, and the line then runs right to the price axis at
                         // offsetPoint.X.
                         int priceLineX = GetLayout().anchorPoint.X - 2 * (Parameters.candleCount + Parameters.clusterWidth) - Parameters.maxTradeSize + 2 * Parameters.candleCount + GetLayout().columnOffset;
-                        int y2 = GetLayout().GetRowY(Data.LastPrice, false);
+                        int y2 = GetLayout().GetRowY(Data.LastClose, false);
                         context.DrawLine(new Pen(ColorHelper.To(set.PriceLineColor)), priceLineX, y2, GetLayout().offsetPoint.X, y2);
                     }
                     // At least three closes are needed before the line is drawn.
@@ -2265,7 +2265,7 @@ namespace SyveFen.Chartingg
                                                 {
                                                     continue;
                                                 }
-                                                foreach (PriceLevel cRectangle2 in BTV.Levels)
+                                                foreach (PriceLevel cRectangle2 in BTV.Values)
                                                 {
                                                     // A transparent colour hides every level of this
                                                     // big-trade entry, so each level is skipped.
@@ -2315,7 +2315,7 @@ namespace SyveFen.Chartingg
                                                         FillRectangleIfChanged(context, bigTradeColor, new Rectangle(p, new Size(minHeight, heightOfRec)));
                                                     }
                                                     int centerYTriangle = (yL + yH) / 2;
-                                                    int TotalVolumeForOneBar = BTV.TotalVolume;
+                                                    int TotalVolumeForOneBar = BTV.MinBigTrade;
                                                     // A bar with zero total volume would divide by zero
                                                     // in the size ratio, so a divisor of 1 is used
                                                     // instead.
@@ -2329,20 +2329,20 @@ namespace SyveFen.Chartingg
                                                     // 20 / 120 = 5. Multiplying first keeps precision in
                                                     // integer arithmetic; the clamps below then bound
                                                     // the result.
-                                                    int sizeOfFigure = cRectangle2.MaxVolume * BTV.MaxFigureSize / TotalVolumeForOneBar;
+                                                    int sizeOfFigure = cRectangle2.MaxVolume * BTV.Size / TotalVolumeForOneBar;
                                                     // A fixed figure size replaces the proportional
                                                     // size. The Max/Min limits below still apply to it.
-                                                    if (BTV.UseMaxFigureSize)
+                                                    if (BTV.FixedSizes)
                                                     {
-                                                        sizeOfFigure = BTV.MaxFigureSize;
+                                                        sizeOfFigure = BTV.Size;
                                                     }
-                                                    if (sizeOfFigure > BTV.MaxFigureLimit)
+                                                    if (sizeOfFigure > BTV.MaxSize)
                                                     {
-                                                        sizeOfFigure = BTV.MaxFigureLimit;
+                                                        sizeOfFigure = BTV.MaxSize;
                                                     }
-                                                    if (sizeOfFigure < BTV.MinFigureLimit)
+                                                    if (sizeOfFigure < BTV.MinSize)
                                                     {
-                                                        sizeOfFigure = BTV.MinFigureLimit;
+                                                        sizeOfFigure = BTV.MinSize;
                                                     }
                                                     // Column k3 sits (k3 + 1) column widths left of the
                                                     // anchor, less maxTradeSize, plus the scroll offset.
@@ -2357,7 +2357,7 @@ namespace SyveFen.Chartingg
                                                     int centerX = Convert.ToInt32(Math.Round(Convert.ToDouble(MainDataPanelScaleX + 1 + Parameters.candleCount / 2), 0));
                                                     Point BigTradePoint = new Point(centerX, centerYTriangle);
                                                     Pen BorderPen = new Pen(AH3.Color, 0.5f);
-                                                    switch (BTV.FigureType)
+                                                    switch (BTV.VisualType)
                                                     {
                                                         case OBVENO.Indicators.ObjectType.Rectangle:
                                                             DrawingHelpers.DrawSquareMarker(context, sizeOfFigure, BigTradePoint, BorderPen, GradientBrushBt);

@@ -152,7 +152,7 @@ namespace SyveFen.Chartingg
                 var colorse = Parameters.Settings;
                 // The marked level, its callout and the related grid line are shown only when
                 // painting is on, auto-fit is set and the chart is not tick-based.
-                if (Parameters.paintingMode != PaintingMode.Off && Parameters.autoFit && !Core.IsTickPeriod)
+                if (Parameters.paintingMode != PaintingMode.Off && Parameters.autoFit && Parameters.chartPeriod != ChartPeriod.Tick)
                 {
                     int bar = Core.KeysWorker.НомерСтолбцагдебыламышь;
                     DrawTimeGridLine(Parameters.origin.X, priceLinePen, bar, g, true);
@@ -255,7 +255,7 @@ namespace SyveFen.Chartingg
                 if (Parameters.origin.Y < GetLayout().plotArea.Height &&
                     Parameters.showImbalance &&
                     Parameters.paintingMode != PaintingMode.Off &&
-                    !Core.IsTickPeriod)
+                    Parameters.chartPeriod != ChartPeriod.Tick)
                 {
                     int priceY = Parameters.origin.Y - 15;
 
@@ -283,7 +283,7 @@ namespace SyveFen.Chartingg
                 
                 // On a demo feed, an image is drawn in the top left corner when there is no
                 // instrument or trading is unavailable for it.
-                if (AppSession.GetFeedClient().IsDemo())
+                if (AppSession.AccountType == AccountType.Demo)
                 {
                     if (Data.Instrument == null || !Data.Instrument.IsTransactionAvailable())
                     {
@@ -373,7 +373,7 @@ namespace SyveFen.Chartingg
                             left += lbPr.height;
 
                             var cell = new Rectangle(left, top, (int)bounds.Width, (int)bounds.Height);
-                            FillRectangleIfChanged(g, new SolidBrush(lbPr.fillColor), cell);
+                            FillRectangleIfChanged(g, new SolidBrush(lbPr.backColor), cell);
                             g.DrawRectangle(new Pen(lbPr.foreColor), cell);
 
                             g.DrawString(lbPr.subtitle, lbPr.font,
@@ -433,18 +433,18 @@ namespace SyveFen.Chartingg
 
             if (Data.HasLiveSource())
             {
-                if (Data.LiveSource.Price1 != 0)
+                if (Data.LiveSource.LastLongPrice != 0)
                 {
-                    string str = Data.FormatPrice(Data.LiveSource.Price1);
+                    string str = Data.FormatPrice(Data.LiveSource.LastLongPrice);
                     DrawAxisLabel(labelLocation, labelSize, axisBorderPen, labelBrush, g,
-                        Data.LiveSource.Price1, str);
+                        Data.LiveSource.LastLongPrice, str);
                 }
 
-                if (Data.LiveSource.Price2 != 0)
+                if (Data.LiveSource.LastShortPrice != 0)
                 {
-                    string str = Data.FormatPrice(Data.LiveSource.Price2);
+                    string str = Data.FormatPrice(Data.LiveSource.LastShortPrice);
                     DrawAxisLabel(labelLocation, labelSize, axisBorderPen, labelBrush, g,
-                        Data.LiveSource.Price2, str);
+                        Data.LiveSource.LastShortPrice, str);
                 }
             }
 

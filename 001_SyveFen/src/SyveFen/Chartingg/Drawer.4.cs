@@ -24,7 +24,7 @@ namespace SyveFen.Chartingg
 					graphics.DrawString(Parameters.fontFamily, Parameters.titleFont, new SolidBrush(ColorHelper.To(Parameters.Settings.StateColor)), stateRect);
 					return;
 				}
-				if (GetLayout().IsEmpty)
+				if (!GetLayout().isEnabled)
 				{
 					return;
 				}
@@ -144,7 +144,7 @@ namespace SyveFen.Chartingg
 		{
 			// When the price interval is All, the selected candle is used; otherwise the histogram
 			// candle is used. DrawClusterProfile makes the same choice.
-			Candle candle = Data.GetPriceInterval() == AllPriceInterval.All ? Data.SelectionCandle : Data.HistogramCandle;
+			Candle candle = Data.GetPriceInterval() == AllPriceInterval.Visible ? Data.SelectionCandle : Data.HistogramCandle;
 			// topMargin is used here as a price level index, and the candle indexer may return
 			// null for a level with no data.
 			PriceInfo info = candle[Parameters.topMargin];
@@ -188,7 +188,7 @@ namespace SyveFen.Chartingg
 				}
 				if (Parameters.showBigTrades)
 				{
-					Candle candle = Data.GetPriceInterval() == AllPriceInterval.All ? Data.SelectionCandle : Data.HistogramCandle;
+					Candle candle = Data.GetPriceInterval() == AllPriceInterval.Visible ? Data.SelectionCandle : Data.HistogramCandle;
 					// The histogram takes 20% of the layout width. Example: bounds 500 px wide
 					// give width 100.
 					int width = (int)(GetLayout().plotArea.Width * 0.2);

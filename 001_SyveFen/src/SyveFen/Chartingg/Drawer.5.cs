@@ -134,7 +134,7 @@ namespace SyveFen.Chartingg
             // edge. For example, with a cluster width of 20 and a bar at x = 100, the left edge is
             // at 90 and the right edge at 100.
             var koefRectangleWidth = Parameters.clusterWidth / 2;
-            var candleLeft = this.Core.GetBar(this.Core.KeysWorker.НомерОтображенногоСтолбца) - koefRectangleWidth;
+            var candleLeft = this.Core.Coordinates.FindColumnAt(this.Core.KeysWorker.НомерОтображенногоСтолбца) - koefRectangleWidth;
             var candleRight = candleLeft + koefRectangleWidth;
 
             // Markers for all series are drawn on this single x position, so every value of the
@@ -200,7 +200,7 @@ namespace SyveFen.Chartingg
                                 continue;
                             }
 
-                            var v = (double)((OBVENO.Indicators.BaseDataSeries<decimal>)simpleSeries)[this.Core.KeysWorker.НомерСтолбцагдебыламышь];
+                            var v = (double)((OBVENO.Indicators.DataSeries<decimal>)simpleSeries)[this.Core.KeysWorker.НомерСтолбцагдебыламышь];
                             var label = string.Empty;
 
                             if (panel.OverlayOnPrice)
@@ -239,7 +239,7 @@ namespace SyveFen.Chartingg
                                 continue;
                             }
 
-                            foreach (var bar in modeHelpFunctions.List)
+                            foreach (var bar in modeHelpFunctions.Values)
                             {
                                 // A trade text is added only when topMargin lies between its open
                                 // price and its price, both included. These texts are joined with
@@ -553,8 +553,8 @@ namespace SyveFen.Chartingg
             {
                 this.Context.Graphics.DrawLine(
                     this.Context.PrimaryPen,
-                    new Point(this.X, this.Context.OwnerDrawer.GetChart().TimeAxisLocation.Y),
-                    new Point(this.X, this.Context.OwnerDrawer.GetChart().TimeAxisLocation.Y + 6));
+                    new Point(this.X, this.Context.OwnerDrawer.GetLayout().offsetPoint.Y),
+                    new Point(this.X, this.Context.OwnerDrawer.GetLayout().offsetPoint.Y + 6));
             }
 
             public void DrawLabel()

@@ -227,7 +227,7 @@ namespace SyveFen.Chartingg
 
       public CandleDataSeries CandleSeries;
 
-      public Candle CandleBar;
+      public OBVENO.Indicators.IndicatorCandle CandleBar;
 
       public IPanel Panel;
 
@@ -235,16 +235,16 @@ namespace SyveFen.Chartingg
       {
         // Candle mode draws a bordered, filled body over a wick. Every other mode draws a bar with
         // side ticks.
-        if (checked(this.CandleSeries.Mode == CandleVisualMode.Candle))
+        if (checked(this.CandleSeries.Mode == OBVENO.Indicators.VisualMode.Candle))
         {
           Pen pen = new Pen(this.CandleSeries.BorderColor.To());
           // A bar with open equal to close counts as up and takes the up color.
           SolidBrush brush = new SolidBrush((this.CandleBar.Open <= this.CandleBar.Close) ? this.CandleSeries.UpCandleColor.To() : this.CandleSeries.DownCandleColor.To());
           // The wick runs from the high to the low at the column center and is drawn before the
           // body, so the body covers it.
-          this.TargetRef.Graphics.DrawLine(pen, new Point(this.ColumnRef.CenterX, this.TargetRef.Owner.GetScale().PriceToY((double)this.CandleBar.High, this.Panel)), new Point(this.ColumnRef.CenterX, this.TargetRef.Owner.GetScale().PriceToY((double)this.CandleBar.Low, this.Panel)));
-          int num = this.TargetRef.Owner.GetScale().PriceToY((double)this.CandleBar.Open, this.Panel);
-          int num2 = this.TargetRef.Owner.GetScale().PriceToY((double)this.CandleBar.Close, this.Panel);
+          this.TargetRef.Graphics.DrawLine(pen, new Point(this.ColumnRef.CenterX, this.TargetRef.Owner.GetLayout().ValueToPanelY((double)this.CandleBar.High, this.Panel)), new Point(this.ColumnRef.CenterX, this.TargetRef.Owner.GetLayout().ValueToPanelY((double)this.CandleBar.Low, this.Panel)));
+          int num = this.TargetRef.Owner.GetLayout().ValueToPanelY((double)this.CandleBar.Open, this.Panel);
+          int num2 = this.TargetRef.Owner.GetLayout().ValueToPanelY((double)this.CandleBar.Close, this.Panel);
           // Screen Y grows downward, so the higher price gives the smaller Y; the larger of the
           // open and close Y values is the body bottom and the smaller is the top.
           int num3 = Math.Max(num, num2);
@@ -259,9 +259,9 @@ namespace SyveFen.Chartingg
         {
           // In bar mode the up or down color goes on the pen, because nothing is filled.
           Pen pen2 = new Pen(((this.CandleBar.Open <= this.CandleBar.Close) ? this.CandleSeries.UpCandleColor : this.CandleSeries.DownCandleColor).To());
-          this.TargetRef.Graphics.DrawLine(pen2, new Point(this.ColumnRef.CenterX, this.TargetRef.Owner.GetScale().PriceToY((double)this.CandleBar.High, this.Panel)), new Point(this.ColumnRef.CenterX, this.TargetRef.Owner.GetScale().PriceToY((double)this.CandleBar.Low, this.Panel)));
-          int num5 = this.TargetRef.Owner.GetScale().PriceToY((double)this.CandleBar.Open, this.Panel);
-          int num6 = this.TargetRef.Owner.GetScale().PriceToY((double)this.CandleBar.Close, this.Panel);
+          this.TargetRef.Graphics.DrawLine(pen2, new Point(this.ColumnRef.CenterX, this.TargetRef.Owner.GetLayout().ValueToPanelY((double)this.CandleBar.High, this.Panel)), new Point(this.ColumnRef.CenterX, this.TargetRef.Owner.GetLayout().ValueToPanelY((double)this.CandleBar.Low, this.Panel)));
+          int num5 = this.TargetRef.Owner.GetLayout().ValueToPanelY((double)this.CandleBar.Open, this.Panel);
+          int num6 = this.TargetRef.Owner.GetLayout().ValueToPanelY((double)this.CandleBar.Close, this.Panel);
           // Open and close ticks are drawn only when the bar is wider than 2 pixels. Example:
           // BarWidth 7 gives ticks 7 / 2 = 3 pixels long, due to integer division.
           if (checked(this.TargetRef.Owner.Parameters.BarWidth > 2))
@@ -314,14 +314,14 @@ namespace SyveFen.Chartingg
       public void DrawTopTick()
       {
         // The tick goes 6 pixels down from the axis start. Y is rounded to whole pixels first.
-        this.ContextRef.Graphics.DrawLine(this.ContextRef.PrimaryPen, new Point(this.StartX, checked((int)Math.Round((double)this.ContextRef.OwnerDrawer.GetScale().AxisStart.Y))), new Point(this.StartX, checked((int)Math.Round((double)this.ContextRef.OwnerDrawer.GetScale().AxisStart.Y) + 6)));
+        this.ContextRef.Graphics.DrawLine(this.ContextRef.PrimaryPen, new Point(this.StartX, checked((int)Math.Round((double)this.ContextRef.OwnerDrawer.GetLayout().offsetPoint.Y))), new Point(this.StartX, checked((int)Math.Round((double)this.ContextRef.OwnerDrawer.GetLayout().offsetPoint.Y) + 6)));
       }
 
       public void DrawBottomTick()
       {
         // This line joins the axis end Y to the axis start Y at EndX and uses the secondary pen,
         // not the primary one.
-        this.ContextRef.Graphics.DrawLine(this.ContextRef.SecondaryPen, new Point(this.EndX, checked((int)Math.Round((double)this.ContextRef.OwnerDrawer.GetScale().AxisEnd.Y))), new Point(this.EndX, checked((int)Math.Round((double)this.ContextRef.OwnerDrawer.GetScale().AxisStart.Y))));
+        this.ContextRef.Graphics.DrawLine(this.ContextRef.SecondaryPen, new Point(this.EndX, checked((int)Math.Round((double)this.ContextRef.OwnerDrawer.GetLayout().anchorPoint.Y))), new Point(this.EndX, checked((int)Math.Round((double)this.ContextRef.OwnerDrawer.GetLayout().offsetPoint.Y))));
       }
     }
 

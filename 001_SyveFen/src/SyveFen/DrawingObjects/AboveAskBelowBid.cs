@@ -99,7 +99,7 @@ namespace SyveFen.DrawingObjects
         [LocalizedDisplayName(typeof(Properties.Resources), "AreaColor")]
         public System.Windows.Media.Color AreaColor
         {
-            get => ColorHelper.ColorConverter(_areaColor);
+            get => ColorHelper.To(_areaColor);
             set
             {
                 // The stored area colour always carries the current opacity, so changing the
@@ -127,7 +127,7 @@ namespace SyveFen.DrawingObjects
                 _areaColor = ColorHelper.GetOpailityColor(_areaColor, _rate);
                 if (SetDefaults)
                 {
-                    _textDefaultColor = ColorHelper.ColorConverter(_areaColor);
+                    _textDefaultColor = ColorHelper.To(_areaColor);
                 }
             }
         }
@@ -139,7 +139,7 @@ namespace SyveFen.DrawingObjects
         [LocalizedDisplayName(typeof(Properties.Resources), "Color")]
         public System.Windows.Media.Color Color
         {
-            get => ColorHelper.ColorConverter(_color);
+            get => ColorHelper.To(_color);
             set
             {
                 _color = ColorHelper.ColorConverter(value);
@@ -709,7 +709,7 @@ namespace SyveFen.DrawingObjects
         public override void Reset()
         {
             // Reset takes its values from a fresh RectangleObj, not from this class's statics.
-            var settings = new RectangleObj();
+            var settings = new RectangleObj(ChartCore);
             ApplySettings(settings);
         }
 
@@ -776,6 +776,7 @@ namespace SyveFen.DrawingObjects
         private int _width = 1;
         bool first = true;
         private ChartBox _chartBox;
+        private ChartBox ChartBox { get => _chartBox; set => _chartBox = value; }
         private object _locker = new object();
         public Dictionary<int, PriceLevelStats> AllPrice = new Dictionary<int, PriceLevelStats>();
 

@@ -1,5 +1,6 @@
 using OBVENO.Common;
 using OBVENO.Common.Localization;
+using OBVENO.Common.Logging;
 using OBVENO.Types;
 using System;
 using System.Collections.Generic;
@@ -20,6 +21,8 @@ namespace SyveFen.DrawingObjects
     [DataContract]
     public partial class CustomHistogramm : RectangleObj
     {
+        public CustomHistogramm(SyveFen.Chartingg.ChartCore chart) : base(chart) { }
+
         [Browsable(false)] public new int Width => 1;
 
         [Browsable(false)] public new DashStyle Style => DashStyle.Solid;
@@ -472,11 +475,11 @@ namespace SyveFen.DrawingObjects
                 {
                     double maxprice0 = Math.Max(FirstPrice, SecondPrice);
                     double minprice0 = Math.Min(FirstPrice, SecondPrice);
-                    Brush axisBrush = ColorHelper.Brush(Parameters.Settings.AxisColor);
+                    Brush axisBrush0 = ColorHelper.Brush(Parameters.Settings.AxisColor);
                     SolidBrush linesBrush = new SolidBrush(_linesColor);
-                    DrawValueArea(g, maxprice0, minprice0, 0, 0, 0, axisBrush, linesBrush);
+                    DrawValueArea(g, maxprice0, minprice0, 0, 0, 0, axisBrush0, linesBrush);
                     SolidBrush br = new SolidBrush(_linesColor);
-                    DrawMaxLevel(g, maxprice0, minprice0, 0, Coordinates.dlr.Width, br, 0, axisBrush);
+                    DrawMaxLevel(g, maxprice0, minprice0, 0, Coordinates.plotArea.Width, br, 0, axisBrush0);
                 }
 
                 return;
@@ -699,7 +702,7 @@ namespace SyveFen.DrawingObjects
             int realwidth = Math.Min(posHists - 1, Math.Abs(deltaW));
             int realwidth1 = realwidth;
             if (ExtendLines)
-                realwidth = Coordinates.dlr.Width - axisX;
+                realwidth = Coordinates.plotArea.Width - axisX;
             DrawMaxLevel(g, maxprice1, minprice1, axisX, realwidth, fil, realwidth1, axisBrush);
 
 
@@ -868,9 +871,9 @@ namespace SyveFen.DrawingObjects
                     {
                         // Full-line highlights are cut at that x. posHists is shortened here and
                         // keeps the shorter width for the rows that follow.
-                        if (xx + posHists > Coordinates.dlk.X)
+                        if (xx + posHists > Coordinates.anchorPoint.X)
                         {
-                            posHists = Coordinates.dlk.X - xx;
+                            posHists = Coordinates.anchorPoint.X - xx;
                         }
 
                         if (posHists > 0)
@@ -983,8 +986,8 @@ namespace SyveFen.DrawingObjects
             Tuple<int, PriceInfo> maxlevel = GetMaxLevel();
             PriceInfo mlevel = maxlevel.Item2;
             int realvalue = mlevel.Price;
-            int pos2 = Coordinates.dma(realvalue, true) + 1;
-            int pos1 = Coordinates.dma(realvalue - 1, true) + 1;
+            int pos2 = Coordinates.GetRowY(realvalue, true) + 1;
+            int pos1 = Coordinates.GetRowY(realvalue - 1, true) + 1;
             // A row is at least 1 px high, so the level stays visible when zoomed out.
             int realheight = Math.Max(1, Math.Abs(pos1 - pos2));
             bool inarea = realvalue <= maxprice && realvalue >= minprice;
@@ -1004,7 +1007,7 @@ namespace SyveFen.DrawingObjects
             if (ExtendLines && realvalue >= Coordinates.GetCurrentRow())
             {
                 if(inarea)
-                    НарисоватьЦенуНаОси(GetPriceString(realvalue), pos2 + Math.Abs(pos1 - pos2) / 2, new Pen(fil), txtBrush, fil, g, Coordinates.dll.X, StringAxisFormat, false, 0, false, DashStyle.Dot);
+                    НарисоватьЦенуНаОси(GetPriceString(realvalue), pos2 + Math.Abs(pos1 - pos2) / 2, new Pen(fil), txtBrush, fil, g, Coordinates.offsetPoint.X, StringAxisFormat, false, 0, false, DashStyle.Dot);
             }
         }
 
@@ -1085,14 +1088,14 @@ namespace SyveFen.DrawingObjects
                 bool inareah = vah <= maxprice && vah >= minprice;
                 bool inareal = val <= maxprice && val >= minprice;
 
-                int pos2 = Coordinates.dma(vah, true) + 1;
-                int pos1 = Coordinates.dma(vah - 1, true) + 1;
-                int pos4 = Coordinates.dma(val, true) + 1;
-                int pos3 = Coordinates.dma(val - 1, true) + 1;
+                int pos2 = Coordinates.GetRowY(vah, true) + 1;
+                int pos1 = Coordinates.GetRowY(vah - 1, true) + 1;
+                int pos4 = Coordinates.GetRowY(val, true) + 1;
+                int pos3 = Coordinates.GetRowY(val - 1, true) + 1;
 
                 int realwidth = Math.Min(realWidth - 1, Math.Abs(width));
                 if (ExtendLines)
-                    realwidth = Coordinates.dlr.Width - xx;
+                    realwidth = Coordinates.plotArea.Width - xx;
                 Rectangle rectif1 = new Rectangle(xx, pos2, realwidth, Math.Max(1, Math.Abs(pos2 - pos1)));
                 Rectangle rectif2 = new Rectangle(xx, pos4, realwidth, Math.Max(1, Math.Abs(pos4 - pos3)));
 
@@ -1107,13 +1110,13 @@ namespace SyveFen.DrawingObjects
                     if (vah >= Coordinates.GetCurrentRow())
                     {
                         if (inareah)
-                            НарисоватьЦенуНаОси(GetPriceString(vah), pos2 + Math.Abs(pos2 - pos1) / 2, new Pen(fil2), txtBrush, fil, g, Coordinates.dll.X, StringAxisFormat, false, 0, false, DashStyle.Dot);
+                            НарисоватьЦенуНаОси(GetPriceString(vah), pos2 + Math.Abs(pos2 - pos1) / 2, new Pen(fil2), txtBrush, fil, g, Coordinates.offsetPoint.X, StringAxisFormat, false, 0, false, DashStyle.Dot);
                     }
 
                     if (val >= Coordinates.GetCurrentRow())
                     {
                         if (inareal)
-                            НарисоватьЦенуНаОси(GetPriceString(val), pos4 + Math.Abs(pos4 - pos3) / 2, new Pen(fil2), txtBrush, fil, g, Coordinates.dll.X, StringAxisFormat, false, 0, false, DashStyle.Dot);
+                            НарисоватьЦенуНаОси(GetPriceString(val), pos4 + Math.Abs(pos4 - pos3) / 2, new Pen(fil2), txtBrush, fil, g, Coordinates.offsetPoint.X, StringAxisFormat, false, 0, false, DashStyle.Dot);
                     }
                 }
             }

@@ -267,7 +267,7 @@ namespace SyveFen.DrawingObjects
                     Selected = false;
                     Pressed = false;
                     copy.ProcessMouseMove(e);
-                    Data.cxz.Add(copy);
+                    Data.DrawingObjects.Add(copy);
                     return true;
                 }
 

@@ -15,8 +15,10 @@ namespace SyveFen.DrawingObjects
 	#region EllipseObj
 
 	[DataContract]
-	public class EllipseObj : RectangleObj
+	public partial class EllipseObj : RectangleObj
 	{
+		public EllipseObj(SyveFen.Chartingg.ChartCore chart) : base(chart) { }
+
 		public override void Draw(Graphics g)
 		{
 			int maxRightValue, minLeftValue, maxHighPriceValue, minLowPriceValue;
@@ -99,7 +101,7 @@ namespace SyveFen.DrawingObjects
                 // Clipping is reset only when it was narrowed above, back to a rectangle sized by
                 // Coordinates.dlt and Coordinates.dls.
                 if (minus)
-                    g.SetClip(new Rectangle(0, 0, Coordinates.dlt, Coordinates.dls));
+                    g.SetClip(new Rectangle(0, 0, Coordinates.plotArea.Width, Coordinates.plotArea.Height));
 
                 if (Selected)
                 {

@@ -1361,9 +1361,9 @@ namespace SyveFen.DrawingObjects
 
                     r.ProcessMouseMove(e);
 
-                    Data.dbe();
+                    Data.BackupDrawingObjects();
 
-                    Data.cxz.Add(r);
+                    Data.DrawingObjects.Add(r);
 
                     return true;
                 }

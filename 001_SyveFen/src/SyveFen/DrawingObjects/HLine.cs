@@ -386,7 +386,7 @@ namespace SyveFen.DrawingObjects
                 SizeF sizeF2 = g.MeasureString(Text, Parameters.Font);
                 int num3 = (int)sizeF2.Height + 3;
                 int num4 = (int)sizeF2.Width + 3;
-                Rectangle rect3 = new Rectangle(Coordinates.dlr.Width - num4, value - num3, num4, num3);
+                Rectangle rect3 = new Rectangle(Coordinates.plotArea.Width - num4, value - num3, num4, num3);
                 g.DrawString(Text, Parameters.Font, brush, rect3);
             }
         }
@@ -515,7 +515,7 @@ namespace SyveFen.DrawingObjects
                     Selected = false;
                     Pressed = false;
                     o.ProcessMouseMove(e);
-                    Data.cxz.Add(o);
+                    Data.DrawingObjects.Add(o);
                     return true;
                 }
 

@@ -11,6 +11,8 @@ namespace SyveFen.DrawingObjects
 	{
 		public bool Visible;
 
+		public HistoryVerticalLine() : base(null) { }
+
 		public override void Draw(Graphics g, ChartBox chartbox)
 		{
 			// Skipping here hides the line without removing it, so Visible can be toggled back on

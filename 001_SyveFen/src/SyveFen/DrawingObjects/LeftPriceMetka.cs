@@ -89,10 +89,10 @@ namespace SyveFen.DrawingObjects
                 
                 // Convert.ToInt32 rounds Price to the nearest integer, with halves going to even,
                 // before mapping it to Y.
-                int yPos = Coordinates.GetYByValue(Convert.ToInt32(Price));
+                int yPos = Coordinates.ValueToY(Convert.ToInt32(Price));
                 // Anchored one pixel left of the X of the bar after FirstPos. In cluster mode it
                 // moves left by half of fhg.
-                int actualCellX = Coordinates.GetXByBarPos(FirstPos + 1) - 1;
+                int actualCellX = Coordinates.FindColumnAt(FirstPos + 1) - 1;
 
                 if (Parameters.barsType == BarsType.Clusters)
                     actualCellX -= (int) Parameters.BarWidth / 2;

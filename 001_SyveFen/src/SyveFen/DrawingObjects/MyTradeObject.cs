@@ -71,8 +71,8 @@ namespace SyveFen.DrawingObjects
                 _price = Convert.ToInt32((double)_trade.Price/Parameters.TickSize);
             }
 				
-            var actualCellY = Coordinates.GetYByValue(_price);
-            var actualCellX = Coordinates.GetXByBarPos(_bar);
+            var actualCellY = Coordinates.ValueToY(_price);
+            var actualCellX = Coordinates.FindColumnAt(_bar);
             if (actualCellY > ОбластьОтрисовкиКластеров.Height || actualCellY < 0) return;
             if (actualCellX > ПравыйНижнийУгол.X) return;
             if (actualCellX < 0) return;

@@ -107,8 +107,8 @@ namespace SyveFen.DrawingObjects
 				}
                 string priceLabel = GetPriceString(_price);
                 string modifiedPriceLabel = GetPriceString(_modifiedPrice);
-                priceY = Coordinates.HeightPriceToCoord(Convert.ToInt32(_price), false);
-				int modifiedPriceY = Coordinates.HeightPriceToCoord(Convert.ToInt32(_modifiedPrice), false);
+                priceY = Coordinates.GetRowY(Convert.ToInt32(_price), false);
+				int modifiedPriceY = Coordinates.GetRowY(Convert.ToInt32(_modifiedPrice), false);
 	            // A marker below the visible cluster area is not drawn, so its hit rectangles keep
 	            // their last values.
 	            if (priceY > ОбластьОтрисовкиКластеров.Height)

@@ -34,34 +34,41 @@ namespace SyveFen.DrawingObjects
 		private double _price;
 		private readonly StringFormat _stringFormat;
 		private readonly Font _font;
+
+		public OrderPlacer(ChartCore chart = null) : base(chart)
+		{
+			_color = Color.Gray;
+			_font = SystemFonts.DefaultFont;
+			_stringFormat = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+		}
 		
 		public override void Draw(Graphics g)
 		{
 			base.Draw(g);
 			
-			// The cursor price is compared against a range: the strategy's bar extremes where they
+			// The cursor price is compared against a range: the spread's last long and short prices where they
 			// are nonzero, otherwise best ask and bid, otherwise the last price for both bounds.
-			var high = Data.LastPrice;
-			var low = Data.LastPrice;
+			var high = Data.LastClose;
+			var low = Data.LastClose;
 
-			if (Data.Strategy != null)
+			if (Data.HasLiveSource())
 			{
-				if (Data.Strategy.MaxBarPrice != 0)
+				if (Data.LiveSource.LastLongPrice != 0)
 				{
-					high = Data.Strategy.MaxBarPrice;
+					high = Data.LiveSource.LastLongPrice;
 				}
 
-				if (Data.Strategy.MinBarPrice != 0)
+				if (Data.LiveSource.LastShortPrice != 0)
 				{
-					low = Data.Strategy.MinBarPrice;
+					low = Data.LiveSource.LastShortPrice;
 				}
 			}
 			else
 			{
-				if (Data.Instrument.ExchangeInfo.GetBestAsk() != null && Data.Instrument.ExchangeInfo.GetBestBid() != null)
+				if (Data.Instrument.Depth.BestAsk() != null && Data.Instrument.Depth.BestBid() != null)
 				{
-					high = Data.Instrument.ExchangeInfo.GetBestAsk().price;
-					low = Data.Instrument.ExchangeInfo.GetBestBid().price;
+					high = Data.Instrument.Depth.BestAsk().price;
+					low = Data.Instrument.Depth.BestBid().price;
 				}
 			}
 
@@ -191,30 +198,30 @@ namespace SyveFen.DrawingObjects
 
 		public override bool ProcessMouseClick(MouseEventArgs e)
 		{
-			var high = Data.LastPrice;
-			var low = Data.LastPrice;
+			var high = Data.LastClose;
+			var low = Data.LastClose;
 
-			if (Data.Strategy != null)
+			if (Data.HasLiveSource())
 			{
-				if (Data.Strategy.MaxBarPrice != 0)
+				if (Data.LiveSource.LastLongPrice != 0)
 				{
-					high = Data.Strategy.MaxBarPrice;
+					high = Data.LiveSource.LastLongPrice;
 				}
 
-				if (Data.Strategy.MinBarPrice != 0)
+				if (Data.LiveSource.LastShortPrice != 0)
 				{
-					low = Data.Strategy.MinBarPrice;
+					low = Data.LiveSource.LastShortPrice;
 				}
 			}
 			else
 			{
-				// Unlike Draw, a click without a strategy needs both best quotes. It has no
+				// Unlike Draw, a click without a spread needs both best quotes. It has no
 				// fallback to the last price.
-				if (Data.Instrument.ExchangeInfo.GetBestAsk() == null || Data.Instrument.ExchangeInfo.GetBestBid() == null)
+				if (Data.Instrument.Depth.BestAsk() == null || Data.Instrument.Depth.BestBid() == null)
 					return false;
 
-				high = Data.Instrument.ExchangeInfo.GetBestAsk().price;
-				low = Data.Instrument.ExchangeInfo.GetBestBid().price;
+				high = Data.Instrument.Depth.BestAsk().price;
+				low = Data.Instrument.Depth.BestBid().price;
 			}
 
 			if (!IsActive)

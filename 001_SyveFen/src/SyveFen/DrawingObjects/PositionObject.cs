@@ -87,7 +87,7 @@ namespace SyveFen.DrawingObjects
 				var priceTextTop = GetPriceString(_price);
 				// Convert.ToInt32 rounds half to even, so 18085.5 maps to 18086 and 18084.5 maps
 				// to 18084.
-				var top = Coordinates.GetScaledPrice(Convert.ToInt32(_price), false);
+				var top = Coordinates.GetRowY(Convert.ToInt32(_price), false);
 
 				if (top > ОбластьОтрисовкиКластеров.Height)
 				{

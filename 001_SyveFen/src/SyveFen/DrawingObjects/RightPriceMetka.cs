@@ -272,7 +272,7 @@ namespace SyveFen.DrawingObjects
 					Selected = false;
 					Pressed = false;
 					newLine.ProcessMouseMove(e);
-					Data.cxz.Add(newLine);
+					Data.DrawingObjects.Add(newLine);
 					return true;
 				}
 

@@ -312,7 +312,7 @@ namespace SyveFen.DrawingObjects
                     Selected = false;
                     Pressed = false;
                     dd.ProcessMouseMove(e);
-                    var d = Data.cxz;
+                    var d = Data.DrawingObjects;
                     d.Add(dd);
                     return true;
                 }

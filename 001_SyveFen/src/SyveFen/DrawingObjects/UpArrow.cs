@@ -102,8 +102,8 @@ namespace SyveFen.DrawingObjects
             int y = 0;
             // Price is rounded to an int before conversion, so a fractional price draws at the
             // nearest whole value.
-            y = Coordinates.GetYCoordinateByUtils(Convert.ToInt32(Price), false);
-            var n = Coordinates.GetXCoordinateByPos(FirstPos, false);
+            y = Coordinates.GetRowY(Convert.ToInt32(Price), false);
+            var n = Coordinates.FindColumnAt(FirstPos, false);
             
                 // Skip drawing when the anchor is off the cluster area vertically or outside the
                 // visible width.

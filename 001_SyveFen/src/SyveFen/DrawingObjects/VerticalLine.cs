@@ -101,8 +101,8 @@ namespace SyveFen.DrawingObjects
             if (IsUnderCursor)
                 return;
             int x = 0;
-            var p = Coordinates.Size;
-            x = Coordinates.GetXCoordinateByPos(Pos, false);
+            var p = Coordinates.plotArea.Size;
+            x = Coordinates.FindColumnAt(Pos, false);
             // Cached x used by IsMouseOver; -1 means the bar has no on-screen position.
             _x = x;
             if (x == -1)
@@ -113,7 +113,7 @@ namespace SyveFen.DrawingObjects
             // cluster wide from the bar's start.
             if (Parameters.BarsType == BarsType.Clusters && Parameters.Settings.AutoTransformVerticalLines)
             {
-                x = Coordinates.GetXCoordinateByPos(Pos, true);
+                x = Coordinates.FindColumnAt(Pos, true);
                 var r = new Rectangle(x, 0, Parameters.ClusterWidth, p.Height);
                 g.FillRectangle(new SolidBrush(_color), r);
             }

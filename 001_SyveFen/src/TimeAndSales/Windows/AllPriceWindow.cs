@@ -15,7 +15,7 @@ namespace TimeAndSales.Windows
     using Xceed.Wpf.Toolkit;
 
     [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public sealed class AllPriceWindow : Window, IChartHost, IChartHost2, IComponentConnector
+    public sealed partial class AllPriceWindow : Window, IChartHost, IChartHost2, IComponentConnector
     {
         public bool IsShutdownRequested;
         private string layoutName = StringTable.aba(-1745239451);

@@ -27,7 +27,7 @@ namespace SyveFen.Chartingg.ChartControl
         {
             lock (Panels)
             {
-                foreach (IPanel panel in Panels.Where(IsRemovablePanel).ToList())
+                foreach (IPanel panel in Panels.Where(IsEmptyPanel).ToList())
                 {
                     RemovePanel(panel);
                     lock (indicator.DataProvider.Panels)
@@ -525,7 +525,7 @@ namespace SyveFen.Chartingg.ChartControl
                 res = _spread.ToString();
             else
                 res = Instrument.Name + " - " + Instrument.Specification;
-            if (ChartType == ChartPeriod.Time)
+            if (ChartType == ChartPeriod.TimeFrame)
             {
                 // With TF.None the custom interval is written in seconds, while GetChartPeriod
                 // passes the same value on as the period.
@@ -658,7 +658,7 @@ namespace SyveFen.Chartingg.ChartControl
                 period = (int)MinuteInterval;
             // A 1440-minute time chart on an instrument with a nonzero time zone is requested as
             // 60-minute bars instead of daily bars.
-            if (ChartType == ChartPeriod.Time && period == 1440 && TimeZone != 0)
+            if (ChartType == ChartPeriod.TimeFrame && period == 1440 && TimeZone != 0)
                 period = 60;
             return period;
         }

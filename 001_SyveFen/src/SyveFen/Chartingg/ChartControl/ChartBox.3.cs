@@ -55,8 +55,8 @@ namespace SyveFen.Chartingg.ChartControl
 				{
 					// The feed callbacks are removed so that a chart which has been shut down is
 					// not reloaded or updated again.
-					instrumentFeed.cxm(LoadCandles);
-					instrumentFeed.cxg(UpdateStateFromDate);
+					instrumentFeed.RemoveCandlesHandler(LoadCandles);
+					instrumentFeed.RemoveIntermediateHandler(UpdateStateFromDate);
 				}
 			}
 			catch (Exception e)
@@ -65,7 +65,7 @@ namespace SyveFen.Chartingg.ChartControl
 			}
 			try
 			{
-				_updateChartControlsAsyncTimerThread.Abort();
+				workerThread.Abort();
 			}
 			catch { }
 			try
@@ -157,7 +157,7 @@ namespace SyveFen.Chartingg.ChartControl
 				// Daily bars are merged when their begin times, shifted by TimeZone hours, fall on
 				// the same date. Example: with TimeZone = 3, bars at 22:00 and at 23:00 of the
 				// next day land on the same shifted date and become one candle.
-				if (ChartType == ChartPeriod.Time && MinuteInterval == 1440 && TimeZone != 0) // перестроим дневные свечки в соответствии с часовым поясом
+				if (ChartType == ChartPeriod.TimeFrame && MinuteInterval == TF.Day && TimeZone != 0) // перестроим дневные свечки в соответствии с часовым поясом
 				{
 					var res = new List<Candle>();
 
@@ -458,37 +458,37 @@ namespace SyveFen.Chartingg.ChartControl
 				if (IsSpread) Шаг = (decimal)_spread.TickSize * ChartScale;
 				else Шаг = (decimal)Instrument.TickSize * ChartScale;
 
-				if (ChartType == ChartPeriod.Time)
+				if (ChartType == ChartPeriod.TimeFrame)
 				{
-					if (MinuteInterval != -1)
+					if (MinuteInterval != TF.Custom)
 						CandleCreator = new TimeFrameCandleCreator(MinuteInterval, Шаг, null);
 					else
-						CandleCreator = new CustomTimePeriodCandleCreator(CustomMinuteInterval, Шаг);
+						CandleCreator = new MinuteCandleBuilder(CustomMinuteInterval, Шаг, null);
 				}
 				else if (ChartType == ChartPeriod.Tick)
-					CandleCreator = new TickCandleCreator(TickPeriod, Шаг);
+					CandleCreator = new TickCountCandleBuilder(TickPeriod, Шаг, null);
 				else if (ChartType == ChartPeriod.RangeX)
-					CandleCreator = new RangeXCandleCreator(RangePeriod, Шаг);
+					CandleCreator = new TickCandleBuilder(RangePeriod, Шаг, null);
 				else if (ChartType == ChartPeriod.RangeXV)
-					CandleCreator = new RangeXVCandleCreator(RangePeriod, Шаг);
+					CandleCreator = new PriceStepCandleBuilder(RangePeriod, Шаг, null);
 				else if (ChartType == ChartPeriod.RangeUS)
-					CandleCreator = new RangeUSCandleCreator(OpenOffset, TickTrend, TickReversal, Шаг);
+					CandleCreator = new CandleAggregator(OpenOffset, TickTrend, TickReversal, Шаг, null);
 				else if (ChartType == ChartPeriod.Range)
-					CandleCreator = new RangeCandlesCreator(RangePeriod, Шаг);
+					CandleCreator = new RangeBarBuilder(RangePeriod, Шаг, null);
 				else if (ChartType == ChartPeriod.RangeZ)
-					CandleCreator = new RangeZCandleCreator(RangePeriod, Шаг);
+					CandleCreator = new PointAndFigureCandleBuilder(RangePeriod, Шаг, null);
 				else if (ChartType == ChartPeriod.Volume)
-					CandleCreator = new VolumeCandlesCreator(VolumePeriod, Шаг);
+					CandleCreator = new VolumeCandleBuilder(VolumePeriod, Шаг, null);
 				else if (ChartType == ChartPeriod.Delta)
-					CandleCreator = new DeltaCandlesCreator(DeltaPeriod, Шаг);
+					CandleCreator = new TickRangeCandleBuilder(DeltaPeriod, Шаг, null);
 				else if (ChartType == ChartPeriod.Seconds)
-					CandleCreator = new SecondsCandleCreator(SecondsBarsValue, Шаг);
+					CandleCreator = new SecondsCandleCreator(SecondsBarsValue, Шаг, null);
 				else if (ChartType == ChartPeriod.ReversalX)
-					CandleCreator = new ReversalCandleCreator(ReversalBarsValue, ReversalBarsProveValue, Шаг);
+					CandleCreator = new RenkoCandleBuilder(ReversalBarsValue, ReversalBarsProveValue, Шаг, null);
 				else if (ChartType == ChartPeriod.OrderFlow)
-					CandleCreator = new OrderFlowCandleCreator(OrderFlowFilter, Шаг);
+					CandleCreator = new TickCandleBuilder2(OrderFlowFilter, Шаг);
 				else if (ChartType == ChartPeriod.CumulativeTrades)
-					CandleCreator = new CumulativeTradesCandleCreator(CumulativeTradesFilter, MaxCumulativeTradesFilter, Шаг);
+					CandleCreator = new BigTradeCandleBuilder(CumulativeTradesFilter, MaxCumulativeTradesFilter, Шаг);
 
 				CandleCreator.Name = !IsSpread ? Instrument.Name : _spread.Name;
 			}
@@ -522,7 +522,7 @@ namespace SyveFen.Chartingg.ChartControl
 		{
 			try
 			{
-				_tickCounter = _tickCounter + ticks.Count;
+				counter = counter + ticks.Count;
 
 				foreach (Tick tick in ticks) // обработаем каждый тик
 				{
@@ -531,7 +531,7 @@ namespace SyveFen.Chartingg.ChartControl
 					// This doubling runs once per tick in the batch for as long as the condition
 					// holds, so Step keeps growing with each tick past the first 100. The month
 					// test compares the month number only, so January to April fail in every year.
-					if (_tickCounter > 100 && tick.Time.Year > 2014 && tick.Time.Month > 4)
+					if (counter > 100 && tick.Time.Year > 2014 && tick.Time.Month > 4)
 					{
 						Step = Step * 2;
 					}
@@ -574,7 +574,7 @@ namespace SyveFen.Chartingg.ChartControl
 		{
 			try
 			{
-				_tickCounter = _tickCounter + ticks.Count;
+				counter = counter + ticks.Count;
 
 				foreach (Tick newTick in ticks)
 				{
@@ -587,7 +587,7 @@ namespace SyveFen.Chartingg.ChartControl
 					// The same repeated doubling applies here as in the spread handler. Because
 					// this Step is then passed to GetPriceString, the price text format changes
 					// with it.
-					if (_tickCounter > 100 && newTick.Time.Year > 2014 && newTick.Time.Month > 4)
+					if (counter > 100 && newTick.Time.Year > 2014 && newTick.Time.Month > 4)
 					{
 						Step = Step * 2;
 					}

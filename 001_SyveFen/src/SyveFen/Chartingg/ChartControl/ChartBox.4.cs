@@ -220,13 +220,13 @@ namespace SyveFen.Chartingg.ChartControl
 				if (ШиринаБаров > 20 && BarsType == BarsType.Candles && Settings.AutoTransFormCandles)
 				{
 					BarsType = BarsType.Clusters;
-					barsTypeChanged.SafeInvoke(BarsType);
+					OnChangeChartType.SafeInvoke(BarsType);
 				}
 
 				if (ШиринаБаров <= 20 && BarsType == BarsType.Clusters && Settings.AutoTransFormCandles)
 				{
 					BarsType = BarsType.Candles;
-					barsTypeChanged.SafeInvoke(BarsType);
+					OnChangeChartType.SafeInvoke(BarsType);
 				}
 			}
 			catch
@@ -312,15 +312,15 @@ namespace SyveFen.Chartingg.ChartControl
 							to = temp;
 						}
 
-						if (diapasonChanged != null)
+						if (OnHistoryDiapasonChanged != null)
 						{
-							diapasonChanged(from, to, _historyDiapason.Firspos == Candles.Count - 1 || _historyDiapason.Secondpos == Candles.Count - 1);
+							OnHistoryDiapasonChanged(from, to, _historyDiapason.Firspos == Candles.Count - 1 || _historyDiapason.Secondpos == Candles.Count - 1);
 						}
 					}
 				}
-				else if (diapasonChanged != null)
+				else if (OnHistoryDiapasonChanged != null)
 				{
-					diapasonChanged(Candles[Candles.Count - 1].BeginTime.AddHours(-1d), Candles[Candles.Count - 1].BeginTime, true);
+					OnHistoryDiapasonChanged(Candles[Candles.Count - 1].BeginTime.AddHours(-1d), Candles[Candles.Count - 1].BeginTime, true);
 				}
 			}
 			catch
@@ -406,7 +406,7 @@ namespace SyveFen.Chartingg.ChartControl
 				copiedInstrument = Instrument;
 				if (allObjectFilter == null)
 				{
-					allObjectFilter = IsCopyableObject;
+					allObjectFilter = HasNoOwner;
 				}
 				List<DrawingObject> objects = DrawingObjects.Where(allObjectFilter).ToList();
 				copiedObjects = objects.GetRange(0, objects.Count);
@@ -422,7 +422,7 @@ namespace SyveFen.Chartingg.ChartControl
 			{
 				if (anyObjectFilter == null)
 				{
-					anyObjectFilter = IsObjectToSelect;
+					anyObjectFilter = IsSelected;
 				}
 
 				if (DrawingObjects.Any(anyObjectFilter))
@@ -488,7 +488,7 @@ namespace SyveFen.Chartingg.ChartControl
 				SaveDrawingObjects();
 				if (removableObjectPredicate == null)
 				{
-					removableObjectPredicate = IsRemovableObject;
+					removableObjectPredicate = IsSelectedDrawing;
 				}
 				DrawingObjects.RemoveAll(removableObjectPredicate);
 				DrawNow(true);

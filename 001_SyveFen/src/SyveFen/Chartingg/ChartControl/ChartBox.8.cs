@@ -175,15 +175,15 @@ namespace SyveFen.Chartingg.ChartControl
 
     /// <summary>
     /// Aborts any earlier draw thread before starting a new one, so only the newest thread is kept
-    /// in iae. Errors from the abort are ignored.
+    /// in workerThread. Errors from the abort are ignored.
     /// </summary>
     private void StartDrawThread()
     {
       try
       {
-        if (iae != null)
+        if (workerThread != null)
         {
-          iae.Abort();
+          workerThread.Abort();
         }
       }
       catch
@@ -192,8 +192,8 @@ namespace SyveFen.Chartingg.ChartControl
             Thread thread = new Thread(DrawLoop);
             // As a background thread, the draw loop does not keep the process running on exit.
             thread.IsBackground = true;
-            iae = thread;
-      iae.Start();
+            workerThread = thread;
+      workerThread.Start();
     }
     /// <summary>
     /// Each signal leads to at most one Invalidate. Signals that arrive before the next allowed

@@ -36,7 +36,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
         public override Panel GetPanel(ChartCore e)
         => new Panel
         {
-            Indicator = new BarTimerIndicator(e.Data.InstrumentInfo, this.ToString(), this, e),
+            Indicator = new BarTimerIndicator(e.Data.CandleCreator, this.ToString(), this, e),
             OverlayOnPrice = true
         };
 

@@ -86,13 +86,13 @@ namespace SyveFen.Indicators.IndicatorsParameters
             // Exactly one of this check and the next can apply to a non-null instrument, since
             // they test opposite results of PricePrecision().
             if (chartBox.Data.Instrument != null)
-                if (chartBox.Data.Instrument.PricePrecision() && !IsSupportedRussianMarket)
+                if (chartBox.Data.Instrument.IsRussianMarket() && !IsSupportedRussianMarket)
                 {
                     return false;
                 }
 
             if (chartBox.Data.Instrument != null)
-                if (!chartBox.Data.Instrument.PricePrecision() && !IsSupportedAmericanMarket)
+                if (!chartBox.Data.Instrument.IsRussianMarket() && !IsSupportedAmericanMarket)
                 {
                     return false;
                 }

@@ -21,7 +21,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
         public override Panel GetPanel(ChartCore e)
             => new Panel
             {
-                Indicator = new DeltaIndicator(e.Data.InstrumentInfo, ToString(), this)
+                Indicator = new DeltaIndicator(e.Data.CandleCreator, ToString(), this)
             };
 
         public override String ToString() => "Bid Ask Volumes";

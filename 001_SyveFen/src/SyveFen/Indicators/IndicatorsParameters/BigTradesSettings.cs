@@ -31,7 +31,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
         public override Panel GetPanel(ChartCore e)
          => new Panel
          {
-             Indicator = new BigTradesIndicator(e.Data.InstrumentInfo, this.ToString(),e, this),
+             Indicator = new BigTradesIndicator(e.Data.CandleCreator, this.ToString(),e, this),
              OverlayOnPrice = true
          };
 

@@ -41,7 +41,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 
         public override Panel GetPanel(ChartCore chart) => new Panel
         {
-            Indicator = new ClusterStatisticsIndicator(chart.Data.InstrumentInfo, ToString(), this, chart),
+            Indicator = new ClusterStatisticsIndicator(chart.Data.CandleCreator, ToString(), this, chart),
             ShowLegend = false,
             ShowDigits = false,
             CustomDrawing = true

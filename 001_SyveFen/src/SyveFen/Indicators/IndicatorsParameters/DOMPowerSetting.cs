@@ -27,7 +27,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 
         public override Panel GetPanel(ChartCore chart) => new Panel
         {
-            Indicator = new DomPowerIndicator(chart, chart.Data.Instrument, chart.Data.InstrumentInfo, this)
+            Indicator = new DomPowerIndicator(chart, chart.Data.Instrument, chart.Data.CandleCreator, this)
         };
 
         /// <summary>

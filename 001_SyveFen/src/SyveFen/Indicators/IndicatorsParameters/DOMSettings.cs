@@ -46,7 +46,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
         /// </summary>
         public override Panel GetPanel(ChartCore chart) => new Panel
         {
-            Indicator = new DepthOfMarketIndicator(chart.Data.InstrumentInfo, ToString(), this, chart),
+            Indicator = new DepthOfMarketIndicator(chart.Data.CandleCreator, ToString(), this, chart),
             OverlayOnPrice = true
         };
 

@@ -185,7 +185,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 		{
 			return new SyveFen.Indicators.other.Panel
 			{
-				Indicator = new DailyChangeIndicator(e.Data.Candles, ResourceStrings.LookupString(-1879465077), this, e),
+				Indicator = new DailyChangeIndicator(e.Data.CandleCreator, ResourceStrings.LookupString(-1879465077), this, e),
 				OverlayOnPrice = true
 			};
 		}

@@ -83,7 +83,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 		{
 			return new SyveFen.Indicators.other.Panel
 			{
-				Indicator = new DeltaV2Indicator(e.Data.Candles, ResourceStrings.LookupString(-1879465641), this)
+				Indicator = new DeltaV2Indicator(e.Data.CandleCreator, ResourceStrings.LookupString(-1879465641), this)
 			};
 		}
 

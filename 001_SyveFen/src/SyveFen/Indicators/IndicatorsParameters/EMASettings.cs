@@ -15,7 +15,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 		{
 			return new SyveFen.Indicators.other.Panel
 			{
-				Indicator = new EmaIndicator(chartBox.Data.Candles, ResourceStrings.LookupString(-1879465133), this),
+				Indicator = new EmaIndicator(chartBox.Data.CandleCreator, ResourceStrings.LookupString(-1879465133), this),
 				OverlayOnPrice = true
 			};
 		}

@@ -96,12 +96,12 @@ namespace SyveFen.Indicators.IndicatorsParameters
 
             // The instrument is null-checked before RusMarket() is called, so a spread chart never
             // reaches these calls.
-            if (e.Data.Instrument != null && e.Data.Instrument.RusMarket() && !IsSupportedRussianMarket)
+            if (e.Data.Instrument != null && e.Data.Instrument.IsRussianMarket() && !IsSupportedRussianMarket)
                 return false;
 
             // Any instrument that is not on the Russian market counts as American, so
             // IsSupportedAmericanMarket alone decides it.
-            if (e.Data.Instrument != null && !e.Data.Instrument.RusMarket() && !IsSupportedAmericanMarket)
+            if (e.Data.Instrument != null && !e.Data.Instrument.IsRussianMarket() && !IsSupportedAmericanMarket)
                 return false;
 
             return true;

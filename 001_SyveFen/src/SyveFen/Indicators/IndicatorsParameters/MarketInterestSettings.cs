@@ -70,10 +70,10 @@ namespace SyveFen.Indicators.IndicatorsParameters
             if (e.Data.Instrument == null && !IsSupportedSpreadCharts)
                 return false;
 
-            if (e.Data.Instrument != null && e.Data.Instrument.RusMarket() && !IsSupportedRussianMarket)
+            if (e.Data.Instrument != null && e.Data.Instrument.IsRussianMarket() && !IsSupportedRussianMarket)
                 return false;
 
-            if (e.Data.Instrument != null && !e.Data.Instrument.RusMarket() && !IsSupportedAmericanMarket)
+            if (e.Data.Instrument != null && !e.Data.Instrument.IsRussianMarket() && !IsSupportedAmericanMarket)
                 return false;
 
             return true;

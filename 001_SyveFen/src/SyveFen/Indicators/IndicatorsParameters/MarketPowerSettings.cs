@@ -58,12 +58,12 @@ namespace SyveFen.Indicators.IndicatorsParameters
 
             // Instrument is checked for null in each branch because the first branch lets a null
             // instrument through when spread charts are supported.
-            if ((e.Data.Instrument != null) && e.Data.Instrument.fqh() && !base.IsSupportedRussianMarket)
+            if ((e.Data.Instrument != null) && e.Data.Instrument.IsRussianMarket() && !base.IsSupportedRussianMarket)
             {
                 return false;
             }
 
-            if ((e.Data.Instrument != null) && !e.Data.Instrument.fqh() && !base.IsSupportedAmericanMarket)
+            if ((e.Data.Instrument != null) && !e.Data.Instrument.IsRussianMarket() && !base.IsSupportedAmericanMarket)
             {
                 return false;
             }

@@ -98,7 +98,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
     {
       return new Panel
       {
-        Indicator = new OiClusterIndicator(chart.Data.InstrumentInfo, ToString(), chart, this),
+        Indicator = new OiClusterIndicator(chart.Data.CandleCreator, ToString(), chart, this),
         OverlayOnPrice = false
       };
     }

@@ -10,6 +10,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
   using OBVENO.Types;
 
   using SyveFen.Chartingg;
+  using SyveFen.Indicators.OtherIndicatorsSource;
   using SyveFen.Indicators.other;
   using SyveFen.Properties;
 
@@ -60,7 +61,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
       // OverlayOnPrice is not set here, unlike in the sibling settings.
       return new Panel
       {
-        Indicator = new OpenInterestIndicator(chart.Data.InstrumentInfo, ToString(), this, chart.Data.Instrument)
+        Indicator = new OpenInterestIndicator(chart.Data.CandleCreator, ToString(), this, chart.Data.Instrument)
       };
     }
 

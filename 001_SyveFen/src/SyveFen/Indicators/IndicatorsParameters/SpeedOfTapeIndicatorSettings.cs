@@ -139,7 +139,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
         /// The panel title and ToString use the same resource key, so the panel caption matches the
         /// list entry.
         /// </summary>
-        public override Panel GetPanel(ChartCore e) => new Panel { Indicator = new SpeedOfTapeIndicator(e.Data.level2Data, ResourceStrings.LookupString(-1879464517), this, e) };
+        public override Panel GetPanel(ChartCore e) => new Panel { Indicator = new SpeedOfTapeIndicator(e.Data.CandleCreator, ResourceStrings.LookupString(-1879464517), this, e) };
 
         public override string ToString() => ResourceStrings.LookupString(-1879464517);
     }

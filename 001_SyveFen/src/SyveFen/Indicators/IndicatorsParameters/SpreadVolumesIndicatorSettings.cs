@@ -86,7 +86,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
         /// The panel title and ToString read different resource keys, so the caption can differ
         /// from the list entry.
         /// </summary>
-        public override Panel GetPanel(ChartCore e) => new Panel() { Indicator = new SpreadVolumesIndicator(e.Data.level2Data, ResourceStrings.LookupString(-1879464553), this, e), OverlayOnPrice = true };
+        public override Panel GetPanel(ChartCore e) => new Panel() { Indicator = new SpreadVolumesIndicator(e.Data.CandleCreator, ResourceStrings.LookupString(-1879464553), this, e), OverlayOnPrice = true };
 
         public override string ToString() => ResourceStrings.LookupString(-1879464567);
     }

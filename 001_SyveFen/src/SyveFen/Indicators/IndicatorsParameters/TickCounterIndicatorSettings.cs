@@ -20,7 +20,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
         {
             return new SyveFen.Indicators.other.Panel {
                 
-                Indicator = new TickCounterIndicator(chartBox.Data.Candles, ResourceStrings.LookupString(-1879464658), this) };
+                Indicator = new TickCounterIndicator(chartBox.Data.CandleCreator, ResourceStrings.LookupString(-1879464658), this) };
         }
         public override string ToString()
         {

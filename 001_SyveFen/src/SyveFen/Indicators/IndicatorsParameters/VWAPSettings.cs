@@ -48,7 +48,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
         public override Panel GetPanel(ChartCore chartBox)
         {
             // Drawn over the price area, since VWAP is in price units.
-            return new Panel { Indicator = new VwapIndicator(chartBox.Data.Candles, ResourceStrings.LookupString(-1879464677), this, chartBox.Data.Instrument), OverlayOnPrice = true };
+            return new Panel { Indicator = new VwapIndicator(chartBox.Data.CandleCreator, ResourceStrings.LookupString(-1879464677), this, chartBox.Data.Instrument), OverlayOnPrice = true };
         }
 
         #endregion

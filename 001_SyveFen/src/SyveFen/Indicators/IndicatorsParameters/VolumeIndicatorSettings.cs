@@ -30,7 +30,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
         {
             // Unlike the VWAP and tape studies, no OverlayOnPrice is set, so this panel does not
             // overlay the price area.
-            return new Panel { Indicator = new VolumeDeltaIndicator(chartBox.Data.Candles, ResourceStrings.LookupString(-1879465703), this) };
+            return new Panel { Indicator = new VolumeDeltaIndicator(chartBox.Data.CandleCreator, ResourceStrings.LookupString(-1879465703), this) };
         }
 
         #region Properties

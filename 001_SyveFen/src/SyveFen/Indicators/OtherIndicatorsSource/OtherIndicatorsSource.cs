@@ -23,7 +23,7 @@ namespace SyveFen.Indicators.OtherIndicatorsSource
 
             DataSerieses.Add(new DataSeries());
             // Delta mode uses visual mode 0, and the other modes use mode 1.
-            DataSerieses[0].VisualType = (Indicators.other.VisualMode)(settings.Mode == OpenInterestIndicatorSettings.OpenInterestMode.Delta ? 0 : 1);
+            DataSerieses[0].VisualType = (Indicators.other.VisualMode)(settings.Mode == OpenInterestIndicatorSettings.OpenInterestMode.ByBar ? 0 : 1);
             DataSerieses[0].LineDashStyle = settings.Style;
             DataSerieses[0].Width = settings.width;
             DataSerieses.Add(new DataSeries());
@@ -37,7 +37,7 @@ namespace SyveFen.Indicators.OtherIndicatorsSource
                 OpenInterestIndicatorSettings oi = ((OpenInterestIndicatorSettings)Settings);
 
                 MaxMinValues.Clear();
-                DataSerieses[0].VisualType = (Indicators.other.VisualMode)(oi.Mode == OpenInterestIndicatorSettings.OpenInterestMode.Delta ? 0 : 1);
+                DataSerieses[0].VisualType = (Indicators.other.VisualMode)(oi.Mode == OpenInterestIndicatorSettings.OpenInterestMode.ByBar ? 0 : 1);
                 DataSerieses[0].LineDashStyle = oi.Style;
                 DataSerieses[0].Width = oi.width;
                 // Switching mode or style clears the scale range and the session sum before
@@ -89,7 +89,7 @@ namespace SyveFen.Indicators.OtherIndicatorsSource
 
                     };
                 }
-                else if (settings.Mode == OpenInterestIndicatorSettings.OpenInterestMode.Delta)
+                else if (settings.Mode == OpenInterestIndicatorSettings.OpenInterestMode.ByBar)
                 {
                     this.DataSerieses[0].Values[barIndex] = new Value
                     {
@@ -184,7 +184,7 @@ namespace SyveFen.Indicators.OtherIndicatorsSource
             int utcOffset = 0;
             if (_charts.Data.Instrument != null)
             {
-                utcOffset = _charts.Data.Instrument.UtcOffset;
+                utcOffset = _charts.Data.Instrument.TimeZoneOffset;
             }
 
             // Window times are compared in the instrument's local time. With no instrument, the

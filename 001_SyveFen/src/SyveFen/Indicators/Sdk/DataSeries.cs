@@ -113,6 +113,8 @@ namespace OBVENO.Indicators
         public ObjectType VisualObject;
         public SelectionType SelectionSide;
         public MediaColor ObjectColor = MediaColors.Yellow;
+        public string Tooltip = string.Empty;
+        public System.Drawing.SolidBrush PriceSelectionBrush => new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(ObjectColor.A, ObjectColor.R, ObjectColor.G, ObjectColor.B));
 
         public PriceSelectionValue(decimal price) { MinimumPrice = MaximumPrice = price; }
     }

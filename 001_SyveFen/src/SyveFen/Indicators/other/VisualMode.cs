@@ -19,6 +19,10 @@ namespace SyveFen.Indicators.other
         HBlocks,
         ClusterData,
         HighLow,
-        Candle
+        Candle,
+        Bars,
+        Columns,
+        LevelLine,
+        LevelLineArea
     }
 }

@@ -167,10 +167,10 @@ namespace SyveFen.TradingModule.Columns
             _maxX = x + Width - 1;
             Brush brush;
             brush = ColumnBrush;
-            System.Drawing.Rectangle _rectangle = new System.Drawing.Rectangle(x, y, Width - 1, Dombox.Strategy.RowHeight - 1);
+            System.Drawing.Rectangle _rectangle = new System.Drawing.Rectangle(x, y, Width - 1, Dombox.Settings.RowHeight - 1);
             // The row under the pointer records the price and rectangle that later clicks act on.
             // This relies on Draw being called for each visible row after the pointer moves.
-            if (Dombox.IsMouseOver(_rectangle, this._lastMousePosition))
+            if (Dombox.IsMouseInRectangle(_rectangle, this._lastMousePosition))
             {
                 _cancelOrderPrice = price;
                 _cancelOrderRectangle = _rectangle;
@@ -186,7 +186,7 @@ namespace SyveFen.TradingModule.Columns
             // Buy sizes add up as positive and sell sizes add up as negative, so sells show with a
             // minus sign. The suffix and brush come from the last order seen on each side. For
             // example, buys of 2 LMT and 3 STP show as "5 STP".
-            foreach (Order order in Dombox.Orders)
+            foreach (Order order in Dombox.levelOrders)
             {
                 if (order.Direction == OrderDirections.Buy)
                 {
@@ -222,7 +222,7 @@ namespace SyveFen.TradingModule.Columns
             }
             // Orders waiting to be moved replace the buy text with "Forward to " and add their
             // size to the buy total, which this text does not show.
-            foreach (Order order in Dombox.OrdersToModify)
+            foreach (Order order in Dombox.visibleOrders)
             {
                 bidOrder += order.Unfilled;
                 brush = this._modifyBrush;
@@ -254,7 +254,7 @@ namespace SyveFen.TradingModule.Columns
         {
             this._button = new System.Drawing.Rectangle(x, y, this.Width - 1, height);
             System.Drawing.Brush brush = this._buttonBrush;
-            if (Dombox.IsMouseOver(this._button, this._lastMousePosition))
+            if (Dombox.IsMouseInRectangle(this._button, this._lastMousePosition))
                 brush = this._mouseOverButtonBrush;
             g.FillRectangle(brush, this._button);
             g.DrawString("Orders", ButtonFont, _buttonTextBrush, this._button, ColorHelper.StringCenterFormat);
@@ -289,22 +289,22 @@ namespace SyveFen.TradingModule.Columns
         {
             if (e.Button == MouseButtons.Right)
             {
-                if (Dombox.IsMouseOver(_cancelOrderRectangle, e))
+                if (Dombox.IsMouseInRectangle(_cancelOrderRectangle, e))
                 {
                     List<Order> list;
                     // The orders collection is locked only while the matches are copied into a
                     // list. Cancelling or modifying then works on that copy without holding the
                     // lock.
-                    lock (Dombox.TradingManager.Orders)
+                    lock (Dombox.ActiveOrders)
                     {
-                        list = Dombox.TradingManager.Orders
+                        list = Dombox.ActiveOrders
                                     .Where(t => t.Portfolio == Dombox.Portfolio && t.Security == Dombox.Security &&
                                     (t.Price == _cancelOrderPrice &&  t.Type == OrderTypes.Limit || t.TriggerPrice == _cancelOrderPrice))
                                     .ToList();
                     }
                     if (list.Count != 0)
                     {
-                        Dombox.Cancel(list);
+                        Dombox.ConfirmCancelOrders(list);
                     }
                 }
             }
@@ -312,19 +312,19 @@ namespace SyveFen.TradingModule.Columns
             {
                 // A left-click on the header button flattens the position and skips the move
                 // logic.
-                if (Dombox.IsMouseOver(_button, e))
+                if (Dombox.IsMouseInRectangle(_button, e))
                 {
-                    Dombox.Flatten();
+                    Dombox.ConfirmFlattenPosition();
                     return;
                 }
                 if (_lastClickPrice == 0)
                 {
-                    lock (Dombox.TradingManager.Orders)
+                    lock (Dombox.ActiveOrders)
                     {
                         // Only active orders are picked for a move, while a right-click cancel
                         // also catches orders in other states. A limit order matches on its price,
                         // and any order type matches on its trigger price.
-                        _orderstoModify = Dombox.TradingManager.Orders.Where(t => t.Portfolio == Dombox.Portfolio && t.Security == Dombox.Security &&
+                        _orderstoModify = Dombox.ActiveOrders.Where(t => t.Portfolio == Dombox.Portfolio && t.Security == Dombox.Security &&
                         t.State == OrderStates.Active &&
                         ((t.Price == _cancelOrderPrice &&   t.Type == OrderTypes.Limit) || t.TriggerPrice == _cancelOrderPrice)).ToList();
 
@@ -346,7 +346,7 @@ namespace SyveFen.TradingModule.Columns
                     && _orderstoModify.Count != 0
                     && _cancelOrderPrice != 0)
                     {
-                        Dombox.ModifyOrder(_orderstoModify, _cancelOrderPrice);
+                        Dombox.ConfirmModifyOrders(_orderstoModify, _cancelOrderPrice);
                     }
                     _orderstoModify.Clear();
                     _lastClickPrice = 0;

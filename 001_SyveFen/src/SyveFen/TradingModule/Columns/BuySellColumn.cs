@@ -314,17 +314,17 @@ namespace SyveFen.TradingModule.Columns {
 		/// highlight overrides the best-price highlight.
 		/// </summary>
 		public override void Draw(Graphics g, decimal price, int x, int y) {
-			var rec = new Rectangle(x, y, Width - 1, Dombox.RowHeight - 1);
+			var rec = new Rectangle(x, y, Width - 1, Dombox.Settings.RowHeight - 1);
 			var brush = ColumnBrush;
 			if (!IsBuy) {
 				if (_bestPricetype == BestPriceType.Bid &&
-				    price == Dombox.LastBid.price*Dombox.TickSize) {
+				    price == Dombox.GetBestBid().price*Dombox.TickSize) {
 					brush = _bestpricebrush;
 				}
 			}
 			else {
 				if (_bestPricetype == BestPriceType.Ask &&
-				    price == Dombox.LastAsk.price*Dombox.TickSize) {
+				    price == Dombox.GetBestAsk().price*Dombox.TickSize) {
 					brush = _bestpricebrush;
 				}
 			}
@@ -370,7 +370,7 @@ namespace SyveFen.TradingModule.Columns {
 			// test can hit-test it.
 			_button = new Rectangle(x, y, Width - 1, height);
 			Brush brush = _buttonBrush;
-			if (_button.IsHover(_lastMousePosition))
+			if (Dombox.IsMouseInRectangle(_button, _lastMousePosition))
 				brush = _mouseOverButtonBrush;
 			g.FillRectangle(brush, _button);
 			g.DrawString(Resources.ClearBtn, ButtonFont, _buttonTextBrush, _button,
@@ -398,15 +398,15 @@ namespace SyveFen.TradingModule.Columns {
 
 		/// <summary>
 		/// A left click on the button clears all volume and pending clears. A right click calls
-		/// Dombox.UninitColumns.
+		/// Dombox.ClearAllTrades.
 		/// </summary>
 		public override void MouseClick(MouseEventArgs e) {
-			if (_button.IsHover(e)) {
+			if (Dombox.IsMouseInRectangle(_button, e)) {
 				if (e.Button == MouseButtons.Left) {
 					ClearTrades();
 				}
 				else if (e.Button == MouseButtons.Right) {
-					Dombox.UninitColumns();
+					Dombox.ClearAllTrades();
 				}
 			}
 		}

@@ -5,6 +5,7 @@ namespace SyveFen.TradingModule.Columns
     using OBVENO.Common.Collections;
     using OBVENO.Common.Localization;
     using OBVENO.Types;
+    using OBVENO.DataFeedsCore;
     using ChartWindows;
     using System;
     using System.Collections.Generic;
@@ -328,7 +329,7 @@ namespace SyveFen.TradingModule.Columns
                         {
                             if (!this._dictionary.ContainsKey(key))
                             {
-                                this._dictionary.Add(key, new Pair<int, DateTime, int, int>());
+                                this._dictionary.Add(key, new Pair<int, DateTime, int, int>(0, default, 0, 0));
                             }
                             Pair<int, DateTime, int, int> pair = this._dictionary[key];
                             // Signed difference, e.g. 120 resting then 90 gives -30, which adds
@@ -383,11 +384,11 @@ namespace SyveFen.TradingModule.Columns
             Brush brush = base.ColumnBrush;
             // Best bid and best ask come in as level indices and are scaled by tick size to match
             // the row price.
-            if ((this.BestPriceMode == BestPriceType.Bid) && (price == ((decimal) Dombox.BestBid().price) * Dombox.TickSize))
+            if ((this.BestPriceMode == BestPriceType.Bid) && (price == ((decimal) Dombox.GetBestBid().price) * Dombox.TickSize))
             {
                 brush = this._bestpricebrush;
             }
-            if ((this.BestPriceMode == BestPriceType.Ask) && (price == ((decimal) Dombox.BestAsk().price) * Dombox.TickSize))
+            if ((this.BestPriceMode == BestPriceType.Ask) && (price == ((decimal) Dombox.GetBestAsk().price) * Dombox.TickSize))
             {
                 brush = this._bestpricebrush;
             }
@@ -402,7 +403,7 @@ namespace SyveFen.TradingModule.Columns
                 }
                 else
                 {
-                    pair = new Pair<int, DateTime, int, int>();
+                    pair = new Pair<int, DateTime, int, int>(0, default, 0, 0);
                 }
             }
             // Item1 is the running total, Item2 the time of the last accepted change, Item3 the
@@ -459,7 +460,7 @@ namespace SyveFen.TradingModule.Columns
             Brush brush = this._buttonBrush;
             // Hover is judged from the last mouse move stored by MouseMove, so the highlight
             // follows the pointer only between repaints.
-            if (Dombox.IsMouseOver(this._button, this._lastMousePosition))
+            if (Dombox.IsMouseInRectangle(this._button, this._lastMousePosition))
             {
                 brush = this._mouseOverButtonBrush;
             }
@@ -509,7 +510,7 @@ namespace SyveFen.TradingModule.Columns
         {
             // The button rectangle is the one from the last DrawButton call, so clicks match where
             // the button was last painted.
-            if ((e.Button == MouseButtons.Left) && Dombox.IsMouseOver(this._button, e))
+            if ((e.Button == MouseButtons.Left) && Dombox.IsMouseInRectangle(this._button, e))
             {
                 // Only the totals are cleared; the stored bid and ask books stay, so the next
                 // non-zero update at a level counts at once.

@@ -512,7 +512,7 @@ namespace SyveFen.TradingModule.Columns
             Brush brush = this._buttonBrush;
             // Hover is judged from the last MouseMove position, so the highlight changes only on
             // the next repaint.
-            if (Dombox.IsLocationInRectangle(this._button, this._lastMousePosition))
+            if (Dombox.IsMouseInRectangle(this._button, this._lastMousePosition))
                 brush = this._mouseOverButtonBrush;
             g.FillRectangle(brush, this._button);
             g.DrawString("C", this.ButtonFont, this._buttonTextBrush, this._button, ColorHelper.StringCenterFormat);
@@ -543,7 +543,7 @@ namespace SyveFen.TradingModule.Columns
         {
             // Only a left click inside the button clears the data. The button also resets
             // _maxValue, while the interval reset and Clear do not.
-            if (e.Button != MouseButtons.Left || !Dombox.IsLocationInRectangle(this._button, e))
+            if (e.Button != MouseButtons.Left || !Dombox.IsMouseInRectangle(this._button, e))
                 return;
             this._dictionary.Clear();
             this._maxValue = 0;

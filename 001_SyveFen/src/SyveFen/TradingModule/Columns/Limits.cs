@@ -283,7 +283,7 @@ namespace SyveFen.TradingModule.Columns
             // With cumulative values on, the header shows the limit total for this column's side
             // instead of the header text.
             if (ShowCumulativeValues)
-                headerText = Side == Side.Offer ? Dombox.OfferLimit().ToString() : Dombox.BidLimit().ToString();
+                headerText = Side == Side.Offer ? Dombox.GetTotalAskVolume().ToString() : Dombox.GetTotalBidVolume().ToString();
             g.DrawString(headerText, HeaderFont, HeaderTextBrush, headerRectangle, ColorHelper.StringCenterFormat);
         }
 
@@ -295,16 +295,16 @@ namespace SyveFen.TradingModule.Columns
             // price. When no best quote exists the null checks leave the normal column brush in
             // place.
             if (_showbestPrice)
-                if (Side == Side.Bid && Dombox.BestBid() != null && price == Dombox.BestBid().price * Dombox.TickSize)
+                if (Side == Side.Bid && Dombox.GetBestBid() != null && price == Dombox.GetBestBid().price * Dombox.TickSize)
                     colBrush = _bestpricebrush;
-                else if (Side == Side.Offer && Dombox.BestAsk() != null && price == Dombox.BestAsk().price * Dombox.TickSize)
+                else if (Side == Side.Offer && Dombox.GetBestAsk() != null && price == Dombox.GetBestAsk().price * Dombox.TickSize)
                     colBrush = _bestpricebrush;
 
             // mouseOver1 and mouseOver2 are always opposites. The hovered row records its price
             // and rectangle so the next click knows which level was meant, and it hides the filter
             // highlight and the histogram so the selection color stays visible.
             bool mouseOver1 = true, mouseOver2 = false;
-            if (Dombox.MouseIsOverRectangle(rectangle, _lastMousePosition))
+            if (Dombox.IsMouseInRectangle(rectangle, _lastMousePosition))
             {
                 mouseOver2 = true;
                 // Each hovered draw overwrites this state, so a click acts on the row that was
@@ -317,13 +317,13 @@ namespace SyveFen.TradingModule.Columns
 
             g.FillRectangle(colBrush, rectangle);
             var unavaible = false;
-            var level = Dombox.GetLevel(price, Side == Side.Offer);
+            var level = Dombox.FindSnapshotLevel(price, Side == Side.Offer);
             // A row with no live level can show a ghost level when unavailable rows are enabled.
             // It is drawn in the unavailable brush and never gets a histogram bar.
             if (level == null && _showUnvailableRows)
             {
                 unavaible = true;
-                level = Dombox.GetGhostLevel(price, Side == Side.Offer);
+                level = Dombox.FindBookLevel(price, Side == Side.Offer);
             }
             // Rows with no level at all keep only their background fill.
             if (level == null) 
@@ -341,7 +341,7 @@ namespace SyveFen.TradingModule.Columns
 
             // Bid and offer bars share one scale, so their lengths can be compared across the two
             // sides. A zero maximum skips the bar, which avoids dividing by zero.
-            var maxHistValue = Math.Max(Dombox.MaxBidHistVolume, Dombox.MaxOfferHistVolume);
+            var maxHistValue = Math.Max(Dombox.maxBidVolume, Dombox.maxAskVolume);
             if (maxHistValue != 0)
                 if (mouseOver1 && ShowHistogram && !unavaible)
                 {
@@ -378,7 +378,7 @@ namespace SyveFen.TradingModule.Columns
             // click can reach it.
             _button = new Rectangle(x, y, Width - 1, height);
             var buttonDraw = _buttonBrush;
-            if (Dombox.MouseIsOverRectangle(_button, _lastMousePosition))
+            if (Dombox.IsMouseInRectangle(_button, _lastMousePosition))
                 buttonDraw = _mouseOverButtonBrush;
             g.FillRectangle(buttonDraw, _button);
 
@@ -410,17 +410,17 @@ namespace SyveFen.TradingModule.Columns
         {
             // Header clicks are ignored. The button is checked before the rows so a click on it
             // never also places an order.
-            if (Dombox.MouseIsOverRectangle(_header, e))
+            if (Dombox.IsMouseInRectangle(_header, e))
                 return;
-            if (Dombox.MouseIsOverRectangle(_button, e))
+            if (Dombox.IsMouseInRectangle(_button, e))
             {
                 // The button closes the position with a market order in this column's direction
                 // (Buy for bids, Sell for asks), using a price of 0.
-                Dombox.LimitOrderClosePosition(Side == Side.Bid ? OrderDirections.Buy : OrderDirections.Sell,
+                Dombox.ConfirmPlaceOrder(Side == Side.Bid ? OrderDirections.Buy : OrderDirections.Sell,
                     OrderTypes.Market, 0);
                 return;
             }
-            if (Dombox.MouseIsOverRectangle(_openOrderRectangle, e))
+            if (Dombox.IsMouseInRectangle(_openOrderRectangle, e))
             {
                 var direction = Side == Side.Bid ? OrderDirections.Buy : OrderDirections.Sell;
                 var type = OrderTypes.Limit;
@@ -430,7 +430,7 @@ namespace SyveFen.TradingModule.Columns
                     {
                         if (Side == Side.Bid)
                         {
-                            if (Dombox.BestBid() != null)
+                            if (Dombox.GetBestBid() != null)
                             {
                                 // In simple order entry a left click one tick above the best bid
                                 // price sends a market buy (price zeroed below), any higher click
@@ -439,23 +439,23 @@ namespace SyveFen.TradingModule.Columns
                                 // clicked price; for example with best bid 4000 ticks and TickSize
                                 // 0.25, a click at 1000.25 is market, 1000.50 is stop and 1000.00
                                 // is limit.
-                                if (_openOrderPrice == (Dombox.BestBid().price + 1) * Dombox.TickSize)
+                                if (_openOrderPrice == (Dombox.GetBestBid().price + 1) * Dombox.TickSize)
                                     type = OrderTypes.Market;
-                                else if (_openOrderPrice > Dombox.BestBid().price * Dombox.TickSize)
+                                else if (_openOrderPrice > Dombox.GetBestBid().price * Dombox.TickSize)
                                     type = OrderTypes.Stop;
                             }
                             else return;
                         }
                         else
                         {
-                            if (Dombox.BestAsk() != null)
+                            if (Dombox.GetBestAsk() != null)
                             {
                                 // Mirror of the bid rule: one tick below the best ask is market,
                                 // further below is stop, at or above the best ask is limit. With
                                 // no best ask the click does nothing.
-                                if (_openOrderPrice == (Dombox.BestAsk().price - 1) * Dombox.TickSize)
+                                if (_openOrderPrice == (Dombox.GetBestAsk().price - 1) * Dombox.TickSize)
                                     type = OrderTypes.Market;
-                                else if (_openOrderPrice < Dombox.BestAsk().price * Dombox.TickSize)
+                                else if (_openOrderPrice < Dombox.GetBestAsk().price * Dombox.TickSize)
                                     type = OrderTypes.Stop;
                             }
                             else return;
@@ -471,13 +471,13 @@ namespace SyveFen.TradingModule.Columns
                             List<Order> ordersToCancel;
                             // The list is filtered and copied under the lock so the cancel call
                             // works on a snapshot rather than the shared collection.
-                            lock (Dombox.Form.Orders)
-                                ordersToCancel = Dombox.Form.Orders.Where(t => t.Portfolio == Dombox.Portfolio && t.Security == Dombox.Instrument &&
+                            lock (Dombox.ActiveOrders)
+                                ordersToCancel = Dombox.ActiveOrders.Where(t => t.Portfolio == Dombox.Portfolio && t.Security == Dombox.Security &&
                                                                                (Side == Side.Bid && t.Direction == OrderDirections.Buy ||
                                                                                 Side == Side.Offer && t.Direction == OrderDirections.Sell) &&
                                                                                (t.Price == _openOrderPrice && t.Type == OrderTypes.Limit || t.TriggerPrice == _openOrderPrice)).ToList();
                             if (ordersToCancel.Count != 0)
-                                Dombox.CancelOrdersOnDOM(ordersToCancel);
+                                Dombox.ConfirmCancelOrders(ordersToCancel);
                         }
 
                         return;
@@ -491,7 +491,7 @@ namespace SyveFen.TradingModule.Columns
                  if (type == OrderTypes.Market)
                     _openOrderPrice = 0;
                     
-               Dombox.LimitOrderClosePosition(direction, type, _openOrderPrice);
+               Dombox.ConfirmPlaceOrder(direction, type, _openOrderPrice);
             }
         }
 

@@ -82,11 +82,11 @@ namespace SyveFen.TradingModule.Columns
 
         public override void Draw(Graphics g, Decimal price, int x, int y)
         {
-            var value = new Rectangle(x, y, Width - 1, Dombox.baa.RowHeight - 1);
+            var value = new Rectangle(x, y, Width - 1, Dombox.Settings.RowHeight - 1);
 
             // The hovered row and its price are taken from the last drawn row under the last mouse
             // position. Double-click and right-click act on that row.
-            if (Dombox.bfa(value, _lastMousePosition))
+            if (Dombox.IsMouseInRectangle(value, _lastMousePosition))
             {
                 _mouseOverRectangle = value;
                 _mouseOverPrice = price;
@@ -178,7 +178,7 @@ namespace SyveFen.TradingModule.Columns
             Brush temp = _buttonBrush;
 
             // The button uses the mouse-over brush while the last mouse position is inside it.
-            if (Dombox.bfa(_button, _lastMousePosition))
+            if (Dombox.IsMouseInRectangle(_button, _lastMousePosition))
             {
                 temp = _mouseOverButtonBrush;
             }
@@ -191,7 +191,7 @@ namespace SyveFen.TradingModule.Columns
         public override void MouseDoubleClick(MouseEventArgs e)
         {
             // A price of 0 is treated as no hovered row.
-            if (Dombox.bfa(_mouseOverRectangle, e) && _mouseOverPrice != 0)
+            if (Dombox.IsMouseInRectangle(_mouseOverRectangle, e) && _mouseOverPrice != 0)
             {
                 lock (_dictionary)
                 {
@@ -199,7 +199,7 @@ namespace SyveFen.TradingModule.Columns
                     {
                         // The lock stays held while the modal editor is open. Draw and NewTrades
                         // wait on it until the editor closes.
-                        var editDialog = new NoteEditorWindow(_dictionary[_mouseOverPrice], this) { Owner = Dombox.bda() };
+                        var editDialog = new NoteEditorWindow(_dictionary[_mouseOverPrice], this) { Owner = Dombox.GetHostWindow() };
                         editDialog.ShowDialog();
                     }
                     else
@@ -208,7 +208,7 @@ namespace SyveFen.TradingModule.Columns
                         // The new note is stored before the editor opens, so the editor works on
                         // the stored instance.
                         _dictionary.Add(_mouseOverPrice, row);
-                        var editNew = new NoteEditorWindow(row, this) { Owner = Dombox.bda() };
+                        var editNew = new NoteEditorWindow(row, this) { Owner = Dombox.GetHostWindow() };
                         editNew.ShowDialog();
                     }
                 }
@@ -220,7 +220,7 @@ namespace SyveFen.TradingModule.Columns
             if (e.Button == MouseButtons.Left)
             {
                 // A left click on the button removes every note at once.
-                if (Dombox.bfa(_button, e))
+                if (Dombox.IsMouseInRectangle(_button, e))
                 {
                     lock (_dictionary)
                     {
@@ -232,7 +232,7 @@ namespace SyveFen.TradingModule.Columns
             // A right click on the hovered row removes its note, if there is one.
             if (e.Button == MouseButtons.Right)
             {
-                if (Dombox.bfa(_mouseOverRectangle, e) && _mouseOverPrice != 0)
+                if (Dombox.IsMouseInRectangle(_mouseOverRectangle, e) && _mouseOverPrice != 0)
                 {
                     lock (_dictionary)
                     {

@@ -256,7 +256,7 @@ namespace SyveFen.TradingModule.Columns
             }
             // Hover tracking happens inside Draw: the row under the last mouse position records
             // its price and rectangle, which the click handlers later use as the target level.
-            if (Dombox.IsInside(rect, _lastMousePosition))
+            if (Dombox.IsMouseInRectangle(rect, _lastMousePosition))
             {
                 _cancelOrderPrice = price;
                 _cancelOrderRectangle = rect;
@@ -273,7 +273,7 @@ namespace SyveFen.TradingModule.Columns
             // unfilled size and sells subtract it, so on the offer side the total is negative. The
             // label shows the running total with the type of the last matching order, for example
             // buys of 2 LMT then 3 STP give "5STP".
-            foreach (var item in Dombox.MyOrders)
+            foreach (var item in Dombox.levelOrders)
             {
                 if (Side == Side.Bid && item.Direction == OrderDirections.Buy)
                 {
@@ -306,7 +306,7 @@ namespace SyveFen.TradingModule.Columns
             }
             // Orders being modified override the label with "MODIFY" and add their unfilled size,
             // on both sides.
-            foreach (var item in Dombox.ModifyingOrders)
+            foreach (var item in Dombox.visibleOrders)
             {
                 if (Side == Side.Bid && item.Direction == OrderDirections.Buy)
                 {
@@ -340,7 +340,7 @@ namespace SyveFen.TradingModule.Columns
         {
             _button = new Rectangle(x, y, Width - 1, height);
             Brush activeBrush = _buttonBrush;
-            if (Dombox.IsInside(_button, _lastMousePosition))
+            if (Dombox.IsMouseInRectangle(_button, _lastMousePosition))
             {
                 activeBrush = _mouseOverButtonBrush;
             }
@@ -384,15 +384,15 @@ namespace SyveFen.TradingModule.Columns
             {
                 // Right-click cancels only within the last hovered row rectangle. Unlike the
                 // left-click selection, it also matches orders that are not active.
-                if (Dombox.IsInside(_cancelOrderRectangle, e))
+                if (Dombox.IsMouseInRectangle(_cancelOrderRectangle, e))
                 {
                     List<Order> ordersToCancel;
                     // The order list is locked while it is filtered, so the snapshot is
                     // consistent. The cancel call runs outside the lock on the copied list.
-                    lock (Dombox.OrdersInfo.OrderList)
+                    lock (Dombox.ActiveOrders)
                     {
                         //this gets the orders at the levels clicked
-                        ordersToCancel = Dombox.OrdersInfo.OrderList.Where(
+                        ordersToCancel = Dombox.ActiveOrders.Where(
                             t => t.Portfolio == Dombox.Portfolio && t.Security == Dombox.Security &&
                                 ((Side == Side.Bid && t.Direction == OrderDirections.Buy) ||
                                 (Side == Side.Offer && t.Direction == OrderDirections.Sell)) &&
@@ -400,7 +400,7 @@ namespace SyveFen.TradingModule.Columns
                     }
                     // CancelOrders is skipped when nothing matches.
                     if (ordersToCancel.Count != 0)
-                        Dombox.CancelOrders(ordersToCancel);
+                        Dombox.ConfirmCancelOrders(ordersToCancel);
 
                 }
             }
@@ -408,15 +408,15 @@ namespace SyveFen.TradingModule.Columns
             {
                 // The header button sends a market order for this column's side: buy on the bid
                 // column, sell on the offer column.
-                if (Dombox.IsInside(_button, e))
+                if (Dombox.IsMouseInRectangle(_button, e))
                 {
                     if (Side == Side.Bid)
                     {
-                        Dombox.BuyMarket();
+                        Dombox.ConfirmPlaceOrder(OrderDirections.Buy, OrderTypes.Market, 0m);
                     }
                     if (Side == Side.Offer)
                     {
-                        Dombox.SellMarket();
+                        Dombox.ConfirmPlaceOrder(OrderDirections.Sell, OrderTypes.Market, 0m);
                     }
                 }
                 else
@@ -429,8 +429,8 @@ namespace SyveFen.TradingModule.Columns
                         // column's side whose limit price, or trigger price for any type, equals
                         // the hovered price. Only a non-empty selection arms the move, so clicking
                         // an empty level leaves _lastClickPrice at 0.
-                        lock (Dombox.OrdersInfo.OrderList)
-                            _orderstoModify = Dombox.OrdersInfo.OrderList.Where(t =>
+                        lock (Dombox.ActiveOrders)
+                            _orderstoModify = Dombox.ActiveOrders.Where(t =>
                                 t.Portfolio == Dombox.Portfolio && t.Security == Dombox.Security &&
                                 t.State == OrderStates.Active && //Only active Orders      
                                 ((Side == Side.Bid && t.Direction == OrderDirections.Buy) ||
@@ -452,7 +452,7 @@ namespace SyveFen.TradingModule.Columns
                         // sent.
                         if (_lastClickPrice != _cancelOrderPrice && _orderstoModify.Count != 0 && _cancelOrderPrice != 0)
                         {
-                            Dombox.ModifyOrders(_orderstoModify, _cancelOrderPrice);
+                            Dombox.ConfirmModifyOrders(_orderstoModify, _cancelOrderPrice);
                         }
                         _orderstoModify.Clear();
                         _lastClickPrice = 0;

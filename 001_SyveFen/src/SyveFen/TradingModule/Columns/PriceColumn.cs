@@ -200,14 +200,14 @@ namespace SyveFen.TradingModule.Columns
         public override void Draw(Graphics g, decimal price, int x, int y)
         {
             string all = string.Empty;
-            Rectangle pr = new Rectangle(x, y, Width - 1, Dombox.CommonSettings.RowHeight - 1);
+            Rectangle pr = new Rectangle(x, y, Width - 1, Dombox.Settings.RowHeight - 1);
             Brush prCh = ColumnBrush;
             // Rows inside the day's high-low range, inclusive at both ends, get the current-day
             // background.
             if (_showCurrentDay)
             {
     
-               if (price<= Dombox.DayMaximum() && price >= Dombox.DayMinimum())
+               if (price<= Dombox.GetHighPrice() && price >= Dombox.GetLowPrice())
                {
                    
                       prCh = _currentDayBrush;
@@ -220,7 +220,7 @@ namespace SyveFen.TradingModule.Columns
             
             // LastTrade.Print.Price is held in ticks, so it is scaled by TickSize before
             // comparing; with a price of 4512 and a tick size of 0.25 the row at 1128.00 matches.
-            if (price == ((decimal)Dombox.LastTrade.Print.Price * Dombox.TickSize))
+            if (price == ((decimal)Dombox.lastTick.Print.Price * Dombox.TickSize))
             {
                 // A zero price means no trade has been seen yet, so an empty feed does not
                 // highlight the zero row.
@@ -233,15 +233,15 @@ namespace SyveFen.TradingModule.Columns
                         // Fade mode blends from a 70% mix of column and highlight colour toward
                         // the full highlight over 3000 ms; 1500 ms after the trade the factor is
                         // 0.5.
-                        double cr = (DateTime.Now - Dombox.LastTrade.Time).TotalMilliseconds;
+                        double cr = (DateTime.Now - Dombox.lastTick.Time).TotalMilliseconds;
                         double pl = cr / 3000;
-                        Color fotre = Dombox.GetTransitionColor(_columnColor, _currentPriceBackColor, 0.7);
-                        prCh = new SolidBrush(Dombox.GetTransitionColor(fotre, _currentPriceBackColor, pl));
+                        Color fotre = Dombox.BlendColors(_columnColor, _currentPriceBackColor, 0.7);
+                        prCh = new SolidBrush(Dombox.BlendColors(fotre, _currentPriceBackColor, pl));
                     }
 
                     if (_showLastTrade)
                     {
-                        all = " (" + Dombox.LastTrade.Print.Volume.ToString(CultureInfo.InvariantCulture) + ")";
+                        all = " (" + Dombox.lastTick.Print.Volume.ToString(CultureInfo.InvariantCulture) + ")";
                     }
 
                 }
@@ -251,7 +251,7 @@ namespace SyveFen.TradingModule.Columns
             
             // This check runs after the last-trade check, so the average-price colour wins when
             // both fall on the same row; a flat position (volume 0) never highlights.
-            if (price == Dombox.ToPrice(Dombox.AvgPosition.AveragePrice) && price != 0 && Dombox.AvgPosition.Volume != 0)
+            if (price == Dombox.RoundToTick(Dombox.Position.AveragePrice) && price != 0 && Dombox.Position.Volume != 0)
             {
                 prCh = _avgPriceBrush;
             }
@@ -260,7 +260,7 @@ namespace SyveFen.TradingModule.Columns
 
             // On a sell the volume goes before the price and on other directions after it, so the
             // text flips sides with the trade direction.
-            string vall = Dombox.LastTrade.Direction == TradeDirection.Sell ? all + ch : ch + all;
+            string vall = Dombox.lastTick.Direction == TradeDirection.Sell ? all + ch : ch + all;
             g.DrawString(vall , _font, TextBrush, pr, ColorHelper.StringCenterFormat);
         }
 
@@ -269,11 +269,11 @@ namespace SyveFen.TradingModule.Columns
             _changePnLRectangle = new Rectangle(x, y, Width - 1, height);
             string drawingPnlText = "PnL";
             Brush pnlBrush = ColumnBrush;
-            if (Dombox.AvgPosition.Volume != 0)
+            if (Dombox.Position.Volume != 0)
             {
                 if (_pnlType == PnlType.Money)
                 {
-                    drawingPnlText = "$ " + Dombox.AvgPosition.UnrealizedPnL.ToString("N");
+                    drawingPnlText = "$ " + Dombox.Position.UnrealizedPnL.ToString("N");
                 }
 
                 if (_pnlType == PnlType.Ticks)
@@ -282,14 +282,14 @@ namespace SyveFen.TradingModule.Columns
                     // TickCount(); the volume is nonzero here, but a TickCount of zero is not
                     // guarded against.
                     drawingPnlText =
-                        (Dombox.AvgPosition.UnrealizedPnL / (Math.Abs(Dombox.AvgPosition.Volume) * Dombox.TickCount())).ToString("N", CultureInfo.InvariantCulture);
+                        (Dombox.Position.UnrealizedPnL / (Math.Abs(Dombox.Position.Volume) * Dombox.Host.GetTickCost())).ToString("N", CultureInfo.InvariantCulture);
                 }
 
                 // Percent mode is skipped when the balance is zero, so the button keeps the "PnL"
                 // label rather than dividing by zero.
-                if (_pnlType == PnlType.Percent && Dombox.AvgPosition.Portfolio.Balance != 0)
+                if (_pnlType == PnlType.Percent && Dombox.Position.Portfolio.Balance != 0)
                 {
-                    decimal test = Dombox.AvgPosition.UnrealizedPnL*100/Dombox.AvgPosition.Portfolio.Balance;
+                    decimal test = Dombox.Position.UnrealizedPnL*100/Dombox.Position.Portfolio.Balance;
                     drawingPnlText = test.ToString("N", CultureInfo.InvariantCulture) + "%";
                 }
 
@@ -301,14 +301,14 @@ namespace SyveFen.TradingModule.Columns
 
 
                 // A PnL of exactly zero keeps the column brush for the text.
-                if (Dombox.AvgPosition.UnrealizedPnL > 0)
+                if (Dombox.Position.UnrealizedPnL > 0)
                 {
                     
                     pnlBrush = _positivePnlBrush;
                 
                 }
 
-                if (Dombox.AvgPosition.UnrealizedPnL < 0)
+                if (Dombox.Position.UnrealizedPnL < 0)
                 {
                     pnlBrush = _negativePnlBrush;
                     
@@ -339,7 +339,7 @@ namespace SyveFen.TradingModule.Columns
 
         public override void MouseClick(System.Windows.Forms.MouseEventArgs e)
         {
-            if (Dombox.InsideRect(_changePnLRectangle, e))
+            if (Dombox.IsMouseInRectangle(_changePnLRectangle, e))
             {
                 // Clicking the PnL button cycles the display mode through enum values 0 to 3 and
                 // wraps back to 0; this assumes PnlType has exactly four values.
@@ -355,10 +355,10 @@ namespace SyveFen.TradingModule.Columns
         public override void MouseDoubleClick(System.Windows.Forms.MouseEventArgs e)
         {
             // Only the X range of the button is tested, so a double click at any height within the
-            // column's width saves contracts.
+            // column's width closes the position (after confirmation).
             if (this._changePnLRectangle.X <= e.X && this._changePnLRectangle.X + _changePnLRectangle.Width >= e.X)
             {
-                Dombox.SaveContracts();
+                Dombox.ConfirmFlattenPosition();
             }
         }
 

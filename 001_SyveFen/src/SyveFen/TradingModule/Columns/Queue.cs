@@ -76,25 +76,25 @@ namespace SyveFen.TradingModule.Columns
 
         public override void Draw(Graphics g, decimal price, int x, int y)
         {
-            Rectangle buyRectangle = new Rectangle(x, y, Width - 1, Dombox.CommonSettings.RowHeight - 1);
+            Rectangle buyRectangle = new Rectangle(x, y, Width - 1, Dombox.Settings.RowHeight - 1);
             Brush backBrush = ColumnBrush;
 
             g.FillRectangle(backBrush, buyRectangle);
             decimal vol = 0;
             if (Side == QueueVisualType.Bid)
             {
-                vol = Dombox.BestBid;
+                vol = Dombox.GetBestBid().Volume;
             }
 
             if (Side == QueueVisualType.Offer)
             {
-                vol = Dombox.BestOffer;
+                vol = Dombox.GetBestAsk().Volume;
             }
 
             if (Side == QueueVisualType.Both)
             {
                 // Both shows the larger of the two sizes without saying which side it came from.
-                vol = Math.Max(Dombox.BestBid, Dombox.BestOffer);
+                vol = Math.Max(Dombox.GetBestBid().Volume, Dombox.GetBestAsk().Volume);
             }
 
             // A size of zero or less leaves the row blank.

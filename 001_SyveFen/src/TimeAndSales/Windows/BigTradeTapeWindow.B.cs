@@ -1,0 +1,14 @@
+namespace TimeAndSales.Windows
+{
+    public sealed partial class BigTradeTapeWindow
+    {
+        /// <summary>Set once the window is closed; closed windows are left out of the saved workspace.</summary>
+        public bool IsDisposed { get; private set; }
+
+        protected override void OnClosed(System.EventArgs e)
+        {
+            IsDisposed = true;
+            base.OnClosed(e);
+        }
+    }
+}
