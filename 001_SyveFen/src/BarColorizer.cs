@@ -132,22 +132,22 @@ internal static class BarColorizer
 		{
 			ResetRow(item);
 		}
-		// On ties MoreLinq's MaxBy and MinBy may match several rows, and each one gets the brush.
+		// On ties the first of the matching rows gets the brush.
 		// With a single row it takes both the high and low price brush, and the low brush is
 		// applied last.
-		DomRow row = rows.MaxBy((DomRow r) => r.Level);
+		DomRow row = rows.MaxBy((DomRow r) => r.Level).First();
 		row.PriceBrush = GetHighBrush();
-		row = rows.MinBy((DomRow r) => r.Level);
+		row = rows.MinBy((DomRow r) => r.Level).First();
 		row.PriceBrush = GetLowBrush();
-		row = rows.MaxBy((DomRow r) => r.Volume);
+		row = rows.MaxBy((DomRow r) => r.Volume).First();
 		row.VolumeBrush = GetHighBrush();
 		// Positive and negative delta colour the same brush slot, so the row with the lowest delta
 		// is painted last and wins when it is also the highest.
-		row = rows.MaxBy((DomRow r) => r.delta);
+		row = rows.MaxBy((DomRow r) => r.delta).First();
 		row.DeltaBrush = GetPositiveBrush();
-		row = rows.MinBy((DomRow r) => r.delta);
+		row = rows.MinBy((DomRow r) => r.delta).First();
 		row.DeltaBrush = GetNegativeBrush();
-		row = rows.MaxBy((DomRow r) => r.trades);
+		row = rows.MaxBy((DomRow r) => r.trades).First();
 		row.TradesBrush = GetHighBrush();
 	}
 

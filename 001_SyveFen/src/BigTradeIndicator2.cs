@@ -63,7 +63,7 @@ public sealed class BigTradeIndicator2 : SyveFen.Indicators.Indicator
 			}
 		}
 
-	    instrument.RequestBigTrades(startTime, endTime, eventHub.TrackedIndex, 0, 0, chart.Data.Timeframes, eventHub);
+	    instrument.RequestBigTrades(startTime, endTime, eventHub.TrackedIndex, 0, 0, chart.Data.IsHistoryOnly, eventHub);
 	}
 	
 	private void StartLoading()
@@ -224,9 +224,9 @@ public sealed class BigTradeIndicator2 : SyveFen.Indicators.Indicator
 			{
 			    value.AdditionalObj = new ClusterData2
 			    {
-			        MinVol = settings.MinVol,
-			        TempsByIndex = new System.Collections.Generic.List<PriceLevel>(),
-			        MarketSpreaderDisplayType = settings.VisualType,
+			        MinBigTrade = settings.MinVol,
+			        Values = new System.Collections.Generic.List<PriceLevel>(),
+			        VisualType = settings.VisualType,
 			        Size = settings.Size, 
 			        FixedSizes = settings.FixedSizes 
 			    };
@@ -236,7 +236,7 @@ public sealed class BigTradeIndicator2 : SyveFen.Indicators.Indicator
 			}
 
 			var obj = (ClusterData2)value.AdditionalObj;
-			var temps = obj.TempsByIndex;
+			var temps = obj.Values;
 			// Trades at the same bar and first price share one level: the largest volume is kept
 			// and descriptions are appended.
 			var word = temps.FirstOrDefault(level => level.OpenPrice == trade.FirstPrice);
@@ -251,7 +251,7 @@ public sealed class BigTradeIndicator2 : SyveFen.Indicators.Indicator
 					Text = string.Format(ResourceStrings.LookupString(-1879464148), GetTradeDescription(trade), System.Environment.NewLine)
 				};
 							
-				obj.TempsByIndex.Add(word);
+				obj.Values.Add(word);
 			}
 			else
 			{

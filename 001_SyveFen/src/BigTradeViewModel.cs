@@ -133,7 +133,7 @@ public sealed class BigTradeRow
         get
         {
             var dt = this.GetTradeTime();
-            return dt.AddHours((double)this.Instrument.SettlementTimeOffset).ToString(this.GetTimeFormat());
+            return dt.AddHours((double)this.Instrument.TimeZoneOffset).ToString(this.GetTimeFormat());
         }
     }
 

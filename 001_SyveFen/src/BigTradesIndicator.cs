@@ -148,7 +148,7 @@ public sealed class BigTradesIndicator : Indicator
             var candles = _mainChart.Data.CandleCreator.RawCandles;
             // The window reaches 60 minutes past the last candle's start so that trades in the
             // last bar are included. An empty candle list throws here and is logged.
-            _instrument.LoadBigTrades(candles[0].BeginTime, candles[candles.Count - 1].BeginTime.AddMinutes(60), _eventHub.TrackedIndex,
+            _instrument.RequestBigTrades(candles[0].BeginTime, candles[candles.Count - 1].BeginTime.AddMinutes(60), _eventHub.TrackedIndex,
                 minBigTrade, maxBigTrade);
         }
         catch (Exception exception)
@@ -185,7 +185,7 @@ public sealed class BigTradesIndicator : Indicator
                 if (set.CalculationMode == BigTradesSettings.BigTradeCalculationMode.SeparateTrades)
                     maxBigTrade = 0;
                 var candles = _mainChart.Data.CandleCreator.RawCandles;
-                _instrument.LoadBigTrades(candles[0].BeginTime, candles[candles.Count - 1].BeginTime.AddMinutes(60), _eventHub.TrackedIndex,
+                _instrument.RequestBigTrades(candles[0].BeginTime, candles[candles.Count - 1].BeginTime.AddMinutes(60), _eventHub.TrackedIndex,
                     minBigTrade, maxBigTrade);
             }
         }

@@ -198,7 +198,7 @@ public sealed class BigTradesIndicator2 : Indicator
         this.loadedTo = to;
         this.loadedStdDeviation = settings.StdDeviation;
         System.Threading.Thread.Sleep(50);
-        AppSession.GetChartSettings().alt(new SessionRecord(chartCore.Data.Instrument, eventHub.TrackedIndex, from, to, settings.StdDeviation, settings.TimeFrom, settings.TimeTo));
+        AppSession.GetChartSettings().EnqueueHistoryRequest(new SessionRecord(chartCore.Data.Instrument, eventHub.TrackedIndex, from, to, settings.StdDeviation, settings.TimeFrom, settings.TimeTo));
         return true;
     }
     public override void Apply()

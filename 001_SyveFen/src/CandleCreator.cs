@@ -204,7 +204,7 @@ public class CandleCreator : ICandleCreator
         => _instrument is null ? currTime.Date != lastTime.Date : _instrument.IsNewSession(currTime, lastTime, calculationFrameLessMinute);
 
     public bool IsNewWeek(DateTime currTime, DateTime lastTime, bool calculationFrameLessMinute)
-        => _instrument is null ? currTime.WeekNumber() != lastTime.WeekNumber() : _instrument.IsNewWeek(currTime, lastTime, calculationFrameLessMinute);
+        => _instrument is null ? OBVENO.Types.TimeHelper.WeekNumber(currTime) != OBVENO.Types.TimeHelper.WeekNumber(lastTime) : _instrument.IsNewWeek(currTime, lastTime, calculationFrameLessMinute);
 
     /// <summary>
     /// Compares month only, so January of one year equals January of the next.
@@ -219,7 +219,7 @@ public class CandleCreator : ICandleCreator
         => _instrument is null ? currTime.Day != lastTime.Day : _instrument.IsNewDay(currTime, lastTime, calculationFrameLessMinute);
 
     public bool IsNewTradingWeek(DateTime currTime, DateTime lastTime, bool calculationFrameLessMinute)
-        => _instrument is null ? currTime.WeekNumber() != lastTime.WeekNumber() : _instrument.IsNewTradingWeek(currTime, lastTime, calculationFrameLessMinute);
+        => _instrument is null ? OBVENO.Types.TimeHelper.WeekNumber(currTime) != OBVENO.Types.TimeHelper.WeekNumber(lastTime) : _instrument.IsNewTradingWeek(currTime, lastTime, calculationFrameLessMinute);
     
     public bool IsNewTradingMonth(DateTime currTime, DateTime lastTime, bool calculationFrameLessMinute) 
         => _instrument is null ? currTime.Month != lastTime.Month : _instrument.IsNewTradingMonth(currTime, lastTime, calculationFrameLessMinute);

@@ -18,7 +18,7 @@ using SyveFen.Indicators.other;
 using ChartWindows;
 
 // ReSharper disable once CheckNamespace
-public sealed class ChartDataManager
+public sealed partial class ChartDataManager
 {
     public string LastPriceText = string.Empty;
 
@@ -57,7 +57,7 @@ public sealed class ChartDataManager
 
     public Candle HistogramCandle = new Candle();
 
-    private AllPriceInterval priceInterval = AllPriceInterval.Day;
+    private AllPriceInterval priceInterval = AllPriceInterval.CurrentDay;
 
     private List<Candle> candles = new List<Candle>();
 
@@ -260,9 +260,9 @@ public sealed class ChartDataManager
                     return LiveSource.LastLongPrice * (decimal) LiveSource.TickSize;
                 }
 
-                if (Instrument.flv.ait() != null)
+                if (Instrument.Depth.BestAsk() != null)
                 {
-                    return (decimal) Instrument.flv.ait().price * (decimal) Instrument.TickSize;
+                    return (decimal) Instrument.Depth.BestAsk().price * (decimal) Instrument.TickSize;
                 }
             }
             catch
@@ -284,9 +284,9 @@ public sealed class ChartDataManager
                     return LiveSource.LastShortPrice * (decimal) LiveSource.TickSize;
                 }
 
-                if (Instrument.flv.aiv() != null)
+                if (Instrument.Depth.BestBid() != null)
                 {
-                    return (decimal) Instrument.flv.aiv().price * (decimal) Instrument.TickSize;
+                    return (decimal) Instrument.Depth.BestBid().price * (decimal) Instrument.TickSize;
                 }
             }
             catch
@@ -301,7 +301,7 @@ public sealed class ChartDataManager
     {
         if (!HasLiveSource())
         {
-            return Instrument.fki;
+            return Instrument.LastTickTime;
         }
 
         return LiveSource.LastTradeTime;
@@ -359,39 +359,39 @@ public sealed class ChartDataManager
             return;
         }
 
-        if (priceInterval == AllPriceInterval.Day)
+        if (priceInterval == AllPriceInterval.CurrentDay)
         {
-            HistogramCandle = CopyCandle(Instrument.fkc);
+            HistogramCandle = CopyCandle(Instrument.CurrentCandle);
         }
 
-        if (priceInterval == AllPriceInterval.Week)
+        if (priceInterval == AllPriceInterval.CurrentWeek)
         {
-            HistogramCandle = CopyCandle(Instrument.fof());
+            HistogramCandle = CopyCandle(Instrument.GetCurrentWeekCandle());
         }
 
-        if (priceInterval == AllPriceInterval.Month)
+        if (priceInterval == AllPriceInterval.CurrentMonth)
         {
-            HistogramCandle = CopyCandle(Instrument.foi());
+            HistogramCandle = CopyCandle(Instrument.GetCurrentMonthCandle());
         }
 
         if (priceInterval == AllPriceInterval.Quarter)
         {
-            HistogramCandle = CopyCandle(Instrument.fog());
+            HistogramCandle = CopyCandle(Instrument.GetCurrentQuarterCandle());
         }
 
         if (priceInterval == AllPriceInterval.Year)
         {
-            HistogramCandle = CopyCandle(Instrument.fok());
+            HistogramCandle = CopyCandle(Instrument.GetCurrentYearCandle());
         }
 
-        if (priceInterval == AllPriceInterval.Perpetual)
+        if (priceInterval == AllPriceInterval.Contract)
         {
-            HistogramCandle = CopyCandle(Instrument.foo());
+            HistogramCandle = CopyCandle(Instrument.GetContractCandle());
         }
 
         if (priceInterval == AllPriceInterval.Custom)
         {
-            HistogramCandle = CopyCandle(Instrument.fom());
+            HistogramCandle = CopyCandle(Instrument.GetCustomCandle());
         }
 
         if (settings.ChartScale != 1)
@@ -1024,7 +1024,7 @@ public sealed class ChartDataManager
             chartTemplate.ClusterVisualizationType = settings.clusterVisualization;
             chartTemplate.colorsettings = settings.Settings;
             chartTemplate.clusterSettings = settings.ClusterSettings;
-            chartTemplate.histogramInterval = (GetPriceInterval() != AllPriceInterval.Visible) ? GetPriceInterval() : AllPriceInterval.Day;
+            chartTemplate.histogramInterval = (GetPriceInterval() != AllPriceInterval.Visible) ? GetPriceInterval() : AllPriceInterval.CurrentDay;
             chartTemplate.ShowValueArea = settings.showCluster;
             chartTemplate.ShowPoc = settings.showGrid;
             chartTemplate.AlwaysOnTop = alwaysOnTop;
@@ -1104,7 +1104,7 @@ public sealed class ChartDataManager
     }
 
     /// <summary>
-    /// The value is a price in ticks multiplied by the tick size. For instruments whose fly flag is
+    /// The value is a price in ticks multiplied by the tick size. For instruments whose IsFractional flag is
     /// set, the fractional part is shown in 1/320 units; 101.5 prints its whole part, a separator
     /// and 160. Otherwise the settings' format string is used.
     /// </summary>
@@ -1113,7 +1113,7 @@ public sealed class ChartDataManager
         double num = vol * tick;
         if (!HasLiveSource())
         {
-            if (Instrument.fly)
+            if (Instrument.IsFractional)
             {
                 double num2 = Math.Truncate(num);
                 double num3 = Math.Truncate((num - num2) * 320.0);
@@ -1251,7 +1251,7 @@ public sealed class ChartDataManager
             Instrument.AddTicksHandler(OnNewTicks);
             Instrument.AddBigTradesHandler(OnBigTrades);
             Instrument.AddTradeHandler(OnBigTradeUpdate);
-            Instrument.fox(OnHistogramUpdated);
+            Instrument.AddHistogramHandler(OnHistogramUpdated);
         }
     }
 
@@ -1262,7 +1262,7 @@ public sealed class ChartDataManager
             Instrument.RemoveTicksHandler(OnNewTicks);
             Instrument.RemoveBigTradesHandler(OnBigTrades);
             Instrument.RemoveTradeHandler(OnBigTradeUpdate);
-            Instrument.foy(OnHistogramUpdated);
+            Instrument.RemoveHistogramHandler(OnHistogramUpdated);
         }
     }
 
@@ -1311,7 +1311,7 @@ public sealed class ChartDataManager
             }
 
             lastCandleChanged.SafeInvoke(Candles.Count - 1, settings.НомерПоследнейСвечки > Candles.Count - 5);
-            chartChanged.SafeInvoke(ChartControl.ChartChangedArgs.CandleNew);
+            chartChanged.SafeInvoke(ChartControl.ChartChangedArgs.NewCandle);
         }
         catch
         {
@@ -1384,8 +1384,8 @@ public sealed class ChartDataManager
 
                     // Only these intervals accumulate live ticks into the histogram; the others
                     // are refreshed only through OnHistogramUpdated or a session change.
-                    if (GetPriceInterval() == AllPriceInterval.Day || GetPriceInterval() == AllPriceInterval.Week ||
-                        GetPriceInterval() == AllPriceInterval.Month || GetPriceInterval() == AllPriceInterval.Quarter)
+                    if (GetPriceInterval() == AllPriceInterval.CurrentDay || GetPriceInterval() == AllPriceInterval.CurrentWeek ||
+                        GetPriceInterval() == AllPriceInterval.CurrentMonth || GetPriceInterval() == AllPriceInterval.Quarter)
                     {
                         HistogramCandle.CalculateTick(scaledItem);
                     }
@@ -1415,7 +1415,7 @@ public sealed class ChartDataManager
             bool newHighLow = UpdateMaxLevels(Candles[Candles.Count - 1]);
             chartChanged.SafeInvoke(newHighLow
                 ? ChartControl.ChartChangedArgs.NewHighLow
-                : ChartControl.ChartChangedArgs.NewTrade);
+                : ChartControl.ChartChangedArgs.NewTick);
         }
         catch (Exception ex)
         {

@@ -153,9 +153,9 @@ public sealed class ClusterBigTradeIndicator : SyveFen.Indicators.Indicator
 	private void InitQuotes()
 	{
 		// Start of the request window. The last candle's begin time is shifted into exchange-local
-		// time, truncated to the date and shifted back. With AddHoursForTimeSpan = 3, a begin of
+		// time, truncated to the date and shifted back. With TimeZoneOffset = 3, a begin of
 		// 22:00 UTC becomes 01:00 local on the next day, truncates to 00:00, and yields 21:00 UTC.
-		DateTime utcTime = _chart.Data.CandleCreator.RawCandles[_chart.Data.CandleCreator.RawCandles.Count - 1].BeginTime.AddHours((double)_instrument.AddHoursForTimeSpan).Date.AddHours(-(double)_instrument.AddHoursForTimeSpan);
+		DateTime utcTime = _chart.Data.CandleCreator.RawCandles[_chart.Data.CandleCreator.RawCandles.Count - 1].BeginTime.AddHours((double)_instrument.TimeZoneOffset).Date.AddHours(-(double)_instrument.TimeZoneOffset);
 		DateTime time = _chart.Data.CandleCreator.RawCandles[_chart.Data.CandleCreator.RawCandles.Count - 1].LastTime;
 		if (_instrument.Exchange != null)
 		{
@@ -168,7 +168,7 @@ public sealed class ClusterBigTradeIndicator : SyveFen.Indicators.Indicator
 				time = _instrument.Exchange.ToUtcTime(workingDateTime.Item2);
 			}
 		}
-		_instrument.RequestBigTradeHistory(utcTime, time, _aggregator.TrackedIndex, 0, 0, _chart.Data.DenyLoadingFromCluster, _aggregator);
+		_instrument.RequestBigTrades(utcTime, time, _aggregator.TrackedIndex, 0, 0, _chart.Data.IsHistoryOnly, _aggregator);
 	}
 
 	private void RequestBigTradeHistory(List<BigTrade> trades, int count)

@@ -255,7 +255,7 @@ public sealed class ClusterChart : PictureBox
     {
         var value = Level * instrument.TickSize;
 
-        if (instrument.Is32ndFormat)
+        if (instrument.IsFractional)
         {
             // In 32nd format, the integer part and the fractional part are printed separately. The
             // fraction is scaled by 32 × 10, so 0.5 gives 160.
@@ -276,7 +276,7 @@ public sealed class ClusterChart : PictureBox
             // from the engine keeps the previous snapshot.
             lock (bids)
             {
-                var tmpBids = instrument.MarketDepthEngine.GetAskQuotations();
+                var tmpBids = instrument.Depth.GetAsksSnapshot();
                 if (tmpBids != null)
                 {
                     bids = tmpBids;
@@ -285,7 +285,7 @@ public sealed class ClusterChart : PictureBox
 
             lock (asks)
             {
-                var tmpAsks = instrument.MarketDepthEngine.GetBidQuotations();
+                var tmpAsks = instrument.Depth.GetBidsSnapshot();
                 if (tmpAsks != null)
                 {
                     asks = tmpAsks;
@@ -316,7 +316,7 @@ public sealed class ClusterChart : PictureBox
         Viewport.SubscribeBigTradesUpdated(new BigTradeListHandler(FilterTrades));
 
         // При смене видимого диапазона запрашиваем сделки заново
-        window.Chart.Data.SubscribeRangeRequested(new Action<DateTime, DateTime, bool>((from, to, isLastRange) =>
+        window.Chart.Data.AddVisibleRangeHandler(new Action<DateTime, DateTime, bool>((from, to, isLastRange) =>
         {
             // A range change discards pending trades before the new request. isLastRange decides
             // whether live trades are accepted afterwards.
@@ -1105,7 +1105,7 @@ public sealed class ClusterChart : PictureBox
                 }
                 // While the feed is connected and history is still loading, a status image is
                 // drawn over the time scale.
-                if (AppSession.GetFeedClient().IsConnected() && !instrument.IsHistoryLoaded())
+                if (AppSession.GetFeedClient().IsConnected && !instrument.IsLoaded)
                 {
                     var image = Resources2.GetBitmap66();
                     e.Graphics.DrawImage(image, 0, antherSizeForFinPic.Y + 6, 230, 12);
@@ -1310,7 +1310,7 @@ public sealed class ClusterChart : PictureBox
 
                 if (ShowProfile)
                 {
-                    SyveFen.Candle profile = instrument.ProfileCandle;
+                    SyveFen.Candle profile = instrument.CurrentCandle;
                     var backgroundColor = ColorHelper.To(ColorSettings.BackGround);
                     var topAskColor = ColorHelper.To(ColorSettings.BuyColor);
                     var topBidColor = ColorHelper.To(ColorSettings.SellColor);

@@ -69,34 +69,34 @@ internal static class ContractHelper
     /// </summary>
     private static string GetExchange(this Instrument2 instrument)
     {
-        if (instrument.Exchange == ResourceStrings.LookupString(-1879462891))
+        if (instrument.ExchangeName == ResourceStrings.LookupString(-1879462891))
         {
             return ResourceStrings.LookupString(-1879462865);
         }
 
-        if (instrument.Exchange == ResourceStrings.LookupString(-1879461913))
+        if (instrument.ExchangeName == ResourceStrings.LookupString(-1879461913))
         {
             return ResourceStrings.LookupString(-1879461901);
         }
 
-        if (instrument.Exchange == ResourceStrings.LookupString(-1879461944))
+        if (instrument.ExchangeName == ResourceStrings.LookupString(-1879461944))
         {
             return ResourceStrings.LookupString(-1879461948);
         }
 
-        if (instrument.Exchange == ResourceStrings.LookupString(-1879461996))
+        if (instrument.ExchangeName == ResourceStrings.LookupString(-1879461996))
         {
             return ResourceStrings.LookupString(-1879461969);
         }
 
         if (!instrument.HasExpiration())
         {
-            return instrument.Exchange;
+            return instrument.ExchangeName;
         }
 
         // A default SecType on an expiring instrument gets a fixed exchange of its own, before any
         // name check.
-        if (instrument.Type == default(SecType))
+        if (instrument.SecType == default(SecType))
         {
             return ResourceStrings.LookupString(-1879460961);
         }
@@ -135,7 +135,7 @@ internal static class ContractHelper
         {
             Code = instrument.ToValidCode(),
             Exchange = instrument.GetExchange(),
-            Type = instrument.Type
+            Type = instrument.SecType
         };
 
         return filter;

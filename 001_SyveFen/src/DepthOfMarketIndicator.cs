@@ -125,13 +125,13 @@ public sealed class DepthOfMarketIndicator : Indicator
 			bool manualRange = !base.Chart.Data.IsAuto;
 			if (manualRange)
 			{
-				maxMin.Maximum = ChartScaling.TickToPrice(base.Chart.Data.Instrument.Depth.HighestAskPrice(), base.Chart.Parameters);
-				maxMin.Minimum = ChartScaling.TickToPrice(base.Chart.Data.Instrument.Depth.LowestBidPrice(), base.Chart.Parameters);
+				maxMin.Maximum = Chart.Parameters.ScaleValue(base.Chart.Data.Instrument.Depth.HighestAskPrice());
+				maxMin.Minimum = Chart.Parameters.ScaleValue(base.Chart.Data.Instrument.Depth.LowestBidPrice());
 			}
 			Value value = base.DataSerieses[0].GetValue(i);
-			value.value = ChartScaling.TickToPrice(base.Chart.Data.Instrument.Depth.HighestAskPrice(), Chart.Parameters);
+			value.value = Chart.Parameters.ScaleValue(base.Chart.Data.Instrument.Depth.HighestAskPrice());
 			Value value2 = base.DataSerieses[1].GetValue(i);
-			value2.value = ChartScaling.TickToPrice(base.Chart.Data.Instrument.Depth.LowestBidPrice(), Chart.Parameters);
+			value2.value = Chart.Parameters.ScaleValue(base.Chart.Data.Instrument.Depth.LowestBidPrice());
 		}
 	}
 

@@ -143,7 +143,7 @@ public sealed class DomPowerIndicator : Indicator
             {
                 var level = item;
                 var target = bids;
-                if (level.type == MarketDataType.Ask)
+                if (level.type == OBVENO.DataFeedsCore.MarketDataType.Ask)
                 {
                     target = asks;
                 }
@@ -297,15 +297,15 @@ public sealed class DomPowerIndicator : Indicator
             int index = Candles.Count - 1;
             DataSerieses[0].SetValue(new Value
             {
-                value = -_createdOnTimeframe.CurrentPriceOrders.Ask,
+                value = -_createdOnTimeframe.Depth.askVolume,
                 Color = dom.Asks,
             }, index);
             DataSerieses[1].SetValue(new Value
             {
-                value = _createdOnTimeframe.CurrentPriceOrders.Bid,
+                value = _createdOnTimeframe.Depth.bidVolume,
                 Color = dom.Bids,
             }, index);
-            double num2 = _createdOnTimeframe.CurrentPriceOrders.Bid - _createdOnTimeframe.CurrentPriceOrders.Ask;
+            double num2 = _createdOnTimeframe.Depth.bidVolume - _createdOnTimeframe.Depth.askVolume;
             Value value3 = DataSerieses[2].GetValue(index);
             Value value4 = DataSerieses[3].GetValue(index);
             if ((num2 > value3.value) || (value3.value == 0.0))

@@ -208,9 +208,9 @@ public static class DrawingHelpers
 
     public static void DrawTrendLine(this TrendLine current, ChartLayout converter, Graphics g, TimeAndSalesSettings render)
     {
-        int x1 = converter.GetColumnCenter(current.FirstBar, false);
+        int x1 = converter.GetColumnCenter(current.FirstPos, false);
 
-        int x2 = converter.GetColumnCenter(current.SecondBar, false);
+        int x2 = converter.GetColumnCenter(current.SecondPos, false);
 
         // offsetPoint.X is taken as the right edge of the drawing area; x past it is clipped back
         // to it along the line.
@@ -233,14 +233,14 @@ public static class DrawingHelpers
 
         // A ray extends from the first point to the right edge, to x = 0, or, when the line is
         // vertical, to the bottom or top by price direction.
-        if (current.IsRay)
+        if (current.Ray)
         {
-            if (current.SecondBar > current.FirstBar)
+            if (current.SecondPos > current.FirstPos)
             {
                 x2 = cnt;
                 y2 = Convert.ToInt32(k * x2 + b);
             }
-            else if (current.SecondBar < current.FirstBar)
+            else if (current.SecondPos < current.FirstPos)
             {
                 x2 = 0;
                 y2 = Convert.ToInt32(k * x2 + b);
@@ -301,7 +301,7 @@ public static class DrawingHelpers
             if (k != 0) x2 = Convert.ToInt32((y2 - b) / k);
         }
 
-        g.DrawLine(current.Pen, x1, y1, x2, y2);
+        g.DrawLine(new Pen(ColorHelper.To(current.Color), current.Width) { DashStyle = current.Style }, x1, y1, x2, y2);
     }
 
     /// <summary>

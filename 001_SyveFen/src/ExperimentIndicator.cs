@@ -87,8 +87,8 @@ public sealed class BigTradeIndicator : Indicator
             }
         }
 
-        _instrument.GetMarketDepthInfo(dateFrom, dateTo, _eventHub.TrackedIndex, 0, 0,
-            chartCore.Data.IsTickTest,
+        _instrument.RequestBigTrades(dateFrom, dateTo, _eventHub.TrackedIndex, 0, 0,
+            chartCore.Data.IsHistoryOnly,
             _eventHub);
     }
 
@@ -133,8 +133,8 @@ public sealed class BigTradeIndicator : Indicator
             if (isFirstLoad)
             {
                 _listBigTrades.AddRange (e);
-                if (!chartCore.Data.IsTickTest)
-                    _instrument.GetMarketDepthAsync (new Instrument2.BigTradeHandler (ecs =>
+                if (!chartCore.Data.IsHistoryOnly)
+                    _instrument.AddBigTradesHandler (new Instrument2.BigTradeHandler (ecs =>
                     {
                         lock (lockObj)
                         {

@@ -74,15 +74,15 @@ internal sealed class FavouritesManager
 			}
 			string classCode = name.Substring(name.IndexOf('.') + 1, name.Length - name.IndexOf('.') - 2);
 			Instrument2 template = (from e in Instruments
-				where e.Class == classCode && e.flx
+				where e.Class == classCode && e.IsCurrent
 				select e).FirstOrDefault();
 			if (template != null)
 			{
-				// The continuous entry is rebuilt from the first instrument of that class with flx
+				// The continuous entry is rebuilt from the first instrument of that class with IsCurrent
 				// set.
-				Instrument2 continuous = Instrument2.fqm(template);
+				Instrument2 continuous = Instrument2.CreateInstance(template);
 				continuous.Continuous = true;
-				continuous.fou(template);
+				continuous.CopyFrom(template);
 				favourites.Add(continuous);
 			}
 		}

@@ -50,9 +50,9 @@ public sealed class HighLowTapeIndicator : SyveFen.Indicators.Indicator
             
             if (i > 0)
             {
-                // The reset runs only when this check reports the two bar start times as being in
-                // the same interval, and lastDate keeps it to once per distinct start time.
-                if (chart.Data.InSameInterval(this.Candles[i-1].BeginTime,this.Candles[i].BeginTime,true))
+                // The reset runs only when this check reports a new session between the two bar
+                // start times, and lastDate keeps it to once per distinct start time.
+                if (chart.Data.IsNewSession(this.Candles[i-1].BeginTime,this.Candles[i].BeginTime,true))
                 {
                     if (lastDate != Candles[i].BeginTime)
                     {

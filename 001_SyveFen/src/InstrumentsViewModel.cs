@@ -45,9 +45,9 @@ internal sealed class InstrumentsViewModel : INotifyPropertyChanged
     {
         this.favouritesManager = new FavouritesManager();
         var najsestTest = this.favouritesManager.Instruments;
-        // One InstrumentCategoryGroup is built per distinct flw value, each holding that value's
+        // One InstrumentCategoryGroup is built per distinct ExchangeName value, each holding that value's
         // instruments.
-        var rozdel = najsestTest.GroupBy(testuj => testuj.flw).ToArray();
+        var rozdel = najsestTest.GroupBy(testuj => testuj.ExchangeName).ToArray();
         for (int i = 0; i < rozdel.Count(); i++)
         {
             var testuj = new ObservableCollection<Instrument2>(rozdel[i].ToList());
@@ -240,17 +240,17 @@ internal sealed class InstrumentsViewModel : INotifyPropertyChanged
 
         if (instrument.Continuous)
         {
-            instrument = instrument.fot();
+            instrument = instrument.GetOriginal();
 
             if (instrument == null)
             {
                 return;
             }
 
-            // Continuous favourites are matched by the instrument fot() returns rather than by
+            // Continuous favourites are matched by the instrument GetOriginal() returns rather than by
             // reference, so a different continuous object that maps to the same instrument is
             // still found and removed.
-            Instrument2 testFinds = this.favouriteInstruments.FirstOrDefault(itemToRemove => itemToRemove.Continuous && itemToRemove.fot() == instrument);
+            Instrument2 testFinds = this.favouriteInstruments.FirstOrDefault(itemToRemove => itemToRemove.Continuous && itemToRemove.GetOriginal() == instrument);
 
             if (testFinds != null)
             {
@@ -337,8 +337,8 @@ internal sealed class InstrumentsViewModel : INotifyPropertyChanged
 
             if (CollectionChecks.HasItems(instruments))
             {
-                // Entries with flx set are preferred; otherwise the first match is used.
-                var firstItem = instruments.FirstOrDefault(x => x.flx)
+                // Entries with IsCurrent set are preferred; otherwise the first match is used.
+                var firstItem = instruments.FirstOrDefault(x => x.IsCurrent)
                                 ?? instruments.First();
 
                 if (instruments.Count(x => x.Class == firstItem.Class) == instruments.Count())
@@ -375,7 +375,7 @@ internal sealed class InstrumentsViewModel : INotifyPropertyChanged
                         }
                     }
 
-                    Instrument2 test = obj.GroupInstruments.FirstOrDefault(x => x.flx && x.Continuous);
+                    Instrument2 test = obj.GroupInstruments.FirstOrDefault(x => x.IsCurrent && x.Continuous);
 
                     if (test != null)
                     {

@@ -165,13 +165,13 @@ internal sealed class DomRow
     }
 
     /// <summary>
-    /// The price equals level * step * multiplier. When fly is set, the fraction is shown in
+    /// The price equals level * step * multiplier. When IsFractional is set, the fraction is shown in
     /// 1/320ths. Example: 101.25 gives 101 and 80.
     /// </summary>
     private string FormatPrice(double level)
     {
         double price = level * priceStep * multiplier;
-        if (instrument.fly)
+        if (instrument.IsFractional)
         {
             double integerPart = Math.Truncate(price);
             // Truncation, not rounding, so a fraction just below a 1/320 step shows the lower
@@ -183,7 +183,7 @@ internal sealed class DomRow
 
         // Uses the instrument's format string at call time. The priceFormat copy taken in the
         // constructor is not read here.
-        return string.Format(instrument.fkj, price);
+        return string.Format(instrument.PriceFormat, price);
     }
 
     public readonly int Level;
@@ -198,7 +198,7 @@ internal sealed class DomRow
     {
         multiplier = num;
         priceStep = security.TickSize;
-        priceFormat = security.fkj;
+        priceFormat = security.PriceFormat;
         Level = level;
         this.Volume = priceInfo.Vol;
         this.trades = priceInfo.Ticks;

@@ -37,9 +37,9 @@ public sealed class MarketDataProvider : IOnlineDataProvider
 		foreach (OBVENOMarketDepthEventArgs atasmarketDepthEventArgs in depthEvents)
 		{
 			// Any depth type other than Bid is treated as Ask.
-			OBVENO.Indicators.MarketDataType dataType = (atasmarketDepthEventArgs.type == OBVENO.Types.MarketDataType.Bid) ? OBVENO.Indicators.MarketDataType.Bid : OBVENO.Indicators.MarketDataType.Ask;
+			OBVENO.Indicators.MarketDataType dataType = (atasmarketDepthEventArgs.type == OBVENO.DataFeedsCore.MarketDataType.Bid) ? OBVENO.Indicators.MarketDataType.Bid : OBVENO.Indicators.MarketDataType.Ask;
 			// Bid-side depth is given the Sell direction and ask-side depth the Buy direction.
-			OBVENO.DataFeedsCore.TradeDirection direction = (atasmarketDepthEventArgs.type == OBVENO.Types.MarketDataType.Bid) ? OBVENO.DataFeedsCore.TradeDirection.Sell : OBVENO.DataFeedsCore.TradeDirection.Buy;
+			OBVENO.DataFeedsCore.TradeDirection direction = (atasmarketDepthEventArgs.type == OBVENO.DataFeedsCore.MarketDataType.Bid) ? OBVENO.DataFeedsCore.TradeDirection.Sell : OBVENO.DataFeedsCore.TradeDirection.Buy;
 			MarketDataArg marketDataArg = new MarketDataArg
 			{
 				DataType = dataType,

@@ -162,7 +162,7 @@ public sealed class MarketDepthTracker
                         _depthList = _bidsList;
                         var temp = _asksList;
 
-                        if (order.type == MarketDataType.Ask)
+                        if (order.type == OBVENO.DataFeedsCore.MarketDataType.Ask)
                         {
                             _depthList = _asksList;
                             temp = _bidsList;

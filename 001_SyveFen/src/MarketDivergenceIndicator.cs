@@ -75,7 +75,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                 lastTime = this.instrument.Exchange.ToUtcTime(workingDateTime.Item2);
             }
         }
-        this.instrument.fqv(startTime, lastTime, this.eventHub.TrackedIndex, 0, 0, this.chart.Data.IsHistoryOnly, this.eventHub);
+        this.instrument.RequestBigTrades(startTime, lastTime, this.eventHub.TrackedIndex, 0, 0, this.chart.Data.IsHistoryOnly, this.eventHub);
     }
 
     public override void CalculateBar(int i)
@@ -750,4 +750,6 @@ public sealed class PriceLevel3
     public int BuyPrintVolume;
     public int SellPrintCount;
     public int BuyPrintCount;
+    /// <summary>Bought minus sold volume at the price.</summary>
+    public int Delta => CumulativeBuyVolume - CumulativeSellVolume;
 }

@@ -28,17 +28,17 @@ public sealed class MarketEventHub
         // The source handlers are attached once, here, and are never detached by this class; the
         // filter is what decides forwarding.
         TrackedIndex = DataFeedClient.NextSequence();
-        source.fpl(new CandleListHandler(ForwardCandlesUpdate));
-        source.fpd(new BigTradeListHandler(ForwardBigTradesUpdate));
-        source.fpn(new CandleIndexHandler(CandleUpdated));
-        source.fpp(new BlackBoxListHandler(BlackBoxUpdated));
-        source.fph((List<OBVENOMarketDepthEventArgs> depth, int appId) =>
+        source.AddCandlesReplyHandler(new CandleListHandler(ForwardCandlesUpdate));
+        source.AddBigTradesReplyHandler(new BigTradeListHandler(ForwardBigTradesUpdate));
+        source.AddCandleReplyHandler(new CandleIndexHandler(CandleUpdated));
+        source.AddBlackBoxHandler(new BlackBoxListHandler(BlackBoxUpdated));
+        source.AddDepthReplyHandler((List<OBVENOMarketDepthEventArgs> depth, int appId) =>
         {
             // The depth handler receives no appId, so it is filtered here before forwarding.
             if (appId != TrackedIndex) return;
             _depthUpdated?.Invoke(depth);
         });
-        source.fpf(new TimeIndexHandler((DateTime time, int appId) =>
+        source.AddProgressHandler(new TimeIndexHandler((DateTime time, int appId) =>
         {
             if (appId != TrackedIndex) return;
             _barTimeChanged?.Invoke(time, appId);

@@ -128,12 +128,12 @@ public sealed class MarketPowerIndicator : Indicator
 	#region Methods
 	private void GetBigTradesHistory()
 	{
-		// Start with the last candle's begin time, push it forward by PlayBackHours, then step
-		// back PlayBackHours from that day's midnight. When the exchange reports a working
+		// Start with the last candle's begin time, push it forward by TimeZoneOffset, then step
+		// back TimeZoneOffset from that day's midnight. When the exchange reports a working
 		// session, its bounds in UTC replace this window.
 		DateTime PlayBackTimeFrom = this.chart.Data.CandleCreator.RawCandles[this.chart.Data.CandleCreator.RawCandles.Count - 1].BeginTime;
-		DateTime PlayBackTimeTo = PlayBackTimeFrom.AddHours(this.instrument.PlayBackHours);
-		PlayBackTimeFrom = PlayBackTimeTo.Date.AddHours(-this.instrument.PlayBackHours);
+		DateTime PlayBackTimeTo = PlayBackTimeFrom.AddHours(this.instrument.TimeZoneOffset);
+		PlayBackTimeFrom = PlayBackTimeTo.Date.AddHours(-this.instrument.TimeZoneOffset);
 		PlayBackTimeTo = this.chart.Data.CandleCreator.RawCandles[this.chart.Data.CandleCreator.RawCandles.Count - 1].LastTime;
 		if (instrument.Exchange != null)
 		{
@@ -144,7 +144,7 @@ public sealed class MarketPowerIndicator : Indicator
 				PlayBackTimeTo = instrument.Exchange.ToUtcTime(workingDateTime.Item2);
 			}
 		}
-		this.instrument.GetHistory(PlayBackTimeFrom, PlayBackTimeTo, this._HMarket.TrackedIndex, 0, 0, chart.Data.IsHistoryOnly, this._HMarket);
+		this.instrument.RequestBigTrades(PlayBackTimeFrom, PlayBackTimeTo, this._HMarket.TrackedIndex, 0, 0, chart.Data.IsHistoryOnly, this._HMarket);
 	}
 	private void StartUpdate()
 	{

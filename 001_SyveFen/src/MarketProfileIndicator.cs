@@ -38,7 +38,7 @@ internal sealed class MarketProfileIndicator : SyveFen.Indicators.Indicator
 
     private void OnTicks(List<Tick> vvv)
     {
-        if (!_core.Data.IsTempData)
+        if (!_core.Data.IsHistoryOnly)
         {
             // Ticks arriving before any item exists are dropped.
             if (_lastItem != null)

@@ -202,13 +202,13 @@ public sealed class MultiMarketPowerIndicator : Indicator
             }
         }
 
-        _instrument.GetBigTradesData(
+        _instrument.RequestBigTrades(
             beginTime,
             last,
             _marketCache.TrackedIndex, 
             0, 
             0, 
-            _workspace.Data.ShowLastBar, 
+            _workspace.Data.IsHistoryOnly, 
             _marketCache);
     }
 
@@ -397,9 +397,9 @@ public sealed class MultiMarketPowerIndicator : Indicator
         {
             lock (_asyncLock)
             {
-                // Multi-day updates are ignored while the chart shows its last bar, and until the
+                // Multi-day updates are ignored while the chart is history-only, and until the
                 // first batch has been processed.
-                if (_workspace.Data.ShowLastBar)
+                if (_workspace.Data.IsHistoryOnly)
                     return;
 
                 if (!_async)

@@ -123,7 +123,7 @@ public sealed class OiClusterIndicator : SyveFen.Indicators.Indicator
 
     void RequestBigTrades()
     {
-        var candles = this.chart.Data.InstrumentTradesManager.Candles;
+        var candles = this.chart.Data.Candles;
         // Default window runs from the exchange-local midnight of the last candle's day, in UTC,
         // to that candle's end. With UtcOffset 3 and a last candle at 22:30 UTC, local time is
         // 01:30 next day, so from is 21:00 UTC. An exchange working session replaces both ends.
@@ -142,7 +142,7 @@ public sealed class OiClusterIndicator : SyveFen.Indicators.Indicator
             }
         }
 
-        this.instrument.AddBigTradesHandler(from, time, this.eventHub.TrackedIndex, 0, 0, this.chart.Data.TimeFrame, this.eventHub);
+        this.instrument.RequestBigTrades(from, time, this.eventHub.TrackedIndex, 0, 0, this.chart.Data.IsHistoryOnly, this.eventHub);
     }
 
     private void OnBigTradesReceived(List<BigTrade> trades, int count)

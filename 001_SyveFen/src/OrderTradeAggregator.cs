@@ -60,7 +60,7 @@ public sealed class OrderTradeAggregator
                     var code = n.Key.Security.Code;
                     if (code != null)
                     {
-                        ChartWindows.Instrument2 instrument = AppSession.GetFeedClient().hyv(n.Key.Security);
+                        ChartWindows.Instrument2 instrument = AppSession.GetFeedClient().FindSecurityBinding(n.Key.Security);
                         return instrument == fd.Symbol;
                     }
 

@@ -110,9 +110,9 @@ public sealed class SpreadCalculator : BaseLoggerSource
     DateTime dateTime1 = new DateTime();
     foreach (KeyValuePair<string, Instrument2> keyValuePair in this.instruments)
     {
-      DateTime dateTime2 = keyValuePair.Value.Buffer.BeginTime;
+      DateTime dateTime2 = keyValuePair.Value.TickBuffer.BeginTime;
       if (dateTime2.Date > dateTime1)
-        dateTime1 = keyValuePair.Value.Buffer.BeginTime.Date;
+        dateTime1 = keyValuePair.Value.TickBuffer.BeginTime.Date;
     }
     return dateTime1;
   }
@@ -123,7 +123,7 @@ public sealed class SpreadCalculator : BaseLoggerSource
     foreach (Instrument2 instrument in this.instruments.Values)
     {
       if (!instrument.IsLoaded)
-        AppSession.GetSoundPlayer().RequestSymbol(instrument.Id);
+        AppSession.GetSoundPlayer().SubscribeInstrument(instrument.InstrumentId);
     }
     // Blocks the calling thread, polling every 100 ms, until every leg reports loaded. If a leg
     // never loads, this never returns.
@@ -148,7 +148,7 @@ public sealed class SpreadCalculator : BaseLoggerSource
     {
       if (this.LowerFormula.IndexOf(symbol.Name.ToLower(), StringComparison.Ordinal) == -1)
         continue;
-      string key = ResourceStrings.LookupString(-1879482902) + symbol.Id.ToString((IFormatProvider) CultureInfo.InvariantCulture);
+      string key = ResourceStrings.LookupString(-1879482902) + symbol.InstrumentId.ToString((IFormatProvider) CultureInfo.InvariantCulture);
       // A '-' inside a key would read as subtraction, so it becomes '~'.
       key = key.Replace('-', '~');
       this.instruments.Add(key, symbol);
@@ -178,10 +178,10 @@ public sealed class SpreadCalculator : BaseLoggerSource
             continue;
           // Uses the first active instrument of that class. If none is active the class text stays
           // in the formula and later counts as an unknown symbol.
-          Instrument2 instrument = allSymbols.FirstOrDefault(e => e.Class == target.Class && e.IsActive);
+          Instrument2 instrument = allSymbols.FirstOrDefault(e => e.Class == target.Class && e.IsCurrent);
           if (instrument != null)
           {
-            string key = ResourceStrings.LookupString(-1879482915) + instrument.Id.ToString((IFormatProvider) CultureInfo.InvariantCulture);
+            string key = ResourceStrings.LookupString(-1879482915) + instrument.InstrumentId.ToString((IFormatProvider) CultureInfo.InvariantCulture);
             key = key.Replace('-', '~');
             // A key already present is neither re-added nor substituted. The search then moves on
             // from startIndex + 1.
@@ -245,7 +245,7 @@ public sealed class SpreadCalculator : BaseLoggerSource
       {
         if (this.instruments.ContainsKey(entry.FallbackName))
           entry.Symbol = this.instruments[entry.FallbackName];
-        entry.Multiplier = this.Config.IsCalculationByPointValue ? entry.Symbol.Ratio : 1.0;
+        entry.Multiplier = this.Config.IsCalculationByPointValue ? entry.Symbol.PriceMultiplier : 1.0;
         str = str + Environment.NewLine + entry;
       }
       LoggerHelper.LogInfo(this, str, new object[0]);
@@ -256,7 +256,7 @@ public sealed class SpreadCalculator : BaseLoggerSource
       foreach (Instrument2 instrument in this.instruments.Values)
       {
         if (!instrument.IsLoaded)
-          AppSession.GetSoundPlayer().RequestSymbol(instrument.Id);
+          AppSession.GetSoundPlayer().SubscribeInstrument(instrument.InstrumentId);
       }
       while (this.instruments.Values.Any(v => !v.IsLoaded))
         Thread.Sleep(100);
@@ -269,16 +269,16 @@ public sealed class SpreadCalculator : BaseLoggerSource
         else
           this.NormalizedName = this.NormalizedName.Replace(instrument.Class.ToLower(), instrument.Code.ToLower() + ResourceStrings.LookupString(-1879482974));
         // LastTradeTime ends as the newest trade time across all legs.
-        if (instrument.LastTradeTime > this.LastTradeTime)
-          this.LastTradeTime = instrument.LastTradeTime;
+        if (instrument.LastTickTime > this.LastTradeTime)
+          this.LastTradeTime = instrument.LastTickTime;
         if (instrument.GetDecimals() > num1)
           num1 = instrument.GetDecimals();
       }
       foreach (KeyValuePair<string, Instrument2> keyValuePair in this.instruments)
       {
         KeyValuePair<string, Instrument2> pair = keyValuePair;
-        pair.Value.AddTradesHandler(new Instrument2.BigTradeHandler(trades => this.ProcessTrades(trades, pair)));
-        pair.Value.AddBigTradesHandler(new Instrument2.TradeCallback(trade => this.OnBigTrade(trade, pair)));
+        pair.Value.AddBigTradesHandler(new Instrument2.BigTradeHandler(trades => this.ProcessTrades(trades, pair)));
+        pair.Value.AddTradeHandler(new Instrument2.TradeCallback(trade => this.OnBigTrade(trade, pair)));
         pair.Value.AddDepthHandler(new DepthEventsHandler(depth => this.OnDepthChanged(pair)));
       }
       // The finest leg precision sets the default tick. For example, a maximum of 2 decimals gives
@@ -302,13 +302,13 @@ public sealed class SpreadCalculator : BaseLoggerSource
         ConfigBundle parsed = this.parser.ParseFormula(this.LowerFormula);
         foreach (KeyValuePair<string, Instrument2> keyValuePair in this.instruments)
         {
-          double num3 = this.Config.IsCalculationByPointValue ? keyValuePair.Value.Ratio : 1.0;
+          double num3 = this.Config.IsCalculationByPointValue ? keyValuePair.Value.PriceMultiplier : 1.0;
           double num4 = keyValuePair.Value.TickSize;
           PriceTimeEntry entry = new PriceTimeEntry();
           entry.Time = DateTime.Now;
           // Price is stored in ticks. Ticks × tick size gives the value, times Ratio when
           // calculating by point value.
-          entry.Price = Convert.ToDecimal(keyValuePair.Value.Price * num4 * num3);
+          entry.Price = Convert.ToDecimal(keyValuePair.Value.LastPrice * num4 * num3);
           dictionary1.Add(keyValuePair.Key, entry);
         }
         PriceTimeEntry left1 = this.parser.Substitute(parsed.Names, dictionary1);
@@ -350,8 +350,8 @@ public sealed class SpreadCalculator : BaseLoggerSource
       foreach (KeyValuePair<string, Instrument2> keyValuePair in this.instruments)
       {
         KeyValuePair<string, Instrument2> pair = keyValuePair;
-        pair.Value.RemoveTradesHandler(new Instrument2.BigTradeHandler(trades => this.ProcessTrades(trades, pair)));
-        pair.Value.RemoveBigTradesHandler(new Instrument2.TradeCallback(trade => this.OnBigTrade(trade, pair)));
+        pair.Value.RemoveBigTradesHandler(new Instrument2.BigTradeHandler(trades => this.ProcessTrades(trades, pair)));
+        pair.Value.RemoveTradeHandler(new Instrument2.TradeCallback(trade => this.OnBigTrade(trade, pair)));
         pair.Value.RemoveDepthHandler(new DepthEventsHandler(depth => this.OnDepthChanged(pair)));
       }
     }
@@ -386,7 +386,7 @@ public sealed class SpreadCalculator : BaseLoggerSource
     bool flag = this.bundle.OptionFlags[pair.Key];
     if (this.Config.Type == SpreadSettings.SpreadType.Short)
       flag = !flag;
-    double num = this.Config.IsCalculationByPointValue ? pair.Value.Ratio : 1.0;
+    double num = this.Config.IsCalculationByPointValue ? pair.Value.PriceMultiplier : 1.0;
     if (flag)
     {
       // A missing level or a zero price is skipped, so that leg keeps its previous value on that
@@ -438,7 +438,7 @@ public sealed class SpreadCalculator : BaseLoggerSource
     bool flag = this.bundle.OptionFlags[pair.Key];
     if (this.Config.Type == SpreadSettings.SpreadType.Short)
       flag = !flag;
-    double num = this.Config.IsCalculationByPointValue ? pair.Value.Ratio : 1.0;
+    double num = this.Config.IsCalculationByPointValue ? pair.Value.PriceMultiplier : 1.0;
     foreach (BigTrade trade in trades)
     {
       source.Add(new PriceTimeEntry()
@@ -745,13 +745,13 @@ public sealed class SpreadCalculator : BaseLoggerSource
       BigTrade trade = new BigTrade();
       trade.Prints.Add(new Tick()
       {
-        Time = pair.Value.LastTradeTime
+        Time = pair.Value.LastTickTime
       });
-      int price = pair.Value.Price;
+      int price = pair.Value.LastPrice;
       trade.LastPrice = price;
       trade.FirstPrice = price;
       MarketData level = new MarketData();
-      level.Price = pair.Value.Price;
+      level.Price = pair.Value.LastPrice;
       level.Volume = 1;
       trade.PrevBid = level;
       trade.NewBid = level;

@@ -109,7 +109,7 @@ public sealed class TapePatternsIndicator : Indicator
             }
         }
 
-        _instrument.GetRangeAsync(from, to, _eventHub.TrackedIndex, 0, 0, _chart.Data.IsHistoryOnly, _eventHub);
+        _instrument.RequestBigTrades(from, to, _eventHub.TrackedIndex, 0, 0, _chart.Data.IsHistoryOnly, _eventHub);
     }
 
     private void SubscribeAndDownload()

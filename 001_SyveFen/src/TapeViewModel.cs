@@ -232,7 +232,7 @@ internal sealed class TapeViewModel : INotifyPropertyChanged
         int openInterest = 0;
         int previousOpenInterest = 0;
         int openInterestDelta = 0;
-        if (this.Instrument.IsAggregatedHistory())
+        if (this.Instrument.IsRussianMarket())
         {
           OBVENO.Types.Tick lastTick = e.Prints.LastOrDefault<OBVENO.Types.Tick>();
           if (lastTick != null)
@@ -367,7 +367,7 @@ internal sealed class TapeViewModel : INotifyPropertyChanged
                 Sizes = $"{e.PrevBid.Volume} x {e.PrevAsk.Volume}",
                 Foreground = foreground,
                 Background = background,
-                Time = e.Time.AddHours((double)this.Instrument.TimeShiftToAdd).ToString(format)
+                Time = e.Time.AddHours((double)this.Instrument.TimeZoneOffset).ToString(format)
               });
             string data;
             if (this.ColorSettings.ShowDoi && openInterestDelta != 0)
@@ -376,7 +376,7 @@ internal sealed class TapeViewModel : INotifyPropertyChanged
               data = e.CumulativeVol.ToString((IFormatProvider) CultureInfo.InvariantCulture);
             collection.Insert(0, new BigTradeViewModel(e)
             {
-              Time = e.Time.AddHours((double)this.Instrument.TimeShiftToAdd).ToString(format),
+              Time = e.Time.AddHours((double)this.Instrument.TimeZoneOffset).ToString(format),
               ID = e.ID,
               Price = this.FormatPrice(e.FirstPrice),
               Volume = data,
@@ -406,7 +406,7 @@ internal sealed class TapeViewModel : INotifyPropertyChanged
             if (this.ColorSettings.ShowLevelI)
               collection.Insert(0, new BigTradeViewModel(e)
               {
-                Time = e.Time.AddHours((double)this.Instrument.TimeShiftToAdd).ToString(format),
+                Time = e.Time.AddHours((double)this.Instrument.TimeZoneOffset).ToString(format),
                 ID = e.ID,
                 Bid = this.FormatPrice(e.PrevBid.Price),
                 Ask = this.FormatPrice(e.PrevAsk.Price),
@@ -452,7 +452,7 @@ internal sealed class TapeViewModel : INotifyPropertyChanged
                   data = print.Print.Volume.ToString((IFormatProvider) CultureInfo.InvariantCulture);
                 collection.Insert(0, new BigTradeViewModel(e)
                 {
-                  Time = e.Time.AddHours((double)this.Instrument.TimeShiftToAdd).ToString(format),
+                  Time = e.Time.AddHours((double)this.Instrument.TimeZoneOffset).ToString(format),
                   ID = e.ID,
                   Price = this.FormatPrice(print.Print.Price),
                   Volume = data,
@@ -495,7 +495,7 @@ internal sealed class TapeViewModel : INotifyPropertyChanged
                   Foreground = foreground,
                   Background = background,
                   UpDown = this.BoolToPlusMinus(plusMinus),
-                  Time = e.Time.AddHours((double)this.Instrument.TimeShiftToAdd).ToString(format)
+                  Time = e.Time.AddHours((double)this.Instrument.TimeZoneOffset).ToString(format)
                 });
               }
             }
@@ -606,8 +606,8 @@ internal sealed class TapeViewModel : INotifyPropertyChanged
 
   private string FormatPrice(double price)
   {
-    double num1 = price * this.Instrument.TickCost;
-    if (this.Instrument.IsIntegerPriceFormat)
+    double num1 = price * this.Instrument.TickSize;
+    if (this.Instrument.IsFractional)
     {
       double num2 = Math.Truncate(num1);
       // The integer price format shows whole units, then 320ths of the remainder padded to two

@@ -11,6 +11,10 @@ public sealed class ToggleVerticalLine : VerticalLine
 
     public bool IsVisible;
 
+    public ToggleVerticalLine(SyveFen.Chartingg.ChartCore chart) : base(chart)
+    {
+    }
+
     /* ======================================= Methods ======================================= */
 
     public override void Draw(Graphics graphics)

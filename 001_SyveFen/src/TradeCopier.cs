@@ -175,7 +175,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 			followerPortfolio = value;
 			// The follower connector is stored so instrument-loaded events from other connectors
 			// can be ignored.
-			followerConnector = AppSession.GetFeedClient().iaw(followerPortfolio);
+			followerConnector = AppSession.GetFeedClient().FindConnector(followerPortfolio);
 			LoadPortfolio(followerPortfolio, provider: false);
 			OnPropertyChanged("FollowerPortfolio");
 		}
@@ -244,7 +244,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 		{
 			throw new Exception(Resources.ProviderAndFollowerPortfoliosCannotBeTheSame);
 		}
-		if (Mode == AutofollowMode.Unknown)
+		if (Mode == AutofollowMode.Disable)
 		{
 			throw new Exception(Resources.ModeIsNotSelected);
 		}
@@ -292,7 +292,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 		copiedOrders.Clear();
 		ObservableCollection<Order> orders = (provider ? ProviderOrdersCollection : FollowerOrdersCollection);
 		ObservableCollection<Position> positions = (provider ? ProviderPositionCollection : FollowerPositionCollection);
-		List<Portfolio> portfolios = AppSession.GetFeedClient().iav(portfolio);
+		List<Portfolio> portfolios = AppSession.GetFeedClient().GetPortfolioGroup(portfolio);
 		if (provider)
 		{
 			lock (providerPortfolios)
@@ -325,7 +325,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 			positions.Add(item2);
 			EnsureInstrument(item2.Security);
 		}
-		IDataFeedConnector connector = AppSession.GetFeedClient().iaw(portfolio);
+		IDataFeedConnector connector = AppSession.GetFeedClient().FindConnector(portfolio);
 		if (connector != null)
 		{
 			SetConnectionState(connector.IsConnected, provider);
@@ -395,7 +395,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 		if (instrument == null)
 		{
 			LoggerHelper.LogInfo(this, Resources.SecurityIsNotFound, new object[] { security.Code });
-			MainViewModel.LogToView(security.Code, Resources.UnableToFindSecurity, true);
+			MainWindow.LogToView(security.Code, Resources.UnableToFindSecurity, true);
 			return;
 		}
 		instruments.Add(security, instrument);
@@ -413,7 +413,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 		// This throws KeyNotFoundException when EnsureInstrument found no instrument. Callers
 		// catch it and log it as a send failure.
 		Instrument2 instrument = instruments[security];
-		if (!instrument.fkk)
+		if (!instrument.IsLoaded)
 		{
 			lock (subscribedInstruments)
 			{
@@ -423,8 +423,8 @@ public sealed class TradeCopier : INotifyPropertyChanged
 				}
 				subscribedInstruments.Add(instrument);
 			}
-			instrument.foz(OnInstrumentLoaded);
-			AppSession.GetSoundPlayer().eyo(instrument.fke);
+			instrument.AddSecurityHandler(OnInstrumentLoaded);
+			AppSession.GetSoundPlayer().SubscribeInstrument(instrument.InstrumentId);
 			return;
 		}
 		OnInstrumentLoaded(instrument, null, followerConnector);
@@ -753,7 +753,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 
 	private Position FindPosition(Security security, Portfolio portfolio)
 	{
-		List<Portfolio> allPortfoliosFromMainParent = AppSession.GetFeedClient().iav(portfolio);
+		List<Portfolio> allPortfoliosFromMainParent = AppSession.GetFeedClient().GetPortfolioGroup(portfolio);
 		return AppSession.GetFeedClient().Positions.FirstOrDefault((Position p) => p.Security == security && allPortfoliosFromMainParent.Contains(p.Portfolio));
 	}
 
@@ -827,7 +827,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 				if (instrument == loaded)
 				{
 					list.Add(item);
-					Security followerSecurity = loaded.frs()[followerConnector];
+					Security followerSecurity = loaded.GetSecurities()[followerConnector];
 					securityMap.TryAdd(item.Security, followerSecurity);
 					SyncPosition(followerSecurity, item);
 				}
@@ -845,7 +845,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 				if (instrument == loaded2)
 				{
 					list2.Add(item3);
-					Security followerSecurity2 = loaded2.frs()[followerConnector];
+					Security followerSecurity2 = loaded2.GetSecurities()[followerConnector];
 					securityMap.TryAdd(item3.Security, followerSecurity2);
 					CopyOrder(followerSecurity2, item3);
 				}
@@ -863,7 +863,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 				if (instrument == loaded3)
 				{
 					list3.Add(item5);
-					Security followerSecurity3 = loaded3.frs()[followerConnector];
+					Security followerSecurity3 = loaded3.GetSecurities()[followerConnector];
 					securityMap.TryAdd(item5, followerSecurity3);
 				}
 			}
@@ -878,7 +878,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 		{
 			subscribedInstruments.Remove(instrument);
 		}
-		instrument.fpa(OnInstrumentLoaded);
+		instrument.RemoveSecurityHandler(OnInstrumentLoaded);
 	}
 
 	/// <summary>

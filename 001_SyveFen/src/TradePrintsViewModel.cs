@@ -82,8 +82,8 @@ internal sealed class TradePrintsViewModel : INotifyPropertyChanged
         // Set to false before the period is selected; choosing the first period below switches it
         // back to true.
         IsRealTime = false;
-        StartDate = instrument.LastTime.Date;
-        EndDate = instrument.LastTime;
+        StartDate = instrument.LastTickTime.Date;
+        EndDate = instrument.LastTickTime;
         SelectedDatePeriod = datePeriods[0];
         Title = ResourceStrings.LookupString(-1879506854);
         // Highlights are reapplied on theme change because the brushes depend on the theme.
@@ -92,8 +92,8 @@ internal sealed class TradePrintsViewModel : INotifyPropertyChanged
         // For an instrument not loaded yet, the table is rebuilt once loading completes.
         if (!instrument.IsLoaded)
         {
-            instrument.AddLoadedHandler(DataSourceOnUpdatePrints);
-            AppSession.GetSoundPlayer().Register(instrument.Security);
+            instrument.GetDataFinished += DataSourceOnUpdatePrints;
+            AppSession.GetSoundPlayer().SubscribeInstrument(instrument.InstrumentId);
         }
 
         // Subscription happens after the fields above are set, since SetDataSource reads
@@ -463,10 +463,10 @@ internal sealed class TradePrintsViewModel : INotifyPropertyChanged
         // after another row overtakes it.
         ResetHighlights();
 
-        DomRow maxTrades = PrintsCollection.MaxBy(x => x.trades);
-        DomRow maxVolume = PrintsCollection.MaxBy(x => x.Volume);
-        DomRow maxDelta = PrintsCollection.MaxBy(x => x.delta);
-        DomRow minDelta = PrintsCollection.MinBy(x => x.delta);
+        DomRow maxTrades = PrintsCollection.MaxBy(x => x.trades).First();
+        DomRow maxVolume = PrintsCollection.MaxBy(x => x.Volume).First();
+        DomRow maxDelta = PrintsCollection.MaxBy(x => x.delta).First();
+        DomRow minDelta = PrintsCollection.MinBy(x => x.delta).First();
 
         maxTrades.TradesBrush = BarColorizer.GetHighBrush();
         maxVolume.VolumeBrush = BarColorizer.GetHighBrush();
@@ -508,7 +508,7 @@ internal sealed class TradePrintsViewModel : INotifyPropertyChanged
         candle = scaledCandle;
         // If the loaded data ends within 60 seconds of the instrument's last time, live ticks
         // continue it.
-        if (Math.Abs((candle.LastTime - instrument.LastTime).TotalSeconds) < 60)
+        if (Math.Abs((candle.LastTime - instrument.LastTickTime).TotalSeconds) < 60)
             isRealTime = true;
         DataSourceOnClearPrints();
         IsEnabledApply = true;

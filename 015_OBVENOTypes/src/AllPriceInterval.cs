@@ -12,6 +12,11 @@ namespace OBVENO.Types
 	    LastWeek,
 	    LastDay,
 	    LastMonth,
-	    Custom
+	    Custom,
+	    // The chart histogram's own ranges: quarter, year, the visible (selected) bars, all history.
+	    Quarter,
+	    Year,
+	    Visible,
+	    All
 	}
 }

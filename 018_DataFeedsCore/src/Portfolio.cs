@@ -122,6 +122,9 @@ namespace OBVENO.DataFeedsCore
 		[MapIgnore]
 		public int ObvenoId { get; set; }
 
+		/// <summary>A portfolio the user removed: kept in the cache, left out of the program's lists.</summary>
+		public bool IsLocked { get; set; }
+
 		[MapIgnore]
 		public EntityType EntityType => EntityType.Portfolio;
 

@@ -93,7 +93,7 @@ namespace ChartWindows
 				}
 			}
 			trayIcon.Dispose();
-			AppSession.GetFeedClient().CloseConnection();
+			AppSession.GetFeedClient().DisconnectAll();
 		}
 
 		private void AddLogItem(LogItem item)
@@ -112,7 +112,7 @@ namespace ChartWindows
 			// The icon is hidden first and shown again only while the feed client reports a
 			// connection.
 			trayImage.Visibility = Visibility.Hidden;
-			if (AppSession.GetFeedClient().IsConnected())
+			if (AppSession.GetFeedClient().IsConnected)
 			{
 				trayImage.Visibility = Visibility.Visible;
 			}
@@ -200,7 +200,7 @@ namespace ChartWindows
 				// the position's average price unless the dialog changed it.
 				result.Order.Unfilled = 0;
 				result.Order.State = OrderStates.Done;
-				AppSession.GetFeedClient().SendOrder(result);
+				AppSession.GetFeedClient().ProcessTrade(result);
 			}
 		}
 

@@ -64,7 +64,7 @@ namespace ChartWindows
 			{
 				throw new InvalidOperationException(string.Format(ResourceStrings.LookupString(-1879453284), portfolio.AccountID));
 			}
-			Security result = instrument.frs().TryGetValue(dataFeedConnector);
+			Security result = instrument.GetSecurities().TryGetValue(dataFeedConnector);
 			if (result == null)
 			{
 				throw new InvalidOperationException(string.Format(ResourceStrings.LookupString(-1879453319), security.SecurityId, portfolio.AccountID));

@@ -36,7 +36,7 @@ namespace ChartWindows
     public BigTradeWindow(Instrument2 instrument)
     {
       this.instrument = instrument;
-      this.instrument.fpv(new Instrument2.BigTradeHandler(delegate(List<BigTrade> trades)
+      this.instrument.AddBigTradesHandler(new Instrument2.BigTradeHandler(delegate(List<BigTrade> trades)
       {
         List<BigTrade> expired = this.TradeBubbles.Where(pair => pair.Value.Timestamp < DateTime.Now.AddSeconds(-this.MaxAgeSeconds)).Select(GetTradeKey).ToList();
         foreach (BigTrade trade in expired)

@@ -162,22 +162,22 @@ namespace ChartWindows
 		{
 			if (FirstNameTextBox.Text == string.Empty || !IsAscii(FirstNameTextBox.Text))
 			{
-				WPFMessageBox.Show(this, Resources.mze(), ResourceStrings.LookupString(-1879446135), MessageBoxButton.OK, MessageBoxImage.Hand);
+				WPFMessageBox.Show(this, SyveFen.Properties.Resources.mze(), ResourceStrings.LookupString(-1879446135), MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
 			}
 			if (LastNameTextBox.Text == string.Empty || !IsAscii(LastNameTextBox.Text))
 			{
-				WPFMessageBox.Show(this, Resources.mzf(), ResourceStrings.LookupString(-1879446135), MessageBoxButton.OK, MessageBoxImage.Hand);
+				WPFMessageBox.Show(this, SyveFen.Properties.Resources.mzf(), ResourceStrings.LookupString(-1879446135), MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
 			}
 			if (EmailTextBox.Text == string.Empty)
 			{
-				WPFMessageBox.Show(this, Resources.mzd(), ResourceStrings.LookupString(-1879446135), MessageBoxButton.OK, MessageBoxImage.Hand);
+				WPFMessageBox.Show(this, SyveFen.Properties.Resources.mzd(), ResourceStrings.LookupString(-1879446135), MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
 			}
 			if (!IsValidEmail(EmailTextBox.Text))
 			{
-				WPFMessageBox.Show(this, Resources.mon(), ResourceStrings.LookupString(-1879446135), MessageBoxButton.OK, MessageBoxImage.Hand);
+				WPFMessageBox.Show(this, SyveFen.Properties.Resources.mon(), ResourceStrings.LookupString(-1879446135), MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
 			}
 			isBusy = true;

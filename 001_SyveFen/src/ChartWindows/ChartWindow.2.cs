@@ -38,9 +38,7 @@ namespace ChartWindows
                 addIndicatorMenu.Image = SyveFen.Properties.Resources.Settings;
 
                 duplicateMenu.Text = SyveFen.Properties.Resources.Route;
-                // The route window opens with true and no second argument, the same as every other
-                // route request made from this menu.
-                duplicateMenu.Click += (e, g) => { OpenRouteWindow(true, null); };
+                duplicateMenu.Click += (e, g) => { LoadChart(true, null); };
                 duplicateMenu.Image = SyveFen.Properties.Resources.folder_20;
 
 

@@ -686,7 +686,7 @@ namespace ChartWindows
                         return;
                     }
                     if (this.Chart.TradingManager.SelectedStrategy != null) {
-                        StrategySettingsWindow settingsWindow = new StrategySettingsWindow(this.Chart.TradingManager.SelectedStrategy);
+                        PropertyBrowser settingsWindow = new PropertyBrowser(this.Chart.TradingManager.SelectedStrategy);
                         settingsWindow.Owner = this;
                         settingsWindow.ShowDialog();
                     }

@@ -136,11 +136,11 @@ namespace ChartWindows
 				{
 					// New delegate instances still remove the earlier handlers, because delegates
 					// compare equal by target and method.
-					this.eventSource.UnsubscribeCandlesUpdated(new CandleListHandler(this.OnCandlesUpdated));
+					this.eventSource.UnsubscribeCandlesUpdated(new CandleListHandler(this.OnCandlesLoaded));
 					this.eventSource.UnsubscribeBarTimeChanged(new TimeIndexHandler(this.OnBarTimeChanged));
 				}
 				this.Chart.Data.StopLiveData();
-				this.SaveWindowSettings();
+				this.UnsubscribeTrading();
 				// The instrument's observer count is lowered only while the content grid is
 				// visible. With no instrument it stays untouched.
 				bool flag2 = this.ContentGrid.Visibility == Visibility.Visible;
@@ -179,7 +179,7 @@ namespace ChartWindows
 				// reuse it.
 				if (drawingObjectRemover == null)
 				{
-					drawingObjectRemover = new Action<DrawingObject>(this.DeleteDrawing);
+					drawingObjectRemover = new Action<DrawingObject>(DeleteDrawing);
 				}
 				this.Chart.Data.DrawingObjects.ForEach(drawingObjectRemover);
 				this.updateThread.Abort();
@@ -211,11 +211,11 @@ namespace ChartWindows
 		{
 			try
 			{
-				// The Balance, ClusterProfile and Candle modes all hide labels and the main menu
+				// The Line, Bar and Candles modes all hide labels and the main menu
 				// and show 5 candles.
 				this.Chart.Parameters.showLabels = false;
 				this.MainMenu.Visibility = Visibility.Collapsed;
-				this.Chart.Parameters.barsType = BarsType.Balance;
+				this.Chart.Parameters.barsType = BarsType.Line;
 				this.Chart.Parameters.candleCount = 5;
 				this.Chart.DrawNow(ChartControl.ChartChangedArgs.ChartCoordinatesChanged);
 			}
@@ -230,7 +230,7 @@ namespace ChartWindows
 			{
 				this.Chart.Parameters.showLabels = false;
 				this.MainMenu.Visibility = Visibility.Collapsed;
-				this.Chart.Parameters.barsType = BarsType.ClusterProfile;
+				this.Chart.Parameters.barsType = BarsType.Bar;
 				this.Chart.Parameters.candleCount = 5;
 				this.Chart.DrawNow(ChartControl.ChartChangedArgs.ChartCoordinatesChanged);
 			}
@@ -245,7 +245,7 @@ namespace ChartWindows
 			{
 				this.Chart.Parameters.showLabels = false;
 				this.MainMenu.Visibility = Visibility.Collapsed;
-				this.Chart.Parameters.barsType = BarsType.Candle;
+				this.Chart.Parameters.barsType = BarsType.Candles;
 				this.Chart.Parameters.candleCount = 5;
 				this.Chart.DrawNow(ChartControl.ChartChangedArgs.ChartCoordinatesChanged);
 			}
@@ -261,7 +261,7 @@ namespace ChartWindows
 				// Unlike the other compact modes, this one leaves candleCount as it was.
 				this.MainMenu.Visibility = Visibility.Collapsed;
 				this.Chart.Parameters.showLabels = false;
-				this.Chart.Parameters.barsType = BarsType.TickChartBitAsk;
+				this.Chart.Parameters.barsType = BarsType.TransparentCandles;
 				this.Chart.DrawNow(ChartControl.ChartChangedArgs.ChartCoordinatesChanged);
 			}
 			catch
@@ -277,7 +277,7 @@ namespace ChartWindows
 				// The histogram view shows 141 candles, while the standard cluster view shows 100.
 				// Both make the main menu visible again.
 				this.Chart.Parameters.candleCount = 141;
-				this.Chart.Parameters.barsType = BarsType.Cluster;
+				this.Chart.Parameters.barsType = BarsType.Clusters;
 				this.Chart.Parameters.clusterVisualization = ClusterVisualizationType.VolumeHistogtram;
 				this.MainMenu.Visibility = Visibility.Visible;
 				this.Chart.DrawNow(ChartControl.ChartChangedArgs.ChartCoordinatesChanged);
@@ -293,7 +293,7 @@ namespace ChartWindows
 			{
 				this.Chart.Parameters.showLabels = false;
 				this.Chart.Parameters.candleCount = 100;
-				this.Chart.Parameters.barsType = BarsType.Cluster;
+				this.Chart.Parameters.barsType = BarsType.Clusters;
 				this.MainMenu.Visibility = Visibility.Visible;
 				this.Chart.DrawNow(ChartControl.ChartChangedArgs.ChartCoordinatesChanged);
 			}

@@ -37,15 +37,15 @@ namespace ChartWindows
                 if (!Chart.Data.HasLiveSource())
                 {
                     // Unsubscribe from the old hub before a new one replaces it. Without this, a
-                    // second call would leave the old hub still firing OnCandlesUpdated and
+                    // second call would leave the old hub still firing OnCandlesLoaded and
                     // OnBarTimeChanged.
                     if (eventSource != null)
                     {
-                        eventSource.UnsubscribeCandlesUpdated(new CandleListHandler(OnCandlesUpdated));
+                        eventSource.UnsubscribeCandlesUpdated(new CandleListHandler(OnCandlesLoaded));
                         eventSource.UnsubscribeBarTimeChanged(new TimeIndexHandler(OnBarTimeChanged));
                     }
                     eventSource = new MarketEventHub(Chart.Data.Instrument);
-                    eventSource.SubscribeCandlesUpdated(new CandleListHandler(OnCandlesUpdated));
+                    eventSource.SubscribeCandlesUpdated(new CandleListHandler(OnCandlesLoaded));
                     eventSource.SubscribeBarTimeChanged(new TimeIndexHandler(OnBarTimeChanged));
                 }
                 else
@@ -80,7 +80,7 @@ namespace ChartWindows
                             // 102.25 give high 107, low 101, range 6. An empty list leaves both at
                             // 0 and passes a range of 0.
                             double range = high - low;
-                            Chart.Data.LiveSource.SetPriceRange(range);
+                            Chart.Data.LiveSource.ChangeTickSize(range);
                             // The tick size must be set before the conversion loop below, because
                             // every price is divided by it.
                             Chart.Parameters.minPriceStep = Chart.Data.LiveSource.TickSize;
@@ -117,7 +117,7 @@ namespace ChartWindows
                             {
                                 candles[candles.Count - 1].LastTime = lastTime;
                             }
-                            OnCandlesUpdated(candles, 0);
+                            OnCandlesLoaded(candles, 0);
                             Chart.Parameters.fontFamily = string.Empty;
                         }
                         catch
@@ -154,9 +154,9 @@ namespace ChartWindows
                         {
                             // Year 1 is DateTime's default value, meaning no trade time has been
                             // received, so lastUpdate is left alone.
-                            if (Chart.Data.Instrument.LastTradeTime.Year != 1)
+                            if (Chart.Data.Instrument.LastTickTime.Year != 1)
                             {
-                                Chart.Parameters.lastUpdate = Chart.Data.Instrument.LastTradeTime;
+                                Chart.Parameters.lastUpdate = Chart.Data.Instrument.LastTickTime;
                             }
                         }
                         LoadChart(true, null);
@@ -166,7 +166,7 @@ namespace ChartWindows
                 // Runs the load at once when the instrument is ready. Otherwise it registers a
                 // ready handler that calls the same callback through the context, and asks for the
                 // instrument's data so that readiness comes.
-                if (Chart.Data.Instrument.IsReady)
+                if (Chart.Data.Instrument.IsLoaded)
                 {
                     context.Callback.Invoke();
                 }
@@ -177,8 +177,8 @@ namespace ChartWindows
                     {
                         onReady = new Action(context.InvokeOnHandle);
                     }
-                    instrument.AddReadyHandler(onReady);
-                    AppSession.GetSoundPlayer().RequestData(Chart.Data.Instrument.Code);
+                    instrument.GetDataFinished += onReady;
+                    AppSession.GetSoundPlayer().SubscribeInstrument(Chart.Data.Instrument.InstrumentId);
                 }
             }
             catch
@@ -290,7 +290,7 @@ namespace ChartWindows
             // but stored only when the window is not minimized.
             IntPtr handle = new WindowInteropHelper(this).Handle;
             WINDOWPLACEMENT placement = default(WINDOWPLACEMENT);
-            StyledWindow.GetWindowPlacement(handle, ref placement);
+            StyledWindow.GetWindowPlacement(handle, out placement);
             var settings = new ChartWindowSetting
             {
                 ChartTraderIsEnabled = GetChartTraderEnabled(),
@@ -327,7 +327,7 @@ namespace ChartWindows
                 OpenOffset = Chart.Parameters.rangeUsBars,
                 TickTrend = Chart.Parameters.reversalBoxes,
                 TickReversal = Chart.Parameters.reversalStep,
-                Canvas = canvasHost.SaveCanvas()
+                Canvas = canvasHost.GetSettings()
             };
             // Disposed linked windows are skipped so that a closed window is not saved and
             // restored.
@@ -342,7 +342,7 @@ namespace ChartWindows
             {
                 if (!window.IsDisposed)
                 {
-                    settings.LinkedSpreadTapes.Add(window.GetSettings());
+                    settings.LinkedSpreadTapes.Add(window.GetWindowSettings());
                 }
             }
             foreach (TapeWindow window in indicatorPanels)
@@ -354,7 +354,7 @@ namespace ChartWindows
             }
             if (Chart.Data.HasLiveSource())
             {
-                settings.SpreadSettings = Chart.Data.LiveSource.Settings;
+                settings.SpreadSettings = Chart.Data.LiveSource.Config;
             }
             if (WindowState != WindowState.Minimized)
             {
@@ -543,7 +543,7 @@ namespace ChartWindows
                     // Otherwise the old instrument's depth and security events would keep reaching
                     // this window. Failures here are ignored so the switch can still go ahead.
                     Chart.Data.UnsubscribeInstrumentEvents();
-                    Chart.Data.Instrument.RemoveDepthHandler(new DepthEventsHandler(OnMarketDepth));
+                    Chart.Data.Instrument.RemoveDepthHandler(new DepthEventsHandler(OnMarketDepthChanged));
                     Chart.Data.Instrument.RemoveSecurityHandler(new Action<Instrument2, Security, IDataFeedConnector>(OnInstrumentUpdated));
                 }
                 catch
@@ -556,14 +556,14 @@ namespace ChartWindows
                 Chart.Data.Instrument = instrument;
                 // This dereferences the new instrument before the null check below, so a null
                 // instrument throws here and the outer catch ends the switch.
-                Chart.Data.Instrument.AddDepthHandler(new DepthEventsHandler(OnMarketDepth));
+                Chart.Data.Instrument.AddDepthHandler(new DepthEventsHandler(OnMarketDepthChanged));
                 Chart.Data.Instrument.AddSecurityHandler(new Action<Instrument2, Security, IDataFeedConnector>(OnInstrumentUpdated));
                 Chart.Data.IsInitialized = isContinuous;
                 if (Chart.Data.Instrument != null)
                 {
-                    if (!Chart.Data.Instrument.IsReady)
+                    if (!Chart.Data.Instrument.IsLoaded)
                     {
-                        AppSession.GetSoundPlayer().RequestData(Chart.Data.Instrument.Code);
+                        AppSession.GetSoundPlayer().SubscribeInstrument(Chart.Data.Instrument.InstrumentId);
                     }
                 }
                 OnDataUpdated();
@@ -588,7 +588,7 @@ namespace ChartWindows
                 }
                 foreach (SpreadTapeWindow window in spreadTapeWindows)
                 {
-                    window.UpdateInstrument(instrument, isContinuous);
+                    window.ChangeInstrument(instrument, isContinuous);
                 }
                 foreach (TapeWindow window in indicatorPanels)
                 {

@@ -30,7 +30,7 @@ namespace ChartWindows
                 // up for the instrument under the newly selected portfolio, so the portfolio must
                 // be set first.
                 this.Chart.TradingManager.Security = this.Chart.Data.HasLiveSource() ? AppSession.GetFeedClient().FindSecurityByInstrument(this.Chart.Data.LiveSource) : AppSession.GetFeedClient().FindSecurityForPortfolio(this.Chart.Data.Instrument, this.Chart.TradingManager.SelectedPortfolio);
-                this.hig();
+                this.SubscribeTrading();
                 this.Chart.TradingManager.UpdatePosition();
                 this.Chart.TradingManager.UpdateOrderList();
                 this.Chart.TradingManager.UpdateMyTradesList();
@@ -317,7 +317,7 @@ namespace ChartWindows
                     // Without a live source, the candles are rebuilt by the local candle creator.
                     // The minimum price step is the instrument's step times the chart scale, so
                     // the template scale must be set first.
-                    this.Chart.Parameters.minPriceStep = this.Chart.Data.Instrument.fkm * this.Chart.Parameters.ChartScale;
+                    this.Chart.Parameters.minPriceStep = this.Chart.Data.Instrument.TickSize * this.Chart.Parameters.ChartScale;
                     this.Chart.Data.CandleCreator.AddCandles(candles);
                     this.Chart.Data.Candles = this.Chart.Data.CandleCreator.RawCandles;
                     // Only when live data is wanted and candles exist: ticks after the last
@@ -325,7 +325,7 @@ namespace ChartWindows
                     // left between history and live.
                     if (!this.Chart.Data.IsHistoryOnly && candles.Count > 0)
                     {
-                        System.Collections.Generic.List<OBVENO.Types.Tick> list = this.Chart.Data.Instrument.fqq(candles[candles.Count - 1].LastTime);
+                        System.Collections.Generic.List<OBVENO.Types.Tick> list = this.Chart.Data.Instrument.GetHistory(candles[candles.Count - 1].LastTime);
                         this.Chart.Data.OnNewTicks(list);
                         this.Chart.Data.SubscribeInstrumentEvents();
                     }
@@ -557,7 +557,7 @@ namespace ChartWindows
                 {
                     // Cumulative trades are requested straight from the instrument for the range
                     // [lastUpdate minus timeFrameUnit days, lastUpdate].
-                    this.Chart.Data.Instrument.fqw((this.Chart.Parameters.lastUpdate.AddDays((double)(-(double)this.Chart.Parameters.timeFrameUnit))), (this.Chart.Parameters.lastUpdate), this.secondarySeries.TrackedIndex, this.Chart.Parameters.cumulativeFirst, this.Chart.Parameters.cumulativeSecond);
+                    this.Chart.Data.Instrument.RequestBigTrades((this.Chart.Parameters.lastUpdate.AddDays((double)(-(double)this.Chart.Parameters.timeFrameUnit))), (this.Chart.Parameters.lastUpdate), this.secondarySeries.TrackedIndex, this.Chart.Parameters.cumulativeFirst, this.Chart.Parameters.cumulativeSecond);
                 }
                 return true;
             } catch(Exception ex) {

@@ -65,7 +65,7 @@ namespace ChartWindows
 
 			public void HandleActivated()
 			{
-				Owner.OnStrategyActivated(Strategy);
+				Owner.OnStrategiesChanged();
 			}
 		}
 
@@ -95,12 +95,12 @@ namespace ChartWindows
 
 			public void UpdateFirstPrice()
 			{
-				Owner.subtitleLabel.Content = string.Format(ResourceStrings.LookupString(-1879443478), string.Format(Owner.Chart.Data.Instrument.PriceFormat, FirstDepthArgs.price * Owner.Chart.Data.Instrument.PriceScale), Owner.dragStartY);
+				Owner.subtitleLabel.Content = string.Format(ResourceStrings.LookupString(-1879443478), string.Format(Owner.Chart.Data.Instrument.PriceFormat, FirstDepthArgs.price * Owner.Chart.Data.Instrument.TickSize), Owner.dragStartY);
 			}
 
 			public void UpdateSecondPrice()
 			{
-				Owner.titleLabel.Content = string.Format(ResourceStrings.LookupString(-1879443494), string.Format(Owner.Chart.Data.Instrument.PriceFormat, SecondDepthArgs.price * Owner.Chart.Data.Instrument.PriceScale), Owner.lastMouseY);
+				Owner.titleLabel.Content = string.Format(ResourceStrings.LookupString(-1879443494), string.Format(Owner.Chart.Data.Instrument.PriceFormat, SecondDepthArgs.price * Owner.Chart.Data.Instrument.TickSize), Owner.lastMouseY);
 			}
 		}
 	}

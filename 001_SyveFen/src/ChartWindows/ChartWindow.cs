@@ -39,7 +39,7 @@ namespace ChartWindows
 			resetMenu = new System.Windows.Forms.ToolStripMenuItem();
 			lockMenu = new System.Windows.Forms.ToolStripMenuItem();
 			unlockMenu = new System.Windows.Forms.ToolStripMenuItem();
-			showLegendMenu = new System.Windows.Forms.ToolStripMenuItem();
+			minuteMenu = new System.Windows.Forms.ToolStripMenuItem();
 			hideLegendMenu = new System.Windows.Forms.ToolStripMenuItem();
 			zoomInMenu = new System.Windows.Forms.ToolStripMenuItem();
 			zoomOutMenu = new System.Windows.Forms.ToolStripMenuItem();
@@ -114,7 +114,7 @@ namespace ChartWindows
 				updateThread = thread;
 				updateThread.Start();
 				Chart.CallDraw += new System.Action<SyveFen.Chartingg.ChartControl.ChartChangedArgs>(QueueChange);
-				Chart.KeysWorker.UpdateScrollValue += new System.Action<int>(OnScrollValueChanged);
+				Chart.KeysWorker.UpdateScrollValue += new System.Action<int>(ChangeMode);
 				Chart.KeysWorker.UpdateCursor += new System.Action<System.Windows.Forms.Cursor>((System.Windows.Forms.Cursor cursor) =>
 				{
 					if (chartRefresher.Cursor != cursor)
@@ -123,7 +123,7 @@ namespace ChartWindows
 					}
 				});
 				Chart.KeysWorker.CallContextMenu += new System.Action<int, int>(ShowContextMenu);
-				Chart.KeysWorker.OpenIndicatorSettings += new System.Action<SyveFen.Indicators.other.IPanel>(ShowIndicatorSettings);
+				Chart.KeysWorker.OpenIndicatorSettings += new System.Action<SyveFen.Indicators.other.IPanel>(OpenChartOptions);
 				// Panel state and bar type handlers are registered before the data source is
 				// assigned, so they are already in place when the assignment raises changes.
 				Chart.Data.AddLastCandleHandler(new System.Action<int, bool>(RefreshPanels));
@@ -143,7 +143,7 @@ namespace ChartWindows
 				BuildMenus();
 				Chart.TradingManager.ChangedSecurity += new System.Action<OBVENO.DataFeedsCore.Security>(OnSecurityChanged);
 				Chart.TradingManager.ChangedPosition += new System.Action<OBVENO.DataFeedsCore.Position>(UpdatePositionDisplay);
-				Chart.TradingManager.ChangedOCOState += new System.Action<bool>(OnOcoStateChanged);
+				Chart.TradingManager.ChangedOCOState += new System.Action<bool>(SetHighlighted);
 				ContentGrid.Visibility = System.Windows.Visibility.Collapsed;
 				AppSession.GetFeedClient().AddStrategyHandler(new System.Action<OBVENO.Strategies.IStrategy>((OBVENO.Strategies.IStrategy strategy) =>
 				{
@@ -186,9 +186,9 @@ namespace ChartWindows
 					OBVENO.Common.Extensions.GuiAsync(base.Dispatcher, new System.Action(context.SyncStrategyList));
 				}));
 				Chart.KeysWorker.TradingFromChartStateChanged += new System.Action<bool>(RefreshAsync);
-				settingsStore.AddHotKeyReleasedHandler(new System.Action<SyveFen.other.HotKeys>(OnHotKeyReleased));
+				settingsStore.AddHotKeyReleasedHandler(new System.Action<SyveFen.other.HotKeys>(OnHotKeyUp));
 				settingsStore.AddHotKeyPressedHandler(new System.Action<SyveFen.other.HotKeys>(OnHotKeyPressed));
-				settingsStore.AddAnyKeyReleasedHandler(new System.Action<SyveFen.other.HotKeys>(OnAnyKeyReleased));
+				settingsStore.AddAnyKeyReleasedHandler(new System.Action<SyveFen.other.HotKeys>(OnHotKeyDown));
 				// Resize errors are swallowed so that a failed redraw during layout cannot throw
 				// out of the WinForms event.
 				chartRefresher.Resize += new System.EventHandler((object sender, System.EventArgs args) =>
@@ -203,7 +203,7 @@ namespace ChartWindows
 					{
 					}
 				});
-				chartRefresher.MouseLeave += new System.EventHandler(OnChartMouseLeave);
+				chartRefresher.MouseLeave += new System.EventHandler(OnChartBoxMouseLeave);
 				chartRefresher.MouseEnter += new System.EventHandler((object sender, System.EventArgs args) =>
 				{
 					try
@@ -233,8 +233,8 @@ namespace ChartWindows
 				{
 					Chart.KeysWorker.OnMouseMove(args);
 				});
-				chartRefresher.MouseClick += new System.Windows.Forms.MouseEventHandler(OnChartMouseClick);
-				chartRefresher.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(OnChartMouseDoubleClick);
+				chartRefresher.MouseClick += new System.Windows.Forms.MouseEventHandler(OnChartBoxMouseClick);
+				chartRefresher.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(OnChartBoxMouseDoubleClick);
 				chartRefresher.MouseWheel += new System.Windows.Forms.MouseEventHandler((object sender, System.Windows.Forms.MouseEventArgs args) =>
 				{
 					Chart.KeysWorker.OnMouseWheell(args.Delta);
@@ -257,12 +257,12 @@ namespace ChartWindows
 				else
 				{
 					Chart.Data.Instrument.AddDepthHandler(new DepthEventsHandler(OnMarketDepthChanged));
-					Chart.Data.Instrument.AddInstrumentUpdatedHandler(new System.Action<Instrument2, OBVENO.DataFeedsCore.Security, OBVENO.DataFeedsCore.IDataFeedConnector>(OnInstrumentUpdated));
+					Chart.Data.Instrument.AddSecurityHandler(new System.Action<Instrument2, OBVENO.DataFeedsCore.Security, OBVENO.DataFeedsCore.IDataFeedConnector>(OnInstrumentUpdated));
 				}
-				UpdateHeader();
+				UpdateCaption();
 				// The connection state starts as Connected with an empty message.
-				UpdateConnectionState(FeedClient.TradingCoreConnectionState.Connected, string.Empty);
-				LayoutName = LayoutManager.CurrentLayout;
+				OnConnectionStateChanged(TradingCore.TradingCoreConnectionState.Connected, string.Empty);
+				LayoutName = MainWindow.CurrentLayout;
 				if (settings != null)
 				{
 					// Saved spread charts always restore with the crosshair off.
@@ -431,7 +431,7 @@ namespace ChartWindows
 				// because that block's errors are caught inside it.
 				if (settings != null && settings.Canvas != null)
 				{
-					canvasHost.LoadCanvas(settings.Canvas);
+					canvasHost.ApplySettings(settings.Canvas);
 				}
 			}
 			catch

@@ -138,7 +138,7 @@ namespace ChartWindows {
                 OnDataUpdated();
                 string timeFrame = menuItem.Name;
                 Chart.Parameters.SetTimeFrame(timeFrame, Chart.Data);
-                if (LoadHistory(true, null)) {
+                if (LoadChart(true, null)) {
                     Chart.Data.Candles = new List<Candle>();
                 }
                 Chart.Data.IsHistoryOnly = false;
@@ -286,8 +286,8 @@ namespace ChartWindows {
             if (layoutName != settings.LayoutName) {
                 settings.LayoutName = layoutName;
             } else {
-                settings.WindowPosition.Placement.normalPosition.Left = settings.WindowPosition.Placement.normalPosition.Left + 20;
-                settings.WindowPosition.Placement.normalPosition.Top = settings.WindowPosition.Placement.normalPosition.Top + 20;
+                settings.WindowPosition.Placement.normalPosition.left = settings.WindowPosition.Placement.normalPosition.left + 20;
+                settings.WindowPosition.Placement.normalPosition.top = settings.WindowPosition.Placement.normalPosition.top + 20;
             }
             string json = JSONHelper.Serialize<ChartWindowSetting>(settings);
             settings = JSONHelper.Deserialize<ChartWindowSetting>(json);

@@ -70,7 +70,7 @@ namespace ChartWindows
                 this.Chart.Parameters.ScaleByLowerValue = windowSetting.ScaleByLowerValue;
                 this.Chart.Data.DrawingObjects = windowSetting.DrawingObjectses;
                 // Applied after the parameters are set; false is passed through unchanged.
-                UpdateTemplateForChart(false, windowSetting.template);
+                LoadChart(false, windowSetting.template);
             }
             catch (Exception ex)
             {
@@ -189,7 +189,7 @@ namespace ChartWindows
                                     updateIndicators = true;
                                 }
                             }
-                            else if (args == ChartControl.ChartChangedArgs.NewCandle)
+                            else if (args == ChartControl.ChartChangedArgs.CandlesCountChanged)
                             {
                                 if (this.Chart.Parameters.ShowingBarIndex == this.Chart.Data.Candles.Count - 1) //to keep showing last bar always
                                 {

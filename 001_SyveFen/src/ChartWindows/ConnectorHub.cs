@@ -68,18 +68,18 @@ namespace ChartWindows
                         // divided by fkm, and the whole batch ends there, so later trades in the
                         // same batch are not processed. For example, a price of 4500.25 with fkm
                         // of 0.25 gives 18001.
-                        if (id.fqh())
+                        if (id.IsSubscribed)
                         {
-                            var lastTick = new Tick(t.Time, Convert.ToInt32((double)t.Price / id.fkm), t.Volume)
+                            var lastTick = new Tick(t.Time, Convert.ToInt32((double)t.Price / id.TickSize), t.Volume)
                             {
                                 OI = t.OpenInterest,
                                 Direction = t.OrderDirection
                             };
 
                             // A tick older than fki is dropped.
-                            if (lastTick.Time >= id.fki)
+                            if (lastTick.Time >= id.LastTickTime)
                             {
-                                id.fro(new List<Tick>
+                                id.ApplyTicks(new List<Tick>
                                 {
                                     lastTick
                                 });
@@ -88,7 +88,7 @@ namespace ChartWindows
                             return;
                         }
 
-                        id.fqk(t);
+                        id.ApplyTrade(t);
                     }
                 }
                 catch (Exception ex)

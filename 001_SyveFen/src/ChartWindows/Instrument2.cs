@@ -45,6 +45,7 @@ namespace ChartWindows
         {
             Code = code;
             Name = name;
+            OriginalName = name;
             TimeZoneOffset = timeZoneOffset;
             PriceMultiplier = priceMultiplier;
             _decimals = decimals;
@@ -78,7 +79,11 @@ namespace ChartWindows
             foreach (var t in trades) _bigTrade?.Invoke(t);
         }
 
-        public void ApplyMarketDepth(List<OBVENOMarketDepthEventArgs> depth) => _depth?.Invoke(depth);
+        public void ApplyMarketDepth(List<OBVENOMarketDepthEventArgs> depth)
+        {
+            Depth.ApplyUpdates(depth);
+            _depth?.Invoke(depth);
+        }
 
         /// <summary>Trading day a time belongs to: from the exchange's session hours when known, else the date.</summary>
         private DateTime SessionDay(DateTime time) => ExchangeInfo?.GetWorkingDateTime(time, false)?.Item2.Date ?? time.Date;

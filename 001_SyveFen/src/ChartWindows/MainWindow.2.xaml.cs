@@ -21,8 +21,8 @@ namespace ChartWindows
             LoadConnections();
             // Connect and disconnect events come from the feed client, so the list reloads
             // whenever any connector changes state.
-            AppSession.GetFeedClient().SubscribeConnected(new Action<OBVENO.DataFeedsCore.IDataFeedConnector>(OnConnectorChanged));
-            AppSession.GetFeedClient().SubscribeDisconnected(new Action<OBVENO.DataFeedsCore.IDataFeedConnector>(OnConnectorChanged));
+            AppSession.GetFeedClient().AddConnectorAddedHandler(new Action<OBVENO.DataFeedsCore.IDataFeedConnector>(OnConnectorChanged));
+            AppSession.GetFeedClient().AddConnectorRemovedHandler(new Action<OBVENO.DataFeedsCore.IDataFeedConnector>(OnConnectorChanged));
             // View-only or activated sessions cannot add connections; delete, edit and save return
             // early under the same condition.
             if (AppSession.GetAccountPermission() == OBVENO.Types.AccountPermission.ViewOnly

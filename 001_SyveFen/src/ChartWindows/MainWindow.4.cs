@@ -12,6 +12,7 @@ using OBVENO.Types;
 using OBVENO.View;
 using SyveFen;
 using SyveFen.Alerts;
+using SyveFen.TimeDiff;
 using SyveFen.View;
 
 namespace ChartWindows
@@ -182,7 +183,7 @@ namespace ChartWindows
 				var UpdateInfoFiltered = new List<Instrument2>();
 				foreach (Instrument2 instrument in updateInfo)
 				{
-					if (!instrument.IsHistoryDownloaded)
+					if (!instrument.IsLoaded)
 					{
 						UpdateInfoFiltered.Add(instrument);
 					}
@@ -200,7 +201,7 @@ namespace ChartWindows
 					Thread.Sleep(100);
 					bool checkIfnotFinished = false;
 					foreach (var ins in UpdateInfoFiltered)
-						if (!ins.IsHistoryDownloaded)
+						if (!ins.IsLoaded)
 						{
 							checkIfnotFinished = true;
 							break;
@@ -281,23 +282,23 @@ namespace ChartWindows
 				json = SettingsStorage.Load(ResourceStrings.LookupString(-1879459268), string.Empty);
 				if (json != string.Empty)
                 {
-					TimeZoneItems = JSONHelper.Deserialize<List<TimeDiff.TimeZoneItem>>(json);
+					TimeZoneItems = JSONHelper.Deserialize<List<TimeZoneItem>>(json);
 				}
 				json = SettingsStorage.Load(ResourceStrings.LookupString(-1879459298), string.Empty);
 				if (json != string.Empty)
-					SelectedTimeZones = JSONHelper.Deserialize<List<TimeDiff.TimeZoneItem>>(json);
+					SelectedTimeZones = JSONHelper.Deserialize<List<TimeZoneItem>>(json);
 				// Both lists end up non-null even when nothing is stored or deserialization yields
 				// null. The null checks are skipped only if an exception occurs before them.
 				if (TimeZoneItems == null)
-					TimeZoneItems = new List<TimeDiff.TimeZoneItem>();
+					TimeZoneItems = new List<TimeZoneItem>();
 				if (SelectedTimeZones == null)
-					SelectedTimeZones = new List<TimeDiff.TimeZoneItem>();
+					SelectedTimeZones = new List<TimeZoneItem>();
 
 				// Every instrument whose TimeZone matches a selected entry gets NewTimeZone set to
 				// that same value.
 				foreach (var item in SelectedTimeZones)
 				{
-					var qInstrumentSources = AppSession.Instruments.Where(x => x.TimeZone == item.TimeZone);
+					var qInstrumentSources = AppSession.Instruments.Where(x => x.TimeZoneOffset == item.TimeZone);
 					foreach (var qInstrumentSource in qInstrumentSources)
 						qInstrumentSource.NewTimeZone = item.TimeZone;
 
@@ -431,12 +432,12 @@ namespace ChartWindows
 
 			// Registers the callback before requesting the update, so a completion that arrives
 			// quickly is not missed.
-			if (!instrument.IsHistoryDownloaded)
+			if (!instrument.IsLoaded)
 			{
-				instrument.OnHistoryComplete(() =>
+				instrument.GetDataFinished += () =>
 				{
 					Dispatcher.GuiAsync(completeAction);
-				});
+				};
 
 				AppSession.GetSoundPlayer().UpdateInformation(instrument.Security);
 			}
@@ -472,12 +473,12 @@ namespace ChartWindows
 					// window per leg. If no leg is pending, no window is opened.
 					foreach (var ins in structuresStack.Parameters.Where(x=>x.Padas != SpreadCalculator.ParamType.Operator).Select(y=>y.Value).OfType<Instrument2> ())
 					{
-						if(ins.IsHistoryDownloaded)
+						if(ins.IsLoaded)
 							continue;
-						ins.OnHistoryComplete(() =>
+						ins.GetDataFinished += () =>
 						{
 							Dispatcher.GuiAsync(completeAction);
-						});
+						};
 						AppSession.GetSoundPlayer().UpdateInformation(ins.Security);
 
 					}

@@ -133,7 +133,7 @@ namespace ChartWindows
             AccountItem i = new AccountItem(g, matcher.LimitSetting);
 
             i.Show();
-            i.UpdateVisibility();
+            i.ApplyTaskbarVisibility();
 
             AccountItems.Add(i);
         }

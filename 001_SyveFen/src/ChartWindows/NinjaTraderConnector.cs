@@ -44,13 +44,13 @@ namespace ChartWindows {
                 string displayName;
                 // Without an exchange the bare class is shown, avoiding a formatted name with an
                 // empty exchange part.
-                if (first.Exchange == string.Empty)
+                if (first.ExchangeName == string.Empty)
                 {
                     displayName = first.Class;
                 }
                 else
                 {
-                    displayName = string.Format(ResourceStrings.LookupString(-1879462058), first.Exchange, first.Class);
+                    displayName = string.Format(ResourceStrings.LookupString(-1879462058), first.ExchangeName, first.Class);
                 }
                 this.categoryInstruments.Add(new InstrumentGroup(displayName, first.Name, first.Class, item.ToList<Instrument2>()));
             }

@@ -312,10 +312,9 @@ namespace ChartWindows
         {
             ThreadPool.QueueUserWorkItem(delegate
             {
-                Log("根据配置文件发起连接...", new object[0]);
-                this.connectService.ConnectEditing();
-                this.connectService.DoConnection();
-                MessageManager.Close();
+                // Reconnects the dropped connector; a failure is only logged.
+                try { Connect(e); }
+                catch (Exception ex) { LoggerHelper.LogDebug(this, ex.Message); }
             });
         }
 

@@ -225,7 +225,7 @@ namespace ChartWindows
             pendingOrders.Add(sourceOrder.SecurityId, new List<Order> { sourceOrder });
             SecurityFilter securityFilter = ContractHelper.ToSecurityFilter(instrument);
             filterSecurityIds.Add(securityFilter, sourceOrder.SecurityId);
-            AppSession.GetFeedClient().hys(securityFilter, portfolio);
+            AppSession.GetFeedClient().SearchSecurities(securityFilter, portfolio);
         }
 
         private void CopyOrder(Order sourceOrder, Security security)

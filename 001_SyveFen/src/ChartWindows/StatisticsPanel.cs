@@ -232,7 +232,7 @@ namespace ChartWindows
 				DependentValuePath = "Value",
 				IndependentValuePath = "Key",
 				ItemsSource = GetStatisticsManager().Equity,
-				DataPointStyle = (Style)FindResource("AreaSeriesStyle")
+				DataPointStyle = (System.Windows.Style)FindResource("AreaSeriesStyle")
 			});
 
 
@@ -328,7 +328,7 @@ namespace ChartWindows
 				OrderId = string.Format(ResourceStrings.LookupString(-1879498739), now)
 			};
 
-			var editWindow = new TradeEditWindow
+			var editWindow = new TradeDialog
 			{
 				Trade = trade,
 				Owner = Application.Current.MainWindow
@@ -424,7 +424,7 @@ namespace ChartWindows
 			if (trade == null)
 				return;
 
-			var commentWindow = new CommentWindow
+			var commentWindow = new TextInputWindow
 			{
 				Owner = Application.Current.MainWindow,
 				Text = trade.Comment

@@ -100,7 +100,7 @@ namespace ChartWindows
 			}
 			// The Markets tab stays visible only when there is no instrument, or when the
 			// instrument is a fut on the America type.
-			if(tapeWindow.Instrument != null && (tapeWindow.Instrument.fma != SecType.fut || tapeWindow.Instrument.fkg != InstrumentType.America))
+			if(tapeWindow.Instrument != null && (tapeWindow.Instrument.SecType != SecType.Future || tapeWindow.Instrument.InstrumentType != InstrumentType.America))
 			{
 				this.MarketsTab.Visibility = Visibility.Collapsed;
 			}

@@ -36,15 +36,15 @@ namespace ChartWindows
             {
                 if (this._instrument != null)
                 {
-                    this._instrument.OnBigTradeIndexZenUpdate -= new Instrument2.BigTradeHandler(this.AddOrUpdateZenItems);
-                    this._instrument.OnZenBigTrade -= new Instrument2.TradeCallback(this.AddOrUpdateSingle);
+                    this._instrument.RemoveBigTradesHandler(new Instrument2.BigTradeHandler(this.AddOrUpdateZenItems));
+                    this._instrument.RemoveTradeHandler(new Instrument2.TradeCallback(this.AddOrUpdateSingle));
                     this._eventHub.UnsubscribeBigTradesUpdated(new BigTradeListHandler(this.AddOrUpdateItems));
                 }
                 this._instrument = value;
                 if (this._instrument != null)
                 {
-                    this._instrument.OnBigTradeIndexZenUpdate += new Instrument2.BigTradeHandler(this.AddOrUpdateZenItems);
-                    this._instrument.OnZenBigTrade += new Instrument2.TradeCallback(this.AddOrUpdateSingle);
+                    this._instrument.AddBigTradesHandler(new Instrument2.BigTradeHandler(this.AddOrUpdateZenItems));
+                    this._instrument.AddTradeHandler(new Instrument2.TradeCallback(this.AddOrUpdateSingle));
                     this._eventHub = new MarketEventHub(this._instrument);
                     this._eventHub.SubscribeBigTradesUpdated(new BigTradeListHandler(this.AddOrUpdateItems));
                     this._viewmodel.Instrument = this._instrument;

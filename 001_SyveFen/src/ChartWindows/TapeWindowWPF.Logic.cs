@@ -44,7 +44,7 @@ namespace ChartWindows
             // When chart data finishes loading, the tracked index is reset before history is
             // re-requested for the loaded range. The filter is enabled only for continuous data.
             // The callback is skipped once the window is disposed.
-            ins.Chart.Data.GetDataFinished(delegate (DateTime s, DateTime f, bool isContinuous) {
+            ins.Chart.Data.AddVisibleRangeHandler(delegate (DateTime s, DateTime f, bool isContinuous) {
                 if (!this.IsDisposed)
                 {
                     this._viewmodel.IsEnabled = isContinuous;

@@ -239,7 +239,7 @@ namespace ChartWindows
             try
             {
                 this.StatusPanel.Visibility = Visibility.Collapsed;
-                if (AppSession.GetFeedClient().GetReadyFlag() && !this.Instrument.IsHistoryReady())
+                if (AppSession.GetFeedClient().GetReadyFlag() && !this.Instrument.IsLoaded)
                 {
                     this.StatusPanel.Visibility = Visibility.Visible;
                 }
@@ -265,7 +265,7 @@ namespace ChartWindows
         {
             // Requires an instrument, since its name and continuity flag are stored so
             // LoadSettings can find it again.
-            return new WPFTapeSettings { Columns = this.TapeList.Save(), Layout = this.LayoutName, AlertSettings = this._viewmodel.AlertSettings, ColorSettings = this._viewmodel.ColorSettings, CalculationSettings = this._viewmodel.SmartFilterSettings, InstrumentName = this.Instrument.Name, IsContinuous = this.Instrument.IsContinuous };
+            return new WPFTapeSettings { Columns = this.TapeList.Save(), Layout = this.LayoutName, AlertSettings = this._viewmodel.AlertSettings, ColorSettings = this._viewmodel.ColorSettings, CalculationSettings = this._viewmodel.SmartFilterSettings, InstrumentName = this.Instrument.Name, IsContinuous = this.Instrument.Continuous };
         }
 
         protected override void LoadSettings(IStyledWindowSettings settings)
@@ -301,7 +301,7 @@ namespace ChartWindows
                 this.Instrument = instrument;
                 // Setup waits for history to finish loading. Otherwise it is still queued through
                 // the dispatcher, keeping it on the UI thread either way.
-                if (!instrument.IsHistoryLoaded)
+                if (!instrument.IsLoaded)
                 {
                     AppSession.GetSoundPlayer().GetHistory(instrument.HistoryRequest);
                     instrument.GetDataFinished += new Action(this.ScheduleInstrumentSetup);

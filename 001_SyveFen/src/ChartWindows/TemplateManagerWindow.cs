@@ -66,7 +66,7 @@ namespace ChartWindows
 					TemplateNameFilter templateFilter = new TemplateNameFilter();
 					templateFilter.TemplateName = (string)templateList.SelectedItem;
 					string text = Enumerable.First<Tuple<string, string>>(templateFiles, new Func<Tuple<string, string>, bool>(templateFilter.MatchesTemplateName)).Item2;
-					if (WPFMessageBox.Show(this, string.Format(Resources.mkx(), templateFilter.TemplateName), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+					if (WPFMessageBox.Show(this, string.Format(SyveFen.Properties.Resources.mkx(), templateFilter.TemplateName), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
 					{
 						return;
 					}
@@ -77,7 +77,7 @@ namespace ChartWindows
 					SettingNameFilter settingFilter = new SettingNameFilter();
 					settingFilter.SettingName = (string)settingList.SelectedItem;
 					string item2 = Enumerable.First<Tuple<string, string>>(settingFiles, new Func<Tuple<string, string>, bool>(settingFilter.MatchesSettingName)).Item2;
-					if (WPFMessageBox.Show(this, string.Format(Resources.mkw(), settingFilter.SettingName), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+					if (WPFMessageBox.Show(this, string.Format(SyveFen.Properties.Resources.mkw(), settingFilter.SettingName), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
 					{
 						return;
 					}
@@ -95,7 +95,7 @@ namespace ChartWindows
 		{
 			if (tabs.SelectedIndex == 0)
 			{
-				if (WPFMessageBox.Show(this, string.Format(Resources.mld(), templateNameBox.Text), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+				if (WPFMessageBox.Show(this, string.Format(SyveFen.Properties.Resources.mld(), templateNameBox.Text), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
 				{
 					return;
 				}
@@ -103,7 +103,7 @@ namespace ChartWindows
 			}
 			else
 			{
-				if (WPFMessageBox.Show(this, string.Format(Resources.mlc(), settingNameBox.Text), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+				if (WPFMessageBox.Show(this, string.Format(SyveFen.Properties.Resources.mlc(), settingNameBox.Text), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
 				{
 					return;
 				}
@@ -286,7 +286,7 @@ namespace ChartWindows
 				{
 					if (tabs.SelectedIndex == 0)
 					{
-						if (WPFMessageBox.Show(this, string.Format(Resources.mkv(), templateNameBox.Text), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+						if (WPFMessageBox.Show(this, string.Format(SyveFen.Properties.Resources.mkv(), templateNameBox.Text), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
 						{
 							return;
 						}
@@ -295,7 +295,7 @@ namespace ChartWindows
 					}
 					else
 					{
-						if (WPFMessageBox.Show(this, string.Format(Resources.mku(), settingNameBox.Text), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+						if (WPFMessageBox.Show(this, string.Format(SyveFen.Properties.Resources.mku(), settingNameBox.Text), string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
 						{
 							return;
 						}

@@ -5,9 +5,9 @@ using SyveFen;
 
 namespace ChartWindows
 {
-	public sealed class TickClusterWindow : StyledWindow
+	public sealed partial class TickClusterWindow : StyledWindow
 	{
-		private readonly Instrument2 instrument;
+		private Instrument2 instrument;
 		private readonly ClusterChart cluster = new ClusterChart();
 		public readonly TickWindowSetting SavedState;
 

@@ -57,9 +57,9 @@ namespace ChartWindows
             // Duplicate exchanges across instruments give a single row.
             foreach (var instrument in AppSession.Instruments)
             {
-                if (_tztScrolls.FirstOrDefault(x => x.Target == instrument.Exchange) == null)
+                if (_tztScrolls.FirstOrDefault(x => x.Target == instrument.ExchangeName) == null)
                 {
-                    _tztScrolls.Add(new TimeZoneItem() { Target = instrument.Exchange, Exchange = instrument.Exchange });
+                    _tztScrolls.Add(new TimeZoneItem() { Target = instrument.ExchangeName, Exchange = instrument.ExchangeName });
                 }
             }
 
@@ -69,7 +69,7 @@ namespace ChartWindows
             {
                 if (_tztInstruments.FirstOrDefault(x => x.Target == instrument.Class) == null)
                 {
-                    _tztInstruments.Add(new TimeZoneItem() { Target = instrument.Class, Exchange = instrument.Exchange });
+                    _tztInstruments.Add(new TimeZoneItem() { Target = instrument.Class, Exchange = instrument.ExchangeName });
                 }
 
             }

@@ -63,10 +63,10 @@ namespace ChartWindows
 				list.Add(string.Format(ResourceStrings.LookupString(-1879490769), new object[0]));
 				foreach (MyTrade trade in allTrades)
 				{
-					Instrument2 instrument = Instrument2.fry(trade.Security);
+					Instrument2 instrument = AppSession.GetFeedClient().FindSecurityBinding(trade.Security);
 					if (instrument != null && trade.Portfolio != null && trade.Portfolio.AccountID == account)
 					{
-						list.Add(string.Format(ResourceStrings.LookupString(-1879490858), trade.Time.ToString(ResourceStrings.LookupString(-1879446732)), trade.Time.ToString(ResourceStrings.LookupString(-1879447212)), instrument.Name, instrument.flu, trade.OrderDirection, trade.Volume, trade.Price, trade.Commission, trade.Id));
+						list.Add(string.Format(ResourceStrings.LookupString(-1879490858), trade.Time.ToString(ResourceStrings.LookupString(-1879446732)), trade.Time.ToString(ResourceStrings.LookupString(-1879447212)), instrument.Name, instrument.ExchangeName, trade.OrderDirection, trade.Volume, trade.Price, trade.Commission, trade.Id));
 					}
 				}
 				text = saveFileDialog.FileName;

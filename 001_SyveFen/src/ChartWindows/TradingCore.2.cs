@@ -155,7 +155,7 @@ namespace ChartWindows
 			{
 				// True when any of the instrument's connector securities is this exact security
 				// reference.
-				if (!instrument.GetConnectorSecurities().All(x => x.Value != security))
+				if (!instrument.GetSecurities().All(x => x.Value != security))
 				{
 					SecurityStates.Add(security, instrument);
 					return instrument;
@@ -228,7 +228,7 @@ namespace ChartWindows
 			{
 				// The connector's own security for the instrument is preferred; lookup by code
 				// across the account's groups is the fallback.
-				var security = instrument.GetConnectorSecurities().TryGetValue(connector);
+				var security = instrument.GetSecurities().TryGetValue(connector);
 				if (security != null)
 					return security;
 			}
@@ -244,8 +244,8 @@ namespace ChartWindows
 
 			foreach (PortfolioGroup portfolioGroup in portfolio.Accounts)
 			{
-				// Only groups whose original account has a non-null code can match.
-				var securityPortfolio = portfolios.FirstOrDefault(e => e.Account != null && e.Account.Code == portfolioGroup.Original?.Code && portfolioGroup.Original?.Code != null);
+				// Only groups with a non-null account id can match.
+				var securityPortfolio = portfolios.FirstOrDefault(e => portfolioGroup.AccountId != null && e.AccountID == portfolioGroup.AccountId);
 				if (securityPortfolio != null)
 				{
 					var dataFeed = FindConnector(securityPortfolio);
@@ -311,6 +311,21 @@ namespace ChartWindows
 			}
 
 			return true;
+		}
+
+		/// <summary>A spread's ticks (in its ticks of TickSize) as trades of its security.</summary>
+		private void OnTicks(NetPositionSecurity security, List<OBVENO.Types.Tick> ticks)
+		{
+			var trades = ticks.Where(t => t.Print != null).Select(t => new Trade { Security = security, Time = t.Time, Price = t.Print.Price * security.TickSize, Volume = t.Print.Volume, OrderDirection = t.Direction }).ToList();
+			if (trades.Count > 0) tradesHandlers.SafeInvoke(trades);
+		}
+
+		/// <summary>A spread's best bid and ask (in ticks) as its depth.</summary>
+		private void OnTickPair(NetPositionSecurity security, int bid, int ask)
+		{
+			var now = DateTime.UtcNow;
+			marketDepthHandlers.SafeInvoke(new MarketDepth { Security = security, Type = MarketDataType.Bid, Price = bid * security.TickSize, Time = now });
+			marketDepthHandlers.SafeInvoke(new MarketDepth { Security = security, Type = MarketDataType.Ask, Price = ask * security.TickSize, Time = now });
 		}
 
 		public void RequestShutdown()

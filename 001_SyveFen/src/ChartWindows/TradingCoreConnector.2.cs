@@ -271,7 +271,7 @@ namespace ChartWindows
 					TradingCore.InstrumentStartContext startContext = new TradingCore.InstrumentStartContext();
 					startContext.Target = this;
 					startContext.Source = instrument;
-					instrument.fpz(new Instrument2.HandlerWrapper(startContext.ForwardTicks));
+					instrument.AddTicksHandler(new Instrument2.HandlerWrapper(startContext.ForwardTicks));
 				}
 				catch (Exception)
 				{

@@ -389,12 +389,12 @@ namespace ChartWindows
                 // field.
                 foreach (IDataFeedConnector connector in this.connectors.Where<IDataFeedConnector>(this.isConnectorReady ?? (this.isConnectorReady = new Func<IDataFeedConnector, bool>(GetConnectedState))))
                 {
-                    if (instrument.frs().ContainsKey(connector))
+                    if (instrument.GetSecurities().ContainsKey(connector))
                     {
                         // Only connectors that map this instrument to a non-null Security
                         // contribute; a connector missing from the map or mapped to null is
                         // skipped without error.
-                        Security security = instrument.frs()[connector];
+                        Security security = instrument.GetSecurities()[connector];
                         if (security != null)
                         {
                             portfolios.AddRange(connector.GetPortfolios(security));

@@ -288,7 +288,7 @@ namespace ChartWindows
 
       // The template file is named from the text box and overwritten without a further check once
       // the user confirms.
-      var dialog = WPFMessageBox.Show(this, string.Format(Resources.mld(), TemplateNameTextBox.Text),
+      var dialog = WPFMessageBox.Show(this, string.Format(SyveFen.Properties.Resources.mld(), TemplateNameTextBox.Text),
         string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question);
 
       if (dialog != MessageBoxResult.Yes)
@@ -339,7 +339,7 @@ namespace ChartWindows
       {
         string tempPath = SettingsStorage.GetDataPath("Templates");
         string filename = TemplatesListBox.SelectedItem.ToString();
-        var dialog = WPFMessageBox.Show(this, string.Format(Resources.mkv(), filename),
+        var dialog = WPFMessageBox.Show(this, string.Format(SyveFen.Properties.Resources.mkv(), filename),
           string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question);
 
         if (dialog != MessageBoxResult.Yes)
@@ -362,7 +362,7 @@ namespace ChartWindows
       {
         string filename = TemplatesListBox.SelectedItem.ToString();
 
-        var dialog = WPFMessageBox.Show(this, string.Format(Resources.mkx(), filename),
+        var dialog = WPFMessageBox.Show(this, string.Format(SyveFen.Properties.Resources.mkx(), filename),
           string.Empty, MessageBoxButton.YesNo, MessageBoxImage.Question);
 
         if (dialog != MessageBoxResult.Yes)

@@ -124,7 +124,7 @@ namespace ChartWindows {
         private void OnMarketDepthChanged(List<OBVENOMarketDepthEventArgs> args) {
             DepthLabelUpdater updater = new DepthLabelUpdater();
             updater.Owner = this;
-            updater.FirstDepthArgs = Chart.Data.Instrument.MarketDepth.GetBestBid();
+            updater.FirstDepthArgs = Chart.Data.Instrument.Depth.BestBid();
             if (updater.FirstDepthArgs != null) {
                 if (updater.FirstDepthArgs.price != dragStartX || updater.FirstDepthArgs.Volume != dragStartY) {
                     dragStartX = updater.FirstDepthArgs.price;
@@ -132,7 +132,7 @@ namespace ChartWindows {
                     OBVENO.Common.Extensions.GuiAsync(Dispatcher, () => updater.UpdateFirstPrice());
                 }
             }
-            updater.SecondDepthArgs = Chart.Data.Instrument.MarketDepth.GetBestAsk();
+            updater.SecondDepthArgs = Chart.Data.Instrument.Depth.BestAsk();
             if (updater.SecondDepthArgs != null) {
                 if (updater.SecondDepthArgs.price != lastMouseX || updater.SecondDepthArgs.Volume != lastMouseY) {
                     lastMouseX = updater.SecondDepthArgs.price;
@@ -284,7 +284,7 @@ namespace ChartWindows {
                         OnDataCommandOneClick(null, null);
                         break;
                     case SyveFen.other.HotKeys.DelSelected:
-                        Chart.Data.DeleteSelectedObjects();
+                        Chart.Data.RemoveSelectedObjects();
                         break;
                     case SyveFen.other.HotKeys.CopyAll:
                         OnDataCommandThreeClick(null, null);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Controls;
@@ -68,7 +69,7 @@ namespace ChartWindows
 			// it is the instrument's session start.
 			if (_theme.Chart.Data.IsRenko())
 			{
-				startDatePicker.SelectedDate = _theme.Chart.Data.LastCandle.GetTime().AddDays(1);
+				startDatePicker.SelectedDate = _theme.Chart.Data.Candles.Last().BeginTime.AddDays(1);
 			}
 			else if (_theme.Chart.Data.FirstCandletimeinUTC)
 			{
@@ -76,7 +77,7 @@ namespace ChartWindows
 			}
 			else
 			{
-				startDatePicker.SelectedDate = theme.Chart.Data.Instrument.LastTradingDayStart.AddHours(theme.Chart.Data.Instrument.ExpirationDayOffset);
+				startDatePicker.SelectedDate = theme.Chart.Data.Instrument.LastTradingDayStart.AddHours(theme.Chart.Data.Instrument.SessionBeginHour);
 			}
 
 			timeFrameComboBox.Items.Add(TF.M1);
@@ -134,14 +135,14 @@ namespace ChartWindows
 
 					if (!_theme.Chart.Data.IsRenko())
 					{
-						var sessionStart = _theme.Chart.Data.Instrument.LastTradingDayStart.AddHours(_theme.Chart.Data.Instrument.ExpirationDayOffset);
+						var sessionStart = _theme.Chart.Data.Instrument.LastTradingDayStart.AddHours(_theme.Chart.Data.Instrument.SessionBeginHour);
 
 						// A picked date on or after the instrument's session-start day falls back
 						// to the session start itself and clears FirstCandletimeinUTC. An earlier
 						// date keeps the picked day and sets the flag.
 						if (sessionStart.Date <= startDatePicker.SelectedDate.Value)
 						{
-							time = _theme.Chart.Data.Instrument.LastTradingDayStart.AddHours(-_theme.Chart.Data.Instrument.ExpirationDayOffset);
+							time = _theme.Chart.Data.Instrument.LastTradingDayStart.AddHours(-_theme.Chart.Data.Instrument.SessionBeginHour);
 							_theme.Chart.Data.FirstCandletimeinUTC = false;
 						}
 						else
@@ -152,7 +153,7 @@ namespace ChartWindows
 							// starts at the same clock time. Example: a session start at 09:30
 							// gives an offset of 9h30m, added to the picked midnight already
 							// shifted by TimeZone.
-							var offset = _theme.Chart.Data.Instrument.LastTradingDayStart.AddHours(_theme.Chart.Data.Instrument.ExpirationDayOffset) - _theme.Chart.Data.Instrument.LastTradingDayStart.AddHours(_theme.Chart.Data.Instrument.ExpirationDayOffset).Date;
+							var offset = _theme.Chart.Data.Instrument.LastTradingDayStart.AddHours(_theme.Chart.Data.Instrument.SessionBeginHour) - _theme.Chart.Data.Instrument.LastTradingDayStart.AddHours(_theme.Chart.Data.Instrument.SessionBeginHour).Date;
 							time += offset;
 						}
 					}

@@ -320,6 +320,13 @@ namespace ChartWindows
             }
         }
 
+        private sealed class AllPriceSettingsHolder
+        {
+            public AllPriceWindowSettings AllPriceSetting;
+
+            public bool MatchesAllPriceInstrument(Instrument2 e) => e.Name == this.AllPriceSetting.instrument;
+        }
+
         [CompilerGenerated]
         private sealed class SpreadInstrumentMatcher
         {
@@ -447,7 +454,7 @@ namespace ChartWindows
             {
                 // A match needs a non-spread, active instrument whose Class equals that of
                 // Instrument. The instrument itself can therefore match.
-                return (e.Type != SymbolType.Spread) && (e.Class == this.Instrument.Class) && e.IsActive;
+                return (e.Type != SymbolType.Spread) && (e.Class == this.Instrument.Class) && e.IsCurrent;
             }
         }
 
@@ -469,6 +476,12 @@ namespace ChartWindows
             {
                 return (!e.IsDisposed && (e.LayoutName == this.LayoutName));
             }
+
+            public bool MatchesToolWindow(ToolWindow e) => !e.IsDisposed && e.GetLayoutName() == this.LayoutName;
+            public bool MatchesDialogWindow(DialogWindow e) => !e.IsDisposed && e.LayoutName == this.LayoutName;
+            public bool MatchesActiveWindow(ActiveWindow e) => !e.IsDisposed && e.GetLayoutName() == this.LayoutName;
+            public bool MatchesAccountItem(AccountItem e) => !e.IsDisposed && e.GetLayoutName() == this.LayoutName;
+            public bool MatchesDetachedWindow(NewsWindow e) => !e.IsDisposed && e.LayoutName == this.LayoutName;
         }
     }
 }

@@ -143,7 +143,7 @@ namespace ChartWindows
 
 		private readonly ToolStripMenuItem unlockMenu;
 
-		private readonly ToolStripMenuItem showLegendMenu;
+		private readonly ToolStripMenuItem minuteMenu;
 
 		private readonly ToolStripMenuItem hideLegendMenu;
 

@@ -88,7 +88,7 @@ namespace SyveFen
         /// <summary>
         /// Histogram interval and type are independent of the cluster fields above.
         /// </summary>
-        public AllPriceInterval histogramInterval = AllPriceInterval.Strength;
+        public AllPriceInterval histogramInterval = AllPriceInterval.CurrentDay;
         public ClusterType typeHistogram = ClusterType.Delta;
         public List<DOMPowerSetting> DOMPowerIndicators = new List<DOMPowerSetting>();
         public List<EMASettings> EMAIndicators = new List<EMASettings>();

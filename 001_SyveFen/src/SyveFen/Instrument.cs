@@ -45,7 +45,7 @@ namespace SyveFen
             { StringTable.Get(-1745253754), 12 }
         };
 
-        private readonly SyncDictionary<IDataFeedConnector, Security> _securitiesByConnector = new SyncDictionary<IDataFeedConnector, Security>(100);
+        private readonly SyncDictionary<IDataFeedConnector, Security> _securitiesByConnector = new SyncDictionary<IDataFeedConnector, Security>();
 
         private readonly List<IDataFeedConnector> _awaitingConnectors = new List<IDataFeedConnector>();
 
@@ -273,9 +273,9 @@ namespace SyveFen
                 OrdersCount = obj.OrdersCount,
                 price = Convert.ToInt32(Convert.ToDouble(obj.Price) / TickSize),
                 Volume = obj.Volume,
-                type = obj.Type == OBVENO.DataFeedsCore.MarketDataType.Ask ? OBVENO.Types.MarketDataType.Ask : OBVENO.Types.MarketDataType.Bid
+                type = obj.Type == OBVENO.DataFeedsCore.MarketDataType.Ask ? OBVENO.DataFeedsCore.MarketDataType.Ask : OBVENO.DataFeedsCore.MarketDataType.Bid
             };
-            if (marketDepthEventArgs.type == OBVENO.Types.MarketDataType.Ask)
+            if (marketDepthEventArgs.type == OBVENO.DataFeedsCore.MarketDataType.Ask)
                 Dom.BestAsk = marketDepthEventArgs;
             else
                 Dom.BestBid = marketDepthEventArgs;
@@ -306,7 +306,7 @@ namespace SyveFen
                 OrdersCount = marketDepth.OrdersCount,
                 price = Convert.ToInt32(Convert.ToDouble(marketDepth.Price) / TickSize),
                 Volume = marketDepth.Volume,
-                type = marketDepth.Type == OBVENO.DataFeedsCore.MarketDataType.Ask ? OBVENO.Types.MarketDataType.Ask : OBVENO.Types.MarketDataType.Bid
+                type = marketDepth.Type == OBVENO.DataFeedsCore.MarketDataType.Ask ? OBVENO.DataFeedsCore.MarketDataType.Ask : OBVENO.DataFeedsCore.MarketDataType.Bid
             };
             ReceiveDOM(new List<OBVENOMarketDepthEventArgs> {marketDepthEventArgs});
         }
@@ -938,7 +938,7 @@ namespace SyveFen
         private List<BigTrade> GetFortsTrades(List<Tick> ticks)
         {
             var tradeList = new List<BigTrade>();
-            if (!CollectionUtils.HasItems(ticks))
+            if (!CollectionChecks.HasItems(ticks))
                 return tradeList;
 
             if (ticks[0].ZenFireTick == null)

@@ -355,11 +355,11 @@ public class ChartBoxKeysAndMouseWorker
 				}
 
 				// Markers are checked last so they win. If both accept the press, EndMarker wins.
-				if (this.Data.StartMarker.Activated && this.Data.StartMarker.ProcessMouseDown(e))
+				if (this.Data.StartMarker.IsVisible && this.Data.StartMarker.ProcessMouseDown(e))
 				{
 					this.StateOnMouseDown = SelectedObject.FirstHLine;
 				}
-				if (this.Data.EndMarker.Activated && this.Data.EndMarker.ProcessMouseDown(e))
+				if (this.Data.EndMarker.IsVisible && this.Data.EndMarker.ProcessMouseDown(e))
 				{
 					this.StateOnMouseDown = SelectedObject.SecondHLine;
 				}
@@ -564,7 +564,7 @@ public class ChartBoxKeysAndMouseWorker
 							{
 								// Marker drags act only while the cursor is over a candle inside
 								// the plot.
-								if (this.Data.StartMarker.Activated && this.Data.StartMarker.ProcessMouseMove(e) || this.Data.EndMarker.Activated && this.Data.EndMarker.ProcessMouseMove(e))
+								if (this.Data.StartMarker.IsVisible && this.Data.StartMarker.ProcessMouseMove(e) || this.Data.EndMarker.IsVisible && this.Data.EndMarker.ProcessMouseMove(e))
 								{
 									this.Data.UpdateSelection();
 									this.CallDraw.SafeInvoke(ChartControl.ChartChangedArgs.Histogram);
@@ -888,10 +888,10 @@ public class ChartBoxKeysAndMouseWorker
 					return;
 				}
 
-				if (Data.StartMarker.Activated && Data.StartMarker.ProcessMouseClick(e))
+				if (Data.StartMarker.IsVisible && Data.StartMarker.ProcessMouseClick(e))
 					return;
 
-				if (Data.EndMarker.Activated && Data.EndMarker.ProcessMouseClick(e))
+				if (Data.EndMarker.IsVisible && Data.EndMarker.ProcessMouseClick(e))
 					return;
 
 				if (Parameters.linkedWindowsMode == LinkedWindowsMode.Histogramm)

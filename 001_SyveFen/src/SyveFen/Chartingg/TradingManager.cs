@@ -405,7 +405,7 @@ namespace SyveFen.Chartingg
             if (order.Security == Security)
             {
                 // Filled or cancelled orders leave the list; any other inactive state is ignored.
-                if ((order.State == OrderStates.Filled) || (order.State == OrderStates.Cancelled))
+                if (order.State == OrderStates.Done)
                 {
                     lock (orders)
                     {

@@ -609,7 +609,7 @@ namespace SyveFen.DrawingObjects
             if (IsMouseOver(e) && Selected)
             {
                 // Ctrl held at press time marks the next move as a clone drag.
-                if (ChartBox._keysWorker._pressedKey != null && ChartBox._keysWorker._pressedKey.Control)
+                if (ChartBox._keysWorker.CtrlPressed)
                     CTRLPressed = true;
 
                 _pressedElement = GetMouseOverObject(e);

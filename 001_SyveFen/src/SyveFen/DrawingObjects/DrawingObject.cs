@@ -335,7 +335,7 @@ public class DrawingObject
 		return string.Format(Parameters.fontName, num);
 	}
 
-	public void НарисоватьЦенуНаОси(string curPriceTxt, int y, Pen outLinePen, Brush txtBrush, Brush filBrush, Graphics g, int axisX, StringFormat stringAxisFormat, bool рисоватьЛинию, int width, bool fullLine, DashStyle dash)
+	public void НарисоватьЦенуНаОси(string curPriceTxt, int y, Pen outLinePen, Brush txtBrush, Brush filBrush, Graphics g, int axisX, StringFormat stringAxisFormat, bool рисоватьЛинию = false, int width = 1, bool fullLine = false, DashStyle dash = DashStyle.Solid)
 	{
 		int num = 0;
 		if (!fullLine)

@@ -239,7 +239,7 @@ namespace SyveFen.DrawingObjects
                     Selected = false;
                     Pressed = false;
                     lf.ProcessMouseMove(e);
-                    Data.ChartPointsList.Add(lf);
+                    Data.DrawingObjects.Add(lf);
                     return true;
                 }
 					

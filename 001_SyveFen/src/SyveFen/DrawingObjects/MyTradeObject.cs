@@ -67,7 +67,7 @@ namespace SyveFen.DrawingObjects
             // example, 100.25 / 0.25 gives 401.
             if (_bar == -1)
             {
-                _bar = Data.GetBarPosByTime(_trade.Time);
+                _bar = Data.FindCandleIndex(_trade.Time);
                 _price = Convert.ToInt32((double)_trade.Price/Parameters.TickSize);
             }
 				

@@ -40,6 +40,14 @@ namespace SyveFen.DrawingObjects
         private bool _redraw = true;
         private Rectangle _moveAreaRect;
         public bool IsVirtualOCO { get; set; }
+
+        public OrderObject(List<Order> orders, int additionalOffset, TradingManager trader, ChartCore chart) : base(chart)
+        {
+            _orders = orders;
+            _additionalOffceFromVolume = additionalOffset;
+            _trader = trader;
+            FormatSF = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+        }
 		public override void UpdateColors()
 		{
 			_color = _trader.TradingSettings.LimitColors.To();

@@ -38,6 +38,14 @@ namespace SyveFen.DrawingObjects
 		private Brush _gripBrush;
 		private readonly TradingManager _tradingManager;
 
+		public PositionObject(Position position, TradingManager tradingManager, ChartCore chart) : base(chart)
+		{
+			Position = position;
+			_tradingManager = tradingManager;
+			_stringFormat = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+			_colorsChanged = true;
+		}
+
 		public override void Draw(Graphics g)
 		{
 			try
@@ -170,7 +178,7 @@ namespace SyveFen.DrawingObjects
         	
             switch (_tradingManager.TradingSettings.PnLMode)
             {
-                case ChartTradingSettings.PnlType.Standart:
+                case ChartTradingSettings.PnlType.Money:
                     return $"{position.UnrealizedPnL} {position.GetCurrencyString()}";
                 case ChartTradingSettings.PnlType.Ticks:
                     // Ticks mode divides PnL by absolute volume times tick cost: 50 on volume -2

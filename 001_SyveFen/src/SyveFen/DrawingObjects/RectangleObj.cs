@@ -186,10 +186,10 @@ namespace SyveFen.DrawingObjects
                 int kk = Data.Candles[Math.Max(FirstPos, 0)].Open;
                 int cc = Data.Candles[Math.Min(SecondPos, Data.Candles.Count - 1)].Close;
 
-                StartX = Coordinates.GetColumnCenter(FirstPos);
+                StartX = Coordinates.GetColumnCenter(FirstPos, false);
                 // SecondPos + 1 makes the right edge the end of the last bar, so a one-bar
                 // rectangle still has width.
-                EndX = Coordinates.GetColumnCenter(SecondPos + 1);
+                EndX = Coordinates.GetColumnCenter(SecondPos + 1, false);
 
                 if (UseAdditionalProportion)
                 {
@@ -216,7 +216,7 @@ namespace SyveFen.DrawingObjects
                 int Y3 = 0;
                 int Y2 = 0;
 
-                if (Parameters.ChartType == BarsType.Clusters)
+                if (Parameters.BarsType == BarsType.Clusters)
                 {
                     StartY = Coordinates.GetRowY(Convert.ToInt32(level_min), true);
                     EndY = Coordinates.GetRowY(Convert.ToInt32(level_max), true);
@@ -225,7 +225,7 @@ namespace SyveFen.DrawingObjects
                     Y2 = Coordinates.GetRowY(Convert.ToInt32(gg), true);
                 }
                 else
-                if (Parameters.ChartType != BarsType.Line)
+                if (Parameters.BarsType != BarsType.Line)
                 {
                     // For non-cluster charts one level is subtracted at the bottom so the lowest
                     // price level is included in the box.
@@ -334,7 +334,7 @@ namespace SyveFen.DrawingObjects
 
                 // The price grid is drawn only on cluster charts, one line per price level and one
                 // per bar boundary, stopping at the right edge of the bar area.
-                if (ShowGrid && Parameters.ChartType == BarsType.Clusters)
+                if (ShowGrid && Parameters.BarsType == BarsType.Clusters)
                 {
                     Pen GridPen = new Pen(GridColor);
 
@@ -348,7 +348,7 @@ namespace SyveFen.DrawingObjects
 
                     for (int x = Math.Min(FirstPos, SecondPos); x <= Math.Max(FirstPos, SecondPos) + 1; x++)
                     {
-                        int X4 = Coordinates.GetColumnCenter(x);
+                        int X4 = Coordinates.GetColumnCenter(x, false);
 
                         if (X4 > barend)
                             break;
@@ -507,7 +507,7 @@ namespace SyveFen.DrawingObjects
                     Selected = false;
                     _pressedElement = Selection.NONE;
                     cloned.ProcessMouseMove(e);
-                    Data.BeginDrawingObjectsChange();
+                    Data.BackupDrawingObjects();
                     Data.DrawingObjects.Add(cloned);
                     return true;
                 }

@@ -395,7 +395,7 @@ namespace SyveFen.DrawingObjects
 		{
 			_lastScale = Parameters.ChartScale;
 			// Clicks on a layout element belong to that element and are not handled here.
-			if (Data.GetElementAt(e.Y, Parameters.Layout) != null)
+			if (Data.FindPanelAt(e.Y, Parameters.barsType) != null)
 			{
 				return false;
 			}
@@ -462,8 +462,8 @@ namespace SyveFen.DrawingObjects
 					Selected = false;
 					_pressedElement = Selection.NONE;
 					item.ProcessMouseMove(e);
-					Data.ClearSelection();
-					Data.Objects.Add(item);
+					Data.BackupDrawingObjects();
+					Data.DrawingObjects.Add(item);
 					return true;
 				}
 				if (_pressedElement == Selection.FirstRect)

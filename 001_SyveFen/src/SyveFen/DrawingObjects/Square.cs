@@ -327,7 +327,7 @@ namespace SyveFen.DrawingObjects
 
                 // If the object has an owner panel, it converts Y into a price. Otherwise the
                 // chart's current cursor price is used.
-                Price = Owner?.GetValueByY(e.Y) ?? Parameters.topMargin;
+                Price = Owner != null ? ((SyveFen.Indicators.other.IPanel)Owner).GetValueByY(e.Y) : Parameters.topMargin;
                 FirstPos = Parameters.bottomMargin;
                 _firstTime = GetTimeByPos(FirstPos);
 

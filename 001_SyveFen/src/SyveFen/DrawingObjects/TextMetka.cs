@@ -317,7 +317,7 @@ namespace SyveFen.DrawingObjects
                     return true;
                 }
 
-                    Price = Owner?.GetValueByY(e.Y) ?? Parameters.topMargin;
+                    Price = Owner != null ? ((SyveFen.Indicators.other.IPanel)Owner).GetValueByY(e.Y) : Parameters.topMargin;
                     FirstPos = Parameters.bottomMargin;
                     _firstTime = GetTimeByPos(FirstPos);
                 

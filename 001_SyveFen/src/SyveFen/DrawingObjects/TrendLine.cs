@@ -371,7 +371,7 @@ namespace SyveFen.DrawingObjects
                 // next left click clears _autoSetSecondPos.
                 if (IsUnderCursor)
                 {
-                    var panel = Data.FindPanelAt(e.Y, Parameters.PanelsArea);
+                    var panel = Data.FindPanelAt(e.Y, Parameters.barsType);
                     IsUnderCursor = false;
                     // Each of these setters also writes back into the static defaults, so placing
                     // a line re-saves the same defaults.
@@ -426,7 +426,7 @@ namespace SyveFen.DrawingObjects
                     this.Selected = false;
                     this._pressedElement = Selection.NONE;
                     clone.ProcessMouseMove(e);
-                    Data.UnselectAll();
+                    Data.BackupDrawingObjects();
                     Data.DrawingObjects.Add(clone);
                     return true;
                 }

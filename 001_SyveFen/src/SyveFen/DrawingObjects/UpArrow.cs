@@ -166,7 +166,7 @@ namespace SyveFen.DrawingObjects
                 {
                     // A click over a panel is refused, leaving the arrow still waiting for
                     // placement.
-                    if (Data.GetPanel(e.Y, Parameters.BarsType) != null)
+                    if (Data.FindPanelAt(e.Y, Parameters.BarsType) != null)
                         return false;
                     IsUnderCursor = false;
                     Color = DefaultLineColor;
@@ -244,7 +244,7 @@ namespace SyveFen.DrawingObjects
                     Selected = false;
                     Pressed = false;
                     clone.ProcessMouseMove(e);
-                    Data.AddedDrawingObjects.Add(clone);
+                    Data.DrawingObjects.Add(clone);
                     return true;
                 }
                 // Inside a panel the price follows the mouse; otherwise it snaps to the last

@@ -246,8 +246,8 @@ namespace SyveFen.DrawingObjects
                     Selected = false;
                     Pressed = false;
                     clone.ProcessMouseMove(e);
-                    Data.ClearTabels();
-                    Data.AddedDrawingObjects.Add(clone);
+                    Data.BackupDrawingObjects();
+                    Data.DrawingObjects.Add(clone);
                     return true;
                 }
                 Pos = Parameters.CurrentPosition;

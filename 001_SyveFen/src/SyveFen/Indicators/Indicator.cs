@@ -142,7 +142,7 @@ namespace SyveFen.Indicators
             // outlinecolor to foreColor.
             var lbl = new LabelStyle
             {
-                FillColor = fillcolor,
+                borderColor = fillcolor,
                 left = bar,
                 foreColor = outlinecolor,
                 top = price,

@@ -17,10 +17,10 @@ namespace SyveFen.TapeLimit
 
         public DateTime time = DateTime.MinValue;
         /// <summary>
-        /// Shifts the stored time by the tape settings' UTC offset in hours before formatting, so a
-        /// change to that offset shows on the next read of this property.
+        /// Shifts the stored time by the instrument's time zone in hours before formatting, so a
+        /// change to it shows on the next read of this property.
         /// </summary>
-        public string strTime { get { return time.AddHours(Stape.tapeSettings.utcoffset).ToString("HH:mm:ss"); } }
+        public string strTime { get { return time.AddHours(Stape.CurrentInstrument.TimeZone).ToString("HH:mm:ss"); } }
 
         public int Type;
         public bool dAskIsNew = false;
@@ -44,12 +44,12 @@ namespace SyveFen.TapeLimit
         public Brush dAskBrush { get {
                 // A new ask level takes the new-level colour; otherwise the ask change uses the
                 // sell colour.
-                if (dAskIsNew) return new SolidColorBrush(Stape.settings.NewlevelColor);
-                return new SolidColorBrush(Stape.settings.SellColor);
+                if (dAskIsNew) return new SolidColorBrush(Stape.Settings.NewlevelColor);
+                return new SolidColorBrush(Stape.Settings.SellColor);
             } set { } }
         public Brush dBidBrush { get {
-                if (dBidIsNew) return new SolidColorBrush(Stape.settings.NewlevelColor);
-                return new SolidColorBrush(Stape.settings.BuyColor);
+                if (dBidIsNew) return new SolidColorBrush(Stape.Settings.NewlevelColor);
+                return new SolidColorBrush(Stape.Settings.BuyColor);
             } set { } }
 
         public Brush ResultBrush
@@ -58,9 +58,9 @@ namespace SyveFen.TapeLimit
             {
                 // IsBoth is checked first, so a row flagged both ways always takes the new-level
                 // colour, whatever dBidIsNew holds.
-                if (IsBoth) return new SolidColorBrush(Stape.settings.NewlevelColor);
-                if (dBidIsNew) return new SolidColorBrush(Stape.settings.BuyColor);
-                return new SolidColorBrush(Stape.settings.SellColor);
+                if (IsBoth) return new SolidColorBrush(Stape.Settings.NewlevelColor);
+                if (dBidIsNew) return new SolidColorBrush(Stape.Settings.BuyColor);
+                return new SolidColorBrush(Stape.Settings.SellColor);
             }
             set { }
         }
@@ -72,9 +72,9 @@ namespace SyveFen.TapeLimit
             {
                 // Types 2 and 4 use the sell colour and 0 the between colour; every other value,
                 // including unlisted ones, falls through to the buy colour.
-                if (Type == 2 || Type == 4) { return new SolidColorBrush(Stape.settings.SellColor); }
-                if (Type == 0) { return new SolidColorBrush(Stape.settings.BetweenColor); }
-                return new SolidColorBrush(Stape.settings.BuyColor);
+                if (Type == 2 || Type == 4) { return new SolidColorBrush(Stape.Settings.SellColor); }
+                if (Type == 0) { return new SolidColorBrush(Stape.Settings.BetweenColor); }
+                return new SolidColorBrush(Stape.Settings.BuyColor);
             }
             set { }
         }
@@ -83,7 +83,7 @@ namespace SyveFen.TapeLimit
         {
             get {
 
-                return new SolidColorBrush(Stape.settings.BackGround);
+                return new SolidColorBrush(Stape.Settings.BackGround);
             }
             set {
                 // The value is ignored; assigning only raises a change notification named "BG",

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using SyveFen.Properties;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     public sealed partial class LicenseInfoWindow : Window

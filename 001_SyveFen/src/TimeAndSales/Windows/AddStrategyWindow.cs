@@ -29,7 +29,7 @@ namespace TimeAndSales.Windows
         {
             this.InitializeComponent();
             base.Icon = MainWindow.LoadIconFrame();
-            foreach (StrategyTypeInfo info in AppState.FeedRegistry.gmo)
+            foreach (StrategyTypeInfo info in AppSession.GetFeedClient().gmo)
             {
                 this.StrategyList.Items.Add(info.CreateStrategy());
             }

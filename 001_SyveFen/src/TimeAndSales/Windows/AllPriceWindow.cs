@@ -50,7 +50,7 @@ namespace TimeAndSales.Windows
             Action<IDataFeedConnector> action2 = null;
             this.instrument = instrument;
             this.InitializeComponent();
-            this.LayoutName = MainWindow.layoutName;
+            this.LayoutName = MainWindow.CurrentLayout;
             this.viewModel = new TradePrintsViewModel(this.instrument);
             if (settings != null)
             {
@@ -64,8 +64,8 @@ namespace TimeAndSales.Windows
             }
             base.DataContext = this.viewModel;
             this.RefreshLoadingImage();
-            AppState.FeedRegistry.gop(action ?? (action = new Action<IDataFeedConnector>(x => this.RefreshLoadingImage())));
-            AppState.FeedRegistry.gor(action2 ?? (action2 = new Action<IDataFeedConnector>(y => this.RefreshLoadingImage())));
+            AppSession.GetFeedClient().gop(action ?? (action = new Action<IDataFeedConnector>(x => this.RefreshLoadingImage())));
+            AppSession.GetFeedClient().gor(action2 ?? (action2 = new Action<IDataFeedConnector>(y => this.RefreshLoadingImage())));
             this.StatusText.Text = AppState.AppFolders.bsy;
         }
 
@@ -104,7 +104,7 @@ namespace TimeAndSales.Windows
 
         public void UpdateVisibility()
         {
-            if (this.LayoutName != MainWindow.layoutName)
+            if (this.LayoutName != MainWindow.CurrentLayout)
             {
                 base.ShowInTaskbar = false;
                 this.Hide();
@@ -132,7 +132,7 @@ namespace TimeAndSales.Windows
         private void UpdateLoadingImage()
         {
             this.LoadingImage.Visibility = Visibility.Hidden;
-            if (AppState.FeedRegistry.gox() && !this.instrument.IsRussianInstrument)
+            if (AppSession.GetFeedClient().gox() && !this.instrument.IsRussianInstrument)
             {
                 this.LoadingImage.Visibility = Visibility.Visible;
             }

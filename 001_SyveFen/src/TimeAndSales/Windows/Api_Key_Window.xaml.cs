@@ -2,6 +2,7 @@ using OBVENO.Indicators;
 using System.Windows;
 using SyveFen.Properties;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     public sealed partial class LayoutSelectWindow : Window
@@ -22,13 +23,13 @@ namespace TimeAndSales.Windows
             base.Icon = MainWindow.LoadIconFrame();
             try
             {
-                foreach (string text in MainWindow.layoutNameList)
+                foreach (string text in MainWindow.Layouts)
                 {
                     this.ItemsListBox.Items.Add(text);
                 }
                 // With no saved layouts the current layout name is offered as the only entry, so
                 // the list is never left empty on success.
-                if (MainWindow.layoutNameList.Count == 0)
+                if (MainWindow.Layouts.Count == 0)
                 {
                     this.ItemsListBox.Items.Add(this.host.GetLayoutName());
                 }

@@ -9,6 +9,7 @@ using SyveFen.other;
 using OBVENO.Common.Logging;
 using OBVENO.Types;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     public sealed partial class ChartSettingsWindow
@@ -121,7 +122,7 @@ namespace TimeAndSales.Windows
             // Nothing is stored or reloaded unless the application is activated.
             if (!AppState.AccessState.IsActivated)
             {
-                Dialogs.ShowMessage("Error activation", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                OBVENO.View.WPFMessageBox.WPFMessageBox.Show("Error activation", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
 

@@ -15,6 +15,7 @@ using SyveFen.TradingModule.Controls;
 using SyveFen.Layouts;
 using TradingModule = SyveFen.TradingModule;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     /// <summary>

@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using SyveFen.Properties;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     public sealed partial class DemoParamsWindow : Window

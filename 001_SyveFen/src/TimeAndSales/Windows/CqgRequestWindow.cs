@@ -54,7 +54,7 @@ namespace TimeAndSales.Windows
             }
             if ((result.Message != string.Empty))
             {
-                Dialogs.dld(result.Message, StringTable.aba(-1745232857), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                OBVENO.View.WPFMessageBox.WPFMessageBox.Show(result.Message, StringTable.aba(-1745232857), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
             }
         }
         
@@ -67,17 +67,17 @@ namespace TimeAndSales.Windows
         {
             if ((this.firstNameBox.Text == string.Empty))
             {
-                Dialogs.dld(SyveFen.Properties.Resources.kgu(), StringTable.aba(-1745232857), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                OBVENO.View.WPFMessageBox.WPFMessageBox.Show(SyveFen.Properties.Resources.kgu(), StringTable.aba(-1745232857), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                 return;
             }
             if ((this.lastNameBox.Text == string.Empty))
             {
-                Dialogs.dld(SyveFen.Properties.Resources.kgv(), StringTable.aba(-1745232857), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                OBVENO.View.WPFMessageBox.WPFMessageBox.Show(SyveFen.Properties.Resources.kgv(), StringTable.aba(-1745232857), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                 return;
             }
             if ((this.emailBox.Text == string.Empty))
             {
-                Dialogs.dld(SyveFen.Properties.Resources.kgt(), StringTable.aba(-1745232857), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                OBVENO.View.WPFMessageBox.WPFMessageBox.Show(SyveFen.Properties.Resources.kgt(), StringTable.aba(-1745232857), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                 return;
             }
             if (IsValidEmail(this.emailBox.Text))
@@ -92,7 +92,7 @@ namespace TimeAndSales.Windows
                 AppState.AccessState.aej(this.currentRequest);
                 return;
             }
-            Dialogs.dld(SyveFen.Properties.Resources.jxj(), StringTable.aba(-1745232857), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+            OBVENO.View.WPFMessageBox.WPFMessageBox.Show(SyveFen.Properties.Resources.jxj(), StringTable.aba(-1745232857), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
         }
         
         /// <summary>

@@ -271,12 +271,12 @@ namespace TimeAndSales.Windows
 			}
 			if (DesigningCanvas.GetShowColoredTextBlockSettings(element))
 			{
-				element.SetBinding(ColoredTextBlock.PositiveColorProperty, design, "PositiveColor");
-				element.SetBinding(ColoredTextBlock.PositiveBackgroundProperty, design, "PositiveBackground");
-				element.SetBinding(ColoredTextBlock.NegativeColorProperty, design, "NegativeColor");
-				element.SetBinding(ColoredTextBlock.NegativeBackgroundProperty, design, "NegativeBackground");
-				element.SetBinding(ColoredTextBlock.ZeroColorProperty, design, "ZeroColor");
-				element.SetBinding(ColoredTextBlock.ZeroBackgroundProperty, design, "ZeroBackground");
+				element.SetBinding(ColoredValueControl.PositiveColorProperty, design, "PositiveColor");
+				element.SetBinding(ColoredValueControl.PositiveBackgroundProperty, design, "PositiveBackground");
+				element.SetBinding(ColoredValueControl.NegativeColorProperty, design, "NegativeColor");
+				element.SetBinding(ColoredValueControl.NegativeBackgroundProperty, design, "NegativeBackground");
+				element.SetBinding(ColoredValueControl.ZeroColorProperty, design, "ZeroColor");
+				element.SetBinding(ColoredValueControl.ZeroBackgroundProperty, design, "ZeroBackground");
 				element.SetBinding(Control.FontSizeProperty, design, "FontSize");
 			}
 			if (DesigningCanvas.GetShowVolumeButtonSettings(element))
@@ -291,7 +291,7 @@ namespace TimeAndSales.Windows
 		/// <summary>
 		/// This captures the element's current values as a new design object. Elements flagged for
 		/// button settings must be ContentControls with string Content, coloured text blocks must
-		/// be ColoredTextBlock, and volume elements must be VolumeCell, or the casts throw.
+		/// be ColoredValueControl, and volume elements must be VolumeCell, or the casts throw.
 		/// </summary>
 		private DesigningCanvasElement CreateElementDesign(FrameworkElement sourceControl)
 		{
@@ -318,7 +318,7 @@ namespace TimeAndSales.Windows
 			}
 			if (DesigningCanvas.GetShowColoredTextBlockSettings(sourceControl))
 			{
-				ColoredTextBlock coloredTextBlock = (ColoredTextBlock)sourceControl;
+				ColoredValueControl coloredTextBlock = (ColoredValueControl)sourceControl;
 				designingCanvasElement2.PositiveColor = new Color?(coloredTextBlock.PositiveColor);
 				designingCanvasElement2.PositiveBackground = new Color?(coloredTextBlock.PositiveBackground);
 				designingCanvasElement2.NegativeColor = new Color?(coloredTextBlock.NegativeColor);

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Windows;
 
+using ChartWindows;
 namespace TimeAndSales.Windows {
 	public sealed partial class DetailsDialog : Window
 	{

@@ -5,6 +5,7 @@ using OBVENO.Common.Logging;
 using SyveFen.Chartingg;
 using SyveFen.DrawingObjects;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     /// <summary>

@@ -10,7 +10,7 @@ namespace TimeAndSales.Windows
     /// <summary>A window that takes the instrument picked in an InstrumentWindow.</summary>
     public interface IChartHost2
     {
-        void SelectionChanged(SyveFen.Instrument selected, bool reconnected);
+        void SelectionChanged(ChartWindows.Instrument2 selected, bool reconnected);
     }
 
     /// <summary>Marks a window that follows its chart's events.</summary>

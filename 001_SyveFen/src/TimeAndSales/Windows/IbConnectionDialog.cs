@@ -1,6 +1,7 @@
 using SyveFen.ConnectionWindows;
 using System.Windows;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     /// <summary>

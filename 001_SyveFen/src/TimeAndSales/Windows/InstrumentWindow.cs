@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     public sealed partial class InstrumentWindow : Window
@@ -42,7 +43,7 @@ namespace TimeAndSales.Windows
 			// Opening is refused with a message box while the access check fails; no subscription
 			// is made.
 			if (!AppState.AccessState.ace) {
-				Dialogs.dld(StringTable.aba(-1745235511), StringTable.aba(-1745235461), MessageBoxButton.OK, MessageBoxImage.Hand);
+				OBVENO.View.WPFMessageBox.WPFMessageBox.Show(StringTable.aba(-1745235511), StringTable.aba(-1745235461), MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
 			}
 			SyveFen.Instrument instrument = this.viewModel.SelectedInstrument;
@@ -142,23 +143,23 @@ namespace TimeAndSales.Windows
 						ChartWindow chartWindow = new ChartWindow(instrument, null, null, this.continuousSelected);
 						chartWindow.Init();
 						chartWindow.Show();
-						MainWindow.charts.Add(chartWindow);
+						MainWindow.ConnectionProfiles.Add(chartWindow);
 					}
 					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.AllPrice) {
 						AllPriceWindow allPriceWindow = new AllPriceWindow(instrument, null);
 						allPriceWindow.Show();
-						MainWindow.allPriceWindows.Add(allPriceWindow);
+						MainWindow.AllPriceWindows.Add(allPriceWindow);
 					}
 					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.TickCluster) {
 						TickWindow tickWindow = new TickWindow(instrument, (SyveFen.TickWindowSetting) null);
 						tickWindow.Show();
 						tickWindow.xh();
-						MainWindow.tickCharts.Add(tickWindow);
+						MainWindow.SecurityGroups.Add(tickWindow);
 					}
 					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.Tape) {
 						TapeWindow tapeWindow = new TapeWindow(instrument, (SyveFen.TapeWindowSetting) null);
 						tapeWindow.Show();
-						MainWindow.tapes.Add(tapeWindow);
+						MainWindow.OpenWindows.Add(tapeWindow);
 					}
 					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.SmartDom) {
 						PriceSource priceSource = new PriceSource(instrument);
@@ -169,17 +170,17 @@ namespace TimeAndSales.Windows
 					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.SpreadTape) {
 						SpreadTapeWindow spreadTapeWindow = new SpreadTapeWindow(instrument, (SyveFen.SpreadTapeWindowSettings) null);
 						spreadTapeWindow.Show();
-						MainWindow.spreadTapes.Add(spreadTapeWindow);
+						MainWindow.PanelLayouts.Add(spreadTapeWindow);
 					}
 					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.TapeLimit) {
 						BigTradeTapeWindow bigTradeTapeWindow = new BigTradeTapeWindow(instrument, null);
 						bigTradeTapeWindow.Show();
-						MainWindow.limitTapes.Add(bigTradeTapeWindow);
+						MainWindow.AccountItems.Add(bigTradeTapeWindow);
 					}
 					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.TradingDOM) {
 						TradingDomWindow tradingDomWindow = new TradingDomWindow(instrument, null);
 						tradingDomWindow.Show();
-						MainWindow.tradingDoms.Add(tradingDomWindow);
+						MainWindow.ConnectorItems.Add(tradingDomWindow);
 					}
 					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.TapeVizualizer) {
 						BigTradeWindow bigTradesWindow = new BigTradeWindow(instrument);

@@ -4,6 +4,7 @@ using OBVENO.Types;
 using SyveFen.ConnectionWindows;
 using Res = SyveFen.Properties.Resources;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     /// <summary>
@@ -63,7 +64,7 @@ namespace TimeAndSales.Windows
                     // A non-empty message means failure; the credentials in the result are used
                     // only when the message is empty. SubmitButton stays disabled in both cases.
                     if(n.Message !=string.Empty)
-                        Dialogs.dld(n.Message, Res.jxt(), MessageBoxButton.OK, MessageBoxImage.Hand);
+                        OBVENO.View.WPFMessageBox.WPFMessageBox.Show(n.Message, Res.jxt(), MessageBoxButton.OK, MessageBoxImage.Hand);
                     else
                     {
                         var owner = (ConnectionsWindow)Owner;
@@ -116,22 +117,22 @@ namespace TimeAndSales.Windows
         {
             if (FirstNameTextBox.Text == string.Empty)
             {
-                Dialogs.dld(Res.kgu(), Res.jxt(), MessageBoxButton.OK, MessageBoxImage.Hand);
+                OBVENO.View.WPFMessageBox.WPFMessageBox.Show(Res.kgu(), Res.jxt(), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
             if (LastNameTextBox.Text == string.Empty)
             {
-                Dialogs.dld(Res.kgv(), Res.jxt(), MessageBoxButton.OK, MessageBoxImage.Hand);
+                OBVENO.View.WPFMessageBox.WPFMessageBox.Show(Res.kgv(), Res.jxt(), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
             if (EmailTextBox.Text == string.Empty)
             {
-                Dialogs.dld(Res.kgt(), Res.jxt(), MessageBoxButton.OK, MessageBoxImage.Hand);
+                OBVENO.View.WPFMessageBox.WPFMessageBox.Show(Res.kgt(), Res.jxt(), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
             if(!IsValidEmail(EmailTextBox.Text))
             {
-                Dialogs.dld(Res.jxj(), Res.jxt(), MessageBoxButton.OK, MessageBoxImage.Hand);
+                OBVENO.View.WPFMessageBox.WPFMessageBox.Show(Res.jxj(), Res.jxt(), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
             // Disabled before sending so repeated clicks cannot issue several requests while one

@@ -9,6 +9,7 @@ using OBVENO.DataFeedsCore;
 using SyveFen;
 using SyveFen.Chartingg.ChartControl;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     public sealed partial class SpreadTapeWindow : Window, IChartHost, IChartEvents
@@ -86,7 +87,7 @@ namespace TimeAndSales.Windows
             InitializeComponent();
             // Defaults to the current layout. Saved settings below may replace it, and
             // UpdateVisibility then hides the window if the two differ.
-            SetLayoutName(MainWindow.layoutName);
+            SetLayoutName(MainWindow.CurrentLayout);
             if (spreadTapeWindow == null)
             {
                 tapeSettings = new STapeSettings("Spread tape");
@@ -124,11 +125,11 @@ namespace TimeAndSales.Windows
 
             // Connect and disconnect handlers only refresh the title and status icon. They do not
             // resubscribe to trades.
-            AppState.FeedRegistry.AddConnectedHandler(delegate (IDataFeedConnector e)
+            AppSession.GetFeedClient().AddConnectedHandler(delegate (IDataFeedConnector e)
             {
                 UpdateStatus();
             });
-            AppState.FeedRegistry.AddDisconnectedHandler(OnConnectorDisconnected);
+            AppSession.GetFeedClient().AddDisconnectedHandler(OnConnectorDisconnected);
             UpdateVisibility();
         }
 
@@ -144,7 +145,7 @@ namespace TimeAndSales.Windows
             Instrument = chartBox.Instrument;
             priceFormat = this.Instrument.PriceFormat;
             InitializeComponent();
-            SetLayoutName(MainWindow.layoutName);
+            SetLayoutName(MainWindow.CurrentLayout);
 
             if (spreadTapeWindow == null)
             {
@@ -183,11 +184,11 @@ namespace TimeAndSales.Windows
             workThread = new Thread(Worked);
             workThread.IsBackground = true;
             workThread.Start();
-            AppState.FeedRegistry.AddConnectedHandler(delegate (IDataFeedConnector e)
+            AppSession.GetFeedClient().AddConnectedHandler(delegate (IDataFeedConnector e)
             {
                 UpdateStatus();
             });
-            AppState.FeedRegistry.AddDisconnectedHandler(OnChartConnectorDisconnected);
+            AppSession.GetFeedClient().AddDisconnectedHandler(OnChartConnectorDisconnected);
             UpdateStatus();
         }
 
@@ -203,7 +204,7 @@ namespace TimeAndSales.Windows
 
         public void UpdateVisibility()
         {
-            if (GetLayoutName() != MainWindow.layoutName)
+            if (GetLayoutName() != MainWindow.CurrentLayout)
             {
                 ShowInTaskbar = false;
                 Hide();

@@ -11,6 +11,7 @@ using OBVENO.Types;
 using OBVENO.DataFeedsCore;
 using SyveFen;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     public sealed partial class SpreadTapeWindow : Window
@@ -103,7 +104,7 @@ namespace TimeAndSales.Windows
                 statusImage.Visibility = Visibility.Hidden;
                 // In the InCross state the status icon replaces the login text, except for
                 // instruments where IsRussianInstrument is true.
-                if (AppState.FeedRegistry.InCross())
+                if (AppSession.GetFeedClient().InCross())
                 {
                     if (!Instrument.IsRussianInstrument)
                     {

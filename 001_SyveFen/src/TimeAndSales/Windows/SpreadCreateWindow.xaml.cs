@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using SyveFen;
 using SyveFen.Spreads;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     /// <summary>
@@ -66,7 +67,7 @@ namespace TimeAndSales.Windows
             var formulaCheck = SpreadInstrument.CheckFormula(FormulaBox.Text);
             if (!formulaCheck)
             {
-                Dialogs.ShowMessage("Spread formula is wrong. It`s forbidden to use '/'.", "Spread Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                OBVENO.View.WPFMessageBox.WPFMessageBox.Show("Spread formula is wrong. It`s forbidden to use '/'.", "Spread Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 CreateButton.IsEnabled = true;
                 return;
             }
@@ -109,7 +110,7 @@ namespace TimeAndSales.Windows
                     }
                     catch (Exception)
                     {
-                        Dialogs.ShowMessage("Spread instrument calculation error!", "Spread Warning", MessageBoxButton.OK, MessageBoxImage.Error);
+                        OBVENO.View.WPFMessageBox.WPFMessageBox.Show("Spread instrument calculation error!", "Spread Warning", MessageBoxButton.OK, MessageBoxImage.Error);
                         spreadInstrument.Deinit();
                         CreateButton.IsEnabled = true;
                         return;
@@ -118,17 +119,17 @@ namespace TimeAndSales.Windows
 
                     CreateButton.IsEnabled = true;
 
-                    // The chart is built, shown and recalculated, then kept in MainWindow.charts.
+                    // The chart is built, shown and recalculated, then kept in MainWindow.ConnectionProfiles.
                     var chartWindow = new ChartWindow(null, spreadInstrument, null, false);
                     chartWindow.Init();
                     chartWindow.Show();
                     chartWindow.Recalculate();
 
-                    MainWindow.charts.Add(chartWindow);
+                    MainWindow.ConnectionProfiles.Add(chartWindow);
                 }
                 else
                 {
-                    Dialogs.ShowMessage("Spread instrument subscription error.", "Spread Warning", MessageBoxButton.OK, MessageBoxImage.Error);
+                    OBVENO.View.WPFMessageBox.WPFMessageBox.Show("Spread instrument subscription error.", "Spread Warning", MessageBoxButton.OK, MessageBoxImage.Error);
                     CreateButton.IsEnabled = true;
                 }
                 // The window closes on every path that reaches this point, success or failure.

@@ -155,7 +155,7 @@ namespace TimeAndSales.Windows
                 }
             }
 
-            var indicatorTypes = AppState.FeedRegistry.gmp.Types;
+            var indicatorTypes = AppSession.GetFeedClient().gmp.Types;
             var types = indicatorTypes.Cast<object>().ToList();
             types.Add(new HighLowSettings());
             types.Add(new DailyChangeIndicatorSettings());
@@ -244,7 +244,7 @@ namespace TimeAndSales.Windows
                 // candles.
                 var candleCreator = new SyveFen.CandleCreator(1m);
                 candleCreator.Name = chartBox.CandleCreator.Name;
-                var indicatorDataProvider = new IndicatorDataProvider(candleCreator, AppState.FeedRegistry.gmp, (decimal)(double)chartBox.Step, new InstrumentDataProvider(chartBox.Instrument));
+                var indicatorDataProvider = new IndicatorDataProvider(candleCreator, AppSession.GetFeedClient().gmp, (decimal)(double)chartBox.Step, new InstrumentDataProvider(chartBox.Instrument));
                 foreach (var text in GetPanelIds())
                 {
                     lock (indicatorDataProvider.Panels)
@@ -382,7 +382,7 @@ namespace TimeAndSales.Windows
             }
             else
             {
-                var indicatorDataProvider = new IndicatorDataProvider(chartBox.CandleCreator, AppState.FeedRegistry.gmp, (decimal)(double)chartBox.Step, new InstrumentDataProvider(chartBox.Instrument));
+                var indicatorDataProvider = new IndicatorDataProvider(chartBox.CandleCreator, AppSession.GetFeedClient().gmp, (decimal)(double)chartBox.Step, new InstrumentDataProvider(chartBox.Instrument));
                 foreach (var text in GetPanelIds())
                 {
                     lock (indicatorDataProvider.Panels)
@@ -395,7 +395,7 @@ namespace TimeAndSales.Windows
                 // A save/load round trip turns the preview into a new indicator on the chart's
                 // candle creator; the preview is then disposed. panelId is read before the round
                 // trip and set again after it.
-                var indicator2 = AppState.FeedRegistry.gmp.Load(AppState.FeedRegistry.gmp.Save(indicator), indicatorDataProvider);
+                var indicator2 = AppSession.GetFeedClient().gmp.Load(AppSession.GetFeedClient().gmp.Save(indicator), indicatorDataProvider);
                 indicator2.Panel = panelId;
                 indicator.Dispose();
                 // The two fixed ids mean "main chart" and "new panel". Any other id must name an

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using SyveFen.ConnectionWindows;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
 	/// <summary>

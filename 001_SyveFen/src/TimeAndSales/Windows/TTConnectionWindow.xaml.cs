@@ -2,6 +2,7 @@ using SyveFen.ConnectionWindows;
 using OBVENO.Common;
 using System.Windows;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
 	public sealed partial class TTConnectionWindow : Window

@@ -1,6 +1,7 @@
 using System.Windows;
 using SyveFen.other;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     public sealed partial class TapeLimitSettingsWindow : Window

@@ -34,7 +34,7 @@ namespace TimeAndSales.Windows
         {
             InitializeComponent();
             Icon = (ImageSource)MainWindow.LoadIconFrame();
-            SetLayoutName(MainWindow.layoutName);
+            SetLayoutName(MainWindow.CurrentLayout);
             SyveFen.TapeLimitSettings tapeLimitSettings;
 
             // With no linked settings this is a new window with fresh settings. Otherwise it
@@ -421,7 +421,7 @@ namespace TimeAndSales.Windows
         /// </summary>
         public void ApplyTaskbarVisibility()
         {
-            if (GetLayoutName() != MainWindow.layoutName)
+            if (GetLayoutName() != MainWindow.CurrentLayout)
             {
                 ShowInTaskbar = false;
                 Hide();

@@ -17,6 +17,7 @@ using SyveFen.TradingModule.Columns;
 using SyveFen.TradingModule.Controls;
 using AppResources = SyveFen.Properties.Resources;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     public sealed partial class TradingDomWindow : Window, IChartHost, IChartHost2
@@ -33,7 +34,7 @@ namespace TimeAndSales.Windows
         /// </summary>
         private IStrategy selectedStrategy;
 
-        private SyveFen.Instrument instrument;
+        private Instrument2 instrument;
 
         /// <summary>
         /// Last best bid seen by UpdateBestPrice; its price is in ticks, so SellAtBid and BuyAtBid
@@ -100,60 +101,60 @@ namespace TimeAndSales.Windows
         /// settings, position, quantity, time in force, topmost and the ladder template are
         /// restored first.
         /// </summary>
-        public TradingDomWindow(SyveFen.Instrument instrument, SyveFen.TradingDOMSettings settings)
+        public TradingDomWindow(Instrument2 instrument, SyveFen.TradingDOMSettings settings)
         {
             try
             {
                 InitializeComponent();
                 qtyDecimalInput.Value = quantity;
-                MainWindow.AddRefreshHandler(RefreshDom);
+                MainWindow.AddShutdownHandler(RefreshDom);
                 this.instrument = instrument;
                 // Hotkeys never act in design mode, so dragging controls cannot trigger an order.
                 // Order commands pass null sender and args to the same handlers the buttons use,
                 // so they still ask for confirmation.
-                hotkeys.AddCommandHandler(command =>
+                hotkeys.AddHotKeyPressedHandler(command =>
                 {
                     if (IsDesignMode())
                         return;
 
                     switch (command)
                     {
-                        case OrderCommand.MarketSell:
+                        case HotKeys.SellMarket:
                             MarketSell(null, null);
                             break;
-                        case OrderCommand.BuyAtAsk:
+                        case HotKeys.BuyAsk:
                             BuyAtAsk(null, null);
                             break;
-                        case OrderCommand.BuyAtBid:
+                        case HotKeys.BuyBid:
                             BuyAtBid(null, null);
                             break;
-                        case OrderCommand.MarketBuy:
+                        case HotKeys.BuyMarket:
                             MarketBuy(null, null);
                             break;
-                        case OrderCommand.SellAtAsk:
+                        case HotKeys.SellAsk:
                             SellAtAsk(null, null);
                             break;
-                        case OrderCommand.SellAtBid:
+                        case HotKeys.SellBid:
                             SellAtBid(null, null);
                             break;
-                        case OrderCommand.ScrollPageUp:
+                        case HotKeys.PageUp:
                             domControl.ScrollPageUp();
                             break;
-                        case OrderCommand.ScrollPageDown:
+                        case HotKeys.PageDown:
                             domControl.ScrollPageDown();
                             break;
                         case OrderCommand.ScrollDown:
                             domControl.ScrollDown();
                             break;
-                        case OrderCommand.ResetView:
-                            domControl.ResetView();
+                        case HotKeys.CenterDom:
+                            domControl.CenterOnBestBid();
                             break;
                         case OrderCommand.ScrollUp:
                             domControl.ScrollUp();
                             break;
                     }
                 });
-                SetLayoutName(MainWindow.layoutName);
+                SetLayoutName(MainWindow.CurrentLayout);
                 Icon = (ImageSource)MainWindow.LoadIconFrame();
                 // Created after InitializeComponent, because it is hosted in formsHost and its
                 // mouse events drive the canvas drag.
@@ -169,9 +170,8 @@ namespace TimeAndSales.Windows
                     domCanvas.UpdateDrag(new Point(xofset + ask.X, yofset + ask.Y));
                 };
                 formsHost.Child = domControl;
-                AppState.FeedRegistry.AddConnectedHandler(OnConnected);
-                AppState.FeedRegistry.AddDisconnectedHandler(OnDisconnected);
-                AppState.FeedRegistry.NewPortfolios += OnNewPortfolios;
+                AppSession.GetFeedClient().AddConnectedHandler(OnConnectedChanged);
+                AppSession.GetFeedClient().NewPortfolios += OnNewPortfolios;
                 // This runs before the settings block, so a restored portfolio or template is
                 // applied after the first feed snapshot has been loaded.
                 SubscribeFeed();
@@ -185,12 +185,12 @@ namespace TimeAndSales.Windows
                     qtyInput.Value = settings.Qty;
                     timeInForceCombo.SelectedIndex = settings.TIF;
                     topmostMenuItem.IsChecked = Topmost = settings.TopMost;
-                    domControl.SetTemplate(settings.Template);
+                    domControl.ApplyTemplate(settings.Template);
                 }
 
-                domControl.AddCancelOrderHandler(CancelOrder);
-                domControl.AddNewOrderHandler(CreateOrder);
-                domControl.AddModifyOrderHandler(ModifyOrder);
+                domControl.AddOrderSubmittedHandler(CancelOrder);
+                domControl.AddOrderRequestedHandler(CreateOrder);
+                domControl.AddPriceChangeHandler(ModifyOrder);
                 domControl.MouseWheel += OnDomMouseWheel;
                 MouseWheel += OnMouseWheelEvent;
                 // The ladder reports its new width; the host gets that width and, if fitWindow is
@@ -235,7 +235,7 @@ namespace TimeAndSales.Windows
 
         private void OnHelpMenuClick(object sender, RoutedEventArgs e)
         {
-            new HelpWindow(this).Show();
+            new HelpWindow().Show();
         }
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace TimeAndSales.Windows
         /// </summary>
         private bool ConfirmOrderAction(string msg)
         {
-            if (domControl.OrdersLocked)
+            if (domControl.IsLocked())
             {
                 Xceed.Wpf.Toolkit.MessageBox.Show(AppResources.AllOrdersEnabled, AppResources.AllOrdersEnabled, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;
@@ -254,7 +254,7 @@ namespace TimeAndSales.Windows
             if (domControl.Settings.OneClickMode)
                 return true;
 
-            var res = Dialogs.Show(msg, AppResources.OrderAction, MessageBoxButton.YesNo, MessageBoxImage.Question);
+            var res = OBVENO.View.WPFMessageBox.WPFMessageBox.Show(msg, AppResources.OrderAction, MessageBoxButton.YesNo, MessageBoxImage.Question);
             return res == MessageBoxResult.Yes;
         }
 
@@ -264,21 +264,20 @@ namespace TimeAndSales.Windows
         /// </summary>
         private void SubscribeFeed()
         {
-            AppState.FeedRegistry.NewSecurities += OnNewSecurities;
-            AppState.FeedRegistry.AddConnectedHandler(connector => Dispatcher.GuiAsync(ReloadPortfolios));
-            AppState.FeedRegistry.AddDisconnectedHandler(connector =>
-                Dispatcher.GuiAsync(() => loadingGrid.Visibility = Visibility.Collapsed));
-            AppState.FeedRegistry.NewPositions += UpdatePositions;
-            AppState.FeedRegistry.PositionsChanged += UpdatePositions;
-            AppState.FeedRegistry.OrderChanged += OnOrderChanged;
-            AppState.FeedRegistry.NewOrders += OnNewOrders;
-            orders = AppState.FeedRegistry.Orders.ToList();
-            portfolios = AppState.FeedRegistry.GetPortfolios().ToList();
+            AppSession.GetFeedClient().NewSecurities += OnNewSecurities;
+            AppSession.GetFeedClient().AddConnectedHandler(connected => Dispatcher.GuiAsync(connected ? (Action)ReloadPortfolios :
+                () => loadingGrid.Visibility = Visibility.Collapsed));
+            AppSession.GetFeedClient().NewPositions += UpdatePositions;
+            AppSession.GetFeedClient().PositionsChanged += UpdatePositions;
+            AppSession.GetFeedClient().OrderChanged += OnOrderChanged;
+            AppSession.GetFeedClient().NewOrders += OnNewOrders;
+            orders = AppSession.GetFeedClient().Orders.ToList();
+            portfolios = AppSession.GetFeedClient().Portfolios.ToList();
             // Items are added only when missing, so a repeated call does not fill the combo with
             // duplicates; the first item is selected only when nothing is selected yet.
             Dispatcher.GuiAsync(() =>
             {
-                if (AppState.FeedRegistry.IsLoading())
+                if (AppSession.GetFeedClient().GetReadyFlag())
                     loadingGrid.Visibility = Visibility.Visible;
 
                 foreach (var item in portfolios.Where(p => !portfolioCombo.Items.Contains(p)))
@@ -291,8 +290,8 @@ namespace TimeAndSales.Windows
             // dispatcher.
             if (portfolios.Count != 0)
                 portfolio = portfolios[0];
-            UpdatePositions(AppState.FeedRegistry.Positions);
-            domControl.UpdateOrders(orders);
+            UpdatePositions(AppSession.GetFeedClient().Positions);
+            domControl.RefreshOrders(orders);
             SelectInstrument(instrument);
         }
 
@@ -317,9 +316,9 @@ namespace TimeAndSales.Windows
         {
             try
             {
-                domControl.UpdateDepth(depth);
-                UpdateBestPrice(instrument.Dom.BestAsk);
-                UpdateBestPrice(instrument.Dom.BestBid);
+                domControl.UpdateMarketDepthLevels(depth);
+                UpdateBestPrice(instrument.Depth.BestAsk());
+                UpdateBestPrice(instrument.Depth.BestBid());
             }
             catch
             {
@@ -340,7 +339,7 @@ namespace TimeAndSales.Windows
                 bestBid = depth;
             if (depth.type == MarketDataType.Ask)
                 bestAsk = depth;
-            domControl.UpdateBestPrice(depth);
+            domControl.ProcessMarketDepth(depth);
         }
 
         /// <summary>
@@ -360,7 +359,7 @@ namespace TimeAndSales.Windows
                 if (position.Security.Instrument != security.Instrument)
                     continue;
 
-                domControl.UpdatePosition(position);
+                domControl.SetPosition(position);
                 Dispatcher.GuiAsync(() => UpdatePositionRow(position));
             }
         }
@@ -384,7 +383,7 @@ namespace TimeAndSales.Windows
 
         private void OnNewOrders(IEnumerable<Order> newOrders)
         {
-            domControl.UpdateOrders(AppState.FeedRegistry.Orders);
+            domControl.RefreshOrders(AppSession.GetFeedClient().Orders.ToList());
         }
 
         /// <summary>
@@ -444,10 +443,10 @@ namespace TimeAndSales.Windows
             }
             catch (Exception ex)
             {
-                Dialogs.Show(ex.Message, StringTable.Get(-1745232857), MessageBoxButton.OK, MessageBoxImage.Hand);
+                OBVENO.View.WPFMessageBox.WPFMessageBox.Show(ex.Message, StringTable.Get(-1745232857), MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 
-            AppState.FeedRegistry.ModifyOrder(orderFromGui, price);
+            AppSession.GetFeedClient().ChangeOrderPrice(orderFromGui, price);
         }
 
         /// <summary>
@@ -505,14 +504,14 @@ namespace TimeAndSales.Windows
 
         private void CancelOrder(Order order)
         {
-            AppState.FeedRegistry.CancelOrder(order);
+            AppSession.GetFeedClient().CancelOrder(order);
         }
 
         private void RefreshDom()
         {
             try
             {
-                domControl.RefreshData();
+                domControl.OnTimerTick();
                 domControl.Invalidate();
             }
             catch
@@ -523,7 +522,7 @@ namespace TimeAndSales.Windows
 
         private void OnWindowSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            domControl.UpdateSize();
+            domControl.RecalculateVisibleRows();
             domControl.Invalidate();
         }
 
@@ -536,26 +535,26 @@ namespace TimeAndSales.Windows
         {
             if (instrument != null)
             {
-                security = AppState.FeedRegistry.GetSecurity(instrument, portfolio);
-                domControl.SetSecurity(security, instrument.IsUSBond, instrument.PriceFormat);
-                var bidRow = instrument.Dom.GetBidRow;
-                var askRow = instrument.Dom.GetAskRow;
-                domControl.UpdateDepth(bidRow);
-                domControl.UpdateDepth(askRow);
+                security = AppSession.GetFeedClient().FindSecurityForPortfolio(instrument, portfolio);
+                domControl.Initialize(security, instrument.IsFractional, instrument.PriceFormat, 0m);
+                var bidRow = instrument.Depth.GetBidsSnapshot();
+                var askRow = instrument.Depth.GetAsksSnapshot();
+                domControl.UpdateMarketDepthLevels(bidRow);
+                domControl.UpdateMarketDepthLevels(askRow);
             }
 
-            var positions = AppState.FeedRegistry.Positions
+            var positions = AppSession.GetFeedClient().Positions
                 .Where(p => p.Portfolio.AccountID == portfolio.AccountID && p.Security.Instrument == security.Instrument)
                 .ToList();
 
-            if (!CollectionUtils.HasItems(positions))
+            if (!CollectionChecks.HasItems(positions))
                 positions.Add(new Position { Security = security, Portfolio = portfolio });
 
             foreach (var position in positions)
-                domControl.UpdatePosition(position);
+                domControl.SetPosition(position);
 
             UpdatePositions(positions);
-            domControl.UpdateOrders(AppState.FeedRegistry.Orders.ToList());
+            domControl.RefreshOrders(AppSession.GetFeedClient().Orders.ToList());
         }
 
         /// <summary>
@@ -569,10 +568,10 @@ namespace TimeAndSales.Windows
                 portfolio = (Portfolio)portfolioCombo.SelectedItem;
                 domControl.SetPortfolio(portfolio);
                 UpdateSecurity();
-                var bidRow = instrument.Dom.GetBidRow;
-                var askRow = instrument.Dom.GetAskRow;
-                domControl.UpdateDepth(bidRow);
-                domControl.UpdateDepth(askRow);
+                var bidRow = instrument.Depth.GetBidsSnapshot();
+                var askRow = instrument.Depth.GetAsksSnapshot();
+                domControl.UpdateMarketDepthLevels(bidRow);
+                domControl.UpdateMarketDepthLevels(askRow);
             }
             catch
             {
@@ -595,7 +594,7 @@ namespace TimeAndSales.Windows
         /// </summary>
         public void ApplyVisibility()
         {
-            if (GetLayoutName() != MainWindow.layoutName)
+            if (GetLayoutName() != MainWindow.CurrentLayout)
             {
                 ShowInTaskbar = false;
                 Hide();
@@ -622,7 +621,7 @@ namespace TimeAndSales.Windows
             settings.LayoutName = GetLayoutName();
             settings.Left = Left;
             settings.Top = Top;
-            settings.Template = domControl.GetTemplate();
+            settings.Template = domControl.CreateTemplate();
             settings.Qty = qtyInput.Value.HasValue ? qtyInput.Value.Value : 0;
             settings.TIF = timeInForceCombo.SelectedIndex;
             settings.TopMost = Topmost;
@@ -634,7 +633,7 @@ namespace TimeAndSales.Windows
         /// once it ends. Otherwise events are moved from the old instrument to the new one, and
         /// each column is told about the change.
         /// </summary>
-        private void SelectInstrument(SyveFen.Instrument newInstrument)
+        private void SelectInstrument(Instrument2 newInstrument)
         {
             this.LogInfo(StringTable.Get(-1745258393), newInstrument);
             try
@@ -645,12 +644,8 @@ namespace TimeAndSales.Windows
                     return;
                 }
 
-                if (!newInstrument.Subscribed)
-                {
-                    newInstrument.OnEndSubscription += () => SelectInstrument(newInstrument);
-                    AppState.AccessState.RequestSubscription(newInstrument.Id);
-                    return;
-                }
+                if (!newInstrument.IsSubscribed)
+                    AppSession.GetSoundPlayer().SubscribeInstrument(newInstrument.InstrumentId);
 
                 if (instrument == null)
                     return;
@@ -660,10 +655,9 @@ namespace TimeAndSales.Windows
                     this.LogInfo(StringTable.Get(-1745258475));
                     // Handlers are removed before the field changes, so the old instrument no
                     // longer sends ticks or depth into this window.
-                    instrument.NewDay -= OnNewDay;
-                    instrument.OnNewDepthData -= OnNewDepthData;
-                    instrument.OnNewTick -= OnNewTick;
-                    instrument.SecurityReceived -= OnSecurityReceived;
+                    instrument.RemoveDepthHandler(OnNewDepthData);
+                    instrument.RemoveTicksHandler(OnNewTick);
+                    instrument.RemoveSecurityHandler(OnSecurityReceived);
                 }
                 catch
                 {
@@ -684,23 +678,22 @@ namespace TimeAndSales.Windows
         /// Hooks the instrument events, picks the first portfolio when none is chosen, and resets
         /// the price inputs once a security is known.
         /// </summary>
-        private void AttachInstrument(SyveFen.Instrument newInstrument)
+        private void AttachInstrument(Instrument2 newInstrument)
         {
             try
             {
                 this.LogInfo(StringTable.Get(-1745258033));
-                newInstrument.NewDay += OnNewDay;
-                newInstrument.OnNewDepthData += OnNewDepthData;
-                newInstrument.OnNewTick += OnNewTick;
-                newInstrument.SecurityReceived += OnSecurityReceived;
-                portfolios = AppState.FeedRegistry.GetPortfolios().ToList();
+                newInstrument.AddDepthHandler(OnNewDepthData);
+                newInstrument.AddTicksHandler(OnNewTick);
+                newInstrument.AddSecurityHandler(OnSecurityReceived);
+                portfolios = AppSession.GetFeedClient().Portfolios.ToList();
                 if (portfolios.Count != 0 && portfolio == null)
                     portfolio = portfolios[0];
                 UpdateSecurity();
-                var bidRow = newInstrument.Dom.GetBidRow;
-                var askRow = newInstrument.Dom.GetAskRow;
-                domControl.UpdateDepth(bidRow);
-                domControl.UpdateDepth(askRow);
+                var bidRow = newInstrument.Depth.GetBidsSnapshot();
+                var askRow = newInstrument.Depth.GetAsksSnapshot();
+                domControl.UpdateMarketDepthLevels(bidRow);
+                domControl.UpdateMarketDepthLevels(askRow);
                 if (security != null)
                     Dispatcher.GuiAsync(ResetPriceInputs);
             }
@@ -722,7 +715,7 @@ namespace TimeAndSales.Windows
             }
         }
 
-        private void OnSecurityReceived(SyveFen.Instrument receivedInstrument, Security receivedSecurity, IDataFeedConnector connector)
+        private void OnSecurityReceived(Instrument2 receivedInstrument, Security receivedSecurity, IDataFeedConnector connector)
         {
             if (receivedInstrument == instrument)
                 UpdateSecurity();
@@ -730,7 +723,7 @@ namespace TimeAndSales.Windows
 
         private void OnNewTick(List<Tick> ticks)
         {
-            domControl.AddTicks(ticks);
+            domControl.ProcessTicks(ticks);
         }
 
         /// <summary>
@@ -746,7 +739,7 @@ namespace TimeAndSales.Windows
         {
             try
             {
-                domControl.UpdateSize();
+                domControl.RecalculateVisibleRows();
                 domControl.Refresh();
             }
             catch (Exception)
@@ -880,7 +873,7 @@ namespace TimeAndSales.Windows
 
                 // The confirmation text is built from the finished order, so the user sees the
                 // final side, type and prices.
-                if (!ConfirmOrderAction(OrderValidator.ToConfirm(order)))
+                if (!ConfirmOrderAction(order.GetOrderSummary()))
                     return;
 
                 CreateOrderInternal(order);
@@ -947,11 +940,11 @@ namespace TimeAndSales.Windows
                     }
                     catch (Exception ex)
                     {
-                        Dialogs.Show(ex.Message, StringTable.Get(-1745232857), MessageBoxButton.OK, MessageBoxImage.Hand);
+                        OBVENO.View.WPFMessageBox.WPFMessageBox.Show(ex.Message, StringTable.Get(-1745232857), MessageBoxButton.OK, MessageBoxImage.Hand);
                     }
                 }
                 else
-                    AppState.FeedRegistry.RegisterOrder(order);
+                    AppSession.GetFeedClient().RegisterOrder(order);
             }
             catch
             {
@@ -981,7 +974,7 @@ namespace TimeAndSales.Windows
             window.ShowDialog();
         }
 
-        void IChartHost2.SelectionChanged(SyveFen.Instrument selected, bool reconnected)
+        void IChartHost2.SelectionChanged(Instrument2 selected, bool reconnected)
         {
             SelectInstrument(selected);
         }
@@ -1068,7 +1061,7 @@ namespace TimeAndSales.Windows
         {
             if (IsDesignMode())
                 return;
-            domControl.ResetView();
+            domControl.CenterOnBestBid();
         }
 
         private void OnScrollUpClick(object sender, RoutedEventArgs e)
@@ -1134,17 +1127,17 @@ namespace TimeAndSales.Windows
 
         public int GetDigits()
         {
-            return instrument.Digits;
+            return instrument.GetDecimals();
         }
 
         public OBVENOMarketDepthEventArgs GetBestAsk()
         {
-            return instrument.Dom.BestAsk;
+            return instrument.Depth.BestAsk();
         }
 
         public OBVENOMarketDepthEventArgs GetBestBid()
         {
-            return instrument.Dom.BestBid;
+            return instrument.Depth.BestBid();
         }
 
         private void OnFormsHostMouseDown(object sender, MouseButtonEventArgs e)
@@ -1171,7 +1164,7 @@ namespace TimeAndSales.Windows
         {
             if (IsDesignMode())
                 return;
-            domControl.Clear();
+            domControl.ClearAllTrades();
         }
 
         private void OnLoadTemplateClick(object sender, RoutedEventArgs e)
@@ -1217,7 +1210,7 @@ namespace TimeAndSales.Windows
         private void OnWindowClosing(object sender, CancelEventArgs e)
         {
             IsClosing = true;
-            MainWindow.RemoveRefreshHandler(RefreshDom);
+            MainWindow.RemoveShutdownHandler(RefreshDom);
         }
 
         private void OnDesignMenuClick(object sender, RoutedEventArgs e)
@@ -1248,8 +1241,8 @@ namespace TimeAndSales.Windows
             if (e.ChangedButton != MouseButton.Left)
                 return;
 
-            domControl.OrdersLocked = !domControl.OrdersLocked;
-            if (domControl.OrdersLocked)
+            domControl.SetLocked(!domControl.IsLocked());
+            if (domControl.IsLocked())
             {
                 lockBorder.ToolTip = AppResources.Unlock;
                 lockBorder.Background = Brushes.Maroon;
@@ -1281,9 +1274,9 @@ namespace TimeAndSales.Windows
                     Action<IStrategy> handler = AddStrategy;
                     var window = new StrategySelectionWindow();
                     window.Owner = this;
-                    window.AddStrategyHandler(handler);
+                    window.AddStrategyChosenHandler(handler);
                     window.ShowDialog();
-                    window.RemoveStrategyHandler(handler);
+                    window.RemoveStrategyChosenHandler(handler);
                 }
 
                 if (strategyCombo.SelectedIndex > 1)
@@ -1315,12 +1308,7 @@ namespace TimeAndSales.Windows
             domCanvas.BeginDrag(formsHost, new Point(xofset + e.X, yofset + e.Y));
         }
 
-        private void OnConnected(IDataFeedConnector connector)
-        {
-            SubscribeFeed();
-        }
-
-        private void OnDisconnected(IDataFeedConnector connector)
+        private void OnConnectedChanged(bool connected)
         {
             SubscribeFeed();
         }
@@ -1332,7 +1320,7 @@ namespace TimeAndSales.Windows
 
         private void UpdatePortfolios()
         {
-            portfolios = AppState.FeedRegistry.GetPortfolios().ToList();
+            portfolios = AppSession.GetFeedClient().Portfolios.ToList();
             foreach (var account in portfolios)
             {
                 if (portfolioCombo.Items.Contains(account))
@@ -1350,11 +1338,11 @@ namespace TimeAndSales.Windows
         /// </summary>
         private void ReloadPortfolios()
         {
-            if (AppState.FeedRegistry.IsLoading())
+            if (AppSession.GetFeedClient().GetReadyFlag())
                 loadingGrid.Visibility = Visibility.Visible;
 
             portfolioCombo.Items.Clear();
-            portfolios = AppState.FeedRegistry.GetPortfolios().ToList();
+            portfolios = AppSession.GetFeedClient().Portfolios.ToList();
             foreach (var account in portfolios)
                 portfolioCombo.Items.Add(account);
 
@@ -1395,7 +1383,7 @@ namespace TimeAndSales.Windows
 
                     strategy.Security = security;
                     strategy.Portfolio = portfolio;
-                    strategy.SetConnector(AppState.FeedRegistry);
+                    strategy.SetConnector(AppSession.GetFeedClient());
                     strategies.Add(strategy);
 
                     if (portfolio != null && security != null)

@@ -6,6 +6,7 @@ using SyveFen;
 using OBVENO.Common;
 using OBVENO.Common.Logging;
 
+using ChartWindows;
 namespace TimeAndSales.Windows
 {
     public sealed partial class StartupWindow : Window

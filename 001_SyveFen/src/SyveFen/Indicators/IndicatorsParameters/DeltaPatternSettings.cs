@@ -206,7 +206,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 			{
 				// The public Buycolor exposes the drawing-colour field BuyColor as a WPF colour;
 				// both names refer to the same stored value.
-				return OBVENO.Types.ColorHelper.ColorConverter(this.BuyColor);
+				return OBVENO.Types.ColorHelper.To(this.BuyColor);
 			}
 			set
 			{

@@ -27,7 +27,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
             // pane.
             return new Indicators.other.Panel
             {
-                Indicator = new MarketProfileIndicator(e.Data.MainDataSource, this, e),
+                Indicator = new MarketProfileIndicator(e.Data.CandleCreator, this, e),
                 OverlayOnPrice = true
             };
         }

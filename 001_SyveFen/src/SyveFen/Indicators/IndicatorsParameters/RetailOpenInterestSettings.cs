@@ -73,7 +73,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 			{
 				// The public highLowColor property exposes the HighLow field as a WPF colour;
 				// setting it converts back and stores the value in HighLow.
-				return OBVENO.Types.ColorHelper.ColorConverter(this.HighLow);
+				return OBVENO.Types.ColorHelper.To(this.HighLow);
 			}
 			set
 			{
@@ -90,7 +90,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 			{
 				// Likewise lineColor wraps LineColor; the lowercase property is the one shown in
 				// the settings grid.
-				return OBVENO.Types.ColorHelper.ColorConverter(this.LineColor);
+				return OBVENO.Types.ColorHelper.To(this.LineColor);
 			}
 			set
 			{

@@ -134,6 +134,8 @@ namespace OBVENO.Indicators
         public int Width = 1;
         public LineDashStyle LineDashStyle;
         public string Text = string.Empty;
+        /// <summary>Whether the line takes part in the panel's value range.</summary>
+        public bool UseScale;
 
         public LineSeries(string text) { Text = text; }
     }

@@ -77,6 +77,7 @@ namespace OBVENO.Indicators
 
         [JsonIgnore] public List<IDataSeries> DataSeries { get; } = new List<IDataSeries>();
         [JsonIgnore] public List<LineSeries> LineSeries { get; } = new List<LineSeries>();
+        [JsonIgnore] public List<SyveFen.DrawingObjects.TrendLine> TrendLines { get; } = new List<SyveFen.DrawingObjects.TrendLine>();
         public string Name { get; set; }
 
         public string Panel

@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace OBVENO.Common.Collections
+{
+    // Sorted insert and predicate search the price tables call on their observable collections.
+    public static class ObservableCollectionExtensions
+    {
+        /// <summary>Inserts before the first item the comparer puts after it.</summary>
+        public static void AddSorted<T>(this ObservableCollection<T> items, T item, IComparer<T> comparer)
+        {
+            int i = 0;
+            while (i < items.Count && comparer.Compare(items[i], item) <= 0)
+                i++;
+            items.Insert(i, item);
+        }
+
+        public static int IndexOf<T>(this ObservableCollection<T> items, Func<T, bool> match)
+        {
+            for (int i = 0; i < items.Count; i++)
+                if (match(items[i]))
+                    return i;
+            return -1;
+        }
+    }
+}
