@@ -23,5 +23,17 @@ namespace OBVENO.Common.Collections
                     return i;
             return -1;
         }
+
+        /// <summary>Adds the pair unless the key is already there; false when it was.</summary>
+        public static bool TryAdd<TKey, TValue>(this IDictionary<TKey, TValue> items, TKey key, TValue value)
+        {
+            lock (items)
+            {
+                if (items.ContainsKey(key))
+                    return false;
+                items.Add(key, value);
+                return true;
+            }
+        }
     }
 }

@@ -19,7 +19,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 {
 	internal DataFeedClient(IPAddress ip)
 	{
-		AppLifetime.AddShutdownHandler(new Action(this.OnShutdown));
+		ChartWindows.MainWindow.AddShutdownHandler(new Action(this.OnShutdown));
 		Random random = new Random(DateTime.Now.Millisecond);
 		this.sessionSeed = random.Next(60, 170);
 		this.InitializeClient();
@@ -149,13 +149,9 @@ internal sealed class DataFeedClient : BaseLoggerSource
 		}
 	}
 
+	// The bodies of OnShutdown, SolveChallenge and InitializeClient ran in the obfuscator's VM (ResourceLoader), not rebuilt.
 	private void OnShutdown()
 	{
-		object[] array = new object[]
-		{
-			this
-		};
-		ResourceLoader.CreateReader().Run(ResourceLoader.GetManifestStream(), "m3j>0-RU8h", array);
 	}
 
 	public void Connect(string login, string password)
@@ -208,19 +204,11 @@ internal sealed class DataFeedClient : BaseLoggerSource
 
 	private static byte[] SolveChallenge(byte[] challenge)
 	{
-		return (byte[])ResourceLoader.CreateReader().Execute(ResourceLoader.GetManifestStream(), "F>,'i-RU8h", new object[]
-		{
-			challenge
-		});
+		throw new NotSupportedException();
 	}
 
 	private void InitializeClient()
 	{
-		object[] array = new object[]
-		{
-			this
-		};
-		ResourceLoader.CreateReader().Run(ResourceLoader.GetManifestStream(), "K`WVL-RU8h", array);
 	}
 
 	public void Disconnect()

@@ -71,6 +71,7 @@ public sealed class TimeStamped
 {
     public DateTime Time;
     public int Index;
+    public int Close;
 }
 
 internal sealed class BrushedRegion

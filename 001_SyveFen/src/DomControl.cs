@@ -280,7 +280,7 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 
 	public decimal GetHostTickSize()
 	{
-		return Host.GetTickSize();
+		return Host.TickSize;
 	}
 
 	private int GetScrollOffset()
@@ -344,7 +344,7 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 
 	public Candle GetCandle(HistogramInterval e)
 	{
-		return Host.GetCandle(e);
+		return Host.GetHistogramCandle(e);
 	}
 
 	public Window GetHostWindow()
@@ -1575,7 +1575,7 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 	public decimal RoundToTick(decimal e)
 	{
 		decimal num = e % TickSize;
-		return Math.Round(e - num, Host.GetPriceDecimals());
+		return Math.Round(e - num, Host.GetDigits());
 	}
 
 	public OBVENOMarketDepthEventArgs FindSnapshotLevel(decimal e, bool g)

@@ -51,7 +51,7 @@ public sealed class MarketDataClient : BaseLoggerSource
 		this._patasClient.Start();
 		// Each call to this handler increments the counter. On the 300th call a single zero byte
 		// is sent as a keep-alive ping; the reader skips zero bytes.
-		AppEvents.AddShutdownHandler(delegate
+		MainWindow.AddShutdownHandler(delegate
 		{
 			int num = this._onUpdate + 1;
 			this._onUpdate = num;
@@ -161,7 +161,7 @@ public sealed class MarketDataClient : BaseLoggerSource
 		if (!request.IsEnabled)
 		{
 			LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879450117), new object[] { request.Counter });
-			request.Source.ProcessWithIndexation(tuple, request.Counter);
+			request.Source.RaiseChanged(tuple, request.Counter);
 		}
 		else
 		{
@@ -177,7 +177,7 @@ public sealed class MarketDataClient : BaseLoggerSource
 			List<SerializedBar> list3 = barsData.Where((SerializedBar a) => a.Time >= request.StartTime && a.Time <= request.EndTime).ToList<SerializedBar>();
 			tuple = Tuple.Create(list3, tuple.Item2);
 			LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879450168), new object[] { request.Counter });
-			request.Source.ProcessWithIndexation(tuple, request.Counter);
+			request.Source.RaiseChanged(tuple, request.Counter);
 		}
 		// Each reply handler queues ThreadFn so the next pending request goes out; only one
 		// request is sent at a time and each completed reply starts the next.
@@ -202,7 +202,7 @@ public sealed class MarketDataClient : BaseLoggerSource
 		}
 		LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879450216), new object[] { request.Counter });
 		Tuple<List<SerializedBar>, DateTime> tuple = new Tuple<List<SerializedBar>, DateTime>(new List<SerializedBar>(), DateTime.Now);
-		request.Source.ProcessWithIndexation(tuple, request.Counter);
+		request.Source.RaiseChanged(tuple, request.Counter);
 		ThreadPool.QueueUserWorkItem(new WaitCallback(delegate(object a)
 		{
 			this.ThreadFn();
@@ -223,7 +223,7 @@ public sealed class MarketDataClient : BaseLoggerSource
 		{
 			request = (TradeMarkerItem)this._messages.First((CounterHolder a) => a.Counter == id);
 		}
-		request.Instrument.NewTimeReplay(date);
+		request.Instrument.RaiseDateChanged(date);
 	}
 
 	/// <summary>
@@ -485,7 +485,7 @@ public sealed class MarketDataClient : BaseLoggerSource
 				{
 					this._messages.Remove(message);
 				}
-				message.Source.ProcessWithIndexation(data, message.Counter);
+				message.Source.RaiseChanged(data, message.Counter);
 				ThreadPool.QueueUserWorkItem(new WaitCallback(delegate(object a)
 				{
 					this.ThreadFn();
@@ -535,14 +535,16 @@ public sealed class MarketDataClient : BaseLoggerSource
 			List<byte> list2 = new List<byte>();
 			// The bars request is built as one buffer and written in a single call. The field
 			// order and widths must match what the server parses: request type 12, counter,
-			// instrument id, tick type, a one-byte point-value flag, index, start and end as Unix
-			// timestamps, kind, suffix, offset, length and instrument type.
+			// the spread formula (int length, UTF-8), tick type, a one-byte point-value flag, index, start and end as Unix
+			// timestamps, kind, suffix, offset, length and tick size.
 			list2.Add(12);
 			List<byte> list3 = list2;
 			list3.AddRange(BitConverter.GetBytes(message.Counter));
-			list3.AddRange(message.Instrument.Id.GetBytes());
-			list3.Add((byte)message.Instrument.Tick.Type);
-			list3.Add(message.Instrument.Tick.IsCalculationByPointValue ? (byte)1 : (byte)0);
+			byte[] formula = System.Text.Encoding.UTF8.GetBytes(message.Instrument.NormalizedName);
+			list3.AddRange(BitConverter.GetBytes(formula.Length));
+			list3.AddRange(formula);
+			list3.Add((byte)message.Instrument.Config.Type);
+			list3.Add(message.Instrument.Config.IsCalculationByPointValue ? (byte)1 : (byte)0);
 			list3.AddRange(BitConverter.GetBytes(message.Index));
 			list3.AddRange(BitConverter.GetBytes(TimeHelper.ConvertToUnixTimestamp(newTimeStart)));
 			list3.AddRange(BitConverter.GetBytes(TimeHelper.ConvertToUnixTimestamp(newTimeEnd)));
@@ -550,7 +552,7 @@ public sealed class MarketDataClient : BaseLoggerSource
 			list3.AddRange(BitConverter.GetBytes(message.Suffix));
 			list3.AddRange(BitConverter.GetBytes(message.Offset));
 			list3.AddRange(BitConverter.GetBytes(message.Length));
-			list3.AddRange(BitConverter.GetBytes(message.Instrument.Type));
+			list3.AddRange(BitConverter.GetBytes(message.Instrument.TickSize));
 			this.writer.Write(list3.ToArray());
 			this.writer.Flush();
 		}

@@ -571,7 +571,7 @@ internal sealed class TapeViewModel : INotifyPropertyChanged
       return true;
     }
 
-    if (atype == TapeAlertType.Cum_Trades && (e.CumulativeVol >= minVol && (e.CumulativeVol <= maxVol || maxVol == 0)))
+    if (atype == TapeAlertType.CumulativeTrade && (e.CumulativeVol >= minVol && (e.CumulativeVol <= maxVol || maxVol == 0)))
     {
       this.alertMessage = $"Cum Vol: {e.CumulativeVol} >>> Cum Tvol: {minVol}";
       return true;

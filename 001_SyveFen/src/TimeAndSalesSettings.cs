@@ -176,8 +176,8 @@ public sealed partial class TimeAndSalesSettings : System.ComponentModel.INotify
         // source.
         if (dataManager.HasLiveSource())
         {
-            title = dataManager.LiveSource.InstrumentName;
-            chartWindow.SetDataSource(dataManager.LiveSource.ToString());
+            title = dataManager.LiveSource.Name;
+            chartWindow.Caption = dataManager.LiveSource.ToString();
         }
         else
         {

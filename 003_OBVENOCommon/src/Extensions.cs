@@ -123,6 +123,11 @@ namespace OBVENO.Common
 		/// </summary>
 		public static BindingExpressionBase SetBinding(this FrameworkElement element, DependencyProperty property, object source, string path) => element.SetBinding(property, new Binding(path) { Source = source });
 
+		/// <summary>
+		/// Binds the element's property to path on source through a converter.
+		/// </summary>
+		public static BindingExpressionBase SetBinding(this FrameworkElement element, DependencyProperty property, object source, string path, IValueConverter converter) => element.SetBinding(property, new Binding(path) { Source = source, Converter = converter });
+
 		#endregion
 	}
 }

@@ -5,6 +5,8 @@ namespace OBVENO.Types
 	/// </summary>
 	public class JsonBaseRequest
 	{
+		public string Method;
+		public int id;
 	}
 
 	/// <summary>
@@ -12,5 +14,6 @@ namespace OBVENO.Types
 	/// </summary>
 	public class JsonBaseResponse
 	{
+		public int id;
 	}
 }

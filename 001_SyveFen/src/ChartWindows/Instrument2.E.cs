@@ -62,6 +62,9 @@ namespace ChartWindows
         public void RequestBigTrades(int minutes, int appId, int minVol, int maxVol) =>
             RequestBigTrades(CurrentTime.AddMinutes(-minutes), CurrentTime.AddDays(5), appId, minVol, maxVol);
 
+        /// <summary>Asks the data server for the from..to candle; it comes back as type 8 for appId.</summary>
+        public void RequestHistory(DateTime from, DateTime to, int appId) => AppSession.GetSoundPlayer().SendHistoryRequest(InstrumentId, appId, from, to);
+
         private Candle PeriodCandle(byte type) { lock (_periodCandles) return _periodCandles.TryGetValue(type, out var c) ? c : new Candle(); }
 
         // 1 contract, 2 month, 3 week, 4 day, 5 previous day, 6 previous week, 7 previous month,

@@ -170,17 +170,17 @@ namespace ChartWindows
             OBVENO.Common.Extensions.GuiAsync(Dispatcher, new Action(refresh.AddUnlockedPositions));
         }
 
-        public static void ReconnectIfNeeded( Instrument2 e )
+        public static void ReconnectIfNeeded( bool connecting )
         {
           
             // Returns early while a connect is pending or a disconnect is in progress, so the
             // dialog is never opened over a transition that is still under way.
-            if ((e.IsConnecting() && AppSession.GetFeedClient().GetPendingFlag()) || (!e.IsConnecting() && AppSession.GetFeedClient().GetClosingFlag()) )
+            if ((connecting && AppSession.GetFeedClient().GetPendingFlag()) || (!connecting && AppSession.GetFeedClient().GetClosingFlag()) )
                 return;
 
             // The dialog opens only when fully disconnected, a prompt is armed and auto-connect is
             // off; clearing the flag first means one disconnect yields at most one dialog.
-            if (AppSession.GetFeedClient().ConnectionState == FeedClient.TradingCoreConnectionState.Disconnected && disconnectPrompted && !AppSession.IsAutoConnect())
+            if (AppSession.GetFeedClient().ConnectionState == TradingCore.TradingCoreConnectionState.Disconnected && disconnectPrompted && !AppSession.IsAutoConnect())
             {
                 disconnectPrompted = false;
 
@@ -279,7 +279,7 @@ namespace ChartWindows
             // the order goes out without a prompt.
             if (!AppSession.GetFeedClient().GetIsConnected())
             {
-                var messageBoxResult = WPFMessageBox.WPFMessageBox.Show(this, SyveFen.Properties.Resources.ClosePositionPrompt(), ResourceStrings.LookupString(-1879441651), MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);
+                var messageBoxResult = OBVENO.View.WPFMessageBox.WPFMessageBox.Show(this, SyveFen.Properties.Resources.ClosePositionPrompt(), ResourceStrings.LookupString(-1879441651), MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);
                 // Both No and Cancel abort, and the refusal is logged.
                 if (messageBoxResult != MessageBoxResult.Yes)
                 {
@@ -300,14 +300,14 @@ namespace ChartWindows
             LoggerHelper.LogInfo( this, ResourceStrings.LookupString(-1879458828) );
 
             // Nothing is reset unless the sound player has something loaded.
-            if (!AppSession.GetSoundPlayer().IsLoaded())
+            if (!AppSession.GetSoundPlayer().IsConnected())
             {
                 return;
             }
 
             // Unloads first, then resets chart settings.
-            AppSession.GetSoundPlayer().Unload();
-            AppSession.GetChartSettings().Reset();
+            AppSession.GetSoundPlayer().Disconnect();
+            AppSession.GetChartSettings().Shutdown();
         }
 
 
@@ -325,15 +325,15 @@ namespace ChartWindows
 
                 // Selection is ignored while something is already loaded; ClearCaches must unload
                 // first.
-                if (AppSession.GetSoundPlayer().IsLoaded())
+                if (AppSession.GetSoundPlayer().IsConnected())
                     return;
 
                 LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879458863), menuItem.Header);
 
                 // The menu item's Tag gives the name to load and select, while its Header is
                 // passed as the server URL.
-                AppSession.GetSoundPlayer().Load(layoutName);
-                AppSession.GetChartSettings().Select(layoutName);
+                AppSession.GetSoundPlayer().ConnectToAddress(layoutName);
+                AppSession.GetChartSettings().Connect(layoutName);
                 AppSession.SetServerUrl((string) menuItem.Header);
 
             }
@@ -352,7 +352,7 @@ namespace ChartWindows
         /// <param name="g"></param>
         private void  OpenSettingsWindow(object e, RoutedEventArgs g)
         {
-            new SettingsWindow { Owner = this }.ShowDialog();
+            new MainSettingsWindow { Owner = this }.ShowDialog();
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
@@ -176,7 +177,7 @@ namespace ChartWindows
 				}
 				// The layout list is published before the history wait, so the menu of layouts
 				// appears while downloads are still pending.
-				Dispatcher.GuiAsync(()=> LayoutList = layoutNames);
+				Dispatcher.GuiAsync(()=> Layouts = new ObservableCollection<string>(layoutNames));
 
 				// Only instruments still missing history are requested and waited on. An
 				// instrument that is already downloaded adds nothing to the wait loop below.
@@ -212,7 +213,7 @@ namespace ChartWindows
 					// Reached only after all pending histories have arrived, so every window the
 					// layout opens finds its instrument's data ready. The restore is marshalled to
 					// the UI thread because this method runs from the thread pool.
-					Dispatcher.GuiAsync(() => LoadLayout(ws.LayoutName));
+					Dispatcher.GuiAsync(() => LoadLayout(ws.LayoutName, ws.LayoutName));
 					break;
 				}
 				while (true);
@@ -358,7 +359,7 @@ namespace ChartWindows
 					logView.SetStatisticsManager(statisticsManager);
 					// Loads statistics for the last seven days, counted from midnight today, with
 					// no upper bound.
-					logView.GetStatistics(DateTime.Today.AddDays(-7), DateTime.MaxValue);
+					logView.LoadStatistics2(DateTime.Today.AddDays(-7), DateTime.MaxValue);
 				}
 				else
 				{
@@ -371,7 +372,7 @@ namespace ChartWindows
 				logTab.IsEnabled = false;
 			}
 			AppSession.GetFeedClient().Initialize();
-			foreach (var tck in ServerList.ServerNames)
+			foreach (var tck in LoginWindow.ServerNames)
             {
 				if (tck.Value != ResourceStrings.LookupString(-1879458388))
 				{

@@ -201,7 +201,7 @@ namespace ChartWindows
             // culture skips the change entirely.
             if (SyveFen.Properties.Resources.GetCurrentCulture() != null && SyveFen.Properties.Resources.GetCurrentCulture().Equals(e) == false)
             {
-                CultureManager.ApplyCulture(e);
+                CultureResources.ApplyCulture(e);
             }
         }
         

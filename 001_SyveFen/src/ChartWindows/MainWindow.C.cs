@@ -6,7 +6,7 @@ namespace ChartWindows
 	public sealed partial class MainWindow
 	{
 		/// <summary>The program icon for a window's title bar; null when the icon resource is not in the build.</summary>
-		public static object LoadIconFrame()
+		public static System.Windows.Media.ImageSource LoadIconFrame()
 		{
 			try
 			{

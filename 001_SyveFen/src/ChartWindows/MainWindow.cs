@@ -123,11 +123,11 @@ namespace ChartWindows
 			HotKeysViewModel.LoadKeys();
 			OwnedDialogTwo.Load();
 			TradeNameStore.LoadNames();
-			AppSession.GetMarketDataStore().Initialize();
+			AppSession.GetMarketDataStore().Reset();
 			// Re-assigning both connection flags to themselves reruns their setters, which rebuild
 			// the status texts in the new culture. Skipped before the window is initialized, as
 			// the status controls do not exist yet.
-			LocalizationManager.AddCultureChangedHandler(delegate
+			CultureResources.AddCultureChangedHandler(delegate
 			{
 				if (!base.IsInitialized)
 				{
@@ -136,7 +136,7 @@ namespace ChartWindows
 				DataFeedIsConnected = DataFeedIsConnected;
 				ServerIsConnected = ServerIsConnected;
 			});
-			LocalizationManager.GetDataProvider().DataChanged += delegate
+			CultureResources.GetDataProvider().DataChanged += delegate
 			{
 				if (logView != null)
 				{
@@ -158,7 +158,7 @@ namespace ChartWindows
 					SyveFen.Properties.Settings.Default.UserCulture = new System.Globalization.CultureInfo(ResourceStrings.LookupString(-1879459549));
 				}
 			}
-			LocalizationManager.ApplyCulture(SyveFen.Properties.Settings.Default.UserCulture);
+			CultureResources.ApplyCulture(SyveFen.Properties.Settings.Default.UserCulture);
 			TradingApplication.ApplyUserTheme(this);
 			// InitializeComponent must come after the culture and theme are applied so the XAML
 			// loads with them, and before any status control is touched.

@@ -109,7 +109,7 @@ namespace ChartWindows
                     alert.Message = newOrders.First<Order>().ToString();
                     alert.SoundPath = "Alarm";
                     Alert value = alert;
-                    AppSession.Alerts.isz(value);
+                    AppSession.Alerts.ShowAlert(value);
                 }
             }
             Order[] ordersArray = (newOrders as Order[]) ?? newOrders.ToArray();
@@ -153,7 +153,7 @@ namespace ChartWindows
                 alert.Message = changedOrder.ToString();
                 alert.SoundPath = "Alarm";
                 Alert alert2 = alert;
-                AppSession.Alerts.isz(alert2);
+                AppSession.Alerts.ShowAlert(alert2);
             }
             Order order = copiedOrders.TryGetValue(changedOrder);
             if (order == null)

@@ -12,6 +12,19 @@ namespace ChartWindows
     {
         private readonly Dictionary<string, IConnectionParams> connections;
 
+        public HelpWindow() : this(null) { }
+
+        /// <summary>Lists the given sources by name; without any, one of each kind the program connects to.</summary>
+        public HelpWindow(Dictionary<string, IConnectionParams> sources)
+        {
+            InitializeComponent();
+            connections = sources ?? new Dictionary<string, IConnectionParams>();
+            if (sources == null)
+                foreach (IConnectionParams p in new IConnectionParams[] { new CQGConnectionParams(), new RithmicConnectionParams(), new RithmicPlusConnectionParams(), new IBConnectionParams(), new IQFeedConnectionParams(), new OecConnectionParams(), new NinjaConnectionParams(), new PlazaConnectionParams(), new QuikConnectionParams(), new SmartComConnectionParams(), new TransaqConnectionParams(), new SBEConnectionParams(), new FixConnectionParams(), new BlackwoodConnectionParams(), new T4ConnectionParams(), new TTConnectionParams() })
+                    if (!connections.ContainsKey(p.Type)) connections.Add(p.Type, p);
+            SourceList.ItemsSource = connections.Keys;
+        }
+
         private void ConnectButton_Click(object sender, RoutedEventArgs e)
         {
             try

@@ -218,7 +218,7 @@ namespace ChartWindows {
                         OnCancelAllClick(null, null);
                         break;
                     case SyveFen.other.HotKeys.ClosePosition:
-                        OnClosePositionClick(null, null);
+                        Chart.TradingManager.ClosePosition(Chart.TradingManager.CurrentPosition);
                         break;
                     case SyveFen.other.HotKeys.Reverse:
                         OnReverseClick(null, null);
@@ -298,12 +298,12 @@ namespace ChartWindows {
                     case SyveFen.other.HotKeys.PageUp:
                         Chart.Parameters.НомерПоследнейСвечки += (int)Chart.Parameters.BarsPerPage;
                         if (Chart.Parameters.НомерПоследнейСвечки > Chart.Data.Candles.Count - 1) Chart.Parameters.НомерПоследнейСвечки = Chart.Data.Candles.Count - 1;
-                        ScrollToBar(Chart.Parameters.НомерПоследнейСвечки);
+                        ChangeMode(Chart.Parameters.НомерПоследнейСвечки);
                         break;
                     case SyveFen.other.HotKeys.PageDown:
                         Chart.Parameters.НомерПоследнейСвечки -= (int)Chart.Parameters.BarsPerPage;
                         if (Chart.Parameters.НомерПоследнейСвечки < 0) Chart.Parameters.НомерПоследнейСвечки = 0;
-                        ScrollToBar(Chart.Parameters.НомерПоследнейСвечки);
+                        ChangeMode(Chart.Parameters.НомерПоследнейСвечки);
                         break;
                     case SyveFen.other.HotKeys.Undo:
                         OnDataCommandSixClick(null, null);

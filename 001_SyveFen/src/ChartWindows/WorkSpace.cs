@@ -174,7 +174,7 @@ namespace ChartWindows
                     // before the refresh.
                     if (!this.Context.Owner.layoutsPanel.IsDisposed)
                     {
-                        this.Context.Owner.layoutsPanel.RefreshLayouts();
+                        this.Context.Owner.layoutsPanel.BuildLayoutButtons();
                     }
                 }
                 catch (Exception exception4)
@@ -411,6 +411,21 @@ namespace ChartWindows
                 SoundsSettings.Disconnect();
                 this.ConnectionOwner.ServerIsConnected = false;
             }
+        }
+
+        private sealed class ConnectionErrorHandler
+        {
+            public MainWindow Owner;
+            public string Message;
+
+            public void ShowError() => WPFMessageBox.Show(this.Owner, this.Message, SyveFen.Properties.Resources.ErrorCaption(), MessageBoxButton.OK, MessageBoxImage.Hand);
+        }
+
+        private sealed class NewsHandler
+        {
+            public News News;
+
+            public void DisplayNews() => AppSession.GetMarketDataStore().AddNews(this.News);
         }
 
         [CompilerGenerated]

@@ -667,9 +667,9 @@ namespace SyveFen
                 bt = new BigTrade();
                 bt.Prints.Add(new Tick {Time = tick.dup.Time});
 
-                bt.LastPrice = bt.FirstPrice = tick.dup.Print.price;
+                bt.LastPrice = bt.FirstPrice = tick.dup.Print.Price;
 
-                bt.PrevBid = bt.PrevAsk = bt.NewAsk = bt.NewBid = new MarketData {price = tick.dup.Print.Price, volume = 1};
+                bt.PrevBid = bt.PrevAsk = bt.NewAsk = bt.NewBid = new MarketData {Price = tick.dup.Print.Price, Volume = 1};
 
                 var b = new List<BigTrade>();
 
@@ -813,7 +813,7 @@ namespace SyveFen
                     var spr = _data.GetLongOrShort(_spreadTradeParams.ejv, dict);
                     // The spread value is converted to an integer count of ticks; Convert.ToInt32
                     // rounds to nearest, with halves going to even.
-                    var tick = new Tick {Time = spr.Time, Print = new MarketData {price = Convert.ToInt32(Convert.ToDouble(spr.Price) / TickSize)}};
+                    var tick = new Tick {Time = spr.Time, Print = new MarketData {Price = Convert.ToInt32(Convert.ToDouble(spr.Price) / TickSize)}};
 
                     // A spread of exactly zero ticks is not published as a print, but Ask, Bid and
                     // Last still take the value 0.
@@ -907,7 +907,7 @@ namespace SyveFen
 
                 tick.Prints.Add(new Tick {Time = instr.Value.LastPos});
                 tick.LastPrice = tick.FirstPrice = instr.Value.LastPrice;
-                tick.PrevBid = tick.PrevAsk = tick.NewAsk = tick.NewBid = new MarketData {price = instr.Value.LastPrice, volume = 1};
+                tick.PrevBid = tick.PrevAsk = tick.NewAsk = tick.NewBid = new MarketData {Price = instr.Value.LastPrice, Volume = 1};
 
                 var b = new List<BigTrade>();
 

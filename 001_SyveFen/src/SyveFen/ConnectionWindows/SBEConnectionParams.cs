@@ -157,7 +157,7 @@ namespace SyveFen.ConnectionWindows
 
         public void ShowConnectionWindow(Window ownerWindow, bool isReadOnly)
         {
-            var view = new SpectraSettings(this, isReadOnly) { Owner = ownerWindow };
+            var view = new ChartWindows.SBEConnectionWindow(this, isReadOnly) { Owner = ownerWindow };
             // Unlike the other settings windows this one is modal and blocks until closed.
             view.ShowDialog();
         }

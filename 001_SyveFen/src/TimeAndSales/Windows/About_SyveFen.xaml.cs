@@ -46,7 +46,7 @@ namespace TimeAndSales.Windows
         {
             // Runs on Loaded, after the constructor, so these labels are set after the licence
             // fields.
-            this.NameText.Text = AppState.AppFolders.AppFolderName;
+            this.NameText.Text = System.IO.Path.GetFileName(SettingsStorage.RootFolder);
             this.ExpiryLabel.Content = string.Format("Version: {0}", AppState.AppFolders.Version);
             base.Icon = MainWindow.LoadIconFrame();
         }

@@ -117,7 +117,7 @@ namespace TimeAndSales.Windows
                 // disk.
                 var templates = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 TemplateList.Items.Clear();
-                string templatesFolder = $@"{templates}\Strategies\{AppState.AppFolders.AppFolderName}\Templates\Charts";
+                string templatesFolder = $@"{templates}\Strategies\{System.IO.Path.GetFileName(SettingsStorage.RootFolder)}\Templates\Charts";
                 // Unlike LoadTemplates, this does not create the folder, and an error here is not
                 // caught.
                 var tempatesList = Directory.GetFiles(templatesFolder);
@@ -138,7 +138,7 @@ namespace TimeAndSales.Windows
                 
                 var templates = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 SnapshotList.Items.Clear();
-                string templatesFolder = $@"{templates}\Strategies\{AppState.AppFolders.AppFolderName}\Snapshots\Charts";
+                string templatesFolder = $@"{templates}\Strategies\{System.IO.Path.GetFileName(SettingsStorage.RootFolder)}\Snapshots\Charts";
 
                 var tempatesList = Directory.GetFiles(templatesFolder);
                 foreach (var temp in tempatesList)
@@ -285,7 +285,7 @@ namespace TimeAndSales.Windows
                 var fileName = Path.GetFileNameWithoutExtension(dlg.FileName);
 
 
-                newFile = templatePath + $@"\Strategies\{AppState.AppFolders.AppFolderName}";
+                newFile = templatePath + $@"\Strategies\{System.IO.Path.GetFileName(SettingsStorage.RootFolder)}";
                 var fileList = File.ReadAllText(dlg.FileName);
                 // A file is treated as a snapshot only if its text contains
                 // "ChartColorsSerialization"; any other file is imported as a template.
@@ -332,7 +332,7 @@ namespace TimeAndSales.Windows
 
             string templatesFolder;
             string templatesPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            templatesFolder = $@"{templatesPath}\Strategies\{AppState.AppFolders.AppFolderName}\Templates\Charts";
+            templatesFolder = $@"{templatesPath}\Strategies\{System.IO.Path.GetFileName(SettingsStorage.RootFolder)}\Templates\Charts";
 
             // Only the snapshot folder is created when missing; a missing template folder makes
             // GetFiles throw from the constructor.
@@ -349,7 +349,7 @@ namespace TimeAndSales.Windows
                 }
             }
 
-            templatesFolder = $@"{templatesPath}\Strategies\{AppState.AppFolders.AppFolderName}\Snapshots\Charts";
+            templatesFolder = $@"{templatesPath}\Strategies\{System.IO.Path.GetFileName(SettingsStorage.RootFolder)}\Snapshots\Charts";
 
             if (!Directory.Exists(templatesFolder))
             {

@@ -49,7 +49,7 @@ namespace TimeAndSales.Windows
             this.DataContext = this;
             InitializeComponent();
 
-            this.SettingsPropertyGrid.SelectedObject = provider.ChartSettings;
+            this.SettingsPropertyGrid.SelectedObject = provider.Settings;
 
             this.Icon = MainWindow.LoadIconFrame();
 
@@ -118,7 +118,7 @@ namespace TimeAndSales.Windows
             // The width is recalculated only after the handler is attached and the column is in
             // the collection, so the new column counts toward the fixed width.
             column.PropertyChanged += this.Column_PropertyChanged;
-            this.provider.RecalculateFixedWidth(true);
+            this.provider.RaiseWidthChanged(true);
         }
 
         /// <summary>
@@ -128,13 +128,13 @@ namespace TimeAndSales.Windows
         private void btn_Save_Click(object sender, RoutedEventArgs e)
         {
             var path = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            var profilesFolder = path + StringTable.Get(-1745252534) + AppState.AppFolders.AppFolderName + StringTable.Get(-1745255228);
+            var profilesFolder = path + StringTable.Get(-1745252534) + System.IO.Path.GetFileName(SettingsStorage.RootFolder) + StringTable.Get(-1745255228);
             if (!Directory.Exists(profilesFolder))
             {
                 Directory.CreateDirectory(profilesFolder);
             }
 
-            var template = provider.GetTemplate();
+            var template = provider.CreateTemplate();
             var serializedObject = OBVENO.Common.JSONHelper.Serialize(template);
             File.WriteAllText(profilesFolder + StringTable.Get(-1745257894), serializedObject);
         }
@@ -161,7 +161,7 @@ namespace TimeAndSales.Windows
         {
             if (e.PropertyName == StringTable.Get(-1745253904))
             {
-                this.provider.RecalculateFixedWidth(true);
+                this.provider.RaiseWidthChanged(true);
 
             }
         }
@@ -374,7 +374,7 @@ namespace TimeAndSales.Windows
 
             this.provider.Columns.Remove(column);
             this.AddCoulumns(null);
-            this.provider.RecalculateFixedWidth(true);
+            this.provider.RaiseWidthChanged(true);
         }
 
         /// <summary>
@@ -385,13 +385,13 @@ namespace TimeAndSales.Windows
         private void btnSaveJson_Click(object sender, RoutedEventArgs e)
         {
             var path = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            var profilesFolder = path + StringTable.Get(-1745252534) + AppState.AppFolders.AppFolderName + StringTable.Get(-1745255228);
+            var profilesFolder = path + StringTable.Get(-1745252534) + System.IO.Path.GetFileName(SettingsStorage.RootFolder) + StringTable.Get(-1745255228);
             if (!Directory.Exists(profilesFolder))
             {
                 Directory.CreateDirectory(profilesFolder);
             }
 
-            var template = provider.GetTemplate();
+            var template = provider.CreateTemplate();
             var serializedObject = OBVENO.Common.JSONHelper.Serialize(template);
             File.WriteAllText(profilesFolder + StringTable.Get(-1745252534) + LayoutNameBox.Text + StringTable.Get(-1745257556), serializedObject);
 
@@ -399,7 +399,7 @@ namespace TimeAndSales.Windows
 
 
             // The canvas part is written separately to a fixed path outside the profiles folder.
-            var serializedCanvas = OBVENO.Common.JSONHelper.Serialize(provider.GetTemplate().Canvas);
+            var serializedCanvas = OBVENO.Common.JSONHelper.Serialize(provider.CreateTemplate().Canvas);
             File.WriteAllText(StringTable.Get(-1745257567), serializedCanvas);
         }
 
@@ -414,7 +414,7 @@ namespace TimeAndSales.Windows
             {
                 LayoutsListBox.Items.Clear();
                 var path = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                var profilesFolder = path + StringTable.Get(-1745252534) + AppState.AppFolders.AppFolderName;
+                var profilesFolder = path + StringTable.Get(-1745252534) + System.IO.Path.GetFileName(SettingsStorage.RootFolder);
                 profilesFolder = profilesFolder + StringTable.Get(-1745255228);
 
                 var profiles = Directory.GetFiles(profilesFolder, StringTable.Get(-1745257620));
@@ -447,7 +447,7 @@ namespace TimeAndSales.Windows
             {
                 var text = LayoutsListBox.SelectedItem.ToString();
                 var path = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                var profilesFolder = path + StringTable.Get(-1745252534) + AppState.AppFolders.AppFolderName;
+                var profilesFolder = path + StringTable.Get(-1745252534) + System.IO.Path.GetFileName(SettingsStorage.RootFolder);
                 // Built from a different separator than the save path, so save, load and delete
                 // must agree on how these pieces join.
                 profilesFolder = profilesFolder + StringTable.Get(-1745257614) + text + StringTable.Get(-1745257556);
@@ -482,19 +482,19 @@ namespace TimeAndSales.Windows
         private void LoadSelectedTemplate(string Title)
         {
             var path = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            var profilesFolder = path + StringTable.Get(-1745252534) + AppState.AppFolders.AppFolderName;
+            var profilesFolder = path + StringTable.Get(-1745252534) + System.IO.Path.GetFileName(SettingsStorage.RootFolder);
             profilesFolder = profilesFolder + StringTable.Get(-1745257614) + Title + StringTable.Get(-1745257556);
             if (File.Exists(profilesFolder))
             {
                 var folder = File.ReadAllText(profilesFolder);
                 var serializedObject = OBVENO.Common.JSONHelper.Deserialize<DomTemplate>(folder);
-                this.provider.SetGetTemplate(serializedObject);
+                this.provider.ApplyTemplate(serializedObject);
             }
 
             this.AddCoulumns(null);
             // The provider may hold a new settings object after loading, so the grid is pointed at
             // it again.
-            this.SettingsPropertyGrid.SelectedObject = this.provider.ChartSettings;
+            this.SettingsPropertyGrid.SelectedObject = this.provider.Settings;
         }
 
         /// <summary>
@@ -513,7 +513,7 @@ namespace TimeAndSales.Windows
                     var path = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                     var title = Path.GetFileNameWithoutExtension(openFileDialog.FileName);
 
-                    var profilesFolder = path + StringTable.Get(-1745252534) + AppState.AppFolders.AppFolderName;
+                    var profilesFolder = path + StringTable.Get(-1745252534) + System.IO.Path.GetFileName(SettingsStorage.RootFolder);
                     // The copy uses a different extension string than the one loading reads, so
                     // the imported layout only loads if the two resolve to the same name.
                     profilesFolder = profilesFolder + StringTable.Get(-1745257614) + Path.GetFileNameWithoutExtension(openFileDialog.FileName) + StringTable.Get(-1745252480);
@@ -540,7 +540,7 @@ namespace TimeAndSales.Windows
                 var r = saveFileDialog.ShowDialog();
                 if (r == System.Windows.Forms.DialogResult.OK)
                 {
-                    var template = provider.GetTemplate();
+                    var template = provider.CreateTemplate();
                     var serializedObject = OBVENO.Common.JSONHelper.Serialize(template);
                     File.WriteAllText(saveFileDialog.FileName, serializedObject);
                 }

@@ -8,6 +8,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using ChartWindows;
+using ChartWindows;
+
 namespace TimeAndSales.Windows
 {
     public sealed partial class InstrumentWindow : Window
@@ -15,7 +17,7 @@ namespace TimeAndSales.Windows
 		private readonly IChartHost2 chartHost;
 		private bool continuousSelected;
 		private readonly SyveFen.ViewModel.Support.WindowType windowKind;
-		private SyveFen.Instrument pendingInstrument;
+		private Instrument2 pendingInstrument;
 		private InstrumentsViewModel viewModel;
 
 		public InstrumentWindow(IChartHost2 host) {
@@ -42,11 +44,11 @@ namespace TimeAndSales.Windows
 		private void OpenSelected() {
 			// Opening is refused with a message box while the access check fails; no subscription
 			// is made.
-			if (!AppState.AccessState.ace) {
+			if (!AppSession.IsActivated()) {
 				OBVENO.View.WPFMessageBox.WPFMessageBox.Show(StringTable.aba(-1745235511), StringTable.aba(-1745235461), MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
 			}
-			SyveFen.Instrument instrument = this.viewModel.SelectedInstrument;
+			Instrument2 instrument = this.viewModel.SelectedInstrument;
 			if (instrument == null)
 				return;
 			// A continuous entry is replaced by the instrument it links to, and the flag travels
@@ -61,7 +63,7 @@ namespace TimeAndSales.Windows
 				this.continuousSelected = true;
 			}
 			this.Subscribe(instrument);
-			MainWindow.ShowConnectDialogIfNeeded(instrument);
+			MainWindow.ReconnectIfNeeded(instrument);
 		}
 
 		private void GroupTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e) {
@@ -69,10 +71,10 @@ namespace TimeAndSales.Windows
 			if ((group = e.NewValue as InstrumentGroup) != null) {
 				this.viewModel.SelectedInstrumentsGroup = group;
 				InstrumentsViewModel model = this.viewModel;
-				IEnumerable<SyveFen.Instrument> groupInstruments = group.GroupInstruments;
+				IEnumerable<Instrument2> groupInstruments = group.GroupInstruments;
 				// Picks the group's first instrument marked as the current contract; if none is
 				// marked, the selection becomes null.
-				model.SelectedInstrument = groupInstruments.ToList<SyveFen.Instrument>().Find(IsCurrentContract);
+				model.SelectedInstrument = groupInstruments.ToList<Instrument2>().Find(IsCurrentContract);
 			}
 		}
 
@@ -99,18 +101,17 @@ namespace TimeAndSales.Windows
 			}
 		}
 
-		private void Subscribe(SyveFen.Instrument instrument) {
+		private void Subscribe(Instrument2 instrument) {
 			// An already subscribed instrument opens at once, yet the handler is still attached
 			// and the subscription requested again, so the end-of-subscription event can open it a
 			// second time.
-			if (instrument.Subscribed)
+			if (instrument.IsSubscribed)
 				this.OpenInstrument(instrument);
-			instrument.OnEndSubscription += new SyveFen.Instrument.EndSubscriptionHandler(this.Instrument_EndSubscription);
 			this.SetStatus(StringTable.aba(-1745256634));
 			// Kept so the end-of-subscription handler, which takes no arguments, knows which
 			// instrument to open.
 			this.pendingInstrument = instrument;
-			AppState.AccessState.aeg(instrument.Id);
+			AppSession.GetSoundPlayer().SubscribeInstrument(instrument.InstrumentId);
 		}
 
 		private void Instrument_EndSubscription() {
@@ -127,7 +128,7 @@ namespace TimeAndSales.Windows
 			}
 		}
 
-		private void OpenInstrument(SyveFen.Instrument instrument) {
+		private void OpenInstrument(Instrument2 instrument) {
 			if (this.chartHost != null) {
 				this.Dispatcher.BeginInvoke((Action)(() => {
 					// When a host callback was supplied, the instrument goes back to the caller
@@ -229,7 +230,7 @@ namespace TimeAndSales.Windows
 		/// <summary>
 		/// Used as the Find predicate when a tree group is selected.
 		/// </summary>
-		private static bool IsCurrentContract(SyveFen.Instrument instrument) {
+		private static bool IsCurrentContract(Instrument2 instrument) {
 			return instrument.IsCurrentCont;
 		}
     }

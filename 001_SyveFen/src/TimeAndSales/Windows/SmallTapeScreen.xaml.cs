@@ -109,11 +109,11 @@ namespace TimeAndSales.Windows
             priceFormat = this.Instrument.PriceFormat;
             DataContext = this;
             UpdateHeader();
-            // The subscription must exist before GetBigTrades, because its MinimumVolume is the
-            // threshold of the initial request for the last 50 trades.
+            // The subscription must exist before GetBigTrades, because the reply to the request
+            // for the last 50 trades comes back under its receiver id.
             handler = new BigTradeSubscription(this.Instrument);
-            handler.SetCallback(NewBigTrades);
-            this.Instrument.GetBigTrades(50, handler.MinimumVolume, 0, 0);
+            handler.AddBigTradesHandler(NewBigTrades);
+            this.Instrument.GetBigTrades(50, handler.ReceiverId, 0, 0);
 
             // Live trades are attached only after the initial request, so the first batch arrives
             // through NewBigTrades while holdUpdates blocks live input.
@@ -125,11 +125,10 @@ namespace TimeAndSales.Windows
 
             // Connect and disconnect handlers only refresh the title and status icon. They do not
             // resubscribe to trades.
-            AppSession.GetFeedClient().AddConnectedHandler(delegate (IDataFeedConnector e)
+            AppSession.GetFeedClient().AddConnectedHandler(delegate (bool e)
             {
                 UpdateStatus();
             });
-            AppSession.GetFeedClient().AddDisconnectedHandler(OnConnectorDisconnected);
             UpdateVisibility();
         }
 
@@ -168,23 +167,23 @@ namespace TimeAndSales.Windows
             UpdateHeader();
             this.DataContext = this;
             this.handler = new BigTradeSubscription(this.Instrument);
-            handler.SetCallback(NewBigTrades);
+            handler.AddBigTradesHandler(NewBigTrades);
 
             // Each range change requests big trades for that period. When the chart is not live,
             // receiveUpdates becomes false and live prints stop until it is live again.
             chartBox.OnHistoryDiapasonChanged += delegate (DateTime from, DateTime to, bool isLive)
             {
-                Instrument.GetBigTrades(from, to, handler.MinimumVolume, 0, 0);
+                Instrument.GetBigTrades(from, to, handler.ReceiverId, 0, 0);
                 receiveUpdates = isLive;
             };
 
-            this.Instrument.GetBigTrades(50, handler.MinimumVolume, 0, 0);
+            this.Instrument.GetBigTrades(50, handler.ReceiverId, 0, 0);
 
             this.Instrument.OnNewBigTrades += instrument_OnNewBigTrades;
             workThread = new Thread(Worked);
             workThread.IsBackground = true;
             workThread.Start();
-            AppSession.GetFeedClient().AddConnectedHandler(delegate (IDataFeedConnector e)
+            AppSession.GetFeedClient().AddConnectedHandler(delegate (bool e)
             {
                 UpdateStatus();
             });
@@ -249,7 +248,7 @@ namespace TimeAndSales.Windows
         {
             try
             {
-                handler.RemoveCallback(NewBigTrades);
+                handler.RemoveBigTradesHandler(NewBigTrades);
             }
             catch
             {
@@ -265,10 +264,10 @@ namespace TimeAndSales.Windows
             priceFormat = Instrument.PriceFormat;
             UpdateHeader();
             handler = new BigTradeSubscription(Instrument);
-            handler.SetCallback(NewBigTrades);
+            handler.AddBigTradesHandler(NewBigTrades);
             // The new instrument gets the same initial request as the constructor: its last 50
             // trades above the subscription's minimum volume.
-            Instrument.GetBigTrades(50, handler.MinimumVolume, 0, 0);
+            Instrument.GetBigTrades(50, handler.ReceiverId, 0, 0);
             Instrument.OnNewBigTrades += instrument_OnNewBigTrades;
         }
     }

@@ -98,8 +98,8 @@ namespace TimeAndSales.Windows
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
-                titleText.Text = AppState.AppFolders.ConnectionLogin;
-                Icon = MainWindow.LoadIconFrame();
+                titleText.Text = AppSession.Login;
+                Icon = (ImageSource)MainWindow.LoadIconFrame();
                 titleText.Visibility = Visibility.Visible;
                 statusImage.Visibility = Visibility.Hidden;
                 // In the InCross state the status icon replaces the login text, except for
@@ -185,36 +185,36 @@ namespace TimeAndSales.Windows
             {
                 // A new bid/ask level pair starts a new row at the top. Trades at the same pair
                 // add to row 0.
-                if (tempTrade.PrevAsk.price != bidMarketData.price || tempTrade.PrevBid.price != askMarketData.price)
+                if (tempTrade.PrevAsk.Price != bidMarketData.Price || tempTrade.PrevBid.Price != askMarketData.Price)
                 {
-                    bidMarketData = tempTrade.PrevAsk.Clone();
-                    askMarketData = tempTrade.PrevBid.Clone();
+                    bidMarketData = tempTrade.PrevAsk.GetCopy();
+                    askMarketData = tempTrade.PrevBid.GetCopy();
                     between = 0;
-                    bidMarketData.volume = 0;
-                    askMarketData.volume = 0;
+                    bidMarketData.Volume = 0;
+                    askMarketData.Volume = 0;
 
                     if (tempTrade.Direction == TradeDirection.Buy)
-                        bidMarketData.volume = tempTrade.CumulativeVol;
+                        bidMarketData.Volume = tempTrade.CumulativeVol;
                     else if (tempTrade.Direction == TradeDirection.Sell)
-                        askMarketData.volume = tempTrade.CumulativeVol;
+                        askMarketData.Volume = tempTrade.CumulativeVol;
                     else
                         between = tempTrade.CumulativeVol;
 
                     // For a new row, the delta changes by that trade's buy minus sell volume. For
                     // example, a buy of 30 adds 30.
-                    delta += bidMarketData.volume - askMarketData.volume;
+                    delta += bidMarketData.Volume - askMarketData.Volume;
 
                     int index = 0;
                     PrintsCollection.Insert(index, new item(this)
                     {
                         Time = tempTrade.Time,
-                        Bid = FormatPrice(askMarketData.price),
-                        TradesBid = askMarketData.volume.ToString(CultureInfo.InvariantCulture),
+                        Bid = FormatPrice(askMarketData.Price),
+                        TradesBid = askMarketData.Volume.ToString(CultureInfo.InvariantCulture),
                         Between = between.ToString(CultureInfo.InvariantCulture),
-                        TradesAsk = bidMarketData.volume.ToString(CultureInfo.InvariantCulture),
-                        Ask = FormatPrice(bidMarketData.price),
+                        TradesAsk = bidMarketData.Volume.ToString(CultureInfo.InvariantCulture),
+                        Ask = FormatPrice(bidMarketData.Price),
                         Delta = delta.ToString(CultureInfo.InvariantCulture),
-                        DeltaKK = bidMarketData.volume - askMarketData.volume
+                        DeltaKK = bidMarketData.Volume - askMarketData.Volume
                     });
                 }
                 else
@@ -225,12 +225,12 @@ namespace TimeAndSales.Windows
                     {
                         if (tempTrade.Direction == TradeDirection.Buy)
                         {
-                            bidMarketData.volume += tempTrade.CumulativeVol;
+                            bidMarketData.Volume += tempTrade.CumulativeVol;
                             delta += tempTrade.CumulativeVol;
                         }
                         else if (tempTrade.Direction == TradeDirection.Sell)
                         {
-                            askMarketData.volume += tempTrade.CumulativeVol;
+                            askMarketData.Volume += tempTrade.CumulativeVol;
                             delta -= tempTrade.CumulativeVol;
                         }
                         else
@@ -245,9 +245,9 @@ namespace TimeAndSales.Windows
                         tempitem.Bid = prints[0].Bid;
                         tempitem.Ask = prints[0].Ask;
                         tempitem.Between = between.ToString();
-                        tempitem.TradesAsk = bidMarketData.volume.ToString(CultureInfo.InvariantCulture);
-                        tempitem.TradesBid = askMarketData.volume.ToString(CultureInfo.InvariantCulture);
-                        tempitem.DeltaKK = bidMarketData.volume - askMarketData.volume;
+                        tempitem.TradesAsk = bidMarketData.Volume.ToString(CultureInfo.InvariantCulture);
+                        tempitem.TradesBid = askMarketData.Volume.ToString(CultureInfo.InvariantCulture);
+                        tempitem.DeltaKK = bidMarketData.Volume - askMarketData.Volume;
                         tempitem.Delta = delta.ToString(CultureInfo.InvariantCulture);
 
                         item temp1 = tempitem;

@@ -1,5 +1,6 @@
 namespace TimeAndSales.Windows
 {
+    using ChartWindows;
     using SyveFen;
     using OBVENO.Indicators;
     using OBVENO.Types;
@@ -17,7 +18,7 @@ namespace TimeAndSales.Windows
         public TapeLimitSettings Settings;
         private BigTradeSubscription bookView;
         public SyveFen.Instrument CurrentInstrument;
-        private string _appName = Strategy.AppName;
+        private string _appName = MainWindow.CurrentLayout;
         public string PriceFormat = string.Empty;
         public bool IsClosing;
         private bool PauseEvents;
@@ -84,18 +85,18 @@ namespace TimeAndSales.Windows
             this.Reload();
 
             bookView = new BigTradeSubscription(CurrentInstrument);
-            bookView.Subscribe(HandleBigTradesHistory);
+            bookView.AddBigTradesHandler(HandleBigTradesHistory);
             // Requested only after Subscribe, so that the history reply has a handler to receive
             // it.
-            CurrentInstrument.GetBigTrades(50, bookView.LastOperationCode, 0, 0);
+            CurrentInstrument.GetBigTrades(50, bookView.ReceiverId, 0, 0);
             CurrentInstrument.OnNewBigTrades += HandleNewBigTrades;
 
             this.TradesListView.FontSize = this.Settings.FontSize;
             this.Refreshit();
 
             // The watermark is rechecked whenever a feed connector is added or removed.
-            AppServices.FeedRegistry.AddConnectorAddedHandler(_ => Refreshit());
-            AppServices.FeedRegistry.AddConnectorRemovedHandler(_ => Refreshit());
+            AppSession.GetFeedClient().AddConnectorAddedHandler(_ => Refreshit());
+            AppSession.GetFeedClient().AddConnectorRemovedHandler(_ => Refreshit());
         }
 
         public ObservableCollection<PrintRow> PrintsCollection
@@ -113,10 +114,10 @@ namespace TimeAndSales.Windows
             PriceFormat = CurrentInstrument.PriceFormat;
             Reload();
             bookView = new BigTradeSubscription(CurrentInstrument);
-            bookView.Subscribe(HandleBigTradesHistory);
+            bookView.AddBigTradesHandler(HandleBigTradesHistory);
             // Asks for the last 50 big trades since the subscription's last operation code. These
             // arrive through HandleBigTradesHistory.
-            CurrentInstrument.GetBigTrades(50, bookView.LastOperationCode, 0, 0);
+            CurrentInstrument.GetBigTrades(50, bookView.ReceiverId, 0, 0);
             CurrentInstrument.OnNewBigTrades += HandleNewBigTrades;
         }
 
@@ -128,7 +129,7 @@ namespace TimeAndSales.Windows
             {
                 this.StatusImage.Visibility = Visibility.Hidden;
 
-                if (AppServices.FeedRegistry.RequiresWatermark()
+                if (AppSession.GetFeedClient().RequiresWatermark()
                     && !CurrentInstrument.IsRussianInstrument)
                 {
                     this.StatusImage.Visibility = Visibility.Visible;
@@ -221,9 +222,9 @@ namespace TimeAndSales.Windows
                         var delta = new PrintRow(this);
                         delta.Time = bt.Time;
                         delta.OpDir = (int)bt.Direction;
-                        delta.Bid = this.FormatPrice(bt.PrevBid.price);
-                        delta.Ask = this.FormatPrice(bt.PrevAsk.price);
-                        delta.Sizes = string.Format("{0} : {1}", bt.PrevBid.volume, bt.PrevAsk.volume);
+                        delta.Bid = this.FormatPrice(bt.PrevBid.Price);
+                        delta.Ask = this.FormatPrice(bt.PrevAsk.Price);
+                        delta.Sizes = string.Format("{0} : {1}", bt.PrevBid.Volume, bt.PrevAsk.Volume);
                         delta.GG = String.Empty;
                         PrintRow newBaseBest = delta;
 
@@ -232,20 +233,20 @@ namespace TimeAndSales.Windows
                         // there as "→(n)", and Ostatok shows the volume the previous trade left at
                         // that level. Otherwise dBid is the size change at the same price, for
                         // example 120 - 100 gives "+20".
-                        if (this.baseBigTrade.NewBid.price != bt.PrevBid.price)
+                        if (this.baseBigTrade.NewBid.Price != bt.PrevBid.Price)
                         {
-                            newBaseBest.dBid = "+" + bt.PrevBid.volume;
+                            newBaseBest.dBid = "+" + bt.PrevBid.Volume;
                             newBaseBest.addDacuBid = true;
-                            BidSum -= this.baseBigTrade.NewBid.volume;
+                            BidSum -= this.baseBigTrade.NewBid.Volume;
                             if (SellsSum != 0)
                                 newBaseBest.Result = string.Format("→({0})", SellsSum);
                             SellsSum = 0;
-                            newBaseBest.Ostatok = this.baseBigTrade.NewBid.volume.ToString();
-                            BidSum = bt.PrevBid.volume; //По-новой.
+                            newBaseBest.Ostatok = this.baseBigTrade.NewBid.Volume.ToString();
+                            BidSum = bt.PrevBid.Volume; //По-новой.
                         }
                         else
                         {
-                            int t = bt.PrevBid.volume - this.baseBigTrade.NewBid.volume;
+                            int t = bt.PrevBid.Volume - this.baseBigTrade.NewBid.Volume;
                             if (t != 0)
                             {
                                 BidSum += t;
@@ -254,33 +255,33 @@ namespace TimeAndSales.Windows
                         }
 
                         //если новая Bestask  не равна предыдущей 
-                        if (this.baseBigTrade.NewAsk.price != bt.PrevAsk.price)
+                        if (this.baseBigTrade.NewAsk.Price != bt.PrevAsk.Price)
                         {
-                            newBaseBest.dAsk = "+" + bt.PrevAsk.volume;
+                            newBaseBest.dAsk = "+" + bt.PrevAsk.Volume;
                             newBaseBest.addDacuAsk = true;
-                            AskSum -= this.baseBigTrade.NewAsk.volume;
+                            AskSum -= this.baseBigTrade.NewAsk.Volume;
 
                             if (!String.IsNullOrEmpty(newBaseBest.Result))
                             {
                                 if (BuysSum != 0)
                                     newBaseBest.Result += String.Format(" ({0})", BuysSum);
-                                newBaseBest.Ostatok += String.Format(" ({0})", this.baseBigTrade.NewAsk.volume);
+                                newBaseBest.Ostatok += String.Format(" ({0})", this.baseBigTrade.NewAsk.Volume);
                                 newBaseBest.addOstatok = true;
                             }
                             else
                             {
-                                newBaseBest.Ostatok = this.baseBigTrade.NewAsk.volume.ToString();
+                                newBaseBest.Ostatok = this.baseBigTrade.NewAsk.Volume.ToString();
                                 if (BuysSum != 0)
                                     newBaseBest.Result = string.Format("→({0})", BuysSum);
                             }
                             // The running sums restart from the new level's size after any price
                             // change.
                             BuysSum = 0;
-                            AskSum = bt.PrevAsk.volume; //По-новой.
+                            AskSum = bt.PrevAsk.Volume; //По-новой.
                         }
                         else
                         {
-                            int t2 = bt.PrevAsk.volume - this.baseBigTrade.NewAsk.volume;
+                            int t2 = bt.PrevAsk.Volume - this.baseBigTrade.NewAsk.Volume;
                             if (t2 != 0)
                             {
                                 AskSum += t2;
@@ -292,9 +293,9 @@ namespace TimeAndSales.Windows
                         var newBestData = new PrintRow(this);
                         newBestData.Time = bt.Time;
                         newBestData.OpDir = (int)bt.Direction;
-                        newBestData.Bid = this.FormatPrice(bt.NewBid.price);
-                        newBestData.Ask = this.FormatPrice(bt.NewAsk.price);
-                        newBestData.Sizes = string.Format("{0} : {1}", bt.NewBid.volume, bt.NewAsk.volume);
+                        newBestData.Bid = this.FormatPrice(bt.NewBid.Price);
+                        newBestData.Ask = this.FormatPrice(bt.NewAsk.Price);
+                        newBestData.Sizes = string.Format("{0} : {1}", bt.NewBid.Volume, bt.NewAsk.Volume);
                         newBestData.Price = FormatPrice(bt.FirstPrice);
                         newBestData.Vol = bt.CumulativeVol.ToString((IFormatProvider)CultureInfo.InvariantCulture);
                         newBestData.GG = String.Empty;
@@ -310,35 +311,35 @@ namespace TimeAndSales.Windows
 
                         // Same closing rules as above, but this compares the two sides of one
                         // trade: its book before versus its book after.
-                        if (bt.NewBid.price != bt.PrevBid.price)
+                        if (bt.NewBid.Price != bt.PrevBid.Price)
                         {
-                            newBestData.dBid = "+" + bt.NewBid.volume;
+                            newBestData.dBid = "+" + bt.NewBid.Volume;
                             newBestData.addDacuBid = true;
                             if (SellsSum != 0)
                                 newBestData.Result = string.Format("→({0})", SellsSum);
                             SellsSum = 0;
-                            newBestData.Ostatok = bt.PrevBid.volume.ToString();
-                            BidSum = bt.NewBid.volume; //По-новой.
+                            newBestData.Ostatok = bt.PrevBid.Volume.ToString();
+                            BidSum = bt.NewBid.Volume; //По-новой.
                         }
-                        if (bt.NewAsk.price != bt.PrevAsk.price)
+                        if (bt.NewAsk.Price != bt.PrevAsk.Price)
                         {
-                            newBestData.dAsk = "+" + bt.NewAsk.volume;
+                            newBestData.dAsk = "+" + bt.NewAsk.Volume;
                             newBestData.addDacuAsk = true;
                             if (!String.IsNullOrEmpty(newBestData.Result))
                             {
                                 if (BuysSum != 0)
                                     newBestData.Result += String.Format(" ({0})", BuysSum);
-                                newBestData.Ostatok += String.Format(" ({0})", bt.PrevAsk.volume);
+                                newBestData.Ostatok += String.Format(" ({0})", bt.PrevAsk.Volume);
                                 newBestData.addOstatok = true;
                             }
                             else
                             {
                                 if (BuysSum != 0)
                                     newBestData.Result = string.Format("→({0})", BuysSum);
-                                newBestData.Ostatok = bt.PrevAsk.volume.ToString();
+                                newBestData.Ostatok = bt.PrevAsk.Volume.ToString();
                             }
                             BuysSum = 0;
-                            AskSum = bt.NewAsk.volume; //По-новой.
+                            AskSum = bt.NewAsk.Volume; //По-новой.
                         }
 
                         PrintsCollection.Insert(0, newBestData);
@@ -394,7 +395,7 @@ namespace TimeAndSales.Windows
 
         private void Info_Clicked(object sender, RoutedEventArgs e)
         {
-            new InfoWindow(this).Show();
+            new AboutWindow().Show();
         }
 
         /// <summary>

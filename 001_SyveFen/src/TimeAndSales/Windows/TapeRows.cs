@@ -35,5 +35,9 @@ namespace TimeAndSales.Windows
 		public string dAsk { get; set; }
 		public string Price { get; set; }
 		public string Vol { get; set; }
+		// Marks a closed bid or ask level and a row that shows the volume left there.
+		public bool addDacuBid { get; set; }
+		public bool addDacuAsk { get; set; }
+		public bool addOstatok { get; set; }
 	}
 }

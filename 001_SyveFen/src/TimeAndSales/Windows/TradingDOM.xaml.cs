@@ -10,7 +10,8 @@ using System.Windows.Media;
 using OBVENO.Common;
 using OBVENO.Common.Logging;
 using OBVENO.Types;
-using CustomStrategies;
+using OBVENO.Strategies;
+using SyveFen.other;
 using OBVENO.DataFeedsCore;
 using SyveFen.TradingModule;
 using SyveFen.TradingModule.Columns;
@@ -143,14 +144,8 @@ namespace TimeAndSales.Windows
                         case HotKeys.PageDown:
                             domControl.ScrollPageDown();
                             break;
-                        case OrderCommand.ScrollDown:
-                            domControl.ScrollDown();
-                            break;
                         case HotKeys.CenterDom:
                             domControl.CenterOnBestBid();
-                            break;
-                        case OrderCommand.ScrollUp:
-                            domControl.ScrollUp();
                             break;
                     }
                 });
@@ -1028,7 +1023,7 @@ namespace TimeAndSales.Windows
                 if (selectedStrategy == null)
                     return;
 
-                var settingsDialog = new ObjectPropertiesWindow(selectedStrategy);
+                var settingsDialog = new PropertyBrowser(selectedStrategy);
                 settingsDialog.Owner = this;
                 settingsDialog.ShowDialog();
             }
@@ -1286,7 +1281,8 @@ namespace TimeAndSales.Windows
                     this.LogInfo(StringTable.Get(-1745258059));
                     if (!subscribedStrategies.Contains(strategy))
                     {
-                        selectedStrategy.OnMessages += message => this.LogInfo(message);
+                        if (selectedStrategy is CustomStrategies.IStrategy custom)
+                            custom.OnMessages += message => this.LogInfo(message);
                         subscribedStrategies.Add(strategy);
                     }
                 }

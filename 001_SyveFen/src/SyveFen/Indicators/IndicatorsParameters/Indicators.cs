@@ -363,7 +363,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
         {
             // ToString() is passed to LevelPanelIndicator as its name argument, so changing the
             // string it returns changes that argument too.
-            return new SyveFen.Indicators.other.Panel() { Indicator = new LevelPanelIndicator(chart.Data.Symbol, ToString(), this, chart), OverlayOnPrice = true };
+            return new SyveFen.Indicators.other.Panel() { Indicator = new LevelPanelIndicator(chart.Data.CandleCreator, ToString(), this, chart), OverlayOnPrice = true };
         }
 
         [LocalizedCategory(typeof(Resources), "CategoryMain")]

@@ -64,7 +64,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
         {
             // OverlayOnPrice puts the points on the price panel instead of a separate pane below
             // it.
-            return new Panel() { Indicator = new bt(e, this), OverlayOnPrice = true };
+            return new Panel() { Indicator = new LiquidityPointsIndicator(e, this), OverlayOnPrice = true };
         }
 
         [DisplayName("Show Neutral Volume")]

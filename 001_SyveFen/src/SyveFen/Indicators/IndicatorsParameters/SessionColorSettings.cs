@@ -4,6 +4,7 @@ using System.Drawing;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using SyveFen.Chartingg;
 using SyveFen.Indicators.other;
+using SyveFen.Indicators.OtherIndicatorsSource;
 using SyveFen.Properties;
 using OBVENO.Common.Localization;
 using OBVENO.Types;

@@ -1,0 +1,10 @@
+namespace ChartWindows
+{
+    // Instrument members the trading DOM window uses.
+    public partial class Instrument2
+    {
+        /// <summary>Volume-at-price candles per period for the DOM's histogram column (the feed fills none yet).</summary>
+        public SyveFen.Candle Contract = new SyveFen.Candle(), CurrDay = new SyveFen.Candle(), CurrWeek = new SyveFen.Candle(),
+            CurrMonth = new SyveFen.Candle(), LastDay = new SyveFen.Candle(), LastWeek = new SyveFen.Candle(), LastMonth = new SyveFen.Candle();
+    }
+}
