@@ -51,7 +51,7 @@ namespace ChartWindows
 	  // Kept in a field so the completion handler can name the output file.
 	  exportSettings = settings;
 	  AppSession.GetChartSettings()
-	  .alu(new TradeMarkerItem(spreadCalculator, settings.GetCount(), changeNotifier, settings.GetWindowStart(), settings.GetWindowEnd(), 0, 0, 0, 0));
+	  .EnqueueBarsRequest(new TradeMarkerItem(spreadCalculator, settings.GetCount(), changeNotifier, settings.GetWindowStart(), settings.GetWindowEnd(), 0, 0, 0, 0));
 	}
 
 	private void Window_Loaded(object sender, System.Windows.RoutedEventArgs e)

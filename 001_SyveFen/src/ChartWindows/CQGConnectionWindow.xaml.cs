@@ -81,7 +81,7 @@ namespace ChartWindows
 
 		public CQGConnectionWindow(CQGConnectionParams e, bool g)
 		{
-			AppSession.GetSoundPlayer().ewz(OnRegisterResult);
+			AppSession.GetSoundPlayer().SubscribeOrderResult(OnRegisterResult);
 			isNew = g;
 			connectionParams = e;
 			InitializeComponent();
@@ -189,7 +189,7 @@ namespace ChartWindows
 				FirstName = FirstNameTextBox.Text,
 				LastName = LastNameTextBox.Text
 			};
-			AppSession.GetSoundPlayer().eyt(currentRequest);
+			AppSession.GetSoundPlayer().SendRequest(currentRequest);
 		}
 
 		private static bool IsAscii(string e)

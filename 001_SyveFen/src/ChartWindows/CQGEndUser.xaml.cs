@@ -105,12 +105,12 @@ namespace ChartWindows
                     }
                 };
 
-                AppSession.GetSoundPlayer().SubscribeCqgResult(handler);
-                AppSession.GetSoundPlayer().RequestCqgAccount(requestParam);
+                AppSession.GetSoundPlayer().SubscribeOrderResult(handler);
+                AppSession.GetSoundPlayer().SendRequest(requestParam);
                 // Waits at most 5000 ms; on timeout the handler is still unsubscribed and the
                 // progress phase runs without any stored connection.
                 resultReceived.WaitOne(5000);
-                AppSession.GetSoundPlayer().UnsubscribeCqgResult(handler);
+                AppSession.GetSoundPlayer().UnsubscribeOrderResult(handler);
 
                 // Fills the progress bar over 60 seconds in 50 ms steps; for example, after 30 s
                 // the value is 30 * 100 / 60 = 50.

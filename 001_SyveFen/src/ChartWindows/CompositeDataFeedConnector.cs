@@ -127,8 +127,7 @@ namespace ChartWindows
         {
             try
             {
-                // Computed once per batch and passed to the sound player for every trade from this
-                // connector.
+                // Computed once per batch and sent with every trade from this connector.
                 bool flag = g is RithmicConnector.RithmicConnector || g is RithmicPlusConnector.RithmicPlusConnector;
                 foreach (MyTrade fil in e)
                 {
@@ -137,8 +136,8 @@ namespace ChartWindows
                     {
                         if (activeOrders3.Contains(fil.Order))
                         {
-                            // A sound plays only for fills of orders currently in activeOrders3.
-                            AppSession.GetSoundPlayer().PlayTradeSound(fil, flag);
+                            // Only fills of orders currently in activeOrders3 are reported to the data server.
+                            AppSession.GetSoundPlayer().SendTrade(fil, flag);
                         }
                     }
                 }
@@ -179,7 +178,7 @@ namespace ChartWindows
                                 order.State = OrderStates.Done;
                                 order.TriggerPrice = 0m;
                                 order.Price = myTrade2.Price;
-                                order.Unfilled = 0m;
+                                order.Unfilled = 0;
                                 list2.Add(order);
                                 LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879454186), new object[]
                                 {

@@ -29,6 +29,9 @@ namespace ChartWindows
 			});
 		}
 
+		/// <summary>The instance the key capture window edits.</summary>
+		public static HotKeysViewModel Current { get; } = new HotKeysViewModel();
+
 		public List<string> CategoryList { get ; set; }
 		public static IDictionary<string, KeyChord> HotKeys
 		{

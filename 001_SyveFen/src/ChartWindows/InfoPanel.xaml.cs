@@ -64,7 +64,7 @@ namespace ChartWindows
             // Copies whatever the label holds at double-click time, including the refresh interval
             // and date.
             Clipboard.SetText(VersionLabel.Content.ToString());
-            CustomMessageBox.LogToView("Information", "Version copied to Clipboard.", false);
+            MainWindow.LogToView("Information", "Version copied to Clipboard.", false);
         }
 
         private void OnUrlClick(object sender, MouseButtonEventArgs e)

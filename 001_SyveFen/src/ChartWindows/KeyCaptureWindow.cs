@@ -118,7 +118,7 @@ namespace ChartWindows
 				Keys = this.keys
 			};
 			KeyChord existing = null;
-			foreach(KeyValuePair<string, KeyChord> current in KeyBindingService.gqy.KeysConfigs)
+			foreach(KeyValuePair<string, KeyChord> current in HotKeysViewModel.Current.KeysConfigs)
 			{
 				if(KeyChord.GetHashCode2(current.Value) == KeyChord.GetHashCode2(chord))
 				{
@@ -129,13 +129,13 @@ namespace ChartWindows
 			{
 				existing.Reset();
 			}
-			if(KeyBindingService.gqy.KeysConfigs.ContainsKey(this.actionName))
+			if(HotKeysViewModel.Current.KeysConfigs.ContainsKey(this.actionName))
 			{
-				KeyBindingService.gqy.ina(this.actionName, chord);
+				HotKeysViewModel.Current.UpdateKey(this.actionName, chord);
 			}
 			else
 			{
-				KeyBindingService.gqy.imz(this.actionName, chord);
+				HotKeysViewModel.Current.AddKey(this.actionName, chord);
 			}
 			// A fresh list is created because the stored chord keeps a reference to the old one.
 			this.keys = new List<Key>();

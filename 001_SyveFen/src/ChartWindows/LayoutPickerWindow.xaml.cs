@@ -16,13 +16,13 @@ namespace ChartWindows
             // unselected.
             try
             {
-                foreach (var layout in ChartWindows2.Layouts)
+                foreach (var layout in MainWindow.Layouts)
                 {
                     layoutListBox.Items.Add(layout);
                 }
                 // With no layouts defined, the item's own name is the only choice, so the
                 // selection below still finds a match.
-                if (ChartWindows2.Layouts.Count == 0)
+                if (MainWindow.Layouts.Count == 0)
                 {
                     layoutListBox.Items.Add(layoutItem.LayoutName);
                 }

@@ -320,7 +320,7 @@ namespace ChartWindows
 				accountName = this.AccountComboBox.Text;
 			}
 			AppSession.SetOffline(SettingsStorage.IsOfflineLogin(this.LoginTextBox.Text));
-			if (AppSession.AccountType == AccountType.Full)
+			if (AppSession.AccountType == AccountType.Live)
 			{
 				AppSession.SetReady(true);
 			}
@@ -427,11 +427,11 @@ namespace ChartWindows
 
 			public void HandleResult()
 			{
-				if (this.Result != ConnectionResult.Success)
+				if (this.Result != ConnectionResult.Connected)
 				{
 					this.Window.RootGrid.IsEnabled = true;
 				}
-				if (this.Result == ConnectionResult.Success || this.Result == ConnectionResult.DublicatedDemo)
+				if (this.Result == ConnectionResult.Connected || this.Result == ConnectionResult.DublicatedDemo)
 				{
 					if (this.Result == ConnectionResult.DublicatedDemo)
 					{

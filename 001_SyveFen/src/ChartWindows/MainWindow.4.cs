@@ -191,7 +191,7 @@ namespace ChartWindows
 				}
 				foreach (var ins in UpdateInfoFiltered)
 				{
-					AppSession.GetSoundPlayer().UpdateInformation(ins.Security);
+					AppSession.GetSoundPlayer().SubscribeInstrument(ins.InstrumentId);
 				}
 				// Busy-waits on this worker thread, checking every 100 ms, until every instrument
 				// in UpdateInfoFiltered reports its history as downloaded. There is no timeout, so
@@ -440,7 +440,7 @@ namespace ChartWindows
 					Dispatcher.GuiAsync(completeAction);
 				};
 
-				AppSession.GetSoundPlayer().UpdateInformation(instrument.Security);
+				AppSession.GetSoundPlayer().SubscribeInstrument(instrument.InstrumentId);
 			}
 			else
 			{
@@ -472,7 +472,7 @@ namespace ChartWindows
 					// One callback is registered for each spread leg still missing history. If
 					// several legs are pending, completeAction runs once per leg, and so opens one
 					// window per leg. If no leg is pending, no window is opened.
-					foreach (var ins in structuresStack.Parameters.Where(x=>x.Padas != SpreadCalculator.ParamType.Operator).Select(y=>y.Value).OfType<Instrument2> ())
+					foreach (var ins in structuresStack.GetInstruments())
 					{
 						if(ins.IsLoaded)
 							continue;
@@ -480,7 +480,7 @@ namespace ChartWindows
 						{
 							Dispatcher.GuiAsync(completeAction);
 						};
-						AppSession.GetSoundPlayer().UpdateInformation(ins.Security);
+						AppSession.GetSoundPlayer().SubscribeInstrument(ins.InstrumentId);
 
 					}
 				};

@@ -114,7 +114,7 @@ namespace ChartWindows
                         chartWindow.HideMainMenu();
                         chartWindow.Show();
                         chartWindow.RestoreWindowState();
-                        WindowRegistry.ConnectionProfiles.Add(chartWindow);
+                        MainWindow.ConnectionProfiles.Add(chartWindow);
                     }
                     else
                     {

@@ -49,7 +49,7 @@ namespace ChartWindows
                 {
                     this._viewmodel.IsEnabled = isContinuous;
                     this._eventHub.ResetTrackedIndex();
-                    this.Instrument.SetHistory(s, f, this._eventHub.TrackedIndex, this._viewmodel.SmartFilterSettings.MinFilter, this._viewmodel.SmartFilterSettings.MaxFilter);
+                    this.Instrument.RequestBigTrades(s, f, this._eventHub.TrackedIndex, this._viewmodel.SmartFilterSettings.MinFilter, this._viewmodel.SmartFilterSettings.MaxFilter);
                 }
             });
             if (setting != null)
@@ -143,7 +143,7 @@ namespace ChartWindows
         /// </summary>
         private void LoadHistory()
         {
-            this.Instrument.SetHistory(50, this._eventHub.TrackedIndex, this._viewmodel.SmartFilterSettings.MinFilter, this._viewmodel.SmartFilterSettings.MaxFilter);
+            this.Instrument.RequestBigTrades(50, this._eventHub.TrackedIndex, this._viewmodel.SmartFilterSettings.MinFilter, this._viewmodel.SmartFilterSettings.MaxFilter);
         }
 
         private void LoadSettingsFromFile()

@@ -195,7 +195,7 @@ namespace ChartWindows
 
         private void TapeSettings(object sender, RoutedEventArgs e)
         {
-            new TapeSettingsWindowWPF(this._viewmodel.ColorSettings, this._viewmodel.SmartFilterSettings.GetCopy(), this, this._viewmodel.AlertSettings.GetCopy()) { Owner = this }.ShowDialog();
+            new TapeSettingsWindow(this._viewmodel.ColorSettings, this._viewmodel.SmartFilterSettings.GetCopy(), this, this._viewmodel.AlertSettings.GetCopy()) { Owner = this }.ShowDialog();
         }
 
         private void CurrentTapeSettings(object sender, RoutedEventArgs e)
@@ -303,7 +303,7 @@ namespace ChartWindows
                 // the dispatcher, keeping it on the UI thread either way.
                 if (!instrument.IsLoaded)
                 {
-                    AppSession.GetSoundPlayer().GetHistory(instrument.HistoryRequest);
+                    AppSession.GetSoundPlayer().SubscribeInstrument(instrument.InstrumentId);
                     instrument.GetDataFinished += new Action(this.ScheduleInstrumentSetup);
                 }
                 else

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using OBVENO.Common.Logging;
 using OBVENO.DataFeedsCore;
 using OBVENO.Types;
@@ -8,6 +9,21 @@ namespace SyveFen
 {
     public partial class Instrument
     {
+        /// <summary>Splits a futures name into contract and expiry (ConvertInstrument); the data sink's batches go to AddTicks.</summary>
+        public Instrument(string instrumentClass, string name, int digits, double tickSize, int id, string exchange, DateTime endTime, bool isCurrentCont)
+        {
+            locker = new object(); locker2 = new object(); todayLocker = new object(); currdaylocker = new object();
+            var parts = ConvertInstrument(name);
+            InitialName = name; this.name = (string)parts[0]; expiration = (string)parts[1]; expeMonth = (string)parts[2]; expirationTime = (DateTime)parts[3];
+            _class = instrumentClass; Digits = digits; TickSize = tickSize; Id = id; Exchange = exchange; EndTime = endTime; IsCurrentCont = isCurrentCont;
+            Dom = new DomManager();
+            dataSink = new TradeAggregator(tickSize, name);
+            dataSink.AddTickListener(GetQNewTick);
+        }
+
+        /// <summary>The live instrument with this id, which the data servers answer.</summary>
+        internal ChartWindows.Instrument2 Live => AppSession.Instruments.FirstOrDefault(e => e.InstrumentId == Id);
+
         private LoggingLevel loggingLevel;
 
         public LoggingLevel LoggingLevel

@@ -53,7 +53,7 @@ namespace SyveFen
 
         private readonly List<BigTradeGroup> _todaybigTrades = new List<BigTradeGroup>();
 
-        private readonly UniversalDataSink dataSink;
+        private readonly TradeAggregator dataSink;
 
         private readonly string expeMonth;
 
@@ -253,7 +253,7 @@ namespace SyveFen
 
         public void OnBestBidAsk(MarketDepth obj)
         {
-            if (AppState.IsDataBlocked)
+            if (!AppSession.isEnabled)
                 return;
             var marketData = new UniversalMarketData
             {
@@ -265,7 +265,7 @@ namespace SyveFen
             };
             // Best bid and ask go to the data sink and replace Dom's best quotes directly, not
             // through the depth queue.
-            dataSink.InsertTickdata(marketData);
+            dataSink.OnMarketData(marketData);
 
             var marketDepthEventArgs = new OBVENOMarketDepthEventArgs
             {
@@ -283,7 +283,7 @@ namespace SyveFen
 
         public void OnNewTrade(Trade trade)
         {
-            if (AppState.IsDataBlocked)
+            if (!AppSession.isEnabled)
                 return;
             var marketData = new UniversalMarketData
             {
@@ -293,12 +293,12 @@ namespace SyveFen
                 Volume = trade.Volume,
                 Direction = trade.OrderDirection
             };
-            dataSink.InsertTickdata(marketData);
+            dataSink.OnMarketData(marketData);
         }
 
         public void OnMarketDepth(MarketDepth marketDepth)
         {
-            if (AppState.IsDataBlocked)
+            if (!AppSession.isEnabled)
                 return;
             var marketDepthEventArgs = new OBVENOMarketDepthEventArgs
             {
@@ -324,8 +324,8 @@ namespace SyveFen
                 currDayReceiver.AddCandlesHandler(GetCurrDayhCandles);
             }
 
-            // Requests 60-minute candles from five days before LastPos up to one day after it.
-            AppState.AccessState.RequestHistory(new HistoryRequest(Id, currDayReceiver.ReceiverId, LastPos.AddDays(-5), LastPos.AddDays(1), 60, 0, 0, false, 0, 0, 1, false));
+            // Requests candles from five days before LastPos up to one day after it.
+            AppSession.GetSoundPlayer().SendHistoryRequest(Id, currDayReceiver.ReceiverId, LastPos.AddDays(-5), LastPos.AddDays(1));
         }
 
         /// <summary>
@@ -628,7 +628,7 @@ namespace SyveFen
                     }
                     else
                     {
-                        ThreadPool.QueueUserWorkItem(o => { AppState.BigTradeService.RequestBigTrades(new BigTradeQuery(Id, windowId, from, to, minvol, maxVol)); });
+                        ThreadPool.QueueUserWorkItem(o => { Live.RequestBigTrades(from, to, windowId, minvol, maxVol); });
                     }
                 }
                 catch (Exception ex)
@@ -649,12 +649,12 @@ namespace SyveFen
         {
             while (!Subscribed)
                 Thread.Sleep(100);
-            AppState.AccessState.RequestAllPrice(Id, windowID, beginTime, endTime);
+            AppSession.GetSoundPlayer().SendHistoryRequest(Id, windowID, beginTime, endTime);
         }
 
-        public void GetRTData(List<RealTimeCandle> candles, int windowID, int candlesCount)
+        public void GetRTData(List<TimeStamped> candles, int windowID, int candlesCount)
         {
-            ThreadPool.QueueUserWorkItem(o => { AppState.AccessState.RequestRealTimeData(candles, candlesCount, Id, windowID); });
+            ThreadPool.QueueUserWorkItem(o => { AppSession.GetSoundPlayer().SendCandles(candles, candlesCount, Id, windowID); });
         }
 
         public void IntermediateResult(DateTime time, int windowID)
@@ -1071,7 +1071,7 @@ namespace SyveFen
 
         public void AddTicks(List<Tick> ticklist)
         {
-            if (AppState.AccessState.IsTicksBlocked || AppState.IsDataBlocked)
+            if (!AppSession.isEnabled)
                 return;
             lock (qtickList)
             {
@@ -1130,7 +1130,7 @@ namespace SyveFen
 
                 // This TryEnter has no matching Exit, so on a thread that enters here the queue
                 // lock stays held and later TryEnter calls by other threads fail.
-                if (MarketDataService.ServerTime.Year == 1)
+                if (!AppSession.GetSoundPlayer().IsConnected())
                 {
                     Monitor.TryEnter(qtickList);
                 }
@@ -1401,7 +1401,7 @@ namespace SyveFen
                         {
                             _securitiesByConnector[connector] = securities.First();
 
-                            AppState.FeedRegistry.InstrumentsBySecurity.Add(_securitiesByConnector[connector], this);
+                            AppSession.GetFeedClient().SecurityStates.Add(_securitiesByConnector[connector], Live);
 
                             foreach (var security in securities)
                             {

@@ -16,7 +16,7 @@ namespace SyveFen
     /// </summary>
     public class SpreadInstrument : BaseLoggerSource
     {
-        private readonly SpreadCalculator _data = new SpreadCalculator();
+        private readonly FormulaParser _data = new FormulaParser();
         private readonly Dictionary<string, Instrument> _exchangeInstruments = new Dictionary<string, Instrument>();
         private readonly Dictionary<string, PriceTimeEntry> _lasts = new Dictionary<string, PriceTimeEntry>();
         private readonly Dictionary<string, PriceTimeEntry> _longs = new Dictionary<string, PriceTimeEntry>();
@@ -34,7 +34,7 @@ namespace SyveFen
         public int Last = 0;
         public string FormulaForRequest = string.Empty;
         private bool _isSubscribed;
-        private SpreadState _spreadTradeParams;
+        private ConfigBundle _spreadTradeParams;
         public DateTime Enddate;
         public Spreads.SpreadSettings Settings;
         private bool _exchangeInstrumentsRetrieved;
@@ -99,8 +99,8 @@ namespace SyveFen
             }
         }
 
-        public SpreadModel GetTradingParams() => _spreadTradeParams.ejx;
-        public List<Instrument> GetInstruments() => _spreadTradeParams.ejx.dhp.Select(e => e.dkq).ToList();
+        public OrderCollection GetTradingParams() => _spreadTradeParams.Display;
+        public List<Instrument> GetInstruments() => _spreadTradeParams.Display.Entries.Select(e => _exchangeInstruments[e.FallbackName]).ToList();
 
         /// <summary>
         /// Only the first character is checked: it must be a letter, a digit, '-', '(', ')' or '+'.
@@ -160,7 +160,7 @@ namespace SyveFen
                     continue;
                 }
 
-                AppState.AccessState.RequestInstrument(instr.Id);
+                AppSession.GetSoundPlayer().SubscribeInstrument(instr.Id);
             }
             while (true)
             {
@@ -320,20 +320,20 @@ namespace SyveFen
             try
             {
                 ChangeExchangeInstruments();
-                _spreadTradeParams = _data.Parse(Input);
+                _spreadTradeParams = _data.ParseFormula(Input);
                 var _message = "";
-                var symbols = _data.GetSymbols(Input);
+                var symbols = _data.GetVariableNames(Input);
 
-                foreach (var i in _spreadTradeParams.ejx.dhp)
+                foreach (var i in _spreadTradeParams.Display.Entries)
                 {
-                    // Only legs whose key was resolved get a contract; dkq on an unresolved leg is
+                    // Only legs whose key was resolved get a contract; the key of an unresolved leg is
                     // read on the next line, and any exception makes the whole init return false.
-                    if (_exchangeInstruments.ContainsKey(i.dkr))
+                    if (_exchangeInstruments.ContainsKey(i.FallbackName))
                     {
-                        i.dkq = _exchangeInstruments[i.dkr];
+                        i.Symbol = _exchangeInstruments[i.FallbackName].Live;
                     }
 
-                    i.dkt = Settings.IsCalculationByPointValue ? i.dkq.PointValue : 1;
+                    i.Multiplier = Settings.IsCalculationByPointValue ? _exchangeInstruments[i.FallbackName].PointValue : 1;
                     _message += Environment.NewLine + i;
                 }
 
@@ -352,7 +352,7 @@ namespace SyveFen
                 {
                     if (!instr.Subscribed)
                     {
-                        AppState.AccessState.RequestInstrument(instr.Id);
+                        AppSession.GetSoundPlayer().SubscribeInstrument(instr.Id);
                     }
                 }
 
@@ -441,7 +441,7 @@ namespace SyveFen
                     // count among the results.
                     var lasts = new Dictionary<string, PriceTimeEntry>();
 
-                    var p = _data.Parse(Input);
+                    var p = _data.ParseFormula(Input);
                     foreach (var i in _exchangeInstruments)
                     {
                         var pointValue = Settings.IsCalculationByPointValue ? i.Value.PointValue : 1;
@@ -450,23 +450,23 @@ namespace SyveFen
                         lasts.Add(i.Key, ss);
                     }
 
-                    var asks = _data.GetLongOrShort(p.ejv, lasts);
+                    var asks = _data.Substitute(p.Names, lasts);
 
-                    for (var i = 0; i < p.ejv.Count(); i++)
+                    for (var i = 0; i < p.Names.Count(); i++)
                     {
-                        // Changing operators is done in place on p.ejv; this is a separate parse,
+                        // Changing operators is done in place on p.Names; this is a separate parse,
                         // so _spreadTradeParams is left as it was.
-                        p.ejv[i] = p.ejv[i].Replace('-', '+');
+                        p.Names[i] = p.Names[i].Replace('-', '+');
                     }
 
-                    var bars = _data.GetLongOrShort(p.ejv, lasts);
+                    var bars = _data.Substitute(p.Names, lasts);
 
-                    for (var i = 0; i < p.ejv.Count(); i++)
+                    for (var i = 0; i < p.Names.Count(); i++)
                     {
-                        p.ejv[i] = p.ejv[i].Replace('/', '*');
+                        p.Names[i] = p.Names[i].Replace('/', '*');
                     }
 
-                    var bids = _data.GetLongOrShort(p.ejv, lasts);
+                    var bids = _data.Substitute(p.Names, lasts);
 
                     var dd1 = CalcDigits(Convert.ToDouble(asks.Price));
                     var dd2 = CalcDigits(Convert.ToDouble(bars.Price));
@@ -810,7 +810,7 @@ namespace SyveFen
                 {
                     dict[instr.Key] = i;
 
-                    var spr = _data.GetLongOrShort(_spreadTradeParams.ejv, dict);
+                    var spr = _data.Substitute(_spreadTradeParams.Names, dict);
                     // The spread value is converted to an integer count of ticks; Convert.ToInt32
                     // rounds to nearest, with halves going to even.
                     var tick = new Tick {Time = spr.Time, Print = new MarketData {Price = Convert.ToInt32(Convert.ToDouble(spr.Price) / TickSize)}};
@@ -923,7 +923,7 @@ namespace SyveFen
         /// </summary>
         public override string ToString()
         {
-            var result = Formula + $" ( {_spreadTradeParams.ejx} )";
+            var result = Formula + $" ( {_spreadTradeParams.Display} )";
 
             if (Settings.IsCalculationByPointValue)
             {

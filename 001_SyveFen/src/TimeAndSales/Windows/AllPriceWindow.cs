@@ -1,6 +1,8 @@
 namespace TimeAndSales.Windows
 {
     using SyveFen;
+    using ChartWindows;
+    using Instrument = SyveFen.Instrument;
     using CustomStrategies;
     using OBVENO.DataFeedsCore;
     using System;

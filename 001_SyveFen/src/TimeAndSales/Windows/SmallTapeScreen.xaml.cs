@@ -10,6 +10,7 @@ using SyveFen;
 using SyveFen.Chartingg.ChartControl;
 
 using ChartWindows;
+using Instrument = SyveFen.Instrument;
 namespace TimeAndSales.Windows
 {
     public sealed partial class SpreadTapeWindow : Window, IChartHost, IChartEvents
@@ -187,7 +188,6 @@ namespace TimeAndSales.Windows
             {
                 UpdateStatus();
             });
-            AppSession.GetFeedClient().AddDisconnectedHandler(OnChartConnectorDisconnected);
             UpdateStatus();
         }
 

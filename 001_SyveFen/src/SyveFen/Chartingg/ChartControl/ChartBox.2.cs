@@ -372,7 +372,7 @@ namespace SyveFen.Chartingg.ChartControl
                 else
                 {
                     Instrument.OnEndSubscription += state.OnEndSubscription;
-                    AppState.AccessState.Subscribe(Instrument.Id);
+                    AppSession.GetSoundPlayer().SubscribeInstrument(Instrument.Id);
                 }
             }
             catch
@@ -420,7 +420,7 @@ namespace SyveFen.Chartingg.ChartControl
         {
             try
             {
-                if (!AppState.AccessState.Connected)
+                if (!AppSession.GetSoundPlayer().IsConnected())
                 {
                     Dialogs.ShowMessage(Properties.Resources.NotConnected, Properties.Resources.Error,
                         MessageBoxButton.OK, MessageBoxImage.Error);

@@ -3,6 +3,7 @@ namespace SyveFen.Chartingg.ChartControl
 	using SyveFen.DrawingObjects;
 	using SyveFen.Indicators.other;
 	using OBVENO.Common;
+	using AllPriceInterval = OBVENO.Types.AllPriceInterval;
 	using OBVENO.Common.Logging;
 	using System;
 	using System.Collections.Generic;

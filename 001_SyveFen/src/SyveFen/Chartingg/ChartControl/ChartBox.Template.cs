@@ -1,4 +1,5 @@
 using System;
+using AllPriceInterval = OBVENO.Types.AllPriceInterval;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -174,7 +175,7 @@ namespace SyveFen.Chartingg.ChartControl
 				{
 					// A fresh data provider per entry keeps the panel names registered for one
 					// indicator out of the others.
-					var dataProvider = new IndicatorDataProvider(CandleCreator, AppState.FeedRegistry.Mgr, (decimal)Step, new InstrumentDataProvider(Instrument));
+					var dataProvider = new IndicatorDataProvider(CandleCreator, AppSession.GetFeedClient().Indicators, (decimal)Step, new MarketDataProvider(Instrument.Live), GetChartPeriod().ToString(), Instrument.Name, null, null);
 					// Exact type comparison: a subclass of these settings types falls through to
 					// the generic GetPanel branch.
 					if (o.GetType() == typeof(SMASettings))
@@ -183,7 +184,7 @@ namespace SyveFen.Chartingg.ChartControl
 
 						// If the indicator type is not registered with the feed manager, the entry
 						// is silently skipped.
-						var type = AppState.FeedRegistry.Mgr.Types.FirstOrDefault(e => e.Type == typeof(SMA));
+						var type = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault(e => e.Type == typeof(SMA));
 						if (type != null)
 						{
 							var p = new ChartPanel("CustomPanel") { Height = a.Height };
@@ -203,7 +204,7 @@ namespace SyveFen.Chartingg.ChartControl
 					{
 						var a = (EMASettings)o;
 
-						var type = AppState.FeedRegistry.Mgr.Types.FirstOrDefault(e => e.Type == typeof(EMA));
+						var type = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault(e => e.Type == typeof(EMA));
 						if (type != null)
 						{
 							var p = new ChartPanel("CustomPanel") { Height = a.Height };
@@ -223,7 +224,7 @@ namespace SyveFen.Chartingg.ChartControl
 					{
 						var a = (LinRegSettings)o;
 
-						var type = AppState.FeedRegistry.Mgr.Types.FirstOrDefault(e => e.Type == typeof(LinearReg));
+						var type = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault(e => e.Type == typeof(LinearReg));
 						if (type != null)
 						{
 							var p = new ChartPanel("CustomPanel") { Height = a.Height };
@@ -243,7 +244,7 @@ namespace SyveFen.Chartingg.ChartControl
 					{
 						var a = (BBandsSetting)o;
 
-						var type = AppState.FeedRegistry.Mgr.Types.FirstOrDefault(e => e.Type == typeof(BollingerBands));
+						var type = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault(e => e.Type == typeof(BollingerBands));
 						if (type != null)
 						{
 							var p = new ChartPanel("CustomPanel") { Height = a.Height };
@@ -279,7 +280,7 @@ namespace SyveFen.Chartingg.ChartControl
 					{
 						var a = (ATRSettings)o;
 
-						var type = AppState.FeedRegistry.Mgr.Types.FirstOrDefault(e => e.Type == typeof(ATR));
+						var type = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault(e => e.Type == typeof(ATR));
 						if (type != null)
 						{
 							// Each ATR gets its own numbered panel, registered with the data
@@ -303,7 +304,7 @@ namespace SyveFen.Chartingg.ChartControl
 					{
 						var a = (RSISettings)o;
 
-						var type = AppState.FeedRegistry.Mgr.Types.FirstOrDefault(e => e.Type == typeof(RSI));
+						var type = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault(e => e.Type == typeof(RSI));
 						if (type != null)
 						{
 							// RSI shares the ATR counter, so ATR and RSI panels get distinct names
@@ -343,8 +344,8 @@ namespace SyveFen.Chartingg.ChartControl
 						// reflected.
 						foreach (var i1 in item.SerializedIndicators)
 						{
-							var dataProvider = new IndicatorDataProvider(CandleCreator, AppState.FeedRegistry.Mgr, (decimal)Step, new InstrumentDataProvider(Instrument));
-							var ind = AppState.FeedRegistry.Mgr.Load(i1, dataProvider);
+							var dataProvider = new IndicatorDataProvider(CandleCreator, AppSession.GetFeedClient().Indicators, (decimal)Step, new MarketDataProvider(Instrument.Live), GetChartPeriod().ToString(), Instrument.Name, null, null);
+							var ind = AppSession.GetFeedClient().Indicators.Load(i1, dataProvider);
 
 							lock (dataProvider.Panels)
 							{
