@@ -42,9 +42,9 @@ public sealed class BarTimerIndicator : Indicator
                 lastCandleEndTime = Candles[i].BeginTime.AddMinutes((int)Chart.Parameters.timeFrame);
         }
 
-        // The close time is shifted back three hours for instruments using the delay, so it
+        // The close time is shifted back three hours for Russian-market instruments (Moscow time), so it
         // compares with UtcNow in Draw.
-        if (Chart.Data.Instrument != null && Chart.Data.Instrument.IsUsed3HoursDelay())
+        if (Chart.Data.Instrument != null && Chart.Data.Instrument.IsRussianMarket())
             lastCandleEndTime = lastCandleEndTime.AddHours(-3);
 
     }

@@ -1311,7 +1311,7 @@ public sealed partial class ChartDataManager
             }
 
             lastCandleChanged.SafeInvoke(Candles.Count - 1, settings.НомерПоследнейСвечки > Candles.Count - 5);
-            chartChanged.SafeInvoke(ChartControl.ChartChangedArgs.NewCandle);
+            chartChanged.SafeInvoke(ChartControl.ChartChangedArgs.CandlesCountChanged);
         }
         catch
         {

@@ -122,7 +122,7 @@ public sealed class DepthOfMarketIndicator : Indicator
 				this.OnMarketDepth(null);
 			}
 			MaxMin maxMin = base.GetMaxMin(i);
-			bool manualRange = !base.Chart.Data.IsAuto;
+			bool manualRange = !base.Chart.Data.IsHistoryOnly;
 			if (manualRange)
 			{
 				maxMin.Maximum = Chart.Parameters.ScaleValue(base.Chart.Data.Instrument.Depth.HighestAskPrice());
@@ -143,7 +143,7 @@ public sealed class DepthOfMarketIndicator : Indicator
 			return;
 		}
 		DOMSettings domsettings = (DOMSettings)base.Settings;
-		if (Chart.Data.IsLoading() || Chart.Data.IsAuto || container.minTradeSize != Candles.Count - 1)
+		if (Chart.Data.HasLiveSource() || Chart.Data.IsHistoryOnly || container.minTradeSize != Candles.Count - 1)
 		{
 			return;
 		}

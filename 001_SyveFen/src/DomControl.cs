@@ -1651,7 +1651,7 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 		{
 			Columns = Columns.ToList(),
 			CommonSettings = Settings,
-			Canvas = Host.DrawingCanvas.Save(),
+			Canvas = Host.domCanvas.SaveSettings(),
 			Width = num2,
 			Height = num3 - num,
 			RealHeight = num3
@@ -1694,11 +1694,11 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 			}
 			if (e.Canvas.Elements.Count == 0)
 			{
-				Host.ResetCanvas(false, false);
+				Host.LoadTemplate(false, false);
 			}
 			else
 			{
-				Host.DrawingCanvas.Load(e.Canvas);
+				Host.domCanvas.LoadSettings(e.Canvas);
 			}
 			// Height is applied again after the canvas loads. RealHeight wins when it is present;
 			// older templates fall back to Height plus the header.

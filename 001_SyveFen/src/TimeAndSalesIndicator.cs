@@ -218,7 +218,7 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 	{
 		try
 		{
-			if (chart.Data.IsLoading) return;
+			if (chart.Data.HasLiveSource()) return;
 			SyveFen.Indicators.IndicatorsParameters.OrderFlowIndicatorSettings settings =
 				(SyveFen.Indicators.IndicatorsParameters.OrderFlowIndicatorSettings)Settings;
 			if (i.GetCurrentRow() < 0) return;

@@ -204,17 +204,17 @@ public sealed class TradeAggregator
 
         var bigTradeId = GetBigTradeId();
 
-        aggregatedBatch.Add(CreateTradeFromMarketData(_bestPrice, ObvenoMarketData.DataType.Ask, bigTradeId));
-        aggregatedBatch.Add(CreateTradeFromMarketData(_bestAskClone, ObvenoMarketData.DataType.Bid, bigTradeId));
+        aggregatedBatch.Add(CreateTradeFromMarketData(_bestPrice, ObvenoMarketData.DataType.PrevAsk, bigTradeId));
+        aggregatedBatch.Add(CreateTradeFromMarketData(_bestAskClone, ObvenoMarketData.DataType.PrevBid, bigTradeId));
         
-        ObvenoMarketData.DataType dataType = ObvenoMarketData.DataType.Unknown;
+        ObvenoMarketData.DataType dataType = ObvenoMarketData.DataType.PrintBetween;
         if (_directionForCache == TradeDirection.Buy)
         {
-            dataType = ObvenoMarketData.DataType.AskMarket;
+            dataType = ObvenoMarketData.DataType.PrintBuy;
         }
         else if (_directionForCache == TradeDirection.Sell)
         {
-            dataType = ObvenoMarketData.DataType.BidMarket;
+            dataType = ObvenoMarketData.DataType.PrintSell;
         }
         else
         {
@@ -225,12 +225,12 @@ public sealed class TradeAggregator
             if (firstTradePrice >= _bestPrice.Price)
             {
                 _directionForCache = TradeDirection.Buy;
-                dataType = ObvenoMarketData.DataType.AskMarket;
+                dataType = ObvenoMarketData.DataType.PrintBuy;
             }
             else if (firstTradePrice <= _bestAskClone.Price)
             {
                 _directionForCache = TradeDirection.Sell;
-                dataType = ObvenoMarketData.DataType.BidMarket;
+                dataType = ObvenoMarketData.DataType.PrintSell;
             }
         }
 
@@ -238,13 +238,13 @@ public sealed class TradeAggregator
 
         if (_directionForCache == TradeDirection.Buy)
         {
-            aggregatedBatch.Add(CreateTradeFromMarketData(_bestPriceClone, ObvenoMarketData.DataType.BestAsk, bigTradeId));
-            aggregatedBatch.Add(CreateTradeFromMarketData(_bestBidClone, ObvenoMarketData.DataType.BestBid, bigTradeId));
+            aggregatedBatch.Add(CreateTradeFromMarketData(_bestPriceClone, ObvenoMarketData.DataType.NewAsk, bigTradeId));
+            aggregatedBatch.Add(CreateTradeFromMarketData(_bestBidClone, ObvenoMarketData.DataType.NewBid, bigTradeId));
         }
         else
         {
-            aggregatedBatch.Add(CreateTradeFromMarketData(_bestBidClone, ObvenoMarketData.DataType.BestBid, bigTradeId));
-            aggregatedBatch.Add(CreateTradeFromMarketData(_bestPriceClone, ObvenoMarketData.DataType.BestAsk, bigTradeId));
+            aggregatedBatch.Add(CreateTradeFromMarketData(_bestBidClone, ObvenoMarketData.DataType.NewBid, bigTradeId));
+            aggregatedBatch.Add(CreateTradeFromMarketData(_bestPriceClone, ObvenoMarketData.DataType.NewAsk, bigTradeId));
         }
 
         _bestPrice = _bestPriceClone;

@@ -17,6 +17,7 @@ namespace OBVENO.Types
 	    Quarter,
 	    Year,
 	    Visible,
-	    All
+	    All,
+	    None
 	}
 }

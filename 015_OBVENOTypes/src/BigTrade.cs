@@ -67,6 +67,20 @@ namespace OBVENO.Types
             }
         }
 
+        /// <summary>
+        /// Hidden volume: what traded beyond the shown size of the side hit while that level held.
+        /// </summary>
+        public int Icebergs
+        {
+            get
+            {
+                MarketData prev = Direction == OBVENO.DataFeedsCore.TradeDirection.Buy ? PrevAsk : Direction == OBVENO.DataFeedsCore.TradeDirection.Sell ? PrevBid : null;
+                MarketData now = Direction == OBVENO.DataFeedsCore.TradeDirection.Buy ? NewAsk : NewBid;
+                if (prev == null || now == null || prev.Price == 0 || now.Price != prev.Price) return 0;
+                return Math.Max(0, CumulativeVol - prev.Volume);
+            }
+        }
+
         public BigTrade()
         {
         }

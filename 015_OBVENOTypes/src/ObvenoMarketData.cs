@@ -172,6 +172,10 @@ namespace OBVENO.Types
             FromReader(reader);
         }
 
+        public ObvenoMarketData()
+        {
+        }
+
         public ObvenoMarketData(byte[] array)
         {
             FromBytes(array);

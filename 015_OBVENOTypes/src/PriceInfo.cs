@@ -17,6 +17,11 @@ namespace OBVENO.Types
 
 		public double Milliseconds;
 
+		// Hidden (iceberg) volume met at this level on the ask and bid side.
+		public int AskIcebergs;
+
+		public int BidIcebergs;
+
 		public PriceInfo() { }
 
 		/// <summary>
@@ -107,6 +112,8 @@ namespace OBVENO.Types
 			this.Between += inf.Between;
 			this.Bid += inf.Bid;
 			this.Milliseconds += inf.Milliseconds;
+			this.AskIcebergs += inf.AskIcebergs;
+			this.BidIcebergs += inf.BidIcebergs;
 		}
 
 		public PriceInfo GetCopy()

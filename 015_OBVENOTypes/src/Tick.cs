@@ -21,6 +21,9 @@ namespace OBVENO.Types
 
 		public int OI;
 
+		// Hidden volume met by this print (set from its big trade).
+		public int Iceberg;
+
 		public DateTime Time;
 
 		public bool NewDepthIsBid = true;
@@ -111,6 +114,7 @@ namespace OBVENO.Types
 			            {
 				            NewDepthIsBid = this.NewDepthIsBid,
 				            OI = this.OI,
+				            Iceberg = this.Iceberg,
 				            Direction = this.Direction,
 				            Time = this.Time
 			            };

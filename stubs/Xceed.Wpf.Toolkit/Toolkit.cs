@@ -111,6 +111,9 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         public bool ShowSummary { get; set; }
         public bool ShowSearchBox { get; set; }
         public bool ShowSortOptions { get; set; }
+        public bool ShowAdvancedOptions { get; set; }
+        /// <summary>Re-reads the shown values from the selected object.</summary>
+        public void Update() { var o = SelectedObject; SelectedObject = null; SelectedObject = o; }
         public bool AutoGenerateProperties { get; set; } = true;
         public event PropertyValueChangedEventHandler PropertyValueChanged { add => AddHandler(PropertyValueChangedEvent, value); remove => RemoveHandler(PropertyValueChangedEvent, value); }
     }

@@ -426,8 +426,8 @@ namespace ChartWindows
 			{
 				window = new ChartWindow(instrument, null, chartSettings, chartSettings.IsContinious);
 				window.Show();
-				window.InitializeLayout();
-				window.UpdateChart();
+				window.HideMainMenu();
+				window.RestoreWindowState();
 				ConnectionProfiles.Add(window);
 			};
 
@@ -465,8 +465,8 @@ namespace ChartWindows
 					{
 						ChartWindow window = new ChartWindow(null, structuresStack, chartSettings, false);
 						window.Show();
-						window.InitializeLayout();
-						window.UpdateChart();
+						window.HideMainMenu();
+						window.RestoreWindowState();
 						ConnectionProfiles.Add(window);
 					};
 					// One callback is registered for each spread leg still missing history. If

@@ -103,9 +103,9 @@ namespace ChartWindows
 		{
 			try
 			{
-				// Nothing is saved unless an instrument is selected; the user is warned and the
+				// Nothing is saved unless the data server is connected; the user is warned and the
 				// dialog stays open.
-				var insytem = AppSession.GetSoundPlayer().IsInstrumentSelected();
+				var insytem = AppSession.GetSoundPlayer().IsConnected();
 
 				if (!insytem)
 				{
@@ -231,7 +231,7 @@ namespace ChartWindows
 				// Bars are rebuilt from scratch under the new settings, so old candles are dropped
 				// before the forced redraw.
 				_theme.Chart.Data.Candles = new List<Candle>();
-				_theme.Draw(true, null);
+				_theme.LoadChart(true, null);
 
 				// Closing is posted to the dispatcher so the window stays open until the redraw
 				// call has returned.

@@ -8,7 +8,7 @@ namespace SyveFen
     /// One requester of an instrument's history: gets its own receiver id to put in requests and
     /// hands on only the candles, big trades and progress that come back for that id.
     /// </summary>
-    public class BigTradeSubscription
+    public partial class BigTradeSubscription
     {
         public static readonly object SyncRoot = new object();
         private static int _lastId;

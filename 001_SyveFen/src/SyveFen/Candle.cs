@@ -14,7 +14,7 @@ namespace SyveFen
     /// tick index times tick size. Zero in Open, Low, MaxDelta, MinDelta or MinOI is treated as
     /// unset, not as a real value.
     /// </summary>
-    public class Candle : ISupportedPriceInfo
+    public partial class Candle : ISupportedPriceInfo
     {
         private int bid = 0;
         private int ask = 0;

@@ -21,6 +21,7 @@ namespace SyveFen
 
 		public KeyEventArgs _pressedKey;
 		public bool _ctrlPressed = false;
+		public bool CtrlPressed => _ctrlPressed;
 		Point _firstMove;
 		Point _lastMove;
 		private Object selectedObject;

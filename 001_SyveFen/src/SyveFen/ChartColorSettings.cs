@@ -16,7 +16,7 @@ namespace SyveFen
     /// OnChangeProperty so the chart can redraw.
     /// </summary>
     [DisplayName("Chart Visual Settings")]
-    public class ChartColorSettings : Settings
+    public partial class ChartColorSettings : Settings
     {
         private Color _stateColor = Color.FromArgb(255, 207, 162, 70);
         /// <summary>

@@ -12,7 +12,7 @@ namespace SyveFen
     /// Saved chart layout: plain public fields with defaults, so a template that omits a field gets
     /// the value set here instead of the type's zero value.
     /// </summary>
-    public class ChartTemplate
+    public partial class ChartTemplate
     {
         /// <summary>
         /// Tag identifying the template kind; any code that matches on this string must change with

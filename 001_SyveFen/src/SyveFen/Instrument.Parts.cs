@@ -24,6 +24,14 @@ namespace SyveFen
         /// <summary>The live instrument with this id, which the data servers answer.</summary>
         internal ChartWindows.Instrument2 Live => AppSession.Instruments.FirstOrDefault(e => e.InstrumentId == Id);
 
+        private static readonly Dictionary<int, Instrument> ByLiveId = new Dictionary<int, Instrument>();
+
+        /// <summary>This engine's instrument for each live one, made once and kept (spread legs are looked up here).</summary>
+        internal static List<Instrument> Instruments
+        {
+            get { lock (ByLiveId) return AppSession.Instruments.Select(e => ByLiveId.TryGetValue(e.InstrumentId, out var i) ? i : ByLiveId[e.InstrumentId] = new Instrument(e.Class, e.Name, e.GetDecimals(), e.TickSize, e.InstrumentId, e.ExchangeName, e.GetExpiration(), e.Continuous)).ToList(); }
+        }
+
         private LoggingLevel loggingLevel;
 
         public LoggingLevel LoggingLevel

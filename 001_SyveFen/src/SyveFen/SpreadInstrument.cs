@@ -197,11 +197,11 @@ namespace SyveFen
 
             _exchangeInstrumentsRetrieved = true;
 
-            foreach (var instrument in AppState.Instruments)
+            foreach (var instrument in Instrument.Instruments)
             {
                 // Matching is ordinal on lower-cased text, so a name that is a substring of
                 // another name present in the formula also matches; contracts are replaced in
-                // AppState.Instruments order.
+                // Instrument.Instruments order.
                 if (Input.IndexOf(instrument.Name.ToLower(), StringComparison.Ordinal) == -1)
                 {
                     continue;
@@ -222,7 +222,7 @@ namespace SyveFen
 
             // Second pass: a bare class name stands for that class's current contract, and it is
             // replaced only where it is a whole word, with no letter or digit on either side.
-            foreach (var instr in AppState.Instruments)
+            foreach (var instr in Instrument.Instruments)
             {
                 var i = -1;
                 while ((i = Input.IndexOf(instr.Class.ToLower(), i + 1, StringComparison.Ordinal)) != -1)
@@ -249,7 +249,7 @@ namespace SyveFen
                         }
                     }
 
-                    var inst = AppState.Instruments.FirstOrDefault(e => e.Class == instr.Class && e.IsCurrentCont);
+                    var inst = Instrument.Instruments.FirstOrDefault(e => e.Class == instr.Class && e.IsCurrentCont);
 
                     if (inst == null)
                     {
@@ -546,7 +546,7 @@ namespace SyveFen
             var spreads = new List<PriceTimeEntry>();
             var askes = new List<PriceTimeEntry>();
 
-            var inverse = _spreadTradeParams.ejw[ii.Key];
+            var inverse = _spreadTradeParams.OptionFlags[ii.Key];
 
             if (Settings.Type == Spreads.SpreadSettings.SpreadType.Short)
             {
@@ -600,7 +600,7 @@ namespace SyveFen
             var a = new List<PriceTimeEntry>();
             var l = new List<PriceTimeEntry>();
 
-            var inverse = _spreadTradeParams.ejw[ii.Key];
+            var inverse = _spreadTradeParams.OptionFlags[ii.Key];
 
             if (Settings.Type == Spreads.SpreadSettings.SpreadType.Short)
             {
@@ -648,7 +648,7 @@ namespace SyveFen
         public void ДобавитьТиков(DateTime lastTime)
         {
             BigTrade bt;
-            var allTick = new List<TickEntry>();
+            var allTick = new List<(KeyValuePair<string, Instrument> duo, Tick dup)>();
 
             foreach (var ii in _exchangeInstruments)
             {
@@ -656,7 +656,7 @@ namespace SyveFen
 
                 foreach (var tick in ticks)
                 {
-                    allTick.Add(new TickEntry {duo = ii, dup = tick});
+                    allTick.Add((ii, tick));
                 }
             }
 

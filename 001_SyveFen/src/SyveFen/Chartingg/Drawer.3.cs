@@ -285,7 +285,7 @@ namespace SyveFen.Chartingg
                 // instrument or trading is unavailable for it.
                 if (AppSession.AccountType == AccountType.Demo)
                 {
-                    if (Data.Instrument == null || !Data.Instrument.IsTransactionAvailable())
+                    if (Data.Instrument == null || Data.Instrument.IsServerInstrument())
                     {
                         Image im = Resources2.GetBitmap66();
                         g.DrawImage(im, 0, 0, 230, 12);

@@ -36,7 +36,7 @@ namespace SyveFen.DrawingObjects;
 [KnownType(typeof(DownArrow))]
 [KnownType(typeof(Label))]
 [KnownType(typeof(HLine))]
-public class DrawingObject
+public partial class DrawingObject
 {
 	public StringFormat StringAxisFormat;
 

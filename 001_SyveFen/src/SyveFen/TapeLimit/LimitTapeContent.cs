@@ -20,7 +20,7 @@ namespace SyveFen.TapeLimit
         /// Shifts the stored time by the instrument's time zone in hours before formatting, so a
         /// change to it shows on the next read of this property.
         /// </summary>
-        public string strTime { get { return time.AddHours(Stape.CurrentInstrument.TimeZone).ToString("HH:mm:ss"); } }
+        public string strTime { get { return time.AddHours(Stape.CurrentInstrument.TimeZoneOffset).ToString("HH:mm:ss"); } }
 
         public int Type;
         public bool dAskIsNew = false;

@@ -2,7 +2,7 @@ namespace TimeAndSales.Windows
 {
     using SyveFen;
     using ChartWindows;
-    using Instrument = SyveFen.Instrument;
+    using Instrument = ChartWindows.Instrument2;
     using CustomStrategies;
     using OBVENO.DataFeedsCore;
     using System;
@@ -66,9 +66,9 @@ namespace TimeAndSales.Windows
             }
             base.DataContext = this.viewModel;
             this.RefreshLoadingImage();
-            AppSession.GetFeedClient().gop(action ?? (action = new Action<IDataFeedConnector>(x => this.RefreshLoadingImage())));
-            AppSession.GetFeedClient().gor(action2 ?? (action2 = new Action<IDataFeedConnector>(y => this.RefreshLoadingImage())));
-            this.StatusText.Text = AppState.AppFolders.bsy;
+            AppSession.GetFeedClient().AddConnectorAddedHandler(action ?? (action = new Action<IDataFeedConnector>(x => this.RefreshLoadingImage())));
+            AppSession.GetFeedClient().AddConnectorRemovedHandler(action2 ?? (action2 = new Action<IDataFeedConnector>(y => this.RefreshLoadingImage())));
+            this.StatusText.Text = AppSession.Login;
         }
 
         [DebuggerNonUserCode]
@@ -134,7 +134,7 @@ namespace TimeAndSales.Windows
         private void UpdateLoadingImage()
         {
             this.LoadingImage.Visibility = Visibility.Hidden;
-            if (AppSession.GetFeedClient().gox() && !this.instrument.IsRussianInstrument)
+            if (AppSession.GetFeedClient().HasActiveConnector() && !this.instrument.IsRussianMarket())
             {
                 this.LoadingImage.Visibility = Visibility.Visible;
             }

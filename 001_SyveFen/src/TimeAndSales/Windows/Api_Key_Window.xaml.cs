@@ -18,8 +18,8 @@ namespace TimeAndSales.Windows
             this.host = chartHost;
             this.InitializeComponent();
             OBVENO.View.POINT point = SettingsStorage.GetCursorPosition();
-            base.Top = (double)point.Y;
-            base.Left = (double)point.X;
+            base.Top = (double)point.y;
+            base.Left = (double)point.x;
             base.Icon = MainWindow.LoadIconFrame();
             try
             {

@@ -25,8 +25,8 @@ namespace TimeAndSales.Windows
         {
             InitializeComponent();
             var position = SettingsStorage.GetCursorPosition();
-            Top = position.Y;
-            Left = position.X;
+            Top = position.y;
+            Left = position.x;
             Icon = (ImageSource)MainWindow.LoadIconFrame();
             chartBox = box;
             chartPeriodBox.Items.Clear();
@@ -120,7 +120,7 @@ namespace TimeAndSales.Windows
         private void OnSaveClick(object sender, RoutedEventArgs e)
         {
             // Nothing is stored or reloaded unless the application is activated.
-            if (!AppState.AccessState.IsActivated)
+            if (!AppSession.IsActivated())
             {
                 OBVENO.View.WPFMessageBox.WPFMessageBox.Show("Error activation", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -308,14 +308,14 @@ namespace TimeAndSales.Windows
                     reversalProveLabel.Visibility = reversalProveUpDown.Visibility = Visibility.Collapsed;
                 }
 
-                if (period != ChartPeriod.Minuty)
+                if (period != ChartPeriod.TimeFrame)
                 {
                     customIntervalUpDown.Visibility = Visibility.Collapsed;
                 }
 
                 switch (period)
                 {
-                    case ChartPeriod.Minuty:
+                    case ChartPeriod.TimeFrame:
                         periodUpDown.Visibility = rangePeriodUpDown.Visibility = Visibility.Collapsed;
                         minuteIntervalBox.Visibility = Visibility.Visible;
                         // Index 7 is the Second entry, the last item added in the constructor;

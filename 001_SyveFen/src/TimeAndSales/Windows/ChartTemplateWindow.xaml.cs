@@ -6,6 +6,7 @@ namespace TimeAndSales.Windows
     using System.Windows.Controls;
 
     using OBVENO.Common;
+    using ChartWindows;
     using SyveFen.Chartingg.ChartControl;
     using System.Windows.Forms;
 
@@ -28,8 +29,8 @@ namespace TimeAndSales.Windows
             // The window opens at the cursor; the XAML uses WindowStartupLocation Manual so these
             // values are kept.
             var position = SettingsStorage.GetCursorPosition();
-            this.Top = position.Y;
-            this.Left = position.X;
+            this.Top = position.y;
+            this.Left = position.x;
 
             // LoadTemplates runs before _chartBox is assigned, so it must not use _chartBox.
             this.LoadTemplates();

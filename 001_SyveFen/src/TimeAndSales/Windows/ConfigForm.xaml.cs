@@ -32,6 +32,9 @@ namespace TimeAndSales.Windows
 
         private readonly DomControl provider;
 
+        /// <summary>Holder of the cached column-name table.</summary>
+        private static class ColumnTypes { internal static Dictionary<string, int> ColumnIndex; }
+
         public ObservableCollection<IColumn> Columns
         {
             get
@@ -210,8 +213,7 @@ namespace TimeAndSales.Windows
                     switch (n)
                     {
                         case 0:
-                            newColomn = new PriceColumn();
-                            newColomn.Header = StringTable.Get(-1745242744);
+                            newColomn = new PriceColumn { Header = StringTable.Get(-1745242744) };
                             this.AddColumn(newColomn);
                             break;
 

@@ -25,7 +25,7 @@ namespace TimeAndSales.Windows
             ConnectionsWindow connectionsWindow = (ConnectionsWindow)base.Owner;
             // With autoDemo set, fresh default DemoParams replace the ones passed in. Owner must
             // be a ConnectionsWindow, or the cast throws.
-            connectionsWindow.OnConnectionChanged(this.autoDemo ? new SyveFen.ConnectionWindows.DemoParams() : this.demoParams, this.autoDemo);
+            connectionsWindow.SaveConnection(this.autoDemo ? new SyveFen.ConnectionWindows.DemoParams() : this.demoParams, this.autoDemo);
             base.Close();
         }
 

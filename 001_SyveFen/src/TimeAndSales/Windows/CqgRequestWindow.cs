@@ -1,6 +1,7 @@
 namespace TimeAndSales.Windows
 {
     using System;
+    using ChartWindows;
     using System.Diagnostics;
     using System.CodeDom.Compiler;
     using System.Windows;
@@ -43,7 +44,7 @@ namespace TimeAndSales.Windows
         {
             this.InitializeComponent();
             this.Icon = MainWindow.LoadIconFrame();
-            AppState.AccessState.ade(this.OnRequestResult);
+            AppSession.GetSoundPlayer().SubscribeOrderResult(this.OnRequestResult);
         }
         
         private void OnRequestResult(OBVENO.Types.CQGRequestParam request, OBVENO.Types.CQGResult result)
@@ -89,7 +90,7 @@ namespace TimeAndSales.Windows
                         FirstName = this.firstNameBox.Text, 
                         LastName = this.lastNameBox.Text
                     };
-                AppState.AccessState.aej(this.currentRequest);
+                AppSession.GetSoundPlayer().SendRequest(this.currentRequest);
                 return;
             }
             OBVENO.View.WPFMessageBox.WPFMessageBox.Show(SyveFen.Properties.Resources.jxj(), StringTable.aba(-1745232857), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);

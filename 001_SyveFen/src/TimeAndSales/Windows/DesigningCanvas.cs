@@ -255,7 +255,7 @@ namespace TimeAndSales.Windows
 			element.SetBinding(System.Windows.Controls.Canvas.TopProperty, design, "Y");
 			element.SetBinding(FrameworkElement.WidthProperty, design, "Width");
 			element.SetBinding(FrameworkElement.HeightProperty, design, "Height");
-			// The design stores ColumnVisibility. The converter maps it to Visible or Hidden,
+			// The design stores ElementVisibility. The converter maps it to Visible or Hidden,
 			// never Collapsed, so hidden panels keep their space.
 			element.SetBinding(System.Windows.UIElement.VisibilityProperty, design, "Visibility", new DesigningCanvas.BoolToVisibilityConverter());
 			element.SetBinding(DesigningCanvas.FixedXProperty, design, "FixedX");
@@ -306,7 +306,7 @@ namespace TimeAndSales.Windows
 			designingCanvasElement.Width = sourceControl.Width;
 			designingCanvasElement.Height = sourceControl.Height;
 			// Both Collapsed and Hidden are stored as Hidden.
-			designingCanvasElement.Visibility = (sourceControl.Visibility == Visibility.Visible) ? ColumnVisibility.Visible : ColumnVisibility.Hidden;
+			designingCanvasElement.Visibility = (sourceControl.Visibility == Visibility.Visible) ? ElementVisibility.Visible : ElementVisibility.Hidden;
 			DesigningCanvasElement designingCanvasElement2 = designingCanvasElement;
 			if (DesigningCanvas.GetShowButtonSettings(sourceControl))
 			{
@@ -664,7 +664,7 @@ namespace TimeAndSales.Windows
 			this.selectedLeft = System.Windows.Controls.Canvas.GetLeft(this.GetSelectedElement());
 			this.selectedTop = System.Windows.Controls.Canvas.GetTop(this.GetSelectedElement());
 			this.adornerLayer = AdornerLayer.GetAdornerLayer(this.GetSelectedElement());
-			this.adornerLayer.Add(new SelectionAdorner(this.GetSelectedElement()));
+			this.adornerLayer.Add(new ResizeAdorner(this.GetSelectedElement()));
 			// An element can have more than one Show*Settings flag set, in which case names such
 			// as FontSize appear more than once in the list.
 			IList list = DesigningCanvas.GetExtraPropertyNames(this.GetSelectedElement());
@@ -871,12 +871,12 @@ namespace TimeAndSales.Windows
 		{
 			public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 			{
-				return ((ColumnVisibility)value == ColumnVisibility.Visible) ? Visibility.Visible : Visibility.Hidden;
+				return ((ElementVisibility)value == ElementVisibility.Visible) ? Visibility.Visible : Visibility.Hidden;
 			}
 
 			public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 			{
-				return ((Visibility)value == Visibility.Visible) ? ColumnVisibility.Visible : ColumnVisibility.Hidden;
+				return ((Visibility)value == Visibility.Visible) ? ElementVisibility.Visible : ElementVisibility.Hidden;
 			}
 		}
 	}

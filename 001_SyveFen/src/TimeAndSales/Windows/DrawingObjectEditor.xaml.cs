@@ -17,8 +17,8 @@ namespace TimeAndSales.Windows
 
         public DrawingObjectEditor(ChartControl.ChartBox chartBox, object drawingObject)
         {
-            // The owner chart box's form must be a ChartWindow, or this cast throws.
-            Owner = (ChartWindow) chartBox._chartForm;
+            // The owner chart box's form must be a window, or this cast throws.
+            Owner = (Window) chartBox._chartForm;
             InitializeComponent();
             PropertyEditor.SelectedObject = drawingObject;
             _ownerChartBox = chartBox;

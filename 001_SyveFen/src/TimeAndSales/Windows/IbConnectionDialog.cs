@@ -55,7 +55,7 @@ namespace TimeAndSales.Windows
                     Port = PortUpDown.Value.Value,
                     ClientID = ClientIdUpDown.Value.Value,
                 };
-                owner.OnConnectionChanged(settings, _isConnect);
+                owner.SaveConnection(settings, _isConnect);
             }
             else
             {
@@ -66,7 +66,7 @@ namespace TimeAndSales.Windows
                 
                 var owner = (ConnectionsWindow)Owner;
 
-                owner.OnConnectionChanged(_params, _isConnect);
+                owner.SaveConnection(_params, _isConnect);
             }
             Close();
         }

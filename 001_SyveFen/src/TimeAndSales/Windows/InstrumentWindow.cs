@@ -55,7 +55,7 @@ namespace TimeAndSales.Windows
 			// to the opened window so it can treat the data as continuous. If the link is null,
 			// nothing opens.
 			if (instrument.Continuous) {
-				instrument = instrument.LinkToOriginal;
+				instrument = instrument.GetOriginal();
 				if (instrument == null)
 					return;
 				// The flag is never reset, so once set it stays true for every later selection in
@@ -63,7 +63,7 @@ namespace TimeAndSales.Windows
 				this.continuousSelected = true;
 			}
 			this.Subscribe(instrument);
-			MainWindow.ReconnectIfNeeded(instrument);
+			MainWindow.ReconnectIfNeeded(true);
 		}
 
 		private void GroupTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e) {
@@ -142,7 +142,7 @@ namespace TimeAndSales.Windows
 				this.Dispatcher.BeginInvoke((Action)(() => {
 					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.Chart) {
 						ChartWindow chartWindow = new ChartWindow(instrument, null, null, this.continuousSelected);
-						chartWindow.Init();
+						chartWindow.HideMainMenu();
 						chartWindow.Show();
 						MainWindow.ConnectionProfiles.Add(chartWindow);
 					}
@@ -152,21 +152,21 @@ namespace TimeAndSales.Windows
 						MainWindow.AllPriceWindows.Add(allPriceWindow);
 					}
 					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.TickCluster) {
-						TickWindow tickWindow = new TickWindow(instrument, (SyveFen.TickWindowSetting) null);
+						TickClusterWindow tickWindow = new TickClusterWindow(instrument, (SyveFen.TickWindowSetting) null);
 						tickWindow.Show();
-						tickWindow.xh();
+						tickWindow.InitializeChart();
 						MainWindow.SecurityGroups.Add(tickWindow);
 					}
 					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.Tape) {
-						TapeWindow tapeWindow = new TapeWindow(instrument, (SyveFen.TapeWindowSetting) null);
+						TapeWindow tapeWindow = new TapeWindow();
+						tapeWindow.BindInstrument(instrument, (SyveFen.TapeWindowSetting) null);
 						tapeWindow.Show();
 						MainWindow.OpenWindows.Add(tapeWindow);
 					}
 					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.SmartDom) {
-						PriceSource priceSource = new PriceSource(instrument);
-						PriceWindow priceWindow = new PriceWindow(priceSource, instrument.PriceFormat, instrument.Name, null);
+						TradingDomWindow priceWindow = new TradingDomWindow(instrument, null);
 						priceWindow.Show();
-						MainWindow.domWindows.Add(priceWindow);
+						MainWindow.ConnectorItems.Add(priceWindow);
 					}
 					if (this.windowKind == SyveFen.ViewModel.Support.WindowType.SpreadTape) {
 						SpreadTapeWindow spreadTapeWindow = new SpreadTapeWindow(instrument, (SyveFen.SpreadTapeWindowSettings) null);
@@ -231,7 +231,7 @@ namespace TimeAndSales.Windows
 		/// Used as the Find predicate when a tree group is selected.
 		/// </summary>
 		private static bool IsCurrentContract(Instrument2 instrument) {
-			return instrument.IsCurrentCont;
+			return instrument.IsCurrent;
 		}
     }
 }

@@ -20,7 +20,7 @@ namespace TimeAndSales.Windows
         {
             // Subscribes to request results for the lifetime of the dialog; the handler filters by
             // request identity rather than unsubscribing.
-            AppState.AccessState.ade(ClientInfoLoader_DataUpdatedEvent);
+            AppSession.GetSoundPlayer().SubscribeOrderResult(ClientInfoLoader_DataUpdatedEvent);
 
             _isConnect = isConnect;
             _params = p;
@@ -71,7 +71,7 @@ namespace TimeAndSales.Windows
                         // Forces the first server entry before reading its Tag, so trial logins
                         // always connect to that entry's host.
                         ServerComboBox.SelectedIndex = 0;
-                        owner.OnConnectionChanged(new CQGConnectionParams
+                        owner.SaveConnection(new CQGConnectionParams
                         {
                             Login = n.Login,
                             Password = n.Password,
@@ -96,7 +96,7 @@ namespace TimeAndSales.Windows
             var owner = (ConnectionsWindow)Owner;
             if (_isConnect)
             {
-                owner.OnConnectionChanged(new CQGConnectionParams
+                owner.SaveConnection(new CQGConnectionParams
                 {
                     Login = LoginTextBox.Text,
                     Password = PasswordBox.Password,
@@ -108,7 +108,7 @@ namespace TimeAndSales.Windows
                 _params.Login = LoginTextBox.Text;
                 _params.Password = PasswordBox.Password;
                 _params.Host = (string)((System.Windows.Controls.ComboBoxItem)(ServerComboBox.SelectedItem)).Tag;
-                owner.OnConnectionChanged(_params, _isConnect);
+                owner.SaveConnection(_params, _isConnect);
             }
             Close();
         }
@@ -144,7 +144,7 @@ namespace TimeAndSales.Windows
                 FirstName = FirstNameTextBox.Text,
                 LastName = LastNameTextBox.Text
             };
-            AppState.AccessState.aej(_cqgRequest);
+            AppSession.GetSoundPlayer().SendRequest(_cqgRequest);
         }
 
         /// <summary>

@@ -10,10 +10,10 @@ using SyveFen;
 using SyveFen.Chartingg.ChartControl;
 
 using ChartWindows;
-using Instrument = SyveFen.Instrument;
+using Instrument = ChartWindows.Instrument2;
 namespace TimeAndSales.Windows
 {
-    public sealed partial class SpreadTapeWindow : Window, IChartHost, IChartEvents
+    public sealed partial class SpreadTapeWindow : Window, IChartHost, IChartHost2, IChartEvents
     {
         public ObservableCollection<item> PrintsCollection
         {
@@ -63,7 +63,7 @@ namespace TimeAndSales.Windows
 
         public TapeLimitSettings tapeSettings;
 
-        readonly ChartBox chartBox;
+        readonly ChartWindow chartBox;
 
         /// <summary>
         /// Set while a history or snapshot batch is delivered, so live trades from OnNewBigTrades
@@ -91,7 +91,7 @@ namespace TimeAndSales.Windows
             SetLayoutName(MainWindow.CurrentLayout);
             if (spreadTapeWindow == null)
             {
-                tapeSettings = new STapeSettings("Spread tape");
+                tapeSettings = new TapeLimitSettings("Spread tape");
             }
             else
             {
@@ -114,11 +114,11 @@ namespace TimeAndSales.Windows
             // for the last 50 trades comes back under its receiver id.
             handler = new BigTradeSubscription(this.Instrument);
             handler.AddBigTradesHandler(NewBigTrades);
-            this.Instrument.GetBigTrades(50, handler.ReceiverId, 0, 0);
+            this.Instrument.RequestBigTrades(50, handler.ReceiverId, 0, 0);
 
             // Live trades are attached only after the initial request, so the first batch arrives
             // through NewBigTrades while holdUpdates blocks live input.
-            this.Instrument.OnNewBigTrades += instrument_OnNewBigTrades;
+            this.Instrument.AddBigTradesHandler(instrument_OnNewBigTrades);
             workThread = new Thread(Worked);
             workThread.IsBackground = true;
             workThread.Start();
@@ -137,19 +137,19 @@ namespace TimeAndSales.Windows
         /// Chart-bound variant: the instrument comes from the chart, and the tape follows the
         /// chart's history range.
         /// </summary>
-        public SpreadTapeWindow(ChartBox chartBox, SpreadTapeWindowSettings spreadTapeWindow)
+        public SpreadTapeWindow(ChartWindow chartBox, SpreadTapeWindowSettings spreadTapeWindow)
         {
             this.chartBox = chartBox;
             // Instrument and priceFormat are read from chartBox before InitializeComponent, so
             // they are already set when bindings first evaluate.
-            Instrument = chartBox.Instrument;
+            Instrument = chartBox.Chart.Data.Instrument;
             priceFormat = this.Instrument.PriceFormat;
             InitializeComponent();
             SetLayoutName(MainWindow.CurrentLayout);
 
             if (spreadTapeWindow == null)
             {
-                this.tapeSettings = new STapeSettings("Spread tape");
+                this.tapeSettings = new TapeLimitSettings("Spread tape");
             }
             else
             {
@@ -172,15 +172,15 @@ namespace TimeAndSales.Windows
 
             // Each range change requests big trades for that period. When the chart is not live,
             // receiveUpdates becomes false and live prints stop until it is live again.
-            chartBox.OnHistoryDiapasonChanged += delegate (DateTime from, DateTime to, bool isLive)
+            chartBox.Chart.Data.AddVisibleRangeHandler(delegate (DateTime from, DateTime to, bool isLive)
             {
-                Instrument.GetBigTrades(from, to, handler.ReceiverId, 0, 0);
+                Instrument.RequestBigTrades(from, to, handler.ReceiverId, 0, 0);
                 receiveUpdates = isLive;
-            };
+            });
 
-            this.Instrument.GetBigTrades(50, handler.ReceiverId, 0, 0);
+            this.Instrument.RequestBigTrades(50, handler.ReceiverId, 0, 0);
 
-            this.Instrument.OnNewBigTrades += instrument_OnNewBigTrades;
+            this.Instrument.AddBigTradesHandler(instrument_OnNewBigTrades);
             workThread = new Thread(Worked);
             workThread.IsBackground = true;
             workThread.Start();
@@ -244,6 +244,8 @@ namespace TimeAndSales.Windows
         /// Unhooks the old instrument before hooking the new one, so trades from both never reach
         /// the same tape. The empty catches keep a failed unhook from stopping the switch.
         /// </summary>
+        public void SelectionChanged(Instrument instrument, bool reconnected) => ChangeInstrument(instrument, reconnected);
+
         public void ChangeInstrument(Instrument instrument, bool update)
         {
             try
@@ -255,7 +257,7 @@ namespace TimeAndSales.Windows
             }
             try
             {
-                Instrument.OnNewBigTrades -= instrument_OnNewBigTrades;
+                Instrument.RemoveBigTradesHandler(instrument_OnNewBigTrades);
             }
             catch
             {
@@ -267,8 +269,8 @@ namespace TimeAndSales.Windows
             handler.AddBigTradesHandler(NewBigTrades);
             // The new instrument gets the same initial request as the constructor: its last 50
             // trades above the subscription's minimum volume.
-            Instrument.GetBigTrades(50, handler.ReceiverId, 0, 0);
-            Instrument.OnNewBigTrades += instrument_OnNewBigTrades;
+            Instrument.RequestBigTrades(50, handler.ReceiverId, 0, 0);
+            Instrument.AddBigTradesHandler(instrument_OnNewBigTrades);
         }
     }
 }

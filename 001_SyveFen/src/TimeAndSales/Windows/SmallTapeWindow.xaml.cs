@@ -54,7 +54,7 @@ namespace TimeAndSales.Windows
             {
                 if (isClosed)
                 {
-                    Instrument.OnNewBigTrades -= instrument_OnNewBigTrades;
+                    Instrument.RemoveBigTradesHandler(instrument_OnNewBigTrades);
                 }
             }
             catch (Exception err)
@@ -104,9 +104,9 @@ namespace TimeAndSales.Windows
                 statusImage.Visibility = Visibility.Hidden;
                 // In the InCross state the status icon replaces the login text, except for
                 // instruments where IsRussianInstrument is true.
-                if (AppSession.GetFeedClient().InCross())
+                if (AppSession.GetFeedClient().HasActiveConnector())
                 {
-                    if (!Instrument.IsRussianInstrument)
+                    if (!Instrument.IsRussianMarket())
                     {
                         titleText.Visibility = Visibility.Hidden;
                         statusImage.Visibility = Visibility.Visible;
@@ -299,7 +299,11 @@ namespace TimeAndSales.Windows
 
         private void ShowNewWindow(object sender, RoutedEventArgs e)
         {
-            new NewTapeWindow(this).Show();
+            // Opens the new tape on this window's instrument.
+            TapeWindow tape = new TapeWindow();
+            tape.BindInstrument(Instrument, null);
+            tape.Show();
+            MainWindow.OpenWindows.Add(tape);
         }
 
         private void OnHoldFeedToggled(object sender, RoutedEventArgs e)

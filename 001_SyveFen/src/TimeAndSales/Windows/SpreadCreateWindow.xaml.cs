@@ -18,8 +18,8 @@ namespace TimeAndSales.Windows
             InitializeComponent();
             // Opens the window at the mouse cursor.
             var pos = SettingsStorage.GetCursorPosition();
-            Top = pos.Y;
-            Left = pos.X;
+            Top = pos.y;
+            Left = pos.x;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

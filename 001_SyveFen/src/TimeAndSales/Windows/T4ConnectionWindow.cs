@@ -85,7 +85,7 @@ namespace TimeAndSales.Windows
 			{
 				// Adding always sends a fresh object, so the params passed to the constructor are
 				// never changed.
-				windowAdd.OnConnectionChanged(new T4ConnectionParams
+				windowAdd.SaveConnection(new T4ConnectionParams
 				{
 					Login = LoginTextBox.Text,
 					Password = PasswordInput.Password,
@@ -106,7 +106,7 @@ namespace TimeAndSales.Windows
 				connectionParams.LicCode = LicCodeTextBox.Text;
 				connectionParams.Host = HostTextBox.Text;
 
-				windowAdd.OnConnectionChanged(connectionParams, isAdd);
+				windowAdd.SaveConnection(connectionParams, isAdd);
 			}
 
 			Close();

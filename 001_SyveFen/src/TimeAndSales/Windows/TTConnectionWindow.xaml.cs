@@ -44,13 +44,13 @@ namespace TimeAndSales.Windows
 				var connParams = new TTConnectionParams();
 				connParams.Login = LoginTextBox.Text;
 				connParams.Password = PasswordInput.Password;
-				owner.OnConnectionChanged(connParams, m_new);
+				owner.SaveConnection(connParams, m_new);
 			}
 			else
 			{
 				m_connParams.Login = LoginTextBox.Text;
 				m_connParams.Password = PasswordInput.Password;
-				owner.OnConnectionChanged(m_connParams, m_new);
+				owner.SaveConnection(m_connParams, m_new);
 			}
 			Close();
 		}

@@ -13,8 +13,8 @@ namespace TimeAndSales.Windows
             InitializeComponent();
             // Opens the window at the current cursor position.
             var pos = SettingsStorage.GetCursorPosition();
-            Top = pos.Y;
-            Left = pos.X;
+            Top = pos.y;
+            Left = pos.x;
             settings = size;
             Title = settings.Caption;
             // Captions containing this marker hide "Set as default"; the second marker also hides

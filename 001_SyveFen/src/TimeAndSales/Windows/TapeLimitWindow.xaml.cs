@@ -13,11 +13,11 @@ namespace TimeAndSales.Windows
     using System.Windows;
     using System.Windows.Media;
 
-    public sealed partial class BigTradeTapeWindow : Window, IChartHost, IChartEvents
+    public sealed partial class BigTradeTapeWindow : Window, IChartHost, IChartHost2, IChartEvents
     {
         public TapeLimitSettings Settings;
         private BigTradeSubscription bookView;
-        public SyveFen.Instrument CurrentInstrument;
+        public Instrument2 CurrentInstrument;
         private string _appName = MainWindow.CurrentLayout;
         public string PriceFormat = string.Empty;
         public bool IsClosing;
@@ -31,7 +31,7 @@ namespace TimeAndSales.Windows
         private readonly ObservableCollection<PrintRow> prints = new ObservableCollection<PrintRow>();
         private List<BigTrade> inputData = new List<BigTrade>();
 
-        public BigTradeTapeWindow(SyveFen.Instrument inst, LimitTapeWindowSettings linked_settings)
+        public BigTradeTapeWindow(Instrument2 inst, LimitTapeWindowSettings linked_settings)
         {
             InitializeComponent();
             Icon = (ImageSource)MainWindow.LoadIconFrame();
@@ -88,8 +88,8 @@ namespace TimeAndSales.Windows
             bookView.AddBigTradesHandler(HandleBigTradesHistory);
             // Requested only after Subscribe, so that the history reply has a handler to receive
             // it.
-            CurrentInstrument.GetBigTrades(50, bookView.ReceiverId, 0, 0);
-            CurrentInstrument.OnNewBigTrades += HandleNewBigTrades;
+            CurrentInstrument.RequestBigTrades(50, bookView.ReceiverId, 0, 0);
+            CurrentInstrument.AddBigTradesHandler(HandleNewBigTrades);
 
             this.TradesListView.FontSize = this.Settings.FontSize;
             this.Refreshit();
@@ -105,11 +105,13 @@ namespace TimeAndSales.Windows
                 this.prints;
         }
 
-        public void resubscribe(SyveFen.Instrument inst, bool writeHisory)
+        public void SelectionChanged(Instrument2 inst, bool reconnected) => resubscribe(inst, reconnected);
+
+        public void resubscribe(Instrument2 inst, bool writeHisory)
         {
             // The old instrument's handler is removed before CurrentInstrument is swapped, so
             // trades from the old instrument stop feeding this window.
-            CurrentInstrument.OnNewBigTrades -= HandleNewBigTrades;
+            CurrentInstrument.RemoveBigTradesHandler(HandleNewBigTrades);
             CurrentInstrument = inst;
             PriceFormat = CurrentInstrument.PriceFormat;
             Reload();
@@ -117,8 +119,8 @@ namespace TimeAndSales.Windows
             bookView.AddBigTradesHandler(HandleBigTradesHistory);
             // Asks for the last 50 big trades since the subscription's last operation code. These
             // arrive through HandleBigTradesHistory.
-            CurrentInstrument.GetBigTrades(50, bookView.ReceiverId, 0, 0);
-            CurrentInstrument.OnNewBigTrades += HandleNewBigTrades;
+            CurrentInstrument.RequestBigTrades(50, bookView.ReceiverId, 0, 0);
+            CurrentInstrument.AddBigTradesHandler(HandleNewBigTrades);
         }
 
         void Refreshit()
@@ -129,8 +131,8 @@ namespace TimeAndSales.Windows
             {
                 this.StatusImage.Visibility = Visibility.Hidden;
 
-                if (AppSession.GetFeedClient().RequiresWatermark()
-                    && !CurrentInstrument.IsRussianInstrument)
+                if (AppSession.GetFeedClient().HasActiveConnector()
+                    && !CurrentInstrument.IsRussianMarket())
                 {
                     this.StatusImage.Visibility = Visibility.Visible;
                 }

@@ -51,7 +51,7 @@ namespace SyveFen.Chartingg.ChartControl
                         IPanel panel;
                         if (indicator.Panel == "0")
                         {
-                            panel = new ChartPanel("0");
+                            panel = new IndicatorPanel("0");
                         }
                         else
                         {
@@ -73,7 +73,7 @@ namespace SyveFen.Chartingg.ChartControl
                                 }
                             }
                             tmp++;
-                            panel = new ChartPanel();
+                            panel = new IndicatorPanel();
                             panel.Id = tmp.ToString();
                         }
                         if (!indicator.DataProvider.Panels.Contains(panel.Id))
@@ -137,7 +137,7 @@ namespace SyveFen.Chartingg.ChartControl
                 panel.Delete();
                 foreach (var e in Panels)
                     e.RemovePanelId(panel.Id);
-                DrawingObjects.RemoveAll(e => e.PanelId == panel.Id);
+                DrawingObjects.RemoveAll(e => e.PanelID.ToString() == panel.Id);
             }
 
         }
@@ -219,10 +219,10 @@ namespace SyveFen.Chartingg.ChartControl
                 tickSource = new SpreadDataFeed();
                 IsSpread = spread != null;
                 _spread = spread;
-                InitializeChartState();
+                StartDrawThread();
 
 
-                _pressedCrossHair = new PressedCrossHair(this);
+                _pressedCrossHair = new PressedCrossHair(new TimeAndSalesSettings { fontName = Format, minPriceStep = Step });
                 if (Instrument != null)
                 {
                     Instrument.OnNewTick -= OnNewTicks;
@@ -283,7 +283,7 @@ namespace SyveFen.Chartingg.ChartControl
                     {
                         try
                         {
-                            var trades = (Tuple<List<RawBar>, DateTime>)e;
+                            var trades = (Tuple<List<SerializedBar>, DateTime>)e;
                             var res = trades.Item1;
                             var end = trades.Item2;
                             var minprice = 0.0;
@@ -292,10 +292,10 @@ namespace SyveFen.Chartingg.ChartControl
                             {
                                 // Zero marks "not yet set", so the first bar always seeds both
                                 // bounds; a genuine price of exactly 0 cannot hold a bound.
-                                if (val.MaxBidAsk > maxprice || maxprice == 0)
-                                    maxprice = val.MaxBidAsk;
-                                if (val.MinBidAsk < minprice || minprice == 0)
-                                    minprice = val.MinBidAsk;
+                                if (val.High > maxprice || maxprice == 0)
+                                    maxprice = val.High;
+                                if (val.Low < minprice || minprice == 0)
+                                    minprice = val.Low;
                             }
                             // The full high-low range of the loaded bars drives the spread's tick
                             // size, and Step and Format are then taken from the spread, so the
@@ -315,10 +315,10 @@ namespace SyveFen.Chartingg.ChartControl
                                 var candle = new Candle();
                                 // Prices become integer counts of Step, rounded to the nearest
                                 // step by Convert.ToInt32; e.g. 12.35 with step 0.05 gives 247.
-                                candle.Close = Convert.ToInt32(val.CloseBidAsk / Step);
-                                candle.Open = Convert.ToInt32(val.OpenBidAsk / Step);
-                                candle.High = Convert.ToInt32(val.MaxBidAsk / Step);
-                                candle.Low = Convert.ToInt32(val.MinBidAsk / Step);
+                                candle.Close = Convert.ToInt32(val.Close / Step);
+                                candle.Open = Convert.ToInt32(val.Open / Step);
+                                candle.High = Convert.ToInt32(val.High / Step);
+                                candle.Low = Convert.ToInt32(val.Low / Step);
                                 candle.BeginTime = val.Time;
                                 candle.LastTime = val.Time
                                     .AddMinutes(GetChartPeriod());
@@ -353,7 +353,7 @@ namespace SyveFen.Chartingg.ChartControl
             try
             {
                 var state = new SubscriptionState();
-                state.Owner = this;
+                state.Chart = this;
                 if (IsSpread)
                 {
                     Format = _spread.PriceFormat;
@@ -364,14 +364,14 @@ namespace SyveFen.Chartingg.ChartControl
                     BeginDate = Enddate.AddDays(-DaysToLoad);
                     return;
                 }
-                state.OnSubscribed = OnInstrumentSubscribed;
+                state.Callback = ApplyInstrumentSettings;
                 if (Instrument.Subscribed)
                 {
-                    state.OnSubscribed();
+                    state.Callback();
                 }
                 else
                 {
-                    Instrument.OnEndSubscription += state.OnEndSubscription;
+                    Instrument.OnEndSubscription += state.InvokeWhenReady;
                     AppSession.GetSoundPlayer().SubscribeInstrument(Instrument.Id);
                 }
             }
@@ -422,7 +422,7 @@ namespace SyveFen.Chartingg.ChartControl
             {
                 if (!AppSession.GetSoundPlayer().IsConnected())
                 {
-                    Dialogs.ShowMessage(Properties.Resources.NotConnected, Properties.Resources.Error,
+                    OBVENO.View.WPFMessageBox.WPFMessageBox.Show(Properties.Resources.NotConnected, Properties.Resources.Error,
                         MessageBoxButton.OK, MessageBoxImage.Error);
                     return false;
                 }
@@ -498,7 +498,7 @@ namespace SyveFen.Chartingg.ChartControl
                     // Cumulative trades charts load only the last day of big trades; every other
                     // type requests history over BeginDate to Enddate.
                     if (ChartType != ChartPeriod.CumulativeTrades)
-                        AppState.AccessState.LoadHistory(new HistoryRequest(Instrument.Id, instrumentFeed.ReceiverId, BeginDate, Enddate, GetChartPeriod(), (int)ChartType, ReversalBarsProveValue, _isContinious, TickTrend, TickReversal, ChartScale, ScaleByLowerValue));
+                        AppSession.GetSoundPlayer().QueueHistoryRequest(new TradeSession(Instrument.Live, instrumentFeed.ReceiverId, DaysToLoad, Enddate, GetChartPeriod(), ChartType, ReversalBarsProveValue, _isContinious, TickTrend, TickReversal, ChartScale, ScaleByLowerValue));
                     else
                         Instrument.GetBigTrades(Enddate.AddDays(-1), Enddate, cumulativeFeed.ReceiverId, CumulativeTradesFilter, MaxCumulativeTradesFilter);
                 }

@@ -49,7 +49,7 @@ namespace SyveFen.Chartingg.ChartControl
 					Instrument.OnNewBigTrades -= OnNewBigTrades;
 					Instrument.OnUpdateBigTrade -= OnBigTradeUpdated;
 				}
-				ChartBoxKeysAndMouseWorker.OnGlobalCrosshairMove -= UpdateHoverState;
+				SyveFen.ChartBoxKeysAndMouseWorker.OnGlobalCrosshairMove -= UpdateHoverState;
 				MouseWheel -= OnMouseWheel;
 				if (instrumentFeed != null)
 				{
@@ -371,7 +371,7 @@ namespace SyveFen.Chartingg.ChartControl
 				}
 				else
 				{
-					State = ChartState.NoData;
+					State = SyveFen.Properties.Resources.NoData;
 				}
 
 				isReloadPending = true;
@@ -405,7 +405,7 @@ namespace SyveFen.Chartingg.ChartControl
 			try
 			{
 				if (candle.MaxTimeLevel.Time > clusterMinG)
-					clusterMinG = candle.MaxTimeLevel.Time;
+					clusterMinG = (int)candle.MaxTimeLevel.Time;
 
 				if (candle.MaxVolLevel.Vol > clusterMinA)
 					clusterMinA = candle.MaxVolLevel.Vol;

@@ -149,8 +149,8 @@ namespace SyveFen.Chartingg.ChartControl
 
 			Cursor cursor = Cursors.Arrow;
 			IPanel panel = GetPanelByY(query.MouseArgs.Y);
-			DrawingObject drawingObject = TradingObjects.FirstOrDefault(query.IsTradingObjectHit)
-				?? DrawingObjects.FirstOrDefault(query.IsDrawingObjectHit);
+			DrawingObject drawingObject = TradingObjects.FirstOrDefault(query.HasCursor)
+				?? DrawingObjects.FirstOrDefault(query.HasAnyCursor);
 
 			if (drawingObject != null)
 			{
@@ -361,8 +361,8 @@ namespace SyveFen.Chartingg.ChartControl
 				}
 
 				BackColor = OBVENO.Types.ColorHelper.ColorConverter(Settings.BackGround);
-				regularFont = new Font(StringTable.Get(-1745239827), ClusterSettings.FontSize, FontStyle.Regular, GraphicsUnit.Point, 204);
-				boldFont = new Font(StringTable.Get(-1745239827), ClusterSettings.FontSize, FontStyle.Bold, GraphicsUnit.Point, 204);
+				regularFont = new Font(StringTable.Get(-1745239827), (float)ClusterSettings.FontSize, FontStyle.Regular, GraphicsUnit.Point, 204);
+				boldFont = new Font(StringTable.Get(-1745239827), (float)ClusterSettings.FontSize, FontStyle.Bold, GraphicsUnit.Point, 204);
 				DrawNow(false);
 			}
 			catch (Exception ex)

@@ -24,7 +24,7 @@ namespace SyveFen.Chartingg.ChartControl
             // and can give indexes below 0 or past the last candle.
             if (time > Candles[Candles.Count - 1].BeginTime || time < Candles[0].BeginTime)
             {
-                var r = Candles.Aggregate(new TimeSpan(), (ad, c) => ad + c.LastTime - c.BeginTime);
+                var r = Candles.Aggregate(new TimeSpan(), (ad, c) => ad + (c.LastTime - c.BeginTime));
                 try
                 {
                     // When every candle has zero duration, the span from the first begin to the

@@ -178,7 +178,7 @@ namespace SyveFen.Chartingg.ChartControl
                     var noFillPointsVol = new List<Point>();
                     Brush brush2 = ColorHelper.GetGradientBrush(color, _backGround, 70d);
                     // The loop runs over _количествоЦен + 1 rows, starting at TruthНижняяЦена.
-                    // Prices with no entry in AllPrice draw nothing.
+                    // Prices with no entry in AllPrices draw nothing.
                     for (int j = 0; j <= _количествоЦен; j++)
                     {
                         int k = j;
@@ -197,7 +197,7 @@ namespace SyveFen.Chartingg.ChartControl
                             }
                         }
 
-                        var p = (PriceInfo)i.AllPrice[price];
+                        var p = i[price];
                         if (p != null)
                         {
                             // pr is the level's share of the maximum in percent. It drives the

@@ -336,7 +336,7 @@ namespace SyveFen.Chartingg.ChartControl
     }
     private void RequestSpreadHistory(object state)
     {
-      AppState.dgg.csz(_spread, GetChartPeriod(), tickSource, BeginDate, Enddate, (int)ChartType, ReversalBarsProveValue, TickTrend, TickReversal);
+      _spread.ДобавитьТиков(BeginDate);
     }
     private bool StartsAfterEndDate(Candle candle)
     {

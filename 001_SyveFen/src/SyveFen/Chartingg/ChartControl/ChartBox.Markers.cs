@@ -29,5 +29,17 @@ namespace SyveFen.Chartingg.ChartControl
             public ChartBox Owner;
             public int Y;
         }
+
+        /// <summary>Finds the panel whose area holds the Y of the mouse.</summary>
+        private sealed class PanelDigitsChecker
+        {
+            public ChartBox Owner;
+            public int Y;
+
+            public bool IsInPanelRange(SyveFen.Indicators.other.IPanel panel)
+            {
+                return Y >= panel.Rectangle.Y && Y <= panel.Rectangle.Y + panel.Rectangle.Height;
+            }
+        }
     }
 }

@@ -187,7 +187,7 @@ namespace SyveFen.Chartingg.ChartControl
 						var type = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault(e => e.Type == typeof(SMA));
 						if (type != null)
 						{
-							var p = new ChartPanel("CustomPanel") { Height = a.Height };
+							var p = new IndicatorPanel("CustomPanel") { Height = a.Height };
 							var sma = (SMA)type.CreateIndicator();
 							sma.Period = a.Period;
 
@@ -207,7 +207,7 @@ namespace SyveFen.Chartingg.ChartControl
 						var type = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault(e => e.Type == typeof(EMA));
 						if (type != null)
 						{
-							var p = new ChartPanel("CustomPanel") { Height = a.Height };
+							var p = new IndicatorPanel("CustomPanel") { Height = a.Height };
 							var ema = (EMA)type.CreateIndicator();
 							ema.Period = a.Period;
 
@@ -227,7 +227,7 @@ namespace SyveFen.Chartingg.ChartControl
 						var type = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault(e => e.Type == typeof(LinearReg));
 						if (type != null)
 						{
-							var p = new ChartPanel("CustomPanel") { Height = a.Height };
+							var p = new IndicatorPanel("CustomPanel") { Height = a.Height };
 							var lr = (LinearReg)type.CreateIndicator();
 							lr.Period = a.Period;
 
@@ -247,7 +247,7 @@ namespace SyveFen.Chartingg.ChartControl
 						var type = AppSession.GetFeedClient().Indicators.Types.FirstOrDefault(e => e.Type == typeof(BollingerBands));
 						if (type != null)
 						{
-							var p = new ChartPanel("CustomPanel") { Height = a.Height };
+							var p = new IndicatorPanel("CustomPanel") { Height = a.Height };
 							var bb = (BollingerBands)type.CreateIndicator();
 							bb.Period = a.Period;
 							bb.Width = (decimal)a.StDev;
@@ -288,7 +288,7 @@ namespace SyveFen.Chartingg.ChartControl
 							// two names match.
 							atrperiod++;
 							dataProvider.Panels.Add(atrperiod.ToString());
-							var p = new ChartPanel(atrperiod.ToString()) { Height = a.Height };
+							var p = new IndicatorPanel(atrperiod.ToString()) { Height = a.Height };
 							var atr = (ATR)type.CreateIndicator();
 							atr.Period = a.Period;
 
@@ -312,7 +312,7 @@ namespace SyveFen.Chartingg.ChartControl
 							// ApplyTemplate call.
 							atrperiod++;
 							dataProvider.Panels.Add(atrperiod.ToString());
-							var p = new ChartPanel(atrperiod.ToString()) { Height = a.Height };
+							var p = new IndicatorPanel(atrperiod.ToString()) { Height = a.Height };
 							var atr = (RSI)type.CreateIndicator();
 							atr.Period = a.Period;
 
@@ -357,7 +357,7 @@ namespace SyveFen.Chartingg.ChartControl
 							maxpanel = ind.Panel;
 							indicators.Add(ind);
 						}
-						var p = new ChartPanel(maxpanel) { Height = item.Height };
+						var p = new IndicatorPanel(maxpanel) { Height = item.Height };
 						foreach (var ind in indicators)
 						{
 							p.AddIndicator(ind);

@@ -33,7 +33,7 @@ namespace SyveFen.Chartingg.ChartControl
         public bool IsSpread;
         public SpreadInstrument _spread;
         public bool _isContinious;
-        public ChartBoxKeysAndMouseWorker _keysWorker;
+        public SyveFen.ChartBoxKeysAndMouseWorker _keysWorker;
         public bool ScaleByLowerValue;
         public DateTime LastTickTime;
         public bool ShowingDigital;
@@ -302,10 +302,10 @@ namespace SyveFen.Chartingg.ChartControl
         {
             try
             {
-                _keysWorker = new ChartBoxKeysAndMouseWorker(this);
+                _keysWorker = new SyveFen.ChartBoxKeysAndMouseWorker(this);
                 // The handler is attached to a static event, so every ChartBox instance receives
                 // crosshair moves from the other charts.
-                ChartBoxKeysAndMouseWorker.OnGlobalCrosshairMove += UpdateHoverState;
+                SyveFen.ChartBoxKeysAndMouseWorker.OnGlobalCrosshairMove += UpdateHoverState;
                 MouseWheel += new MouseEventHandler(OnMouseWheel);
                 // OrderPlacer is always the first trading object. ClearMyTrades and ReceiveOrders
                 // each remove only their own object types, so it survives both.
@@ -349,7 +349,7 @@ namespace SyveFen.Chartingg.ChartControl
                 // the try, so nothing is added.
                 foreach (MyTrade myTrade in trades)
                 {
-                    TradingObjects.Add(new MyTradeObject(myTrade));
+                    TradingObjects.Add(new MyTradeObject(myTrade, null, null));
                 }
             }
             catch
@@ -366,8 +366,8 @@ namespace SyveFen.Chartingg.ChartControl
                     // GetRange builds a new list before Orders is replaced. SetPortfolio passes
                     // Orders itself, so the filter reads a copy rather than the field being
                     // reassigned. Orders whose Status delegate is null are dropped along with any
-                    // order not Working.
-                    Orders = orders.GetRange(0, orders.Count).Where(o => o.Status != null && o.Status() == OrderStatus.Working).ToList();
+                    // order not Placed.
+                    Orders = orders.GetRange(0, orders.Count).Where(o => o.Status != null && o.Status() == OrderStatus.Placed).ToList();
                 }
 
                 // Every call rebuilds the order markers from scratch, so markers from earlier
@@ -408,11 +408,11 @@ namespace SyveFen.Chartingg.ChartControl
 
                 // One OrderObject is created per distinct buy price, and each carries every order
                 // at that price.
-                foreach (var group in buyOrdersForPrices) TradingObjects.Add(new OrderObject(group.Value, 0) { ChartBox = this });
+                foreach (var group in buyOrdersForPrices) TradingObjects.Add(new OrderObject(group.Value, 0, null, null) { Owner = this });
 
                 // The second argument is 1 only when a buy group exists at the same price, and 0
                 // otherwise. This lets the two markers on one price level be handled differently.
-                foreach (var group in sellOrdersForPrices) TradingObjects.Add(new OrderObject(group.Value, buyOrdersForPrices.ContainsKey(group.Key) ? 1 : 0) { ChartBox = this });
+                foreach (var group in sellOrdersForPrices) TradingObjects.Add(new OrderObject(group.Value, buyOrdersForPrices.ContainsKey(group.Key) ? 1 : 0, null, null) { Owner = this });
 
                 // The chart is redrawn at once, so removed or regrouped orders do not stay on
                 // screen until the next tick.
@@ -448,7 +448,7 @@ namespace SyveFen.Chartingg.ChartControl
                 {
                     var position1 = (PositionObject)TradingObjects.FirstOrDefault(e => e is PositionObject);
                     if (position1 == null)
-                        TradingObjects.Add(new PositionObject(position));
+                        TradingObjects.Add(new PositionObject(position, null, null));
                     else
                         position1.Position = position;
                 }

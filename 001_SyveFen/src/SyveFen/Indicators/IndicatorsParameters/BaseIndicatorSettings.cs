@@ -60,7 +60,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
     [KnownType(typeof(AgressiveTradesSettings))]
     [KnownType(typeof(BigTradesSettings))]
     [KnownType(typeof(ClusterPatternsSettings))]
-    public class BaseIndicatorSettings : IBaseIndicator
+    public partial class BaseIndicatorSettings : IBaseIndicator
     {
         public bool IsSupportedSpreadCharts = true;
         public bool IsSupportedRussianMarket = true;

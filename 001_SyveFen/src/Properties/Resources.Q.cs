@@ -1,0 +1,7 @@
+namespace SyveFen.Properties
+{
+    public partial class Resources
+    {
+        public static string jxt() => ResourceManager.GetString(nameof(jxt), resourceCulture);
+    }
+}
