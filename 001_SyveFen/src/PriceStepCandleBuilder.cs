@@ -29,7 +29,7 @@ public sealed class PriceStepCandleBuilder : CandleCreator
             }
             if (f)
             {
-                RawCandles.Add(new Candle(e.Time));
+                AddCandle(new Candle(e.Time));
                 RawCandles[Candles.Count - 1].High = RawCandles[Candles.Count - 1].Low = RawCandles[Candles.Count - 1].Close = RawCandles[Candles.Count - 1].Open = e.Print.Price;
                 RawCandles[RawCandles.Count - 1].CalculateTick(e);
                 // Marks where this session's candles begin, so the previous-open check ignores

@@ -111,6 +111,7 @@ namespace TimeAndSales.Windows
 			// Kept so the end-of-subscription handler, which takes no arguments, knows which
 			// instrument to open.
 			this.pendingInstrument = instrument;
+			instrument.GetDataFinished += this.Instrument_EndSubscription;
 			AppSession.GetSoundPlayer().SubscribeInstrument(instrument.InstrumentId);
 		}
 

@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using OBVENO.Common;
+using SyveFen.Spreads;
+using Xunit;
+
+namespace Tests.Part001
+{
+    // AppSession.Initialize itself needs WPF (Application.Current, AlertWindow) and its SQLite cache
+    // can't open under Mono: these tests take its non-WPF steps (data folders, settings as JSON).
+    public class Part001StartTests : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "p001s_" + Guid.NewGuid().ToString("N"));
+        private readonly string _oldRoot = SettingsStorage.RootFolder;
+
+        public Part001StartTests() => SettingsStorage.RootFolder = _root;
+
+        public void Dispose()
+        {
+            SettingsStorage.RootFolder = _oldRoot;
+            try { Directory.Delete(_root, true); } catch { }
+        }
+
+        [Fact]
+        public void DataFolders_And_Settings_ReadBack()
+        {
+            SettingsStorage.EnsureDirectories();
+            Assert.True(Directory.Exists(_root));
+            string logs = SettingsStorage.GetDataPath("Logs");
+            Assert.Equal(Path.Combine(_root, "Logs"), logs);
+            Assert.True(Directory.Exists(logs));
+
+            // MainSettings' localized attributes need WPF under Mono: a plain settings class takes its place.
+            var spread = new SpreadSettings { Formula = "ES-2*NQ", Type = SpreadSettings.SpreadType.Short, AutoTickSize = false, CustomTickSize = 0.25 };
+            SettingsStorage.Save("spread", "Settings", JSONHelper.Serialize(spread));
+            var read = JSONHelper.Deserialize<SpreadSettings>(SettingsStorage.Load("spread", "Settings"));
+            Assert.Equal(new object[] { "ES-2*NQ", SpreadSettings.SpreadType.Short, false, 0.25 }, new object[] { read.Formula, read.Type, read.AutoTickSize, read.CustomTickSize });
+        }
+
+        [Fact]
+        public void Storage_MissingAndDeletedEntries()
+        {
+            Assert.Null(SettingsStorage.Load("none", "Settings"));
+            Assert.Empty(SettingsStorage.LoadLines("none", "Templates"));
+            SettingsStorage.SaveLines("t", "Templates", new[] { "a", "b" });
+            Assert.Equal(new[] { "a", "b" }, SettingsStorage.LoadLines("t", "Templates"));
+            SettingsStorage.Save("x", null);
+            Assert.Equal(string.Empty, SettingsStorage.Load("x"));
+            SettingsStorage.Delete("x", "");
+            Assert.Null(SettingsStorage.Load("x"));
+            SettingsStorage.SaveAsync("y", "Layouts", "v").Wait(5000);
+            Assert.Equal("v", SettingsStorage.Load("y", "Layouts"));
+        }
+    }
+}
