@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
+using OBVENO.DataFeedsCore.Statistics;
 using OBVENO.DataFeedsCore;
 using OBVENO.Types;
 using SyveFen.Spreads;
@@ -171,5 +173,26 @@ namespace Tests.Part001
             Assert.Equal(0m, Eval("es/0"));
         }
 
+        // The statistics panel's export of a manager holding one closed trade and its two executions, written and read back
+        // (the manager's SQLite cache can't run under Mono, so the test fills its lists).
+        [Fact]
+        public void StatisticsWorkbook_ThreeSheets()
+        {
+            Directory.CreateDirectory(_root);
+            var db = new DbStatisticsManager(null);
+            db.MyTrades.Add(new MyTrade { Id = "1", AccountID = "A", SecurityId = "ES", OrderDirection = OrderDirections.Buy, Price = 100m, Volume = 2, Time = T0 });
+            db.MyTrades.Add(new MyTrade { Id = "2", AccountID = "A", SecurityId = "ES", OrderDirection = OrderDirections.Sell, Price = 103m, Volume = 2, Time = T0.AddMinutes(1) });
+            db.HistoryMyTrades.Add(new HistoryMyTrade { AccountID = "A", SecurityId = "ES", OpenTime = T0, OpenPrice = 100m, OpenVolume = 2, CloseTime = T0.AddMinutes(1), ClosePrice = 103m, CloseVolume = 2, PricePnL = 3m, PnL = 6m, IsLong = true });
+            db.Statistics.Refresh();
+            string file = Path.Combine(_root, "s.xml");
+            File.WriteAllText(file, (string)typeof(SyveFen.Properties.Resources).Assembly.GetType("StatisticsExporter").GetMethod("ExportToXml").Invoke(null, new object[] { db }));
+            XNamespace ss = "urn:schemas-microsoft-com:office:spreadsheet";
+            var sheets = XDocument.Load(file).Root.Elements(ss + "Worksheet").ToList();
+            Assert.Equal(new[] { "Statistics", "Journal", "Executions" }, sheets.Select(w => (string)w.Attribute(ss + "Name")));
+            string[] Row(int sheet, int row) => sheets[sheet].Descendants(ss + "Row").ElementAt(row).Elements(ss + "Cell").Select(c => c.Value).ToArray();
+            Assert.Equal(new[] { "A", "ES", "02.01.2024 10:00:00", "100", "2", "02.01.2024 10:01:00", "103", "2", "3", "0", "6", "" }, Row(1, 1));
+            Assert.Equal(new[] { "Net profit", "6", "6", "0" }, Row(0, 1));
+            Assert.Equal(new[] { "A", "ES", "02.01.2024 10:01:00", "2", "Sell", "103", "2", "", "0" }, Row(2, 2));
+        }
     }
 }

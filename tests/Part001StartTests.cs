@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using OBVENO.Common;
+using SyveFen;
 using SyveFen.Spreads;
 using Xunit;
 
@@ -30,7 +31,7 @@ namespace Tests.Part001
             Assert.Equal(Path.Combine(_root, "Logs"), logs);
             Assert.True(Directory.Exists(logs));
 
-            // MainSettings' localized attributes need WPF under Mono: a plain settings class takes its place.
+            // A settings class as JSON through SettingsStorage.
             var spread = new SpreadSettings { Formula = "ES-2*NQ", Type = SpreadSettings.SpreadType.Short, AutoTickSize = false, CustomTickSize = 0.25 };
             SettingsStorage.Save("spread", "Settings", JSONHelper.Serialize(spread));
             var read = JSONHelper.Deserialize<SpreadSettings>(SettingsStorage.Load("spread", "Settings"));
@@ -50,6 +51,18 @@ namespace Tests.Part001
             Assert.Null(SettingsStorage.Load("x"));
             SettingsStorage.SaveAsync("y", "Layouts", "v").Wait(5000);
             Assert.Equal("v", SettingsStorage.Load("y", "Layouts"));
+        }
+
+        // MainSettings as the settings window writes it and AppSession.Initialize reads it back (the SQLite cache they
+        // keep it in can't run under Mono: linq2db meets two ValueTask types there).
+        [Fact]
+        public void MainSettings_JsonRoundTrip()
+        {
+            string json = JSONHelper.Serialize<MainSettings>(new MainSettings { ValueAreaPercent = 85 });
+            Assert.Equal(85, JSONHelper.Deserialize<MainSettings>(json).ValueAreaPercent);
+            Assert.Equal(70, JSONHelper.Deserialize<MainSettings>("{}").ValueAreaPercent);
+            // An out-of-range stored value is clamped on read.
+            Assert.Equal(100, JSONHelper.Deserialize<MainSettings>("{\"ValueAreaPercent\":150}").ValueAreaPercent);
         }
     }
 }
