@@ -2,6 +2,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
 using Hardcodet.Wpf.TaskbarNotification;
@@ -27,34 +29,41 @@ namespace ChartWindows
 			foreach (MenuItem m in new[] { Item("Settings", OpenSettingsWindow), Item("Main settings", mi_OpenMainSettings_Click), Item("Sounds", mi_AudioConfig_Click),
 				Item("Tick sizes", mi_OpenDialogTwo_Click), Item("Spread", OpenAccountDialog), Item("Pages", OpenOwnedOptionsDialog),
 				Item("Time zones", OpenOwnedToolDialog), Item("Panels", OpenPanelSetupDialog), Item("About", OpenGridSetupDialog), Item("Report", OpenOwnedReportDialog),
-				Item("Close position", ClosePosition), Item("Clear caches", ClearCaches), Item("Export log", ExportLog) }) tools.Items.Add(m);
+				Item("Export log", ExportLog) }) tools.Items.Add(m);
 			foreach (MenuItem m in new[] { Item("Help", OpenHelpWindow), Item("Connections", OpenLicenseInfoDialog), Item("Link 1", OpenLinkOne),
 				Item("Link 2", OpenLinkTwo), Item("Link 3", OpenLinkThree) }) help.Items.Add(m);
 			trayImage = new Image();
 			trayImage.MouseDown += OpenAboutDialog;
-			connectMenuItem = new MenuItem();
-			disconnectMenuItem = new MenuItem();
+			connectMenuItem = Item("Logout", ClearCaches); // ClearCaches logs out, as OnLayoutMenuItemClick (the server items) logs in
+			disconnectMenuItem = Item("Servers", null);
 			trayContextMenu = new ContextMenu();
 			trayContextMenu.Items.Add(connectMenuItem); trayContextMenu.Items.Add(disconnectMenuItem);
 			trayIcon = new TaskbarIcon { ContextMenu = trayContextMenu };
-			notificationList = new ListBox();
+			notificationList = new ListBox { ItemsSource = Layouts };
 			notificationList.SelectionChanged += OnListSelectionChanged;
 			toolbarPanel = new WrapPanel();
 			toolbarPanel.MouseDown += OnHeaderMouseDown;
 			toolbarPanel.Children.Add(trayImage);
-			foreach (Button b in new[] { connectButton = new Button(), disconnectButton = new Button(), settingsButton = new Button(), statisticsButton = new Button(),
-				soundsButton = new Button(), tradingStatusButton = new Button(), newsButton = new Button(), clearLogButton = new Button(), exitButton = new Button() })
+			// The nine toolbar buttons in the order of the older copy's toolbar (TimeAndSales/Windows/MainWindow.xaml), whose
+			// fifth (spread tape) and sixth (trading DOM) show/hide as soundsButton and tradingStatusButton do here.
+			foreach (Button b in new[] { connectButton = Btn("Chart", OnChartClick), disconnectButton = Btn("Spread", OpenAccountDialog),
+				settingsButton = Btn("Tick cluster", OnTickClusterClick), statisticsButton = Btn("Tape", OnTapeClick), soundsButton = Btn("Spread tape", OnSpreadTapeClick),
+				tradingStatusButton = Btn("Trading DOM", OpenTradingDom), newsButton = Btn("All price", OnAllPriceClick), clearLogButton = Btn("Smart DOM", OnSmartDomClick),
+				exitButton = Btn("Tape visualizer", OpenTapeVisualizer) })
 				toolbarPanel.Children.Add(b);
-			settingsButton.Click += OpenSettingsWindow;
+			soundsButton.Visibility = Visibility.Collapsed;
 			serverStatusText = new TextBlock();
 			serverStatusText.MouseDown += ServerStatus_MouseDown; dataFeedStatusText = new TextBlock(); balanceStatusText = new TextBlock();
 			mainTabs = new TabControl();
-			mainTabs.Items.Add(ordersTab = new TabItem { Content = ordersList = new ListView() });
-			mainTabs.Items.Add(tradesTab = new TabItem { Content = tradesList = new ListView() });
-			mainTabs.Items.Add(positionsTab = new TabItem { Content = positionsList = new OBVENO.Common.Xaml.ExtendedListView() });
-			mainTabs.Items.Add(portfoliosTab = new TabItem { Content = portfoliosList = new OBVENO.Common.Xaml.ExtendedListView() });
-			mainTabs.Items.Add(logTab = new TabItem { Content = logView = new StatisticsPanel() });
-			mainTabs.Items.Add(notificationsTab = new TabItem { Content = notificationsListView = new ListView() });
+			mainTabs.Items.Add(ordersTab = new TabItem { Header = "Orders", Content = ordersList = new ListView { ItemsSource = orders, ItemTemplate = Row("Cancel", Button_Click) } });
+			mainTabs.Items.Add(tradesTab = new TabItem { Header = "Trades", Content = tradesList = new ListView { ItemsSource = MyTrades } });
+			mainTabs.Items.Add(positionsTab = new TabItem { Header = "Positions", Content = positionsList = new OBVENO.Common.Xaml.ExtendedListView { ItemsSource = positions, ItemTemplate = Row("Close", ClosePosition) } });
+			mainTabs.Items.Add(portfoliosTab = new TabItem { Header = "Portfolios", Content = portfoliosList = new OBVENO.Common.Xaml.ExtendedListView { ItemsSource = portfolios } });
+			mainTabs.Items.Add(logTab = new TabItem { Header = "Statistics", Content = logView = new StatisticsPanel() });
+			mainTabs.Items.Add(notificationsTab = new TabItem { Header = "Log", Content = notificationsListView = new ListView { ItemsSource = logItems } });
+			// The commands bound below are sent from the lists' context menus, with the selected row as parameter.
+			Commands(portfoliosList, ("Add portfolio", TertiaryRoutedCommand), ("Edit portfolio", PrimaryRoutedCommand), ("Remove portfolio", SecondaryRoutedCommand));
+			Commands(positionsList, ("Close position", QuaternaryRoutedCommand));
 			CommandBindings.Add(new CommandBinding(PrimaryRoutedCommand, EditPortfolio, CanEditPortfolio));
 			CommandBindings.Add(new CommandBinding(SecondaryRoutedCommand, RemovePortfolio, CanRemovePortfolio));
 			CommandBindings.Add(new CommandBinding(TertiaryRoutedCommand, mi_AddPortfolio_Click, CanExecuteCommand));
@@ -76,6 +85,36 @@ namespace ChartWindows
 			MenuItem item = new MenuItem { Header = header };
 			if (click != null) item.Click += click;
 			return item;
+		}
+
+		private static Button Btn(string content, RoutedEventHandler click)
+		{
+			Button b = new Button { Content = content };
+			b.Click += click;
+			return b;
+		}
+
+		// A list row: a button whose DataContext is the row's item, then the item's text.
+		private static DataTemplate Row(string button, RoutedEventHandler click)
+		{
+			FrameworkElementFactory row = new FrameworkElementFactory(typeof(StackPanel)), b = new FrameworkElementFactory(typeof(Button)), t = new FrameworkElementFactory(typeof(TextBlock));
+			row.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+			b.SetValue(ContentControl.ContentProperty, button);
+			b.AddHandler(ButtonBase.ClickEvent, click);
+			t.SetBinding(TextBlock.TextProperty, new Binding());
+			row.AppendChild(b); row.AppendChild(t);
+			return new DataTemplate { VisualTree = row };
+		}
+
+		private static void Commands(ListView list, params (string header, ICommand command)[] items)
+		{
+			list.ContextMenu = new ContextMenu();
+			foreach (var (header, command) in items)
+			{
+				MenuItem m = new MenuItem { Header = header, Command = command, CommandTarget = list };
+				m.SetBinding(MenuItem.CommandParameterProperty, new Binding("SelectedItem") { Source = list });
+				list.ContextMenu.Items.Add(m);
+			}
 		}
 
 		void IComponentConnector.Connect(int connectionId, object target) { }
