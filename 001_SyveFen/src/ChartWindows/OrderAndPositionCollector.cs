@@ -143,21 +143,19 @@ namespace ChartWindows
                     }
                 }
             }
+            // Groups in wasActiveOCO had an order done after being active: their other orders leave
+            // ocoOrders and the active ones are cancelled (the hub's own OCO).
+            var scope = new GroupMatchScope { Owner = this, Symbols = wasActiveOCO, Orders2 = list };
             lock (ocoOrders)
             {
                 // Failed OCO orders leave ocoOrders only when no order of their group had been
                 // active in this batch.
                 list.AddRange(ocoOrders.Where((Order o) => o.State == OrderStates.Failed && !wasActiveOCO.Contains(o.OCOGroup)));
+                list.AddRange(ocoOrders.Where(scope.HasMatchingSymbol));
                 foreach (Order order2 in list)
                     ocoOrders.Remove(order2);
             }
-            // wasActiveOCO is a local list that nothing reads after this point, so this queued
-            // removal changes no later result.
-            ThreadPool.QueueUserWorkItem(delegate
-            {
-                foreach (Order order2 in list)
-                    wasActiveOCO.Remove(order2.OCOGroup);
-            });
+            ThreadPool.QueueUserWorkItem(scope.CancelActiveOrders);
 
             // Subscribers hear about every order in the batch only after the sound and OCO
             // bookkeeping above has run.
@@ -310,12 +308,8 @@ namespace ChartWindows
 
         private void StartConnection(IConnectionParams e)
         {
-            ThreadPool.QueueUserWorkItem(delegate
-            {
-                // Reconnects the dropped connector; a failure is only logged.
-                try { Connect(e); }
-                catch (Exception ex) { LoggerHelper.LogDebug(this, ex.Message); }
-            });
+            // Runs on the connector's Connected event: marks the connection connected and attaches it to the instruments.
+            ThreadPool.QueueUserWorkItem(new ConnectionHandler { Owner = this, ConnectionParams = e }.OnConnected);
         }
 
         private CommissionTracker GetOrCreateAccountState(Portfolio portfolio)

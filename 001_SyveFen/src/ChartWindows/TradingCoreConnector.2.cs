@@ -183,10 +183,9 @@ namespace ChartWindows
 						bool flag3 = text != string.Empty;
 						if (flag3)
 						{
-							// The stored text is first read as plain JSON; if that gives null it
-							// is decrypted and read again. When both give null, no saved
-							// connections are restored.
-							ConnectionWindowParameters connectionWindowParameters = JSONHelper.Deserialize<ConnectionWindowParameters>(text) ?? JSONHelper.Deserialize<ConnectionWindowParameters>(EncryptionHelper.Decrypt(text, AppSession.GetBackupUrl()));
+							// Plain JSON is read as it is; anything else (as saved by ConnectionsWindow) is
+							// decrypted first. A null result restores no saved connections.
+							ConnectionWindowParameters connectionWindowParameters = JSONHelper.Deserialize<ConnectionWindowParameters>(text.StartsWith("{") ? text : EncryptionHelper.Decrypt(text, AppSession.GetBackupUrl()));
 							bool flag4 = connectionWindowParameters == null;
 							if (flag4)
 							{
