@@ -43,6 +43,13 @@ namespace ChartWindows
         /// <summary>Ticks answering a request of window appId, grouped into big trades for it.</summary>
         public void OnDataReceived(List<Tick> ticks, int appId, int minVol, int maxVol)
         {
+            BigTrade open = null;
+            ReportBigTrades(GroupBigTrades(ticks, ref open), appId);
+        }
+
+        /// <summary>Ticks grouped into big trades; open is the quote-started trade carried between batches.</summary>
+        private static List<BigTrade> GroupBigTrades(List<Tick> ticks, ref BigTrade open)
+        {
             var trades = new List<BigTrade>();
             BigTrade current = null;
             bool zenFire = ticks.Count != 0 && ticks[0].ZenFireTick != null;
@@ -60,13 +67,13 @@ namespace ChartWindows
                     continue;
                 }
                 // Otherwise a trade starts at each tick with a previous ask and counts once calculated.
-                if (tick.PrevAsk != null && tick.PrevAsk.Price != 0) current = new BigTrade(tick.PrevBid, tick.PrevAsk);
-                if (current == null) continue;
-                current.AddTick(tick);
-                if (current.Calculated) trades.Add(current);
+                if (tick.PrevAsk != null && tick.PrevAsk.Price != 0) open = new BigTrade(tick.PrevBid, tick.PrevAsk);
+                if (open == null) continue;
+                open.AddTick(tick);
+                if (open.Calculated) trades.Add(open);
             }
             if (zenFire) trades.Add(current);
-            ReportBigTrades(trades, appId);
+            return trades;
         }
     }
 }

@@ -70,13 +70,21 @@ namespace ChartWindows
         public void AddDepthHandler(DepthEventsHandler h) { lock (_handlersLock) _depth += h; }
         public void RemoveDepthHandler(DepthEventsHandler h) { lock (_handlersLock) _depth -= h; }
 
-        /// <summary>Hands new ticks to every tick handler.</summary>
-        public void ApplyTicks(List<Tick> ticks) => _ticks?.Invoke(ticks);
+        private BigTrade _liveTrade;
 
-        public void ApplyBigTrades(List<BigTrade> trades)
+        /// <summary>Keeps new ticks, hands them to every tick handler, then the big trades they complete.</summary>
+        public void ApplyTicks(List<Tick> ticks)
         {
+            RecordTicks(ticks);
+            _ticks?.Invoke(ticks);
+            ApplyBigTrades(GroupBigTrades(ticks, ref _liveTrade));
+        }
+
+        /// <summary>New big trades to the list handlers; an extended earlier one (if any) first to the update handlers.</summary>
+        public void ApplyBigTrades(List<BigTrade> trades, BigTrade updated = null)
+        {
+            if (updated != null) _bigTrade?.Invoke(updated);
             _bigTrades?.Invoke(trades);
-            foreach (var t in trades) _bigTrade?.Invoke(t);
         }
 
         public void ApplyMarketDepth(List<OBVENOMarketDepthEventArgs> depth)
