@@ -53,6 +53,9 @@ namespace ChartWindows
 			AppSession.GetFeedClient().AddConnectorRemovedHandler(new Action<IDataFeedConnector>(this.OnConnectorRemoved));
 			AppSession.GetFeedClient().OrderChanged += this.copier.HandleOrderUpdate;
 			this.copier.HostWindow = this;
+			// Provider and follower are picked from the hub's portfolios (two lists, so the selections stay apart).
+			this.providerPortfolioBox.ItemsSource = AppSession.GetFeedClient().Portfolios;
+			this.followerPortfolioBox.ItemsSource = AppSession.GetFeedClient().Portfolios;
 			base.DataContext = this.copier;
 		}
 

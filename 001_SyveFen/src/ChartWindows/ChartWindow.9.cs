@@ -58,6 +58,8 @@ namespace ChartWindows
 				Strategy.SetConnector((IDataFeedConnector)AppSession.GetFeedClient());
 				Strategy.Activated += HandleActivated;
 				Strategy.SetActiveOrders(Owner.Chart.TradingManager.GetOrders());
+				// The hub's list is what RebuildStrategyList and other charts read.
+				Owner.RegisterStrategy(Strategy);
 				if (!Owner.StrategyBox.Items.Contains(Strategy))
 					Owner.StrategyBox.Items.Add(Strategy);
 				Owner.StrategyBox.SelectedItem = Strategy;
