@@ -7,9 +7,13 @@ public sealed partial class TimeAndSalesSettings
     /// <summary>Bar and price (in scaled ticks) under the mouse, and its point on the chart.</summary>
     public int MouseBar, MousePrice, MouseHeightPrice;
     public Point LastMousePosition;
-    public DateTime Enddate = DateTime.Now, BeginDate = DateTime.Now;
-    public int DaysToLoad = 3, OrderFlowFilter, OpenOffset;
-    public double Width;
+    public DateTime BeginDate = DateTime.Now;
+    // Names the chart window reads/writes for the fields its settings restore and save fill.
+    public DateTime Enddate { get => lastUpdate; set => lastUpdate = value; }
+    public int DaysToLoad { get => timeFrameUnit; set => timeFrameUnit = value; }
+    public int OrderFlowFilter { get => orderFlowBars; set => orderFlowBars = value; }
+    public int OpenOffset { get => rangeUsBars; set => rangeUsBars = value; }
+    public double Width { get => candleCount; set => candleCount = (int)value; }
     public int ShowingBarIndex;
     public double LastClosePrice;
     public bool ChartTradingEnabled;
@@ -41,6 +45,6 @@ public sealed partial class TimeAndSalesSettings
     /// <summary>Bars that fit on the chart's width.</summary>
     public double BarsPerPage { get => priceMultiplier; set => priceMultiplier = value; }
     public Font Font => labelFont;
-    public bool ChartTraderIsEnabled => ChartTradingEnabled;
+    public bool ChartTraderIsEnabled => autoScroll;
     public int CurrentPosition => MouseBar;
 }

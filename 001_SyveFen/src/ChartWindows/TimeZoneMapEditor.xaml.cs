@@ -90,7 +90,7 @@ namespace ChartWindows
         #region Event handlers
 
         /// <summary>
-        /// Writes both lists back as copies, stores them as JSON under fixed keys, then reloads.
+        /// Writes both lists back as copies, stores them as JSON under the keys LoadTimeZones reads, then reloads.
         /// Any failure is silently dropped and leaves whatever partial state was reached.
         /// </summary>
         private void OnSaveButtonClick(object sender, RoutedEventArgs e)
@@ -103,8 +103,8 @@ namespace ChartWindows
                 var coll_2 = _tztInstrumentsCollection.ToList();
                 _syveFen.SelectedTimeZones = coll_2.GetRange(0, coll_2.Count);
 
-                SettingsStorage.Save("TimeZoneByExchange", string.Empty, JSONHelper.Serialize(_syveFen.TimeZoneItems));
-                SettingsStorage.Save("TimeZoneBySymbol", string.Empty, JSONHelper.Serialize(_syveFen.SelectedTimeZones));
+                SettingsStorage.Save(ResourceStrings.LookupString(-1879459268), string.Empty, JSONHelper.Serialize(_syveFen.TimeZoneItems));
+                SettingsStorage.Save(ResourceStrings.LookupString(-1879459298), string.Empty, JSONHelper.Serialize(_syveFen.SelectedTimeZones));
                 _syveFen.LoadTimeZones();
             }
             catch { }
