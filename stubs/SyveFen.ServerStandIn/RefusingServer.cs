@@ -29,6 +29,14 @@ namespace SyveFen.ServerStandIn
 
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
+        /// <summary>Runs both servers on this machine (127.0.0.1) for the login window to reach.</summary>
+        public static void Main()
+        {
+            new RefusingServer(IPAddress.Loopback, 6114, true).Start();
+            new RefusingServer(IPAddress.Loopback, 6121, false).Start();
+            Thread.Sleep(Timeout.Infinite);
+        }
+
         public int Refused;
 
         public RefusingServer Start()

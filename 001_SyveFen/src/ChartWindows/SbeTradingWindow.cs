@@ -182,7 +182,7 @@ namespace ChartWindows
             ConnectButton.IsEnabled = false;
             if (!connector.IsConnected)
             {
-                connector.Address = "203.0.113.10";
+                connector.Address = SyveFen.Properties.Settings.Default.SbeAddress;
                 connector.Port = 27564;
                 connector.Login = LoginTextBox.Text;
                 connector.Password = PasswordBox.Password;

@@ -24,5 +24,9 @@ namespace SyveFen.Properties
 
         [UserScopedSetting, DefaultSettingValue("True")]
         public bool UseStatistics { get => (bool)this["UseStatistics"]; set => this["UseStatistics"] = value; }
+
+        /// <summary>SBE copy window's server (SbeTradingWindow).</summary>
+        [UserScopedSetting, DefaultSettingValue("127.0.0.1")]
+        public string SbeAddress { get => (string)this["SbeAddress"]; set => this["SbeAddress"] = value; }
     }
 }

@@ -55,6 +55,12 @@ namespace SyveFen.ConnectionWindows
             }
         }
 
+        public string Host
+        {
+            get { return host; }
+            set { host = value; }
+        }
+
         public int Port
         {
             get { return port; }

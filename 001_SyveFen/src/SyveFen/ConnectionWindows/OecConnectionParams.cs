@@ -26,6 +26,8 @@ namespace SyveFen.ConnectionWindows
         public string Login { get { return login; } set { login = value; ApplyParams(); } }
         public string Password { get { return password; } set { password = value; ApplyParams(); } }
         public OecConnector.OecAccountType AccountType { get { return accountType; } set { accountType = value; ApplyParams(); } }
+        /// <summary>Server host; empty keeps the account type's host.</summary>
+        public string Host { get; set; }
 
         public void Connect(Action<bool> handler) { FeedSourceChanged += handler; }
         public void Disconnect(Action<bool> handler) { FeedSourceChanged -= handler; }
@@ -53,6 +55,7 @@ namespace SyveFen.ConnectionWindows
             if (!String.IsNullOrEmpty(Login))
                 connector.Login = Login;
             connector.AccountType = AccountType;
+            connector.Host = Host;
             connector.MarketDataStreamEnabled = IsDataFeedSource;
             connector.LoggingLevel = LogLevel;
         }

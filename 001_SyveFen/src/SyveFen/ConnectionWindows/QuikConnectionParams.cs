@@ -15,7 +15,7 @@ namespace SyveFen.ConnectionWindows
         /// One connector instance lives as long as these settings, so every call to
         /// GetDataFeedConnector returns the same object with updated fields.
         /// </summary>
-        readonly FixConnector _connector = new FixConnector();
+        readonly FixConnector _connector = new FixConnector { ConnecionType = FixConnecionType.Quik };
 
 #region Параметры, которые необходимо сохранять
 
@@ -106,9 +106,10 @@ namespace SyveFen.ConnectionWindows
         {
             _onChangeAction();
 
-            _connector.QuikLogin = Login;
-            _connector.QuikPassword = Password;
+            _connector.QuikLogin = _connector.Login = Login;
+            _connector.QuikPassword = _connector.Password = Password;
             _connector.QuikPath = Path;
+            _connector.MarketDataStreamEnabled = IsDataFeedSource;
             
             // A null Host becomes empty, so Split always yields at least one element; "host:5000"
             // gives address "host" and port 5000.

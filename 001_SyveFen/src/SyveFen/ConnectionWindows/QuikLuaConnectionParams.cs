@@ -8,7 +8,7 @@ namespace SyveFen.ConnectionWindows
 {
     public sealed class QuikLuaConnectionParams : BaseConnectionParam, IConnectionParams
     {
-        readonly FixConnector _connector = new FixConnector();
+        readonly FixConnector _connector = new FixConnector { ConnecionType = FixConnecionType.Quik };
 
         public string Host
         {
@@ -123,8 +123,8 @@ namespace SyveFen.ConnectionWindows
             _onChangeAction();
             _connector.Address = Host;
             _connector.Port = Port;
-            _connector.QuikLogin = Login;
-            _connector.QuikPassword = Password;
+            _connector.QuikLogin = _connector.Login = Login;
+            _connector.QuikPassword = _connector.Password = Password;
             _connector.QuikPath = Path;
             // Already set by _onChangeAction above; assigned again alongside the other fields.
             _connector.MarketDataStreamEnabled = IsDataFeedSource;
