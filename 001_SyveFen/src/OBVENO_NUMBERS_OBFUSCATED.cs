@@ -461,7 +461,7 @@ public sealed class BollingerBandsIndicator : Indicator
                 }, Value);
                 double num2 = num1 / (double) ls.period;
                 double num3 = 0.0;
-                for (int index = Value; index >= Math.Max(Value - ls.period, 0); --index)
+                for (int index = Value; index > Math.Max(Value - ls.period, 0); --index)
                     num3 += (this.GetPrice(ls.InputType, index) - num2) * (this.GetPrice(ls.InputType, index) - num2);
                 double num4 = Math.Sqrt(num3 / (double) ls.period);
                 // Before a full period of bars exists, the deviation is forced to zero, so both

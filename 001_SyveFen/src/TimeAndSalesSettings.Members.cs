@@ -4,19 +4,12 @@ using System.Drawing;
 /// <summary>The chart state the drawing objects, indicators and chart window read by name.</summary>
 public sealed partial class TimeAndSalesSettings
 {
-    /// <summary>Bar and price (in scaled ticks) under the mouse, and its point on the chart.</summary>
-    public int MouseBar, MousePrice, MouseHeightPrice;
-    public Point LastMousePosition;
-    public DateTime BeginDate = DateTime.Now;
     // Names the chart window reads/writes for the fields its settings restore and save fill.
     public DateTime Enddate { get => lastUpdate; set => lastUpdate = value; }
     public int DaysToLoad { get => timeFrameUnit; set => timeFrameUnit = value; }
     public int OrderFlowFilter { get => orderFlowBars; set => orderFlowBars = value; }
     public int OpenOffset { get => rangeUsBars; set => rangeUsBars = value; }
     public double Width { get => candleCount; set => candleCount = (int)value; }
-    public int ShowingBarIndex;
-    public double LastClosePrice;
-    public bool ChartTradingEnabled;
     public string Layout = string.Empty;
     public string Format = "F2";
     public OBVENO.Types.PaintingMode HoveredPaintingMode;
@@ -46,5 +39,4 @@ public sealed partial class TimeAndSalesSettings
     public double BarsPerPage { get => priceMultiplier; set => priceMultiplier = value; }
     public Font Font => labelFont;
     public bool ChartTraderIsEnabled => autoScroll;
-    public int CurrentPosition => MouseBar;
 }

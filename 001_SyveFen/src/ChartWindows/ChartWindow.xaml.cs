@@ -183,15 +183,15 @@ namespace ChartWindows
                             {
                                 // Indicator changes are only redrawn when the last bar is the one
                                 // being shown. For example, with 100 candles this needs
-                                // ShowingBarIndex to be 99.
-                                if (this.Chart.Parameters.ShowingBarIndex == this.Chart.Data.Candles.Count - 1)
+                                // НомерПоследнейСвечки to be 99.
+                                if (this.Chart.Parameters.НомерПоследнейСвечки == this.Chart.Data.Candles.Count - 1)
                                 {
                                     updateIndicators = true;
                                 }
                             }
                             else if (args == ChartControl.ChartChangedArgs.CandlesCountChanged)
                             {
-                                if (this.Chart.Parameters.ShowingBarIndex == this.Chart.Data.Candles.Count - 1) //to keep showing last bar always
+                                if (this.Chart.Parameters.НомерПоследнейСвечки == this.Chart.Data.Candles.Count - 1) //to keep showing last bar always
                                 {
                                     needsUpdateMain = true;
                                 }

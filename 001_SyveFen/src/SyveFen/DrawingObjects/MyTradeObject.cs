@@ -95,12 +95,12 @@ namespace SyveFen.DrawingObjects
 
             g.FillPolygon(_brush, path);
 
-            // The tooltip shows when fhp falls within the triangle's X span and on the same side
+            // The tooltip shows when the mouse (origin) is within the triangle's X span and on the same side
             // of the apex as the triangle.
-            if (Parameters.LastMousePosition.X >= actualCellX - _size && Parameters.LastMousePosition.X <= actualCellX + _size)
+            if (Parameters.origin.X >= actualCellX - _size && Parameters.origin.X <= actualCellX + _size)
             {
-                if (_trade.OrderDirection == OrderDirections.Buy && Parameters.LastMousePosition.Y > actualCellY && Parameters.LastMousePosition.Y <= actualCellY + _size ||
-                    _trade.OrderDirection == OrderDirections.Sell && Parameters.LastMousePosition.Y > actualCellY - _size && Parameters.LastMousePosition.Y <= actualCellY)
+                if (_trade.OrderDirection == OrderDirections.Buy && Parameters.origin.Y > actualCellY && Parameters.origin.Y <= actualCellY + _size ||
+                    _trade.OrderDirection == OrderDirections.Sell && Parameters.origin.Y > actualCellY - _size && Parameters.origin.Y <= actualCellY)
                 {
 					string helpText = string.Format(ResourceStrings.LookupString(-1879453056), _trade.Security, Environment.NewLine,
 						_trade.Price, _trade.Volume, _trade.OrderDirection, _trade.Time.ToString(ResourceStrings.LookupString(-1879453078)));

@@ -65,7 +65,7 @@ namespace SyveFen.DrawingObjects
 	            }
 	            if (_trader.TradingSettings.ShowOrders == ChartTradingSettings.TradingObjectVisibility.Hidden)
                     return;
-                if (_trader.TradingSettings.ShowOrders == ChartTradingSettings.TradingObjectVisibility.VisibleWhenChartTraderIsEnabled && !Parameters.ChartTradingEnabled)
+                if (_trader.TradingSettings.ShowOrders == ChartTradingSettings.TradingObjectVisibility.VisibleWhenChartTraderIsEnabled && !Parameters.ChartTraderIsEnabled)
                     return;
                 // A virtual OCO marker always draws its first order whatever its state; otherwise
                 // only an active order is drawn, and none means nothing is drawn.
@@ -191,7 +191,7 @@ namespace SyveFen.DrawingObjects
             {
                 if (_trader.TradingSettings.ShowOrders == ChartTradingSettings.TradingObjectVisibility.Hidden)
                     return false;
-                if (_trader.TradingSettings.ShowOrders == ChartTradingSettings.TradingObjectVisibility.VisibleWhenChartTraderIsEnabled && !Parameters.ChartTradingEnabled)
+                if (_trader.TradingSettings.ShowOrders == ChartTradingSettings.TradingObjectVisibility.VisibleWhenChartTraderIsEnabled && !Parameters.ChartTraderIsEnabled)
                     return false;
 
 		        // The hover flag for the cancel box is stored here and read by the click and
@@ -238,7 +238,7 @@ namespace SyveFen.DrawingObjects
             {
                 if (_trader.TradingSettings.ShowOrders == ChartTradingSettings.TradingObjectVisibility.Hidden)
                     return false;
-                if (_trader.TradingSettings.ShowOrders == ChartTradingSettings.TradingObjectVisibility.VisibleWhenChartTraderIsEnabled && !Parameters.ChartTradingEnabled)
+                if (_trader.TradingSettings.ShowOrders == ChartTradingSettings.TradingObjectVisibility.VisibleWhenChartTraderIsEnabled && !Parameters.ChartTraderIsEnabled)
                     return false;
                 if (e.Button == MouseButtons.Left)
                 {
@@ -282,7 +282,7 @@ namespace SyveFen.DrawingObjects
             {
                 if (_trader.TradingSettings.ShowOrders == ChartTradingSettings.TradingObjectVisibility.Hidden)
                     return false;
-                if (_trader.TradingSettings.ShowOrders == ChartTradingSettings.TradingObjectVisibility.VisibleWhenChartTraderIsEnabled && !Parameters.ChartTradingEnabled)
+                if (_trader.TradingSettings.ShowOrders == ChartTradingSettings.TradingObjectVisibility.VisibleWhenChartTraderIsEnabled && !Parameters.ChartTraderIsEnabled)
                     return false;
 
                 // Pressing starts a drag; the dragged price is later set from mouse moves while
@@ -374,7 +374,7 @@ namespace SyveFen.DrawingObjects
                 if (Pressed)
                 {
                     // While dragging, the mouse price replaces the dragged price on every move.
-                    _modifiedPrice = Parameters.MouseHeightPrice;
+                    _modifiedPrice = Parameters.topMargin;
                     return true;
                 }
 

@@ -170,8 +170,8 @@ namespace SyveFen.DrawingObjects
                         return false;
                     IsUnderCursor = false;
                     Color = DefaultLineColor;
-                    Price = Parameters.LastClosePrice;
-                    FirstPos = Parameters.CurrentPosition;
+                    Price = Parameters.topMargin;
+                    FirstPos = Parameters.candleSpacing;
                     _firstTime = GetTimeByPos(FirstPos);
 
                     return true;
@@ -247,13 +247,13 @@ namespace SyveFen.DrawingObjects
                     Data.DrawingObjects.Add(clone);
                     return true;
                 }
-                // Inside a panel the price follows the mouse; otherwise it snaps to the last
-                // close.
+                // Inside a panel the price follows the mouse Y; otherwise the price row under the
+                // mouse.
                 Price = Owner != null
                     ? ((IPanel) Owner).GetValueByY(e.Y)
-                    : Parameters.LastClosePrice;
+                    : Parameters.topMargin;
 
-                FirstPos = Parameters.CurrentPosition;
+                FirstPos = Parameters.candleSpacing;
                 _firstTime = GetTimeByPos(FirstPos);
                 return true;
             }

@@ -149,7 +149,7 @@ namespace SyveFen.DrawingObjects
                 {
                     if (IsUnderCursor)
                     {
-                        Pos = Parameters.CurrentPosition;
+                        Pos = Parameters.bottomMargin;
                         _time = GetTimeByPos(Pos);
 
                         // Defaults are applied only when the line is placed, not at construction.
@@ -184,7 +184,7 @@ namespace SyveFen.DrawingObjects
         {
             // The line counts as hovered whenever the current bar is its bar, whatever the mouse
             // x.
-            if (Parameters.CurrentPosition == Pos)
+            if (Parameters.bottomMargin == Pos)
                 return true;
             // Otherwise the mouse must be within one pixel of the cached x.
             if (e.X == _x || e.X == _x+1 || e.X == _x-1)
@@ -250,7 +250,7 @@ namespace SyveFen.DrawingObjects
                     Data.DrawingObjects.Add(clone);
                     return true;
                 }
-                Pos = Parameters.CurrentPosition;
+                Pos = Parameters.bottomMargin;
                 _time = GetTimeByPos(Pos);
                 return true;
             }

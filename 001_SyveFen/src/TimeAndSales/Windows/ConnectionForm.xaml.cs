@@ -89,7 +89,7 @@ namespace TimeAndSales.Windows
         }
 
         /// <summary>
-        /// Writes the current list as encoded JSON under "ConnectionForm"; any failure is
+        /// Writes the current list as encoded JSON under the key LoadConnectionParams reads; any failure is
         /// swallowed, so a lost save is silent.
         /// </summary>
         private void SaveConfig()
@@ -102,7 +102,7 @@ namespace TimeAndSales.Windows
 
                 var text = DataProtector.Encode(JSONHelper.Serialize(config), AppState.ConfigKey);
 
-                SettingsStorage.Save("ConnectionForm", string.Empty, text);
+                SettingsStorage.Save("ConnectorsParameters1", string.Empty, text);
             }
             catch 
             {
