@@ -33,6 +33,7 @@ namespace ChartWindows
 			windowMenu.Icon = previewBox;
 			for (int id = 62; id <= 66; id += 2) ((MenuItem)elements[id]).Icon = elements[id + 1];
 			footerMenu.IsCheckable = true;
+			foregroundColorPicker.MouseLeftButtonUp += OnPnlModeClick; // the profit display steps its PnL mode on click
 			foreach (string t in Texts.Split('|'))
 			{
 				string[] p = t.Split('=');

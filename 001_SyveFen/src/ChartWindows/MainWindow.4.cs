@@ -213,7 +213,9 @@ namespace ChartWindows
 					// Reached only after all pending histories have arrived, so every window the
 					// layout opens finds its instrument's data ready. The restore is marshalled to
 					// the UI thread because this method runs from the thread pool.
-					Dispatcher.GuiAsync(() => LoadLayout(ws.LayoutName, ws.LayoutName));
+					// The restorer reopens the saved windows (LoadLayout would copy each of them again).
+					var restorer = new LayoutRestorer { Context = new LoadContext { Owner = this, CloseExisting = isAutoLading }, Workspace = ws };
+					Dispatcher.GuiAsync(() => { restorer.LoadWindowSettings(); SwitchLayout(ws.LayoutName); });
 					break;
 				}
 				while (true);
@@ -295,11 +297,11 @@ namespace ChartWindows
 				if (SelectedTimeZones == null)
 					SelectedTimeZones = new List<TimeZoneItem>();
 
-				// Every instrument whose TimeZone matches a selected entry gets NewTimeZone set to
-				// that same value.
+				// Each entry is an instrument class (Target, as the editor keys it) with its time
+				// zone: every instrument of that class gets NewTimeZone set to it.
 				foreach (var item in SelectedTimeZones)
 				{
-					var qInstrumentSources = AppSession.Instruments.Where(x => x.TimeZoneOffset == item.TimeZone);
+					var qInstrumentSources = AppSession.Instruments.Where(new ClassFilter { TimeZone = item }.MatchesClass);
 					foreach (var qInstrumentSource in qInstrumentSources)
 						qInstrumentSource.NewTimeZone = item.TimeZone;
 

@@ -26,11 +26,9 @@ namespace ChartWindows
                 {
                     if (order.Status() == OrderStatus.Placed)
                     {
-                        // A placed market order ends the whole method here, so later orders in the
-                        // batch, the OCO cleanup below and every RaiseOrderUpdated call are
-                        // skipped for this batch.
+                        // A placed market order plays no placed or modified sound.
                         if (order.Type == OrderTypes.Market)
-                            return;
+                            continue;
                         lock (modificationPairs)
                         {
                             // An order that is the Second of a modification pair is the

@@ -34,7 +34,6 @@ namespace SyveFen.ConnectionWindows
         /// round-trip.
         /// </summary>
         [DataMemberAttribute]
-        [Newtonsoft.Json.JsonProperty(ItemTypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto)] // JSONHelper is Json.NET: each entry carries its type
         public List<IConnectionParams> connections = new List<IConnectionParams>();
     }
 }

@@ -459,6 +459,7 @@ namespace TimeAndSales.Windows
             windowSettings.Width = this.Width;
             windowSettings.Height = this.Height;
             windowSettings.instrument = CurrentInstrument.Name;
+            windowSettings.LayoutName = GetLayoutName();
             windowSettings.settings = Settings;
             return windowSettings;
         }
