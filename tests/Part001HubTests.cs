@@ -288,5 +288,74 @@ namespace Tests.Part001
             Assert.Equal(new[] { 102 }, dom.GetAskRow.Select(x => x.price));
             Assert.Equal((101, 102, 7, 10), (dom.BestBidPrice, dom.BestAskPrice, dom.MaxDepthVolume, dom.CumBidsVolume));
         }
+            // A trade ahead of its position (as HandleMyTrades and UpdatePositions call the tracker; HandleMyTrades itself
+        // needs WPF): counted on the portfolio at once and on the position when it arrives; a repeat of its id is not.
+        [Fact]
+        public void CommissionOfTradeBeforeItsPosition()
+        {
+            var pf = new Portfolio { AccountID = "A1" };
+            var s = new Security();
+            var ct = new CommissionTracker(pf);
+            MyTrade T() => new MyTrade { Id = "1", Security = s, Volume = 1, Commission = -3, Time = new DateTime(2024, 1, 2) };
+            Assert.Equal(CommissionTracker.OperationResult.Added, ct.RegisterTrade(T(), 1m));
+            Assert.Equal(CommissionTracker.OperationResult.None, ct.RegisterTrade(T(), 1m));
+            var pos = new Position { Portfolio = pf, Security = s };
+            ct.UpsertPosition(pos);
+            Assert.Equal((-3m, -3m), (pf.Commission, pos.Commission));
+        }
+
+        private static SpreadCalculator Spread()
+        {
+            var spread = new SpreadCalculator(new SyveFen.Spreads.SpreadSettings { Formula = "" }) { TickSize = 1 };
+            typeof(SpreadCalculator).GetField("bundle", Any).SetValue(spread, new ConfigBundle { Display = new OrderCollection() });
+            return spread;
+        }
+
+        // A spread's net position per account is raised and kept once, however often it is rebuilt.
+        [Fact]
+        public void SpreadNetPositionKeptOncePerAccount()
+        {
+            var (hub, b) = Joined();
+            var pf = new Portfolio { AccountID = "A1" };
+            b.Portfolio2(pf);
+            var added = new List<Position>();
+            hub.NewPositions += p => added.AddRange(p);
+            var spread = Spread();
+            hub.RegisterInstrument(spread);
+            hub.RegisterInstrument(spread);
+            b.Positions2(true, new Position { Portfolio = pf, Security = new Security(), Volume = 2 });
+            var net = hub.FindSecurityByInstrument(spread);
+            Assert.Single(added, p => p.Security == net);
+            Assert.Single(hub.Positions, p => p.Security == net);
+        }
+
+        // Orders on a spread are held by the hub and go out as market orders once the spread's price reaches them
+        // (buy stop on the short price, sell stop on the long price); a sent one is not sent again.
+        [Fact]
+        public void SpreadStopOrdersSentWhenPriceReached()
+        {
+            var (hub, b) = Joined();
+            var pf = new Portfolio { AccountID = "A1" };
+            b.Portfolio2(pf);
+            var spread = Spread();
+            hub.RegisterInstrument(spread);
+            var net = hub.FindSecurityByInstrument(spread);
+            Order buy = new Order { Portfolio = pf, Security = net, Type = OrderTypes.Stop, Direction = OrderDirections.Buy, QuantityToFill = 1, TriggerPrice = 10 },
+                sell = new Order { Portfolio = pf, Security = net, Type = OrderTypes.Stop, Direction = OrderDirections.Sell, QuantityToFill = 1, TriggerPrice = 5 };
+            hub.NewOrders += o => { };
+            hub.RegisterOrder(buy);
+            hub.RegisterOrder(sell);
+            var prices = (Action<int, int>)typeof(SpreadCalculator).GetField("priceListeners", Any).GetValue(spread);
+            void Price(int shortP, int longP) { spread.LastShortPrice = shortP; spread.LastLongPrice = longP; prices(shortP, longP); }
+
+            Price(9, 11);
+            Assert.Equal((OrderTypes.Stop, OrderTypes.Stop), (buy.Type, sell.Type));
+            Price(10, 11);
+            Assert.Equal((OrderTypes.Market, OrderTypes.Stop, OrderStates.Active), (buy.Type, sell.Type, sell.State));
+            var updated = new List<Order>();
+            hub.OrderChanged += o => updated.Add(o);
+            Price(12, 12);
+            Assert.DoesNotContain(buy, updated);
+        }
     }
 }

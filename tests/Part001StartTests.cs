@@ -41,14 +41,14 @@ namespace Tests.Part001
         [Fact]
         public void Storage_MissingAndDeletedEntries()
         {
-            Assert.Null(SettingsStorage.Load("none", "Settings"));
+            Assert.Equal(string.Empty, SettingsStorage.Load("none", "Settings"));
             Assert.Empty(SettingsStorage.LoadLines("none", "Templates"));
             SettingsStorage.SaveLines("t", "Templates", new[] { "a", "b" });
             Assert.Equal(new[] { "a", "b" }, SettingsStorage.LoadLines("t", "Templates"));
             SettingsStorage.Save("x", null);
             Assert.Equal(string.Empty, SettingsStorage.Load("x"));
             SettingsStorage.Delete("x", "");
-            Assert.Null(SettingsStorage.Load("x"));
+            Assert.Equal(string.Empty, SettingsStorage.Load("x"));
             SettingsStorage.SaveAsync("y", "Layouts", "v").Wait(5000);
             Assert.Equal("v", SettingsStorage.Load("y", "Layouts"));
         }

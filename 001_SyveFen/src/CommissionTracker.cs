@@ -44,15 +44,15 @@ public sealed class CommissionTracker
                 position = Positions.FirstOrDefault(p => p.Security == myTrade.Security);
             }
 
-            if (position is null)
-                lock (_pendingTrades)
-                {
-                    _pendingTrades.Add(myTrade, sign);
-                }
-
             if (Trades.FirstOrDefault(t => t.Id == myTrade.Id) is null)
             {
                 Trades.Add(myTrade);
+
+                if (position is null)
+                    lock (_pendingTrades)
+                    {
+                        _pendingTrades.Add(myTrade, sign);
+                    }
 
                 // The first trade of a new calendar day zeroes the portfolio total and only the
                 // matched position's total; other positions keep yesterday's value until their own
@@ -120,11 +120,9 @@ public sealed class CommissionTracker
 
                     foreach (var trade in _trades)
                     {
-                        // Removal comes before replay; the replay finds the position just added,
-                        // so the trade is not parked again. Its id is already in Trades from the
-                        // first call, so the replay returns None.
+                        // The portfolio already counted it: only the new position takes its commission.
                         _pendingTrades.Remove(trade);
-                        RegisterTrade(trade.Key, trade.Value);
+                        pos.Commission += trade.Key.Commission;
                     }
                 }
 

@@ -5,9 +5,6 @@ using OBVENO.DataFeedsCore;
 // Ladder commands the trading DOM window's buttons, hotkeys and OCO mode call.
 public sealed partial class DomControl
 {
-	// Orders held back for an OCO pair, as last handed over by the window.
-	public List<Order> LinkedOrders = new List<Order>();
-
 	public void ScrollUp() => topPrice += 1m;
 
 	public void ScrollDown() => topPrice -= 1m;
@@ -20,7 +17,8 @@ public sealed partial class DomControl
 
 	public void SetAutoCenter(bool e) => autoCenterPending = e;
 
-	public void SetLinkedOrders(List<Order> e) => LinkedOrders = e.ToList();
+	// Orders held back for an OCO pair: drawn in the order columns' modify colour until sent.
+	public void SetLinkedOrders(List<Order> e) => UpdateAllOrders(e);
 
 	// While the window's canvas is being designed the ladder ignores the mouse, like a lock.
 	public void SetDesignMode(bool e) => SetLocked(e);

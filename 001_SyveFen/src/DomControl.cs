@@ -958,8 +958,8 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 					{
 						maxAskVolume = bidLevels.Max(level => level.Volume);
 					}
-					SetTotalBidVolume(askLevels.Sum(level => level.Volume));
-					SetTotalAskVolume(bidLevels.Sum(level => level.Volume));
+					SetTotalBidVolume(bidLevels.Sum(level => level.Volume));
+					SetTotalAskVolume(askLevels.Sum(level => level.Volume));
 				}
 				finally
 				{

@@ -32,11 +32,11 @@ public static class SettingsStorage
 
 	public static Task SaveAsync(string name, string folder, string value) => Task.Run(() => Save(name, folder, value));
 
-	/// <summary>The stored text, or null when nothing was stored under this name.</summary>
+	/// <summary>The stored text, or an empty string when nothing was stored under this name (as the callers test).</summary>
 	public static string Load(string name, string folder = "")
 	{
 		string path = Path.Combine(GetDataPath(folder), name);
-		return File.Exists(path) ? File.ReadAllText(path) : null;
+		return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
 	}
 
 	public static void SaveLines(string name, string folder, string[] lines) => File.WriteAllLines(Path.Combine(GetDataPath(folder), name), lines);

@@ -81,6 +81,7 @@ namespace ChartWindows
 					// This runs on the UI thread because the routes, depth and position
 					// collections are bound to the view.
 					this.viewModel.SelectedSecurity = Enumerable.First<Security>(securities);
+					this.viewModel.SecurityId = securityFilter.Exchange.Length == 0 ? securityFilter.Code : securityFilter.Code + "@" + securityFilter.Exchange;
 					var routes = AppSession.GetFeedClient().GetRoutes(this.viewModel.SelectedSecurity, this.viewModel.SelectedPortfolio);
 					this.viewModel.Routes.Clear();
 					// The old route may not exist for the new instrument, so the selection is

@@ -271,17 +271,14 @@ namespace ChartWindows
                 Position previous_position;
                 lock (knownPositions)
                 {
-                    // The match uses ==, so a net position counts as known only if that operator
-                    // treats it as equal to a stored one.
-                    previous_position = knownPositions.FirstOrDefault(i => i == position);
+                    // A net position is known by its spread security and account.
+                    previous_position = knownPositions.FirstOrDefault(i => i.Security == position.Security && i.Portfolio.AccountID == position.Portfolio.AccountID);
                     if(previous_position == null)//没有之前的头寸
                     {
                         knownPositions.Add(position);
                         lock(positions)
                         {
-                            // The whole addedSource list, not only this position, is added to
-                            // positions, and this happens once for each unknown position.
-                            positions.AddRange(addedSource);
+                            positions.Add(position);
                         }
                         added.Add(position);
                         continue;

@@ -313,16 +313,18 @@ namespace ChartWindows
 			return true;
 		}
 
-		/// <summary>A spread's ticks (in its ticks of TickSize) as trades of its security.</summary>
+		/// <summary>A spread's ticks trigger its held orders and go out as trades of its security.</summary>
 		private void OnTicks(NetPositionSecurity security, List<OBVENO.Types.Tick> ticks)
 		{
+			new InstrumentTickRelay { Source = security, Owner = this }.OnTicks(ticks);
 			var trades = ticks.Where(t => t.Print != null).Select(t => new Trade { Security = security, Time = t.Time, Price = t.Print.Price * security.TickSize, Volume = t.Print.Volume, OrderDirection = t.Direction }).ToList();
 			if (trades.Count > 0) tradesHandlers.SafeInvoke(trades);
 		}
 
-		/// <summary>A spread's best bid and ask (in ticks) as its depth.</summary>
+		/// <summary>A spread's prices trigger its held orders and go out as its depth.</summary>
 		private void OnTickPair(NetPositionSecurity security, int bid, int ask)
 		{
+			new InstrumentTickRelay { Source = security, Owner = this }.OnTickPair(bid, ask);
 			var now = DateTime.UtcNow;
 			marketDepthHandlers.SafeInvoke(new MarketDepth { Security = security, Type = MarketDataType.Bid, Price = bid * security.TickSize, Time = now });
 			marketDepthHandlers.SafeInvoke(new MarketDepth { Security = security, Type = MarketDataType.Ask, Price = ask * security.TickSize, Time = now });

@@ -89,6 +89,7 @@ namespace TimeAndSales.Windows
 
         public void SelectionChanged(Instrument instrument, bool isNew)
         {
+            this.instrument = instrument;
             this.viewModel.SetDataSource(instrument);
         }
 

@@ -102,11 +102,11 @@ namespace TimeAndSales.Windows
 		}
 
 		private void Subscribe(Instrument2 instrument) {
-			// An already subscribed instrument opens at once, yet the handler is still attached
-			// and the subscription requested again, so the end-of-subscription event can open it a
-			// second time.
-			if (instrument.IsSubscribed)
+			// An already subscribed instrument opens at once.
+			if (instrument.IsSubscribed) {
 				this.OpenInstrument(instrument);
+				return;
+			}
 			this.SetStatus(StringTable.aba(-1745256634));
 			// Kept so the end-of-subscription handler, which takes no arguments, knows which
 			// instrument to open.
@@ -116,6 +116,7 @@ namespace TimeAndSales.Windows
 		}
 
 		private void Instrument_EndSubscription() {
+			this.pendingInstrument.GetDataFinished -= this.Instrument_EndSubscription;
 			this.SetStatus(StringTable.aba(-1745256605));
 			this.OpenInstrument(this.pendingInstrument);
 		}

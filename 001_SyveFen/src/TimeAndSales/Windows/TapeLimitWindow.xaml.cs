@@ -52,7 +52,7 @@ namespace TimeAndSales.Windows
                 // The settings object is assigned, not rebuilt. If it is a reference type, changes
                 // made in one window's settings reach both windows.
                 this.Settings = linked_settings.settings;
-                SetLayoutName(this.Settings.LayoutName);
+                SetLayoutName(linked_settings.LayoutName);
                 this.Left = linked_settings.Left;
                 this.Top = linked_settings.Top;
                 this.Width = linked_settings.Width;

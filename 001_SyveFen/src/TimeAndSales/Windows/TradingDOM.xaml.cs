@@ -98,7 +98,7 @@ namespace TimeAndSales.Windows
         private SyveFen.TradingModule.TIF expirationMode = SyveFen.TradingModule.TIF.DAY;
 
         /// <summary>
-        /// A null settings means a new window: the instrument is selected at the end. With
+        /// A null settings means a new window: it takes the saved default template, and the instrument is selected at the end. With
         /// settings, position, quantity, time in force, topmost and the ladder template are
         /// restored first.
         /// </summary>
@@ -182,6 +182,8 @@ namespace TimeAndSales.Windows
                     topmostMenuItem.IsChecked = Topmost = settings.TopMost;
                     domControl.ApplyTemplate(settings.Template);
                 }
+                else
+                    domControl.LoadTemplateFromFile();
 
                 domControl.AddOrderSubmittedHandler(CancelOrder);
                 domControl.AddOrderRequestedHandler(CreateOrder);

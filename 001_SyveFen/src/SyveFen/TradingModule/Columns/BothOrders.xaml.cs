@@ -220,7 +220,7 @@ namespace SyveFen.TradingModule.Columns
                     }
                 }
             }
-            // Orders waiting to be moved replace the buy text with "Forward to " and add their
+            // Orders held for an OCO pair (not yet sent) replace the buy text with "Forward to " and add their
             // size to the buy total, which this text does not show.
             foreach (Order order in Dombox.visibleOrders)
             {

@@ -304,7 +304,7 @@ namespace SyveFen.TradingModule.Columns
                     }
                 }
             }
-            // Orders being modified override the label with "MODIFY" and add their unfilled size,
+            // Orders held for an OCO pair (not yet sent) override the label with "MODIFY" and add their unfilled size,
             // on both sides.
             foreach (var item in Dombox.visibleOrders)
             {

@@ -11,7 +11,7 @@ namespace SyveFen.TradingModule.Columns
 
     
     /// <summary>
-    /// Column that shows the best bid or offer size on every row, not a per-price queue.
+    /// Column that shows, per row, the volume still queued ahead of the own limit orders at that price.
     /// </summary>
     public class Queue : BaseColumn
     {
@@ -83,18 +83,18 @@ namespace SyveFen.TradingModule.Columns
             decimal vol = 0;
             if (Side == QueueVisualType.Bid)
             {
-                vol = Dombox.GetBestBid().Volume;
+                vol = Dombox.topBuyPrice;
             }
 
             if (Side == QueueVisualType.Offer)
             {
-                vol = Dombox.GetBestAsk().Volume;
+                vol = Dombox.topSellPrice;
             }
 
             if (Side == QueueVisualType.Both)
             {
-                // Both shows the larger of the two sizes without saying which side it came from.
-                vol = Math.Max(Dombox.GetBestBid().Volume, Dombox.GetBestAsk().Volume);
+                // Both shows the larger of the two queues without saying which side it came from.
+                vol = Math.Max(Dombox.topBuyPrice, Dombox.topSellPrice);
             }
 
             // A size of zero or less leaves the row blank.
