@@ -65,5 +65,45 @@ namespace Tests.Part001
                 Assert.Equal(ahead, q.MinimumVolume);
             }
         }
+
+        private static Tick P(DateTime time, int price, int vol) => new Tick(time, price, vol) { Direction = TradeDirection.Buy };
+
+        // Day data for the DOM's histogram and day-range shading: once subscribed, live ticks go on top of the
+        // server's day candle (and week, month, contract); the first tick of the next day makes it the previous
+        // day's candle and raises NewDay (the DOM then reloads its columns). Before the subscription ends nothing counts.
+        [Fact]
+        public void LiveTicksKeepDayCandlesAndRollOverOnNewDay()
+        {
+            var d1 = new DateTime(2024, 1, 2, 15, 0, 0);
+            var ins = new Instrument2("ES", "ESH4", 0, 1, 2, "ES", DateTime.MinValue, false) { TickSize = 0.25 };
+            var days = 0;
+            ins.NewDay += () => days++;
+            ins.ApplyTicks(new List<Tick> { P(d1, 500, 9) });
+            Assert.Equal(0, ins.CurrentCandle.High);
+
+            var server = new SyveFen.Candle();
+            server.CalculateTick(P(d1.AddHours(-5), 400, 3));
+            server.CalculateTick(P(d1.AddHours(-4), 398, 1));
+            ins.UpdateCandle(server, 0, 4);
+            ins.CompleteSubscription(d1);
+            ins.ApplyTicks(new List<Tick> { P(d1.AddMinutes(1), 402, 2), P(d1.AddMinutes(2), 401, 1) });
+            Assert.Equal((402, 398, 401), (ins.CurrentCandle.High, ins.CurrentCandle.Low, ins.CurrentCandle.Close));
+            Assert.Equal(402, ins.GetContractCandle().High);
+            Assert.Equal(0, days);
+
+            ins.ApplyTicks(new List<Tick> { P(d1.AddDays(1), 405, 4) });
+            Assert.Equal(1, days);
+            Assert.Equal((402, 398), (ins.GetPreviousDayCandle().High, ins.GetPreviousDayCandle().Low));
+            Assert.Equal((405, 405), (ins.CurrentCandle.High, ins.CurrentCandle.Low));
+            Assert.Equal(405, ins.GetCurrentWeekCandle().High);
+            Assert.Equal(0, ins.GetPreviousWeekCandle().High);
+
+            // The next week (2024-01-08 is a Monday) also rolls the week candle, and the next month the month candle.
+            ins.ApplyTicks(new List<Tick> { P(new DateTime(2024, 1, 8, 15, 0, 0), 410, 1), P(new DateTime(2024, 2, 1, 15, 0, 0), 420, 1) });
+            Assert.Equal(3, days);
+            Assert.Equal(410, ins.GetPreviousWeekCandle().High);
+            Assert.Equal(410, ins.GetPreviousMonthCandle().High);
+            Assert.Equal((420, 401), (ins.GetContractCandle().High, ins.GetContractCandle().Low));
+        }
     }
 }

@@ -17,10 +17,10 @@ namespace Tests.Part001
     // here with the hub's own ConnectState forwarders, wired as TradingCore.AddConnection wires them.
     public class HubTests
     {
-        private sealed class Broker : IDataFeedConnector
+        internal sealed class Broker : IDataFeedConnector
         {
             private int id;
-            public readonly List<Order> Cancels = new List<Order>();
+            public readonly List<Order> Cancels = new List<Order>(), Sent = new List<Order>();
             public bool IsSupportedServerOCO => false;
             public bool IsSupportedStopOrders => true;
             public bool IsSupportedTradingFunctions => true;
@@ -45,7 +45,7 @@ namespace Tests.Part001
             public void Connect() { }
             public void Disconnect() { }
             public void CancelOrder(Order o) { lock (Cancels) Cancels.Add(o); o.State = OrderStates.Done; OrderChanged(o); }
-            public void RegisterOrder(Order o) { o.Id = "B" + ++id; o.Unfilled = o.QuantityToFill; o.State = OrderStates.Active; NewOrders(new[] { o }); }
+            public void RegisterOrder(Order o) { o.Id = "B" + ++id; o.Unfilled = o.QuantityToFill; o.State = OrderStates.Active; lock (Sent) Sent.Add(o); NewOrders(new[] { o }); }
             public void RegisterOrders(IEnumerable<Order> orders) { }
             public void ModifyOrder(Order order, Order neworder) { }
             public void RegisterSecurity(Security security) { }
@@ -69,7 +69,7 @@ namespace Tests.Part001
 
         private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        private static (TradingCore, Broker) Joined()
+        internal static (TradingCore, Broker) Joined()
         {
             // Under Mono the first call into the order sounds fails on AppSession's WPF field; later calls end in
             // PlaySound's own catch.

@@ -63,10 +63,9 @@ public sealed class BigTradeCandleBuilder : CandleCreator
                     {
                         if (trade.CumulativeVol >= this.maxVolume && this.maxVolume != 0)
                         {
+                            SyveFen.Candle removed = this.RawCandles[this.RawCandles.Count - 1];
                             this.RemoveCandleAt(this.RawCandles.Count - 1);
-                            // Notifies with the candle now last after the removal, not the removed
-                            // one; an empty list here throws and is swallowed below.
-                            this.NotifyCandleRemoved(this.RawCandles[this.RawCandles.Count - 1]);
+                            this.NotifyCandleRemoved(removed);
                             this.lastTrade = null;
                         }
                         else

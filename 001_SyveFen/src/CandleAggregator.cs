@@ -87,11 +87,13 @@ public sealed class CandleAggregator : CandleCreator
                     prev.Low =
                         prev.Close =
                             prev.Open = tick.Print.Price;
+                prev.CalculateTick(tick);
 
                 // The first candle gets symmetric limits. Price 100 with distance 2 gives 102 and
                 // 98.
                 _upperLimitState = tick.Print.Price + _xDifference;
                 _lowerLimitState = tick.Print.Price - _xDifference;
+                _isFirst = false; // these limits stand: no earlier candle to take them from
 
                 return;
             }

@@ -919,8 +919,7 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 								}
 								else
 								{
-									bookLevel.Volume = item.Volume;
-									bookLevel.OrdersCount = item.OrdersCount;
+									list[list.IndexOf(bookLevel)] = item;
 								}
 							}
 						}
@@ -938,8 +937,8 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 						}
 						else
 						{
-							existingLevel.Volume = item.Volume;
-							existingLevel.OrdersCount = item.OrdersCount;
+							// Replaced, not overwritten: the columns (DomChanges) keep the earlier level to compare with.
+							existing[existing.IndexOf(existingLevel)] = item;
 						}
 						// Zero-volume levels are removed after the update has been merged.
 						existing.RemoveAll(level => level.Volume == 0);
@@ -1168,6 +1167,8 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 			List<VolumeTracker> kept = volumeTrackers.Where(tracker => snapshot.FirstOrDefault(order => order == tracker.Order) != null).ToList();
 			volumeTrackers = kept.GetRange(0, kept.Count);
 		}
+		// Finished orders leave the ladder with their trackers.
+		snapshot.ForEach(RemoveOrder);
 		this.LogInfo(ResourceStrings.LookupString(-1879494435));
 	}
 

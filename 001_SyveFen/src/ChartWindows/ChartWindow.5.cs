@@ -320,13 +320,13 @@ namespace ChartWindows
                     this.Chart.Parameters.minPriceStep = this.Chart.Data.Instrument.TickSize * this.Chart.Parameters.ChartScale;
                     this.Chart.Data.CandleCreator.AddCandles(candles);
                     this.Chart.Data.Candles = this.Chart.Data.CandleCreator.RawCandles;
-                    // Only when live data is wanted and candles exist: ticks after the last
-                    // candle's time are replayed and instrument events subscribed, so no gap is
-                    // left between history and live.
-                    if (!this.Chart.Data.IsHistoryOnly && candles.Count > 0)
+                    // When live data is wanted, ticks after the last candle's time (if any) are
+                    // replayed, so no gap is left between history and live, and instrument events
+                    // subscribed, as LoadCandles does for a spread.
+                    if (!this.Chart.Data.IsHistoryOnly)
                     {
-                        System.Collections.Generic.List<OBVENO.Types.Tick> list = this.Chart.Data.Instrument.GetHistory(candles[candles.Count - 1].LastTime);
-                        this.Chart.Data.OnNewTicks(list);
+                        if (candles.Count > 0)
+                            this.Chart.Data.OnNewTicks(this.Chart.Data.Instrument.GetHistory(candles[candles.Count - 1].LastTime));
                         this.Chart.Data.SubscribeInstrumentEvents();
                     }
                 }

@@ -46,6 +46,11 @@ namespace ChartWindows
 				templateComboBox.Items.Add(SyveFen.Properties.Resources.ResourceManager.GetString(k, SyveFen.Properties.Resources.Culture));
 			StrategyBox.Items.Add(SyveFen.Properties.Resources.ResourceManager.GetString("None", SyveFen.Properties.Resources.Culture));
 			StrategyBox.Items.Add("...");
+			// TIF items as OnTifSelectionChanged reads them (index saved as ChartWindowSetting.TIF): the day label, GTC.
+			fontComboBox.Items.Add(new ComboBoxItem { Content = ResourceStrings.LookupString(-1879442406) });
+			fontComboBox.Items.Add(new ComboBoxItem { Content = "GTC" });
+			// Portfolios show (and accountBox.Text saves as SelectedAccount) their AccountID, which LoadPortfolios matches.
+			accountBox.DisplayMemberPath = "AccountID";
 			Menu topMenu = new Menu();
 			canvasHost.ContextMenu = new ContextMenu();
 			for (int r = 0; r < MenuPlaces.GetLength(0); r++)

@@ -65,9 +65,9 @@ namespace ChartWindows
                 this.Chart.Parameters.OpenOffset = windowSetting.OpenOffset;
                 this.Chart.Parameters.TickTrend = windowSetting.TickTrend;
                 this.Chart.Parameters.TickReversal = windowSetting.TickReversal;
-                // Chart scale comes from the embedded template, not from the top-level settings.
+                // Chart scale comes from the embedded template (GetWindowSettings saves it there), not from the top-level settings.
                 this.Chart.Parameters.ChartScale = windowSetting.template.ChartScale;
-                this.Chart.Parameters.ScaleByLowerValue = windowSetting.ScaleByLowerValue;
+                this.Chart.Parameters.ScaleByLowerValue = windowSetting.template.ScaleByLowerValue;
                 this.Chart.Data.DrawingObjects = windowSetting.DrawingObjectses;
                 // Applied after the parameters are set; false is passed through unchanged.
                 LoadChart(false, windowSetting.template);

@@ -42,7 +42,7 @@ namespace ChartWindows
         public DateTime LastTradingDayStart => SessionDay(CurrentTime);
 
         public static Instrument2 CreateInstance(Instrument2 source) =>
-            new Instrument2(source.Code, source.Name, source.TimeZoneOffset, source.PriceMultiplier, source.GetDecimals(), source.Class, source.GetExpiration(), source.Continuous);
+            new Instrument2(source.Code, source.Name, source.GetDecimals(), source.PriceMultiplier, source.InstrumentId, source.Class, source.GetExpiration(), source.Continuous);
 
         /// <summary>Copies what the data server listed (not the handlers).</summary>
         public void CopyFrom(Instrument2 source)
@@ -80,8 +80,8 @@ namespace ChartWindows
         }
 
         /// <summary>
-        /// Finds this instrument's security on a connected connector (once) and registers it there;
-        /// a search that returns several securities registers none.
+        /// Finds this instrument's security on a connected connector (once) and registers it there and
+        /// with the hub; a search that returns several securities registers none.
         /// </summary>
         public void AttachConnector(IDataFeedConnector connector)
         {
@@ -115,6 +115,7 @@ namespace ChartWindows
             List<Security> found = securities?.ToList() ?? new List<Security>();
             if (found.Count != 1) return;
             _securities[connector] = found[0];
+            AppSession.GetFeedClient().SecurityStates[found[0]] = this; // the hub's depth and trades for it come here
             ThreadPool.QueueUserWorkItem(o => connector.RegisterSecurity(found[0]));
             _security?.Invoke(this, found[0], connector);
         }

@@ -65,7 +65,35 @@ namespace ChartWindows
         /// <summary>Asks the data server for the from..to candle; it comes back as type 8 for appId.</summary>
         public void RequestHistory(DateTime from, DateTime to, int appId) => AppSession.GetSoundPlayer().SendHistoryRequest(InstrumentId, appId, from, to);
 
-        private Candle PeriodCandle(byte type) { lock (_periodCandles) return _periodCandles.TryGetValue(type, out var c) ? c : new Candle(); }
+        private Candle PeriodCandle(byte type) { lock (_periodCandles) return _periodCandles.TryGetValue(type, out var c) ? c : _periodCandles[type] = new Candle(); }
+
+        /// <summary>Raised when a live tick opens a new trading day (after the day candles rolled over).</summary>
+        public event Action NewDay;
+
+        /// <summary>
+        /// Once subscribed (history is not counted twice), live ticks go into the contract, month, week and day
+        /// candles; a tick of a new trading day first makes the day (and a new week's or month's) candle the previous one
+        /// and raises NewDay.
+        /// </summary>
+        private void UpdatePeriodCandles(List<Tick> ticks)
+        {
+            if (!IsSubscribed) return;
+            lock (_periodCandles)
+                foreach (Tick tick in ticks)
+                {
+                    DateTime prev = PeriodCandle(4).LastTime;
+                    if (prev.Year != 1 && IsNewSession(tick.Time, prev))
+                    {
+                        RollCandle(4, 5);
+                        if (IsNewWeek(tick.Time, prev)) RollCandle(3, 6);
+                        if (IsNewMonth(tick.Time, prev)) RollCandle(2, 7);
+                        NewDay?.Invoke();
+                    }
+                    for (byte type = 1; type <= 4; type++) PeriodCandle(type).CalculateTick(tick);
+                }
+        }
+
+        private void RollCandle(byte current, byte previous) { _periodCandles[previous] = PeriodCandle(current); _periodCandles[current] = new Candle(); }
 
         // 1 contract, 2 month, 3 week, 4 day, 5 previous day, 6 previous week, 7 previous month,
         // 9 quarter, 10 year; 8 is a window's custom range.

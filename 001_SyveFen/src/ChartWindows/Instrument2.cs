@@ -41,14 +41,14 @@ namespace ChartWindows
         public bool IsSubscribed;
         public bool IsDisposed;
 
-        public Instrument2(string code, string name, int timeZoneOffset, double priceMultiplier, int decimals, string instrumentClass, DateTime expiration, bool continuous)
+        public Instrument2(string code, string name, int decimals, double priceMultiplier, int instrumentId, string instrumentClass, DateTime expiration, bool continuous)
         {
             Code = code;
             Name = name;
             OriginalName = name;
-            TimeZoneOffset = timeZoneOffset;
             PriceMultiplier = priceMultiplier;
             _decimals = decimals;
+            InstrumentId = instrumentId;
             Class = instrumentClass;
             _expiration = expiration;
             Continuous = continuous;
@@ -72,10 +72,11 @@ namespace ChartWindows
 
         private BigTrade _liveTrade;
 
-        /// <summary>Keeps new ticks, hands them to every tick handler, then the big trades they complete.</summary>
+        /// <summary>Keeps new ticks and adds them to the period candles, hands them to every tick handler, then the big trades they complete.</summary>
         public void ApplyTicks(List<Tick> ticks)
         {
             RecordTicks(ticks);
+            UpdatePeriodCandles(ticks);
             _ticks?.Invoke(ticks);
             ApplyBigTrades(GroupBigTrades(ticks, ref _liveTrade));
         }

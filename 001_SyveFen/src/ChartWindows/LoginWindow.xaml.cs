@@ -96,9 +96,10 @@ namespace ChartWindows
 				{
 					text2 = ResourceStrings.LookupString(-1879505671);
 				}
-				this.ServerTextBox.Text = text2;
 				this.ServerComboBox.SelectedIndex = 0;
 				this.ServerComboBox.SelectedItem = (LoginWindow.ServerNames.ContainsKey(text2) ? LoginWindow.ServerNames[text2] : LoginWindow.ServerNames[ResourceStrings.LookupString(-1879455843)]);
+				// Set after the selection, whose handler fills in the chosen entry's default address.
+				this.ServerTextBox.Text = text2;
 				if (array[3] == ResourceStrings.LookupString(-1879451629))
 				{
 					isDefaultAccount = true;

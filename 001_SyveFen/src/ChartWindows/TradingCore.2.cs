@@ -317,6 +317,7 @@ namespace ChartWindows
 		private void OnTicks(NetPositionSecurity security, List<OBVENO.Types.Tick> ticks)
 		{
 			new InstrumentTickRelay { Source = security, Owner = this }.OnTicks(ticks);
+			security.TickSize = (decimal)security.Account.TickSize; // ChangeTickSize may have coarsened it since registration
 			var trades = ticks.Where(t => t.Print != null).Select(t => new Trade { Security = security, Time = t.Time, Price = t.Print.Price * security.TickSize, Volume = t.Print.Volume, OrderDirection = t.Direction }).ToList();
 			if (trades.Count > 0) tradesHandlers.SafeInvoke(trades);
 		}
@@ -325,6 +326,7 @@ namespace ChartWindows
 		private void OnTickPair(NetPositionSecurity security, int bid, int ask)
 		{
 			new InstrumentTickRelay { Source = security, Owner = this }.OnTickPair(bid, ask);
+			security.TickSize = (decimal)security.Account.TickSize;
 			var now = DateTime.UtcNow;
 			marketDepthHandlers.SafeInvoke(new MarketDepth { Security = security, Type = MarketDataType.Bid, Price = bid * security.TickSize, Time = now });
 			marketDepthHandlers.SafeInvoke(new MarketDepth { Security = security, Type = MarketDataType.Ask, Price = ask * security.TickSize, Time = now });

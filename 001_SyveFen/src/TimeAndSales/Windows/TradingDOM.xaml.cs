@@ -167,6 +167,13 @@ namespace TimeAndSales.Windows
                 formsHost.Child = domControl;
                 AppSession.GetFeedClient().AddConnectedHandler(OnConnectedChanged);
                 AppSession.GetFeedClient().NewPortfolios += OnNewPortfolios;
+                AppSession.GetFeedClient().NewSecurities += OnNewSecurities;
+                AppSession.GetFeedClient().AddConnectedHandler(connected => Dispatcher.GuiAsync(connected ? (Action)ReloadPortfolios :
+                    () => loadingGrid.Visibility = Visibility.Collapsed));
+                AppSession.GetFeedClient().NewPositions += UpdatePositions;
+                AppSession.GetFeedClient().PositionsChanged += UpdatePositions;
+                AppSession.GetFeedClient().OrderChanged += OnOrderChanged;
+                AppSession.GetFeedClient().NewOrders += OnNewOrders;
                 // This runs before the settings block, so a restored portfolio or template is
                 // applied after the first feed snapshot has been loaded.
                 SubscribeFeed();
@@ -256,18 +263,11 @@ namespace TimeAndSales.Windows
         }
 
         /// <summary>
-        /// Hooks feed events and loads the current orders, portfolios and positions. It runs at
-        /// construction and again on every connect and disconnect.
+        /// Loads the current orders, portfolios and positions (the feed events are hooked once, in
+        /// the constructor). It runs at construction and again on every connect and disconnect.
         /// </summary>
         private void SubscribeFeed()
         {
-            AppSession.GetFeedClient().NewSecurities += OnNewSecurities;
-            AppSession.GetFeedClient().AddConnectedHandler(connected => Dispatcher.GuiAsync(connected ? (Action)ReloadPortfolios :
-                () => loadingGrid.Visibility = Visibility.Collapsed));
-            AppSession.GetFeedClient().NewPositions += UpdatePositions;
-            AppSession.GetFeedClient().PositionsChanged += UpdatePositions;
-            AppSession.GetFeedClient().OrderChanged += OnOrderChanged;
-            AppSession.GetFeedClient().NewOrders += OnNewOrders;
             orders = AppSession.GetFeedClient().Orders.ToList();
             portfolios = AppSession.GetFeedClient().Portfolios.ToList();
             // Items are added only when missing, so a repeated call does not fill the combo with
@@ -655,6 +655,7 @@ namespace TimeAndSales.Windows
                     instrument.RemoveDepthHandler(OnNewDepthData);
                     instrument.RemoveTicksHandler(OnNewTick);
                     instrument.RemoveSecurityHandler(OnSecurityReceived);
+                    instrument.NewDay -= OnNewDay;
                 }
                 catch
                 {
@@ -683,6 +684,7 @@ namespace TimeAndSales.Windows
                 newInstrument.AddDepthHandler(OnNewDepthData);
                 newInstrument.AddTicksHandler(OnNewTick);
                 newInstrument.AddSecurityHandler(OnSecurityReceived);
+                newInstrument.NewDay += OnNewDay;
                 portfolios = AppSession.GetFeedClient().Portfolios.ToList();
                 if (portfolios.Count != 0 && portfolio == null)
                     portfolio = portfolios[0];
@@ -1084,19 +1086,19 @@ namespace TimeAndSales.Windows
             switch (interval)
             {
                 case HistogramInterval.Contract:
-                    return instrument.Contract.Copy();
+                    return instrument.GetContractCandle().Copy();
                 case HistogramInterval.CurrentDay:
-                    return instrument.CurrDay.Copy();
+                    return instrument.CurrentCandle.Copy();
                 case HistogramInterval.CurrentMonth:
-                    return instrument.CurrMonth.Copy();
+                    return instrument.GetCurrentMonthCandle().Copy();
                 case HistogramInterval.CurrentWeek:
-                    return instrument.CurrWeek.Copy();
+                    return instrument.GetCurrentWeekCandle().Copy();
                 case HistogramInterval.LastDay:
-                    return instrument.LastDay.Copy();
+                    return instrument.GetPreviousDayCandle().Copy();
                 case HistogramInterval.LastMonth:
-                    return instrument.LastMonth.Copy();
+                    return instrument.GetPreviousMonthCandle().Copy();
                 case HistogramInterval.LastWeek:
-                    return instrument.LastWeek.Copy();
+                    return instrument.GetPreviousWeekCandle().Copy();
             }
             return new SyveFen.Candle();
         }
