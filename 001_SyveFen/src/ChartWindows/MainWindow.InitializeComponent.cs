@@ -56,11 +56,11 @@ namespace ChartWindows
 			serverStatusText.MouseDown += ServerStatus_MouseDown; dataFeedStatusText = new TextBlock(); balanceStatusText = new TextBlock();
 			mainTabs = new TabControl();
 			mainTabs.Items.Add(ordersTab = new TabItem { Header = "Orders", Content = ordersList = new ListView { ItemsSource = orders, ItemTemplate = Row("Cancel", Button_Click) } });
-			mainTabs.Items.Add(tradesTab = new TabItem { Header = "Trades", Content = tradesList = new ListView { ItemsSource = MyTrades } });
+			mainTabs.Items.Add(tradesTab = new TabItem { Header = "Trades", Content = tradesList = new ListView { ItemsSource = MyTrades, View = Cols("Id", "Portfolio.AccountID") } });
 			mainTabs.Items.Add(positionsTab = new TabItem { Header = "Positions", Content = positionsList = new OBVENO.Common.Xaml.ExtendedListView { ItemsSource = positions, ItemTemplate = Row("Close", ClosePosition) } });
-			mainTabs.Items.Add(portfoliosTab = new TabItem { Header = "Portfolios", Content = portfoliosList = new OBVENO.Common.Xaml.ExtendedListView { ItemsSource = portfolios } });
+			mainTabs.Items.Add(portfoliosTab = new TabItem { Header = "Portfolios", Content = portfoliosList = new OBVENO.Common.Xaml.ExtendedListView { ItemsSource = portfolios, View = Cols("AccountID") } });
 			mainTabs.Items.Add(logTab = new TabItem { Header = "Statistics", Content = logView = new StatisticsPanel() });
-			mainTabs.Items.Add(notificationsTab = new TabItem { Header = "Log", Content = notificationsListView = new ListView { ItemsSource = logItems } });
+			mainTabs.Items.Add(notificationsTab = new TabItem { Header = "Log", Content = notificationsListView = new ListView { ItemsSource = logItems, View = Cols("StrTime", "Source", "Message") } });
 			// The commands bound below are sent from the lists' context menus, with the selected row as parameter.
 			Commands(portfoliosList, ("Add portfolio", TertiaryRoutedCommand), ("Edit portfolio", PrimaryRoutedCommand), ("Remove portfolio", SecondaryRoutedCommand));
 			Commands(positionsList, ("Close position", QuaternaryRoutedCommand));
@@ -104,6 +104,14 @@ namespace ChartWindows
 			t.SetBinding(TextBlock.TextProperty, new Binding());
 			row.AppendChild(b); row.AppendChild(t);
 			return new DataTemplate { VisualTree = row };
+		}
+
+		// Columns as the older main window's lists have them (header = bound member).
+		private static GridView Cols(params string[] paths)
+		{
+			GridView view = new GridView();
+			foreach (string p in paths) view.Columns.Add(new GridViewColumn { Header = p, DisplayMemberBinding = new Binding(p) });
+			return view;
 		}
 
 		private static void Commands(ListView list, params (string header, ICommand command)[] items)

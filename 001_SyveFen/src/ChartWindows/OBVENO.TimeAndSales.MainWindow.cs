@@ -189,7 +189,7 @@ namespace ChartWindows
                 floating.ApplyVisibility();
             }
             // Rows are only closed or shown and hidden here, and are never saved.
-            foreach (NewsWindow row in Rows)
+            foreach (NewsWindow row in Rows.ToList())
             {
                 if (!Layouts.Contains(row.LayoutName))
                 {
