@@ -44,6 +44,13 @@ public sealed class HotKeyHandler
     /// </summary>
     private Key _currentKey;
 
+    /// <summary>Chords are stored under the names of the actions (HotKeys) they start.</summary>
+    public HotKeyHandler()
+    {
+        _keysPressed = new List<Key>();
+        _hotKeys = Enum.GetValues(typeof(HotKeys)).Cast<HotKeys>().ToDictionary(h => h.ToString());
+    }
+
     /// <summary>
     /// Lock-free subscribe: Combine builds a new delegate and CompareExchange publishes it only if
     /// no other thread replaced the field meanwhile; otherwise the loop retries with the fresh

@@ -211,6 +211,7 @@ public sealed class OiClusterIndicator : SyveFen.Indicators.Indicator
             }
         }
         catch { }
+        base.Delete();
     }
 
     void ProcessTicks(List<OBVENO.Types.Tick> ticks, int barIndex)

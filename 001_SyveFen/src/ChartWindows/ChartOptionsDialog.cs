@@ -1,5 +1,6 @@
 // The indicators dialog (opened from the chart's menu and a panel's settings, written nowhere): adds an offered indicator
-// in a panel of its own, edits the indicators of the chosen panel (all panels without one) and removes them.
+// (the manager's types and the chart settings the old indicators window offered) in a panel of its own, edits the
+// indicators of the chosen panel (all panels without one) and removes them.
 using System;
 using System.Linq;
 using System.Windows;
@@ -9,6 +10,7 @@ using SyveFen.Chartingg;
 using SyveFen.Chartingg.ChartControl;
 using SyveFen.Indicators.other;
 using OBVENO.Indicators;
+using SyveFen.Indicators.IndicatorsParameters;
 
 namespace ChartWindows
 {
@@ -22,12 +24,21 @@ namespace ChartWindows
 		{
 			this.chart = chart;
 			this.panel = panel;
-			ListBox types = new ListBox { ItemsSource = AppSession.GetFeedClient().Indicators.Types, DisplayMemberPath = "Name" };
+			// As the old indicators window listed them; its licence-gated entries (market group, retail OI) stay out.
+			var offered = new IndicatorSettings[] { new MaxLevelSettings(), new ClusterPatternsSettings(), new DynamicLevelsSettings(),
+				new ClusterStatisticSettings(), new MarketProfiliesSettings(), new BigTradesSettings(), new OrderFlowIndicatorSettings(),
+				new SpreadVolumesIndicatorSettings(), new SpeedOfTapeIndicatorSettings(), new MarketPowerSettings(), new MultiMarketPowerSettings(),
+				new OpenInterestIndicatorSettings(), new TapePatternsSettings(), new BidAskSettings(), new DeltaV2Settings(),
+				new SessionDeltaIndicatorSettings(), new TickCounterIndicatorSettings(), new VolumeIndicatorSettings(), new BlackBoxSettings(),
+				new DOMSettings(), new DOMPowerSetting(), new ExternalChartSettings(), new HRangesSettings(), new adEMASettings(), new LRSSettings(),
+				new MCPNFSettings(), new HighLowSettings(), new DailyChangeIndicatorSettings(), new VWAPSettings() }.Where(s => s.IsAvailableForChartBox(chart));
+			ListBox types = new ListBox { DisplayMemberPath = "Item2", ItemsSource = AppSession.GetFeedClient().Indicators.Types
+				.Select(t => Tuple.Create((object)t, t.Name)).Concat(offered.Select(s => Tuple.Create((object)s, s.ToString()))).ToList() };
 			Xceed.Wpf.Toolkit.PropertyGrid.PropertyGrid grid = new Xceed.Wpf.Toolkit.PropertyGrid.PropertyGrid();
 			indicators.SelectionChanged += (s, e) => grid.SelectedObject = (indicators.SelectedItem as Tuple<IPanel, object>)?.Item2;
 			grid.PropertyValueChanged += (s, e) => chart.DrawNow(ChartChangedArgs.Indicators);
 			Button add = new Button { Content = "Add" };
-			add.Click += (s, e) => { if (types.SelectedItem is IndicatorTypeInfo info) Add(info); };
+			add.Click += (s, e) => { object o = (types.SelectedItem as Tuple<object, string>)?.Item1; if (o is IndicatorTypeInfo info) Add(info); else if (o is IndicatorSettings set) Add(set); };
 			Button remove = new Button { Content = "Remove" };
 			remove.Click += (s, e) => { if (indicators.SelectedItem is Tuple<IPanel, object> item) Remove(item); };
 			Grid root = new Grid();
@@ -37,6 +48,8 @@ namespace ChartWindows
 			Grid.SetColumn(grid, 2);
 			root.Children.Add(grid);
 			Content = root;
+			// As the old window's OK did: chart settings' indicators reload what their edited settings ask for.
+			Closed += (s, e) => { foreach (var p in chart.Data.Panels.ToArray()) if (p.GetType() == typeof(SyveFen.Indicators.other.Panel)) ((SyveFen.Indicators.other.Panel)p).Indicator.Apply(); };
 			Refresh();
 		}
 
@@ -61,7 +74,18 @@ namespace ChartWindows
 			Indicator indicator = info.CreateIndicator();
 			indicator.DataProvider = chart.Data.CreateDataProvider(null);
 			IndicatorPanel target = new IndicatorPanel((chart.Data.Panels.Count + 1).ToString());
+			indicator.Panel = target.Id; // saved with the indicator: a loaded template rebuilds its panel under this id
 			target.AddIndicator(indicator);
+			chart.Data.AddPanel(target);
+			chart.DrawNow(ChartChangedArgs.Panels);
+			Refresh();
+		}
+
+		// A chart setting builds its own panel, as a template's settings do.
+		private void Add(IndicatorSettings settings)
+		{
+			SyveFen.Indicators.other.Panel target = settings.GetPanel(chart);
+			target.Indicator.Init();
 			chart.Data.AddPanel(target);
 			chart.DrawNow(ChartChangedArgs.Panels);
 			Refresh();

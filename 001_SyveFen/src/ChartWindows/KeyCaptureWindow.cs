@@ -137,6 +137,7 @@ namespace ChartWindows
 			{
 				HotKeysViewModel.Current.AddKey(this.actionName, chord);
 			}
+			HotKeysViewModel.SaveKeys();
 			// A fresh list is created because the stored chord keeps a reference to the old one.
 			this.keys = new List<Key>();
 			base.Close();

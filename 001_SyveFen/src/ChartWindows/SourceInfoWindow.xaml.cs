@@ -20,7 +20,7 @@ namespace ChartWindows
             InitializeComponent();
             connections = sources ?? new Dictionary<string, IConnectionParams>();
             if (sources == null)
-                foreach (IConnectionParams p in new IConnectionParams[] { new CQGConnectionParams(), new RithmicConnectionParams(), new RithmicPlusConnectionParams(), new IBConnectionParams(), new IQFeedConnectionParams(), new OECConnectionParams(), new NinjaConnectionParams(), new PlazaConnectionParams(), new QuikConnectionParams(), new SmartComConnectionParams(), new TransaqConnectionParams(), new SBEConnectionParams(), new FixConnectionParams(), new BlackwoodConnectionParams(), new T4ConnectionParams(), new TTConnectionParams() })
+                foreach (IConnectionParams p in new IConnectionParams[] { new CQGConnectionParams(), new RithmicConnectionParams(), new RithmicPlusConnectionParams(), new IBConnectionParams(), new IQFeedConnectionParams(), new OECConnectionParams(), new NinjaConnectionParams(), new PlazaConnectionParams(), new QuikConnectionParams(), new SmartComConnectionParams(), new TransaqConnectionParams(), new SBEConnectionParams(), new FixConnectionParams(), new BlackwoodConnectionParams(), new T4ConnectionParams(), new TTConnectionParams(), new DemoParams() })
                     if (!connections.ContainsKey(p.Type)) connections.Add(p.Type, p);
             SourceList.ItemsSource = connections.Keys;
         }

@@ -18,8 +18,7 @@ namespace SyveFen.ConnectionWindows
 
         IDataFeedConnector GetDataFeedConnector();
         /// <summary>
-        /// Pass true for changeConnection to edit an existing connection rather than create a new
-        /// one.
+        /// Pass true to open the dialog for a new connection, false to edit this one.
         /// </summary>
         void ShowConnectionWindow(Window parent, bool changeConnection);
         string Type { get; }

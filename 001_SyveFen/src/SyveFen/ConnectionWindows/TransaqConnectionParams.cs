@@ -21,6 +21,7 @@ namespace SyveFen.ConnectionWindows
     {
         #region Fields
         event Action<bool> isDataSourceChanged;
+        [Newtonsoft.Json.JsonIgnore]
         public readonly TransaqConnector.TransaqConnector Connector = new TransaqConnector.TransaqConnector();
         /// <summary>
         /// Starts at the enum's default value until set.
