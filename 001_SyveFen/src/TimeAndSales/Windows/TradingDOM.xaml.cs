@@ -955,7 +955,7 @@ namespace TimeAndSales.Windows
             if (IsDesignMode())
                 return;
 
-            var window = new ColumnEditorWindow(domControl);
+            var window = new ChartWindows.SettingsWindow(domControl); // the fuller column editor (ConfigForm is its older copy)
             window.Owner = this;
             window.Show();
         }
