@@ -335,7 +335,7 @@ public sealed class BigTradesIndicator2 : Indicator
             return false;
         }
         else
-            return time > time.Date + timeTo || time < time.Date + timeFrom;
+            return time >= time.Date + timeFrom || time <= time.Date + timeTo;
     }
     private void AddTrade(BigTrade trade, int bar)
     {

@@ -63,8 +63,6 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
 
         // Any settings change rebuilds both series and recalculates from scratch through Load.
         Settings.OnChange += (p, t) => Load();
-
-        chartCore.Data.CandleCreator.AddCandleUpdatingHandler(this.OnNewObvenoCandle);
     }
 
     private void Load()

@@ -572,6 +572,16 @@ public sealed class ClusterBigTradeIndicator : SyveFen.Indicators.Indicator
 		}
 	}
 
+	public override void Delete()
+	{
+		try
+		{
+			_instrument.RemoveBigTradesHandler(RequestBigTrade);
+		}
+		catch { }
+		base.Delete();
+	}
+
 	private void Settings_OnChange(object? sender, EventArgs e)
 	{
 		// A settings change only triggers a recalculation through Refresh. The cloned height set

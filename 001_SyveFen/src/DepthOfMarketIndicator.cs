@@ -334,9 +334,9 @@ public sealed class DepthOfMarketIndicator : Indicator
 				int askShare = Convert.ToInt32(width - bidShare);
 				int barY = scale.plotArea.Y + scale.plotArea.Height - 13;
 				rectangle = new Rectangle(new Point(Convert.ToInt32(scale.plotArea.Width - width), barY), new Size(askShare, 13));
-				graphics.FillRectangle(ColorHelper.GetGradientBrushOpacility(domsettings.BuyColor, ColorHelper.To(container.Settings.BackGround), 30.0, 100, true), rectangle);
+				graphics.FillRectangle(ColorHelper.GetGradientBrushOpacility(domsettings.SellColor, ColorHelper.To(container.Settings.BackGround), 30.0, 100, true), rectangle);
 				Rectangle bidRectangle = new Rectangle(new Point(scale.plotArea.Width - bidShare, barY), new Size(bidShare, 13));
-				graphics.FillRectangle(ColorHelper.GetGradientBrushOpacility(domsettings.SellColor, ColorHelper.To(container.Settings.BackGround), 30.0, 100, true), bidRectangle);
+				graphics.FillRectangle(ColorHelper.GetGradientBrushOpacility(domsettings.BuyColor, ColorHelper.To(container.Settings.BackGround), 30.0, 100, true), bidRectangle);
 				graphics.DrawString(Chart.Data.Instrument.Depth.askVolume.ToString(CultureInfo.InvariantCulture), container.labelFont, new SolidBrush(domsettings.SellColor), rectangle, DrawingHelpers.NoWrapRightStringFormat);
 				graphics.DrawString(Chart.Data.Instrument.Depth.bidVolume.ToString(CultureInfo.InvariantCulture), container.labelFont, new SolidBrush(domsettings.BuyColor), bidRectangle, DrawingHelpers.NoWrapLeftStringFormat);
 			}
@@ -362,8 +362,8 @@ public sealed class DepthOfMarketIndicator : Indicator
 			catch
 			{
 			}
-			base.Delete();
 		}
+		base.Delete();
 	}
 
 	/// <summary>

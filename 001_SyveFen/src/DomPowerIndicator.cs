@@ -58,8 +58,6 @@ public sealed class DomPowerIndicator : Indicator
             Refresh();
         };
         State = string.Empty;
-        // This realtime handler is added here and again each time MarketDepthDelta finishes;
-        // Delete removes one subscription per call.
         _createdOnTimeframe.AddDepthHandler(new DepthEventsHandler(MarketDepthDeltaRealtime));
     }
 
@@ -276,7 +274,6 @@ public sealed class DomPowerIndicator : Indicator
             }
 
             State = string.Empty;
-            _createdOnTimeframe.AddDepthHandler(new DepthEventsHandler(MarketDepthDeltaRealtime));
         }
         catch (Exception ex)
         {

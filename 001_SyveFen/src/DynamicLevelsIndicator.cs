@@ -234,7 +234,7 @@ public sealed class DynamicLevelsIndicator : Indicator
 		// red for negative, green for positive.
 		if (st.Type == MiddleClusterType.Delta)
 		{
-			if (Math.Abs(sessioncandle.MaxNegativeDeltaLevel.Vol) > Math.Abs(sessioncandle.MaxPositiveDeltaLevel.Vol))
+			if (Math.Abs(sessioncandle.MaxNegativeDeltaLevel.Delta) > Math.Abs(sessioncandle.MaxPositiveDeltaLevel.Delta))
 			{
 				maxLevel = sessioncandle.MaxNegativeDeltaLevel;
 				gammaText = maxLevel.Delta.ToString();

@@ -30,6 +30,7 @@ public sealed class HighLowTapeIndicator : SyveFen.Indicators.Indicator
         {
             currentHigh = currentLow = 0;
             prevDayMedian = 0;
+            lastDate = default(DateTime);
             DataSerieses[0].Width = DataSerieses[1].Width = DataSerieses[2].Width = DataSerieses[3].Width =((HighLowSettings)Settings).Width;
             Refresh();
         };

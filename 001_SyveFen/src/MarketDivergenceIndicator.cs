@@ -728,6 +728,16 @@ public sealed class MarketDivergenceIndicator : Indicator
         }
     }
 
+    public override void Delete()
+    {
+        try
+        {
+            this.instrument.RemoveBigTradesHandler(new Instrument2.BigTradeHandler(this.OnBigTradesUpdated));
+        }
+        catch { }
+        base.Delete();
+    }
+
     private void RequestHistoryCallback(object o)
     {
         this.RequestHistory();

@@ -242,6 +242,16 @@ public sealed class MarketPowerIndicator : Indicator
 	   this._data2.Width = mp.width;
 	   this.CalculateMaxMin(i);
 	  }
+	public override void Delete()
+	{
+		try
+		{
+			this.instrument.RemoveBigTradesHandler(new Instrument2.BigTradeHandler(QuerySetUpdate));
+			this.instrument.RemoveTradeHandler(new Instrument2.TradeCallback(OnNewTrade));
+		}
+		catch { }
+		base.Delete();
+	}
 	/// <summary>
 	/// Zeroes every series and the max/min ranges, then replays the stored trades with bUpdate
 	/// false so that none of them is added to _trades again.

@@ -342,6 +342,17 @@ public sealed class MultiMarketPowerIndicator : Indicator
         CalculateMaxMin(bar);
     }
 
+    public override void Delete()
+    {
+        try
+        {
+            _instrument.RemoveBigTradesHandler(new Instrument2.BigTradeHandler(OnReceiveMiltiDayBigTrade));
+            _instrument.RemoveTradeHandler(new Instrument2.TradeCallback(OnNewBigTrade));
+        }
+        catch { }
+        base.Delete();
+    }
+
     #endregion
 
     #region Private methods

@@ -30,7 +30,7 @@ public sealed class OiClusterIndicator : SyveFen.Indicators.Indicator
     private int lastOpenInterest;
     private readonly List<OBVENO.Types.Tick> pendingTicks;
     private DateTime lastTickTime;
-    private int rowHeight;
+    private int rowHeight = 15; // 60-pixel clusters panel / 4 rows, as MarketInterestSettings._height
 
     public OiClusterIndicator(CandleCreator candleCreator, string name, ChartCore chart, OIAnalyzerSettings settings)
         : base(candleCreator, name, chart)
@@ -43,6 +43,7 @@ public sealed class OiClusterIndicator : SyveFen.Indicators.Indicator
         this.DataSerieses.Add(this.series);
         this.Settings = settings.Clone();
         this.Settings.OnChange += OISettingsChanged;
+        ((OIAnalyzerSettings)this.Settings).AddSettingsChanged(RebuildFromTicks);
         this.pendingLoad = true;
     }
 
@@ -211,6 +212,7 @@ public sealed class OiClusterIndicator : SyveFen.Indicators.Indicator
             }
         }
         catch { }
+        ((OIAnalyzerSettings)this.Settings).RemoveSettingsChanged(RebuildFromTicks);
         base.Delete();
     }
 

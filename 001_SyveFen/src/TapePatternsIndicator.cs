@@ -204,8 +204,7 @@ public sealed class TapePatternsIndicator : Indicator
     {
         if (_settings.UseTimeFilter)
         {
-            // When TimeFrom >= TimeTo the window wraps past midnight, and that branch compares raw
-            // times without the chart time zone shift.
+            // When TimeFrom >= TimeTo the window wraps past midnight.
             if (_settings.TimeFrom < _settings.TimeTo)
             {
                 if ((lastTime.AddHours(_chart.Data.TimeZone)) < lastTime.AddHours(_chart.Data.TimeZone).Date + (_settings.TimeFrom))
@@ -217,7 +216,7 @@ public sealed class TapePatternsIndicator : Indicator
                     return;
                 }
             }
-            else if (!(lastTime >= lastTime.Date + (_settings.TimeFrom) || lastTime <= lastTime.Date + (_settings.TimeTo)))
+            else if (!(lastTime.AddHours(_chart.Data.TimeZone) >= lastTime.AddHours(_chart.Data.TimeZone).Date + (_settings.TimeFrom) || lastTime.AddHours(_chart.Data.TimeZone) <= lastTime.AddHours(_chart.Data.TimeZone).Date + (_settings.TimeTo)))
             {
                 return;
             }
