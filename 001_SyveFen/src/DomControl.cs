@@ -83,6 +83,8 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 
 	private List<OBVENOMarketDepthEventArgs> askBookSnapshot = new List<OBVENOMarketDepthEventArgs>();
 
+	private List<OBVENOMarketDepthEventArgs> bidBookSnapshot = new List<OBVENOMarketDepthEventArgs>();
+
 	private readonly List<Pair<int, int>> limitColumnRanges = new List<Pair<int, int>>();
 
 	private List<Order> allOrders = new List<Order>();
@@ -538,6 +540,7 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 			{
 				List<OBVENOMarketDepthEventArgs> obj2 = bidBook;
 				Monitor.Enter(obj2, ref on2);
+				bidBookSnapshot = bidBook.GetRange(0, bidBook.Count);
 			}
 			finally
 			{
@@ -1606,7 +1609,7 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 		{
 			return null;
 		}
-		return bidBook.FirstOrDefault(level => (decimal)level.price * TickSize == e);
+		return bidBookSnapshot.FirstOrDefault(level => (decimal)level.price * TickSize == e);
 	}
 
 	public decimal GetHighPrice()

@@ -325,7 +325,7 @@ namespace SyveFen.Chartingg
                                             continue;
                                         }
                                     }
-                                    else if (candle.BeginTime < candle.BeginTime.Date + set.SessionStart && candle.BeginTime > candle.BeginTime.Date + set.SessionEnd)
+                                    else if (candle.BeginTime.AddHours((double)Data.TimeZone) < candle.BeginTime.AddHours((double)Data.TimeZone).Date + set.SessionStart && candle.BeginTime.AddHours((double)Data.TimeZone) > candle.BeginTime.AddHours((double)Data.TimeZone).Date + set.SessionEnd)
                                     {
                                         continue;
                                     }

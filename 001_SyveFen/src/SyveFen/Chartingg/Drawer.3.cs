@@ -366,14 +366,14 @@ namespace SyveFen.Chartingg
                                 left += Parameters.candleCount;
 
                             if (lbPr.alignment == LabelStyle.TextAlign.Center) // По центру
-                                left = Convert.ToInt32((left + Parameters.candleCount / 2d) - bounds.Width);
+                                left = Convert.ToInt32((left + Parameters.candleCount / 2d) - bounds.Width / 2);
                             // The label's height field is added as a horizontal offset, and width
                             // was added as a vertical offset above, so the two fields are used
                             // swapped.
                             left += lbPr.height;
 
                             var cell = new Rectangle(left, top, (int)bounds.Width, (int)bounds.Height);
-                            FillRectangleIfChanged(g, new SolidBrush(lbPr.backColor), cell);
+                            FillRectangleIfChanged(g, new SolidBrush(lbPr.borderColor), cell);
                             g.DrawRectangle(new Pen(lbPr.foreColor), cell);
 
                             g.DrawString(lbPr.subtitle, lbPr.font,
@@ -609,15 +609,14 @@ namespace SyveFen.Chartingg
                             // не рисуем лишние линии сетки
                             if (firstvisual > 0)
                             {
-                                // Two neighbouring bars that start in the same hour and minute get
-                                // no grid line; seconds and dates are ignored, so bars on
-                                // different days at the same clock time are also skipped.
+                                // Two neighbouring bars that start in the same minute of the same
+                                // day get no grid line; seconds are ignored.
                                 if (Data.Candles[firstvisual].BeginTime.Minute ==
                                     Data.Candles[firstvisual - 1].BeginTime.Minute &&
                                     Data.Candles[firstvisual].BeginTime.Hour ==
                                     Data.Candles[firstvisual - 1].BeginTime.Hour &&
-                                    Data.Candles[firstvisual].BeginTime.Hour ==
-                                    Data.Candles[firstvisual - 1].BeginTime.Hour)
+                                    Data.Candles[firstvisual].BeginTime.Date ==
+                                    Data.Candles[firstvisual - 1].BeginTime.Date)
                                 {
                                     continue;
                                 }

@@ -413,7 +413,7 @@ namespace SyveFen.Chartingg
 							if (Parameters.clusterType == ClusterType.BidAsk && maxBidAsk != 0)
 							{
 								bidPercent = info.Bid * 100d / maxBidAsk;
-								askPercent = info.Bid * 100d / maxBidAsk;
+								askPercent = info.Ask * 100d / maxBidAsk;
 								bidWidth = Convert.ToInt32(info.Bid * (bidAreaWidth - 1) / maxBidAsk);
 								askWidth = Convert.ToInt32(info.Ask * (askAreaWidth - 1) / maxBidAsk);
 							}
@@ -437,8 +437,8 @@ namespace SyveFen.Chartingg
 							{
 								bidRect = new Rectangle(new Point(GetLayout().plotArea.X, top), new Size(50, rowHeight));
 								askRect = new Rectangle(new Point(GetLayout().plotArea.X + 50, top), new Size(50, rowHeight));
-								askBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, 30.0, 100, Parameters.showDelta);
-								bidBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(AskColor, FadeColor, 30.0, 100, Parameters.showDelta);
+								askBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(AskColor, FadeColor, 30.0, 100, Parameters.showDelta);
+								bidBrush = (SolidBrush)ColorHelper.GetGradientBrushOpacility(BidColor, FadeColor, 30.0, 100, Parameters.showDelta);
 							}
 							if (info.Bid != 0)
 							{

@@ -134,7 +134,7 @@ namespace SyveFen.Chartingg
             // edge. For example, with a cluster width of 20 and a bar at x = 100, the left edge is
             // at 90 and the right edge at 100.
             var koefRectangleWidth = Parameters.clusterWidth / 2;
-            var candleLeft = this.Core.Coordinates.FindColumnAt(this.Core.KeysWorker.НомерОтображенногоСтолбца) - koefRectangleWidth;
+            var candleLeft = this.Core.Coordinates.FindColumnAt(this.Core.KeysWorker.НомерСтолбцагдебыламышь) - koefRectangleWidth;
             var candleRight = candleLeft + koefRectangleWidth;
 
             // Markers for all series are drawn on this single x position, so every value of the

@@ -651,6 +651,8 @@ namespace SyveFen.DrawingObjects
                 if (_lastrequestedfirst != _firstTime || _lastrequestedsecond != _secondTime)
                 {
                     _instrument.GetBigTrades(_firstTime, _secondTime, _bigTradesReceiver.ReceiverId, 0, 0);
+                    _lastrequestedfirst = _firstTime;
+                    _lastrequestedsecond = _secondTime;
                 }
             }
 

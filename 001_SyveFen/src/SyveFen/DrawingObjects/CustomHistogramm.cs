@@ -1252,6 +1252,7 @@ namespace SyveFen.DrawingObjects
             VisualizationMode = settings.VisualizationMode;
             WidthFactor = settings.WidthFactor;
             MaxLevelColor = settings.MaxLevelColor;
+            ShowMaximumLevel = settings.ShowMaximumLevel;
             FilterColor = settings.FilterColor;
             MinFilter = settings.MinFilter;
             MaxFilter = settings.MaxFilter;

@@ -133,7 +133,7 @@ namespace SyveFen.DrawingObjects
                 // The line and the move area start at the price axis and end at the same point, so
                 // the volume offset is removed from their left edge.
                 g.DrawLine(new Pen(tempColor), ПравыйНижнийУгол.X, priceY, ПравыйНижнийУгол.X - width + additionalWidthFromVolume, priceY);
-                _moveAreaRect = new Rectangle(ПравыйНижнийУгол.X - width + additionalWidthFromVolume, priceY - 2, width + additionalWidthFromVolume, 4);
+                _moveAreaRect = new Rectangle(ПравыйНижнийУгол.X - width + additionalWidthFromVolume, priceY - 2, width - additionalWidthFromVolume, 4);
                 // From right to left the marker is laid out as a 70-pixel label, a 25-pixel
                 // quantity box and a 14-pixel cancel box, all 14 pixels high and centred on the
                 // price row.

@@ -218,17 +218,17 @@ namespace SyveFen.DrawingObjects
 
                 if (Parameters.BarsType == BarsType.Clusters)
                 {
-                    StartY = Coordinates.GetRowY(Convert.ToInt32(level_min), true);
+                    StartY = Coordinates.GetRowY(Convert.ToInt32(level_min - 1), true);
                     EndY = Coordinates.GetRowY(Convert.ToInt32(level_max), true);
 
                     Y3 = Coordinates.GetRowY(Convert.ToInt32(kj), true);
-                    Y2 = Coordinates.GetRowY(Convert.ToInt32(gg), true);
+                    Y2 = Coordinates.GetRowY(Convert.ToInt32(gg - 1), true);
                 }
                 else
                 if (Parameters.BarsType != BarsType.Line)
                 {
-                    // For non-cluster charts one level is subtracted at the bottom so the lowest
-                    // price level is included in the box.
+                    // In every mode one level is subtracted at the bottom so the lowest price
+                    // level is included in the box.
                     StartY = Coordinates.GetRowYClamped(Convert.ToInt32(level_min - 1), true, false);
                     EndY = Coordinates.GetRowYClamped(Convert.ToInt32(level_max), true, false);
 

@@ -379,6 +379,7 @@ namespace SyveFen.DrawingObjects
                     Style = DefaultStyle;
 					Width = DefaultWidth;
 					Ray = DefaultIsRay;
+					StartLineAsArrow = DefaultStartAsArrow; EndLineAsArrow = DefaultEndAsArrow;
 					FirstPos = SecondPos = Parameters.bottomMargin;
 					_firstTime = _secondTime = this.GetTimeByPos(FirstPos);
 					Owner = panel;
@@ -414,6 +415,7 @@ namespace SyveFen.DrawingObjects
                 SecondPos = Parameters.bottomMargin;
                 _secondTime = this.GetTimeByPos(SecondPos);
                 SecondPrice = Owner == null ? Parameters.topMargin : ((IPanel)Owner).GetValueByY(e.Y);
+                this.UpdateDiff();
             }
             if (_pressedElement != Selection.NONE)
             {
@@ -438,13 +440,12 @@ namespace SyveFen.DrawingObjects
                     this.UpdateDiff();
                     return true;
                 }
-                // Dragging the second point does not refresh BarsDiff, so the span updates only on
-                // the next drag of the first point or of the whole line.
                 if (_pressedElement == Selection.SecondRect)
                 {
                     SecondPos = Parameters.bottomMargin;
                     _secondTime = this.GetTimeByPos(SecondPos);
                     SecondPrice = Owner == null ? Parameters.topMargin : ((IPanel)Owner).GetValueByY(e.Y);
+                    this.UpdateDiff();
                     return true;
                 }
                 // A whole-line drag shifts both points by the mouse's change in bar and price
