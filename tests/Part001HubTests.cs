@@ -60,7 +60,9 @@ namespace Tests.Part001
             public IEntityFactory Factory { get; set; }
             public IEnumerable<string> GetRoutes(Security security) => null;
             public IEnumerable<Portfolio> GetPortfolios(Security security) => null;
-            public void SubscribeToMarketData(Security security, SubscriptionType subscriptionTypes) { }
+            public readonly List<Security> Subs = new List<Security>();
+            public void SubscribeToMarketData(Security security, SubscriptionType subscriptionTypes) => Subs.Add(security);
+            public void Found(SecurityFilter f, params Security[] s) => SearchSecuritiesResult(f, null, s);
             public void Fill(Order o) { o.Unfilled = 0; o.State = OrderStates.Done; OrderChanged(o); }
             public void Orders2(params Order[] o) => NewOrders(o);
             public void Positions2(bool added, params Position[] p) { if (added) NewPositions(p); else PositionsChanged(p); }
@@ -329,17 +331,23 @@ namespace Tests.Part001
             Assert.Single(hub.Positions, p => p.Security == net);
         }
 
-        // Orders on a spread are held by the hub and go out as market orders once the spread's price reaches them
-        // (buy stop on the short price, sell stop on the long price); a sent one is not sent again.
-        [Fact]
-        public void SpreadStopOrdersSentWhenPriceReached()
+        // A joined broker with portfolio A1 and a spread registered with the hub, with its net security.
+        private static (TradingCore, Broker, Portfolio, SpreadCalculator, Security) SpreadJoined()
         {
             var (hub, b) = Joined();
             var pf = new Portfolio { AccountID = "A1" };
             b.Portfolio2(pf);
             var spread = Spread();
             hub.RegisterInstrument(spread);
-            var net = hub.FindSecurityByInstrument(spread);
+            return (hub, b, pf, spread, hub.FindSecurityByInstrument(spread));
+        }
+
+        // Orders on a spread are held by the hub and go out as market orders once the spread's price reaches them
+        // (buy stop on the short price, sell stop on the long price); a sent one is not sent again.
+        [Fact]
+        public void SpreadStopOrdersSentWhenPriceReached()
+        {
+            var (hub, b, pf, spread, net) = SpreadJoined();
             Order buy = new Order { Portfolio = pf, Security = net, Type = OrderTypes.Stop, Direction = OrderDirections.Buy, QuantityToFill = 1, TriggerPrice = 10 },
                 sell = new Order { Portfolio = pf, Security = net, Type = OrderTypes.Stop, Direction = OrderDirections.Sell, QuantityToFill = 1, TriggerPrice = 5 };
             hub.NewOrders += o => { };
@@ -356,6 +364,42 @@ namespace Tests.Part001
             hub.OrderChanged += o => updated.Add(o);
             Price(12, 12);
             Assert.DoesNotContain(buy, updated);
+        }
+
+        // A hub search on a portfolio's connector: another search's result on that connector passes by; its own result
+        // is raised and its one security subscribed.
+        [Fact]
+        public void SearchThroughPortfolioConnector()
+        {
+            var (hub, b) = Joined();
+            var pf = new Portfolio { AccountID = "A1" };
+            b.Portfolio2(pf);
+            var got = new List<SecurityFilter>();
+            hub.SearchSecuritiesResult += (f, e, s) => got.Add(f);
+            SecurityFilter mine = new SecurityFilter { Code = "ES" }, other = new SecurityFilter { Code = "NQ" };
+            hub.SearchSecurities(mine, pf);
+            b.Found(other, new Security { Code = "NQ" });
+            var es = new Security { Code = "ES" };
+            b.Found(mine, es);
+            Assert.Equal(new[] { mine }, got);
+            Assert.Equal(new[] { es }, b.Subs);
+        }
+
+        // An OCO leg held by the hub and moved locally (ChangeOrderPrice) still cancels its other leg when it is done.
+        [Fact]
+        public void LocallyModifiedOcoLegStillCancelsTheOther()
+        {
+            var (hub, b, pf, spread, net) = SpreadJoined();
+            Order stop = O(pf, net, OrderTypes.Stop, "G"), limit = O(pf, net, OrderTypes.Limit, "G");
+            stop.TriggerPrice = 10;
+            hub.NewOrders += o => { };
+            hub.RegisterOrder(stop);
+            hub.RegisterOrder(limit);
+            hub.ChangeOrderPrice(stop, 12);
+            Assert.Equal(12m, stop.TriggerPrice);
+            stop.State = OrderStates.Done;
+            b.Orders2(stop);
+            Assert.True(WaitFor(() => limit.State == OrderStates.Done));
         }
     }
 }

@@ -57,18 +57,18 @@ namespace ChartWindows
                         };
                         // The rows are built before the dialog opens, so the file holds the
                         // candles as they were at the click, even if more arrive while the dialog
-                        // is open. Prices are stored as tick counts and multiplied by the
-                        // instrument's tick size; for example, a Close of 41250 with a tick size
-                        // of 0.25 is written as 10312.5.
+                        // is open. Prices are stored as counts of the chart's price step (tick
+                        // size times chart scale) and multiplied by it; for example, a Close of
+                        // 41250 with a step of 0.25 is written as 10312.5.
                         var fc =
                             new List<string>(
                                 this.Chart.Data.Candles.Select(id => string.Format(
                                     "{0}, {1}, {2}, {3}, {4}",
                                     id.BeginTime.ToString("yy/MM/dd HH:mm:ss"),
-                                    id.Open * Chart.Data.Instrument.TickSize,
-                                    id.High * Chart.Data.Instrument.TickSize,
-                                    id.Low * Chart.Data.Instrument.TickSize,
-                                    id.Close * Chart.Data.Instrument.TickSize)));
+                                    id.Open * Chart.Parameters.minPriceStep,
+                                    id.High * Chart.Parameters.minPriceStep,
+                                    id.Low * Chart.Parameters.minPriceStep,
+                                    id.Close * Chart.Parameters.minPriceStep)));
 
                         var saveFileDialog = tdg;
                         var result = saveFileDialog.ShowDialog();

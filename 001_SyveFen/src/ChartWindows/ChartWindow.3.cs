@@ -129,6 +129,12 @@ namespace ChartWindows
 				// IsDisposed can see teardown while events are still arriving.
 				this.Chart.IsDisposed = true;
 				this.Chart.Data.UnsubscribeInstrumentEvents();
+				// The depth and security handlers the constructor added are taken off, as UpdateInstrument does.
+				if (!this.Chart.Data.HasLiveSource())
+				{
+					this.Chart.Data.Instrument.RemoveDepthHandler(new DepthEventsHandler(this.OnMarketDepthChanged));
+					this.Chart.Data.Instrument.RemoveSecurityHandler(new Action<Instrument2, Security, IDataFeedConnector>(this.OnInstrumentUpdated));
+				}
 				this.Chart.KeysWorker.Unsubscribe();
 				this.chartRefresher.StopRedrawThread();
 				bool flag = this.eventSource != null;

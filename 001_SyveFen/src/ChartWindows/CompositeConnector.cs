@@ -117,21 +117,6 @@ namespace ChartWindows
         {
             var connector = this.FindConnector(order.Portfolio);
 
-            lock (this.ocoOrders)
-            {
-                if (!String.IsNullOrEmpty(newOrder.OCOGroup))
-                {
-                    this.ocoOrders.Add(newOrder);
-                }
-            }
-
-            lock (this.modificationPairs)
-            {
-                // The old/new pair is recorded before any branch returns, so even edits that stay
-                // local are tracked.
-                this.modificationPairs.Add(new Pair<Order, Order>(order, newOrder));
-            }
-
             lock (this.conditionalOrders)
             {
                 if (this.conditionalOrders.Contains(order))
@@ -154,6 +139,20 @@ namespace ChartWindows
                     this.RaiseOrderUpdated(order);
                     return;
                 }
+            }
+
+            lock (this.ocoOrders)
+            {
+                if (!String.IsNullOrEmpty(newOrder.OCOGroup))
+                {
+                    this.ocoOrders.Add(newOrder);
+                }
+            }
+
+            lock (this.modificationPairs)
+            {
+                // Only an edit sent to the connector pairs old and new; a local edit keeps its order.
+                this.modificationPairs.Add(new Pair<Order, Order>(order, newOrder));
             }
 
             connector.ModifyOrder(order, newOrder);

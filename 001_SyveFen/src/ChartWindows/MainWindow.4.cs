@@ -471,9 +471,9 @@ namespace ChartWindows
 						window.RestoreWindowState();
 						ConnectionProfiles.Add(window);
 					};
-					// One callback is registered for each spread leg still missing history. If
-					// several legs are pending, completeAction runs once per leg, and so opens one
-					// window per leg. If no leg is pending, no window is opened.
+					// One callback is registered for each spread leg still missing history. The
+					// calculator reports only once every leg is loaded, so a valid spread then opens
+					// its window at once.
 					foreach (var ins in structuresStack.GetInstruments())
 					{
 						if(ins.IsLoaded)
@@ -485,6 +485,8 @@ namespace ChartWindows
 						AppSession.GetSoundPlayer().SubscribeInstrument(ins.InstrumentId);
 
 					}
+					if (structureIsOk && structuresStack.GetInstruments().All(ins => ins.IsLoaded))
+						Dispatcher.GuiAsync(completeAction);
 				};
 				Spread.AddResultListener(SpreadValidateSyntaxCompleted);
 				Spread.StartCalculation();

@@ -55,14 +55,13 @@ namespace ChartWindows
 					return;
 				}
 
-				// The handler unsubscribes itself on the first result it receives, even when that
-				// result is for a different filter, so a concurrent search on the same connector
-				// can cause this request's result to be missed.
+				// The handler unsubscribes itself on its own filter's result; results of other
+				// searches on the same connector pass it by.
 				void OnFilterResult(SecurityFilter result, Exception error, IEnumerable<Security> found)
 				{
-					connector.SearchSecuritiesResult -= OnFilterResult;
 					if (result.Equals(filter))
 					{
+						connector.SearchSecuritiesResult -= OnFilterResult;
 						securityFilterHandlers.SafeInvoke(result, error, found);
 
 						// Market data is subscribed only when the search is unambiguous; zero or

@@ -608,8 +608,7 @@ namespace TimeAndSales.Windows
         }
 
         /// <summary>
-        /// The quantity comes from qtyInput and is saved as 0 when the input is empty; TIF is
-        /// stored as the combo index.
+        /// The quantity saved is the one orders use; TIF is stored as the combo index.
         /// </summary>
         public SyveFen.TradingDOMSettings CreateSettings()
         {
@@ -619,7 +618,7 @@ namespace TimeAndSales.Windows
             settings.Left = Left;
             settings.Top = Top;
             settings.Template = domControl.CreateTemplate();
-            settings.Qty = qtyInput.Value.HasValue ? qtyInput.Value.Value : 0;
+            settings.Qty = quantity;
             settings.TIF = timeInForceCombo.SelectedIndex;
             settings.TopMost = Topmost;
             return settings;
@@ -853,8 +852,8 @@ namespace TimeAndSales.Windows
 
                 var direction = orderTypeCombo.SelectedIndex > 2 ? OrderDirections.Sell : OrderDirections.Buy;
                 var expiryDate = expirationMode == SyveFen.TradingModule.TIF.GTC ? DateTime.MaxValue : DateTime.Today;
-                // A trigger price is taken only for stop-limit orders, and otherwise is 0.
-                var triggerPrice = type == OrderTypes.StopLimit && triggerPriceInput.Value.HasValue
+                // A trigger price is taken for stop and stop-limit orders, and otherwise is 0.
+                var triggerPrice = (type == OrderTypes.Stop || type == OrderTypes.StopLimit) && triggerPriceInput.Value.HasValue
                     ? triggerPriceInput.Value.Value
                     : 0m;
 
