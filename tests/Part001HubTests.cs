@@ -71,12 +71,12 @@ namespace Tests.Part001
 
         private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        internal static (TradingCore, Broker) Joined()
+        internal static (TradingCore, Broker) Joined(TradingCore joinTo = null)
         {
             // Under Mono the first call into the order sounds fails on AppSession's WPF field; later calls end in
             // PlaySound's own catch.
             try { SyveFen.other.SoundsSettings.OrderPlaced(); } catch (TypeLoadException) { }
-            var hub = new TradingCore();
+            var hub = joinTo ?? new TradingCore();
             var b = new Broker();
             var st = Activator.CreateInstance(typeof(TradingCore).GetNestedType("ConnectState", BindingFlags.NonPublic));
             st.GetType().GetField("owner").SetValue(st, hub);
@@ -122,33 +122,38 @@ namespace Tests.Part001
             Assert.Equal(OrderStates.Active, other.State);
         }
 
-        // An order on a grouped portfolio goes out as one child per account (quantity x ratio); the parent is done
-        // only when every child is filled. A group with an unknown account sends nothing.
+        // An order on a grouped portfolio goes out as one child per account (quantity x ratio), each through the
+        // connector holding that account; the parent is done only when every child is filled. A group with an
+        // unknown account sends nothing.
         [Fact]
         public void GroupOrderSplitPerAccountAndDoneWhenAllFilled()
         {
             var (hub, b) = Joined();
+            var (_, b2) = Joined(hub);
             Portfolio a1 = new Portfolio { AccountID = "A1" }, a2 = new Portfolio { AccountID = "A2" };
             b.Portfolio2(a1);
-            b.Portfolio2(a2);
+            b2.Portfolio2(a2);
             var s = new Security { Code = "ES", SecurityId = "ES" };
             var ins = new Instrument2("ES", "ESH4", 0, 1, 2, "ES", DateTime.MinValue, false);
             ins.GetSecurities()[b] = s;
+            ins.GetSecurities()[b2] = s;
             hub.SecurityStates[s] = ins;
             var grp = new Portfolio { AccountID = "G" };
             grp.Accounts.AddRange(new[] { new PortfolioGroup { AccountId = "A1", Ratio = 1 }, new PortfolioGroup { AccountId = "A2", Ratio = 3 } });
             var parent = new Order { Portfolio = grp, Security = s, Type = OrderTypes.Limit, QuantityToFill = 2 };
             var sent = new List<Order>();
             b.NewOrders += o => sent.AddRange(o);
+            b2.NewOrders += o => sent.AddRange(o);
             hub.RegisterOrder(parent);
             Assert.Equal(new[] { ("A1", 2), ("A2", 6) }, sent.Select(o => (o.Portfolio.AccountID, o.QuantityToFill)));
+            Assert.Equal(("A1", "A2"), (b.Sent.Single().Portfolio.AccountID, b2.Sent.Single().Portfolio.AccountID));
             Assert.Equal(OrderStates.Active, parent.State);
 
             b.Fill(sent[0]);
             Assert.Equal(OrderStates.Active, parent.State);
             var updated = new List<Order>();
             hub.OrderChanged += o => updated.Add(o);
-            b.Fill(sent[1]);
+            b2.Fill(sent[1]);
             Assert.Equal(OrderStates.Done, parent.State);
             Assert.Contains(parent, updated);
 
