@@ -426,15 +426,15 @@ public sealed class ClusterChart : PictureBox
             if (isLoading || !IsNotEmptyData)
             { return; }
 
-            var filteredCandles = bTradesFromChart.Where(o => o.CumulativeVol >= MinVolume && (o.CumulativeVol < MaxVolume || MaxVolume == 0)).ToList();
-            AddTrades(filteredCandles);
-
             if (bTradesFromChart.Count != 0)
             {
                 // The last price is taken from the unfiltered batch, so it tracks the market even
                 // when every trade is filtered out.
                 lastPrice = bTradesFromChart[bTradesFromChart.Count - 1].LastPrice;
             }
+
+            var filteredCandles = bTradesFromChart.Where(o => o.CumulativeVol >= MinVolume && (o.CumulativeVol < MaxVolume || MaxVolume == 0)).ToList();
+            AddTrades(filteredCandles);
         }
     }
 
@@ -1453,7 +1453,7 @@ public sealed class ClusterChart : PictureBox
 
                             if ((trade.Delta != 0 && !GradientMode) || GradientMode)
                             {
-                                if (trade.Delta == maxPositiveDelta || trade.Delta == -maxNegativeDelta)
+                                if (trade.Delta == maxPositiveDelta || trade.Delta == maxNegativeDelta)
                                 {
                                     e.Graphics.DrawString(trade.Delta.ToString(CultureInfo.InvariantCulture), boldFont, mVolRecolor, new Rectangle(new Point(0, rowTop), new Size(50, RowHeight)), stringFormatLeftCenterGrade);
                                 }

@@ -19,6 +19,7 @@ namespace ChartWindows
 			SavedState = setting;
 			Title = instrument?.Name;
 			Content = new WindowsFormsHost { Child = cluster };
+			cluster.MouseWheel += (s, e) => cluster.HandleWheel(e);
 			if (setting == null)
 				return;
 			LayoutName = setting.LayoutName;
