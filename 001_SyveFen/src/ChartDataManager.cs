@@ -1580,8 +1580,8 @@ public sealed partial class ChartDataManager
     /// <summary>
     /// With a proportional histogram that is not proportioned by all bars, maxima are rebuilt from
     /// a window of candles walking backwards from index minTradeSize. For minTradeSize 10 and
-    /// tickStep 3 the candles read are 10, 9, 8 and 7. The walk stops early once the index drops
-    /// below zero or lies past the last candle.
+    /// tickStep 3 the candles read are 10, 9, 8, 7 and 6, the columns the drawer draws. The walk
+    /// stops early once the index drops below zero or lies past the last candle.
     /// </summary>
     public void RecalculateProportional()
     {
@@ -1592,7 +1592,7 @@ public sealed partial class ChartDataManager
                 // Starts one above the first index because the loop decrements before reading.
                 int num = settings.minTradeSize + 1;
                 ResetMaxLevels();
-                for (int i = 0; i <= settings.tickStep; i++)
+                for (int i = 0; i <= settings.tickStep + 1; i++)
                 {
                     num--;
                     if (num < 0)
