@@ -1111,7 +1111,7 @@ namespace SyveFen.Chartingg
                 return string.Format(
                     ResourceStrings.LookupString(-1879444339),
                     order.Direction == OrderDirections.Sell ? ResourceStrings.LookupString(-1879444268) : ResourceStrings.LookupString(-1879444263),
-                    order.QuantityToFill, order.Price);
+                    order.QuantityToFill, order.TriggerPrice);
             }
 
             if (order.Type == OrderTypes.StopLimit)
