@@ -250,10 +250,9 @@ namespace SyveFen.DrawingObjects
                     continue;
                 }
 
-                var tick = item;
-                // ApproximationFilter is compared directly against the price distance in the same
-                // units as Price. With the default of 3, a tick within 3 units of the line on
-                // either side triggers the alert.
+                // Ticks arrive unscaled: scale them to the chart's units of Price (as CustomHistogramm
+                // does). With the default of 3, a tick within 3 units of the line on either side alerts.
+                var tick = Parameters.ChartScale == 1 ? item : item.ScaleIt(Parameters.ChartScale, Parameters.ScaleByLowerValue);
                 if (Math.Abs(tick.Print.Price - Price) > ApproximationFilter)
                 {
                     continue;
