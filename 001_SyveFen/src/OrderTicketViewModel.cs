@@ -355,7 +355,7 @@ public sealed class OrderTicketViewModel : INotifyPropertyChanged
                 existing.Volume = ask.Volume;
                 // The existing row is updated in place; if a smaller row sits above it, the
                 // incoming object is inserted there and the old one removed, so the list then
-                // holds the new instance.
+                // holds the new instance. Otherwise the row kept is the one shaded below.
                 PriceLevel2 lol = items.FirstOrDefault(x => x.Volume < ask.Volume);
                 if (lol != null && lol != existing)
                 {
@@ -363,6 +363,8 @@ public sealed class OrderTicketViewModel : INotifyPropertyChanged
                     depth.Insert(index, ask);
                     depth.Remove(existing);
                 }
+                else
+                    ask = existing;
             }
         }
 

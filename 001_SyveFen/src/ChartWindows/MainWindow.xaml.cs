@@ -400,6 +400,16 @@ namespace ChartWindows
 			this.SearchSecurity(((TextBox)sender).Text);
 		}
 
+		protected override void OnClosed(EventArgs e)
+		{
+			AppSession.GetFeedClient().MarketDepthsUpdate -= this.OnMarketDepthsUpdate;
+			AppSession.GetFeedClient().NewPositions -= this.OnPositionsChanged;
+			AppSession.GetFeedClient().PositionsChanged -= this.OnPositionsChanged;
+			AppSession.GetFeedClient().SearchSecuritiesResult -= this.OnSearchSecuritiesResult;
+			AppSession.GetFeedClient().NewPortfolios -= this.OnNewPortfolios;
+			base.OnClosed(e);
+		}
+
 		private void OnNewPortfolios(IEnumerable<Portfolio> portfolios)
 		{
 			base.Dispatcher.GuiAsync(delegate

@@ -211,8 +211,8 @@ namespace ChartWindows
 					string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(openFileDialog.FileName);
 					if (File.ReadAllText(openFileDialog.FileName).Contains(ResourceStrings.LookupString(-1879497153)))
 					{
-						File.Copy(openFileDialog.FileName, Path.Combine(SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879457394)), fileNameWithoutExtension), true);
-						chartWindow.ApplySettings(fileNameWithoutExtension);
+						File.Copy(openFileDialog.FileName, Path.Combine(SettingsStorage.GetDataPath(ResourceStrings.LookupString(-1879457394)), fileNameWithoutExtension + ResourceStrings.LookupString(-1879497078)), true);
+						chartWindow.ApplySettings(fileNameWithoutExtension + ResourceStrings.LookupString(-1879497078));
 					}
 					else
 					{
