@@ -192,6 +192,7 @@ namespace Tests.Part001
             string[] Row(int sheet, int row) => sheets[sheet].Descendants(ss + "Row").ElementAt(row).Elements(ss + "Cell").Select(c => c.Value).ToArray();
             Assert.Equal(new[] { "A", "ES", "02.01.2024 10:00:00", "100", "2", "02.01.2024 10:01:00", "103", "2", "3", "0", "6", "" }, Row(1, 1));
             Assert.Equal(new[] { "Net profit", "6", "6", "0" }, Row(0, 1));
+            Assert.Equal(new[] { "Largest losing trade", "0", "0", "0" }, Row(0, 10));
             Assert.Equal(new[] { "A", "ES", "02.01.2024 10:01:00", "2", "Sell", "103", "2", "", "0" }, Row(2, 2));
         }
     }

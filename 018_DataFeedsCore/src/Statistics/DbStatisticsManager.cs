@@ -64,8 +64,8 @@ namespace OBVENO.DataFeedsCore.Statistics
 			Add("Losing trades", l => l.Count(t => t.PnL < 0));
 			Add("Percent profitable", l => l.Count == 0 ? 0 : Math.Round(100m * l.Count(t => t.PnL > 0) / l.Count, 2));
 			Add("Average trade", l => l.Count == 0 ? 0 : Math.Round(l.Average(t => t.PnL), 2));
-			Add("Largest winning trade", l => l.Select(t => t.PnL).DefaultIfEmpty().Max());
-			Add("Largest losing trade", l => l.Select(t => t.PnL).DefaultIfEmpty().Min());
+			Add("Largest winning trade", l => l.Where(t => t.PnL > 0).Select(t => t.PnL).DefaultIfEmpty().Max());
+			Add("Largest losing trade", l => l.Where(t => t.PnL < 0).Select(t => t.PnL).DefaultIfEmpty().Min());
 
 			void Add(string name, Func<List<HistoryMyTrade>, object> f) => base.Add(new StatisticsItem { Name = name, Total = f(sets[0]), Long = f(sets[1]), Short = f(sets[2]) });
 		}
