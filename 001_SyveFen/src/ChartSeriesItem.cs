@@ -86,9 +86,9 @@ internal sealed class ChartSeriesItem : ChartSourceBase
         this.extraItem = value;
     }
 
-    public override ItemKind Kind
+    public override ItemKind GetItemKind()
     {
-        get { return ItemKind.Series; }
+        return ItemKind.Series;
     }
 
     /* ======================================= Fields ======================================= */

@@ -18,3 +18,8 @@ internal enum CellValue
 {
     Array, ByRef, Pointer
 }
+
+/// <summary>The alpha byte of an ARGB value, as ColorHelper2.GetAlphaComponent masks it.</summary>
+internal enum ColorAlphaMode
+{
+}

@@ -21,11 +21,11 @@ namespace ChartWindows
             this.action = action;
             if (action == Action.Add)
             {
-                this.confirmButton.Content = Resources.Add;
+                this.confirmButton.Content = SyveFen.Properties.Resources.Add;
             }
             if (action == Action.Clone)
             {
-                this.confirmButton.Content = Resources.Clone;
+                this.confirmButton.Content = SyveFen.Properties.Resources.Clone;
             }
             this.owner = owner;
             this.nameTextBox.Text = name;

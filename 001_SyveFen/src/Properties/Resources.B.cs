@@ -8,6 +8,7 @@ namespace SyveFen.Properties
         public static string Reconnecting => Get();
         public static string Freeze => Get();
         public static string Unfreeze => Get();
+        public static string Add => Get();
         /// <summary>The default hot keys (JSON).</summary>
         public static string Keys => Get();
     }

@@ -1,16 +1,17 @@
 using ChartControl = SyveFen.Chartingg.ChartControl;
+using ChartWindows;
 #pragma warning disable 1591
 
 namespace TimeAndSales.Windows {
     
     
     /// <summary>
-    /// ChartSettingsWindow
+    /// ChartScaleWindow
     /// </summary>
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
     [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification="Generated code.")]
     [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Maintainability", "CA1506:AvoidExcessiveClassCoupling", Justification="Generated code.")]
-    public sealed class ChartSettingsWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
+    public sealed class ChartScaleWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector {
         
         
         #line 24 "..\..\ConnectionWindows\Scale.xaml"
@@ -64,7 +65,7 @@ namespace TimeAndSales.Windows {
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode", Justification="Microsoft Specified")]
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Design", "CA1823:AvoidUnusedPrivateFields", Justification="Microsoft Specified")]
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Design", "CA1811:AvoidUncalledPrivateCode", Justification="Microsoft Specified")]
-        public ChartSettingsWindow(SyveFen.Chartingg.ChartControl.ChartBox chart) {
+        public ChartScaleWindow(SyveFen.Chartingg.ChartControl.ChartBox chart) {
             this.InitializeComponent();
             this.chartBox = chart;
             this.scale = chart.ChartScale;
@@ -126,7 +127,7 @@ namespace TimeAndSales.Windows {
             switch (id)
             {
                 case 1:
-                    ((ChartSettingsWindow)(target)).Loaded += new System.Windows.RoutedEventHandler(OnWindowLoaded);
+                    ((ChartScaleWindow)(target)).Loaded += new System.Windows.RoutedEventHandler(OnWindowLoaded);
                     return;
                 case 2:
                     this.applyButton = ((System.Windows.Controls.Button)(target));
