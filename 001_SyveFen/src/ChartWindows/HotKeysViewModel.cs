@@ -29,9 +29,6 @@ namespace ChartWindows
 			});
 		}
 
-		/// <summary>The instance the key capture window edits.</summary>
-		public static HotKeysViewModel Current { get; } = new HotKeysViewModel();
-
 		public List<string> CategoryList { get ; set; }
 		public static IDictionary<string, KeyChord> HotKeys
 		{

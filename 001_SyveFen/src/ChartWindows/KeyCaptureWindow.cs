@@ -118,7 +118,7 @@ namespace ChartWindows
 				Keys = this.keys
 			};
 			KeyChord existing = null;
-			foreach(KeyValuePair<string, KeyChord> current in HotKeysViewModel.Current.KeysConfigs)
+			foreach(KeyValuePair<string, KeyChord> current in PanelSetupWindow.ViewModel.KeysConfigs)
 			{
 				if(KeyChord.GetHashCode2(current.Value) == KeyChord.GetHashCode2(chord))
 				{
@@ -129,15 +129,14 @@ namespace ChartWindows
 			{
 				existing.Reset();
 			}
-			if(HotKeysViewModel.Current.KeysConfigs.ContainsKey(this.actionName))
+			if(PanelSetupWindow.ViewModel.KeysConfigs.ContainsKey(this.actionName))
 			{
-				HotKeysViewModel.Current.UpdateKey(this.actionName, chord);
+				PanelSetupWindow.ViewModel.UpdateKey(this.actionName, chord);
 			}
 			else
 			{
-				HotKeysViewModel.Current.AddKey(this.actionName, chord);
+				PanelSetupWindow.ViewModel.AddKey(this.actionName, chord);
 			}
-			HotKeysViewModel.SaveKeys();
 			// A fresh list is created because the stored chord keeps a reference to the old one.
 			this.keys = new List<Key>();
 			base.Close();

@@ -176,8 +176,9 @@ namespace ChartWindows
 						layoutNames.Add(item.LayoutName);
 				}
 				// The layout list is published before the history wait, so the menu of layouts
-				// appears while downloads are still pending.
-				Dispatcher.GuiAsync(()=> Layouts = new ObservableCollection<string>(layoutNames));
+				// appears while downloads are still pending. It is refilled in place, so the lists
+				// bound to it show the loaded layouts.
+				Dispatcher.GuiAsync(() => { Layouts.Clear(); layoutNames.ForEach(Layouts.Add); });
 
 				// Only instruments still missing history are requested and waited on. An
 				// instrument that is already downloaded adds nothing to the wait loop below.

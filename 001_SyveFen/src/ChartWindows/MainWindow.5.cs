@@ -326,7 +326,12 @@ namespace ChartWindows
         
         private void OpenHelpWindow(object e, RoutedEventArgs g)
         {
-            new HelpWindow(null).Show();
+            // The source list hands its owner to the connection dialog it opens, which saves into
+            // its owner, a connections window.
+            ConnectionsWindow connections = new ConnectionsWindow();
+            connections.Owner = this;
+            connections.Show();
+            new HelpWindow(null) { Owner = connections }.Show();
         }
         
         public event PropertyChangedEventHandler PropertyChanged

@@ -18,20 +18,23 @@ namespace ChartWindows
 		{
 			if (componentLoaded) return;
 			componentLoaded = true;
+			// The menu of the older main window (TimeAndSales/Windows/MainWindow.xaml), each entry on the live handler that
+			// opens its window; the live menu-item handlers (mi_...) it lacks join the menu of their kind.
 			mainMenu = new Menu();
-			MenuItem windows = Item("Windows", null), tools = Item("Tools", null), help = Item("Help", null);
-			mainMenu.Items.Add(windows); mainMenu.Items.Add(tools); mainMenu.Items.Add(help);
-			foreach (MenuItem m in new[] { Item("Chart", OnChartClick), Item("All price", OnAllPriceClick), Item("Tape", OnTapeClick),
-				Item("Spread tape", OnSpreadTapeClick), Item("Tick cluster", OnTickClusterClick), Item("Smart DOM", OnSmartDomClick),
-				Item("Trading DOM", OpenTradingDom), Item("Tape visualizer", OpenTapeVisualizer), Item("Alerts", ShowAlerts),
+			MenuItem windows = Item("Windows", null), settings = Item("Settings", null), help = Item("Help", null), spreadTape, helpItem;
+			mainMenu.Items.Add(windows); mainMenu.Items.Add(settings); mainMenu.Items.Add(help);
+			foreach (MenuItem m in new[] { Item("Chart", OnChartClick), Item("Tick chart", OnTickClusterClick), Item("Tape", OnTapeClick),
+				spreadTape = Item("Spread tape", OnSpreadTapeClick), Item("All prices", OnAllPriceClick), Item("DOM", OnSmartDomClick), Item("Alerts", ShowAlerts),
 				Item("Tape limit", Mi_SetTapeLimit_Click), Item("Level 2", mi_OpenLevel2_Click), Item("Autofollow", mi_OpenAutofollow_Click),
-				Item("Trades", mi_OpenTradeList_Click), Item("Layouts", ShowLayoutMonitor), Item("Info", OpenModelessInfoWindow) }) windows.Items.Add(m);
-			foreach (MenuItem m in new[] { Item("Settings", OpenSettingsWindow), Item("Main settings", mi_OpenMainSettings_Click), Item("Sounds", mi_AudioConfig_Click),
-				Item("Tick sizes", mi_OpenDialogTwo_Click), Item("Spread", OpenAccountDialog), Item("Pages", OpenOwnedOptionsDialog),
-				Item("Time zones", OpenOwnedToolDialog), Item("Panels", OpenPanelSetupDialog), Item("About", OpenGridSetupDialog), Item("Report", OpenOwnedReportDialog),
-				Item("Export log", ExportLog) }) tools.Items.Add(m);
-			foreach (MenuItem m in new[] { Item("Help", OpenHelpWindow), Item("Connections", OpenLicenseInfoDialog), Item("Link 1", OpenLinkOne),
-				Item("Link 2", OpenLinkTwo), Item("Link 3", OpenLinkThree) }) help.Items.Add(m);
+				Item("Trades", mi_OpenTradeList_Click) }) windows.Items.Add(m);
+			foreach (MenuItem m in new[] { Item("Connections", OpenLicenseInfoDialog), Item("Sounds", mi_AudioConfig_Click), Item("Settings", mi_OpenMainSettings_Click),
+				Item("Time zones", OpenOwnedToolDialog), Item("Workspaces", OpenOwnedOptionsDialog), Item("Layout editor", OpenOwnedReportDialog),
+				Item("Layouts", ShowLayoutMonitor), Item("Screener", OpenPanelSetupDialog), Item("Commissions", mi_OpenDialogTwo_Click) }) settings.Items.Add(m);
+			foreach (MenuItem m in new[] { helpItem = Item("Help", OpenHelpWindow), Item("Website", OpenLinkOne), Item("Forum", OpenLinkTwo),
+				Item("Feedback", OpenLinkThree), Item("License", OpenModelessInfoWindow), Item("About", OpenGridSetupDialog) }) help.Items.Add(m);
+			// Help opens the source list the connections window's Add button opens, hidden when that button is.
+			if (AppSession.GetAccountPermission() == OBVENO.Types.AccountPermission.ViewOnly || AppSession.IsActivated())
+				helpItem.Visibility = Visibility.Collapsed;
 			trayImage = new Image();
 			trayImage.MouseDown += OpenAboutDialog;
 			connectMenuItem = Item("Logout", ClearCaches); // ClearCaches logs out, as OnLayoutMenuItemClick (the server items) logs in
@@ -47,11 +50,13 @@ namespace ChartWindows
 			// The nine toolbar buttons in the order of the older copy's toolbar (TimeAndSales/Windows/MainWindow.xaml), whose
 			// fifth (spread tape) and sixth (trading DOM) show/hide as soundsButton and tradingStatusButton do here.
 			foreach (Button b in new[] { connectButton = Btn("Chart", OnChartClick), disconnectButton = Btn("Spread", OpenAccountDialog),
-				settingsButton = Btn("Tick cluster", OnTickClusterClick), statisticsButton = Btn("Tape", OnTapeClick), soundsButton = Btn("Spread tape", OnSpreadTapeClick),
-				tradingStatusButton = Btn("Trading DOM", OpenTradingDom), newsButton = Btn("All price", OnAllPriceClick), clearLogButton = Btn("Smart DOM", OnSmartDomClick),
-				exitButton = Btn("Tape visualizer", OpenTapeVisualizer) })
+				settingsButton = Btn("Tick chart", OnTickClusterClick), statisticsButton = Btn("Tape", OnTapeClick), soundsButton = Btn("Spread tape", OnSpreadTapeClick),
+				tradingStatusButton = Btn("Trading DOM", OpenTradingDom), newsButton = Btn("All prices", OnAllPriceClick), clearLogButton = Btn("DOM", OnSmartDomClick),
+				exitButton = Btn("Big trades", OpenTapeVisualizer) })
 				toolbarPanel.Children.Add(b);
 			soundsButton.Visibility = Visibility.Collapsed;
+			// The menu's spread tape entry shows and hides with its button.
+			spreadTape.SetBinding(UIElement.VisibilityProperty, new Binding("Visibility") { Source = soundsButton });
 			serverStatusText = new TextBlock();
 			serverStatusText.MouseDown += ServerStatus_MouseDown; dataFeedStatusText = new TextBlock(); balanceStatusText = new TextBlock();
 			mainTabs = new TabControl();
@@ -61,6 +66,8 @@ namespace ChartWindows
 			mainTabs.Items.Add(portfoliosTab = new TabItem { Header = "Portfolios", Content = portfoliosList = new OBVENO.Common.Xaml.ExtendedListView { ItemsSource = portfolios, View = Cols("AccountID") } });
 			mainTabs.Items.Add(logTab = new TabItem { Header = "Statistics", Content = logView = new StatisticsPanel() });
 			mainTabs.Items.Add(notificationsTab = new TabItem { Header = "Log", Content = notificationsListView = new ListView { ItemsSource = logItems, View = Cols("StrTime", "Source", "Message") } });
+			notificationsListView.ContextMenu = new ContextMenu();
+			notificationsListView.ContextMenu.Items.Add(Item("Save...", ExportLog));
 			// The commands bound below are sent from the lists' context menus, with the selected row as parameter.
 			Commands(portfoliosList, ("Add portfolio", TertiaryRoutedCommand), ("Edit portfolio", PrimaryRoutedCommand), ("Remove portfolio", SecondaryRoutedCommand));
 			Commands(positionsList, ("Close position", QuaternaryRoutedCommand));

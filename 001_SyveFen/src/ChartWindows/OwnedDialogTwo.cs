@@ -1,4 +1,4 @@
-// The tick-size dialog (opened by the main window, read by the hub, written nowhere): a tick size per instrument class, kept in settings storage.
+// The commissions dialog (opened by the main window, read by the hub's CommissionTracker): a commission per lot for each instrument class, kept in settings storage.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -11,21 +11,22 @@ namespace ChartWindows
 {
 	public sealed class OwnedDialogTwo : StyledWindow
 	{
-		private const string StorageName = "TickSizes";
+		private const string StorageName = "Commissions";
 
+		/// <summary>Commission per lot by instrument class (the hub reads it by this name as its volume multiplier).</summary>
 		public static Dictionary<string, decimal> TickSizes = new Dictionary<string, decimal>();
 
 		public sealed class Row
 		{
 			public string Class { get; set; }
-			public decimal TickSize { get; set; }
+			public decimal Commission { get; set; }
 		}
 
 		private readonly ObservableCollection<Row> rows;
 
 		public OwnedDialogTwo()
 		{
-			rows = new ObservableCollection<Row>(TickSizes.Select(p => new Row { Class = p.Key, TickSize = p.Value }));
+			rows = new ObservableCollection<Row>(TickSizes.Select(p => new Row { Class = p.Key, Commission = p.Value }));
 			Button ok = new Button { Content = "OK", IsDefault = true };
 			ok.Click += (s, e) => { Apply(rows); DialogResult = true; };
 			DockPanel panel = new DockPanel();
@@ -35,10 +36,10 @@ namespace ChartWindows
 			Content = panel;
 		}
 
-		/// <summary>Keeps the rows that name a class and a positive tick size, and saves them.</summary>
+		/// <summary>Keeps the rows that name a class and a positive commission, and saves them.</summary>
 		public static void Apply(IEnumerable<Row> edited)
 		{
-			TickSizes = edited.Where(r => !string.IsNullOrWhiteSpace(r.Class) && r.TickSize > 0).GroupBy(r => r.Class).ToDictionary(g => g.Key, g => g.Last().TickSize);
+			TickSizes = edited.Where(r => !string.IsNullOrWhiteSpace(r.Class) && r.Commission > 0).GroupBy(r => r.Class).ToDictionary(g => g.Key, g => g.Last().Commission);
 			SettingsStorage.Save(StorageName, string.Empty, JSONHelper.Serialize(TickSizes));
 		}
 

@@ -22,21 +22,13 @@ namespace ChartWindows {
     using Xceed.Wpf.Toolkit;
     
     
-    public sealed class PortfolioEditorWindow : OBVENO.View.StyledWindow, System.Windows.Markup.IComponentConnector {
+    public sealed partial class PortfolioEditorWindow : OBVENO.View.StyledWindow {
         
         public static readonly RoutedCommand AddGroupCommand = new RoutedCommand();
         
         private readonly Portfolio _portfolio;
         
         private readonly ObservableCollection<PortfolioGroup> _groups = new ObservableCollection<PortfolioGroup>();
-        
-        internal System.Windows.Controls.TextBox AccountIdTextBox;
-        
-        internal OBVENO.View.PortfolioComboBox PortfolioSelector;
-        
-        internal System.Windows.Controls.ListBox GroupsListBox;
-        
-        private bool _contentLoaded;
         
         public PortfolioEditorWindow(Portfolio portfolio) {
             if (portfolio == null) {
@@ -97,67 +89,6 @@ namespace ChartWindows {
         private void CancelClick(object sender, RoutedEventArgs e) {
             DialogResult = false;
             Close();
-        }
-        
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/SyveFen;component/flattenedstrategy/ordering/linkedporfoliosw" +
-                    "indow.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\..\..\FlattenedStrategy\Ordering\LinkedPorfolioSWindow.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-        
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-            
-            #line 157 "..\..\..\..\FlattenedStrategy\Ordering\LinkedPorfolioSWindow.xaml"
-            ((System.Windows.Input.CommandBinding)(target)).CanExecute += new System.Windows.Input.CanExecuteRoutedEventHandler(this.OkCommandCanExecute);
-            
-            #line default
-            #line hidden
-            
-            #line 157 "..\..\..\..\FlattenedStrategy\Ordering\LinkedPorfolioSWindow.xaml"
-            ((System.Windows.Input.CommandBinding)(target)).Executed += new System.Windows.Input.ExecutedRoutedEventHandler(this.OkCommandExecuted);
-            
-            #line default
-            #line hidden
-            return;
-            case 2:
-            this.AccountIdTextBox = ((System.Windows.Controls.TextBox)(target));
-            return;
-            case 3:
-            this.PortfolioSelector = ((OBVENO.View.PortfolioComboBox)(target));
-            return;
-            case 4:
-            this.GroupsListBox = ((System.Windows.Controls.ListBox)(target));
-            return;
-            case 5:
-            
-            #line 247 "..\..\..\..\FlattenedStrategy\Ordering\LinkedPorfolioSWindow.xaml"
-            ((System.Windows.Controls.Button)(target)).Click += new System.Windows.RoutedEventHandler(this.CancelClick);
-            
-            #line default
-            #line hidden
-            return;
-            }
-            this._contentLoaded = true;
         }
         
         private sealed class PortfolioMatchFilter {

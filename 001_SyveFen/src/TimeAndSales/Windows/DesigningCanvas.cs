@@ -271,12 +271,12 @@ namespace TimeAndSales.Windows
 			}
 			if (DesigningCanvas.GetShowColoredTextBlockSettings(element))
 			{
-				element.SetBinding(ColoredValueControl.PositiveColorProperty, design, "PositiveColor");
-				element.SetBinding(ColoredValueControl.PositiveBackgroundProperty, design, "PositiveBackground");
-				element.SetBinding(ColoredValueControl.NegativeColorProperty, design, "NegativeColor");
-				element.SetBinding(ColoredValueControl.NegativeBackgroundProperty, design, "NegativeBackground");
-				element.SetBinding(ColoredValueControl.ZeroColorProperty, design, "ZeroColor");
-				element.SetBinding(ColoredValueControl.ZeroBackgroundProperty, design, "ZeroBackground");
+				element.SetBinding(ChartWindows.ValueDisplay.PositiveColorProperty, design, "PositiveColor");
+				element.SetBinding(ChartWindows.ValueDisplay.PositiveBackgroundProperty, design, "PositiveBackground");
+				element.SetBinding(ChartWindows.ValueDisplay.NegativeColorProperty, design, "NegativeColor");
+				element.SetBinding(ChartWindows.ValueDisplay.NegativeBackgroundProperty, design, "NegativeBackground");
+				element.SetBinding(ChartWindows.ValueDisplay.ZeroColorProperty, design, "ZeroColor");
+				element.SetBinding(ChartWindows.ValueDisplay.ZeroBackgroundProperty, design, "ZeroBackground");
 				element.SetBinding(Control.FontSizeProperty, design, "FontSize");
 			}
 			if (DesigningCanvas.GetShowVolumeButtonSettings(element))
@@ -291,7 +291,7 @@ namespace TimeAndSales.Windows
 		/// <summary>
 		/// This captures the element's current values as a new design object. Elements flagged for
 		/// button settings must be ContentControls with string Content, coloured text blocks must
-		/// be ColoredValueControl, and volume elements must be VolumeCell, or the casts throw.
+		/// be ValueDisplay, and volume elements must be VolumeCell, or the casts throw.
 		/// </summary>
 		private DesigningCanvasElement CreateElementDesign(FrameworkElement sourceControl)
 		{
@@ -318,7 +318,7 @@ namespace TimeAndSales.Windows
 			}
 			if (DesigningCanvas.GetShowColoredTextBlockSettings(sourceControl))
 			{
-				ColoredValueControl coloredTextBlock = (ColoredValueControl)sourceControl;
+				ChartWindows.ValueDisplay coloredTextBlock = (ChartWindows.ValueDisplay)sourceControl;
 				designingCanvasElement2.PositiveColor = new Color?(coloredTextBlock.PositiveColor);
 				designingCanvasElement2.PositiveBackground = new Color?(coloredTextBlock.PositiveBackground);
 				designingCanvasElement2.NegativeColor = new Color?(coloredTextBlock.NegativeColor);
