@@ -12,7 +12,7 @@ namespace Tests.Part019
 	// Each test talks to its own stand-in TWS (its own port), so tests do not share orders or books.
 	public class IBConnectorTests
 	{
-		private static T Wait<T>(BlockingCollection<T> q, Func<T, bool> match)
+		internal static T Wait<T>(BlockingCollection<T> q, Func<T, bool> match)
 		{
 			var end = DateTime.UtcNow.AddSeconds(5);
 			while (q.TryTake(out var item, Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds)))
@@ -22,7 +22,7 @@ namespace Tests.Part019
 		}
 
 		/// <summary>Connects and waits for the start-up load to end with the account balance.</summary>
-		private static IBConnector.IBConnector Connect(int port, int clientId = 1)
+		internal static IBConnector.IBConnector Connect(int port, int clientId = 1)
 		{
 			var c = new IBConnector.IBConnector { Port = port, ClientId = clientId, MarketDataStreamEnabled = true };
 			var balances = new BlockingCollection<Portfolio>();
@@ -33,7 +33,7 @@ namespace Tests.Part019
 			return c;
 		}
 
-		private static Security Find(IBConnector.IBConnector c, string code)
+		internal static Security Find(IBConnector.IBConnector c, string code)
 		{
 			var results = new BlockingCollection<Tuple<Exception, Security[]>>();
 			c.SearchSecuritiesResult += (f, e, s) => results.Add(Tuple.Create(e, s.ToArray()));
@@ -42,7 +42,7 @@ namespace Tests.Part019
 			return r.Item2.SingleOrDefault();
 		}
 
-		private static Order Limit(IBConnector.IBConnector c, Security s, OrderDirections d, decimal price, int qty, string oca = "") =>
+		internal static Order Limit(IBConnector.IBConnector c, Security s, OrderDirections d, decimal price, int qty, string oca = "") =>
 			new Order { Security = s, Portfolio = c.Portfolios.First(p => p.AccountID == "DU100001"), Direction = d, Type = OrderTypes.Limit, Price = price, QuantityToFill = qty, OCOGroup = oca };
 
 		[Fact]
@@ -92,16 +92,24 @@ namespace Tests.Part019
 		}
 
 		[Fact]
-		public void CrudePricesAreScaledBy100BothWays()
+		public void CrudeQuotesTradesAndDepthShareOneScale()
 		{
 			var c = Connect(17103);
 			var cl = Find(c, "CLZ5");
 			Assert.Equal(1m, cl.TickSize);
 			var depth = new BlockingCollection<MarketDepth>();
+			var best = new BlockingCollection<MarketDepth>();
+			var trades = new BlockingCollection<Trade>();
 			c.MarketDepthsUpdate += d => { foreach (var x in d) depth.Add(x); };
+			c.BestBidAskUpdates += best.Add;
+			c.NewTrades += t => { foreach (var x in t) trades.Add(x); };
 			c.SubscribeToMarketData(cl, SubscriptionType.All);
 			c.RegisterOrder(Limit(c, cl, OrderDirections.Sell, 7350m, 1));
 			Wait(depth, d => d.Type == MarketDataType.Ask && d.Price == 7350m);
+			// The quote ticks carry the exchange; the depth's top row does not.
+			Assert.Equal(7350m, Wait(best, d => d.ECN != null).Price);
+			c.RegisterOrder(Limit(c, cl, OrderDirections.Buy, 7350m, 1));
+			Assert.Equal(7350m, Wait(trades, t => true).Price);
 			c.Disconnect();
 		}
 
@@ -128,6 +136,29 @@ namespace Tests.Part019
 		}
 
 		[Fact]
+		public void FillsCarryTheirOwnSizesAndPositionsFollowThem()
+		{
+			Tws.At(17106).Accounts["DU100002"] = 5000;
+			var c = Connect(17106);
+			var es = Find(c, "ESU6");
+			var fills = new BlockingCollection<MyTrade>();
+			var positions = new BlockingCollection<Position>();
+			c.NewMyTrades += t => { foreach (var x in t) fills.Add(x); };
+			c.NewPositions += p => { foreach (var x in p) positions.Add(x); };
+			c.PositionsChanged += p => { foreach (var x in p) positions.Add(x); };
+			var sell = Limit(c, es, OrderDirections.Sell, 4000m, 3);
+			sell.Portfolio = c.Portfolios.First(p => p.AccountID == "DU100002");
+			c.RegisterOrder(sell);
+			c.RegisterOrder(Limit(c, es, OrderDirections.Buy, 4000m, 1));
+			c.RegisterOrder(Limit(c, es, OrderDirections.Buy, 4000m, 2));
+			Assert.Equal(1, Wait(fills, t => t.Order == sell).Volume);
+			Assert.Equal(2, Wait(fills, t => t.Order == sell).Volume);
+			Wait(positions, p => p.Portfolio.AccountID == "DU100001" && p.Volume == 3);
+			Wait(positions, p => p.Portfolio == sell.Portfolio && p.Volume == -3);
+			c.Disconnect();
+		}
+
+		[Fact]
 		public void StartUpLoadsAdviserProfilesPositionsOpenOrdersAndFills()
 		{
 			var tws = Tws.At(17105);
@@ -141,6 +172,10 @@ namespace Tests.Part019
 			sell.Portfolio = first.Portfolios.First(p => p.AccountID == "DU100002");
 			first.RegisterOrder(sell);
 			first.RegisterOrder(Limit(first, es, OrderDirections.Buy, 4000m, 2));
+			var stop = Limit(first, es, OrderDirections.Sell, 0m, 1);
+			stop.Type = OrderTypes.Stop;
+			stop.TriggerPrice = 3990m;
+			first.RegisterOrder(stop);
 			first.Disconnect();
 
 			var c = new IBConnector.IBConnector { Port = 17105, ClientId = 2 };
@@ -163,7 +198,8 @@ namespace Tests.Part019
 			Assert.Equal(2, pos.Volume);
 			var open = Wait(orders, o => o.Direction == OrderDirections.Sell);
 			Assert.Equal("DU100002", open.Portfolio.AccountID);
-			Assert.Equal(4000m, open.Price);
+			Assert.Equal((OrderTypes.Limit, 4000m), (open.Type, open.Price));
+			Assert.Equal(OrderTypes.Stop, Wait(orders, o => o.TriggerPrice == 3990m).Type);
 			Assert.Equal(2, Wait(fills, t => t.OrderDirection == OrderDirections.Buy).Volume);
 			c.Disconnect();
 		}

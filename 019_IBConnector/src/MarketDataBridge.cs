@@ -146,35 +146,36 @@ sealed class MarketDataBridge
     }
 
     /// <summary>
-    /// Only fields 1, 2 and 4 are kept, as bid, ask and last price; any other field is ignored.
-    /// Later sizes for the same ticker are paired with these prices.
+    /// Only fields 1, 2 and 4 are kept, as bid, ask and last price, scaled like the depth; any
+    /// other field is ignored. Later sizes for the same ticker are paired with these prices.
     /// </summary>
     public void StoreQuoteValue(int field, double price, int tickerId)
     {
         try
         {
+            var value = (decimal)price * numberOfLevels;
             if (field == 1)
             {
                 if (!m_dictBidPrice.ContainsKey(tickerId))
-                    m_dictBidPrice.Add(tickerId, (decimal)price);
+                    m_dictBidPrice.Add(tickerId, value);
                 else
-                    m_dictBidPrice[tickerId] = (decimal)price;
+                    m_dictBidPrice[tickerId] = value;
             }
 
             if (field == 2)
             {
                 if (!m_dictAskPrice.ContainsKey(tickerId))
-                    m_dictAskPrice.Add(tickerId, (decimal)price);
+                    m_dictAskPrice.Add(tickerId, value);
                 else
-                    m_dictAskPrice[tickerId] = (decimal)price;
+                    m_dictAskPrice[tickerId] = value;
             }
 
             if (field == 4)
             {
                 if (!m_dictLast.ContainsKey(tickerId))
-                    m_dictLast.Add(tickerId, (decimal)price);
+                    m_dictLast.Add(tickerId, value);
                 else
-                    m_dictLast[tickerId] = (decimal)price;
+                    m_dictLast[tickerId] = value;
             }
         }
         catch { }

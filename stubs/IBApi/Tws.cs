@@ -58,6 +58,8 @@ namespace IBApi
 		}
 
 		private readonly List<EClientSocket> _clients = new List<EClientSocket>();
+		/// <summary>Clients that asked for positions: each later change is sent to them as TWS does.</summary>
+		private readonly List<EClientSocket> _positionClients = new List<EClientSocket>();
 		private readonly List<Working> _orders = new List<Working>();
 		private readonly List<Tuple<Contract, Execution>> _fills = new List<Tuple<Contract, Execution>>();
 		private readonly Dictionary<string, Tuple<Contract, int, double>> _positions = new Dictionary<string, Tuple<Contract, int, double>>();
@@ -75,6 +77,7 @@ namespace IBApi
 		internal void Detach(EClientSocket c)
 		{
 			_clients.Remove(c);
+			_positionClients.Remove(c);
 			c.Subs.Clear();
 		}
 
@@ -120,10 +123,10 @@ namespace IBApi
 		{
 			switch (type)
 			{
-				case "LMT": case "Limit": return "L";
-				case "MKT": case "Market": return "M";
-				case "STP": case "Stop": return "S";
-				case "STP LMT": case "StopLimit": return "SL";
+				case "LMT": return "L";
+				case "MKT": return "M";
+				case "STP": return "S";
+				case "STP LMT": return "SL";
 				default: return null;
 			}
 		}
@@ -220,7 +223,7 @@ namespace IBApi
 			{
 				OrderId = o.O.OrderId, ExecId = (++_execSeq).ToString("D8", CultureInfo.InvariantCulture) + ".01",
 				Time = DateTime.Now.ToString("yyyyMMdd  HH:mm:ss", CultureInfo.InvariantCulture), AcctNumber = o.Account,
-				Side = o.Buy ? "BOT" : "SLD", Shares = qty, Price = price, CumQty = o.Filled
+				Side = o.Buy ? "BOT" : "SLD", Shares = qty, Price = price
 			};
 			_fills.Add(Tuple.Create(o.C, exec));
 			var key = o.Account + "|" + o.C.LocalSymbol;
@@ -232,6 +235,8 @@ namespace IBApi
 			if (o.Left == 0)
 				o.Status = "Filled";
 			o.Owner.Post(w => w.execDetails(-1, o.C, exec));
+			foreach (var c in _positionClients)
+				c.Post(w => w.position(o.Account, o.C, now, avg));
 			Report(o, false);
 			// One order of an OCA group filling cancels the others of its group.
 			if (!string.IsNullOrEmpty(o.O.OcaGroup))
@@ -333,6 +338,8 @@ namespace IBApi
 
 		internal void Positions(EClientSocket c)
 		{
+			if (!_positionClients.Contains(c))
+				_positionClients.Add(c);
 			foreach (var p in _positions)
 			{
 				var account = p.Key.Substring(0, p.Key.IndexOf('|'));

@@ -53,7 +53,6 @@ namespace IBApi
 		public string Side { get; set; }
 		public int Shares { get; set; }
 		public double Price { get; set; }
-		public int CumQty { get; set; }
 	}
 
 	public class ExecutionFilter

@@ -52,8 +52,6 @@ namespace IBConnector
                     orderType = OrderType.None;
                     break;
             }
-            // The returned text is the enum member name (e.g. "StopLimit"), not the "STP LMT" code
-            // that GetOrderType(string) reads.
             string orderTypeString = orderType.ToString();
 
             return orderTypeString;

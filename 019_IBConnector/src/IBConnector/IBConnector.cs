@@ -2133,7 +2133,7 @@ namespace IBConnector
 						Id = execution.ExecId,
 						Portfolio = this.m_portfolios.FirstOrDefault(e => e.AccountID == execution.AcctNumber),
 						OrderDirection = dir,
-						Volume = execution.CumQty,
+						Volume = execution.Shares,
 						ExchangeID = contract.Exchange,
 					};
 
