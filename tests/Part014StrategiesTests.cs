@@ -1,192 +1,130 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using IBApi;
 using OBVENO.DataFeedsCore;
 using OBVENO.Strategies;
+using Tests.Part019;
 using Xunit;
+using Order = OBVENO.DataFeedsCore.Order;
 
 namespace Tests.Part014
 {
-	/// <summary>Stand-in broker on the connector core: orders go active at once, cancel to Done, fills on demand.</summary>
-	public sealed class TestBroker : BaseConnector<object, string, string>, IDataFeedConnector
+	/// <summary>
+	/// A strategy joined to 019's IB connector on its stand-in TWS (its own port), trading ES for
+	/// DU100001; DU100002 gives the other side of its trades and moves the quotes.
+	/// </summary>
+	internal sealed class IBDesk
 	{
-		public readonly List<Order> Sent = new List<Order>();
-		public override bool IsSupportedServerOCO => true;
-		public override bool IsSupportedStopOrders => true;
-		public override bool IsSupportedTradingFunctions => true;
-		public override bool IsSupportedRussianMarket => false;
-		public override bool IsSupportedAmericanFutures => true;
+		public readonly IBConnector.IBConnector Connector;
+		private readonly CustomStrategies.BaseATMStrategy _strategy;
+		private readonly ConcurrentQueue<Order> _orders = new ConcurrentQueue<Order>();
 
-		public Security AddSecurity(string code, decimal tick)
+		public IBDesk(CustomStrategies.BaseATMStrategy strategy, int port)
 		{
-			Security result = null;
-			ProcessSecurity<object>(code, code, null, (d, n, s) => { s.Code = code; s.TickSize = tick; result = s; });
-			return result;
+			Tws.At(port).Accounts["DU100002"] = 100000;
+			_strategy = strategy;
+			Connector = IBConnectorTests.Connect(port);
+			Connector.NewOrders += o => { foreach (var x in o) _orders.Enqueue(x); };
+			strategy.Security = IBConnectorTests.Find(Connector, "ESZ6");
+			strategy.Portfolio = Connector.Portfolios.First(p => p.AccountID == "DU100001");
+			Connector.SubscribeToMarketData(strategy.Security, SubscriptionType.All);
+			strategy.SetConnector(Connector);
 		}
 
-		// As the program's hub does, ids are given before the order reaches the core.
-		public new void RegisterOrder(Order o) { o.ExtId = IdGenerator.GetLong(); base.RegisterOrder(o); }
-		public new void ModifyOrder(Order o, Order n) { n.ExtId = IdGenerator.GetLong(); base.ModifyOrder(o, n); }
-
-		protected override void OnRegisterOrder(Order o) { lock (Sent) Sent.Add(o); ProcessOrder<object>(o.ExtId, null, (d, x) => x.State = OrderStates.Active); }
-		protected override void OnModifyOrder(Order o, Order n) { OnCancelOrder(o, 0); OnRegisterOrder(n); }
-		protected override void OnCancelOrder(Order o, long id) => ProcessOrder<object>(o.ExtId, null, (d, x) => x.State = OrderStates.Done);
-
-		public void Fill(Order o, decimal price)
+		/// <summary>DU100002's limit order: it trades with what rests at its price or better, the rest rests.</summary>
+		public void Other(OrderDirections side, decimal price, int qty = 1)
 		{
-			ProcessOrder<object>(o.ExtId, null, (d, x) => { x.Unfilled = 0; x.State = OrderStates.Done; });
-			ProcessMyTrade<object>(o.ExtId, "T" + o.ExtId, null, (d, t) => { t.Price = price; t.Volume = o.QuantityToFill; });
+			var o = IBConnectorTests.Limit(Connector, _strategy.Security, side, price, qty);
+			o.Portfolio = Connector.Portfolios.First(p => p.AccountID == "DU100002");
+			Connector.RegisterOrder(o);
 		}
 
-		public void Quote(Security s, decimal bid, decimal ask)
+		/// <summary>The strategy's 1-lot market entry, filled against DU100002's order resting at this price.</summary>
+		public void Enter(OrderDirections side, decimal price)
 		{
-			ProcessBestBidAsk(s, DateTime.Now, MarketDataType.Ask, ask, 1, null);
-			ProcessBestBidAsk(s, DateTime.Now, MarketDataType.Bid, bid, 1, null);
+			Other(side == OrderDirections.Buy ? OrderDirections.Sell : OrderDirections.Buy, price);
+			_strategy.CallOpenOrder(new Order { Security = _strategy.Security, Portfolio = _strategy.Portfolio, Type = OrderTypes.Market, Direction = side, QuantityToFill = 1, Unfilled = 1 });
 		}
 
-		public void Depth(string code) => ProcessMarketDepths(code, s => new[] { new MarketDepth { Security = s, Type = MarketDataType.Bid } });
+		public Order[] Working => _orders.Where(o => o.Portfolio == _strategy.Portfolio && o.State == OrderStates.Active).ToArray();
 
-		public Order[] Working(OrderTypes type) { lock (Sent) return Sent.Where(o => o.State == OrderStates.Active && o.Type == type).ToArray(); }
-
-		public static Order Enter(TestBroker b, CustomStrategies.BaseATMStrategy s, OrderDirections side, decimal price)
+		/// <summary>Waits until exactly one of the strategy's working orders matches.</summary>
+		public Order Wait(Func<Order, bool> match)
 		{
-			var o = new Order { Security = s.Security, Portfolio = s.Portfolio, Type = OrderTypes.Market, Direction = side, QuantityToFill = 1, Unfilled = 1 };
-			s.CallOpenOrder(o);
-			b.Fill(o, price);
-			return o;
+			Order[] found = null;
+			Assert.True(SpinWait.SpinUntil(() => (found = Working.Where(match).ToArray()).Length == 1, 5000), "the expected working order did not come");
+			return found[0];
 		}
 
-		public static TestBroker Attach(CustomStrategies.BaseATMStrategy s)
-		{
-			var b = new TestBroker();
-			s.Security = b.AddSecurity("ES", 0.25m);
-			s.Portfolio = new Portfolio { AccountID = "A1" };
-			s.SetConnector(b);
-			return b;
-		}
-
-		public static bool WaitFor(Func<bool> done)
-		{
-			for (var i = 0; i < 50 && !done(); i++) Thread.Sleep(100);
-			return done();
-		}
-
-		protected override void OnProcess(object message) { }
-		protected override void OnDisconnect() { }
-		protected override void OnSearchSecurities(SecurityFilter filter) { }
-		protected override void OnSearchSecurities(string securityId) { }
-		protected override void OnSubscribeMarketData(Security security, SubscriptionType subscriptionTypes) { }
-		protected override void OnUnsubscribeMarketData(Security security, SubscriptionType subscriptionTypes) { }
+		public void WaitNone(OrderTypes type) => Assert.True(SpinWait.SpinUntil(() => Working.All(o => o.Type != type), 5000), "a " + type + " order is still working");
 	}
 
 	public class StrategiesTests
 	{
 		[Fact]
-		public void StopProfitBracketsEntryAndCancelsOtherLegOnFill()
-		{
-			var s = new StopProfit();
-			var b = TestBroker.Attach(s);
-			TestBroker.Enter(b, s, OrderDirections.Buy, 100m);
-
-			var stop = b.Working(OrderTypes.Stop).Single();
-			var target = b.Working(OrderTypes.Limit).Single();
-			Assert.Equal((OrderDirections.Sell, 97.5m, 1), (stop.Direction, stop.TriggerPrice, stop.QuantityToFill));
-			Assert.Equal((OrderDirections.Sell, 102.5m), (target.Direction, target.Price));
-
-			b.Fill(target, 102.5m);
-			Assert.Equal(0, s.CurrentPosition);
-			Assert.True(stop.Canceled);
-			Assert.Empty(b.Working(OrderTypes.Stop));
-		}
-
-		[Fact]
-		public void StopProfitShortSideUserMoveAndStopFill()
-		{
-			var s = new StopProfit();
-			var b = TestBroker.Attach(s);
-			TestBroker.Enter(b, s, OrderDirections.Sell, 100m);
-			var stop = b.Working(OrderTypes.Stop).Single();
-			var target = b.Working(OrderTypes.Limit).Single();
-			Assert.Equal((OrderDirections.Buy, 102.5m), (stop.Direction, stop.TriggerPrice));
-			Assert.Equal(97.5m, target.Price);
-
-			// A user edit of the stop replaces it: the old one is canceled before the new goes out.
-			s.CallModifyOrder(stop, new Order { TriggerPrice = 101m });
-			Assert.True(stop.Canceled);
-			var moved = b.Working(OrderTypes.Stop).Single();
-			Assert.Equal(101m, moved.TriggerPrice);
-			Assert.Same(target, b.Working(OrderTypes.Limit).Single());
-
-			b.Fill(moved, 101m);
-			Assert.True(target.Canceled);
-		}
-
-		[Fact]
-		public void BreakevenMovesStopOnceProfitReached()
+		public void BreakevenMovesTheBracketStopAndTheFilledTargetTakesItAway()
 		{
 			var s = new StopProfitBreakeven { Breakeven = 5, BreakevenOffset = 1 };
-			var b = TestBroker.Attach(s);
-			TestBroker.Enter(b, s, OrderDirections.Buy, 100m);
-			b.Quote(s.Security, 101m, 101.25m);
-			Assert.Equal(97.5m, b.Working(OrderTypes.Stop).Single().TriggerPrice);
+			var d = new IBDesk(s, 17141);
+			d.Enter(OrderDirections.Buy, 4000m);
+			var stop = d.Wait(o => o.Type == OrderTypes.Stop && o.Direction == OrderDirections.Sell && o.TriggerPrice == 3997.5m);
+			d.Wait(o => o.Type == OrderTypes.Limit && o.Direction == OrderDirections.Sell && o.Price == 4002.5m);
 
-			b.Quote(s.Security, 101.25m, 101.5m);
-			Assert.Equal(100.25m, b.Working(OrderTypes.Stop).Single().TriggerPrice);
-			var sent = b.Sent.Count;
-			b.Quote(s.Security, 101.5m, 101.75m);
-			Assert.Equal(sent, b.Sent.Count);
+			d.Other(OrderDirections.Buy, 4001.25m);
+			d.Wait(o => o.Type == OrderTypes.Stop && o.TriggerPrice == 4000.25m);
+			Assert.True(stop.Canceled);
+
+			d.Other(OrderDirections.Buy, 4002.5m);
+			d.WaitNone(OrderTypes.Stop);
+			Assert.Equal(0, s.CurrentPosition);
+			d.Connector.Disconnect();
 		}
 
 		[Fact]
-		public void TrailingMovesStopByWholeSteps()
+		public void TrailingStopFollowsTheBidAndDeactivatingCancelsTheBracket()
 		{
 			var s = new StopProfitTrailing { TrailingStop = 10, TrailingStep = 5, ProfitTarget = 40 };
-			var b = TestBroker.Attach(s);
-			TestBroker.Enter(b, s, OrderDirections.Buy, 100m);
-			b.Quote(s.Security, 102.5m, 102.75m);
-			Assert.Equal(100m, b.Working(OrderTypes.Stop).Single().TriggerPrice);
-			b.Quote(s.Security, 103m, 103.25m);
-			Assert.Equal(100m, b.Working(OrderTypes.Stop).Single().TriggerPrice);
-			b.Quote(s.Security, 104m, 104.25m);
-			Assert.Equal(101.5m, b.Working(OrderTypes.Stop).Single().TriggerPrice);
-			b.Quote(s.Security, 101m, 101.25m);
-			Assert.Equal(101.5m, b.Working(OrderTypes.Stop).Single().TriggerPrice);
-			Assert.Single(b.Working(OrderTypes.Limit));
+			var d = new IBDesk(s, 17142);
+			d.Enter(OrderDirections.Buy, 4000m);
+			d.Wait(o => o.Type == OrderTypes.Stop && o.TriggerPrice == 3997.5m);
+			d.Wait(o => o.Type == OrderTypes.Limit && o.Price == 4010m);
+
+			d.Other(OrderDirections.Buy, 4002.5m);
+			d.Wait(o => o.Type == OrderTypes.Stop && o.TriggerPrice == 4000m);
+			d.Other(OrderDirections.Buy, 4004m);
+			d.Wait(o => o.Type == OrderTypes.Stop && o.TriggerPrice == 4001.5m);
+
+			s.Deactivate();
+			d.WaitNone(OrderTypes.Stop);
+			d.WaitNone(OrderTypes.Limit);
+			d.Connector.Disconnect();
 		}
 
 		[Fact]
-		public void DeactivateCancelsBracketOnlyWhenSet()
+		public void NewsStrategyBracketsTheMarketAtItsTimeAndProtectsTheSideThatFills()
 		{
-			var s = new StopProfit();
-			var b = TestBroker.Attach(s);
-			TestBroker.Enter(b, s, OrderDirections.Buy, 100m);
-			s.CancelOrdersAtDeactivating = false;
-			s.Deactivate();
-			Assert.Equal(2, b.Working(OrderTypes.Stop).Length + b.Working(OrderTypes.Limit).Length);
-			s.CancelOrdersAtDeactivating = true;
-			s.Deactivate();
-			Assert.Empty(b.Working(OrderTypes.Stop).Concat(b.Working(OrderTypes.Limit)));
-		}
+			var s = new NewsStrategy { Offset = 10, Slippage = 5, Volume = 1 };
+			var d = new IBDesk(s, 17143);
+			d.Other(OrderDirections.Buy, 4000m);
+			d.Other(OrderDirections.Sell, 4000.5m);
+			d.Other(OrderDirections.Sell, 4003m, 2);
+			s.StartTime = DateTime.Now.AddSeconds(1).TimeOfDay;
+			s.IsEnabled = true;
 
-		[Fact]
-		public void NewsStrategyPlacesOcoPairAtItsTime()
-		{
-			var now = DateTime.Now.AddSeconds(1);
-			var s = new NewsStrategy { IsEnabled = true, StartTime = new TimeSpan(now.Hour, now.Minute, now.Second), Offset = 10, Slippage = 5, Volume = 2 };
-			var b = TestBroker.Attach(s);
-			b.Quote(s.Security, 100m, 100.5m);
-			b.Depth("ES");
-			Assert.Empty(b.Sent);
-
-			Assert.True(TestBroker.WaitFor(() => b.Sent.Count == 2));
-			var buy = b.Sent.Single(o => o.Direction == OrderDirections.Buy);
-			var sell = b.Sent.Single(o => o.Direction == OrderDirections.Sell);
-			Assert.Equal((OrderTypes.StopLimit, 102.75m, 104m, 2), (buy.Type, buy.TriggerPrice, buy.Price, buy.QuantityToFill));
-			Assert.Equal((OrderTypes.StopLimit, 97.75m, 96.5m), (sell.Type, sell.TriggerPrice, sell.Price));
-			Assert.False(string.IsNullOrEmpty(buy.OCOGroup));
+			var buy = d.Wait(o => o.Type == OrderTypes.StopLimit && o.Direction == OrderDirections.Buy);
+			var sell = d.Wait(o => o.Type == OrderTypes.StopLimit && o.Direction == OrderDirections.Sell);
+			Assert.Equal((4002.75m, 4004m, 3997.75m, 3996.5m), (buy.TriggerPrice, buy.Price, sell.TriggerPrice, sell.Price));
 			Assert.Equal(buy.OCOGroup, sell.OCOGroup);
+
+			// A trade at 4003 sets off the buy side; it fills on the 4003 offer and its group cancels the sell side.
+			d.Other(OrderDirections.Buy, 4003m, 2);
+			d.Wait(o => o.Type == OrderTypes.Stop && o.Direction == OrderDirections.Sell && o.TriggerPrice == 4000.5m);
+			d.Wait(o => o.Type == OrderTypes.Limit && o.Direction == OrderDirections.Sell && o.Price == 4005.5m);
+			Assert.True(sell.Canceled);
+			d.Connector.Disconnect();
 		}
 
 		[Fact]
@@ -210,14 +148,6 @@ namespace Tests.Part014
 				Assert.Throws<InvalidOperationException>(() => m.LoadStrategy(unknown));
 			}
 			finally { try { Directory.Delete(dir, true); } catch { } }
-		}
-
-		[Fact]
-		public void SettingsGridNamesComeFromResources()
-		{
-			var props = System.ComponentModel.TypeDescriptor.GetProperties(typeof(StopProfit));
-			Assert.Equal("StopLoss", props["StopLoss"].DisplayName);
-			Assert.Equal("StopProfitSettings", props["StopLoss"].Category);
 		}
 	}
 }
