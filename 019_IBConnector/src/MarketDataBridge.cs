@@ -153,29 +153,29 @@ sealed class MarketDataBridge
     {
         try
         {
-            var value = (decimal)price * numberOfLevels;
+            price *= numberOfLevels;
             if (field == 1)
             {
                 if (!m_dictBidPrice.ContainsKey(tickerId))
-                    m_dictBidPrice.Add(tickerId, value);
+                    m_dictBidPrice.Add(tickerId, (decimal)price);
                 else
-                    m_dictBidPrice[tickerId] = value;
+                    m_dictBidPrice[tickerId] = (decimal)price;
             }
 
             if (field == 2)
             {
                 if (!m_dictAskPrice.ContainsKey(tickerId))
-                    m_dictAskPrice.Add(tickerId, value);
+                    m_dictAskPrice.Add(tickerId, (decimal)price);
                 else
-                    m_dictAskPrice[tickerId] = value;
+                    m_dictAskPrice[tickerId] = (decimal)price;
             }
 
             if (field == 4)
             {
                 if (!m_dictLast.ContainsKey(tickerId))
-                    m_dictLast.Add(tickerId, value);
+                    m_dictLast.Add(tickerId, (decimal)price);
                 else
-                    m_dictLast[tickerId] = value;
+                    m_dictLast[tickerId] = (decimal)price;
             }
         }
         catch { }
