@@ -146,13 +146,14 @@ sealed class MarketDataBridge
     }
 
     /// <summary>
-    /// Only fields 1, 2 and 4 are kept, as bid, ask and last price; any other field is ignored.
-    /// Later sizes for the same ticker are paired with these prices.
+    /// Only fields 1, 2 and 4 are kept, as bid, ask and last price, scaled like the depth; any
+    /// other field is ignored. Later sizes for the same ticker are paired with these prices.
     /// </summary>
     public void StoreQuoteValue(int field, double price, int tickerId)
     {
         try
         {
+            price *= numberOfLevels;
             if (field == 1)
             {
                 if (!m_dictBidPrice.ContainsKey(tickerId))
