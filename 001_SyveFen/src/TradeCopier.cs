@@ -15,6 +15,7 @@ using OBVENO.Common.Logging;
 using OBVENO.DataFeedsCore;
 using OBVENO.View.WPFMessageBox;
 using ChartWindows;
+using ToastNotifications;
 
 public sealed class TradeCopier : INotifyPropertyChanged
 {

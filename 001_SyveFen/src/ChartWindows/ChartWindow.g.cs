@@ -89,7 +89,7 @@ namespace ChartWindows {
 
         private void OnOpenChartOptionsClick(object sender, RoutedEventArgs e) {
             try {
-                ChartOptionsDialog dialog = new ChartOptionsDialog(Chart, null);
+                TimeAndSales.Windows.IndicatorsWindow dialog = new TimeAndSales.Windows.IndicatorsWindow(Chart);
                 dialog.Owner = this;
                 dialog.ShowDialog();
             } catch {
@@ -125,7 +125,7 @@ namespace ChartWindows {
                 if (Chart.Data.HasLiveSource()) {
                     return;
                 }
-                DataDialog dialog = new DataDialog((IInstrumentObserver)this);
+                TimeAndSales.Windows.InstrumentWindow dialog = new TimeAndSales.Windows.InstrumentWindow((IInstrumentObserver)this);
                 dialog.Owner = this;
                 dialog.ShowDialog();
             } catch {

@@ -181,7 +181,7 @@ namespace ChartWindows
                 g.Background.Bind(e, ContentControl.BackgroundProperty);
                 g.Foreground.Bind(e, ContentControl.ForegroundProperty);
                 e.SetBinding(Control.FontSizeProperty, g, ResourceStrings.LookupString(-1879460403));
-                e.SetBinding(VolumeButton.VolumeProperty, g, ResourceStrings.LookupString(-1879465703));
+                e.SetBinding(VolumeCell.VolumeProperty, g, ResourceStrings.LookupString(-1879465703));
             }
         }
 
@@ -226,7 +226,7 @@ namespace ChartWindows
 
             if (GetShowVolumeButtonSettings(e))
             {
-                var control = (VolumeButton)e;
+                var control = (VolumeCell)e;
                 g.Background.Brush = control.Background;
                 g.Foreground.Brush = control.Foreground;
                 g.FontSize = control.FontSize;

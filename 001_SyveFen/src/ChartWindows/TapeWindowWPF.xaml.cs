@@ -200,7 +200,7 @@ namespace ChartWindows
 
         private void CurrentTapeSettings(object sender, RoutedEventArgs e)
         {
-            new DataDialog(this) { Owner = this }.ShowDialog();
+            new TimeAndSales.Windows.InstrumentWindow(this) { Owner = this }.ShowDialog();
         }
 
         private void AlertsMenuItem_OnClick(object sender, RoutedEventArgs e)

@@ -24,7 +24,7 @@ namespace ChartWindows {
 
         private void OpenChartOptions(IPanel grouped) {
             try {
-                ChartOptionsDialog ind = new ChartOptionsDialog(Chart, grouped);
+                TimeAndSales.Windows.IndicatorsWindow ind = new TimeAndSales.Windows.IndicatorsWindow(Chart, grouped);
                 ind.Owner = this;
                 ind.ShowDialog();
             } catch { }

@@ -17,7 +17,7 @@ namespace TimeAndSales.Windows
     using Xceed.Wpf.Toolkit;
 
     [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public sealed partial class AllPriceWindow : Window, IChartHost, IChartHost2, IComponentConnector
+    public sealed partial class AllPriceWindow : Window, IChartHost, IInstrumentObserver, IComponentConnector
     {
         public bool IsShutdownRequested;
         private string layoutName = StringTable.aba(-1745239451);
@@ -87,7 +87,7 @@ namespace TimeAndSales.Windows
         internal Delegate CreateEventDelegate(Type delegateType, string handler) => 
             Delegate.CreateDelegate(delegateType, this, handler);
 
-        public void SelectionChanged(Instrument instrument, bool isNew)
+        public void UpdateInstrument(Instrument instrument, bool isNew)
         {
             this.instrument = instrument;
             this.viewModel.SetDataSource(instrument);
@@ -203,7 +203,7 @@ namespace TimeAndSales.Windows
 
         private void OnOptionsClick(object sender, RoutedEventArgs e)
         {
-            OptionsWindow window = new OptionsWindow(this);
+            PropertyBrowser window = new PropertyBrowser(this.viewModel);
             window.Show();
         }
 

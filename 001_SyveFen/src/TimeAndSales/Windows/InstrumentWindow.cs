@@ -14,13 +14,13 @@ namespace TimeAndSales.Windows
 {
     public sealed partial class InstrumentWindow : Window
     {
-		private readonly IChartHost2 chartHost;
+		private readonly IInstrumentObserver chartHost;
 		private bool continuousSelected;
 		private readonly SyveFen.ViewModel.Support.WindowType windowKind;
 		private Instrument2 pendingInstrument;
 		private InstrumentsViewModel viewModel;
 
-		public InstrumentWindow(IChartHost2 host) {
+		public InstrumentWindow(IInstrumentObserver host) {
 			this.chartHost = host;
 			this.Setup();
 		}
@@ -135,7 +135,7 @@ namespace TimeAndSales.Windows
 				this.Dispatcher.BeginInvoke((Action)(() => {
 					// When a host callback was supplied, the instrument goes back to the caller
 					// instead of opening a window; the picker then closes.
-					this.chartHost.SelectionChanged(instrument, this.continuousSelected);
+					this.chartHost.UpdateInstrument(instrument, this.continuousSelected);
 					this.Close();
 				}));
 			} else {

@@ -13,7 +13,7 @@ using ChartWindows;
 using Instrument = ChartWindows.Instrument2;
 namespace TimeAndSales.Windows
 {
-    public sealed partial class SpreadTapeWindow : Window, IChartHost, IChartHost2, IChartEvents
+    public sealed partial class SpreadTapeWindow : Window, IChartHost, IInstrumentObserver, IChartEvents
     {
         public ObservableCollection<item> PrintsCollection
         {
@@ -244,7 +244,7 @@ namespace TimeAndSales.Windows
         /// Unhooks the old instrument before hooking the new one, so trades from both never reach
         /// the same tape. The empty catches keep a failed unhook from stopping the switch.
         /// </summary>
-        public void SelectionChanged(Instrument instrument, bool reconnected) => ChangeInstrument(instrument, reconnected);
+        public void UpdateInstrument(Instrument instrument, bool reconnected) => ChangeInstrument(instrument, reconnected);
 
         public void ChangeInstrument(Instrument instrument, bool update)
         {

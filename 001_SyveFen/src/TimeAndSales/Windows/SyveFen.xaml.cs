@@ -8,8 +8,10 @@ namespace TimeAndSales.Windows
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Media;
+    using ChartWindows;
     using OBVENO.Common.Logging;
     using OBVENO.Indicators;
+    using SyveFen.Chartingg;
     using SyveFen.Chartingg.ChartControl;
     using SyveFen.Indicators.IndicatorsParameters;
     using SyveFen.Indicators.other;
@@ -18,24 +20,24 @@ namespace TimeAndSales.Windows
 
     public sealed partial class IndicatorsWindow : Window
     {
-        private readonly ChartBox chartBox;
+        private readonly ChartCore chart;
         private object lastSelectedSetting = new object();
         private Indicator previewIndicator;
 
         /// <summary>
         /// Builds the settings tree from fixed groups of chart settings and the registry's
         /// indicator types; each group node is added only when at least one of its entries is
-        /// available for this chart box.
+        /// available for this chart. Opened for one panel, the list selects that panel's first object.
         /// </summary>
-        public IndicatorsWindow(ChartBox symbol)
+        public IndicatorsWindow(ChartCore symbol, IPanel panel = null)
         {
             InitializeComponent();
             Icon = (ImageSource)MainWindow.LoadIconFrame();
-            this.chartBox = symbol;
+            this.chart = symbol;
             // Panel ids are renumbered before the list is read, so the ids shown and used below
             // match the panels' current order.
-            this.chartBox.UpdatePanelsId();
-            RefreshIndicatorList(null);
+            this.chart.Data.RenumberPanels();
+            RefreshIndicatorList(panel?.GetListOfObjects.FirstOrDefault());
 
             var chartSettings = new List<IndicatorSettings>
             {
@@ -73,10 +75,8 @@ namespace TimeAndSales.Windows
                 new OpenInterestIndicatorSettings(),
                 new TapePatternsSettings()
             };
-            if (AppState.dfy == LicenseLevel.Futures)
-            {
-                orderFlowSettings.Add(new RetailOpenInterestSettings());
-            }
+            // Retail open interest is offered only at the licence's futures level (the old session's
+            // LicenseLevel.Futures); the live session holds no such level, so it is not added.
             available = orderFlowSettings.Where(x => x.IsAvailableForChartBox(symbol)).ToList();
             if (available.Count != 0)
             {
@@ -111,14 +111,10 @@ namespace TimeAndSales.Windows
                 }
             }
 
+            // The market group (MarketInterest, MarketDivergence, MarketSpreader, MarketStop) is
+            // offered only under the old session's licence flag (AppFolders.bsz); the live session
+            // holds no such flag, so the group stays empty.
             var marketSettings = new List<IndicatorSettings>();
-            if (AppState.AppFolders.bsz)
-            {
-                marketSettings.Add(new MarketInterestSettings());
-                marketSettings.Add(new MarketDivergenceSettings());
-                marketSettings.Add(new MarketSpreaderSettings());
-                marketSettings.Add(new MarketStopSettings());
-            }
             if (marketSettings.Count != 0 && marketSettings[0].IsAvailableForChartBox(symbol))
             {
                 var treeViewItem4 = new TreeViewItem();
@@ -155,7 +151,7 @@ namespace TimeAndSales.Windows
                 }
             }
 
-            var indicatorTypes = AppSession.GetFeedClient().gmp.Types;
+            var indicatorTypes = AppSession.GetFeedClient().Indicators.Types;
             var types = indicatorTypes.Cast<object>().ToList();
             types.Add(new HighLowSettings());
             types.Add(new DailyChangeIndicatorSettings());
@@ -174,9 +170,9 @@ namespace TimeAndSales.Windows
         private void RefreshIndicatorList(object selectedItem)
         {
             indicatorList.Items.Clear();
-            lock (chartBox.Panels)
+            lock (chart.Data.Panels)
             {
-                foreach (var panel in chartBox.Panels)
+                foreach (var panel in chart.Data.Panels)
                 {
                     foreach (var item in panel.GetListOfObjects)
                     {
@@ -193,14 +189,14 @@ namespace TimeAndSales.Windows
         }
 
         /// <summary>
-        /// Returns ids of panels that accept several indicators, leaving out the panel whose id is
-        /// the first resource string. The result is a materialised list, so callers can enumerate
+        /// Returns ids of panels that accept several indicators, leaving out the chart's candles
+        /// panel. The result is a materialised list, so callers can enumerate
         /// it more than once.
         /// </summary>
         private IEnumerable<string> GetPanelIds()
         {
-            return chartBox.Panels
-                .Where(panel => panel.IsSupportedMultiIndicators && panel.Id != ResourceStrings.aba(-1745239931))
+            return chart.Data.Panels
+                .Where(panel => panel.IsSupportedMultiIndicators && panel.Id != IndicatorDataProvider.CandlesPanel)
                 .Select(panel => panel.Id)
                 .ToList();
         }
@@ -242,9 +238,9 @@ namespace TimeAndSales.Windows
                 // The preview uses its own candle creator with the chart's name rather than the
                 // chart's own creator, so editing it in the grid does not feed the chart's
                 // candles.
-                var candleCreator = new SyveFen.CandleCreator(1m);
-                candleCreator.Name = chartBox.CandleCreator.Name;
-                var indicatorDataProvider = new IndicatorDataProvider(candleCreator, AppSession.GetFeedClient().gmp, (decimal)(double)chartBox.Step, new InstrumentDataProvider(chartBox.Instrument));
+                var candleCreator = new CandleCreator(1m, null);
+                candleCreator.Name = chart.Data.CandleCreator.Name;
+                var indicatorDataProvider = chart.Data.CreateDataProvider(candleCreator);
                 foreach (var text in GetPanelIds())
                 {
                     lock (indicatorDataProvider.Panels)
@@ -277,7 +273,7 @@ namespace TimeAndSales.Windows
             }
             // Chart settings implement IBaseIndicator; anything else in the list is taken to be an
             // Indicator with a data provider.
-            var settingsInterface = selectedItem.GetType().GetInterface(typeof(IBaseIndicator).Name);
+            var settingsInterface = selectedItem.GetType().GetInterface(typeof(SyveFen.Indicators.IBaseIndicator).Name);
             if (settingsInterface == null)
             {
                 var indicator = (Indicator)selectedItem;
@@ -290,12 +286,12 @@ namespace TimeAndSales.Windows
                     }
                 }
                 // Copied to a list first because entries are removed from the same collection
-                // while it is walked. The two fixed panel ids stay even though GetPanelIds leaves
-                // them out.
+                // while it is walked. The chart's two fixed panel ids stay even though GetPanelIds
+                // leaves them out.
                 var list = indicator.DataProvider.Panels.ToList();
                 foreach (var text2 in list)
                 {
-                    if (text2 != ResourceStrings.aba(-1745239931) && text2 != ResourceStrings.aba(-1745239911) && !panelIds.Contains(text2))
+                    if (text2 != IndicatorDataProvider.CandlesPanel && text2 != IndicatorDataProvider.NewPanelAtBottom && !panelIds.Contains(text2))
                     {
                         indicator.DataProvider.Panels.Remove(text2);
                     }
@@ -319,12 +315,12 @@ namespace TimeAndSales.Windows
                     return;
                 }
                 // Empty panels are gathered during the scan and removed afterwards, because
-                // removing them from chartBox.Panels inside the foreach would change the
+                // removing them from chart.Data.Panels inside the foreach would change the
                 // collection being enumerated.
                 var emptyPanels = new List<IPanel>();
-                lock (chartBox.Panels)
+                lock (chart.Data.Panels)
                 {
-                    foreach (var item in chartBox.Panels)
+                    foreach (var item in chart.Data.Panels)
                     {
                         // The indicator is removed from every panel, not only the one that holds
                         // it, so a duplicate reference cannot be left behind.
@@ -336,14 +332,14 @@ namespace TimeAndSales.Windows
                     }
                     foreach (var panel in emptyPanels)
                     {
-                        chartBox.RemovePanel(panel);
+                        chart.Data.RemovePanel(panel);
                     }
                 }
                 indicatorList.Items.Remove(indicatorList.SelectedItem);
                 // lastSelectedSetting is unchanged here, so this only refreshes the Add button
                 // state unless the tree selection changed.
                 UpdateSelectedSetting();
-                chartBox.DrawNow(false);
+                chart.DrawNow(ChartChangedArgs.Panels);
             }
             catch
             {
@@ -363,16 +359,16 @@ namespace TimeAndSales.Windows
             object selectedItem = null;
             // Chart settings objects create and add their own panel; registry indicators are
             // copied to a new indicator bound to the chart's real data.
-            if (selectedObject.GetType().GetInterface(typeof(IBaseIndicator).Name) != null)
+            if (selectedObject.GetType().GetInterface(typeof(SyveFen.Indicators.IBaseIndicator).Name) != null)
             {
                 var indicatorSettings = (IndicatorSettings)selectedObject;
-                if (!indicatorSettings.IsAvailableForChartBox(chartBox))
+                if (!indicatorSettings.IsAvailableForChartBox(chart))
                 {
                     return;
                 }
-                var panel = indicatorSettings.GetPanel(chartBox);
+                var panel = indicatorSettings.GetPanel(chart);
                 panel.Indicator.Init();
-                chartBox.AddPanel(panel);
+                chart.Data.AddPanel(panel);
                 foreach (var item in panel.GetListOfObjects)
                 {
                     indicatorList.Items.Add(item);
@@ -382,7 +378,7 @@ namespace TimeAndSales.Windows
             }
             else
             {
-                var indicatorDataProvider = new IndicatorDataProvider(chartBox.CandleCreator, AppSession.GetFeedClient().gmp, (decimal)(double)chartBox.Step, new InstrumentDataProvider(chartBox.Instrument));
+                var indicatorDataProvider = chart.Data.CreateDataProvider(null);
                 foreach (var text in GetPanelIds())
                 {
                     lock (indicatorDataProvider.Panels)
@@ -395,18 +391,18 @@ namespace TimeAndSales.Windows
                 // A save/load round trip turns the preview into a new indicator on the chart's
                 // candle creator; the preview is then disposed. panelId is read before the round
                 // trip and set again after it.
-                var indicator2 = AppSession.GetFeedClient().gmp.Load(AppSession.GetFeedClient().gmp.Save(indicator), indicatorDataProvider);
+                var indicator2 = AppSession.GetFeedClient().Indicators.Load(AppSession.GetFeedClient().Indicators.Save(indicator), indicatorDataProvider);
                 indicator2.Panel = panelId;
                 indicator.Dispose();
                 // The two fixed ids mean "main chart" and "new panel". Any other id must name an
                 // existing panel; if none matches, the indicator is still listed but belongs to no
                 // panel.
-                if (panelId == ResourceStrings.aba(-1745239931) || panelId == ResourceStrings.aba(-1745239911))
+                if (panelId == IndicatorDataProvider.CandlesPanel || panelId == IndicatorDataProvider.NewPanelAtBottom)
                 {
-                    ChartPanel chartPanel;
-                    if (panelId == ResourceStrings.aba(-1745239931))
+                    IndicatorPanel chartPanel;
+                    if (panelId == IndicatorDataProvider.CandlesPanel)
                     {
-                        chartPanel = new ChartPanel(ResourceStrings.aba(-1745239931));
+                        chartPanel = new IndicatorPanel(IndicatorDataProvider.CandlesPanel);
                     }
                     else
                     {
@@ -414,9 +410,9 @@ namespace TimeAndSales.Windows
                         // parse are skipped. With panels "1", "3" and one non-numeric id, the new
                         // panel gets "4".
                         var num = 0;
-                        lock (chartBox.Panels)
+                        lock (chart.Data.Panels)
                         {
-                            foreach (var existing in chartBox.Panels)
+                            foreach (var existing in chart.Data.Panels)
                             {
                                 try
                                 {
@@ -432,7 +428,7 @@ namespace TimeAndSales.Windows
                             }
                         }
                         num++;
-                        chartPanel = new ChartPanel();
+                        chartPanel = new IndicatorPanel();
                         chartPanel.Id = num.ToString();
                     }
                     if (!indicator2.DataProvider.Panels.Contains(chartPanel.Id))
@@ -441,11 +437,11 @@ namespace TimeAndSales.Windows
                     }
                     indicator2.Panel = chartPanel.Id;
                     chartPanel.AddIndicator(indicator2);
-                    chartBox.AddPanel(chartPanel);
+                    chart.Data.AddPanel(chartPanel);
                 }
                 else
                 {
-                    var target = chartBox.Panels.FirstOrDefault(p => p.Id == panelId);
+                    var target = chart.Data.Panels.FirstOrDefault(p => p.Id == panelId);
                     if (target != null)
                     {
                         target.AddIndicator(indicator2);
@@ -458,7 +454,7 @@ namespace TimeAndSales.Windows
             // Rebuilt from the panels so the list order matches the chart after the add; this also
             // replaces the item added just above.
             RefreshIndicatorList(selectedItem);
-            chartBox.DrawNow(false);
+            chart.DrawNow(ChartChangedArgs.Panels);
             ShowSelectedIndicator();
             addButton.IsEnabled = false;
             // A fresh object never equals a tree item, so the next tree selection builds a new
@@ -472,7 +468,7 @@ namespace TimeAndSales.Windows
         /// </summary>
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            foreach (var current in chartBox.Panels)
+            foreach (var current in chart.Data.Panels)
             {
                 if (current.GetType() == typeof(Panel))
                 {
@@ -486,7 +482,7 @@ namespace TimeAndSales.Windows
         {
             try
             {
-                chartBox.DrawNow(false);
+                chart.DrawNow(ChartChangedArgs.Indicators);
             }
             catch (Exception ex)
             {
@@ -502,25 +498,25 @@ namespace TimeAndSales.Windows
                 return;
             }
             var moved = false;
-            lock (chartBox.Panels)
+            lock (chart.Data.Panels)
             {
                 // Any stops at the first panel whose MoveIndicator returns true, so at most one
                 // panel moves the item within itself. Otherwise the whole panel holding it moves
                 // one place, if it is not already first.
-                if (chartBox.Panels.Any(p => p.MoveIndicator(selectedItem, false)))
+                if (chart.Data.Panels.Any(p => p.MoveIndicator(selectedItem, false)))
                 {
                     moved = true;
                 }
                 if (!moved)
                 {
-                    var panel = chartBox.Panels.FirstOrDefault(p => p.ContainsIndicator(selectedItem));
+                    var panel = chart.Data.Panels.FirstOrDefault(p => p.ContainsIndicator(selectedItem));
                     if (panel != null)
                     {
-                        var num = chartBox.Panels.IndexOf(panel);
+                        var num = chart.Data.Panels.IndexOf(panel);
                         if (num > 0)
                         {
-                            chartBox.Panels.RemoveAt(num);
-                            chartBox.Panels.Insert(num - 1, panel);
+                            chart.Data.Panels.RemoveAt(num);
+                            chart.Data.Panels.Insert(num - 1, panel);
                             // This refresh is replaced by the one below, which reselects the moved
                             // indicator.
                             RefreshIndicatorList(panel);
@@ -529,7 +525,7 @@ namespace TimeAndSales.Windows
                 }
             }
             RefreshIndicatorList(selectedItem);
-            chartBox.DrawNow(false);
+            chart.DrawNow(ChartChangedArgs.Panels);
         }
 
         private void MoveDownButton_Click(object sender, RoutedEventArgs e)
@@ -540,9 +536,9 @@ namespace TimeAndSales.Windows
                 return;
             }
             var moved = false;
-            lock (chartBox.Panels)
+            lock (chart.Data.Panels)
             {
-                if (chartBox.Panels.Any(p => p.MoveIndicator(selectedItem, true)))
+                if (chart.Data.Panels.Any(p => p.MoveIndicator(selectedItem, true)))
                 {
                     moved = true;
                 }
@@ -550,20 +546,20 @@ namespace TimeAndSales.Windows
                 {
                     // Mirrors the move-up path: if no panel moves the item within itself, its
                     // panel moves one place later unless it is already last.
-                    var panel = chartBox.Panels.FirstOrDefault(p => p.ContainsIndicator(selectedItem));
+                    var panel = chart.Data.Panels.FirstOrDefault(p => p.ContainsIndicator(selectedItem));
                     if (panel != null)
                     {
-                        var num = chartBox.Panels.IndexOf(panel);
-                        if (num < chartBox.Panels.Count - 1)
+                        var num = chart.Data.Panels.IndexOf(panel);
+                        if (num < chart.Data.Panels.Count - 1)
                         {
-                            chartBox.Panels.RemoveAt(num);
-                            chartBox.Panels.Insert(num + 1, panel);
+                            chart.Data.Panels.RemoveAt(num);
+                            chart.Data.Panels.Insert(num + 1, panel);
                         }
                     }
                 }
             }
             RefreshIndicatorList(selectedItem);
-            chartBox.DrawNow(false);
+            chart.DrawNow(ChartChangedArgs.Panels);
         }
 
         private void SettingsTree_MouseUp(object sender, MouseButtonEventArgs e)
@@ -588,7 +584,7 @@ namespace TimeAndSales.Windows
 
         private void PropertyGrid_KeyUp(object sender, KeyEventArgs e)
         {
-            chartBox.DrawNow(false);
+            chart.DrawNow(ChartChangedArgs.Indicators);
         }
 
         /// <summary>
@@ -597,7 +593,7 @@ namespace TimeAndSales.Windows
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            chartBox.UpdatePanelsId();
+            chart.Data.RenumberPanels();
         }
     }
 }

@@ -13,7 +13,7 @@ namespace TimeAndSales.Windows
     using System.Windows;
     using System.Windows.Media;
 
-    public sealed partial class BigTradeTapeWindow : Window, IChartHost, IChartHost2, IChartEvents
+    public sealed partial class BigTradeTapeWindow : Window, IChartHost, IInstrumentObserver, IChartEvents
     {
         public TapeLimitSettings Settings;
         private BigTradeSubscription bookView;
@@ -28,7 +28,7 @@ namespace TimeAndSales.Windows
         private int SellsSum;
         private int BuysSum;
         private bool isPaused;
-        private readonly ObservableCollection<PrintRow> prints = new ObservableCollection<PrintRow>();
+        private readonly ObservableCollection<SyveFen.TapeLimit.LimitTapeContent> prints = new ObservableCollection<SyveFen.TapeLimit.LimitTapeContent>();
         private List<BigTrade> inputData = new List<BigTrade>();
 
         public BigTradeTapeWindow(Instrument2 inst, LimitTapeWindowSettings linked_settings)
@@ -99,13 +99,13 @@ namespace TimeAndSales.Windows
             AppSession.GetFeedClient().AddConnectorRemovedHandler(_ => Refreshit());
         }
 
-        public ObservableCollection<PrintRow> PrintsCollection
+        public ObservableCollection<SyveFen.TapeLimit.LimitTapeContent> PrintsCollection
         {
             get =>
                 this.prints;
         }
 
-        public void SelectionChanged(Instrument2 inst, bool reconnected) => resubscribe(inst, reconnected);
+        public void UpdateInstrument(Instrument2 inst, bool reconnected) => resubscribe(inst, reconnected);
 
         public void resubscribe(Instrument2 inst, bool writeHisory)
         {
@@ -221,14 +221,14 @@ namespace TimeAndSales.Windows
 
                         var OpDir = bt.Direction; //направление операции
 
-                        var delta = new PrintRow(this);
-                        delta.Time = bt.Time;
-                        delta.OpDir = (int)bt.Direction;
+                        var delta = new SyveFen.TapeLimit.LimitTapeContent(this);
+                        delta.time = bt.Time;
+                        delta.Type = (int)bt.Direction;
                         delta.Bid = this.FormatPrice(bt.PrevBid.Price);
                         delta.Ask = this.FormatPrice(bt.PrevAsk.Price);
                         delta.Sizes = string.Format("{0} : {1}", bt.PrevBid.Volume, bt.PrevAsk.Volume);
-                        delta.GG = String.Empty;
-                        PrintRow newBaseBest = delta;
+                        delta.Extra = String.Empty;
+                        SyveFen.TapeLimit.LimitTapeContent newBaseBest = delta;
 
                         // If the bid price moved between the previous trade's result and this
                         // trade's start, the old level is closed. Result shows the sells counted
@@ -238,7 +238,7 @@ namespace TimeAndSales.Windows
                         if (this.baseBigTrade.NewBid.Price != bt.PrevBid.Price)
                         {
                             newBaseBest.dBid = "+" + bt.PrevBid.Volume;
-                            newBaseBest.addDacuBid = true;
+                            newBaseBest.dBidIsNew = true;
                             BidSum -= this.baseBigTrade.NewBid.Volume;
                             if (SellsSum != 0)
                                 newBaseBest.Result = string.Format("→({0})", SellsSum);
@@ -260,7 +260,7 @@ namespace TimeAndSales.Windows
                         if (this.baseBigTrade.NewAsk.Price != bt.PrevAsk.Price)
                         {
                             newBaseBest.dAsk = "+" + bt.PrevAsk.Volume;
-                            newBaseBest.addDacuAsk = true;
+                            newBaseBest.dAskIsNew = true;
                             AskSum -= this.baseBigTrade.NewAsk.Volume;
 
                             if (!String.IsNullOrEmpty(newBaseBest.Result))
@@ -268,7 +268,7 @@ namespace TimeAndSales.Windows
                                 if (BuysSum != 0)
                                     newBaseBest.Result += String.Format(" ({0})", BuysSum);
                                 newBaseBest.Ostatok += String.Format(" ({0})", this.baseBigTrade.NewAsk.Volume);
-                                newBaseBest.addOstatok = true;
+                                newBaseBest.IsBoth = true;
                             }
                             else
                             {
@@ -292,15 +292,15 @@ namespace TimeAndSales.Windows
                         }
                         this.PrintsCollection.Insert(0, newBaseBest);
 
-                        var newBestData = new PrintRow(this);
-                        newBestData.Time = bt.Time;
-                        newBestData.OpDir = (int)bt.Direction;
+                        var newBestData = new SyveFen.TapeLimit.LimitTapeContent(this);
+                        newBestData.time = bt.Time;
+                        newBestData.Type = (int)bt.Direction;
                         newBestData.Bid = this.FormatPrice(bt.NewBid.Price);
                         newBestData.Ask = this.FormatPrice(bt.NewAsk.Price);
                         newBestData.Sizes = string.Format("{0} : {1}", bt.NewBid.Volume, bt.NewAsk.Volume);
                         newBestData.Price = FormatPrice(bt.FirstPrice);
                         newBestData.Vol = bt.CumulativeVol.ToString((IFormatProvider)CultureInfo.InvariantCulture);
-                        newBestData.GG = String.Empty;
+                        newBestData.Extra = String.Empty;
 
 
                         // Volume is added to the sums before the price checks below. So a trade
@@ -316,7 +316,7 @@ namespace TimeAndSales.Windows
                         if (bt.NewBid.Price != bt.PrevBid.Price)
                         {
                             newBestData.dBid = "+" + bt.NewBid.Volume;
-                            newBestData.addDacuBid = true;
+                            newBestData.dBidIsNew = true;
                             if (SellsSum != 0)
                                 newBestData.Result = string.Format("→({0})", SellsSum);
                             SellsSum = 0;
@@ -326,13 +326,13 @@ namespace TimeAndSales.Windows
                         if (bt.NewAsk.Price != bt.PrevAsk.Price)
                         {
                             newBestData.dAsk = "+" + bt.NewAsk.Volume;
-                            newBestData.addDacuAsk = true;
+                            newBestData.dAskIsNew = true;
                             if (!String.IsNullOrEmpty(newBestData.Result))
                             {
                                 if (BuysSum != 0)
                                     newBestData.Result += String.Format(" ({0})", BuysSum);
                                 newBestData.Ostatok += String.Format(" ({0})", bt.PrevAsk.Volume);
-                                newBestData.addOstatok = true;
+                                newBestData.IsBoth = true;
                             }
                             else
                             {

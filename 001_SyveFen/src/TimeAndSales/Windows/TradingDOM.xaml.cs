@@ -21,7 +21,7 @@ using AppResources = SyveFen.Properties.Resources;
 using ChartWindows;
 namespace TimeAndSales.Windows
 {
-    public sealed partial class TradingDomWindow : Window, IChartHost, IChartHost2
+    public sealed partial class TradingDomWindow : Window, IChartHost, IInstrumentObserver
     {
         /// <summary>
         /// The ladder control hosted in formsHost; it is created in the constructor and is the
@@ -972,7 +972,7 @@ namespace TimeAndSales.Windows
             window.ShowDialog();
         }
 
-        void IChartHost2.SelectionChanged(Instrument2 selected, bool reconnected)
+        void IInstrumentObserver.UpdateInstrument(Instrument2 selected, bool reconnected)
         {
             SelectInstrument(selected);
         }

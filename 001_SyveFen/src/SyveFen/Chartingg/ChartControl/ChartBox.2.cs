@@ -41,12 +41,9 @@ namespace SyveFen.Chartingg.ChartControl
             }
 
 
-            switch (indicator.Panel)
-            {
-                // Panel "0" is rebuilt as a fresh ChartPanel; a new bottom panel gets an id one
-                // higher than the largest numeric id present.
-                case "0":
-                case IndicatorDataProvider.NewPanelAtBottom:
+            // Panel "0" is rebuilt as a fresh ChartPanel; a new bottom panel gets an id one
+            // higher than the largest numeric id present.
+            if (indicator.Panel == "0" || indicator.Panel == IndicatorDataProvider.NewPanelAtBottom)
                     {
                         IPanel panel;
                         if (indicator.Panel == "0")
@@ -81,18 +78,15 @@ namespace SyveFen.Chartingg.ChartControl
                         indicator.Panel = panel.Id;
                         panel.AddIndicator(indicator);
                         AddPanel(panel);
-                        break;
                     }
-                // For any other panel id the indicator joins the existing panel only; if no panel
-                // has that id, nothing is attached.
-                default:
+            // For any other panel id the indicator joins the existing panel only; if no panel
+            // has that id, nothing is attached.
+            else
                     {
                         var t = Panels.FirstOrDefault(e => e.Id == indicator.Panel);
                         if (t != null && !t.ContainsIndicator(indicator))
                             t.AddIndicator(indicator);
-                        break;
                     }
-            }
             DrawNow(false);
         }
 

@@ -9,8 +9,9 @@ namespace OBVENO.Indicators
     /// </summary>
     public class IndicatorDataProvider : IDataProvider
     {
-        public const string CandlesPanel = "0";
-        public const string NewPanelAtBottom = "NewPanel";
+        // The chart's own ids of its candles panel and of a new panel below it (ChartDataManager's panel placing).
+        public static readonly string CandlesPanel = ResourceStrings.LookupString(-1879445608);
+        public static readonly string NewPanelAtBottom = ResourceStrings.LookupString(-1879445620);
 
         private readonly ICandleCreator _creator;
 

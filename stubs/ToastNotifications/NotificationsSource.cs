@@ -1,7 +1,11 @@
+// Stand-in for ToastNotifications (not served): the notices source the trade copier fills and its window lists.
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+
+namespace ToastNotifications
+{
 
 /// <summary>Kind of a pop-up notice of the trade copier.</summary>
 public enum NotificationType
@@ -47,4 +51,5 @@ public sealed class NotificationsSource : INotifyPropertyChanged
 		NotificationMessages.Add(new NotificationMessage { Message = message, Type = type, Time = now });
 		IsOpen = true;
 	}
+}
 }
