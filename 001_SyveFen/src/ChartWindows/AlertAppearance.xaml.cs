@@ -12,7 +12,7 @@ using OBVENO.Common.Logging;
 using OBVENO.Types;
 using OBVENO.View;
 using Microsoft.Win32;
-using MessageBox = OBVENO.View.StyledMessageBox;
+using MessageBox = OBVENO.View.WPFMessageBox.MessageDialog;
 
 namespace ChartWindows
 {

@@ -3,7 +3,7 @@ using System.Windows;
 namespace OBVENO.View.WPFMessageBox
 {
 	/// <summary>
-	/// MessageBox.Show in the program's window style (<see cref="StyledMessageBox"/>).
+	/// MessageBox.Show in the program's own message dialog (<see cref="MessageDialog"/>).
 	/// </summary>
 	public static class WPFMessageBox
 	{
@@ -14,14 +14,17 @@ namespace OBVENO.View.WPFMessageBox
 
 		public static MessageBoxResult Show(Window owner, string text, string caption, MessageBoxButton button, MessageBoxImage image = MessageBoxImage.None)
 		{
-			var box = new StyledMessageBox(text, caption, button, image);
-			// An owner that is not shown yet cannot own a dialog, so the box then stands alone.
-			if (owner != null && owner.IsLoaded)
-				box.Owner = owner;
-			else
-				box.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-			box.ShowDialog();
-			return box.Result;
+			return MessageDialog.ShowMessageBox(dialog =>
+			{
+				// An owner that is not shown yet cannot own a dialog, so the box then stands alone.
+				if (owner != null && owner.IsLoaded)
+				{
+					dialog.Owner = owner;
+					dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+				}
+				else
+					dialog.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+			}, text, caption, button, image, MessageBoxResult.None, MessageBoxOptions.None);
 		}
 	}
 }

@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Media;
 
-namespace TimeAndSales.Windows
+namespace OBVENO.View.WPFMessageBox
 {
 	public sealed class MessageDialog : Window, System.Windows.Markup.IComponentConnector
 	{
