@@ -112,10 +112,10 @@ namespace OBVENO.View.WPFMessageBox
 		}
 
 		[DllImport("user32.dll")]
-		private static extern int GetWindowLong(IntPtr hwnd, int index);
+		internal static extern int GetWindowLong(IntPtr hwnd, int index);
 
 		[DllImport("user32.dll")]
-		private static extern int SetWindowLong(IntPtr hwnd, int index, int value);
+		internal static extern int SetWindowLong(IntPtr hwnd, int index, int value);
 
 		[DllImport("user32.dll")]
 		private static extern bool SetWindowPos(IntPtr hwnd, IntPtr after, int x, int y, int width, int height, uint flags);
@@ -144,15 +144,9 @@ namespace OBVENO.View.WPFMessageBox
 		/// <summary>Hides (or shows again) the minimize and maximize boxes.</summary>
 		public void bhs(bool hide)
 		{
-			int style = GetWindowLong(hwnd, GWL_STYLE);
-			SetWindowLong(hwnd, GWL_STYLE, hide ? style & ~(WS_MINIMIZEBOX | WS_MAXIMIZEBOX) : style | WS_MINIMIZEBOX | WS_MAXIMIZEBOX);
+			int style = bg.GetWindowLong(hwnd, GWL_STYLE);
+			bg.SetWindowLong(hwnd, GWL_STYLE, hide ? style & ~(WS_MINIMIZEBOX | WS_MAXIMIZEBOX) : style | WS_MINIMIZEBOX | WS_MAXIMIZEBOX);
 		}
-
-		[DllImport("user32.dll")]
-		private static extern int GetWindowLong(IntPtr hwnd, int index);
-
-		[DllImport("user32.dll")]
-		private static extern int SetWindowLong(IntPtr hwnd, int index, int value);
 
 		[DllImport("user32.dll")]
 		private static extern IntPtr GetSystemMenu(IntPtr hwnd, bool revert);
