@@ -1050,9 +1050,9 @@ internal static class FeedMappingExtensions
 		// missing tag, gives Unknown.
 		switch (str)
 		{
-			case "BUYSIDE":
+			case "Buy":
 				return TradeDirection.Buy;
-			case "SELLSIDE":
+			case "Sell":
 				return TradeDirection.Sell;
 		}
 		return TradeDirection.Unknown;
@@ -1151,13 +1151,12 @@ internal static class FeedMappingExtensions
 			return TradeDirection.Unknown;
 		}
 		string str = @this.MDEntryOriginator.Obj;
-		// This matches only "BUYSIDE" and "SELLSIDE" exactly, the same rule as the snapshot
-		// overload.
+		// This matches only "Buy" and "Sell" exactly, the same rule as the snapshot overload.
 		switch (str)
 		{
-			case "BUYSIDE":
+			case "Buy":
 				return TradeDirection.Buy;
-			case "SELLSIDE":
+			case "Sell":
 				return TradeDirection.Sell;
 		}
 		return TradeDirection.Unknown;

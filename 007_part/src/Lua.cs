@@ -51,6 +51,15 @@ public static unsafe class Module1
     internal static extern int lua_geti(lua_State* ls, int idx, long n);
 
     [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern int lua_type(lua_State* ls, int idx);
+
+    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void lua_createtable(lua_State* ls, int narr, int nrec);
+
+    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void lua_setfield(lua_State* ls, int idx, string k);
+
+    [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]
     internal static extern void lua_pushstring(lua_State* ls, string s);
 
     [DllImport(Lib, CallingConvention = CallingConvention.Cdecl)]

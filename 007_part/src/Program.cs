@@ -165,11 +165,12 @@ internal partial class Server
                     order.UserExtId = extId;
                     long id = orderId;
                     order.Id = id.ToString();
-                    // Every held trade gets the same order, carrying the external id and the order
-                    // id as text.
+                    // Every held trade gets the same order, carrying the external id, the order
+                    // id as text and the trade's side.
                     for (int i = 0; i < trades.Count; i++)
                     {
                         MyTrade myTrade = trades[i];
+                        order.Direction = myTrade.OrderDirection;
                         myTrade.Order = order;
                         Server._fixServer.Send(Server._client, myTrade);
                     }
@@ -215,6 +216,7 @@ internal partial class Server
             order.UserExtId = extId;
             long id = orderId;
             order.Id = id.ToString();
+            order.Direction = trade.OrderDirection;
             trade.Order = order;
             result = true;
         }

@@ -12,6 +12,8 @@ internal partial class Server
 {
     private const int LUA_TTABLE = 5;
 
+    private static int _transId;
+
     static Server()
     {
         Server._sync = new object();
@@ -28,6 +30,9 @@ internal partial class Server
         Server._fixServer.Logout += OnLogout;
         Server._fixServer.MarketDataRequest += OnMarketDataRequest;
         Server._fixServer.RequestForPositions += OnRequestForPositions;
+        Server._fixServer.SecurityListRequest += OnSecurityListRequest;
+        Server._fixServer.OrderRegisterRequest += OnOrderRegisterRequest;
+        Server._fixServer.OrderCancelRequest += OnOrderCancelRequest;
     }
 
     /// <summary>
@@ -56,12 +61,12 @@ internal partial class Server
                 Server._subscriptions.Add(req.Filter.Exchange, codes = new HashSet<string>());
             }
             codes.Add(req.Filter.Code);
-            Server._classCodes[req.Filter.Code] = req.Filter.Exchange;
+            Server.SetClassCode(req.Filter.Code, req.Filter.Exchange);
         }
     }
 
     /// <summary>
-    /// Sends the held positions of the T+ limit chosen in the settings.
+    /// Sends the held positions of the T+ limit chosen in the settings whose class is known.
     /// </summary>
     private static void OnRequestForPositions(PositionsReq req)
     {
@@ -70,12 +75,167 @@ internal partial class Server
             foreach (Dictionary<int, Position> positions in Server._positionInfos.Values)
             {
                 Position position;
-                if (positions.TryGetValue(Server._tplusLimit, out position))
+                if (positions.TryGetValue(Server._tplusLimit, out position) && !position.SecurityId.EndsWith("@", StringComparison.Ordinal))
                 {
                     Server._fixServer.Send(req.Client, position);
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// Records the class of a code and sends the positions held while it was unknown.
+    /// </summary>
+    private static void SetClassCode(string code, string cls)
+    {
+        Server._classCodes[code] = cls;
+        foreach (KeyValuePair<Tuple<string, string>, Dictionary<int, Position>> pair in Server._positionInfos)
+        {
+            foreach (KeyValuePair<int, Position> kind in pair.Value)
+            {
+                if (pair.Key.Item2 == code && kind.Value.SecurityId == code + "@")
+                {
+                    kind.Value.SecurityId = code + "@" + cls;
+                    if (kind.Key == Server._tplusLimit)
+                    {
+                        Server.SendPosition(kind.Value);
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Answers from getSecurityInfo in the filter's class, or in each class of getClassesList when
+    /// the filter names none; a code QUIK doesn't know gives an empty list. Futures (SPBFUT) tick
+    /// cost is their STEPPRICE, other tick cost is the price step of a lot.
+    /// </summary>
+    private unsafe static void OnSecurityListRequest(SecurityListReq req)
+    {
+        lock (Server._sync)
+        {
+            lua_State* ls = Server._luaState;
+            List<Security> securities = new List<Security>();
+            string[] classes = { req.Filter.Exchange };
+            if (string.IsNullOrEmpty(req.Filter.Exchange) && ls != null && Server.CallQuik(ls, "getClassesList"))
+            {
+                classes = (Server.PopString(ls) ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            }
+            foreach (string cls in classes)
+            {
+                if (ls == null || !Server.CallQuik(ls, "getSecurityInfo", cls, req.Filter.Code))
+                {
+                    continue;
+                }
+                if (Module1.lua_type(ls, -1) == LUA_TTABLE)
+                {
+                    decimal step = Server.Num(ls, -1, "min_price_step"), lot = Server.Num(ls, -1, "lot_size");
+                    Module1.lua_getfield(ls, -1, "name");
+                    string name = Server.PopString(ls);
+                    securities.Add(new Security
+                    {
+                        Code = req.Filter.Code,
+                        Exchange = cls,
+                        Instrument = name,
+                        Type = cls == "SPBFUT" ? SecType.Future : (cls == "CETS" ? SecType.Forex : SecType.Stock),
+                        TickSize = step,
+                        TickCost = cls == "SPBFUT" ? Server.GetParam(cls, req.Filter.Code, "STEPPRICE") : step * lot,
+                    });
+                }
+                Module1.lua_settop(ls, -2);
+            }
+            Server._fixServer.Send(req.Client, req.Id, securities);
+        }
+    }
+
+    /// <summary>
+    /// NEW_ORDER, or NEW_STOP_ORDER for stop types, on the trade account of the portfolio's client
+    /// code, with the external id after the comment delimiter in CLIENT_CODE (QUIK hands it back
+    /// in brokerref); QUIK answers through OnTransReply and OnOrder.
+    /// </summary>
+    private static void OnOrderRegisterRequest(OrderRegisterReq req)
+    {
+        Order order = req.Order;
+        string[] sec = order.SecurityId.Split('@');
+        bool stop = order.Type == OrderTypes.Stop || order.Type == OrderTypes.StopLimit;
+        string account;
+        lock (Server._sync)
+        {
+            if (!Server._tradeAccounts.TryGetValue(order.AccountID, out account))
+            {
+                account = order.AccountID;
+            }
+        }
+        string error = Server.SendTransaction("ACTION", stop ? "NEW_STOP_ORDER" : "NEW_ORDER", "CLASSCODE", sec[1], "SECCODE", sec[0],
+            "ACCOUNT", account, "CLIENT_CODE", order.AccountID + Server._commentDelimiter + order.UserExtId.ToString(CultureInfo.InvariantCulture),
+            "OPERATION", order.Direction == OrderDirections.Sell ? "S" : "B", "TYPE", order.Type == OrderTypes.Market ? "M" : "L",
+            "PRICE", order.Price.ToString(CultureInfo.InvariantCulture), "QUANTITY", order.QuantityToFill.ToString(CultureInfo.InvariantCulture),
+            "STOPPRICE", stop ? order.TriggerPrice.ToString(CultureInfo.InvariantCulture) : null);
+        if (!string.IsNullOrEmpty(error))
+        {
+            Server._fixServer.Send(req.Client, order, error);
+        }
+    }
+
+    /// <summary>
+    /// KILL_ORDER, or KILL_STOP_ORDER for stop types, by the order number; a refusal is logged.
+    /// </summary>
+    private static void OnOrderCancelRequest(OrderCancelReq req)
+    {
+        Order order = req.Order;
+        string[] sec = order.SecurityId.Split('@');
+        bool stop = order.Type == OrderTypes.Stop || order.Type == OrderTypes.StopLimit;
+        string error = Server.SendTransaction("ACTION", stop ? "KILL_STOP_ORDER" : "KILL_ORDER", "CLASSCODE", sec[1], "SECCODE", sec[0],
+            stop ? "STOP_ORDER_KEY" : "ORDER_KEY", order.Id);
+        if (!string.IsNullOrEmpty(error))
+        {
+            Logger.LogWarn("Cancel order {0} error: {1}", new object[] { order.Id, error });
+        }
+    }
+
+    /// <summary>
+    /// Calls sendTransaction with a table of the name/value pairs (a null value is left out) and a
+    /// new TRANS_ID; returns QUIK's answer, empty when the transaction is taken.
+    /// </summary>
+    private unsafe static string SendTransaction(params string[] fields)
+    {
+        lock (Server._sync)
+        {
+            lua_State* ls = Server._luaState;
+            if (ls == null)
+            {
+                return "QUIK is not ready.";
+            }
+            Module1.lua_getglobal(ls, "sendTransaction");
+            Module1.lua_createtable(ls, 0, fields.Length / 2 + 1);
+            Module1.lua_pushstring(ls, (++Server._transId).ToString(CultureInfo.InvariantCulture));
+            Module1.lua_setfield(ls, -2, "TRANS_ID");
+            for (int i = 0; i < fields.Length; i += 2)
+            {
+                if (fields[i + 1] != null)
+                {
+                    Module1.lua_pushstring(ls, fields[i + 1]);
+                    Module1.lua_setfield(ls, -2, fields[i]);
+                }
+            }
+            if (Server._logTransactions)
+            {
+                Logger.LogDebug("sendTransaction: {0}", new object[] { string.Join(" ", fields) });
+            }
+            if (Module1.lua_pcallk(ls, 1, 1, 0, IntPtr.Zero, IntPtr.Zero) != 0)
+            {
+                Server.LogLuaStack();
+            }
+            return Server.PopString(ls);
+        }
+    }
+
+    private unsafe static string PopString(lua_State* ls)
+    {
+        sbyte* ptr = Module1.lua_tolstring(ls, -1, null);
+        string value = ptr == null ? null : new string(ptr);
+        Module1.lua_settop(ls, -2);
+        return value;
     }
 
     private unsafe static void ProcessQuotes(sbyte* classCode, sbyte* secCode)
@@ -87,7 +247,7 @@ internal partial class Server
         }
         lua_State* ls = Server._luaState;
         int top = Module1.lua_gettop(ls);
-        if (!Server.CallQuik(ls, "getQuoteLevel2", cls, sec, null))
+        if (!Server.CallQuik(ls, "getQuoteLevel2", cls, sec))
         {
             return;
         }
@@ -150,7 +310,7 @@ internal partial class Server
     private unsafe static decimal GetParam(string cls, string sec, string name)
     {
         lua_State* ls = Server._luaState;
-        if (!Server.CallQuik(ls, "getParamEx", cls, sec, name))
+        if (ls == null || !Server.CallQuik(ls, "getParamEx", cls, sec, name))
         {
             return 0m;
         }
@@ -163,16 +323,14 @@ internal partial class Server
     /// Calls a QUIK function with string arguments, leaving its one result on the stack; on an
     /// error it logs the error, pops it and returns false.
     /// </summary>
-    private unsafe static bool CallQuik(lua_State* ls, string function, string arg1, string arg2, string arg3)
+    private unsafe static bool CallQuik(lua_State* ls, string function, params string[] args)
     {
         Module1.lua_getglobal(ls, function);
-        Module1.lua_pushstring(ls, arg1);
-        Module1.lua_pushstring(ls, arg2);
-        if (arg3 != null)
+        foreach (string arg in args)
         {
-            Module1.lua_pushstring(ls, arg3);
+            Module1.lua_pushstring(ls, arg);
         }
-        if (Module1.lua_pcallk(ls, arg3 != null ? 3 : 2, 1, 0, IntPtr.Zero, IntPtr.Zero) != 0)
+        if (Module1.lua_pcallk(ls, args.Length, 1, 0, IntPtr.Zero, IntPtr.Zero) != 0)
         {
             Server.LogLuaStack();
             Module1.lua_settop(ls, -2);
@@ -214,7 +372,7 @@ internal partial class Server
         {
             Order order = Server.ReadOrder(ls, false);
             long orderId = long.Parse(order.Id, CultureInfo.InvariantCulture);
-            Server._classCodes[order.SecurityId.Split('@')[0]] = order.SecurityId.Split('@')[1];
+            Server.SetClassCode(order.SecurityId.Split('@')[0], order.SecurityId.Split('@')[1]);
             Server._firmClassCodes[Tuple.Create(Server.Str(ls, "firmid"), order.AccountID)] = order.SecurityId.Split('@')[1];
             // The order goes out before any trades its external id releases.
             if (Server._client != null)
@@ -337,10 +495,14 @@ internal partial class Server
             {
                 return;
             }
+            string account;
+            Server._tradeAccounts.TryGetValue(Server.Str(ls, "client_code"), out account);
+            // The classes the client's trade account was seen in; 005 shows the portfolio for
+            // securities of these classes.
             Portfolio portfolio = new Portfolio
             {
                 AccountID = Server.Str(ls, "client_code"),
-                DepoName = Server.Str(ls, "tag"),
+                DepoName = Server.TryGetClassCodes(Server.Str(ls, "firmid"), account) ?? Server.Str(ls, "tag"),
                 Balance = Server.Num(ls, 1, "currentbal"),
                 BalancePower = Server.Num(ls, 1, "currentlimit"),
                 BlockedMargin = Server.Num(ls, 1, "locked"),
@@ -372,55 +534,73 @@ internal partial class Server
     }
 
     /// <summary>
-    /// Depo limits come once per limit kind; each is held, the chosen T+ kind is sent.
+    /// Depo limits come once per limit kind; each is held under the client code, the chosen T+
+    /// kind is sent. The row also gives the client's trade account.
     /// </summary>
     public unsafe static void ProcessEquityPosition(lua_State* ls)
     {
         lock (Server._sync)
         {
-            Position position = Server.ReadPosition(ls, "currentbal", "openbal", "awg_position_price");
-            int kind = (int)Server.Num(ls, 1, "limit_kind");
-            Tuple<string, string> key = Tuple.Create(position.AccountID, position.SecurityId);
-            Dictionary<int, Position> positions;
-            if (!Server._positionInfos.TryGetValue(key, out positions))
-            {
-                Server._positionInfos.Add(key, positions = new Dictionary<int, Position>());
-            }
-            positions[kind] = position;
-            if (kind == Server._tplusLimit && Server._client != null)
-            {
-                Server._fixServer.Send(Server._client, position);
-            }
-        }
-    }
-
-    public unsafe static void ProcessDerivativePosition(lua_State* ls)
-    {
-        lock (Server._sync)
-        {
-            Position position = Server.ReadPosition(ls, "totalnet", "startnet", "avrposnprice");
-            position.UnrealizedPnL = Server.Num(ls, 1, "varmargin");
-            if (Server._client != null)
-            {
-                Server._fixServer.Send(Server._client, position);
-            }
+            Server._tradeAccounts[Server.Str(ls, "client_code")] = Server.Str(ls, "trdaccid");
+            Server.HoldPosition(Server.ReadPosition(ls, "client_code", "currentbal", "openbal", "awg_position_price"), (int)Server.Num(ls, 1, "limit_kind"));
         }
     }
 
     /// <summary>
-    /// The class code of a limit row comes from the orders or subscriptions seen for its code,
-    /// else from the firm and account.
+    /// Futures holdings are held as the chosen T+ kind, so one that comes before the logon or
+    /// before its class is known goes out later.
     /// </summary>
-    private unsafe static Position ReadPosition(lua_State* ls, string volume, string openVolume, string price)
+    public unsafe static void ProcessDerivativePosition(lua_State* ls)
     {
-        string sec = Server.Str(ls, "sec_code"), account = Server.Str(ls, "trdaccid"), cls;
-        if (!Server._classCodes.TryGetValue(sec, out cls))
+        lock (Server._sync)
         {
-            cls = Server.TryGetClassCodes(Server.Str(ls, "firmid"), account);
+            Position position = Server.ReadPosition(ls, "trdaccid", "totalnet", "startnet", "avrposnprice");
+            position.UnrealizedPnL = Server.Num(ls, 1, "varmargin");
+            Server.HoldPosition(position, Server._tplusLimit);
+        }
+    }
+
+    /// <summary>
+    /// Holds a position under its account and code; the chosen T+ kind is sent now when its class
+    /// is known and a client is logged on, else by SetClassCode or the positions request.
+    /// </summary>
+    private static void HoldPosition(Position position, int kind)
+    {
+        Tuple<string, string> key = Tuple.Create(position.AccountID, position.SecurityId.Split('@')[0]);
+        Dictionary<int, Position> positions;
+        if (!Server._positionInfos.TryGetValue(key, out positions))
+        {
+            Server._positionInfos.Add(key, positions = new Dictionary<int, Position>());
+        }
+        positions[kind] = position;
+        if (kind == Server._tplusLimit)
+        {
+            Server.SendPosition(position);
+        }
+    }
+
+    private static void SendPosition(Position position)
+    {
+        if (Server._client != null && !position.SecurityId.EndsWith("@", StringComparison.Ordinal))
+        {
+            Server._fixServer.Send(Server._client, position);
+        }
+    }
+
+    /// <summary>
+    /// The class code of a limit row comes from the orders or subscriptions seen for its code
+    /// ("SBER@" until one is seen); a known class is recorded for the row's firm and trade account.
+    /// </summary>
+    private unsafe static Position ReadPosition(lua_State* ls, string account, string volume, string openVolume, string price)
+    {
+        string sec = Server.Str(ls, "sec_code"), cls;
+        if (Server._classCodes.TryGetValue(sec, out cls))
+        {
+            Server._firmClassCodes[Tuple.Create(Server.Str(ls, "firmid"), Server.Str(ls, "trdaccid"))] = cls;
         }
         return new Position
         {
-            AccountID = account,
+            AccountID = Server.Str(ls, account),
             SecurityId = sec + "@" + cls,
             Volume = (int)Server.Num(ls, 1, volume),
             OpenVolume = (int)Server.Num(ls, 1, openVolume),

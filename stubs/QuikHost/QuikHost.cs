@@ -1,28 +1,29 @@
 // Stand-in for the QUIK terminal hosting the QuikFixServer Lua module: not QUIK, only its Lua side.
 using System;
+using System.IO;
 using System.Threading;
 using KeraLua;
 
 /// <summary>
-/// Runs the settings script (args[0], optional), loads the module with require as QUIK does, runs
-/// main on its own thread and then each input line as Lua, e.g. OnOrder({order_num=1, ...}).
-/// getQuoteLevel2 and getParamEx answer from the tables quotes["CLASS|SEC"] and params["CLASS|SEC"].
-/// EOF calls OnStop(1) and waits for main to end.
+/// Runs QUIK's functions (Quik.lua), the settings script (args[0], optional), loads the module with
+/// require as QUIK does, runs main on its own thread and then each input line as Lua, e.g.
+/// OnOrder({order_num=1, ...}). EOF calls OnStop(1) and waits for main to end.
 /// </summary>
 public static class QuikHost
 {
-    private const string Quik = @"quotes, params = {}, {}
-function getQuoteLevel2(c, s) return quotes[c .. '|' .. s] or { bid_count = '0', offer_count = '0' } end
-function getParamEx(c, s, p) local t = params[c .. '|' .. s] or {}
-  return { param_type = '1', param_value = tostring(t[p] or 0), param_image = tostring(t[p] or ''), result = t[p] and '1' or '0' } end";
-
     private static readonly LuaFunction Open = l => Module1.luaopen_QuikFixServer(l);
 
     public static int Main(string[] args)
     {
+        return Run(args.Length > 0 ? args[0] : null, Console.In);
+    }
+
+    public static int Run(string settings, TextReader input)
+    {
         Lua lua = new Lua();
-        lua.DoString(Quik);
-        if (args.Length > 0 && lua.DoFile(args[0])) return Fail(lua);
+        using (StreamReader quik = new StreamReader(typeof(QuikHost).Assembly.GetManifestResourceStream("Quik.lua")))
+            if (lua.DoString(quik.ReadToEnd())) return Fail(lua);
+        if (settings != null && lua.DoFile(settings)) return Fail(lua);
         lua.GetGlobal("package");
         lua.GetField(-1, "preload");
         lua.PushCFunction(Open);
@@ -33,7 +34,7 @@ function getParamEx(c, s, p) local t = params[c .. '|' .. s] or {}
         Thread thread = new Thread(() => { main.GetGlobal("main"); main.PCall(0, 0, 0); });
         thread.Start();
         string line;
-        while ((line = Console.ReadLine()) != null)
+        while ((line = input.ReadLine()) != null)
             if (lua.DoString(line)) { Console.Error.WriteLine(lua.ToString(-1)); lua.Pop(1); }
         lua.DoString("OnStop(1)");
         thread.Join();

@@ -269,7 +269,7 @@ namespace OBVENO.FixConnector
     private void OnMarketDataSnapshot(MarketDataSnapshotFullRefresh message)
     {
       // The instrument key from the message is tried first, then the MDReqID of the subscription.
-      var security = this.securities.TryGetValue(FeedMappingExtensions.GetSnapshotSecurityKey(message)) ?? this.securitiesByRequestId.TryGetValue(message.MDReqID.Obj);
+      var security = this.securities.TryGetValue(FeedMappingExtensions.GetSnapshotSecurityKey(message)) ?? (message.IsSetMDReqID() ? this.securitiesByRequestId.TryGetValue(message.MDReqID.Obj) : null);
       if (security is null)
       {
         this.LogError("MarketDataSnapshotFullRefresh. Неизвестный инструмент {0}", message);

@@ -453,25 +453,25 @@ namespace OBVENO.FixConnector
 					// Unknown amount types are ignored and leave the portfolio unchanged.
 					switch (noPosAmtGroup.PosAmtType.Obj)
 					{
-						case "FMT0":
+						case "SMTM":
 							portfolio.Balance = noPosAmtGroup.PosAmt.Obj;
 							break;
-						case "FMT1":
+						case "IMTM":
 							portfolio.ClosedPnL = noPosAmtGroup.PosAmt.Obj;
 							break;
-						case "FMT2":
+						case "TVAR":
 							portfolio.OpenPnL = noPosAmtGroup.PosAmt.Obj;
 							break;
-						case "FMT3":
+						case "CPN":
 							portfolio.Commission = noPosAmtGroup.PosAmt.Obj;
 							break;
-						case "FMT4":
+						case "BMAR":
 							portfolio.BlockedMargin = noPosAmtGroup.PosAmt.Obj;
 							break;
-						case "FMT5":
+						case "BPWR":
 							portfolio.BalancePower = noPosAmtGroup.PosAmt.Obj;
 							break;
-						case "FMT6":
+						case "LEVE":
 							portfolio.Leverage = noPosAmtGroup.PosAmt.Obj;
 							break;
 					}

@@ -241,25 +241,25 @@ namespace OBVENO.FixConnector
                     {
                         continue;
                     }
-                    if (obj == "FIN_QTY")
+                    if (obj == "EP")
                     {
                         volume = (int) noPositionsEntry.LongQty.Obj;
                     }
-                    else if (obj == "WIQ_QTY")
+                    else if (obj == "SOD")
                     {
                         // This value is used only as the starting volume when the PositionInfo is
                         // created here. It has no effect on an existing entry.
                         factory.Volume = (int) noPositionsEntry.LongQty.Obj;
                     }
-                    else if (obj == "MESSAGE")
+                    else if (obj == "RPnL")
                     {
                         realizedPnL = noPositionsEntry.LongQty.Obj;
                     }
-                    else if (obj == "COLLAT_EQUITY_VAL")
+                    else if (obj == "UPnL")
                     {
                         unrealizedPnL = noPositionsEntry.LongQty.Obj;
                     }
-                    else if (obj == "INTERNAL")
+                    else if (obj == "AvgP")
                     {
                         averagePrice = noPositionsEntry.LongQty.Obj;
                     }
