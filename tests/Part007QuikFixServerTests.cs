@@ -7,6 +7,8 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using OBVENO.DataFeedsCore;
 using OBVENO.FixConnector;
+using QuickFix.Fields;
+using QuickFix.FIX44;
 using Xunit;
 
 namespace Tests.Part007
@@ -28,6 +30,17 @@ namespace Tests.Part007
         {
             public readonly BlockingCollection<string> Queue = new BlockingCollection<string>();
             public override string ReadLine() => Queue.TryTake(out var line, -1) ? line : null;
+        }
+
+        /// <summary>Starts the QUIK host with the settings (FIX on 127.0.0.1 at a free port) and these input lines.</summary>
+        static Thread Host(Lines input, out int port)
+        {
+            port = Tests.Part005.FixPair.FreePort();
+            var settings = Path.GetTempFileName();
+            File.WriteAllText(settings, "FixAddress = '127.0.0.1' FixPort = " + port + " TPlusLimit = 2" + Settings);
+            var host = new Thread(() => { QuikHost.Run(settings, input); File.Delete(settings); });
+            host.Start();
+            return host;
         }
 
         static T Wait<T>(Func<T> value, Func<T, bool> ready)
@@ -52,12 +65,8 @@ quotes['TQBR|SBER'] = { bid_count = '2', offer_count = '1', bid = { { price = '2
         [Fact]
         public void QuikModeConnectorTradesThroughTheHost()
         {
-            var port = Tests.Part005.FixPair.FreePort();
-            var settings = Path.GetTempFileName();
-            File.WriteAllText(settings, "FixAddress = '127.0.0.1' FixPort = " + port + " TPlusLimit = 2" + Settings);
             var input = new Lines();
-            var host = new Thread(() => QuikHost.Run(settings, input));
-            host.Start();
+            var host = Host(input, out var port);
             input.Queue.Add("OnFuturesClientHolding({sec_code = 'SiZ6', trdaccid = 'SPBFUT0001', firmid = 'SPBFUT', totalnet = 3, startnet = 1, avrposnprice = 90000, varmargin = 150})");
             Thread.Sleep(500);
 
@@ -135,13 +144,58 @@ quotes['TQBR|SBER'] = { bid_count = '2', offer_count = '1', bid = { { price = '2
                 Assert.Equal(OrderStates.Done, Wait(() => buy.State, s => s == OrderStates.Done));
                 Assert.Equal(2, buy.Unfilled);
                 lock (myTrades) Assert.Single(myTrades);
+
+                // QUIK refuses a transaction for an account it doesn't know: 005 fails the order with QUIK's text.
+                string refused = null;
+                client.OrdersRegisterFailed += (e, o) => refused = e;
+                var unknown = new Order { Security = sber, Portfolio = new Portfolio { AccountID = "X9" }, Direction = OrderDirections.Buy, Type = OrderTypes.Limit, Price = 249m, QuantityToFill = 1 };
+                client.RegisterOrder(unknown);
+                Assert.Equal("Unknown account X9", Wait(() => refused, e => e != null));
+                Assert.Equal(OrderStates.Failed, unknown.State);
             }
             finally
             {
                 client.Disconnect();
                 input.Queue.CompleteAdding();
                 Assert.True(host.Join(5000), "host did not end");
-                File.Delete(settings);
+            }
+        }
+
+        /// <summary>A QUIK trade that comes before its order's external id is held, then goes out after the order with
+        /// the order's number, the external id and the trade's side.</summary>
+        [Fact]
+        public void TradeHeldUntilItsOrderGoesOutWithItsSide()
+        {
+            var input = new Lines();
+            var host = Host(input, out var port);
+            var fix = new FixSession { SenderId = "<login>", TargetId = "QUIK", ConnecionType = FixConnecionType.Obveno, HeartbeatTimeout = TimeSpan.FromSeconds(30) };
+            var got = new BlockingCollection<QuickFix.Message>();
+            fix.NewMessage += got.Add;
+            T Next<T>() where T : QuickFix.Message
+            {
+                Assert.True(got.TryTake(out var m, 5000), "no " + typeof(T).Name);
+                return Assert.IsType<T>(m);
+            }
+            try
+            {
+                Thread.Sleep(500);
+                fix.Connect("127.0.0.1", port);
+                fix.Send(new Logon { Username = new Username("<login>"), Password = new Password("<password>"), HeartBtInt = new HeartBtInt(30), EncryptMethod = new EncryptMethod(0) });
+                Next<Logon>();
+                input.Queue.Add("OnMyTrade({trade_num = 11, order_num = 5, flags = 4, price = 250.6, qty = 3, account = 'L01', sec_code = 'SBER', class_code = 'TQBR'})");
+                Assert.False(got.TryTake(out var early, 300), "unexpected " + early);
+                input.Queue.Add("OnOrder({order_num = 5, flags = 13, price = 250.6, qty = 5, balance = 2, account = 'L01', firmid = 'MC01', sec_code = 'SBER', class_code = 'TQBR', brokerref = 'C1/777'})");
+                var order = Next<ExecutionReport>();
+                Assert.Equal(new object[] { "5", "777", 'I', Side.SELL, 2m }, new object[] { order.OrderID.Obj, order.OrigClOrdID.Obj, order.ExecType.Obj, order.Side.Obj, order.LeavesQty.Obj });
+                var held = Next<ExecutionReport>();
+                Assert.Equal(new object[] { 'F', "11", "777", "5", Side.SELL, 250.6m, 3m },
+                    new object[] { held.ExecType.Obj, held.ExecID.Obj, held.ClOrdID.Obj, held.OrderID.Obj, held.Side.Obj, held.LastPx.Obj, held.LastQty.Obj });
+            }
+            finally
+            {
+                fix.Disconnect();
+                input.Queue.CompleteAdding();
+                Assert.True(host.Join(5000), "host did not end");
             }
         }
     }
