@@ -120,6 +120,8 @@ quotes['TQBR|SBER'] = { bid_count = '2', offer_count = '1', bid = { { price = '2
                     Wait(() => { lock (trades) return trades.Select(t => $"{t.Id} {t.OrderDirection} {t.Price} {t.Volume}").ToArray(); }, t => t.Length >= 2));
 
                 input.Queue.Add("OnDepoLimit({client_code = 'C1', trdaccid = 'L01', firmid = 'MC01', sec_code = 'SBER', limit_kind = 2, currentbal = 20, openbal = 10, awg_position_price = 240})");
+                // Only the T+ kind of the settings goes out.
+                input.Queue.Add("OnDepoLimit({client_code = 'C1', trdaccid = 'L01', firmid = 'MC01', sec_code = 'SBER', limit_kind = 0, currentbal = 5, openbal = 10, awg_position_price = 240})");
                 input.Queue.Add("OnMoneyLimit({client_code = 'C1', firmid = 'MC01', tag = 'EQTV', limit_kind = 2, currentbal = 100000, currentlimit = 90000, locked = 500, leverage = 1})");
                 var equity = Wait(() => client.GetPortfolios(sber).SingleOrDefault(), p => p != null && p.Balance != 0);
                 var futures = Wait(() => client.GetPortfolios(si).SingleOrDefault(), p => p != null && p.Balance != 0);
