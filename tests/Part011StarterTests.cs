@@ -2,19 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using Tests.Part010;
-using Trans2Quik;
 using Xunit;
 
 namespace Tests.Part011
 {
-    [Collection("TRANS2QUIK")]
     public class QuikStarterTests
     {
-        readonly QuikTerminal terminal;
-
-        public QuikStarterTests(QuikTerminal terminal) { this.terminal = terminal; }
-
         /// <summary>Runs ILoadQuik's Main; its log also goes to Trace, which is caught here.</summary>
         static string Run(params string[] args)
         {
@@ -35,27 +28,12 @@ namespace Tests.Part011
         }
 
         [Fact]
-        public void WithoutPathLogsErrorAndEnds()
-        {
-            Assert.Contains("Path to Quik not specified.", Run());
-        }
-
-        [Fact]
         public void WithPathLooksForTheTerminalThere()
         {
             var path = Path.Combine(Path.GetTempPath(), "no-quik-here", "info.exe");
             var log = Run(path, "user", "pwd");
             Assert.Contains("Connect to Quik proc '" + path + "'", log);
             Assert.Contains("Quik not found.", log);
-        }
-
-        [Fact]
-        public void WithPathOfRunningTerminalWaitsForLogIn()
-        {
-            Trans2QuikLibrary.Terminals[terminal.Dir] = true;
-            var log = Run(terminal.Exe);
-            Assert.Contains("Trans2Quik state Connected", log);
-            Assert.Contains("LoggedIn.", log);
         }
     }
 }

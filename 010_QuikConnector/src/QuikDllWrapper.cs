@@ -2,7 +2,6 @@
 
 using System;
 using System.IO;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -10,8 +9,6 @@ using System.Threading;
 using OBVENO.Common;
 using OBVENO.Common.Logging;
 using OBVENO.QuikConnector;
-
-using Trans2Quik;
 
 #endregion
 
@@ -24,12 +21,14 @@ internal sealed class QuikDllWrapper
 {
 	#region Import dll methods
 
-	// The library is reached through its stand-in (stubs/TRANS2QUIK), which takes the OS loader's place.
-	private static nint LoadLibrary(string fileName) => Trans2QuikLibrary.LoadLibrary(fileName);
+	[DllImport("kernel32", EntryPoint = "LoadLibrary")]
+	private static extern nint LoadLibrary(string fileName);
 
-	private static int FreeLibrary(nint module) => Trans2QuikLibrary.FreeLibrary(module);
+	[DllImport("kernel32.dll", EntryPoint = "FreeLibrary")]
+	private static extern int FreeLibrary(nint module);
 
-	private static MethodInfo GetProcAddress(nint module, string procName, Type type) => Trans2QuikLibrary.GetProcAddress(module, procName, type);
+	[DllImport("kernel32.dll", EntryPoint = "GetProcAddress")]
+	private static extern nint GetProcAddress(nint module, string procName);
 
 	#endregion Import dll methods
 
@@ -380,14 +379,14 @@ internal sealed class QuikDllWrapper
 
 	private T GetFunction<T>(string name)
 	{
-		MethodInfo address = GetProcAddress(libraryHandle, name, typeof(T));
+		nint address = GetProcAddress(libraryHandle, name);
 
 		// A missing export fails here with the function name in the message, before any call
 		// through a null delegate can happen.
-		if (address == null)
+		if (address == 0)
 			throw new InvalidOperationException(string.Format(ResourceStrings.km(427178677), name));
 
-		return (T)(object)Delegate.CreateDelegate(typeof(T), address);
+		return (T)(object)Marshal.GetDelegateForFunctionPointer(address, typeof(T));
 	}
 
 	private int CallIsDllConnected(ref long extendedErrorCode, StringBuilder errorMessage, uint errorMessageSize)

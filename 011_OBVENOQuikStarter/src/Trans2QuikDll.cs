@@ -1,13 +1,11 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using OBVENO.Common;
 using OBVENO.Common.Logging;
 using OBVENO.QuikConnector;
 using OBVENO.QuikStarter.Properties;
-using Trans2Quik;
 
 namespace OBVENO.QuikStarter
 {
@@ -58,12 +56,14 @@ namespace OBVENO.QuikStarter
 		/// </summary>
 		private ConnectionStatusCallback _connectionStatusHandler;
 
-		// The library is reached through its stand-in (stubs/TRANS2QUIK), which takes the OS loader's place.
-		private static IntPtr LoadLibrary(string fileName) => Trans2QuikLibrary.LoadLibrary(fileName);
+		[DllImport("kernel32", SetLastError = true)]
+		private static extern IntPtr LoadLibrary(string fileName);
 
-		private static int FreeLibrary(IntPtr handle) => Trans2QuikLibrary.FreeLibrary(handle);
+		[DllImport("kernel32.dll", SetLastError = true)]
+		private static extern int FreeLibrary(IntPtr handle);
 
-		private static MethodInfo GetProcAddress(IntPtr handle, string procedureName) => Trans2QuikLibrary.GetProcAddress(handle, procedureName);
+		[DllImport("kernel32.dll", CharSet = CharSet.Ansi, ExactSpelling = true, SetLastError = true)]
+		private static extern IntPtr GetProcAddress(IntPtr handle, string procedureName);
 
 		public event Action<Trans2QuikState, Exception> StateChanged;
 
@@ -268,10 +268,10 @@ namespace OBVENO.QuikStarter
 
 			// A missing export is an error, so a library lacking any of these functions fails the
 			// whole connect.
-			if (method == null)
+			if (method == IntPtr.Zero)
 				throw new InvalidOperationException(string.Format("Метод {0} не найден.", name));
 
-			return (T)(object)Delegate.CreateDelegate(typeof(T), method);
+			return (T)(object)Marshal.GetDelegateForFunctionPointer(method, typeof(T));
 		}
 
 		#region Delegates

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Text;
@@ -10,7 +9,6 @@ using OBVENO.Common;
 using OBVENO.Common.Logging;
 
 using TransaqConnector;
-using TXmlConnector;
 
 sealed class TransaqNativeLoader : BaseLoggerSource
 {
@@ -18,11 +16,12 @@ sealed class TransaqNativeLoader : BaseLoggerSource
 
     private static readonly DateTime DltFastDateTime = new DateTime(2016, 04, 08).ToUniversalTime();
 
-    // The library is reached through its stand-in (stubs/txmlconnector), which takes the OS loader's place.
-    static IntPtr LoadLibrary(string lpFileName) => TxmlLibrary.LoadLibrary(lpFileName);
+    [DllImport("kernel32")]
+    static extern IntPtr LoadLibrary(string lpFileName);
     [DllImport("kernel32.dll")]
     static extern int FreeLibrary(IntPtr hLibModule);
-    static MethodInfo GetProcAddress(IntPtr hModule, string procName) => TxmlLibrary.GetProcAddress(hModule, procName);
+    [DllImport("kernel32.dll")]
+    static extern IntPtr GetProcAddress(IntPtr hModule, string procName);
 
     private static readonly UTF8Encoding Enc = new UTF8Encoding();
 
@@ -333,12 +332,12 @@ sealed class TransaqNativeLoader : BaseLoggerSource
     {
         var nativeProc = GetProcAddress(_dll, name);
 
-        if (nativeProc == null)
+        if (nativeProc == IntPtr.Zero)
         {
             throw new InvalidOperationException($"Missing {name} function in dll");
         }
 
-        return (T)(object)Delegate.CreateDelegate(typeof(T), nativeProc);
+        return (T)(object)Marshal.GetDelegateForFunctionPointer(nativeProc, typeof(T));
     }
 
     #endregion
