@@ -8,6 +8,7 @@ using System.Threading;
 using NDde.Client;
 using OBVENO.DataFeedsCore;
 using OBVENO.QuikConnector;
+using OBVENO.QuikConnector.Schemas;
 using Xunit;
 
 namespace Tests.Part010
@@ -83,6 +84,34 @@ namespace Tests.Part010
             Assert.Equal(("TQBR", 0.01m, 250.5m, 300m), (sec.Exchange, sec.TickSize, sec.BestBidPrice, sec.MaxPrice));
             Assert.True(newPos.Wait(5000));
             Assert.Equal((10, "D1"), (positions[0].Volume, positions[0].Portfolio.DepoName));
+        }
+
+        /// <summary>
+        /// A table row as the DDE handler hands it on once decoded (numbers as decimals). Used where a cell is
+        /// Cyrillic: the terminal writes it in the Windows code page, and the handler counts its bytes by its
+        /// characters, which Mono's default encoding (UTF-8) doesn't match.
+        /// </summary>
+        void Row(string table, params object[] cells)
+        {
+            var bridges = (List<IMessageBridge>)typeof(QuikConnector).GetField("bridges", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c);
+            var bridge = bridges.Single(b => b.Scheme.TableName == table);
+            var m = new Message(bridge.Scheme) { { SchemaFields.SequenceField, 0 } };
+            for (var i = 0; i < cells.Length; i++)
+                m[bridge.Scheme[i]] = cells[i] is string ? cells[i] : Convert.ToDecimal(cells[i]);
+            typeof(SchemeHandlerBase).GetMethod("RaiseMessageReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bridge, new object[] { m });
+        }
+
+        [Fact]
+        public void OrderRowsGiveTheOrderState()
+        {
+            Row("Инструменты", Sec("SBER", "TQBR"));
+            var order = Wait<IEnumerable<Order>>(h => { c.NewOrders += h;
+                Row("Заявки", 0, 12345, "C1", "SBER", "TQBR", 250, 10, 6, "S", "активна", "01.02.2024", "10:00:00", 0, "GTC", "L", ""); }).Single();
+            Assert.Equal(OrderStates.Active, order.State); // a resting order may be cancelled or moved
+
+            var changed = Wait<Order>(h => { c.OrderChanged += h;
+                Row("Заявки", 0, 12345, "C1", "SBER", "TQBR", 250, 10, 0, "S", "исполнена", "01.02.2024", "10:00:00", 0, "GTC", "L", ""); });
+            Assert.Equal(OrderStates.Done, changed.State);
         }
     }
 }

@@ -93,6 +93,9 @@ internal static class OrderExtensions
             return OrderStates.None;
         }
 
+        if (origin_state == "активна")
+            return OrderStates.Active;
+
         return (origin_state == "снята" || origin_state == "исполнена") ? OrderStates.Done : OrderStates.Failed;
     }
 
