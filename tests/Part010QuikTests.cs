@@ -113,5 +113,45 @@ namespace Tests.Part010
                 Row("Заявки", 0, 12345, "C1", "SBER", "TQBR", 250, 10, 0, "S", "исполнена", "01.02.2024", "10:00:00", 0, "GTC", "L", ""); });
             Assert.Equal(OrderStates.Done, changed.State);
         }
+
+        [Fact]
+        public void OrdersFailWhileDllNotConnected()
+        {
+            string failure = null;
+            c.OrdersRegisterFailed += (m, o) => failure = m;
+            c.RegisterOrder(new Order { Security = new Security(), Portfolio = new Portfolio(), QuantityToFill = 1 });
+            Assert.Equal("QUIK is not started", failure);
+            failure = null;
+            c.OrdersCancelFailed += (m, o) => failure = m;
+            c.CancelOrder(new Order { Security = new Security(), Portfolio = new Portfolio(), Id = "5", State = OrderStates.Active });
+            Assert.Equal("QUIK is not started", failure);
+        }
+
+        static Order NewOrder(OrderTypes type, string cls) => new Order
+        {
+            Type = type, Direction = OrderDirections.Buy, Price = 250, TriggerPrice = 100, QuantityToFill = 3, ExtId = 7, Id = "555",
+            Security = new Security { Code = "SBER", Exchange = cls, TickSize = 1, MinPrice = 200, MaxPrice = 300 },
+            Portfolio = new Portfolio { AccountID = "C1", DepoName = "D1" },
+        };
+
+        [Fact]
+        public void TransactionStringsForEachOrderAction()
+        {
+            Assert.Equal("ACCOUNT=D1;CLIENT_CODE=C1;TRANS_ID=7;SECCODE=SBER;CLASSCODE=TQBR;OPERATION=B;PRICE=250;QUANTITY=3;ACTION=NEW_ORDER;TYPE=L;",
+                OrderExtensions.BuildOrderMessage(NewOrder(OrderTypes.Limit, "TQBR"), "D0", 20));
+            var stop = NewOrder(OrderTypes.Stop, "SPBFUT");
+            stop.Comment = "a;b";
+            stop.ExpiryDate = DateTime.MaxValue;
+            // derivatives: the account is the client code; the stop price is spread by 20% and clamped to MaxPrice
+            Assert.Equal("ACCOUNT=C1;CLIENT_CODE=C1#ab;TRANS_ID=7;SECCODE=SBER;CLASSCODE=SPBFUT;OPERATION=B;PRICE=120;QUANTITY=3;ACTION=NEW_STOP_ORDER;STOPPRICE=100;EXPIRY_DATE=GTC;",
+                OrderExtensions.BuildOrderMessage(stop, "D0", 20).Replace("120.00", "120"));
+            Assert.Equal("TRANS_ID=7;SECCODE=SBER;CLASSCODE=TQBR;ACTION=KILL_ORDER;ORDER_KEY=555;",
+                OrderExtensions.BuildCancelOrderString(NewOrder(OrderTypes.Market, "TQBR")));
+            Assert.Equal("TRANS_ID=7;SECCODE=SBER;CLASSCODE=TQBR;ACTION=KILL_STOP_ORDER;STOP_ORDER_KEY=555;",
+                OrderExtensions.BuildCancelOrderString(NewOrder(OrderTypes.StopLimit, "TQBR")));
+            Assert.Equal("TRANS_ID=7;SECCODE=SBER;CLASSCODE=SPBFUT;ACTION=MOVE_ORDERS;FIRST_ORDER_KEY=1;FIRST_ORDER_NUMBER=555;FIRST_ORDER_PRICE=250;FIRST_ORDER_QUANTITY=3;",
+                OrderExtensions.BuildOrderTransaction(NewOrder(OrderTypes.Limit, "SPBFUT"), 555, 1));
+            Assert.Throws<ArgumentOutOfRangeException>(() => OrderExtensions.BuildOrderMessage(NewOrder(OrderTypes.Unknown, "TQBR"), "D0", 20));
+        }
     }
 }

@@ -28,6 +28,12 @@ namespace Tests.Part011
         }
 
         [Fact]
+        public void WithoutPathLogsErrorAndEnds()
+        {
+            Assert.Contains("Path to Quik not specified.", Run());
+        }
+
+        [Fact]
         public void WithPathLooksForTheTerminalThere()
         {
             var path = Path.Combine(Path.GetTempPath(), "no-quik-here", "info.exe");
