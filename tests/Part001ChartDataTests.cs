@@ -11,7 +11,8 @@ using Candle = SyveFen.Candle;
 namespace Tests.Part001
 {
     // A chart's data: history reply and the bar builders. ChartWindow, TradingManager and ChartDataManager
-    // (its TimeAndSalesSettings holds WPF colours) cannot load under Mono and are followed by reading.
+    // (its TimeAndSalesSettings holds WPF colours, its DrawingObjects a WPF window) cannot load under Mono and are
+    // followed by reading.
     public class ChartDataTests
     {
         private static readonly DateTime T0 = new DateTime(2024, 1, 2, 10, 0, 0);
@@ -48,6 +49,44 @@ namespace Tests.Part001
             Assert.Same(bars, got);
             Assert.Null(wrong);
             Assert.Equal(T0, progress);
+        }
+
+        // Live trades of ESH4 (tick 0.25) in two batches, the last on the next day, reach each builder as
+        // CreateCandleCreator makes it from the chart's settings and ChartDataManager.OnNewTicks hands them
+        // on: what indicators read (Candles) is the bar the chart draws, the first trade counts, and the next day opens a
+        // bar announced to the updating handler OnCandleAdded hangs on.
+        [Fact]
+        public void LiveTradesBuildTheSameBarsForChartAndIndicators()
+        {
+            var ins = Ins();
+            ins.TickSize = 0.25;
+            var runs = new (CandleCreator, int[], int)[]
+            {
+                (new PriceStepCandleBuilder(4, 0.25m, ins), new[] { 0, 6, -3, 0 }, 4),
+                (new CandleAggregator(4, 2, 6, 0.25m, ins), new[] { 0, 2, 4, -2, 0 }, 3),
+                (new RenkoCandleBuilder(4, 7, 0.25m, ins), new[] { 0, 2, 0 }, 6),
+                (new PointAndFigureCandleBuilder(4, 0.25m, ins), new[] { 0, 6, -3, 0 }, 4)
+            };
+            Tick P(double sec, int off, int vol, TradeDirection d) => T(sec, 19200 + off, vol, d);
+            foreach (var (c, opens, firstVolume) in runs)
+            {
+                Candle announced = null;
+                c.AddCandleUpdatingHandler(b => announced = b);
+                Instrument2.HandlerWrapper onNewTicks = t => t.ForEach(c.AddTick);
+                ins.AddTicksHandler(onNewTicks);
+                ins.ApplyTicks(new List<Tick> { P(0, 0, 2, TradeDirection.Buy), P(1, 1, 1, TradeDirection.Buy),
+                    P(2, 3, 1, TradeDirection.Sell), P(3, 6, 2, TradeDirection.Buy), P(4, 2, 1, TradeDirection.Sell) });
+                ins.ApplyTicks(new List<Tick> { P(5, -3, 1, TradeDirection.Buy), P(6, -1, 1, TradeDirection.Sell),
+                    P(86400, 0, 1, TradeDirection.Buy) });
+                ins.RemoveTicksHandler(onNewTicks);
+
+                var bars = c.RawCandles;
+                Assert.Equal(opens, bars.Select(b => b.Open - 19200));
+                Assert.Equal(firstVolume, bars[0].Volume);
+                Assert.Same(bars[bars.Count - 1], announced);
+                Assert.Equal(bars.Select(b => new[] { b.Open * 0.25m, b.High * 0.25m, b.Low * 0.25m, b.Close * 0.25m, b.Volume, b.Delta }),
+                    c.Candles.Select(b => new[] { b.Open, b.High, b.Low, b.Close, b.Volume, b.Delta }));
+            }
         }
 
         // Time frames (the chart's standard periods) roll on the period end (5-minute bars start on multiples of

@@ -95,6 +95,7 @@ public sealed class CandleAggregator : CandleCreator
                 _lowerLimitState = tick.Print.Price - _xDifference;
                 _isFirst = false; // these limits stand: no earlier candle to take them from
 
+                UpdateLastCandle(prev);
                 return;
             }
 

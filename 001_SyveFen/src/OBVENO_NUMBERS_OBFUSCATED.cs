@@ -243,6 +243,7 @@ public sealed class PointAndFigureCandleBuilder : CandleCreator
                 // price. With Open 100, BoxSize 4 and a tick at 105, it closes at 104 and the new
                 // candle opens at 105. On a session break the existing Close is kept.
                 lastCandle.Close = newSession ? lastCandle.Close : lastCandle.Open + this.BoxSize;
+                this.ChangeLastCandle(lastCandle);
                 this.AddCandle(new Candle(tick.Time));
                 this.RawCandles[this.RawCandles.Count - 1].Low = this.RawCandles[this.RawCandles.Count - 1].High = this.RawCandles[this.RawCandles.Count - 1].Close = this.RawCandles[this.RawCandles.Count - 1].Open = tick.Print.Price;
                 this.RawCandles[this.RawCandles.Count - 1].CalculateTick(tick);
@@ -251,6 +252,7 @@ public sealed class PointAndFigureCandleBuilder : CandleCreator
             else if (lastCandle.Open - this.BoxSize > tick.Print.Price)
             {
                 lastCandle.Close = lastCandle.Open - this.BoxSize;
+                this.ChangeLastCandle(lastCandle);
                 this.AddCandle(new Candle(tick.Time));
                 this.RawCandles[this.RawCandles.Count - 1].Low = this.RawCandles[this.RawCandles.Count - 1].High = this.RawCandles[this.RawCandles.Count - 1].Close = this.RawCandles[this.RawCandles.Count - 1].Open = tick.Print.Price;
                 this.RawCandles[this.RawCandles.Count - 1].CalculateTick(tick);

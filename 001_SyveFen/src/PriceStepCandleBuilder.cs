@@ -35,6 +35,7 @@ public sealed class PriceStepCandleBuilder : CandleCreator
                 // Marks where this session's candles begin, so the previous-open check ignores
                 // candles from an earlier session.
                 sessionCandleCount = RawCandles.Count;
+                UpdateLastCandle(RawCandles[RawCandles.Count - 1]);
                 return;
             }
             int n = RawCandles[RawCandles.Count - 1].Open;
@@ -60,6 +61,7 @@ public sealed class PriceStepCandleBuilder : CandleCreator
                 // The overshooting tick sets the closing candle's extreme and also opens the next
                 // candle at its own price.
                 RawCandles[RawCandles.Count - 1].High = e.Print.Price;
+                ChangeLastCandle(RawCandles[RawCandles.Count - 1]);
                 AddCandle(new Candle(e.Time));
                 RawCandles[RawCandles.Count - 1].High = RawCandles[RawCandles.Count - 1].Low = RawCandles[RawCandles.Count - 1].Close = RawCandles[RawCandles.Count - 1].Open = e.Print.Price;
                 RawCandles[RawCandles.Count - 1].CalculateTick(e);
@@ -75,6 +77,7 @@ public sealed class PriceStepCandleBuilder : CandleCreator
                 }
                 RawCandles[RawCandles.Count - 1].Close = m;
                 RawCandles[RawCandles.Count - 1].Low = e.Print.Price;
+                ChangeLastCandle(RawCandles[RawCandles.Count - 1]);
                 AddCandle(new Candle(e.Time));
                 RawCandles[RawCandles.Count - 1].High = RawCandles[RawCandles.Count - 1].Low = RawCandles[RawCandles.Count - 1].Close = RawCandles[RawCandles.Count - 1].Open = e.Print.Price;
                 RawCandles[RawCandles.Count - 1].CalculateTick(e);

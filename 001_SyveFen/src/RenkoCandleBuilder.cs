@@ -35,6 +35,7 @@ public sealed class RenkoCandleBuilder : CandleCreator
 					RawCandles[RawCandles.Count - 1].Close = newPrice;
 					RawCandles[RawCandles.Count - 1].High = newPrice;
 					RawCandles[RawCandles.Count - 1].Low = newPrice;
+					RawCandles[RawCandles.Count - 1].CalculateTick(time);
 
 					UpdateLastCandle(RawCandles[RawCandles.Count - 1]);
 					return;
@@ -44,7 +45,7 @@ public sealed class RenkoCandleBuilder : CandleCreator
 				// split check runs.
 				var isTomorrow = IsNewSession(RawCandles[RawCandles.Count - 1].BeginTime, time.Time, true);
 
-				if (_prevSplitType == 1)
+				if (_prevSplitType == 1 || isTomorrow)
 				{
 					// Splits when price falls brickSize - 1 below the high, e.g. high 100,
 					// brickSize 4: a print at 97 opens a new bar.
