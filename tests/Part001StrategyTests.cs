@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using ChartWindows;
@@ -11,18 +12,16 @@ using Xunit;
 
 namespace Tests.Part001
 {
-    // Strategies and spreads through the hub (ChartWindows.TradingCore) as the chart window joins them; a broker is
-    // joined with the hub's own ConnectState forwarders, as TradingCore.AddConnection wires them.
+    // Strategies and spreads through the hub (ChartWindows.TradingCore) as the chart window joins them, with 013's
+    // SmartCOM connector on its stand-in joined as HubTests.Joined does.
     public class Part001StrategyTests
     {
         private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        private static (TradingCore, HubTests.Broker, Portfolio) Joined()
+        private static bool WaitFor(Func<bool> done)
         {
-            var (hub, b) = HubTests.Joined();
-            var pf = new Portfolio { AccountID = "A1" };
-            b.Portfolio2(pf);
-            return (hub, b, pf);
+            for (var i = 0; i < 100 && !done(); i++) Thread.Sleep(50);
+            return done();
         }
 
         // A strategy chosen on a chart (StrategyAddHandler: connector set, added; the StrategyBox selection binds it):
@@ -31,8 +30,7 @@ namespace Tests.Part001
         [Fact]
         public void StrategyBoundStartedRoutedAndStopped()
         {
-            var (hub, b, pf) = Joined();
-            var sec = new Security { TickSize = 0.25m };
+            var (hub, c, pf, sec) = HubTests.Joined();
             var s = new StopProfit { Security = sec, Portfolio = pf };
             IStrategy added = null, bound = null;
             hub.AddStrategyHandler(x => added = x);
@@ -46,10 +44,10 @@ namespace Tests.Part001
 
             var started = false;
             s.Activated += () => started = true;
-            var entry = new Order { Portfolio = pf, Security = sec, Type = OrderTypes.Market, Direction = OrderDirections.Buy, QuantityToFill = 1 };
+            var entry = new Order { ExtId = 1, Portfolio = pf, Security = sec, Type = OrderTypes.Market, Direction = OrderDirections.Buy, QuantityToFill = 1 };
             s.CallOpenOrder(entry);
             Assert.True(started);
-            Assert.Equal(new[] { entry }, b.Sent);
+            Assert.True(WaitFor(() => entry.State == OrderStates.Active && c.Orders.Contains(entry)));
             Assert.Equal(new[] { entry }, s.Orders);
 
             s.Deactivate();
@@ -60,13 +58,14 @@ namespace Tests.Part001
         // A one-leg spread ("2*leg", the key as a resolved formula holds it) priced from its leg's book and trades,
         // registered with the hub (as a spread chart does): its prices reach the hub's best bid/ask and trades for the
         // spread's security, where a strategy bound to it reads them; a market order on it goes out as leg orders.
+        // The formula's symbols resolve from AppSession.Instruments, and AppSession can't load under Mono (WPF fields),
+        // so the resolved leg is set into the spread; everything after goes through its public calls.
         [Fact]
         public void SpreadPricedFromLegsRoutedAsLegOrders()
         {
-            var (hub, b, pf) = Joined();
+            var (hub, c, pf, legSec) = HubTests.Joined();
             var leg = new Instrument2("ES", "ESH4", 0, 1, 2, "ES", DateTime.MinValue, false) { TickSize = 0.25, IsLoaded = true };
-            var legSec = new Security();
-            leg.GetSecurities().Add(b, legSec);
+            leg.GetSecurities().Add(c, legSec);
             var spread = new SpreadCalculator(new SpreadSettings { Formula = "2*$", Type = (SpreadSettings.SpreadType)1 });
             typeof(SpreadCalculator).GetField("symbolsResolved", Any).SetValue(spread, true);
             ((Dictionary<string, Instrument2>)typeof(SpreadCalculator).GetField("instruments", Any).GetValue(spread)).Add("$", leg);
@@ -91,7 +90,8 @@ namespace Tests.Part001
 
             hub.NewOrders += o => { };
             hub.RegisterOrder(new Order { Portfolio = pf, Security = net, Type = OrderTypes.Market, Direction = OrderDirections.Sell, QuantityToFill = 3 });
-            var legOrder = Assert.Single(b.Sent);
+            Assert.True(WaitFor(() => c.Orders.Any()));
+            var legOrder = Assert.Single(c.Orders);
             Assert.Equal((legSec, OrderDirections.Sell, 6), (legOrder.Security, legOrder.Direction, legOrder.QuantityToFill));
         }
     }
