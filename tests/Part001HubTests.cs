@@ -84,6 +84,58 @@ namespace Tests.Part001
             Assert.Equal(OrderStates.Active, other.State);
         }
 
+        // An order on a grouped portfolio goes out as one child per account (quantity x ratio), each through the
+        // connector holding that account; the parent is done only when every child is filled. A group with an
+        // unknown account sends nothing.
+        [Fact]
+        public void GroupOrderSplitPerAccountAndDoneWhenAllFilled()
+        {
+            var (hub, c1, a1, s1) = Joined();
+            var (_, c2, a2, s2) = Joined(hub);
+            var ins = new Instrument2("RI", "RIZ4", 0, 1, 2, "RI", DateTime.MinValue, false);
+            ins.GetSecurities()[c1] = s1;
+            ins.GetSecurities()[c2] = s2;
+            hub.SecurityStates[s1] = ins;
+            var grp = new Portfolio { AccountID = "G" };
+            grp.Accounts.AddRange(new[] { new PortfolioGroup { AccountId = a1.AccountID, Ratio = 1 }, new PortfolioGroup { AccountId = a2.AccountID, Ratio = 3 } });
+            var parent = O(grp, s1, OrderTypes.Limit, OrderDirections.Buy, 100, null);
+            parent.QuantityToFill = 2;
+            hub.RegisterOrder(parent);
+            Assert.True(WaitFor(() => c1.Orders.Any() && c2.Orders.Any()));
+            var sent = c1.Orders.Concat(c2.Orders).ToList();
+            Assert.Equal(new[] { (a1, s1, 2), (a2, s2, 6) }, sent.Select(o => (o.Portfolio, o.Security, o.QuantityToFill)));
+            Assert.Equal(OrderStates.Active, parent.State);
+
+            StServer.SetBidAsk(s1.SecurityId, 99, 10, 100, 10);
+            Assert.True(WaitFor(() => sent[0].State == OrderStates.Done));
+            Assert.Equal(OrderStates.Active, parent.State);
+            StServer.SetBidAsk(s2.SecurityId, 99, 10, 100, 10);
+            Assert.True(WaitFor(() => parent.State == OrderStates.Done));
+
+            grp.Accounts.Add(new PortfolioGroup { AccountId = "A3" });
+            hub.RegisterOrder(O(grp, s1, OrderTypes.Limit, OrderDirections.Buy, 100, null));
+            Thread.Sleep(200);
+            Assert.Equal(2, c1.Orders.Concat(c2.Orders).Count());
+        }
+
+        // Positions gathered per account: the first one for a security is raised as new, a later one as changed.
+        [Fact]
+        public void PositionsGatheredPerAccount()
+        {
+            var (hub, c, pf, s) = Joined();
+            var added = new List<Position>();
+            var changed = new List<Position>();
+            hub.NewPositions += p => { lock (added) added.AddRange(p); };
+            hub.PositionsChanged += p => { lock (changed) changed.AddRange(p); };
+            StServer.SetBidAsk(s.SecurityId, 99, 10, 100, 10);
+            hub.RegisterOrder(O(pf, s, OrderTypes.Market, OrderDirections.Buy, 0, null));
+            Assert.True(WaitFor(() => added.Any(p => p.Volume == 1)));
+            hub.RegisterOrder(O(pf, s, OrderTypes.Market, OrderDirections.Buy, 0, null));
+            Assert.True(WaitFor(() => changed.Any(p => p.Volume == 2)));
+            Assert.Equal(new[] { (pf, s) }, added.Concat(changed).Select(p => (p.Portfolio, p.Security)).Distinct());
+            Assert.Single(hub.Positions, p => p.Security == s);
+        }
+
         // Commission per trade as the hub registers it (CompositeDataFeedConnector.HandleMyTrades): a trade id counts
         // once, a missing commission is the volume times the multiplier, the total starts anew each trading day.
         [Fact]

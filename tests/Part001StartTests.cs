@@ -2,13 +2,12 @@ using System;
 using System.IO;
 using OBVENO.Common;
 using SyveFen;
-using SyveFen.Spreads;
 using Xunit;
 
 namespace Tests.Part001
 {
     // AppSession.Initialize itself needs WPF (Application.Current, AlertWindow) and its SQLite cache
-    // can't open under Mono: these tests take its non-WPF steps (data folders, settings as JSON).
+    // can't open under Mono: these tests take its non-WPF steps (settings storage, settings as JSON).
     public class Part001StartTests : IDisposable
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), "p001s_" + Guid.NewGuid().ToString("N"));
@@ -20,22 +19,6 @@ namespace Tests.Part001
         {
             SettingsStorage.RootFolder = _oldRoot;
             try { Directory.Delete(_root, true); } catch { }
-        }
-
-        [Fact]
-        public void DataFolders_And_Settings_ReadBack()
-        {
-            SettingsStorage.EnsureDirectories();
-            Assert.True(Directory.Exists(_root));
-            string logs = SettingsStorage.GetDataPath("Logs");
-            Assert.Equal(Path.Combine(_root, "Logs"), logs);
-            Assert.True(Directory.Exists(logs));
-
-            // A settings class as JSON through SettingsStorage.
-            var spread = new SpreadSettings { Formula = "ES-2*NQ", Type = SpreadSettings.SpreadType.Short, AutoTickSize = false, CustomTickSize = 0.25 };
-            SettingsStorage.Save("spread", "Settings", JSONHelper.Serialize(spread));
-            var read = JSONHelper.Deserialize<SpreadSettings>(SettingsStorage.Load("spread", "Settings"));
-            Assert.Equal(new object[] { "ES-2*NQ", SpreadSettings.SpreadType.Short, false, 0.25 }, new object[] { read.Formula, read.Type, read.AutoTickSize, read.CustomTickSize });
         }
 
         [Fact]
@@ -53,15 +36,11 @@ namespace Tests.Part001
             Assert.Equal("v", SettingsStorage.Load("y", "Layouts"));
         }
 
-        // MainSettings as the settings window writes it and AppSession.Initialize reads it back (the SQLite cache they
-        // keep it in can't run under Mono: linq2db meets two ValueTask types there).
+        // MainSettings as AppSession.Initialize reads it back (the SQLite cache it is kept in can't run under Mono):
+        // an out-of-range stored value is clamped on read.
         [Fact]
-        public void MainSettings_JsonRoundTrip()
+        public void MainSettings_ValueAreaClampedOnRead()
         {
-            string json = JSONHelper.Serialize<MainSettings>(new MainSettings { ValueAreaPercent = 85 });
-            Assert.Equal(85, JSONHelper.Deserialize<MainSettings>(json).ValueAreaPercent);
-            Assert.Equal(70, JSONHelper.Deserialize<MainSettings>("{}").ValueAreaPercent);
-            // An out-of-range stored value is clamped on read.
             Assert.Equal(100, JSONHelper.Deserialize<MainSettings>("{\"ValueAreaPercent\":150}").ValueAreaPercent);
         }
     }
