@@ -17,7 +17,8 @@ namespace Tests.Part001
     // TradingCore.AddConnection takes an IConnectionParams, whose ShowConnectionWindow(Window, bool) makes every
     // connection params class fail to load under Mono, and TradeCopier holds a WPF Window field. So 013's SmartCOM
     // connector on its stand-in is joined with the hub's own ConnectState forwarders and handlers, subscribed as
-    // AddConnection subscribes them (the class is private to the hub, hence reflection).
+    // AddConnection subscribes them (the class is private to the hub, hence reflection); left out are the connect and
+    // disconnect handlers, which work on the IConnectionParams, and AddConnection's own lambdas.
     public class HubTests
     {
         private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -43,6 +44,7 @@ namespace Tests.Part001
             }
             On("OrdersRegisterFailed", hub, "RemoveRejectedOrder");
             On("OrdersCancelFailed", hub, "RemoveCanceledOrder");
+            On("NewMyTrades", st, "ForwardMyTrades");
             On("NewOrders", hub, "HandleOrders");
             On("OrderChanged", hub, "HandleOrder");
             On("NewPortfolios", st, "ForwardPortfoliosLoaded");
@@ -50,8 +52,11 @@ namespace Tests.Part001
             On("NewPositions", st, "ForwardPositionsLoaded");
             On("PositionsChanged", st, "ForwardPositionsChanged");
             On("NewSecurities", st, "ForwardSecurities");
+            On("BestBidAskUpdates", hub, "HandleMarketDepth");
+            On("MarketDepthsUpdate", hub, "HandleMarketDepths");
+            On("Error", st, "OnError");
             c.Connect();
-            Assert.True(WaitFor(() => c.Portfolios.Any() && c.Securities.Any()));
+            Assert.True(WaitFor(() => c.Portfolios.Any() && c.Securities.Any(x => x.Code == "RI" + login)));
             return (hub, c, c.Portfolios.Single(), c.Securities.Single(x => x.Code == "RI" + login));
         }
 
