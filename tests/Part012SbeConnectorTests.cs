@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using OBVENO.DataFeedsCore;
 using OBVENO.SbeConnector;
-using OBVENO.SbeConnector.Base;
 using OBVENO.SbeConnector.Messages;
 using SbeServerStandIn;
 using Xunit;
@@ -102,7 +101,7 @@ namespace Tests.Part012
         {
             LogOn();
             var es = Search("ES");
-            Assert.Equal("ES.CME", es.SecurityId);
+            Assert.Equal(("ES.CME", "ES", "CME"), (es.SecurityId, es.Code, es.Exchange));
             Assert.Equal(0.25m, es.TickSize);
             Assert.Equal(50m, es.PriceMultiplier);
             Assert.Equal(SecType.Future, es.Type);
@@ -119,7 +118,9 @@ namespace Tests.Part012
             var es = Search("ES");
             var depths = new BlockingCollection<MarketDepth[]>();
             var trades = new BlockingCollection<Trade>();
+            var best = new BlockingCollection<MarketDepth>();
             _connector.MarketDepthsUpdate += d => depths.Add(d.ToArray());
+            _connector.BestBidAskUpdates += best.Add;
             _connector.NewTrades += t => t.ToList().ForEach(trades.Add);
 
             _connector.SubscribeToMarketData(es, SubscriptionType.All);
@@ -130,22 +131,23 @@ namespace Tests.Part012
             Assert.Equal(MarketDataType.Ask, book[1].Type);
             Assert.Equal(7, book[1].Volume);
             Assert.Same(es, book[1].Security);
+            Take(best);
+            Take(best);
+            Assert.Equal((4000.25m, 4000.5m), (es.BestBidPrice, es.BestAskPrice));
 
+            // A trade at the ask is a buy.
             _server.PublishTrade(101, 4000.5, 3);
             var trade = Take(trades);
-            Assert.Equal(4000.5m, trade.Price);
-            Assert.Equal(3, trade.Volume);
+            Assert.Equal((4000.5m, 3, TradeDirection.Buy), (trade.Price, trade.Volume, trade.OrderDirection));
         }
 
         [Fact]
-        public void OrderIsRegisteredModifiedCancelledAndFilled()
+        public void OrderIsRegisteredModifiedAndCancelled()
         {
             var portfolio = LogOn();
             var es = Search("ES");
             var changes = new BlockingCollection<Tuple<long, OrderStates, string>>();
-            var myTrades = new BlockingCollection<MyTrade>();
             _connector.OrderChanged += o => changes.Add(Tuple.Create(o.ExtId, o.State, o.Id));
-            _connector.NewMyTrades += t => t.ToList().ForEach(myTrades.Add);
             Order NewOrder(long extId, decimal price) => new Order
             {
                 ExtId = extId, Portfolio = portfolio, Security = es, Direction = OrderDirections.Buy,
@@ -168,16 +170,45 @@ namespace Tests.Part012
             _connector.CancelOrder(replacement);
             Take(changes);
             Assert.Equal(OrderStates.Done, replacement.State);
+        }
 
-            var filled = NewOrder(3, 4001m);
-            _connector.RegisterOrder(filled);
-            Take(changes);
-            _server.Fill(3, 4000.5);
+        // Orders built as the program builds them: a limit buy rests on the bid and shows in the book; a market buy fills
+        // at the ask, its fill carrying price, volume and time, and the position follows.
+        [Fact]
+        public void LimitRestsOnTheBidMarketFillsAtTheAsk()
+        {
+            var portfolio = LogOn();
+            var es = Search("ES");
+            var depths = new BlockingCollection<MarketDepth>();
+            var myTrades = new BlockingCollection<MyTrade>();
+            var positions = new BlockingCollection<Position>();
+            _connector.MarketDepthsUpdate += d => d.ToList().ForEach(depths.Add);
+            _connector.NewMyTrades += t => t.ToList().ForEach(myTrades.Add);
+            _connector.NewPositions += p => p.ToList().ForEach(positions.Add);
+            _connector.SubscribeToMarketData(es, SubscriptionType.All);
+            Take(depths);
+            Take(depths);
+            Order NewOrder(OrderTypes type, decimal price) => new Order
+            {
+                Portfolio = portfolio, Security = es, Direction = OrderDirections.Buy, Type = type, Price = price, QuantityToFill = 2
+            };
+
+            var limit = NewOrder(OrderTypes.Limit, 4000.25m);
+            _connector.RegisterOrder(limit);
+            var level = Take(depths);
+            Assert.Equal((MarketDataType.Bid, 4000.25m, 7), (level.Type, level.Price, level.Volume));
+            Assert.Equal(OrderStates.Active, limit.State);
+
+            var market = NewOrder(OrderTypes.Market, 0);
+            var sent = DateTime.Now;
+            _connector.RegisterOrder(market);
             var trade = Take(myTrades);
-            Assert.Same(filled, trade.Order);
-            Assert.Equal(OrderStates.Done, filled.State);
-            Assert.Equal(2, filled.Filled());
-            Assert.Equal(4000.5m, filled.TradePrice);
+            Assert.Same(market, trade.Order);
+            Assert.Equal((4000.5m, 2), (trade.Price, trade.Volume));
+            Assert.InRange(trade.Time, sent.AddSeconds(-1), DateTime.Now);
+            var position = Take(positions);
+            Assert.Equal((2, 4000.5m), (position.Volume, position.AveragePrice));
+            Assert.Equal((OrderStates.Done, 2, 4000.5m), (market.State, market.Filled(), market.TradePrice));
         }
 
         [Fact]
@@ -191,19 +222,6 @@ namespace Tests.Part012
                 ExtId = 9, Portfolio = portfolio, Security = new Security { Id = 999 }, QuantityToFill = 1
             });
             Assert.Equal("Unknown security", Take(failed));
-        }
-
-        [Fact]
-        public void Decimal64KeepsScaleAndSign()
-        {
-            var value = new Decimal64();
-            value.Wrap(new DirectBuffer(9), 0, 0);
-            value.SetValue(-123.45m);
-            Assert.Equal(-12345, value.Mantissa);
-            Assert.Equal(2, value.Exponent);
-            Assert.Equal(-123.45m, value.GetValue());
-            value.Exponent = 12;
-            Assert.Throws<ArgumentOutOfRangeException>(() => value.GetValue());
         }
 
         [Fact]

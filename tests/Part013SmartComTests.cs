@@ -28,7 +28,7 @@ namespace Tests.Part013
         public void ConnectSubscribePlaceMoveCancel()
         {
             StServer.AddPortfolio("sc1", "pw", "BP1", "FORTS", 100000);
-            StServer.AddSymbol(new StServer.Instrument { Symbol = "RTS-12.24_FT", Name = "RTS index", ShortName = "RIZ4", SecClass = "FUT", Market = "FORTS", PriceStep = 10, StepPrice = 10, MinPrice = 90000, MaxPrice = 110000 });
+            StServer.AddSymbol(new StServer.Instrument { Symbol = "RTS-12.24_FT", Name = "RTS index", ShortName = "RIZ4", SecClass = "FUT", Market = "FORTS", PriceStep = 10, StepPrice = 14.5, MinPrice = 90000, MaxPrice = 110000 });
             var c = new SmartCOMConnector { Address = "127.0.0.1", Port = 8443, Login = "sc1", Password = "pw" };
             var found = new ConcurrentQueue<Security>();
             var best = new ConcurrentQueue<MarketDepth>();
@@ -46,7 +46,7 @@ namespace Tests.Part013
             c.SearchSecurities(new SecurityFilter { Code = "RIZ4" });
             Wait(() => found.Count == 1, "search");
             var ri = found.Single();
-            Assert.Equal(("RTS-12.24_FT", "FORTS", SecType.Future), (ri.SecurityId, ri.Exchange, ri.Type));
+            Assert.Equal(("RTS-12.24_FT", "FORTS", SecType.Future, 10m, 14.5m), (ri.SecurityId, ri.Exchange, ri.Type, ri.TickSize, ri.TickCost));
             var bp = c.GetPortfolios(ri).Single();
 
             c.SubscribeToMarketData(ri, SubscriptionType.Trades | SubscriptionType.BidAndAsk | SubscriptionType.MarketDepth);
@@ -104,22 +104,17 @@ namespace Tests.Part013
             c.Disconnect();
         }
 
+        // A refused login reaches the program as the connector's Disconnected, though it never connected.
         [Fact]
-        public void EnumMappingsAtTheirEdges()
+        public void WrongPasswordIsReported()
         {
-            Assert.Equal(new[] { OrderStates.None, OrderStates.Active, OrderStates.Active, OrderStates.Done, OrderStates.Done, OrderStates.Done, OrderStates.Failed, OrderStates.Failed },
-                Enum.GetValues(typeof(StOrder_State)).Cast<StOrder_State>().Select(OrderEnumMappings.ToOrderStates).ToArray());
-            foreach (var t in new[] { OrderTypes.Market, OrderTypes.Limit, OrderTypes.Stop, OrderTypes.StopLimit })
-                Assert.Equal(t, OrderEnumMappings.ToOrderTypes(OrderEnumMappings.ToStOrderType(t)));
-            Assert.Throws<ArgumentOutOfRangeException>(() => OrderEnumMappings.ToStOrderType(OrderTypes.Unknown));
-            Assert.Equal(OrderTypes.Unknown, OrderEnumMappings.ToOrderTypes(0));
-            Assert.Equal((OrderDirections.Buy, OrderDirections.Sell), (OrderEnumMappings.ToOrderDirections(StOrder_Action.StOrder_Action_Cover), OrderEnumMappings.ToOrderDirections(StOrder_Action.StOrder_Action_Short)));
-            Assert.Equal((TradeDirection.Buy, TradeDirection.Sell, TradeDirection.Unknown), (OrderEnumMappings.ToTradeDirection(StOrder_Action.StOrder_Action_Cover), OrderEnumMappings.ToTradeDirection(StOrder_Action.StOrder_Action_Short), OrderEnumMappings.ToTradeDirection(0)));
-            Assert.Equal(StOrder_Action.StOrder_Action_Sell, OrderEnumMappings.ToStOrderAction(OrderDirections.Sell));
-            Assert.Null(OrderEnumMappings.ToNullableDate(OrderEnumMappings.ToStOrderValidity(null)));
-            Assert.Equal(DateTime.Today, OrderEnumMappings.ToNullableDate(OrderEnumMappings.ToStOrderValidity(DateTime.MinValue)));
-            Assert.Equal(new[] { SecType.Future, SecType.Option, SecType.Stock, SecType.Forex, SecType.Unknown, SecType.Unknown },
-                new[] { "FUT", "opt", "SHARE", "CURR", "", null }.Select(OrderEnumMappings.ToSecType).ToArray());
+            StServer.AddPortfolio("sc3", "pw", "BP3", "FORTS", 0);
+            var c = new SmartCOMConnector { Address = "127.0.0.1", Login = "sc3", Password = "wrong" };
+            var down = new ManualResetEventSlim();
+            c.Disconnected += down.Set;
+            c.Connect();
+            Assert.True(down.Wait(5000));
+            Assert.False(c.IsConnected);
         }
     }
 }

@@ -390,6 +390,8 @@ namespace OBVENO.SbeConnector
                 ProcessSecurity(noRelatedSym2.SecurityId, name, noRelatedSym2, (group, isNew, security) =>
                 {
                     security.Id = noRelatedSym2.SecurityId;
+                    security.Code = code;
+                    security.Exchange = exchange;
                     security.FirstTrade = new DateTime(noRelatedSym2.FirstTrade);
                     security.Expiration = new DateTime(noRelatedSym2.LastTrade);
 
@@ -674,7 +676,12 @@ namespace OBVENO.SbeConnector
             ProcessMyTrade(
                 report.ExtId,
                 report.TradeId.ToInvString(), buffer, (buf, trade) =>
-                    trade.Comment = buf.GetString(report.Limit + TradeReport.CommentHeaderLength, report.CommentLength));
+                {
+                    trade.Time = new DateTime((long)report.Time);
+                    trade.Price = (decimal)report.Price;
+                    trade.Volume = report.Volume;
+                    trade.Comment = buf.GetString(report.Limit + TradeReport.CommentHeaderLength, report.CommentLength);
+                });
         }
 
         #endregion
@@ -807,10 +814,8 @@ namespace OBVENO.SbeConnector
             newOrder.SecurityId = order.Security.Id;
             newOrder.AccountId = order.Portfolio.ObvenoId;
             newOrder.ExtId = order.ExtId;
-            // Direction and type are cast through byte, so their enum values must match the wire
-            // Side and OrdType codes.
-            newOrder.Side = (Side)(byte)order.Direction;
-            newOrder.OrdType = (OrdType)(byte)order.Type;
+            newOrder.Side = order.Direction.ToSide();
+            newOrder.OrdType = order.Type.ToOrdType();
             newOrder.Price = (double)order.Price;
             newOrder.StopPx = (double)order.TriggerPrice;
             newOrder.OrderQty = order.QuantityToFill;
@@ -849,8 +854,8 @@ namespace OBVENO.SbeConnector
             // new ExtId comes from neworder.
             ocrr.OldExtId = order.ExtId;
             ocrr.OldOrderId = order.Id.ToLong();
-            ocrr.Side = (Side)(byte)neworder.Direction;
-            ocrr.OrdType = (OrdType)(byte)neworder.Type;
+            ocrr.Side = neworder.Direction.ToSide();
+            ocrr.OrdType = neworder.Type.ToOrdType();
             ocrr.Price = (double)neworder.Price;
             ocrr.StopPx = (double)neworder.TriggerPrice;
             ocrr.OrderQty = neworder.QuantityToFill;
@@ -887,7 +892,7 @@ namespace OBVENO.SbeConnector
             ocr.AccountId = order.Portfolio.ObvenoId;
             ocr.ExtId = order.ExtId;
             ocr.OrderId = order.Id.ToLong();
-            ocr.OrdType = (OrdType)(byte)order.Type;
+            ocr.OrdType = order.Type.ToOrdType();
 
             var messageHeader = new MessageHeader();
 

@@ -444,8 +444,8 @@ namespace OBVENO.SbeConnector
             report.ExtId = order.UserExtId;
             // An order with no exchange-assigned id yet is sent with OrderId 0.
             report.OrderId = String.IsNullOrWhiteSpace(order.Id) ? 0 : order.Id.ToLong();
-            report.Side = (Side)(Byte)order.Direction;
-            report.OrdType = (OrdType)(Byte)order.Type;
+            report.Side = order.Direction.ToSide();
+            report.OrdType = order.Type.ToOrdType();
             report.Price = (Double)order.Price;
             report.StopPx = (Double)order.TriggerPrice;
             report.OrderQty = order.QuantityToFill;
@@ -453,7 +453,7 @@ namespace OBVENO.SbeConnector
             // The expiry date is turned into a TimeInForce code; see GetTimeInForce for the
             // mapping.
             report.TimeInForce = order.GetTimeInForce();
-            report.State = (OrdState)(Byte)order.State;
+            report.State = order.State.ToOrdState();
             report.Ecn = (Byte)order.Route.ToEcn();
             // OCO group must be written before the comment, in schema order.
             report.SetOCOGroup(ocoGroup, 0, ocoGroup.Length);
@@ -488,9 +488,9 @@ namespace OBVENO.SbeConnector
             // Refresh uses ExtId, while SendOrder and SendMyTrade use UserExtId.
             refresh.ExtId = order.ExtId;
             refresh.OrderId = String.IsNullOrWhiteSpace(order.Id) ? 0 : order.Id.ToLong();
-            refresh.OrdType = (OrdType)(Byte)order.Type;
+            refresh.OrdType = order.Type.ToOrdType();
             refresh.LeavesQty = order.Unfilled;
-            refresh.State = (OrdState)(Byte)order.State;
+            refresh.State = order.State.ToOrdState();
 
             var header = new MessageHeader();
             header.Wrap(buffer, 0, 0);
@@ -556,7 +556,7 @@ namespace OBVENO.SbeConnector
             // The trade id must parse as a number here. Unlike order ids, there is no fallback for
             // empty.
             report.TradeId = trade.Id.ToLong();
-            report.Side = (Side)(Byte)trade.OrderDirection;
+            report.Side = trade.OrderDirection.ToSide();
             report.Price = (Double)trade.Price;
             report.Volume = trade.Volume;
             report.Commission = (Double)trade.Commission;
@@ -709,6 +709,37 @@ namespace OBVENO.SbeConnector
                 order.ExpiryDate == DateTime.Today ? TimeInForce.DAY :
                 order.ExpiryDate == DateTime.MinValue ? TimeInForce.FILL_OR_KILL :
                     TimeInForce.GOOD_TILL_DATE;
+        }
+
+        public static Side ToSide(this OrderDirections direction)
+        {
+            return direction == OrderDirections.Buy ? Side.BUY : Side.SELL;
+        }
+
+        /// <summary>
+        /// A type the wire has no code for goes out as the null value, which the server refuses.
+        /// </summary>
+        public static OrdType ToOrdType(this OrderTypes type)
+        {
+            switch (type)
+            {
+                case OrderTypes.Market: return OrdType.MARKET_ORDER;
+                case OrderTypes.Limit: return OrdType.LIMIT_ORDER;
+                case OrderTypes.Stop: return OrdType.STOP_ORDER;
+                case OrderTypes.StopLimit: return OrdType.STOP_LIMIT_ORDER;
+                default: return OrdType.NULL_VALUE;
+            }
+        }
+
+        public static OrdState ToOrdState(this OrderStates state)
+        {
+            switch (state)
+            {
+                case OrderStates.Active: return OrdState.Active;
+                case OrderStates.Done: return OrdState.Done;
+                case OrderStates.Failed: return OrdState.Failed;
+                default: return OrdState.None;
+            }
         }
 
         /// <summary>

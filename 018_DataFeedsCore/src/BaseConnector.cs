@@ -36,6 +36,7 @@ namespace OBVENO.DataFeedsCore
 		private readonly Queue<TMessage> _queue = new Queue<TMessage>();
 		private readonly object _sync = new object();
 		private Thread _thread;
+		private bool _connecting;
 		private Timer _reconnectTimer;
 		private Timer _heartbeatTimer;
 
@@ -100,6 +101,8 @@ namespace OBVENO.DataFeedsCore
 
 		public void Connect()
 		{
+			_connecting = true;
+
 			try
 			{
 				OnConnect();
@@ -125,10 +128,13 @@ namespace OBVENO.DataFeedsCore
 			}
 		}
 
+		/// <summary>
+		/// An order without an ExtId (as the program builds them) gets one from IdGenerator before it is filed.
+		/// </summary>
 		public void RegisterOrder(Order order)
 		{
 			lock (_sync)
-				_orders[order.ExtId] = order;
+				_orders[GiveExtId(order)] = order;
 
 			try
 			{
@@ -151,7 +157,7 @@ namespace OBVENO.DataFeedsCore
 		public void ModifyOrder(Order order, Order neworder)
 		{
 			lock (_sync)
-				_orders[neworder.ExtId] = neworder;
+				_orders[GiveExtId(neworder)] = neworder;
 
 			try
 			{
@@ -292,21 +298,22 @@ namespace OBVENO.DataFeedsCore
 		protected virtual void OnConnected()
 		{
 			StopTimer(ref _reconnectTimer);
+			_connecting = false;
 			IsConnected = true;
 			Connected.SafeInvoke();
 		}
 
 		/// <summary>
-		/// Raises Disconnected once, only when connected.
+		/// Raises Disconnected once, when connected or when a connect ends without connecting (a refused login).
 		/// </summary>
 		protected virtual void OnDisconnected()
 		{
 			StopTimer(ref _heartbeatTimer);
 
-			if (!IsConnected)
+			if (!IsConnected && !_connecting)
 				return;
 
-			IsConnected = false;
+			IsConnected = _connecting = false;
 			Disconnected.SafeInvoke();
 		}
 
@@ -845,6 +852,14 @@ namespace OBVENO.DataFeedsCore
 
 				return order;
 			}
+		}
+
+		private long GiveExtId(Order order)
+		{
+			if (order.ExtId == 0)
+				order.ExtId = IdGenerator.GetLong();
+
+			return order.ExtId;
 		}
 
 		private T[] Snapshot<T>(IEnumerable<T> items)

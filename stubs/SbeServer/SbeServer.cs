@@ -15,6 +15,8 @@ namespace SbeServerStandIn
     /// <summary>
     /// Frames are a MessageHeader and a body of TotalLength bytes. Logon checks the users added;
     /// securities, books and accounts are what the caller added; orders live while the server runs.
+    /// A security's book is its added levels plus the resting limit orders held; subscribers get it
+    /// with the best bid and offer, and each client the positions its fills make.
     /// </summary>
     public sealed class SbeServer : IDisposable
     {
@@ -32,6 +34,7 @@ namespace SbeServerStandIn
         private readonly Dictionary<long, Ord> _orders = new Dictionary<long, Ord>();
         private readonly List<Stream> _clients = new List<Stream>();
         private readonly Dictionary<Stream, HashSet<long>> _subscriptions = new Dictionary<Stream, HashSet<long>>();
+        private readonly Dictionary<Tuple<int, long>, Tuple<int, double>> _positions = new Dictionary<Tuple<int, long>, Tuple<int, double>>();
         private long _nextOrderId = 1000, _nextTradeId = 5000;
 
         public int AccountId = 7;
@@ -92,7 +95,7 @@ namespace SbeServerStandIn
             {
                 while (true)
                 {
-                    var stream = _listener.AcceptTcpClient().GetStream();
+                    var stream = new NetworkStream(_listener.AcceptSocket(), true);
                     lock (_clients)
                     {
                         _clients.Add(stream);
@@ -274,23 +277,26 @@ namespace SbeServerStandIn
                         else
                             _subscriptions[s].Remove(sec.Id);
                     }
-                    if (m.IsSubscribe == BooleanType.TRUE)
-                        Send(s, MarketDataSnapshotFullRefresh.BlockLength, MarketDataSnapshotFullRefresh.TemplateId, 3 + 15 * sec.Book.Count, x =>
+                    if (m.IsSubscribe != BooleanType.TRUE)
+                        return true;
+                    var book = Levels(sec);
+                    Send(s, MarketDataSnapshotFullRefresh.BlockLength, MarketDataSnapshotFullRefresh.TemplateId, 3 + 15 * book.Count, x =>
+                    {
+                        var r = new MarketDataSnapshotFullRefresh();
+                        r.WrapForEncode(x, o);
+                        r.TransactTime = (ulong)DateTime.Now.Ticks;
+                        r.SecurityId = sec.Id;
+                        var g = r.EntriesCount(book.Count);
+                        foreach (var level in book)
                         {
-                            var r = new MarketDataSnapshotFullRefresh();
-                            r.WrapForEncode(x, o);
-                            r.TransactTime = (ulong)DateTime.Now.Ticks;
-                            r.SecurityId = sec.Id;
-                            var g = r.EntriesCount(sec.Book.Count);
-                            foreach (var level in sec.Book)
-                            {
-                                var e = g.Next();
-                                e.EntryType = level.Item1;
-                                e.Price = level.Item2;
-                                e.Volume = level.Item3;
-                            }
-                            return r.Size;
-                        });
+                            var e = g.Next();
+                            e.EntryType = level.Item1;
+                            e.Price = level.Item2;
+                            e.Volume = level.Item3;
+                        }
+                        return r.Size;
+                    });
+                    SendBest(s, sec, book);
                     return true;
                 }
                 case NewOrder.TemplateId:
@@ -307,11 +313,16 @@ namespace SbeServerStandIn
                             {
                                 _orders.Remove(r.OldExtId);
                                 SendRefresh(s, old, OrdState.Done, 0, 0);
+                                BookChanged(old);
                             }
                             else
                                 error = "Unknown order";
                     }
-                    if (error == null && _securities.All(x => x.Id != ord.SecurityId))
+                    if (error == null && ord.Side != Side.BUY && ord.Side != Side.SELL)
+                        error = "Invalid side";
+                    else if (error == null && (ord.Type < OrdType.MARKET_ORDER || ord.Type > OrdType.STOP_LIMIT_ORDER))
+                        error = "Invalid order type";
+                    else if (error == null && _securities.All(x => x.Id != ord.SecurityId))
                         error = "Unknown security";
                     else if (error == null && (ord.AccountId != AccountId || ord.Qty <= 0))
                         error = "Invalid account or quantity";
@@ -325,7 +336,9 @@ namespace SbeServerStandIn
                         _orders[ord.ExtId] = ord;
                     SendReport(s, ord, OrdState.Active, m.TimeInForce);
                     if (ord.Type == OrdType.MARKET_ORDER)
-                        Fill(ord, null);
+                        Fill(ord);
+                    else
+                        BookChanged(ord);
                     return true;
                 }
                 case OrderCancelRequest.TemplateId:
@@ -339,7 +352,10 @@ namespace SbeServerStandIn
                     if (ord == null)
                         SendReject(s, m.ExtId, "Unknown order");
                     else
+                    {
                         SendRefresh(s, ord, OrdState.Done, 0, 0);
+                        BookChanged(ord);
+                    }
                     return true;
                 }
                 default: // OrdersRequest and others: nothing to report
@@ -347,24 +363,15 @@ namespace SbeServerStandIn
             }
         }
 
-        /// <summary>Executes a working order in full (at the price given, or at the opposite best).</summary>
-        public void Fill(long extId, double? price)
-        {
-            Ord ord;
-            lock (_orders)
-                _orders.TryGetValue(extId, out ord);
-            if (ord != null)
-                Fill(ord, price);
-        }
-
-        private void Fill(Ord ord, double? at)
+        /// <summary>Executes a market order in full at the opposite best (its own price when that side is empty).</summary>
+        private void Fill(Ord ord)
         {
             var s = ord.Client;
             lock (_orders)
                 _orders.Remove(ord.ExtId);
             var sec = _securities.First(x => x.Id == ord.SecurityId);
-            var best = sec.Book.FirstOrDefault(l => l.Item1 == (ord.Side == Side.BUY ? MDEntryType.OFFER : MDEntryType.BID));
-            var price = at ?? best?.Item2 ?? ord.Price;
+            var best = Best(Levels(sec), ord.Side == Side.BUY ? MDEntryType.OFFER : MDEntryType.BID);
+            var price = best?.Item2 ?? ord.Price;
             SendRefresh(s, ord, OrdState.Done, price, ord.Qty);
             Send(s, TradeReport.BlockLength, TradeReport.TemplateId, 1, x =>
             {
@@ -377,6 +384,103 @@ namespace SbeServerStandIn
                 r.Price = price;
                 r.Volume = ord.Qty;
                 r.SetComment(new byte[0], 0, 0);
+                return r.Size;
+            });
+            BookChanged(ord);
+            SendPosition(ord, price);
+        }
+
+        /// <summary>The added levels and the resting limit orders, summed per side and price.</summary>
+        private List<Tuple<MDEntryType, double, int>> Levels(Sec sec)
+        {
+            List<Tuple<MDEntryType, double, int>> resting;
+            lock (_orders)
+                resting = _orders.Values.Where(x => x.SecurityId == sec.Id && x.Type == OrdType.LIMIT_ORDER)
+                    .Select(x => Tuple.Create(x.Side == Side.BUY ? MDEntryType.BID : MDEntryType.OFFER, x.Price, x.Qty)).ToList();
+            return sec.Book.Concat(resting).GroupBy(l => Tuple.Create(l.Item1, l.Item2))
+                .Select(g => Tuple.Create(g.Key.Item1, g.Key.Item2, g.Sum(l => l.Item3))).ToList();
+        }
+
+        private static Tuple<MDEntryType, double, int> Best(List<Tuple<MDEntryType, double, int>> book, MDEntryType side)
+        {
+            var levels = book.Where(l => l.Item1 == side).OrderBy(l => side == MDEntryType.BID ? -l.Item2 : l.Item2);
+            return levels.FirstOrDefault();
+        }
+
+        /// <summary>After a limit order came or went: its level's new volume, then the best bid and offer, to subscribers.</summary>
+        private void BookChanged(Ord ord)
+        {
+            if (ord.Type != OrdType.LIMIT_ORDER)
+                return;
+            var sec = _securities.First(x => x.Id == ord.SecurityId);
+            var book = Levels(sec);
+            var type = ord.Side == Side.BUY ? MDEntryType.BID : MDEntryType.OFFER;
+            var volume = book.Where(l => l.Item1 == type && l.Item2 == ord.Price).Sum(l => l.Item3);
+            List<Stream> to;
+            lock (_clients)
+                to = _clients.Where(c => _subscriptions[c].Contains(sec.Id)).ToList();
+            foreach (var c in to)
+            {
+                Send(c, MarketDataIncrementalRefresh.BlockLength, MarketDataIncrementalRefresh.TemplateId, 3 + 15, x =>
+                {
+                    var r = new MarketDataIncrementalRefresh();
+                    r.WrapForEncode(x, MessageHeader.Length);
+                    r.TransactTime = (ulong)DateTime.Now.Ticks;
+                    r.SecurityId = sec.Id;
+                    var e = r.EntriesCount(1).Next();
+                    e.EntryType = type;
+                    e.Price = ord.Price;
+                    e.Volume = volume;
+                    e.UpdateAction = volume == 0 ? MDUpdateAction.Delete : MDUpdateAction.Change;
+                    return r.Size;
+                });
+                SendBest(c, sec, book);
+            }
+        }
+
+        private static void SendBest(Stream s, Sec sec, List<Tuple<MDEntryType, double, int>> book)
+        {
+            foreach (var level in new[] { Best(book, MDEntryType.BID), Best(book, MDEntryType.OFFER) }.Where(l => l != null))
+                Send(s, MarketDataIncrementalRefreshSingle.BlockLength, MarketDataIncrementalRefreshSingle.TemplateId, 0, x =>
+                {
+                    var m = new MarketDataIncrementalRefreshSingle();
+                    m.WrapForEncode(x, MessageHeader.Length);
+                    m.TransactTime = (ulong)DateTime.Now.Ticks;
+                    m.EntryType = level.Item1;
+                    m.SecurityId = sec.Id;
+                    m.Price = level.Item2;
+                    m.Volume = level.Item3;
+                    return m.Size;
+                });
+        }
+
+        /// <summary>The account's position in the security after a fill: signed volume and average price.</summary>
+        private void SendPosition(Ord ord, double price)
+        {
+            var key = Tuple.Create(ord.AccountId, ord.SecurityId);
+            var signed = ord.Side == Side.BUY ? ord.Qty : -ord.Qty;
+            Tuple<int, double> pos;
+            lock (_positions)
+            {
+                var old = _positions.TryGetValue(key, out var x) ? x : Tuple.Create(0, 0d);
+                var volume = old.Item1 + signed;
+                var avg = volume == 0 ? 0 : Math.Sign(volume) != Math.Sign(old.Item1) ? price
+                    : Math.Abs(volume) > Math.Abs(old.Item1) ? (old.Item2 * Math.Abs(old.Item1) + price * ord.Qty) / Math.Abs(volume) : old.Item2;
+                _positions[key] = pos = Tuple.Create(volume, avg);
+            }
+            Send(ord.Client, PositionReport.BlockLength, PositionReport.TemplateId, 3 + 9 * 2, x =>
+            {
+                var r = new PositionReport();
+                r.WrapForEncode(x, MessageHeader.Length);
+                r.AccountId = ord.AccountId;
+                r.SecurityId = ord.SecurityId;
+                var g = r.EntriesCount(2);
+                var e = g.Next();
+                e.Type = PositionValueType.Volume;
+                e.Value = pos.Item1;
+                e = g.Next();
+                e.Type = PositionValueType.AvgPrice;
+                e.Value = pos.Item2;
                 return r.Size;
             });
         }

@@ -89,7 +89,7 @@ namespace SmartCOM3Lib
                 for (var i = 0; i < all.Length; i++)
                 {
                     var (s, row) = (all[i], i);
-                    Fire(() => AddSymbol?.Invoke(row, all.Length, s.Symbol, s.Name, s.ShortName, s.SecClass, s.MinLot, s.LotSize, s.PriceStep, s.StepPrice, s.Symbol, s.Market, s.SettleDate, s.MinPrice, s.MaxPrice));
+                    Fire(() => AddSymbol?.Invoke(row, all.Length, s.Symbol, s.Name, s.ShortName, s.SecClass, s.MinLot, s.LotSize, s.StepPrice, s.PriceStep, s.Symbol, s.Market, s.SettleDate, s.MinPrice, s.MaxPrice));
                 }
             }
         }

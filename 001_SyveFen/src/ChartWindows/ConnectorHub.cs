@@ -103,7 +103,6 @@ namespace ChartWindows
 
             state.connector.RegisterSecurityResult += (security, g) => securityErrorHandlers.SafeInvoke(security, g);
             state.connector.NewNews += add => newsHandlers.SafeInvoke(add);
-            state.connector.SearchSecuritiesResult += (and, g, i) => securityFilterHandlers.SafeInvoke(and, g, i);
 
             state.connector.Error += state.OnError;
 

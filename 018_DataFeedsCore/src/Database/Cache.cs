@@ -89,7 +89,7 @@ namespace OBVENO.DataFeedsCore.Database
 				t.Wait();
 		}
 
-		/// <summary>Creates the missing tables, then marks the cache initialized.</summary>
+		/// <summary>Creates the missing tables, then marks the cache initialized; WaitInitialized ends when set-up has run, failed or not.</summary>
 		public void Init(bool wait)
 		{
 			Write(db =>
@@ -97,8 +97,9 @@ namespace OBVENO.DataFeedsCore.Database
 				Create<Order>(db); Create<MyTrade>(db); Create<Position>(db); Create<Portfolio>(db); Create<Security>(db);
 				Create<Exchange>(db); Create<CommissionGroup>(db); Create<HistoryMyTrade>(db); Create<CacheValue>(db);
 				IsInitialized = true;
-				_initialized.Set();
 			}, wait);
+			lock (_chain)
+				_last = _last.ContinueWith(_ => _initialized.Set());
 		}
 
 		private static void Create<T>(DataConnection db) where T : class => db.CreateTable<T>(tableOptions: TableOptions.CreateIfNotExists);
