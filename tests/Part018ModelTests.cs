@@ -1,4 +1,7 @@
 using System.Linq;
+using System.Threading.Tasks;
+using LinqToDB.DataProvider.SQLite;
+using OBVENO.DataFeedsCore.Database;
 using OBVENO.DataFeedsCore;
 using Xunit;
 
@@ -133,6 +136,17 @@ namespace Tests.Part018
 		{
 			Assert.Equal(string.Empty, new Position().GetCurrencyString());
 			Assert.Equal(string.Empty, ((Position)null).GetCurrencyString());
+		}
+
+		// The main window waits for the cache's set-up at start; a set-up that fails ends the wait too, and the window
+		// goes on with its statistics tab disabled.
+		[Fact]
+		public void CacheWaitEndsWhenSetUpFails()
+		{
+			var cache = new Cache(SQLiteTools.GetDataProvider(SQLiteProvider.Microsoft, null, null, null), "no such option=1");
+			cache.Init(false);
+			Assert.True(Task.Run(cache.WaitInitialized).Wait(5000));
+			Assert.False(cache.IsInitialized);
 		}
 	}
 }
