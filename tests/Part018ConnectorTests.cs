@@ -71,8 +71,14 @@ namespace Tests.Part018
 			Until(() => takeProfit.State == OrderStates.Done && fills.Count == 2, "take-profit fill");
 			Assert.Same(takeProfit, fills.Last().Order);
 			Assert.Equal(OrderStates.Active, stop.State);
-			c.CancelOrder(stop);
-			Until(() => stop.State == OrderStates.Done, "stop cancelled");
+			var moved = stop.Clone(); // as the hub edits an order
+			moved.Id = string.Empty;
+			moved.TriggerPrice = 145;
+			c.ModifyOrder(stop, moved);
+			Until(() => stop.State == OrderStates.Done && moved.State == OrderStates.Active, "stop moved");
+			Assert.NotEqual(stop.ExtId, moved.ExtId);
+			c.CancelOrder(moved);
+			Until(() => moved.State == OrderStates.Done, "stop cancelled");
 			Until(() => c.Positions.Any(p => p.SecurityId == gz.SecurityId && p.Volume == 0), "flat position");
 			c.Disconnect();
 		}

@@ -157,7 +157,12 @@ namespace OBVENO.DataFeedsCore
 		public void ModifyOrder(Order order, Order neworder)
 		{
 			lock (_sync)
+			{
+				// The program's edit is a clone of the order it replaces: it gets an ExtId of its own.
+				if (neworder.ExtId == order.ExtId)
+					neworder.ExtId = 0;
 				_orders[GiveExtId(neworder)] = neworder;
+			}
 
 			try
 			{
