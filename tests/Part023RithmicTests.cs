@@ -98,6 +98,11 @@ namespace Tests.Part023
                 c.RegisterOrder(new Order { Security = sec, Portfolio = acc, Type = OrderTypes.Market, Direction = OrderDirections.Buy, QuantityToFill = 1 });
                 Wait(() => c.MyTrades.Any() && c.Positions.Any(p => p.Volume == 1), "fill and position");
                 Assert.Equal(100.25m, c.MyTrades.Single().Price);
+                // One object per contract: the searched security carries the orders, the fill and the position.
+                Assert.Same(sec, Assert.Single(c.Securities));
+                Assert.All(c.Orders, x => Assert.Same(sec, x.Security));
+                Assert.Same(sec, c.MyTrades.Single().Security);
+                Assert.Same(sec, c.Positions.Single().Security);
 
                 // A second session replays orders, fills and PnL; server symbols come back as platform codes.
                 var c2 = Connect(addr);

@@ -302,6 +302,7 @@ namespace RithmicConnector
         };
 
         _securities.SafeAdd(security);
+        _securitiesDictionary.Add(filter.Code, security);
         NewSecurities?.SafeInvoke(new List<Security>() { security });
       }
 
