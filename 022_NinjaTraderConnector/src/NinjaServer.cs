@@ -43,8 +43,8 @@ namespace NinjaTraderConnector
                 _connector = connector;
                 var loopbackIp = IPAddress.Parse("127.0.0.1");
                 // The port is fixed on the loopback address, so only processes on this machine can
-                // connect. If the port is already taken, Start throws, the outer catch swallows
-                // it, and no thread is started.
+                // connect. If the port is already taken, Start throws, the outer catch logs and
+                // rethrows it to the connector, and no thread is started.
                 _listener = new TcpListener(loopbackIp, 61883);
                 _listener.Start();
                 _isListening = true;
@@ -101,8 +101,10 @@ namespace NinjaTraderConnector
                 _listenThread.IsBackground = true;
                 _listenThread.Start();
             }
-            catch
+            catch (Exception ex)
             {
+                _connector.AddMsg("StartListening error:" + ex.Message);
+                throw;
             }
         }
 
