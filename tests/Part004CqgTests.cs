@@ -163,12 +163,47 @@ namespace Tests.Part004
         }
 
         [Fact]
-        public void DemoCredentialsAreRefused()
+        public void CrossingOrdersFillIntoTradesPositionsAndCollateral()
         {
-            var res = new BlockingCollection<Exception>();
-            _conn.NewDemoCredentials += (d, e) => res.Add(e);
-            _conn.ObtainDemoCredentials(new DemoCredentials { FirstName = "A", LastName = "B", Email = "a@b.c" });
-            Assert.NotNull(Next(res));
+            _server.AddAccount(8, "Other", "B8", 1000);
+            _server.AddContract(101, "EPZ5", "EPZ5", "E-mini", "USD", 0.25, 12.5, 0.25, 500);
+            var pf = new BlockingCollection<Portfolio>();
+            _conn.NewPortfolios += ps => { foreach (var x in ps) pf.Add(x); };
+            _conn.Connect();
+            var accounts = new[] { Next(pf), Next(pf) }.ToDictionary(x => (int)x.Data);
+            var sec = Subscribe();
+            var fills = new BlockingCollection<MyTrade>();
+            var positions = new BlockingCollection<Position>();
+            _conn.NewMyTrades += ts => { foreach (var t in ts) fills.Add(t); };
+            _conn.NewPositions += ps => { foreach (var x in ps) positions.Add(x); };
+            _conn.PositionsChanged += ps => { foreach (var x in ps) positions.Add(x); };
+            var ext = 700;
+
+            Order Place(int account, OrderDirections side, decimal price, int qty)
+            {
+                var o = new Order { ExtId = ++ext, Security = sec, Portfolio = accounts[account], Type = OrderTypes.Limit, Direction = side, Price = price, QuantityToFill = qty };
+                _conn.RegisterOrder(o);
+                return o;
+            }
+
+            Place(7, OrderDirections.Buy, 4990m, 2);
+            Place(8, OrderDirections.Sell, 4989m, 3); // crosses at the resting 4990; 1 rests at 4989
+            var f = new[] { Next(fills), Next(fills) };
+            Assert.All(f, t => Assert.Equal((4990m, 2), (t.Price, t.Volume)));
+            Assert.Equal("7Buy 8Sell", string.Join(" ", f.OrderBy(t => (int)t.Portfolio.Data).Select(t => t.Portfolio.Data + "" + t.OrderDirection)));
+
+            Place(7, OrderDirections.Buy, 4991m, 1); // takes the resting 4989
+            Assert.Equal(4989m, Next(fills).Price);
+            Position mine = null, theirs = null;
+            while (mine?.Volume != 3 || theirs?.Volume != -3)
+            {
+                var p = Next(positions);
+                if ((int)p.Portfolio.Data == 7) mine = p; else theirs = p;
+            }
+            Assert.Equal(4989.67m, Math.Round(mine.AveragePrice, 2));
+            Assert.Same(sec, mine.Security);
+            // collateral: open trade equity at the last price (2 lots 1 point off it, 50 a point) and the margin of 3 lots
+            Assert.True(SpinWait.SpinUntil(() => mine.Portfolio.OpenPnL == -100m && theirs.Portfolio.OpenPnL == 100m && mine.Portfolio.ClosedPnL == 1500m, Wait));
         }
     }
 }

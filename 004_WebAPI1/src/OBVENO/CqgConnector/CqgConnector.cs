@@ -517,6 +517,7 @@ namespace OBVENO.CqgConnector
 
             subscriptionMsg.subscription_scope.Add((uint)WebAPI.TradeSubscription.SubscriptionScope.POSITIONS);
             subscriptionMsg.subscription_scope.Add((uint)WebAPI.TradeSubscription.SubscriptionScope.ORDERS);
+            subscriptionMsg.subscription_scope.Add((uint)WebAPI.TradeSubscription.SubscriptionScope.COLLATERAL);
 
             this.LogInfo("TradeSubscriptionMessage,  Id = {0}", subscriptionMsg.id);
 
