@@ -3,7 +3,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Blackwood.Framework;
 using Garmedex.Messages;
+using Garmedex.Types;
 using OBVENO.BlackwoodConnector;
 using OBVENO.DataFeedsCore;
 using Xunit;
@@ -46,16 +48,31 @@ namespace Tests.Part002
             }
         }
 
+        /// <summary>A refused login never connects; the retries that follow log on once the password is right.</summary>
         [Fact]
-        public void ReconnectsOnlyInItsHours()
+        public void WrongPasswordIsRefusedAndRetried()
         {
-            var t = new BlackwoodConnector().ReconnectionTimer;
-            Assert.Equal(new[] { false, true, true, false }, new[] { 12.99, 13, 22.99, 23.01 }.Select(h => t.CanReconnect(TimeSpan.FromHours(h))));
+            BWSession.AddTrader("trader2", "pw", 50000);
+            var c = new BlackwoodConnector { Address = "127.0.0.1", OrderAddress = "127.0.0.1", Login = "trader2", Password = "bad" };
+            c.ReconnectionTimer.Period = TimeSpan.FromMilliseconds(50);
+            c.ReconnectionTimer.From = TimeSpan.Zero;
+            c.ReconnectionTimer.To = TimeSpan.FromDays(1);
+            var connected = 0;
+            c.Connected += () => Interlocked.Increment(ref connected);
+            c.Connect();
+            Thread.Sleep(300);
+            Assert.Equal(0, connected);
+            Assert.False(c.IsConnected);
+            c.Password = "pw";
+            Wait(() => c.IsConnected, "logged on by a retry");
+            c.Disconnect();
         }
 
         [Fact]
         public void ConnectSubscribePlaceReplaceCancel()
         {
+            BWSession.AddTrader("trader1", "pw", 100000);
+            BWSession.AddListing("IBM", SECURITY_EXCHANGE.EX_NYSE);
             var c = new BlackwoodConnector { Address = "127.0.0.1", OrderAddress = "127.0.0.1", Login = "trader1", Password = "pw" };
             var errors = new ConcurrentQueue<Exception>();
             var found = new ConcurrentQueue<Security>();
@@ -73,7 +90,7 @@ namespace Tests.Part002
             c.SearchSecurities(new SecurityFilter { Code = "IBM" });
             Wait(() => found.Count == 1, "search");
             var ibm = found.Single();
-            Assert.Equal(("IBM", "IBM@EX_NONE"), (ibm.Code, ibm.SecurityId));
+            Assert.Equal(("IBM", "IBM@EX_NYSE"), (ibm.Code, ibm.SecurityId));
             c.SubscribeToMarketData(ibm, SubscriptionType.MarketData | SubscriptionType.MarketDepth);
             Assert.Contains("AEX", c.GetRoutes(ibm));
 
@@ -92,6 +109,8 @@ namespace Tests.Part002
             c.RegisterOrder(sell);
             Wait(() => trades.Count == 2, "executions");
             Assert.Equal(new[] { (102L, 11m, 40), (103L, 11m, 40) }, trades.Select(t => (t.Order.ExtId, t.Price, t.Volume)).OrderBy(t => t.Item1));
+            // buying power: bought and sold back at one price, all of it again
+            Wait(() => c.Portfolios.SingleOrDefault()?.Balance == 100000m, "buying power");
 
             c.CancelOrder(moved);
             Wait(() => moved.State == OrderStates.Done, "cancel");

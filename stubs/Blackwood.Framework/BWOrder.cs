@@ -78,7 +78,7 @@ namespace Blackwood.Framework
             lock (_session.Sync)
             {
                 _level1 = true;
-                var info = new MsgInfo { Symbol = Symbol, Name = Symbol, Time = DateTime.Now };
+                var info = new MsgInfo { Symbol = Symbol, Name = Symbol, Exchange = BWSession.ListingOf(Symbol), Time = DateTime.Now };
                 var data = new MsgSymbolData { Symbol = Symbol, Info = info };
                 _session.Post(() => OnSymbolDataUpdate3?.Invoke(_session, data));
                 _session.Post(() => OnInfo3?.Invoke(_session, info));

@@ -30,6 +30,38 @@ namespace Blackwood.Framework
         public event MessageHandler<MsgExecution> OnExecutionMessage3;
         public event OrderHandler OnOrderMessage;
 
+        // What the servers hold: each trader's password and buying power, each symbol's listing exchange.
+        private static readonly Dictionary<string, Tuple<string, double>> Traders = new Dictionary<string, Tuple<string, double>>();
+        private static readonly Dictionary<string, SECURITY_EXCHANGE> Listings = new Dictionary<string, SECURITY_EXCHANGE>();
+
+        /// <summary>A trader the servers know; any other login or password is refused.</summary>
+        public static void AddTrader(string login, string password, double buyingPower)
+        {
+            lock (Traders) Traders[login] = Tuple.Create(password, buyingPower);
+        }
+
+        /// <summary>The exchange a symbol is listed on.</summary>
+        public static void AddListing(string symbol, SECURITY_EXCHANGE exchange)
+        {
+            lock (Listings) Listings[symbol] = exchange;
+        }
+
+        internal static SECURITY_EXCHANGE ListingOf(string symbol)
+        {
+            lock (Listings) return Listings.TryGetValue(symbol, out var e) ? e : SECURITY_EXCHANGE.EX_NONE;
+        }
+
+        private static bool LogsOn(string login, string password, out double buyingPower)
+        {
+            lock (Traders)
+            {
+                var ok = Traders.TryGetValue(login ?? "", out var t) && t.Item1 == password;
+                buyingPower = ok ? t.Item2 : 0;
+                return ok;
+            }
+        }
+
+        private double _buyingPower;
         internal readonly object Sync = new object();
         private Task _tail = Task.FromResult(0);
         private readonly Dictionary<string, BWStock> _stocks = new Dictionary<string, BWStock>();
@@ -46,6 +78,11 @@ namespace Blackwood.Framework
 
         public void ConnectToOrderRouting(string login, string password, IPAddress address, int port, bool a, bool b, bool c, bool d)
         {
+            if (!LogsOn(login, password, out _buyingPower))
+            {
+                Post(() => OnOrdersClientPortalConnectionChange2?.Invoke(this, false, "Login refused"));
+                return;
+            }
             Account = login;
             _orders = true;
             Post(() => OnOrdersClientPortalConnectionChange2?.Invoke(this, true, "Orders connected " + address + ":" + port));
@@ -53,6 +90,11 @@ namespace Blackwood.Framework
 
         public void ConnectToMarketData(string login, string password, IPAddress address, int port, bool a)
         {
+            if (!LogsOn(login, password, out _))
+            {
+                Post(() => OnMarketDataClientPortalConnectionChange2?.Invoke(this, false, "Login refused"));
+                return;
+            }
             _marketData = true;
             Post(() => OnMarketDataClientPortalConnectionChange2?.Invoke(this, true, "Market data connected " + address + ":" + port));
         }
@@ -179,7 +221,7 @@ namespace Blackwood.Framework
             Post(() => OnRejectMessage3?.Invoke(this, m));
         }
 
-        /// <summary>A fill of q at price p: execution, then position and account.</summary>
+        /// <summary>A fill of q at price p: execution, then position and account (buying power: the trader's, plus closed profit, less the cost of open positions).</summary>
         internal void Fill(BWOrder o, int q, double p)
         {
             o.Left -= q;
@@ -214,6 +256,7 @@ namespace Blackwood.Framework
             var ma = new MsgAccount
             {
                 ClosedProfit = _positions.Values.Sum(v => v[2]), OpenProfit = open,
+                BuyingPower = _buyingPower + _positions.Values.Sum(v => v[2] - Math.Abs(v[0] * v[1])),
                 OpenShares = (int)_positions.Values.Sum(v => Math.Abs(v[0]))
             };
             Post(() => OnExecutionMessage3?.Invoke(this, ex));
