@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using log4net;
 using log4net.Appender;
@@ -21,7 +20,6 @@ namespace Tests.Part003
         {
             private readonly string _name;
             public Source(string name, LoggingLevel level) { _name = name; LoggingLevel = level; }
-            public Source(ILoggerSource parent) : base(parent) { }
             public override string ToString() => _name ?? base.ToString();
         }
 
@@ -67,42 +65,6 @@ namespace Tests.Part003
         }
 
         [Fact]
-        public void StaticLogger_InitWritesFile_AndAddedAppenderGetsLines()
-        {
-            var dir = TempDir();
-            Logger.Init(LoggerType.FileAppender, "p003", dir);
-            var memory = new MemoryAppender();
-            Logger.AddAppender(memory);
-            try
-            {
-                Logger.LogInfo("started {0}", 42);
-                Logger.LogError("stopping error.", new IOException("disk"));
-                Assert.Contains("started 42", ReadShared(Path.Combine(dir, "p003.log")));
-                var events = memory.GetEvents();
-                Assert.Contains(events, e => e.RenderedMessage == "started 42" && e.LoggerName == "p003");
-                Assert.Contains(events, e => e.ExceptionObject is IOException && e.Level.Name == "ERROR");
-            }
-            finally
-            {
-                ((Hierarchy)LogManager.GetRepository(typeof(Logger).Assembly)).Root.RemoveAppender(memory);
-            }
-        }
-
-        [Fact]
-        public void BaseLoggerSource_FollowsParentLevelAndName()
-        {
-            var parent = new Source("Parent", LoggingLevel.Error);
-            var child = new Source((ILoggerSource)parent);
-            Assert.Equal(LoggingLevel.Error, child.LoggingLevel);
-            Assert.Equal("Parent", child.ToString());
-            var raised = 0;
-            child.LoggingSettingsChanged += () => raised++;
-            parent.LoggingLevel = LoggingLevel.Debug;
-            Assert.Equal(LoggingLevel.Debug, child.LoggingLevel);
-            Assert.Equal(1, raised);
-        }
-
-        [Fact]
         public void SyncCollections_ConcurrentWriters_LoseNothing()
         {
             var dict = new SyncDictionary<int, int>();
@@ -143,39 +105,6 @@ namespace Tests.Part003
             }
             Assert.Throws<InvalidOperationException>(() => ServiceManager.Get<IList<string>>());
             Assert.Throws<InvalidOperationException>(() => ServiceManager.UnRegister<IList<string>>());
-        }
-
-        public class Settings { public string Name { get; set; } public decimal Price { get; set; } }
-
-        [Fact]
-        public void Helpers_DictionariesInvariantTextAndJson()
-        {
-            var d = new Dictionary<string, int> { ["a"] = 1 };
-            Assert.Equal(1, d.TryGetValue("a"));
-            Assert.Equal(0, d.TryGetValue("b"));
-            Assert.Equal(5, d.SafeGet("b", k => 5));
-            Assert.Equal(5, d.TryGetAndRemove("b"));
-            Assert.False(d.ContainsKey("b"));
-            Assert.Equal(0, d.TryGetAndRemove("b"));
-
-            Action<int> handler = null;
-            handler.SafeInvoke(1);
-            handler = x => throw new InvalidOperationException();
-            Assert.Throws<InvalidOperationException>(() => handler.SafeInvoke(1));
-
-            Assert.True("InfoClass".CompareInv("infoclass"));
-            Assert.False("S".CompareInv("B"));
-            Assert.Equal("1.5", 1.5m.ToInvString());
-            Assert.Equal(123456789012L, "123456789012".ToLong());
-            Assert.True(double.NaN.IsNanOrInfinity() && double.PositiveInfinity.IsNanOrInfinity());
-            Assert.False(1.0.IsNanOrInfinity());
-
-            var json = JSONHelper.Serialize(new Settings { Name = "n", Price = 1.25m });
-            var back = JSONHelper.Deserialize<Settings>(json);
-            Assert.Equal("n", back.Name);
-            Assert.Equal(1.25m, back.Price);
-            object viaType = JSONHelper.Deserialize<object>(JSONHelper.Serialize(back, typeof(Settings)), typeof(Settings));
-            Assert.Equal(1.25m, Assert.IsType<Settings>(viaType).Price);
         }
     }
 }

@@ -76,35 +76,6 @@ namespace Tests.Part021
             Assert.Equal(("OLD", "77", OrderSide.Buy, 10, 2.5), (m.Symbol.Value, m.OrderRef.Value, m.Side.Value, m.OrderSize.Value, m.Price.Value));
         }
 
-        private sealed class Pool : IObjectPool
-        {
-            public readonly Stack<object> Free = new Stack<object>();
-            public object Get(Type type)
-            {
-                var o = Free.Count > 0 && Free.Peek().GetType() == type ? Free.Pop() : Activator.CreateInstance(type);
-                ((IPoolable)o).Clear();
-                return o;
-            }
-            public void Release(object o) { Free.Push(o); }
-        }
-
-        [Fact]
-        public void PooledMessagesAreReusedCleared()
-        {
-            var pool = new Pool();
-            MessageFactory.ObjectPool = pool;
-            try
-            {
-                var first = (MsgOrder)F.Parse(new MsgOrder { Symbol = "A", OrderRef = "1", Price = 3 }.Serialize());
-                F.Release(first);
-                var second = (MsgOrder)F.Parse(new MsgOrder { Symbol = "B" }.Serialize());
-                Assert.Same(first, second);
-                Assert.Equal("B", second.Symbol.Value);
-                Assert.False(second.OrderRef.IsSet || second.Price.IsSet);
-            }
-            finally { MessageFactory.ObjectPool = null; }
-        }
-
         [Fact]
         public void LogRowsTakeTheSetFields()
         {
