@@ -332,7 +332,7 @@ namespace CqgWebApiServer
                         }
                     }
                     foreach (var s in m.market_data_subscription) r.market_data_subscription_status.Add(Subscribe(s));
-                    foreach (var o in m.order_request) OrderRequest(o, r);
+                    foreach (var o in m.order_request) lock (_server._book) OrderRequest(o, r); // one book for every session
                 }
                 Send(r);
             }
