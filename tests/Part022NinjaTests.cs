@@ -31,7 +31,7 @@ namespace Tests.Part022
 			w.Write(12.5);
 			w.Write(0.25);
 			Str(w, accounts);
-			Str(w, "U1," + id + ",2,4000.5");
+			Str(w, "ES;1");
 			return c;
 		}
 
@@ -59,18 +59,15 @@ namespace Tests.Part022
 			var depth = new BlockingCollection<MarketDepth>();
 			var best = new BlockingCollection<MarketDepth>();
 			var trades = new BlockingCollection<Trade>();
+			var lists = new BlockingCollection<List<string>>();
 			var portfolios = new BlockingCollection<Portfolio>();
-			var positions = new BlockingCollection<Position>();
-			var orders = new BlockingCollection<Order>();
-			var fills = new BlockingCollection<MyTrade>();
 			conn.MarketDepthsUpdate += d => { foreach (var x in d) depth.Add(x); };
 			conn.BestBidAskUpdates += best.Add;
 			conn.NewTrades += t => { foreach (var x in t) trades.Add(x); };
 			conn.NewPortfolios += p => { foreach (var x in p) portfolios.Add(x); };
-			conn.NewPositions += p => { foreach (var x in p) positions.Add(x); };
-			conn.NewOrders += o => { foreach (var x in o) orders.Add(x); };
-			conn.NewMyTrades += f => { foreach (var x in f) fills.Add(x); };
 			conn.Connect();
+			conn.Server.OnNewOrders += lists.Add;
+			conn.Server.OnNewTrades += lists.Add;
 			try
 			{
 				using (Handshake(42, out var r, out var w))
@@ -80,11 +77,6 @@ namespace Tests.Part022
 					Assert.Equal(12.5m, sec.TickCost);
 					Assert.Equal(new[] { "U1", "U2" }, new[] { Take(portfolios), Take(portfolios) }.Select(p => p.AccountID));
 					Assert.Equal(new[] { "U1", "U2" }, conn.Portfolios.Select(p => p.AccountID));
-					var pos = Take(positions);
-					Assert.Same(sec, pos.Security);
-					Assert.Same(conn.Portfolios.First(), pos.Portfolio);
-					Assert.Equal(2, pos.Volume);
-					Assert.Equal(4000.5m, pos.AveragePrice);
 					Assert.Contains(42L, conn.Connections);
 
 					Tick(w, 0, 43200, 4000.25, 7, 1);
@@ -105,17 +97,11 @@ namespace Tests.Part022
 					Assert.Equal(4000m, t.Price);
 
 					w.Write((byte)3);
-					Str(w, "U2,42,o1,Sell,Limit,4001.25,3,1,Active");
-					var o = Take(orders);
-					Assert.Equal("o1:Sell:Limit:4001.25:3:1:Active:U2", $"{o.Id}:{o.Direction}:{o.Type}:{o.Price}:{o.QuantityToFill}:{o.Unfilled}:{o.State}:{o.Portfolio.AccountID}");
-					Assert.Same(sec, o.Security);
+					Str(w, "o1;o2");
+					Assert.Equal(new[] { "o1", "o2" }, Take(lists));
 					w.Write((byte)4);
-					Str(w, "U2,42,o1,f1,Sell,4001.25,2,43200");
-					var f = Take(fills);
-					Assert.Same(o, f.Order);
-					Assert.Equal("f1:Sell:4001.25:2", $"{f.Id}:{f.OrderDirection}:{f.Price}:{f.Volume}");
-					Assert.Equal(new DateTime(1970, 1, 1, 11, 0, 0), f.Time);
-					Assert.Same(f, conn.MyTrades.Single());
+					Str(w, "f1");
+					Assert.Equal(new[] { "f1" }, Take(lists));
 				}
 			}
 			finally
