@@ -66,10 +66,9 @@ namespace Tests.Part001
             return done();
         }
 
-        private static long orderIds;
-
+        // Built as the order ticket builds them, without an ExtId: the connector gives each its own.
         private static Order O(Portfolio pf, Security s, OrderTypes type, OrderDirections d, decimal price, string oco) =>
-            new Order { ExtId = Interlocked.Increment(ref orderIds), Portfolio = pf, Security = s, Type = type, Direction = d, Price = price, TriggerPrice = price, QuantityToFill = 1, OCOGroup = oco ?? string.Empty };
+            new Order { Portfolio = pf, Security = s, Type = type, Direction = d, Price = price, TriggerPrice = price, QuantityToFill = 1, OCOGroup = oco ?? string.Empty };
 
         // Hub OCO (SmartCOM has none): one leg filled, the other legs of its group are cancelled, other groups stay.
         [Fact]

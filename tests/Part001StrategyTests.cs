@@ -44,7 +44,7 @@ namespace Tests.Part001
 
             var started = false;
             s.Activated += () => started = true;
-            var entry = new Order { ExtId = 1, Portfolio = pf, Security = sec, Type = OrderTypes.Market, Direction = OrderDirections.Buy, QuantityToFill = 1 };
+            var entry = new Order { Portfolio = pf, Security = sec, Type = OrderTypes.Market, Direction = OrderDirections.Buy, QuantityToFill = 1 };
             s.CallOpenOrder(entry);
             Assert.True(started);
             Assert.True(WaitFor(() => entry.State == OrderStates.Active && c.Orders.Contains(entry)));
