@@ -84,10 +84,16 @@ internal partial class Server
     }
 
     /// <summary>
-    /// Records the class of a code and sends the positions held while it was unknown.
+    /// Records the class of a code and sends the positions held while it was unknown; once the class
+    /// is known, positions are read with it, so a repeat (every order callback) has nothing to send.
     /// </summary>
     private static void SetClassCode(string code, string cls)
     {
+        string known;
+        if (Server._classCodes.TryGetValue(code, out known) && known == cls)
+        {
+            return;
+        }
         Server._classCodes[code] = cls;
         foreach (KeyValuePair<Tuple<string, string>, Dictionary<int, Position>> pair in Server._positionInfos)
         {

@@ -80,7 +80,7 @@ namespace NinjaTraderConnector
 			}
 			catch (Exception ex)
 			{
-				this.LogError("The add-on port could not be opened.", ex);
+				// NinjaServer has logged it.
 				Error.SafeInvoke(ex);
 				Disconnected.SafeInvoke();
 				return;
