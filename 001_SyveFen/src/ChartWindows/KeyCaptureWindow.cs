@@ -118,7 +118,7 @@ namespace ChartWindows
 				Keys = this.keys
 			};
 			KeyChord existing = null;
-			foreach(KeyValuePair<string, KeyChord> current in PanelSetupWindow.ViewModel.KeysConfigs)
+			foreach(KeyValuePair<string, KeyChord> current in TimeAndSales.Windows.ScreenerWindow.ViewModel.KeysConfigs)
 			{
 				if(KeyChord.GetHashCode2(current.Value) == KeyChord.GetHashCode2(chord))
 				{
@@ -129,13 +129,13 @@ namespace ChartWindows
 			{
 				existing.Reset();
 			}
-			if(PanelSetupWindow.ViewModel.KeysConfigs.ContainsKey(this.actionName))
+			if(TimeAndSales.Windows.ScreenerWindow.ViewModel.KeysConfigs.ContainsKey(this.actionName))
 			{
-				PanelSetupWindow.ViewModel.UpdateKey(this.actionName, chord);
+				TimeAndSales.Windows.ScreenerWindow.ViewModel.UpdateKey(this.actionName, chord);
 			}
 			else
 			{
-				PanelSetupWindow.ViewModel.AddKey(this.actionName, chord);
+				TimeAndSales.Windows.ScreenerWindow.ViewModel.AddKey(this.actionName, chord);
 			}
 			// A fresh list is created because the stored chord keeps a reference to the old one.
 			this.keys = new List<Key>();

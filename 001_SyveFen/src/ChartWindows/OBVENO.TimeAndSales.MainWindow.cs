@@ -286,7 +286,7 @@ namespace ChartWindows
 
         private void OpenPanelSetupDialog(object sender, RoutedEventArgs e)
         {
-            PanelSetupWindow window = new PanelSetupWindow();
+            TimeAndSales.Windows.ScreenerWindow window = new TimeAndSales.Windows.ScreenerWindow();
             window.Owner = this;
             window.ShowDialog();
         }

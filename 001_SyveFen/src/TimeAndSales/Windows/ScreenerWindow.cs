@@ -1,5 +1,7 @@
 namespace TimeAndSales.Windows
 {
+    using ChartWindows;
+    using OBVENO.View;
     using SyveFen;
     using SyveFen.other;
     using System;
@@ -13,7 +15,7 @@ namespace TimeAndSales.Windows
     [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
     public sealed class ScreenerWindow : Window, IComponentConnector
     {
-        public static HotKeySettingsViewModel ViewModel;
+        public static HotKeysViewModel ViewModel;
         internal ListBox ItemList;
         internal ContentControl DetailsHost;
         internal Button CloseButton;
@@ -23,13 +25,13 @@ namespace TimeAndSales.Windows
 
         public ScreenerWindow()
         {
-            ViewModel = new HotKeySettingsViewModel();
+            ViewModel = new HotKeysViewModel();
             this.InitializeComponent();
             base.DataContext = ViewModel;
             base.Icon = MainWindow.LoadIconFrame();
             POINT cursorPosition = SettingsStorage.GetCursorPosition();
-            base.Top = (double) cursorPosition.Y;
-            base.Left = (double) cursorPosition.X;
+            base.Top = (double) cursorPosition.y;
+            base.Left = (double) cursorPosition.x;
         }
 
         [DebuggerNonUserCode]
@@ -54,16 +56,8 @@ namespace TimeAndSales.Windows
                     return;
                 case 2:
                     this.ItemList = (ListBox) target;
-                    this.ItemList.SelectionChanged += delegate (object sender, SelectionChangedEventArgs args) {
-                        if (this.ItemList.SelectedItem.ToString().Contains(StringTable.aba(-1745266139)))
-                        {
-                            this.DetailsHost.Content = new GeneralSettingsControl();
-                        }
-                        if (this.ItemList.SelectedItem.ToString().Contains(StringTable.aba(-1745256457)))
-                        {
-                            this.DetailsHost.Content = new StatusLabelsControl();
-                        }
-                    };
+                    // The two category panels it switched DetailsHost to (GeneralSettingsControl,
+                    // StatusLabelsControl) stand nowhere in the code, so a category selects nothing.
                     return;
                     case 3:
                     this.DetailsHost = (ContentControl) target;
@@ -77,7 +71,7 @@ namespace TimeAndSales.Windows
                     case 5:
                     this.RefreshButton = (Button) target;
                     this.RefreshButton.Click += delegate (object sender, RoutedEventArgs e) {
-                        ViewModel.LoadDefaultHotKeys();
+                        ViewModel.RestoreDefaultKeys();
                     };
                     return;
 
@@ -94,7 +88,7 @@ namespace TimeAndSales.Windows
 
         private void OnClosed(object sender, EventArgs e)
         {
-            HotKeySettingsViewModel.SaveHotKeys();
+            HotKeysViewModel.SaveKeys();
         }
 
         private void OnCloseClick(object sender, RoutedEventArgs e)
@@ -104,7 +98,7 @@ namespace TimeAndSales.Windows
 
         private void OnReloadClick(object sender, RoutedEventArgs e)
         {
-            ViewModel.ResetHotKeys();
+            ViewModel.ClearKeys();
         }
     }
 }

@@ -239,7 +239,12 @@ namespace TimeAndSales.Windows
 
         private void OnHelpMenuClick(object sender, RoutedEventArgs e)
         {
-            new HelpWindow().Show();
+            // The source list hands its owner to the connection dialog it opens, which saves into
+            // its owner, a connections window.
+            ConnectionsWindow connections = new ConnectionsWindow();
+            connections.Owner = this;
+            connections.Show();
+            new HelpWindow() { Owner = connections }.Show();
         }
 
         /// <summary>
