@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using ChartWindows;
 using OBVENO.DataFeedsCore;
 using OBVENO.Types;
@@ -42,22 +44,57 @@ namespace Tests.Part001
             Assert.Equal(101, bt.LastPrice);
         }
 
-        // Only the extended trade goes to the update handlers, not each new one again.
+        // A connector's trades and best bid/ask followed from the hub (TradingCore's trade handler, as AddConnection
+        // subscribes it, and its best bid/ask handler) through Instrument2 into the cumulative-trades chart, joined as
+        // ChartDataManager joins it: each big trade is listed once and is one bar; a Russian trade's growth in a later
+        // batch reaches the update handlers and replaces its bar.
         [Fact]
-        public void BigTradeUpdateHandlersGetOnlyTheUpdatedTrade()
+        public void ConnectorTradesBuildBigTradesThroughTheHub()
         {
-            var ins = new Instrument2("ES", "ESH4", 0, 1, 2, "ES", DateTime.MinValue, false);
-            var updates = new List<BigTrade>();
-            int lists = 0;
-            ins.AddTradeHandler(updates.Add);
-            ins.AddBigTradesHandler(t => lists += t.Count);
-            var updated = new BigTrade { ID = 7 };
+            const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            var hub = new TradingCore();
+            var newTrades = typeof(TradingCore).GetMethods(Any).Single(m => m.Name.StartsWith("<AddConnection>") && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(IEnumerable<Trade>));
+            var bestBidAsk = typeof(TradingCore).GetMethod("HandleMarketDepth", Any);
+            (List<BigTrade>, List<BigTrade>, BigTradeCandleBuilder, Security) Join(Instrument2 ins)
+            {
+                var s = new Security { Code = ins.Name };
+                hub.SecurityStates[s] = ins;
+                var (listed, updated, bars) = (new List<BigTrade>(), new List<BigTrade>(), new BigTradeCandleBuilder(1, 0, 1m));
+                ins.AddBigTradesHandler(ts => { listed.AddRange(ts); ts.ForEach(bars.OnBigTrade); });
+                ins.AddTradeHandler(t => { updated.Add(t); bars.OnBigTradeUpdate(t); });
+                return (listed, updated, bars, s);
+            }
+            void Trades(Security s, params (int sec, decimal price, int vol, TradeDirection dir)[] ts) => newTrades.Invoke(hub, new object[]
+            { ts.Select(t => new Trade { Security = s, Time = T0.AddSeconds(t.sec), Price = t.price, Volume = t.vol, OrderDirection = t.dir }).ToList() });
+            void Quote(Security s, MarketDataType side, decimal price, int vol) =>
+                bestBidAsk.Invoke(hub, new object[] { new MarketDepth { Security = s, Type = side, Price = price, Volume = vol, Time = T0 } });
 
-            ins.ApplyBigTrades(new List<BigTrade> { new BigTrade(), new BigTrade() });
-            ins.ApplyBigTrades(new List<BigTrade> { new BigTrade() }, updated);
+            var es = new Instrument2("ES", "ESH4", 2, 50, 2, "ES", DateTime.MinValue, false) { TickSize = 0.25 };
+            var (esListed, esUpdated, esBars, esSec) = Join(es);
+            Quote(esSec, MarketDataType.Ask, 100.25m, 150);
+            Quote(esSec, MarketDataType.Bid, 100m, 200);
+            Trades(esSec, (1, 100.25m, 2, TradeDirection.Buy), (1, 100.5m, 3, TradeDirection.Buy));
+            Quote(esSec, MarketDataType.Ask, 100.75m, 40);
+            Trades(esSec, (2, 100m, 4, TradeDirection.Sell));
+            Quote(esSec, MarketDataType.Bid, 99.75m, 10);
+            Assert.Equal(new[] { 5, 4 }, esListed.Select(t => t.CumulativeVol));
+            Assert.Equal(new[] { (401, 402, TradeDirection.Buy), (400, 400, TradeDirection.Sell) }, esListed.Select(t => (t.FirstPrice, t.LastPrice, t.Direction)));
+            Assert.Equal(2, esListed.Select(t => t.ID).Distinct().Count());
+            Assert.Empty(esUpdated);
+            Assert.Equal(new[] { 5, 4 }, esBars.RawCandles.Select(b => b.Volume));
 
-            Assert.Equal(3, lists);
-            Assert.Same(updated, Assert.Single(updates));
+            var si = new Instrument2("Si", "SiH4", 0, 1, 3, "Si", DateTime.MinValue, false) { TickSize = 1, ExchangeInfo = new Exchange { TimeZone = "Russian Standard Time" } };
+            var (siListed, siUpdated, siBars, siSec) = Join(si);
+            Quote(siSec, MarketDataType.Ask, 90000m, 5);
+            Trades(siSec, (1, 90000m, 3, TradeDirection.Buy), (1, 90001m, 9, TradeDirection.Buy));
+            Trades(siSec, (1, 90001m, 4, TradeDirection.Buy));
+            Trades(siSec, (2, 89999m, 2, TradeDirection.Sell));
+            Assert.Equal(new[] { 3, 2 }, siListed.Select(t => t.CumulativeVol));
+            var grown = Assert.Single(siUpdated);
+            Assert.Equal((siListed[0].ID, siListed[0].Time, 7), (grown.ID, grown.Time, grown.CumulativeVol));
+            Assert.NotEqual(siListed[0].ID, siListed[1].ID);
+            Assert.Equal(new[] { 7, 2 }, siBars.RawCandles.Select(b => b.Volume));
+            Assert.Equal(new[] { 90000, 90001, 89999 }, si.GetHistory(DateTime.MinValue).Select(t => t.Print.Price));
         }
     }
 }

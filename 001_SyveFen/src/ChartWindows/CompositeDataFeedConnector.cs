@@ -37,7 +37,7 @@ namespace ChartWindows
                                 continue;
                             }
                             Instrument2 orderBook = SecurityStates[marketDepth.Security];
-                            orderBook.ProcessMarketDepth(marketDepth);
+                            orderBook.ApplyMarketDepth(marketDepth);
                         }
                     }
                 }

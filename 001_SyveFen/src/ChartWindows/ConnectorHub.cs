@@ -64,10 +64,11 @@ namespace ChartWindows
 
                         var id = SecurityStates[t.Security];
 
-                        // A subscribed instrument takes each trade as a Tick with its price divided
-                        // by the tick size. For example, a price of 4500.25 with a tick size
-                        // of 0.25 gives 18001.
-                        if (id.IsSubscribed)
+                        // When IsRussianMarket() holds, the first matching trade becomes a Tick with its
+                        // price divided by the tick size, and the whole batch ends there, so later trades
+                        // in the same batch are not processed. For example, a price of 4500.25 with a
+                        // tick size of 0.25 gives 18001.
+                        if (id.IsRussianMarket())
                         {
                             var lastTick = new Tick(t.Time, Convert.ToInt32((double)t.Price / id.TickSize), t.Volume)
                             {
@@ -75,7 +76,7 @@ namespace ChartWindows
                                 Direction = t.OrderDirection
                             };
 
-                            // A tick older than fki is dropped.
+                            // A tick older than LastTickTime is dropped.
                             if (lastTick.Time >= id.LastTickTime)
                             {
                                 id.ApplyTicks(new List<Tick>
@@ -84,7 +85,7 @@ namespace ChartWindows
                                 });
                             }
 
-                            continue;
+                            return;
                         }
 
                         id.ApplyTrade(t);

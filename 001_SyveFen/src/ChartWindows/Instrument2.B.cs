@@ -18,10 +18,6 @@ namespace ChartWindows
 
         /// <summary>The name the data server listed; a continuous copy keeps it.</summary>
         public string OriginalName;
-        /// <summary>Time zone offset chosen by the user for this instrument.</summary>
-        public int NewTimeZone;
-        /// <summary>While set, single depth updates from the connectors are not applied.</summary>
-        public bool DepthPaused;
         /// <summary>History has been received (set by <see cref="CompleteHistory"/>).</summary>
         public bool IsLoaded;
         /// <summary>Raised once history has been received.</summary>
@@ -30,13 +26,11 @@ namespace ChartWindows
         /// <summary>Each connector's security for this instrument (null while its search runs).</summary>
         public SyncDictionary<IDataFeedConnector, Security> GetSecurities() => _securities;
 
-        /// <summary>The first security any connector found.</summary>
-        public Security Security => _securities.Values.FirstOrDefault(s => s != null);
-
         /// <summary>Not expired yet (no expiration counts as current).</summary>
         public bool IsCurrent => GetExpiration() == default(DateTime) || GetExpiration() >= DateTime.Today;
 
-        public bool IsDepthPaused() => DepthPaused;
+        /// <summary>A Russian instrument takes no best bid/ask from the connectors (its trades go in as ticks).</summary>
+        public bool IsDepthPaused() => IsRussianMarket();
 
         /// <summary>Date of the trading day the instrument's current time falls in.</summary>
         public DateTime LastTradingDayStart => SessionDay(CurrentTime);
@@ -59,8 +53,34 @@ namespace ChartWindows
             GetDataFinished?.Invoke();
         }
 
+        private TradeAggregator _aggregator;
+
+        /// <summary>Groups the connectors' trades with the best bid/ask into big-trade batches, which come back to ApplyTicks.</summary>
+        private TradeAggregator Aggregator
+        {
+            get
+            {
+                lock (_handlersLock)
+                {
+                    if (_aggregator == null)
+                    {
+                        _aggregator = new TradeAggregator(TickSize, Name);
+                        _aggregator.AddTickListener(ApplyTicks);
+                    }
+                    return _aggregator;
+                }
+            }
+        }
+
+        /// <summary>A connector's best bid or ask: to the trade aggregator, then to the depth handlers.</summary>
+        public void ProcessMarketDepth(MarketDepth depth)
+        {
+            Aggregator.OnMarketData(new UniversalMarketData { Type = depth.Type, OrdersCount = depth.OrdersCount, Price = depth.Price, Time = depth.Time, Volume = depth.Volume });
+            ApplyMarketDepth(depth);
+        }
+
         /// <summary>A connector's depth update, in ticks of this instrument, to the depth handlers.</summary>
-        public void ProcessMarketDepth(MarketDepth depth) => ApplyMarketDepth(new List<OBVENOMarketDepthEventArgs>
+        public void ApplyMarketDepth(MarketDepth depth) => ApplyMarketDepth(new List<OBVENOMarketDepthEventArgs>
         {
             new OBVENOMarketDepthEventArgs
             {
@@ -70,14 +90,9 @@ namespace ChartWindows
             }
         });
 
-        /// <summary>A connector trade as a tick of this instrument; older than the last tick is dropped.</summary>
-        public void ApplyTrade(Trade trade)
-        {
-            var tick = new Tick(trade.Time, Convert.ToInt32((double)trade.Price / TickSize), trade.Volume) { OI = trade.OpenInterest, Direction = trade.OrderDirection };
-            if (tick.Time < LastTickTime) return;
-            LastTickTime = tick.Time;
-            ApplyTicks(new List<Tick> { tick });
-        }
+        /// <summary>A connector trade to the trade aggregator.</summary>
+        public void ApplyTrade(Trade trade) =>
+            Aggregator.OnMarketData(new UniversalMarketData { Type = MarketDataType.Trade, Price = trade.Price, Time = trade.Time, Volume = trade.Volume, Direction = trade.OrderDirection });
 
         /// <summary>
         /// Finds this instrument's security on a connected connector (once) and registers it there and

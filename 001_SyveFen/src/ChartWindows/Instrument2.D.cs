@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using OBVENO.DataFeedsCore;
 using OBVENO.Types;
 
 namespace ChartWindows
@@ -29,12 +30,14 @@ namespace ChartWindows
         /// <summary>A subscription was sent: history is pending until the server completes it.</summary>
         public void BeginSubscription() => IsLoaded = false;
 
-        /// <summary>The server sent the instrument's data up to time: live from here on.</summary>
+        /// <summary>The server sent the instrument's data up to time: live from here on; the security handlers hear of each connector's security.</summary>
         public void CompleteSubscription(DateTime time)
         {
             if (time > LastTickTime) LastTickTime = time;
             IsSubscribed = true;
             CompleteHistory();
+            foreach (KeyValuePair<IDataFeedConnector, Security> found in _securities.ToList())
+                if (found.Value != null) _security?.Invoke(this, found.Value, found.Key);
         }
 
         /// <summary>Progress of a tick request of window appId.</summary>
@@ -44,36 +47,78 @@ namespace ChartWindows
         public void OnDataReceived(List<Tick> ticks, int appId, int minVol, int maxVol)
         {
             BigTrade open = null;
-            ReportBigTrades(GroupBigTrades(ticks, ref open), appId);
+            bool listed = false;
+            SimpleBigTrade russian = null;
+            ReportBigTrades(IsRussianMarket() ? GroupRussianTrades(ticks, ref russian, out _) : GroupBigTrades(ticks, ref open, ref listed, out _), appId);
         }
 
-        /// <summary>Ticks grouped into big trades; open is the quote-started trade carried between batches.</summary>
-        private static List<BigTrade> GroupBigTrades(List<Tick> ticks, ref BigTrade open)
+        private byte _tradeId;
+
+        /// <summary>The instrument's next big-trade id (wraps after 255).</summary>
+        private byte NextTradeId() => ++_tradeId;
+
+        /// <summary>
+        /// Ticks grouped into big trades, each listed once: a ZenFire trade runs while its id and time stay the
+        /// same, any other starts at a tick with a previous ask (a TradeAggregator batch opens with one) and is
+        /// listed once calculated (a ZenFire or aggregated one at once). open and listed carry the running trade and
+        /// whether it is listed between batches; one listed before that this batch extends comes back as updated.
+        /// </summary>
+        private List<BigTrade> GroupBigTrades(List<Tick> ticks, ref BigTrade open, ref bool listed, out BigTrade updated)
         {
             var trades = new List<BigTrade>();
-            BigTrade current = null;
-            bool zenFire = ticks.Count != 0 && ticks[0].ZenFireTick != null;
+            BigTrade carried = listed ? open : null;
+            updated = null;
             foreach (Tick tick in ticks)
             {
-                if (zenFire)
+                if (tick.ZenFireTick != null)
                 {
-                    // A ZenFire trade runs while its id and time stay the same; the last one is kept too.
-                    if (current == null || current.ID != tick.ZenFireTick.Id || current.Time != tick.ZenFireTick.Time)
+                    if (open == null || open.ID != tick.ZenFireTick.Id || open.Time != tick.ZenFireTick.Time)
                     {
-                        if (current != null) trades.Add(current);
-                        current = new BigTrade(tick.ZenFireTick);
+                        open = new BigTrade(tick.ZenFireTick);
+                        listed = false;
                     }
-                    current.AddZenFireTick(tick.ZenFireTick, tick.Direction);
-                    continue;
+                    open.AddZenFireTick(tick.ZenFireTick, tick.Direction);
                 }
-                // Otherwise a trade starts at each tick with a previous ask and counts once calculated.
-                if (tick.PrevAsk != null && tick.PrevAsk.Price != 0) open = new BigTrade(tick.PrevBid, tick.PrevAsk);
-                if (open == null) continue;
-                open.AddTick(tick);
-                if (open.Calculated) trades.Add(open);
+                else
+                {
+                    if (tick.PrevAsk != null && tick.PrevAsk.Price != 0 || tick.ObvenoMarketData?.Type == ObvenoMarketData.DataType.PrevAsk)
+                    {
+                        open = new BigTrade(tick.PrevBid, tick.PrevAsk) { ID = NextTradeId() };
+                        listed = false;
+                    }
+                    if (open == null) continue;
+                    open.AddTick(tick);
+                }
+                if (open == carried) updated = open;
+                else if (!listed && (open.Calculated || tick.PrevAsk == null))
+                {
+                    trades.Add(open);
+                    listed = true;
+                }
             }
-            if (zenFire) trades.Add(current);
             return trades;
+        }
+
+        /// <summary>
+        /// Russian-market ticks grouped into big trades: a trade runs while ticks keep its first tick's time and
+        /// direction and the price doesn't turn against it; each is listed in the batch that starts it. open is
+        /// the trade carried between batches; when this batch extends it, it comes back as updated.
+        /// </summary>
+        private List<BigTrade> GroupRussianTrades(List<Tick> ticks, ref SimpleBigTrade open, out BigTrade updated)
+        {
+            var started = new List<SimpleBigTrade>();
+            SimpleBigTrade carried = open;
+            int carriedTicks = open?.Ticks.Count ?? 0;
+            foreach (Tick tick in ticks)
+            {
+                if (open != null && tick.Time == open.FirstTick.Time && tick.Direction == open.FirstTick.Direction &&
+                    (tick.Direction == TradeDirection.Buy && tick.Print.Price >= open.LastTick.Print.Price || tick.Direction == TradeDirection.Sell && tick.Print.Price <= open.LastTick.Print.Price))
+                    open.AddTick(tick);
+                else
+                    started.Add(open = new SimpleBigTrade(tick, NextTradeId()));
+            }
+            updated = carried != null && carried.Ticks.Count != carriedTicks ? new BigTrade(carried) : null;
+            return started.Select(t => new BigTrade(t)).ToList();
         }
     }
 }

@@ -142,7 +142,6 @@ namespace ChartWindows
         public void ReportHistoryProgress(DateTime time, int appId) => _progress?.Invoke(time, appId);
         public void AddBlackBoxItems(List<BlackBoxItem> items, int appId) => _blackBox?.Invoke(items, appId);
         public void ReportBigTrades(List<BigTrade> trades, int appId) => _bigTradesReply?.Invoke(trades, appId);
-        public void ReportHistoricalDepth(List<OBVENOMarketDepthEventArgs> depth, int appId) => _depthReply?.Invoke(depth, appId);
 
         public void AddHistogramHandler(Action h) { lock (_handlersLock) _histogram += h; }
         public void RemoveHistogramHandler(Action h) { lock (_handlersLock) _histogram -= h; }

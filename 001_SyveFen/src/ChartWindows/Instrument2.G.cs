@@ -1,4 +1,5 @@
 using OBVENO.DataFeedsCore;
+using OBVENO.Types;
 
 namespace ChartWindows
 {
@@ -7,8 +8,11 @@ namespace ChartWindows
     {
         /// <summary>The instrument's order book.</summary>
         public MarketDepthTracker Depth = new MarketDepthTracker();
-        public SecType SecType;
-        public SyveFen.InstrumentType InstrumentType;
+        /// <summary>The security type the connectors are searched by, from the data server's symbol type.</summary>
+        public SecType SecType => Type == SymbolType.Stock ? SecType.Stock : Type == SymbolType.Forex ? SecType.Forex
+            : Type == SymbolType.Option || Type == SymbolType.FutureOption ? SecType.Option : Type == SymbolType.Index ? SecType.Unknown : SecType.Future;
+        /// <summary>Russia for an exchange on Moscow time (the data server's exchange list gives its zone), else America.</summary>
+        public SyveFen.InstrumentType InstrumentType => ExchangeInfo?.TimeZone == "Russian Standard Time" ? SyveFen.InstrumentType.Russia : SyveFen.InstrumentType.America;
         /// <summary>Prices shown as fractions instead of decimals.</summary>
         public bool IsFractional;
         private int _listenerCount;

@@ -39,7 +39,6 @@ namespace ChartWindows
         public double PriceMultiplier;
         public bool Continuous;
         public bool IsSubscribed;
-        public bool IsDisposed;
 
         public Instrument2(string code, string name, int decimals, double priceMultiplier, int instrumentId, string instrumentClass, DateTime expiration, bool continuous)
         {
@@ -71,14 +70,18 @@ namespace ChartWindows
         public void RemoveDepthHandler(DepthEventsHandler h) { lock (_handlersLock) _depth -= h; }
 
         private BigTrade _liveTrade;
+        private bool _liveTradeListed;
+        private SimpleBigTrade _liveRussianTrade;
 
-        /// <summary>Keeps new ticks and adds them to the period candles, hands them to every tick handler, then the big trades they complete.</summary>
+        /// <summary>Keeps new ticks and adds them to the period candles, hands them to every tick handler, then the big trades they make or extend.</summary>
         public void ApplyTicks(List<Tick> ticks)
         {
             RecordTicks(ticks);
             UpdatePeriodCandles(ticks);
             _ticks?.Invoke(ticks);
-            ApplyBigTrades(GroupBigTrades(ticks, ref _liveTrade));
+            BigTrade updated;
+            List<BigTrade> trades = IsRussianMarket() ? GroupRussianTrades(ticks, ref _liveRussianTrade, out updated) : GroupBigTrades(ticks, ref _liveTrade, ref _liveTradeListed, out updated);
+            ApplyBigTrades(trades, updated);
         }
 
         /// <summary>New big trades to the list handlers; an extended earlier one (if any) first to the update handlers.</summary>

@@ -299,12 +299,12 @@ namespace ChartWindows
 					SelectedTimeZones = new List<TimeZoneItem>();
 
 				// Each entry is an instrument class (Target, as the editor keys it) with its time
-				// zone: every instrument of that class gets NewTimeZone set to it.
+				// zone: every instrument of that class gets TimeZoneOffset set to it.
 				foreach (var item in SelectedTimeZones)
 				{
 					var qInstrumentSources = AppSession.Instruments.Where(new ClassFilter { TimeZone = item }.MatchesClass);
 					foreach (var qInstrumentSource in qInstrumentSources)
-						qInstrumentSource.NewTimeZone = item.TimeZone;
+						qInstrumentSource.TimeZoneOffset = item.TimeZone;
 
 				}
 			}
