@@ -10,7 +10,6 @@ namespace OBVENO.Types
         public static MediaColor To(this Color c) => ColorHelper.To(c);
         public static Color ColorConverter(this MediaColor c) => ColorHelper.To(c);
         public static Brush Brush(this MediaColor c) => ColorHelper.Brush(c);
-        public static Brush Brush(this Color c) => ColorHelper.Brush(c);
         public static Color GetOpailityColor(this Color c, double rate) => ColorHelper.GetOpailityColor(c, rate);
         public static Color GetOpailityColor(this MediaColor c, double rate) => ColorHelper.GetOpailityColor(c, rate);
         public static Color InvertAColour(this Color c) => ColorHelper.InvertAColour(c);

@@ -18,7 +18,6 @@ namespace SyveFen
         private IntermediateResultHandler _intermediate;
 
         public int ReceiverId;
-        public int MinimumVolume;
 
         public BigTradeSubscription(Instrument instrument)
         {

@@ -39,9 +39,7 @@ namespace SyveFen.Chartingg
 		
 		public Drawer				   Drawer;
 		public bool					 IsDisposed;
-		// X of the last bar, kept by the drawer on each paint.
-		public int LastBarX;
-		public void SetLastBarX(int x) => LastBarX = x;
+		public void SetLastBarX(int x) { }
 		#endregion Fields
 
 		#region Properties

@@ -55,12 +55,6 @@ namespace SyveFen.ConnectionWindows
             }
         }
 
-        public string Host
-        {
-            get { return host; }
-            set { host = value; }
-        }
-
         public int Port
         {
             get { return port; }

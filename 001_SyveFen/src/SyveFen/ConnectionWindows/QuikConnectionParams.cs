@@ -71,11 +71,6 @@ namespace SyveFen.ConnectionWindows
             }
         }
         
-        /// <summary>DDE server name and depo account, kept with the entry.</summary>
-        public string DDE { get; set; }
-
-        public string DepoName { get; set; }
-
         public string Type { get; } = "QUIK";
 
         /// <summary>

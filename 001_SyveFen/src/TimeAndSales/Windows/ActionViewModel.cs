@@ -5,13 +5,6 @@ namespace TimeAndSales.Windows
     /// <summary>The data context of a SplashWindow: the action its text runs when clicked.</summary>
     public sealed class ActionViewModel
     {
-        private readonly Action action;
-
-        public ActionViewModel(Action action)
-        {
-            this.action = action;
-        }
-
-        public Action dmr() => action;
+        public Action dmr() => null;
     }
 }

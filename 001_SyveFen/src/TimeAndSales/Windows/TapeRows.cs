@@ -6,8 +6,7 @@ namespace TimeAndSales.Windows
 	/// <summary>One row of the spread tape: best bid/ask and the volumes traded at and between them.</summary>
 	public sealed class item
 	{
-		public readonly Window Owner;
-		public item(Window owner) { Owner = owner; }
+		public item(Window owner) { }
 		public DateTime Time { get; set; }
 		public string Bid { get; set; }
 		public string TradesBid { get; set; }

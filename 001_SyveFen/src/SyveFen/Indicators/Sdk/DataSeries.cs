@@ -9,8 +9,7 @@ namespace OBVENO.Indicators
 
     public enum VisualMode
     {
-        Line, Histogram, Hide, Dots, Cross, Square, Block, Hash, UpArrow, DownArrow, OnlyValueOnAxis, Arrows, Bars, BigTrades, Blocks,
-        Candle, Candles, ClusterData, Columns, HBlocks, HighLow, LevelLine, LevelLineArea, Lower, Upper, PaintBars, Rectangles, Solid
+        Line, Histogram, Hide, Dots, Cross, Square, Block, Hash, UpArrow, DownArrow, OnlyValueOnAxis, Candle
     }
 
     public enum MarketDataType { Trade, Bid, Ask }
@@ -23,11 +22,6 @@ namespace OBVENO.Indicators
     /// <summary>One output series of an indicator: a value per bar.</summary>
     public interface IDataSeries
     {
-        string Name { get; set; }
-        bool Visible { get; set; }
-        bool ScaleIt { get; set; }
-        VisualMode VisualType { get; set; }
-        int Count { get; }
         void Clear();
     }
 
@@ -36,11 +30,9 @@ namespace OBVENO.Indicators
     {
         protected readonly List<T> Values = new List<T>();
 
-        public string Name { get; set; } = string.Empty;
         public bool Visible { get; set; } = true;
         public bool ScaleIt { get; set; } = true;
         public VisualMode VisualType { get; set; }
-        public int Count => Values.Count;
 
         protected virtual T Empty() => default(T);
 
@@ -70,10 +62,7 @@ namespace OBVENO.Indicators
         public bool ShowCurrentValue = true;
         public string StringFormat = "G";
 
-        public ValueDataSeries(string name) { Name = name; }
-
-        public decimal GetValue(int bar) => this[bar];
-        public void SetValue(int bar, decimal value) => this[bar] = value;
+        public ValueDataSeries(string name) { }
     }
 
     public class RangeValue
@@ -86,7 +75,7 @@ namespace OBVENO.Indicators
     {
         public MediaColor RangeColor = MediaColor.FromArgb(60, 0, 0, 255);
 
-        public RangeDataSeries(string name) { Name = name; }
+        public RangeDataSeries(string name) { }
 
         protected override RangeValue Empty() => new RangeValue();
     }
@@ -96,9 +85,9 @@ namespace OBVENO.Indicators
         public MediaColor UpCandleColor = MediaColors.Green;
         public MediaColor DownCandleColor = MediaColors.Red;
         public MediaColor BorderColor = MediaColors.Black;
-        public VisualMode Mode = VisualMode.Candles;
+        public VisualMode Mode;
 
-        public CandleDataSeries(string name) { Name = name; }
+        public CandleDataSeries(string name) { }
 
         protected override IndicatorCandle Empty() => new IndicatorCandle();
     }
@@ -121,7 +110,7 @@ namespace OBVENO.Indicators
 
     public class PriceSelectionDataSeries : DataSeries<List<PriceSelectionValue>>
     {
-        public PriceSelectionDataSeries(string name) { Name = name; }
+        public PriceSelectionDataSeries(string name) { }
 
         protected override List<PriceSelectionValue> Empty() => new List<PriceSelectionValue>();
     }

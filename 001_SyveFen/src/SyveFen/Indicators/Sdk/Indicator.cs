@@ -14,15 +14,11 @@ namespace OBVENO.Indicators
     {
         public IndicatorCandle() { }
 
-        public IndicatorCandle(SyveFen.Candle source) { Source = source; }
+        public IndicatorCandle(SyveFen.Candle source) { }
 
-        [JsonIgnore]
-        public SyveFen.Candle Source;
         public DateTime Time;
         public decimal Open, High, Low, Close;
         public int Volume, Ask, Bid, Betweens, Delta, Ticks, OI, MaxOI, MinOI, MaxDelta, MinDelta;
-
-        public PriceVolumeInfo GetPriceVolumeInfo(decimal price) => Source?.GetPriceVolumeInfo(price);
     }
 
     /// <summary>Volumes traded at one price of a bar.</summary>
@@ -35,22 +31,12 @@ namespace OBVENO.Indicators
     /// <summary>A bar that can tell the volumes at each of its prices.</summary>
     public interface ISupportedPriceInfo
     {
-        PriceVolumeInfo GetPriceVolumeInfo(decimal price);
-        PriceVolumeInfo MaxVolumePriceInfo { get; }
-        PriceVolumeInfo MaxTickPriceInfo { get; }
-        PriceVolumeInfo MaxAskPriceInfo { get; }
-        PriceVolumeInfo MaxBidPriceInfo { get; }
-        PriceVolumeInfo MaxTimePriceInfo { get; }
-        PriceVolumeInfo MaxPositiveDeltaPriceInfo { get; }
-        PriceVolumeInfo MaxNegativeDeltaPriceInfo { get; }
     }
 
     public interface ICandleCreator
     {
-        string Name { get; set; }
         List<IndicatorCandle> Candles { get; }
         event Action<IndicatorCandle> OnNewCandle;
-        event Action<IndicatorCandle> OnRemoveCandle;
         event Action<IndicatorCandle> OnCandleChanged;
     }
 
@@ -58,7 +44,6 @@ namespace OBVENO.Indicators
     public interface IDataProvider
     {
         int CurrentBar { get; }
-        decimal TickSize { get; }
         List<string> Panels { get; }
         IndicatorCandle GetCandle(int bar);
         event Action<int> BarChanged;
@@ -131,7 +116,6 @@ namespace OBVENO.Indicators
         public IndicatorTypeInfo(Type type) { Type = type; }
 
         public Type Type { get; }
-        public string Name => Type.Name;
 
         public Indicator CreateIndicator() => (Indicator)Activator.CreateInstance(Type);
     }
