@@ -279,7 +279,6 @@ namespace SyveFen.Properties
         public static string TradingDisabledMessage() => ResourceManager.GetString(nameof(TradingDisabledMessage), resourceCulture);
         public static string jrr() => ResourceManager.GetString(nameof(jrr), resourceCulture);
         public static string jxj() => ResourceManager.GetString(nameof(jxj), resourceCulture);
-        public static string jxr() => ResourceManager.GetString(nameof(jxr), resourceCulture);
         public static string kgt() => ResourceManager.GetString(nameof(kgt), resourceCulture);
         public static string kgu() => ResourceManager.GetString(nameof(kgu), resourceCulture);
         public static string kgv() => ResourceManager.GetString(nameof(kgv), resourceCulture);
