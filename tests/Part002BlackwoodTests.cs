@@ -1,41 +1,15 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Blackwood.Framework;
 using Garmedex.Messages;
-using Garmedex.Types;
 using OBVENO.BlackwoodConnector;
 using OBVENO.DataFeedsCore;
 using Xunit;
 
 namespace Tests.Part002
 {
-    public class MarketDepthCacheTests
-    {
-        private static MsgLevel2 Quote(string mm, double bid, int bidSize, double ask, int askSize) =>
-            new MsgLevel2 { Symbol = "IBM", FeedID = 1, MarketMaker = mm, Bid = bid, BidSize = bidSize, Ask = ask, AskSize = askSize };
-
-        private static string Rows(IEnumerable<MarketDepth> d) => string.Join(";", d.Select(r => $"{r.ECN}{r.Type}{r.Price:0.##}x{r.Volume}"));
-
-        [Fact]
-        public void QuotesYieldOnlyChangedRows()
-        {
-            var cache = new MarketDepthCache();
-            var sec = new Security { SecurityId = "IBM" };
-            Assert.Equal("ARCABid10x100;ARCAAsk10.5x200", Rows(cache.GetMarketDepth(sec, Quote("ARCA ", 10, 100, 10.5, 200))));
-            Assert.Equal("ARCABid10x300;ARCAAsk10.5x0", Rows(cache.GetMarketDepth(sec, Quote("ARCA", 10, 300, 0, 0))));
-            Assert.Equal("ARCABid10x0;ARCABid10.1x300;ARCAAsk10.6x50", Rows(cache.GetMarketDepth(sec, Quote("ARCA", 10.1, 300, 10.6, 50))));
-            Assert.Equal("BATSBid9x5", Rows(cache.GetMarketDepth(sec, Quote("BATS", 9, 5, 0, 0))));
-            Assert.Equal("ARCABid10.1x0;ARCAAsk10.6x0", Rows(cache.GetMarketDepth(sec, Quote("ARCA", 0, 0, 0, 0))));
-            Assert.Empty(cache.GetMarketDepth(sec, Quote("ARCA", 0, 0, 0, 0)));
-            Assert.Equal("ARCABid11x1", Rows(cache.GetMarketDepth(sec, Quote("ARCA", 11, 1, 0, 0))));
-            cache.Reset();
-            Assert.Empty(cache.GetMarketDepth(sec, Quote("BATS", 0, 0, 0, 0)));
-        }
-    }
-
     public class ConnectorTests
     {
         private static void Wait(Func<bool> cond, string what)

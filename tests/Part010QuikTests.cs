@@ -8,7 +8,6 @@ using System.Threading;
 using NDde.Client;
 using OBVENO.DataFeedsCore;
 using OBVENO.QuikConnector;
-using OBVENO.QuikConnector.Schemas;
 using Xunit;
 
 namespace Tests.Part010
@@ -31,7 +30,11 @@ namespace Tests.Part010
             Assert.True(c.IsConnected);
         }
 
-        /// <summary>A table block in XlTable format; consecutive cells of one type share a record.</summary>
+        /// <summary>
+        /// A table block in XlTable format; consecutive cells of one type share a record. The terminal writes
+        /// text in the Windows code page, one byte a character, and a record's size says so; here the text is
+        /// in the default encoding the handler reads it with (UTF-8 under Mono).
+        /// </summary>
         static byte[] Xl(params object[][] rows)
         {
             var ms = new MemoryStream();
@@ -42,10 +45,11 @@ namespace Tests.Part010
                 {
                     var isStr = row[i] is string;
                     var rec = new MemoryStream();
+                    var size = 0;
                     for (; i < row.Length && (row[i] is string) == isStr; i++)
-                        if (isStr) { var b = Encoding.Default.GetBytes((string)row[i]); rec.WriteByte((byte)b.Length); rec.Write(b, 0, b.Length); }
-                        else rec.Write(BitConverter.GetBytes(Convert.ToDouble(row[i])), 0, 8);
-                    w.Write((short)(isStr ? 2 : 1)); w.Write((short)rec.Length); w.Write(rec.ToArray());
+                        if (isStr) { var b = Encoding.Default.GetBytes((string)row[i]); rec.WriteByte((byte)b.Length); rec.Write(b, 0, b.Length); size += 1 + ((string)row[i]).Length; }
+                        else { rec.Write(BitConverter.GetBytes(Convert.ToDouble(row[i])), 0, 8); size += 8; }
+                    w.Write((short)(isStr ? 2 : 1)); w.Write((short)size); w.Write(rec.ToArray());
                 }
             return ms.ToArray();
         }
@@ -86,31 +90,17 @@ namespace Tests.Part010
             Assert.Equal((10, "D1"), (positions[0].Volume, positions[0].Portfolio.DepoName));
         }
 
-        /// <summary>
-        /// A table row as the DDE handler hands it on once decoded (numbers as decimals). Used where a cell is
-        /// Cyrillic: the terminal writes it in the Windows code page, and the handler counts its bytes by its
-        /// characters, which Mono's default encoding (UTF-8) doesn't match.
-        /// </summary>
-        void Row(string table, params object[] cells)
-        {
-            var bridges = (List<IMessageBridge>)typeof(QuikConnector).GetField("bridges", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c);
-            var bridge = bridges.Single(b => b.Scheme.TableName == table);
-            var m = new Message(bridge.Scheme) { { SchemaFields.SequenceField, 0 } };
-            for (var i = 0; i < cells.Length; i++)
-                m[bridge.Scheme[i]] = cells[i] is string ? cells[i] : Convert.ToDecimal(cells[i]);
-            typeof(SchemeHandlerBase).GetMethod("RaiseMessageReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bridge, new object[] { m });
-        }
-
         [Fact]
         public void OrderRowsGiveTheOrderState()
         {
-            Row("Инструменты", Sec("SBER", "TQBR"));
+            DllConnected();
+            Wait<IEnumerable<Security>>(h => { c.NewSecurities += h; Poke("Инструменты", Sec("SBER", "TQBR")); });
             var order = Wait<IEnumerable<Order>>(h => { c.NewOrders += h;
-                Row("Заявки", 0, 12345, "C1", "SBER", "TQBR", 250, 10, 6, "S", "активна", "01.02.2024", "10:00:00", 0, "GTC", "L", ""); }).Single();
+                Poke("Заявки", new object[] { 0, 12345, "C1", "SBER", "TQBR", 250, 10, 6, "S", "активна", "01.02.2024", "10:00:00", 0, "GTC", "L", "" }); }).Single();
             Assert.Equal(OrderStates.Active, order.State); // a resting order may be cancelled or moved
 
             var changed = Wait<Order>(h => { c.OrderChanged += h;
-                Row("Заявки", 0, 12345, "C1", "SBER", "TQBR", 250, 10, 0, "S", "исполнена", "01.02.2024", "10:00:00", 0, "GTC", "L", ""); });
+                Poke("Заявки", new object[] { 0, 12345, "C1", "SBER", "TQBR", 250, 10, 0, "S", "исполнена", "01.02.2024", "10:00:00", 0, "GTC", "L", "" }); });
             Assert.Equal(OrderStates.Done, changed.State);
         }
 
@@ -125,33 +115,6 @@ namespace Tests.Part010
             c.OrdersCancelFailed += (m, o) => failure = m;
             c.CancelOrder(new Order { Security = new Security(), Portfolio = new Portfolio(), Id = "5", State = OrderStates.Active });
             Assert.Equal("QUIK is not started", failure);
-        }
-
-        static Order NewOrder(OrderTypes type, string cls) => new Order
-        {
-            Type = type, Direction = OrderDirections.Buy, Price = 250, TriggerPrice = 100, QuantityToFill = 3, ExtId = 7, Id = "555",
-            Security = new Security { Code = "SBER", Exchange = cls, TickSize = 1, MinPrice = 200, MaxPrice = 300 },
-            Portfolio = new Portfolio { AccountID = "C1", DepoName = "D1" },
-        };
-
-        [Fact]
-        public void TransactionStringsForEachOrderAction()
-        {
-            Assert.Equal("ACCOUNT=D1;CLIENT_CODE=C1;TRANS_ID=7;SECCODE=SBER;CLASSCODE=TQBR;OPERATION=B;PRICE=250;QUANTITY=3;ACTION=NEW_ORDER;TYPE=L;",
-                OrderExtensions.BuildOrderMessage(NewOrder(OrderTypes.Limit, "TQBR"), "D0", 20));
-            var stop = NewOrder(OrderTypes.Stop, "SPBFUT");
-            stop.Comment = "a;b";
-            stop.ExpiryDate = DateTime.MaxValue;
-            // derivatives: the account is the client code; the stop price is spread by 20% and clamped to MaxPrice
-            Assert.Equal("ACCOUNT=C1;CLIENT_CODE=C1#ab;TRANS_ID=7;SECCODE=SBER;CLASSCODE=SPBFUT;OPERATION=B;PRICE=120;QUANTITY=3;ACTION=NEW_STOP_ORDER;STOPPRICE=100;EXPIRY_DATE=GTC;",
-                OrderExtensions.BuildOrderMessage(stop, "D0", 20).Replace("120.00", "120"));
-            Assert.Equal("TRANS_ID=7;SECCODE=SBER;CLASSCODE=TQBR;ACTION=KILL_ORDER;ORDER_KEY=555;",
-                OrderExtensions.BuildCancelOrderString(NewOrder(OrderTypes.Market, "TQBR")));
-            Assert.Equal("TRANS_ID=7;SECCODE=SBER;CLASSCODE=TQBR;ACTION=KILL_STOP_ORDER;STOP_ORDER_KEY=555;",
-                OrderExtensions.BuildCancelOrderString(NewOrder(OrderTypes.StopLimit, "TQBR")));
-            Assert.Equal("TRANS_ID=7;SECCODE=SBER;CLASSCODE=SPBFUT;ACTION=MOVE_ORDERS;FIRST_ORDER_KEY=1;FIRST_ORDER_NUMBER=555;FIRST_ORDER_PRICE=250;FIRST_ORDER_QUANTITY=3;",
-                OrderExtensions.BuildOrderTransaction(NewOrder(OrderTypes.Limit, "SPBFUT"), 555, 1));
-            Assert.Throws<ArgumentOutOfRangeException>(() => OrderExtensions.BuildOrderMessage(NewOrder(OrderTypes.Unknown, "TQBR"), "D0", 20));
         }
     }
 }

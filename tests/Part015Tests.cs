@@ -38,7 +38,7 @@ namespace Tests.Part015
 		public void ZenFireTickRoundTrips()
 		{
 			var time = new DateTime(2019, 7, 8, 9, 10, 11, DateTimeKind.Utc);
-			var zen = new ZenFireTick { Time = time, Id = 7, Type = ZenFireTickType.Print, Price = 1234, Volume = 5, Orders = 2 };
+			var zen = new ZenFireTick(new byte[22]) { Time = time, Id = 7, Type = ZenFireTickType.Print, Price = 1234, Volume = 5, Orders = 2 };
 			var t = RoundTrip(new ServerTick { ZenFireTick = zen, Type = (byte)TradeDirection.Buy });
 			Assert.Equal(time, t.Time);
 			Assert.Equal(7, t.ZenFireTick.Id);
@@ -163,16 +163,16 @@ namespace Tests.Part015
 		public void BetweenPrintsAreClassifiedAgainstThePreviousBook()
 		{
 			var bt = new BigTrade();
-			bt.AddZenFireTick(new ZenFireTick { Type = ZenFireTickType.PrevAsk, Price = 100, Volume = 3 });
-			bt.AddZenFireTick(new ZenFireTick { Type = ZenFireTickType.PrevBid, Price = 98, Volume = 3 });
-			bt.AddZenFireTick(new ZenFireTick { Type = ZenFireTickType.Print, Price = 100, Volume = 2 });
+			bt.AddZenFireTick(new ZenFireTick(new byte[22]) { Type = ZenFireTickType.PrevAsk, Price = 100, Volume = 3 });
+			bt.AddZenFireTick(new ZenFireTick(new byte[22]) { Type = ZenFireTickType.PrevBid, Price = 98, Volume = 3 });
+			bt.AddZenFireTick(new ZenFireTick(new byte[22]) { Type = ZenFireTickType.Print, Price = 100, Volume = 2 });
 			Assert.Equal(TradeDirection.Buy, bt.Direction);
 			bt = new BigTrade();
-			bt.AddZenFireTick(new ZenFireTick { Type = ZenFireTickType.PrevAsk, Price = 100 });
-			bt.AddZenFireTick(new ZenFireTick { Type = ZenFireTickType.PrevBid, Price = 98 });
-			bt.AddZenFireTick(new ZenFireTick { Type = ZenFireTickType.Print, Price = 99, Volume = 1 });
+			bt.AddZenFireTick(new ZenFireTick(new byte[22]) { Type = ZenFireTickType.PrevAsk, Price = 100 });
+			bt.AddZenFireTick(new ZenFireTick(new byte[22]) { Type = ZenFireTickType.PrevBid, Price = 98 });
+			bt.AddZenFireTick(new ZenFireTick(new byte[22]) { Type = ZenFireTickType.Print, Price = 99, Volume = 1 });
 			Assert.Equal(TradeDirection.Between, bt.Direction);
-			bt.AddZenFireTick(new ZenFireTick { Type = ZenFireTickType.Print, Price = 97, Volume = 1 });
+			bt.AddZenFireTick(new ZenFireTick(new byte[22]) { Type = ZenFireTickType.Print, Price = 97, Volume = 1 });
 			Assert.Equal(TradeDirection.Sell, bt.Direction);
 			Assert.Equal(2, bt.CumulativeVol);
 		}

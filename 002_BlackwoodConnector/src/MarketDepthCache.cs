@@ -9,8 +9,6 @@ using Garmedex.Types;
 
 using Security = OBVENO.DataFeedsCore.Security;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
-
 /// <summary>
 /// Holds level 2 state per security so each quote message yields only the depth rows that changed
 /// since the previous message for that security.

@@ -23,8 +23,6 @@ namespace OBVENO.Common
 
 		public static void SafeInvoke<T1, T2, T3>(this Action<T1, T2, T3> handler, T1 arg1, T2 arg2, T3 arg3) => handler?.Invoke(arg1, arg2, arg3);
 
-		public static void SafeInvoke<T1, T2, T3, T4>(this Action<T1, T2, T3, T4> handler, T1 arg1, T2 arg2, T3 arg3, T4 arg4) => handler?.Invoke(arg1, arg2, arg3, arg4);
-
 		public static void SafeInvoke<T1, T2, T3, T4, T5>(this Action<T1, T2, T3, T4, T5> handler, T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5) => handler?.Invoke(arg1, arg2, arg3, arg4, arg5);
 
 		#endregion

@@ -16,13 +16,9 @@ namespace OBVENO.QuikConnector
     internal sealed class QuikTerminalController
     {
         readonly Quik quik = new Quik();
-        /// <summary>Exported window (table name or terminal code of a security) mapped to its DDE topic.</summary>
-        readonly Dictionary<string, string> exports = new Dictionary<string, string>();
         readonly List<string> securities = new List<string>();
         string ddeServer;
         Action<Exception> onError;
-
-        public IDictionary<string, string> Exports => exports;
 
         /// <summary>The path of a running terminal (info.exe).</summary>
         public static string FindQuikPath()
@@ -39,11 +35,7 @@ namespace OBVENO.QuikConnector
 
         public void Start() => quik.Connect();
 
-        public void Stop()
-        {
-            quik.Disconnect();
-            exports.Clear();
-        }
+        public void Stop() => quik.Disconnect();
 
         public bool IsStarted() => quik.IsConnected;
 
@@ -76,13 +68,11 @@ namespace OBVENO.QuikConnector
         {
             var topic = securityCode is null ? table : "[" + table + "]" + securityCode;
             this.LogInfo("Export {0} to {1}|{2}", terminalCode ?? table, ddeServer, topic);
-            exports[terminalCode ?? table] = topic;
         }
 
         public void StopTableExport(string table, string terminalCode)
         {
             this.LogInfo("Stop export {0}", terminalCode ?? table);
-            exports.Remove(terminalCode ?? table);
         }
     }
 }

@@ -1,7 +1,5 @@
 using System.Globalization;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
-
 /// <summary>Hidden strings: each call gives its own number as text; nothing is decoded.</summary>
 internal static class ResourceStrings
 {

@@ -1,7 +1,5 @@
 using System.Globalization;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
-
 namespace OBVENO.SmartCOMConnector
 {
 	/// <summary>The part's hidden strings: nothing is decoded, each call gives its own number as text.</summary>

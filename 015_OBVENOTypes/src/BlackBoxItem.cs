@@ -21,7 +21,6 @@ namespace OBVENO.Types
 	public static class BlackBoxItemType
 	{
 		public const byte SideEnergy = 0;
-		public const byte Sell = 1;
 		public const byte Buy = 2;
 		public const byte Energy = 3;
 	}

@@ -20,8 +20,6 @@ namespace OBVENO.Types
 
 		public static Color ColorConverter(MediaColor c) => To(c);
 
-		public static Color ColorConverter(Color c) => c;
-
 		public static Brush Brush(MediaColor c) => new SolidBrush(To(c));
 
 		public static Brush Brush(Color c) => new SolidBrush(c);

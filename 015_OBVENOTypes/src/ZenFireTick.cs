@@ -35,10 +35,6 @@ namespace OBVENO.Types
 
 		public int Orders;
 
-		public ZenFireTick()
-		{
-		}
-
 		public ZenFireTick(byte[] bytes)
 		{
 			Time = DateTime.FromBinary(BitConverter.ToInt64(bytes, 0));

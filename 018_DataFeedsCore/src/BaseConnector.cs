@@ -70,8 +70,6 @@ namespace OBVENO.DataFeedsCore
 
 		public bool IsConnected { get; protected set; }
 		public bool MarketDataStreamEnabled { get; set; }
-		public bool ServerMode { get; set; }
-		public IEntityFactory Factory { get; set; }
 
 		public event Action Connected;
 		public event Action Disconnected;
@@ -218,18 +216,6 @@ namespace OBVENO.DataFeedsCore
 			catch (Exception ex)
 			{
 				RaiseRegisterSecurityResult(security, subscriptionTypes, ex);
-			}
-		}
-
-		public void UnsubscribeFromMarketData(Security security, SubscriptionType subscriptionTypes)
-		{
-			try
-			{
-				OnUnsubscribeMarketData(security, subscriptionTypes);
-			}
-			catch (Exception ex)
-			{
-				RaiseError(ex);
 			}
 		}
 

@@ -13,14 +13,7 @@ namespace OBVENO.DataFeedsCore
 		Trade,
 		MarketDepth,
 		MarketDepthCollection,
-		SecurityFilterCollection,
-		RequestSecurities,
-		RequestMarketData,
-		RequestOrders,
-		RequestPositions,
-		RequestRegisterOrder,
-		RequestReplaceOrder,
-		RequestCancelOrder
+		SecurityFilterCollection
 	}
 
 	/// <summary>

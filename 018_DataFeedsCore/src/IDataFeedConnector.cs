@@ -206,16 +206,6 @@ namespace OBVENO.DataFeedsCore
         IEnumerable<Position> Positions { get; }
 
         /// <summary>
-        /// Работает ли коннектор в режиме сервера (раздает данные другим программам).
-        /// </summary>
-        bool ServerMode { get; set; }
-
-        /// <summary>
-        /// Фабрика сущностей.
-        /// </summary>
-        IEntityFactory Factory { get; set; }
-
-        /// <summary>
         /// Получена новость.
         /// </summary>
         event Action<News> NewNews;

@@ -36,7 +36,6 @@ namespace Garmedex.Messages
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public sealed class PoolAttribute : Attribute
     {
-        public PoolAttribute(int index) { Index = index; }
-        public int Index { get; }
+        public PoolAttribute(int index) { }
     }
 }

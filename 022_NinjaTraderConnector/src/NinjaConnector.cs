@@ -60,8 +60,6 @@ namespace NinjaTraderConnector
 		public IEnumerable<MyTrade> MyTrades => new List<MyTrade>();
 		public IEnumerable<Order> Orders => new List<Order>();
 		public IEnumerable<Position> Positions => new List<Position>();
-		public bool ServerMode { get; set; }
-		public IEntityFactory Factory { get; set; }
 
 		/// <summary>
 		/// Starts the server for the add-on; its data events are wired before it listens, since each

@@ -303,8 +303,6 @@ namespace CqgWebApiServer
                 }
                 if (m.obtain_demo_credentials != null) // the sign-up service is not reachable from here: it refuses
                     r.obtain_demo_credentials_result = new ObtainDemoCredentialsResult { result_code = (uint)ObtainDemoCredentialsResult.ResultCode.FAILURE, text_message = "Demo sign-up is not available" };
-                if (m.ping != null)
-                    r.pong = new Pong { token = m.ping.token, ping_utc_time = m.ping.ping_utc_time, pong_utc_time = Now() };
                 if (_logged)
                 {
                     if (m.logoff != null)

@@ -435,10 +435,6 @@ namespace ChartWindows
 
 		// The hub routes per portfolio (GetRoutes/SearchSecurities with a portfolio); the plain
 		// interface forms do nothing, like SubscribeToMarketData above.
-		IEntityFactory IDataFeedConnector.Factory { get; set; }
-
-		bool IDataFeedConnector.ServerMode { get; set; }
-
 		IEnumerable<string> IDataFeedConnector.GetRoutes(Security security) => new string[0];
 
 		IEnumerable<Portfolio> IDataFeedConnector.GetPortfolios(Security security) => Portfolios;

@@ -24,7 +24,7 @@ namespace OBVENO.Common.Logging
 			var message = loggingEvent.RenderedMessage;
 			if (loggingEvent.ExceptionObject != null)
 				message += Environment.NewLine + loggingEvent.ExceptionObject;
-			var item = new LogItem(loggingEvent.TimeStamp, loggingEvent.Level, loggingEvent.LoggerName, message);
+			var item = new LogItem(loggingEvent.TimeStamp, loggingEvent.LoggerName, message);
 			_dispatcher.GuiAsync(() => _handler(item));
 		}
 	}

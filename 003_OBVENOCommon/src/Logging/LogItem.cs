@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using log4net.Core;
 
 namespace OBVENO.Common.Logging
 {
@@ -9,10 +8,9 @@ namespace OBVENO.Common.Logging
 	/// </summary>
 	public class LogItem
 	{
-		public LogItem(DateTime time, Level level, string source, string message)
+		public LogItem(DateTime time, string source, string message)
 		{
 			Time = time;
-			Level = level;
 			Source = source;
 			Message = message;
 		}
@@ -20,8 +18,6 @@ namespace OBVENO.Common.Logging
 		public DateTime Time { get; }
 
 		public string StrTime => Time.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture);
-
-		public Level Level { get; }
 
 		public string Source { get; }
 

@@ -19,10 +19,6 @@ namespace WebAPI
     [global::System.ComponentModel.DefaultValue(null)]
     public ObtainDemoCredentials obtain_demo_credentials { get; set; }
 
-    [global::ProtoBuf.ProtoMemberAttribute(107, IsRequired = false, Name=@"ping", DataFormat = global::ProtoBuf.DataFormat.Default)]
-    [global::System.ComponentModel.DefaultValue(null)]
-    public Ping ping { get; set; }
-
     [global::ProtoBuf.ProtoMemberAttribute(108, IsRequired = false, Name=@"pong", DataFormat = global::ProtoBuf.DataFormat.Default)]
     [global::System.ComponentModel.DefaultValue(null)]
     public Pong pong { get; set; }

@@ -7,7 +7,6 @@ namespace WebAPI
     [global::ProtoBuf.ProtoContract(Name=@"CompoundType")]
     public enum CompoundType
     {
-      [global::ProtoBuf.ProtoEnum(Name=@"OPO", Value=1)] OPO = 1,
       [global::ProtoBuf.ProtoEnum(Name=@"OCO_COMPOUND", Value=2)] OCO_COMPOUND = 2
     }
 

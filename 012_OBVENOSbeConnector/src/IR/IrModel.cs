@@ -90,14 +90,6 @@ namespace OBVENO.SbeConnector.IR
         public PrimitiveType PrimitiveType { get; private set; }
         public ByteOrder ByteOrder { get; private set; }
         public Presence Presence { get; private set; }
-        public PrimitiveValue ConstValue { get; private set; }
-        public PrimitiveValue MinValue { get; private set; }
-        public PrimitiveValue MaxValue { get; private set; }
-        public PrimitiveValue NullValue { get; private set; }
-        public string CharacterEncoding { get; private set; }
-        public string Epoch { get; private set; }
-        public string TimeUnit { get; private set; }
-        public string SemanticType { get; private set; }
 
         public override string ToString() => $"(primitiveType={PrimitiveType}, byteOrder={ByteOrder}, presence={Presence})";
 
@@ -108,14 +100,14 @@ namespace OBVENO.SbeConnector.IR
             public EncodingBuilder PrimitiveType(PrimitiveType v) { e.PrimitiveType = v; return this; }
             public EncodingBuilder ByteOrder(ByteOrder v) { e.ByteOrder = v; return this; }
             public EncodingBuilder Presence(Presence v) { e.Presence = v; return this; }
-            public EncodingBuilder ConstValue(PrimitiveValue v) { e.ConstValue = v; return this; }
-            public EncodingBuilder MinValue(PrimitiveValue v) { e.MinValue = v; return this; }
-            public EncodingBuilder MaxValue(PrimitiveValue v) { e.MaxValue = v; return this; }
-            public EncodingBuilder NullValue(PrimitiveValue v) { e.NullValue = v; return this; }
-            public EncodingBuilder CharacterEncoding(string v) { e.CharacterEncoding = v; return this; }
-            public EncodingBuilder Epoch(string v) { e.Epoch = v; return this; }
-            public EncodingBuilder TimeUnit(string v) { e.TimeUnit = v; return this; }
-            public EncodingBuilder SemanticType(string v) { e.SemanticType = v; return this; }
+            public EncodingBuilder ConstValue(PrimitiveValue v) => this;
+            public EncodingBuilder MinValue(PrimitiveValue v) => this;
+            public EncodingBuilder MaxValue(PrimitiveValue v) => this;
+            public EncodingBuilder NullValue(PrimitiveValue v) => this;
+            public EncodingBuilder CharacterEncoding(string v) => this;
+            public EncodingBuilder Epoch(string v) => this;
+            public EncodingBuilder TimeUnit(string v) => this;
+            public EncodingBuilder SemanticType(string v) => this;
             public Encoding Build() => e;
         }
     }
@@ -135,31 +127,15 @@ namespace OBVENO.SbeConnector.IR
         }
     }
 
-    /// <summary>A decoded IR: the schema's identity, the header tokens and each message's tokens by id.</summary>
+    /// <summary>A decoded IR: each message's tokens by id.</summary>
     public sealed class IntermediateRepresentation
     {
         private readonly Dictionary<long, IList<Token>> messages = new Dictionary<long, IList<Token>>();
 
         public IntermediateRepresentation(string packageName, string namespaceName, int id, int version, string semanticVersion, IList<Token> headerTokens)
         {
-            PackageName = packageName;
-            NamespaceName = namespaceName;
-            Id = id;
-            Version = version;
-            SemanticVersion = semanticVersion;
-            HeaderTokens = headerTokens;
         }
 
-        public string PackageName { get; }
-        public string NamespaceName { get; }
-        public int Id { get; }
-        public int Version { get; }
-        public string SemanticVersion { get; }
-        public IList<Token> HeaderTokens { get; }
-        public ICollection<IList<Token>> Messages => messages.Values;
-
         public void AddMessage(long messageId, IList<Token> messageTokens) => messages[messageId] = messageTokens;
-
-        public IList<Token> GetMessage(long messageId) => messages.TryGetValue(messageId, out var t) ? t : null;
     }
 }

@@ -25,9 +25,7 @@ namespace OBVENO.SbeConnector.Messages
         public int OrderQty { get => I32(38); set => I32(38, value); }
         public byte Ecn { get => U8(42); set => U8(42, value); }
         public TimeInForce TimeInForce { get => (TimeInForce)U8(43); set => U8(43, (byte)value); }
-        public int GetOCOGroup(byte[] dst, int dstOffset, int length) => GetVarData(dst, dstOffset, length);
         public int SetOCOGroup(byte[] src, int srcOffset, int length) => SetVarData(src, srcOffset, length);
-        public int GetComment(byte[] dst, int dstOffset, int length) => GetVarData(dst, dstOffset, length);
         public int SetComment(byte[] src, int srcOffset, int length) => SetVarData(src, srcOffset, length);
     }
 
@@ -69,8 +67,6 @@ namespace OBVENO.SbeConnector.Messages
     {
         public const ushort BlockLength = 67;
         public const ushort TemplateId = 41;
-        public const ushort SchemaId = 1;
-        public const ushort SchemaVersion = 3;
 
         public OrderReport() : base(BlockLength) { }
 
@@ -88,9 +84,7 @@ namespace OBVENO.SbeConnector.Messages
         public TimeInForce TimeInForce { get => (TimeInForce)U8(62); set => U8(62, (byte)value); }
         public OrdState State { get => (OrdState)U8(63); set => U8(63, (byte)value); }
         public byte Ecn { get => U8(64); set => U8(64, value); }
-        public int GetOCOGroup(byte[] dst, int dstOffset, int length) => GetVarData(dst, dstOffset, length);
         public int SetOCOGroup(byte[] src, int srcOffset, int length) => SetVarData(src, srcOffset, length);
-        public int GetComment(byte[] dst, int dstOffset, int length) => GetVarData(dst, dstOffset, length);
         public int SetComment(byte[] src, int srcOffset, int length) => SetVarData(src, srcOffset, length);
     }
 
@@ -102,8 +96,6 @@ namespace OBVENO.SbeConnector.Messages
     {
         public const ushort BlockLength = 38;
         public const ushort TemplateId = 42;
-        public const ushort SchemaId = 1;
-        public const ushort SchemaVersion = 3;
 
         public OrderRefresh() : base(BlockLength) { }
 
@@ -122,8 +114,6 @@ namespace OBVENO.SbeConnector.Messages
     {
         public const ushort BlockLength = 8;
         public const ushort TemplateId = 43;
-        public const ushort SchemaId = 1;
-        public const ushort SchemaVersion = 3;
 
         public OrderReject() : base(BlockLength) { }
 
@@ -140,8 +130,6 @@ namespace OBVENO.SbeConnector.Messages
     {
         public const ushort BlockLength = 46;
         public const ushort TemplateId = 44;
-        public const ushort SchemaId = 1;
-        public const ushort SchemaVersion = 3;
         public const int CommentHeaderLength = 1;
 
         public TradeReport() : base(BlockLength) { }
@@ -165,7 +153,6 @@ namespace OBVENO.SbeConnector.Messages
             }
         }
 
-        public int GetComment(byte[] dst, int dstOffset, int length) => GetVarData(dst, dstOffset, length);
         public int SetComment(byte[] src, int srcOffset, int length) => SetVarData(src, srcOffset, length);
     }
 }

@@ -55,8 +55,6 @@ namespace OBVENO.SbeConnector.Messages
             _blockLength = blockLength;
         }
 
-        public int Offset => _offset;
-
         public void WrapForEncode(DirectBuffer buffer, int offset) => WrapForDecode(buffer, offset, _blockLength, 3);
 
         public void WrapForDecode(DirectBuffer buffer, int offset, int actingBlockLength, int actingVersion)
@@ -197,12 +195,6 @@ namespace OBVENO.SbeConnector.Messages
     /// <summary>Decimal as an 8-byte mantissa and a 1-byte exponent (see SbeHelper.GetValue).</summary>
     public sealed class Decimal64 : SbeFields
     {
-        public void Wrap(DirectBuffer buffer, int offset, int actingVersion)
-        {
-            _buffer = buffer;
-            _offset = offset;
-        }
-
         public long Mantissa { get => I64(0); set => I64(0, value); }
         public sbyte Exponent { get => _buffer.Int8Get(_offset + 8); set => _buffer.Int8Put(_offset + 8, value); }
     }

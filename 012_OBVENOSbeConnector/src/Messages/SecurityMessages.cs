@@ -25,8 +25,6 @@ namespace OBVENO.SbeConnector.Messages
     {
         public const ushort BlockLength = 8;
         public const ushort TemplateId = 22;
-        public const ushort SchemaId = 1;
-        public const ushort SchemaVersion = 3;
 
         private readonly NoRelatedSymGroup _noRelatedSym = new NoRelatedSymGroup();
 
@@ -70,7 +68,6 @@ namespace OBVENO.SbeConnector.Messages
             public void SetCode(byte[] src, int srcOffset) => SetChars(8, CodeLength, src, srcOffset);
             public int GetExchange(byte[] dst, int dstOffset) => GetChars(14, ExchangeLength, dst, dstOffset);
             public void SetExchange(byte[] src, int srcOffset) => SetChars(14, ExchangeLength, src, srcOffset);
-            public int GetName(byte[] dst, int dstOffset) => GetChars(26, NameLength, dst, dstOffset);
             public void SetName(byte[] src, int srcOffset) => SetChars(26, NameLength, src, srcOffset);
             public SecurityStatus Type { get => (SecurityStatus)U8(90); set => U8(90, (byte)value); }
             public double TickCost { get => F64(91); set => F64(91, value); }
@@ -83,7 +80,6 @@ namespace OBVENO.SbeConnector.Messages
             public double MinTradePrice { get => F64(147); set => F64(147, value); }
             public double MaxTradePrice { get => F64(155); set => F64(155, value); }
             public int GetTradingSession(byte[] dst, int dstOffset) => GetChars(163, TradingSessionLength, dst, dstOffset);
-            public void SetTradingSession(byte[] src, int srcOffset) => SetChars(163, TradingSessionLength, src, srcOffset);
             public int GetCurrency(byte[] dst, int dstOffset) => GetChars(179, CurrencyLength, dst, dstOffset);
             public void SetCurrency(byte[] src, int srcOffset) => SetChars(179, CurrencyLength, src, srcOffset);
         }
@@ -94,8 +90,6 @@ namespace OBVENO.SbeConnector.Messages
     {
         public const ushort BlockLength = 188;
         public const ushort TemplateId = 25;
-        public const ushort SchemaId = 1;
-        public const ushort SchemaVersion = 3;
         public const int TextLength = 180;
 
         public SecurityListReject() : base(BlockLength) { }
@@ -126,8 +120,6 @@ namespace OBVENO.SbeConnector.Messages
     {
         public const ushort BlockLength = 189;
         public const ushort TemplateId = 24;
-        public const ushort SchemaId = 1;
-        public const ushort SchemaVersion = 3;
         public const int TextLength = 180;
 
         public MarketDataRequestReject() : base(BlockLength) { }
@@ -144,8 +136,6 @@ namespace OBVENO.SbeConnector.Messages
     /// </summary>
     public abstract class MarketDataRefresh : SbeMessage
     {
-        public const ushort SchemaId = 1;
-        public const ushort SchemaVersion = 3;
 
         private readonly EntriesGroup _entries = new EntriesGroup();
 
@@ -203,8 +193,6 @@ namespace OBVENO.SbeConnector.Messages
     {
         public const ushort BlockLength = 39;
         public const ushort TemplateId = 32;
-        public const ushort SchemaId = 1;
-        public const ushort SchemaVersion = 3;
 
         public MarketDataIncrementalRefreshSingle() : base(BlockLength) { }
 

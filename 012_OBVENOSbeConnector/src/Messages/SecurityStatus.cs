@@ -8,8 +8,6 @@ namespace OBVENO.SbeConnector.Messages
 	public enum SecurityStatus : byte
 	{
 		Active = 0,
-		TemporarilySuspended = 1,
-
-		NULL_VALUE = 255
+		TemporarilySuspended = 1
 	}
 }

@@ -39,8 +39,6 @@ namespace OBVENO.SbeConnector.Messages
     {
         public const ushort BlockLength = 17;
         public const ushort TemplateId = 11;
-        public const ushort SchemaId = 1;
-        public const ushort SchemaVersion = 3;
 
         public Message() : base(BlockLength) { }
 
@@ -73,8 +71,6 @@ namespace OBVENO.SbeConnector.Messages
     {
         public const ushort BlockLength = 12;
         public const ushort TemplateId = 29;
-        public const ushort SchemaId = 1;
-        public const ushort SchemaVersion = 3;
 
         private readonly EntriesGroup _entries = new EntriesGroup();
 

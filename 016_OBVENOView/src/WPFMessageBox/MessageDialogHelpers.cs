@@ -8,7 +8,7 @@ using System.Windows.Interop;
 namespace OBVENO.View.WPFMessageBox
 {
 	/// <summary>
-	/// The message dialog's view model: what the caller asked to show and the answer given. Escape and a close
+	/// The message dialog's view model: the buttons and options the caller asked for and the answer given. Escape and a close
 	/// without a button give the box's cancelling answer: Cancel where there is a Cancel button, OK for an OK box;
 	/// a Yes/No box has none.
 	/// </summary>
@@ -23,10 +23,6 @@ namespace OBVENO.View.WPFMessageBox
 		public bj(Window window, string caption, string text, MessageBoxButton buttons, MessageBoxImage icon, MessageBoxResult defaultResult, MessageBoxOptions options)
 		{
 			this.window = window;
-			Caption = caption;
-			Text = text;
-			Image = icon;
-			DefaultResult = defaultResult;
 			this.buttons = buttons;
 			this.options = options;
 			escapeCommand = new Command(() =>
@@ -43,10 +39,6 @@ namespace OBVENO.View.WPFMessageBox
 			});
 		}
 
-		public string Caption { get; }
-		public string Text { get; }
-		public MessageBoxImage Image { get; }
-		public MessageBoxResult DefaultResult { get; }
 		public MessageBoxResult Result { get; private set; }
 
 		public MessageBoxButton arq() => buttons;

@@ -44,7 +44,6 @@ namespace OBVENO.DataFeedsCore.SessionServer
 			if (socket == null)
 				throw new ArgumentNullException(nameof(socket));
 
-			Type = type;
 			Socket = socket;
 
 			_receiveArgs.Completed += (s, e) =>
@@ -59,15 +58,11 @@ namespace OBVENO.DataFeedsCore.SessionServer
 			};
 		}
 
-		public SessionInfoType Type { get; }
-
 		public Socket Socket { get; }
 
 		public bool IsClosed { get; private set; }
 
-		public bool IsLoggedIn { get; private set; }
-
-		public void SetLoggedIn() => IsLoggedIn = true;
+		public void SetLoggedIn() { }
 
 		public void Start()
 		{

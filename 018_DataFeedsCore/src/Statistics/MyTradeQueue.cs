@@ -5,14 +5,12 @@ using System.Linq;
 namespace OBVENO.DataFeedsCore.Statistics
 {
 	/// <summary>
-	/// A closed part of a position: the trade that opened it, the trade that closed it, the volume and the P&L.
+	/// A closed part of a position: the trade that opened it and the volume closed.
 	/// </summary>
 	public class ClosedTrade
 	{
 		public MyTrade EnterTrade { get; set; }
-		public MyTrade ExitTrade { get; set; }
 		public int Volume { get; set; }
-		public decimal PnL { get; set; }
 	}
 
 	/// <summary>
@@ -45,7 +43,7 @@ namespace OBVENO.DataFeedsCore.Statistics
 			{
 				var lot = _lots.First.Value;
 				var vol = Math.Min(lot.Value, rest);
-				closed.Add(new ClosedTrade { EnterTrade = lot.Key, ExitTrade = trade, Volume = vol, PnL = (trade.Price - lot.Key.Price) * vol * Sign(lot.Key) });
+				closed.Add(new ClosedTrade { EnterTrade = lot.Key, Volume = vol });
 				rest -= vol;
 				_lots.RemoveFirst();
 				if (lot.Value > vol)

@@ -47,7 +47,7 @@ namespace OBVENO.FixConnector
         private readonly SyncDictionary<string, Portfolio> portfoliosByAccount = new SyncDictionary<string, Portfolio>();
         private readonly SyncDictionary<Tuple<string, string>, PositionInfo> positionsByKey = new SyncDictionary<Tuple<string, string>, PositionInfo>();
 
-        private Action connectedHandler, disconnectedHandler, onLineHandler;
+        private Action connectedHandler, disconnectedHandler;
         private Action<Exception> errorHandler;
         private Action<IEnumerable<MyTrade>> myTradesHandler;
         private Action<IEnumerable<Order>> newOrdersHandler;
@@ -123,15 +123,12 @@ namespace OBVENO.FixConnector
         /// <summary>Zero turns automatic reconnection off.</summary>
         public TimeSpan ReconnectPeriod { get; set; }
         public bool MarketDataStreamEnabled { get; set; }
-        public bool ServerMode { get; set; }
-        public IEntityFactory Factory { get; set; }
         public bool IsConnected => isConnected;
         public bool IsReconnecting => isReconnecting;
 
         public bool IsSupportedServerOCO => ConnecionType == FixConnecionType.Obveno;
         public bool IsSupportedStopOrders => true;
         public bool IsSupportedTradingFunctions => true;
-        public bool IsSupporedOrdersCountData => false;
         public bool IsSupportedRussianMarket => ConnecionType == FixConnecionType.Quik;
         public bool IsSupportedAmericanFutures => ConnecionType != FixConnecionType.Quik;
 
@@ -143,7 +140,6 @@ namespace OBVENO.FixConnector
 
         public event Action Connected { add { connectedHandler += value; } remove { connectedHandler -= value; } }
         public event Action Disconnected { add { disconnectedHandler += value; } remove { disconnectedHandler -= value; } }
-        public event Action OnLine { add { onLineHandler += value; } remove { onLineHandler -= value; } }
         public event Action<Exception> Error { add { errorHandler += value; } remove { errorHandler -= value; } }
         public event Action<IEnumerable<MyTrade>> NewMyTrades { add { myTradesHandler += value; } remove { myTradesHandler -= value; } }
 
@@ -156,7 +152,7 @@ namespace OBVENO.FixConnector
         private void ConfigureHeartBeat(bool value) => heartBeatEnabled = value;
 
         /// <summary>
-        /// Raises Connected (and OnLine) or Disconnected on a real change only.
+        /// Raises Connected or Disconnected on a real change only.
         /// </summary>
         private void SetConnectionState(bool connected)
         {
@@ -167,10 +163,7 @@ namespace OBVENO.FixConnector
             this.LogInfo("FixConnector.ConnectionState {0}", connected);
 
             if (connected)
-            {
                 connectedHandler.SafeInvoke();
-                onLineHandler.SafeInvoke();
-            }
             else
                 disconnectedHandler.SafeInvoke();
         }

@@ -1953,15 +1953,7 @@ namespace OBVENO.QuikConnector
 
 		#region Rest of IDataFeedConnector
 
-		public IEntityFactory Factory { get; set; }
-
 		public event Action<News> NewNews;
-
-		public bool ServerMode
-		{
-			get => throw new NotSupportedException();
-			set => throw new NotSupportedException();
-		}
 
 		public IEnumerable<string> GetRoutes(Security security) => new string[0];
 

@@ -8,14 +8,6 @@ namespace OBVENO.SbeConnector.IR.Generated
 	/// </summary>
 	public enum SignalCodec : byte
 	{
-		BEGIN_MESSAGE = 1, END_MESSAGE, BEGIN_COMPOSITE, END_COMPOSITE, BEGIN_FIELD, END_FIELD,
-		BEGIN_GROUP, END_GROUP, BEGIN_ENUM, VALID_VALUE, END_ENUM, BEGIN_SET, CHOICE, END_SET,
-		BEGIN_VAR_DATA, END_VAR_DATA, ENCODING,
-
-		/// <summary>
-		/// To be used to represent not present or null.
-		/// </summary>
-		NULL_VALUE = 255
 	}
 
 	/// <summary>

@@ -4,16 +4,13 @@ using System.Windows.Controls;
 namespace OBVENO.View.WPFMessageBox.Controls
 {
 	/// <summary>
-	/// A warning the user accepts (true) or declines (false); the caller remembers <see cref="Key"/>
+	/// A warning the user accepts (true) or declines (false); the caller remembers its key
 	/// once accepted so it is not shown again.
 	/// </summary>
 	public class DontShowAgainWindow : StyledWindow
 	{
-		public string Key { get; }
-
 		public DontShowAgainWindow(string key, string text)
 		{
-			Key = key;
 			SizeToContent = SizeToContent.WidthAndHeight;
 			ResizeMode = ResizeMode.NoResize;
 			CanResize = CanMaximize = CanMinimize = false;
