@@ -21,9 +21,13 @@ namespace Tests.Part019
 			throw new TimeoutException("expected event did not arrive");
 		}
 
-		/// <summary>Connects and waits for the start-up load to end with the account balance.</summary>
+		/// <summary>Gives the port's TWS account DU100001 and products ES and CL, connects and waits for the start-up load to end with the account balance.</summary>
 		internal static IBConnector.IBConnector Connect(int port, int clientId = 1)
 		{
+			var tws = Tws.At(port);
+			tws.Accounts["DU100001"] = 100000;
+			tws.Products["ES"] = Tuple.Create("GLOBEX", 0.25, "50");
+			tws.Products["CL"] = Tuple.Create("NYMEX", 0.01, "1000");
 			var c = new IBConnector.IBConnector { Port = port, ClientId = clientId, MarketDataStreamEnabled = true };
 			var balances = new BlockingCollection<Portfolio>();
 			c.PortfoliosChanged += p => { foreach (var x in p) balances.Add(x); };

@@ -22,12 +22,7 @@ namespace BLToolkit.DataAccess
 namespace BLToolkit.Mapping
 {
 	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Class)]
-	public class MapIgnoreAttribute : Attribute
-	{
-		public MapIgnoreAttribute() : this(true) { }
-		public MapIgnoreAttribute(bool ignore) { Ignore = ignore; }
-		public bool Ignore { get; set; }
-	}
+	public class MapIgnoreAttribute : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Class, AllowMultiple = true)]
 	public class MapFieldAttribute : Attribute

@@ -20,8 +20,6 @@ namespace IBApi
 			_wrapper = wrapper;
 		}
 
-		public bool IsConnected() => _tws != null;
-
 		/// <summary>Callbacks run in order on this client's reader thread.</summary>
 		internal void Post(Action<EWrapper> call) => _queue?.Add(() => call(_wrapper));
 

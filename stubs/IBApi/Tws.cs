@@ -22,19 +22,13 @@ namespace IBApi
 		}
 
 		/// <summary>Managed accounts and their cash.</summary>
-		public readonly Dictionary<string, double> Accounts = new Dictionary<string, double> { { "DU100001", 100000 } };
+		public readonly Dictionary<string, double> Accounts = new Dictionary<string, double>();
 
 		/// <summary>Allocation profiles XML for an adviser login; null for a plain account.</summary>
 		public string FaXml;
 
 		/// <summary>Root symbol: exchange, minimum tick, multiplier.</summary>
-		public readonly Dictionary<string, Tuple<string, double, string>> Products = new Dictionary<string, Tuple<string, double, string>>
-		{
-			{ "ES", Tuple.Create("GLOBEX", 0.25, "50") },
-			{ "CL", Tuple.Create("NYMEX", 0.01, "1000") },
-			{ "GC", Tuple.Create("NYMEX", 0.1, "100") },
-			{ "AAPL", Tuple.Create("SMART", 0.01, "1") }
-		};
+		public readonly Dictionary<string, Tuple<string, double, string>> Products = new Dictionary<string, Tuple<string, double, string>>();
 
 		internal sealed class Sub
 		{

@@ -12,7 +12,6 @@ namespace IBApi
 		public string Currency { get; set; }
 		public string Multiplier { get; set; }
 		internal string Key => LocalSymbol ?? Symbol;
-		internal Contract Copy() => (Contract)MemberwiseClone();
 	}
 
 	public class ContractDetails
@@ -74,27 +73,14 @@ namespace IBApi
 	public interface EWrapper
 	{
 		void error(Exception e);
-		void error(string str);
 		void error(int id, int errorCode, string errorMsg);
-		void currentTime(long time);
 		void tickPrice(int tickerId, int field, double price, int canAutoExecute);
 		void tickSize(int tickerId, int field, int size);
 		void tickString(int tickerId, int field, string value);
-		void tickGeneric(int tickerId, int field, double value);
-		void tickEFP(int tickerId, int tickType, double basisPoints, string formattedBasisPoints, double impliedFuture, int holdDays, string futureExpiry, double dividendImpact, double dividendsToExpiry);
-		void deltaNeutralValidation(int reqId, UnderComp underComp);
-		void tickOptionComputation(int tickerId, int field, double impliedVolatility, double delta, double optPrice, double pvDividend, double gamma, double vega, double theta, double undPrice);
-		void tickSnapshotEnd(int tickerId);
 		void nextValidId(int orderId);
 		void managedAccounts(string accountsList);
-		void connectionClosed();
 		void accountSummary(int reqId, string account, string tag, string value, string currency);
 		void accountSummaryEnd(int reqId);
-		void bondContractDetails(int reqId, ContractDetails contract);
-		void updateAccountValue(string key, string value, string currency, string accountName);
-		void updatePortfolio(Contract contract, int position, double marketPrice, double marketValue, double averageCost, double unrealisedPNL, double realisedPNL, string accountName);
-		void updateAccountTime(string timestamp);
-		void accountDownloadEnd(string account);
 		void orderStatus(int orderId, string status, int filled, int remaining, double avgFillPrice, int permId, int parentId, double lastFillPrice, int clientId, string whyHeld);
 		void openOrder(int orderId, Contract contract, Order order, OrderState orderState);
 		void openOrderEnd();
@@ -102,26 +88,9 @@ namespace IBApi
 		void contractDetailsEnd(int reqId);
 		void execDetails(int reqId, Contract contract, Execution execution);
 		void execDetailsEnd(int reqId);
-		void commissionReport(CommissionReport commissionReport);
-		void fundamentalData(int reqId, string data);
-		void historicalData(int reqId, string date, double open, double high, double low, double close, int volume, int count, double WAP, bool hasGaps);
-		void historicalDataEnd(int reqId, string start, string end);
-		void marketDataType(int reqId, int marketDataType);
 		void updateMktDepth(int tickerId, int position, int operation, int side, double price, int size);
-		void updateMktDepthL2(int tickerId, int position, string marketMaker, int operation, int side, double price, int size);
-		void updateNewsBulletin(int msgId, int msgType, string message, string origExchange);
 		void position(string account, Contract contract, int pos, double avgCost);
 		void positionEnd();
-		void realtimeBar(int reqId, long time, double open, double high, double low, double close, long volume, double WAP, int count);
-		void scannerParameters(string xml);
-		void scannerData(int reqId, int rank, ContractDetails contractDetails, string distance, string benchmark, string projection, string legsStr);
-		void scannerDataEnd(int reqId);
 		void receiveFA(int faDataType, string faXmlData);
-		void verifyMessageAPI(string apiData);
-		void verifyCompleted(bool isSuccessful, string errorText);
-		void verifyAndAuthMessageAPI(string apiData, string xyzChallenge);
-		void verifyAndAuthCompleted(bool isSuccessful, string errorText);
-		void displayGroupList(int reqId, string groups);
-		void displayGroupUpdated(int reqId, string contractInfo);
 	}
 }

@@ -18,7 +18,6 @@ namespace IQConnectStandIn
 	public sealed class IQConnectServer
 	{
 		public int MainPort = 9100, LookupPort = 9200, Level1Port = 5009, UpdatePort = 9300;
-		public readonly List<string> Received = new List<string>();
 		private readonly List<TcpListener> _listeners = new List<TcpListener>();
 		private int _open, _served;
 
@@ -91,11 +90,7 @@ namespace IQConnectStandIn
 					var reader = new StreamReader(stream, Encoding.ASCII);
 					string line;
 					while ((line = reader.ReadLine()) != null)
-					{
-						lock (Received)
-							Received.Add(line);
 						answer?.Invoke(writer, line);
-					}
 				}
 			}
 			catch { }

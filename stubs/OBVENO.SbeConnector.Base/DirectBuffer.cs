@@ -36,7 +36,6 @@ namespace OBVENO.SbeConnector.Base
         public int Int32GetLittleEndian(int index) => (int)Get(index, 4);
         public void Int32PutLittleEndian(int index, int value) => Put(index, (uint)value, 4);
         public uint Uint32GetLittleEndian(int index) => (uint)Get(index, 4);
-        public void Uint32PutLittleEndian(int index, uint value) => Put(index, value, 4);
         public long Int64GetLittleEndian(int index) => (long)Get(index, 8);
         public void Int64PutLittleEndian(int index, long value) => Put(index, (ulong)value, 8);
         public ulong Uint64GetLittleEndian(int index) => Get(index, 8);

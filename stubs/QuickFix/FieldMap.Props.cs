@@ -16,7 +16,6 @@ namespace QuickFix
         public EncryptMethod EncryptMethod { get => Get(new EncryptMethod()); set => SetField(value); } public bool IsSetEncryptMethod() => IsSetField(98);
         public EndSeqNo EndSeqNo { get => Get(new EndSeqNo()); set => SetField(value); } public bool IsSetEndSeqNo() => IsSetField(16);
         public ExecID ExecID { get => Get(new ExecID()); set => SetField(value); } public bool IsSetExecID() => IsSetField(17);
-        public ExecTransType ExecTransType { get => Get(new ExecTransType()); set => SetField(value); } public bool IsSetExecTransType() => IsSetField(20);
         public ExecType ExecType { get => Get(new ExecType()); set => SetField(value); } public bool IsSetExecType() => IsSetField(150);
         public ExpireDate ExpireDate { get => Get(new ExpireDate()); set => SetField(value); } public bool IsSetExpireDate() => IsSetField(432);
         public GapFillFlag GapFillFlag { get => Get(new GapFillFlag()); set => SetField(value); } public bool IsSetGapFillFlag() => IsSetField(123);
@@ -66,7 +65,7 @@ namespace QuickFix
         public PosType PosType { get => Get(new PosType()); set => SetField(value); } public bool IsSetPosType() => IsSetField(703);
         public Price Price { get => Get(new Price()); set => SetField(value); } public bool IsSetPrice() => IsSetField(44);
         public QtyType QtyType { get => Get(new QtyType()); set => SetField(value); } public bool IsSetQtyType() => IsSetField(854);
-        public Quantity Quantity { get => Get(new Quantity()); set => SetField(value); } public bool IsSetQuantity() => IsSetField(53);
+        public bool IsSetQuantity() => IsSetField(53);
         public QuoteEntryID QuoteEntryID { get => Get(new QuoteEntryID()); set => SetField(value); } public bool IsSetQuoteEntryID() => IsSetField(299);
         public RawData RawData { get => Get(new RawData()); set => SetField(value); } public bool IsSetRawData() => IsSetField(96);
         public RefMsgType RefMsgType { get => Get(new RefMsgType()); set => SetField(value); } public bool IsSetRefMsgType() => IsSetField(372);

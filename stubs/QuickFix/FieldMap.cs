@@ -129,10 +129,7 @@ namespace QuickFix
 
     public class Trailer : FieldMap { }
 
-    public interface IMessageFactory
-    {
-        Message Create(string beginString, string msgType);
-    }
+    public interface IMessageFactory { }
 
     public class Message : FieldMap
     {
@@ -215,11 +212,10 @@ namespace QuickFix
 
 namespace QuickFix.DataDictionary
 {
-    /// <summary>Stand-in: the message layouts live in the FIX44 message classes, so the dictionary text is only kept.</summary>
+    /// <summary>Stand-in: the message layouts live in the FIX44 message classes, so the dictionary is not read.</summary>
     public class DataDictionary
     {
-        public string Text { get; }
-        public DataDictionary(Stream stream) { Text = new StreamReader(stream).ReadToEnd(); }
+        public DataDictionary(Stream stream) { }
     }
 }
 

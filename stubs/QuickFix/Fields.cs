@@ -15,7 +15,6 @@ namespace QuickFix.Fields
     public sealed class EncryptMethod : IntField { public EncryptMethod() : base(98) { } public EncryptMethod(int v) : base(98, v) { } }
     public sealed class EndSeqNo : IntField { public EndSeqNo() : base(16) { } public EndSeqNo(int v) : base(16, v) { } }
     public sealed class ExecID : StringField { public ExecID() : base(17) { } public ExecID(string v) : base(17, v) { } }
-    public sealed class ExecTransType : CharField { public ExecTransType() : base(20) { } public ExecTransType(char v) : base(20, v) { } }
     public sealed class ExecType : CharField { public ExecType() : base(150) { } public ExecType(char v) : base(150, v) { } public const char NEW = '0'; public const char FILL = '2'; public const char CANCELED = '4'; public const char REPLACED = '5'; public const char REJECTED = '8'; public const char PENDING_NEW = 'A'; public const char RESTATED = 'D'; public const char TRADE = 'F'; public const char ORDER_STATUS = 'I'; }
     public sealed class ExpireDate : StringField { public ExpireDate() : base(432) { } public ExpireDate(string v) : base(432, v) { } }
     public sealed class GapFillFlag : BooleanField { public GapFillFlag() : base(123) { } public GapFillFlag(bool v) : base(123, v) { } }
@@ -54,8 +53,6 @@ namespace QuickFix.Fields
     public sealed class NoPosAmt : IntField { public NoPosAmt() : base(753) { } public NoPosAmt(int v) : base(753, v) { } }
     public sealed class NoPositions : IntField { public NoPositions() : base(702) { } public NoPositions(int v) : base(702, v) { } }
     public sealed class NoRelatedSym : IntField { public NoRelatedSym() : base(146) { } public NoRelatedSym(int v) : base(146, v) { } }
-    public sealed class NoOrders : IntField { public NoOrders() : base(73) { } public NoOrders(int v) : base(73, v) { } }
-    public sealed class NoMsgTypes : IntField { public NoMsgTypes() : base(384) { } public NoMsgTypes(int v) : base(384, v) { } }
     public sealed class OrderID : StringField { public OrderID() : base(37) { } public OrderID(string v) : base(37, v) { } }
     public sealed class OrderQty : DecimalField { public OrderQty() : base(38) { } public OrderQty(decimal v) : base(38, v) { } }
     public sealed class OrdStatus : CharField { public OrdStatus() : base(39) { } public OrdStatus(char v) : base(39, v) { } }
@@ -69,7 +66,6 @@ namespace QuickFix.Fields
     public sealed class PosType : StringField { public PosType() : base(703) { } public PosType(string v) : base(703, v) { } }
     public sealed class Price : DecimalField { public Price() : base(44) { } public Price(decimal v) : base(44, v) { } }
     public sealed class QtyType : IntField { public QtyType() : base(854) { } public QtyType(int v) : base(854, v) { } }
-    public sealed class Quantity : DecimalField { public Quantity() : base(53) { } public Quantity(decimal v) : base(53, v) { } }
     public sealed class QuoteEntryID : StringField { public QuoteEntryID() : base(299) { } public QuoteEntryID(string v) : base(299, v) { } }
     public sealed class RawData : StringField { public RawData() : base(96) { } public RawData(string v) : base(96, v) { } }
     public sealed class RefMsgType : StringField { public RefMsgType() : base(372) { } public RefMsgType(string v) : base(372, v) { } }

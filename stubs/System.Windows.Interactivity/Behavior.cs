@@ -5,14 +5,8 @@ namespace System.Windows.Interactivity
 {
     public abstract class Behavior<T> : DependencyObject where T : DependencyObject
     {
-        protected T AssociatedObject { get; private set; }
-
-        public void Attach(DependencyObject element) { AssociatedObject = (T)element; OnAttached(); }
-
-        public void Detach() { OnDetaching(); AssociatedObject = null; }
+        protected T AssociatedObject { get; }
 
         protected virtual void OnAttached() { }
-
-        protected virtual void OnDetaching() { }
     }
 }

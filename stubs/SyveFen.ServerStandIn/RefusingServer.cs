@@ -27,8 +27,6 @@ namespace SyveFen.ServerStandIn
             _login = login;
         }
 
-        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
-
         /// <summary>Runs both servers on this machine (127.0.0.1) for the login window to reach.</summary>
         public static void Main()
         {
@@ -36,8 +34,6 @@ namespace SyveFen.ServerStandIn
             new RefusingServer(IPAddress.Loopback, 6121, false).Start();
             Thread.Sleep(Timeout.Infinite);
         }
-
-        public int Refused;
 
         public RefusingServer Start()
         {
@@ -74,7 +70,6 @@ namespace SyveFen.ServerStandIn
                         catch (IOException)
                         {
                         }
-                        Interlocked.Increment(ref Refused);
                     }
                 }
             }

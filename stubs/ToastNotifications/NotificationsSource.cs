@@ -16,11 +16,10 @@ public enum NotificationType
 	Error
 }
 
-/// <summary>One notice: its text, kind and time shown.</summary>
+/// <summary>One notice: its text and time shown.</summary>
 public sealed class NotificationMessage
 {
 	public string Message { get; set; }
-	public NotificationType Type { get; set; }
 	public DateTime Time { get; set; }
 }
 
@@ -48,7 +47,7 @@ public sealed class NotificationsSource : INotifyPropertyChanged
 		var now = DateTime.Now;
 		foreach (var old in NotificationMessages.Where(m => now - m.Time > NotificationLifeTime).ToList())
 			NotificationMessages.Remove(old);
-		NotificationMessages.Add(new NotificationMessage { Message = message, Type = type, Time = now });
+		NotificationMessages.Add(new NotificationMessage { Message = message, Time = now });
 		IsOpen = true;
 	}
 }

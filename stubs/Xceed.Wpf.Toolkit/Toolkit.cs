@@ -24,7 +24,6 @@ namespace Xceed.Wpf.Toolkit.Primitives
         public T Minimum { get; set; }
         public T Maximum { get; set; }
         public T Increment { get; set; }
-        public string FormatString { get; set; }
         public event RoutedPropertyChangedEventHandler<object> ValueChanged;
         protected virtual void OnValueChanged(DependencyPropertyChangedEventArgs e) =>
             ValueChanged?.Invoke(this, new RoutedPropertyChangedEventArgs<object>(e.OldValue, e.NewValue));
@@ -39,13 +38,6 @@ namespace Xceed.Wpf.Toolkit
     public class DateTimePicker : UpDownBase<DateTime?> { }
     public class WatermarkTextBox : TextBox { public object Watermark { get; set; } }
     public class CheckListBox : ListBox { }
-    public class DropDownButton : ContentControl { public object DropDownContent { get; set; } public bool IsOpen { get; set; } }
-    public class ColorPicker : Control
-    {
-        public static readonly DependencyProperty SelectedColorProperty = DependencyProperty.Register("SelectedColor", typeof(System.Windows.Media.Color?), typeof(ColorPicker),
-            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
-        public System.Windows.Media.Color? SelectedColor { get => (System.Windows.Media.Color?)GetValue(SelectedColorProperty); set => SetValue(SelectedColorProperty, value); }
-    }
     public static class MessageBox
     {
         public static MessageBoxResult Show(string text, string caption, MessageBoxButton button, MessageBoxImage icon) =>
@@ -58,8 +50,7 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Class, AllowMultiple = true)]
     public class PropertyOrderAttribute : Attribute
     {
-        public PropertyOrderAttribute(int order) { Order = order; }
-        public int Order { get; }
+        public PropertyOrderAttribute(int order) { }
     }
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Class)]
     public class ExpandableObjectAttribute : Attribute { }
@@ -67,17 +58,9 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid.Attributes
 
 namespace Xceed.Wpf.Toolkit.PropertyGrid.Editors
 {
-    public interface ITypeEditor { FrameworkElement ResolveEditor(PropertyItem propertyItem); }
-    /// <summary>Edits a colour property with a ColorPicker bound to the item's value.</summary>
-    public class ColorEditor : ITypeEditor
-    {
-        public FrameworkElement ResolveEditor(PropertyItem propertyItem)
-        {
-            var picker = new ColorPicker();
-            picker.SetBinding(ColorPicker.SelectedColorProperty, new System.Windows.Data.Binding("Value") { Source = propertyItem, Mode = System.Windows.Data.BindingMode.TwoWay });
-            return picker;
-        }
-    }
+    public interface ITypeEditor { }
+    /// <summary>The colour editor named by a property's Editor attribute.</summary>
+    public class ColorEditor : ITypeEditor { }
 }
 
 namespace Xceed.Wpf.Toolkit.PropertyGrid
@@ -88,17 +71,10 @@ namespace Xceed.Wpf.Toolkit.PropertyGrid
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(object), typeof(PropertyItem),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         public object Value { get => GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
-        public string DisplayName { get; set; }
-        public object Instance { get; set; }
     }
     public class PropertyDefinition { public IList TargetProperties { get; set; } }
     public class PropertyDefinitionCollection : ObservableCollection<PropertyDefinition> { }
-    public class PropertyValueChangedEventArgs : RoutedEventArgs
-    {
-        public PropertyValueChangedEventArgs(RoutedEvent e, object source, object oldValue, object newValue) : base(e, source) { OldValue = oldValue; NewValue = newValue; }
-        public object OldValue { get; }
-        public object NewValue { get; }
-    }
+    public class PropertyValueChangedEventArgs : RoutedEventArgs { }
     public delegate void PropertyValueChangedEventHandler(object sender, PropertyValueChangedEventArgs e);
     public class PropertyGrid : Control
     {
