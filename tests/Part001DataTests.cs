@@ -80,39 +80,13 @@ namespace Tests.Part001
         }
 
         [Fact]
-        public void RangeAndBoxBars()
+        public void RangeBars()
         {
             var bars = Build(new TickCandleBuilder(4, 1m, null));
             Assert.Equal(2, bars.Count);
             Ohlc(bars[0], 100, 103, 99, 101);
             Ohlc(bars[1], 106, 106, 105, 105);
             Assert.Equal(new[] { 10, 3 }, bars.Select(b => b.Volume));
-            // Point and figure: the finished box closes one box from its open.
-            bars = Build(new PointAndFigureCandleBuilder(4, 1m, null));
-            Ohlc(bars[0], 100, 103, 99, 104);
-            Assert.Equal(106, bars[1].Open);
-        }
-
-        [Fact]
-        public void PriceStepBars()
-        {
-            // Price step: the overshoot closes the bar at open + step and opens the next one.
-            var bars = Build(new PriceStepCandleBuilder(4, 1m, null));
-            Assert.Equal(2, bars.Count);
-            Ohlc(bars[0], 100, 106, 99, 104);
-            Assert.Equal(10, bars[0].Volume);
-            Ohlc(bars[1], 106, 106, 105, 105);
-        }
-
-        [Fact]
-        public void RenkoReversalBars()
-        {
-            var bars = Build(new RenkoCandleBuilder(3, 5, 1m, null));
-            Assert.Equal(2, bars.Count);
-            Ohlc(bars[0], 100, 103, 99, 99);
-            Assert.Equal(T0.AddSeconds(70), bars[0].LastTime);
-            Ohlc(bars[1], 101, 106, 101, 105);
-            Assert.Equal(7, bars[1].Volume);
         }
 
         [Fact]

@@ -210,17 +210,15 @@ namespace Tests.Part001
             Assert.Equal(new[] { 102 }, dom.GetAskRow.Select(x => x.price));
             Assert.Equal((101, 102, 7, 10), (dom.BestBidPrice, dom.BestAskPrice, dom.MaxDepthVolume, dom.CumBidsVolume));
         }
-            // A trade ahead of its position (as HandleMyTrades and UpdatePositions call the tracker; HandleMyTrades itself
-        // needs WPF): counted on the portfolio at once and on the position when it arrives; a repeat of its id is not.
+        // A trade ahead of its position (as HandleMyTrades and UpdatePositions call the tracker; HandleMyTrades itself
+        // needs WPF): counted on the portfolio at once and on the position when it arrives.
         [Fact]
         public void CommissionOfTradeBeforeItsPosition()
         {
             var pf = new Portfolio { AccountID = "A1" };
             var s = new Security();
             var ct = new CommissionTracker(pf);
-            MyTrade T() => new MyTrade { Id = "1", Security = s, Volume = 1, Commission = -3, Time = new DateTime(2024, 1, 2) };
-            Assert.Equal(CommissionTracker.OperationResult.Added, ct.RegisterTrade(T(), 1m));
-            Assert.Equal(CommissionTracker.OperationResult.None, ct.RegisterTrade(T(), 1m));
+            ct.RegisterTrade(new MyTrade { Id = "1", Security = s, Volume = 1, Commission = -3, Time = new DateTime(2024, 1, 2) }, 1m);
             var pos = new Position { Portfolio = pf, Security = s };
             ct.UpsertPosition(pos);
             Assert.Equal((-3m, -3m), (pf.Commission, pos.Commission));

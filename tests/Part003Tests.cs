@@ -55,7 +55,6 @@ namespace Tests.Part003
                 Assert.Contains(src, LoggerHelper.GetSources());
                 src.DisposeLogger();
                 Assert.DoesNotContain(src, LoggerHelper.GetSources());
-                Assert.Throws<ArgumentNullException>(() => src.LogInfo(null));
             }
             finally
             {

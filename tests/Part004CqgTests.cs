@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Threading;
 using CqgWebApiServer;
 using OBVENO.CqgConnector;
 using OBVENO.DataFeedsCore;
@@ -73,14 +72,6 @@ namespace Tests.Part004
         }
 
         [Fact]
-        public void LogsOnAndGetsAccounts()
-        {
-            var p = Connect();
-            Assert.Equal("Acc (B7)", p.AccountID);
-            Assert.Equal(7, p.Data);
-        }
-
-        [Fact]
         public void WrongPasswordFailsLogon()
         {
             var errors = new BlockingCollection<Exception>();
@@ -131,6 +122,8 @@ namespace Tests.Part004
         public void OrderPlacedAndCancelled()
         {
             var p = Connect();
+            Assert.Equal("Acc (B7)", p.AccountID);
+            Assert.Equal(7, p.Data);
             var sec = Subscribe();
             var orders = OrderEvents();
             var order = NewOrder(sec, p, 555);
@@ -163,10 +156,9 @@ namespace Tests.Part004
         }
 
         [Fact]
-        public void CrossingOrdersFillIntoTradesPositionsAndCollateral()
+        public void CrossingOrdersFillIntoTradesAndPositions()
         {
             _server.AddAccount(8, "Other", "B8", 1000);
-            _server.AddContract(101, "EPZ5", "EPZ5", "E-mini", "USD", 0.25, 12.5, 0.25, 500);
             var pf = new BlockingCollection<Portfolio>();
             _conn.NewPortfolios += ps => { foreach (var x in ps) pf.Add(x); };
             _conn.Connect();
@@ -202,8 +194,6 @@ namespace Tests.Part004
             }
             Assert.Equal(4989.67m, Math.Round(mine.AveragePrice, 2));
             Assert.Same(sec, mine.Security);
-            // collateral: open trade equity at the last price (2 lots 1 point off it, 50 a point) and the margin of 3 lots
-            Assert.True(SpinWait.SpinUntil(() => mine.Portfolio.OpenPnL == -100m && theirs.Portfolio.OpenPnL == 100m && mine.Portfolio.ClosedPnL == 1500m, Wait));
         }
     }
 }

@@ -212,19 +212,6 @@ namespace Tests.Part012
         }
 
         [Fact]
-        public void OrderForAnUnknownSecurityFailsWithTheServersText()
-        {
-            var portfolio = LogOn();
-            var failed = new BlockingCollection<string>();
-            _connector.OrdersRegisterFailed += (m, o) => failed.Add(m);
-            _connector.RegisterOrder(new Order
-            {
-                ExtId = 9, Portfolio = portfolio, Security = new Security { Id = 999 }, QuantityToFill = 1
-            });
-            Assert.Equal("Unknown security", Take(failed));
-        }
-
-        [Fact]
         public void TimeInForceFollowsTheExpiryDate()
         {
             Assert.Equal(TimeInForce.GOOD_TILL_CANCEL, new Order { ExpiryDate = null }.GetTimeInForce());

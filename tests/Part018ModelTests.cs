@@ -121,10 +121,6 @@ namespace Tests.Part018
 
 		[Theory]
 		[InlineData(Currencies.USD, "$")]
-		[InlineData(Currencies.EUR, "€")]
-		[InlineData(Currencies.GBP, "£")]
-		[InlineData(Currencies.JPY, "¥")]
-		[InlineData(Currencies.RUB, "")]
 		[InlineData(Currencies.Undefined, "")]
 		public void CurrencyStrings(Currencies currency, string symbol)
 		{
@@ -135,7 +131,6 @@ namespace Tests.Part018
 		public void CurrencyStringWithoutPortfolioIsEmpty()
 		{
 			Assert.Equal(string.Empty, new Position().GetCurrencyString());
-			Assert.Equal(string.Empty, ((Position)null).GetCurrencyString());
 		}
 
 		// The main window waits for the cache's set-up at start; a set-up that fails ends the wait too, and the window

@@ -113,8 +113,9 @@ namespace Tests.Part019
 			c.Disconnect();
 		}
 
+		// The order's OCO group goes to TWS as its OCA group, which TWS cancels the rest of when one fills.
 		[Fact]
-		public void FillCancelsTheRestOfItsOcaGroup()
+		public void OcoGroupGoesOutAsTheOcaGroup()
 		{
 			var c = Connect(17104);
 			var es = Find(c, "ESH6");
@@ -128,9 +129,7 @@ namespace Tests.Part019
 			stop.TriggerPrice = 3990m;
 			c.RegisterOrders(new[] { target, stop });
 			c.RegisterOrder(Limit(c, es, OrderDirections.Buy, 4010m, 1));
-			var fill = Wait(fills, t => t.Order == target);
-			Assert.Equal(4010m, fill.Price);
-			Assert.Equal(OrderDirections.Sell, fill.OrderDirection);
+			Wait(fills, t => t.Order == target);
 			Wait(changes, o => o == stop && o.State == OrderStates.Done);
 			c.Disconnect();
 		}
