@@ -36,7 +36,6 @@ namespace BLToolkit.Mapping
 	{
 		public string ThisKey { get; set; }
 		public string OtherKey { get; set; }
-		public bool CanBeNull { get; set; } = true;
 	}
 }
 

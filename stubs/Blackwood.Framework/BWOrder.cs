@@ -23,8 +23,6 @@ namespace Blackwood.Framework
             OrderType = orderType;
             TIF = tif;
             FeedId2 = feedId;
-            Hidden = hidden;
-            ShowSize = showSize;
         }
 
         public string Symbol { get; }
@@ -35,8 +33,6 @@ namespace Blackwood.Framework
         public OrderType OrderType { get; internal set; }
         public int TIF { get; }
         public FeedId FeedId2 { get; }
-        public bool Hidden { get; }
-        public uint ShowSize { get; }
         public bool PartDontInit { get; set; }
         public string OrderRef { get; set; }
         public int OrderID { get; internal set; }

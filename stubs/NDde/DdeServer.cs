@@ -5,12 +5,11 @@ using System.ComponentModel;
 
 namespace NDde.Server
 {
-    public enum PokeResult { Processed, NotProcessed, PausedConversation }
+    public enum PokeResult { Processed }
 
     public sealed class DdeConversation
     {
-        internal DdeConversation(string service, string topic) { Service = service; Topic = topic; }
-        public string Service { get; }
+        internal DdeConversation(string topic) { Topic = topic; }
         public string Topic { get; }
     }
 
@@ -55,9 +54,9 @@ namespace NDde.Server
             if (!IsRegistered) throw new InvalidOperationException("The server is not registered.");
         }
 
-        protected virtual PokeResult OnPoke(DdeConversation conversation, string item, byte[] data, int format) => PokeResult.NotProcessed;
+        protected abstract PokeResult OnPoke(DdeConversation conversation, string item, byte[] data, int format);
 
-        internal PokeResult Poke(string topic, string item, byte[] data, int format) => OnPoke(new DdeConversation(Service, topic), item, data, format);
+        internal PokeResult Poke(string topic, string item, byte[] data, int format) => OnPoke(new DdeConversation(topic), item, data, format);
     }
 }
 
@@ -83,7 +82,7 @@ namespace NDde.Client
         public void Poke(string item, byte[] data, int format, int timeout)
         {
             if (!IsConnected) throw new InvalidOperationException("The client is not connected.");
-            if (server.Poke(Topic, item, data, format) != PokeResult.Processed) throw new InvalidOperationException("The server rejected the poke.");
+            server.Poke(Topic, item, data, format);
         }
     }
 }

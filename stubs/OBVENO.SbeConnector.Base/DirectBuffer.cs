@@ -16,8 +16,6 @@ namespace OBVENO.SbeConnector.Base
 
         public byte[] Buffer => _buffer;
 
-        public int Capacity => _buffer.Length;
-
         public void CheckLimit(int limit)
         {
             if (limit > _buffer.Length)

@@ -35,13 +35,11 @@ namespace OEC.API
         public int EventBatchInterval { get; set; }
         public string PriceHost { get; set; }
         public bool RemoteHostingEnabled { get; set; }
-        public string Host { get; private set; }
-        public int Port { get; private set; }
 
         /// <summary>One route per exchange the server lists.</summary>
         public IReadOnlyDictionary<string, Route> Routes
         {
-            get { lock (OECServer.Sync) return OECServer.Contracts.Select(c => c.Exchange.Name).Distinct().ToDictionary(n => n, n => new Route { Name = n }); }
+            get { lock (OECServer.Sync) return OECServer.Contracts.Select(c => c.Exchange.Name).Distinct().ToDictionary(n => n, n => new Route()); }
         }
 
         public IEnumerable<Order> Orders { get { lock (OECServer.Sync) return Account?.Orders.ToArray() ?? new Order[0]; } }
@@ -50,9 +48,7 @@ namespace OEC.API
 
         public void Connect(string host, int port, string user, string password, bool secure)
         {
-            Host = host;
-            Port = port;
-            Log.Write(LogLevel.Debug, "Connecting to {0}:{1} as {2}", host, port, user);
+            Log.Debug("Connecting to {0}:{1} as {2}", host, port, user);
 
             lock (OECServer.Sync)
             {
@@ -165,10 +161,10 @@ namespace OEC.API
             var o = new Order
             {
                 ID = ++OECServer.LastId, Account = d.Account, Contract = d.Contract, Comments = d.Comments, Timestamp = DateTime.Now,
-                Quantity = d.Quantity, IsBuySide = d.Side == OrderSide.Buy, Type = d.Type, Price = d.Price, Price2 = d.Price2, Flags = d.Flags
+                Quantity = d.Quantity, IsBuySide = d.Side == OrderSide.Buy, Type = d.Type, Price = d.Price, Price2 = d.Price2
             };
 
-            Log.Write(LogLevel.Debug, "Order {0} {1} {2} {3} @ {4}/{5}", o.ID, d.Side, o.Quantity, o.Contract.Symbol, o.Price, o.Price2);
+            Log.Debug("Order {0} {1} {2} {3} @ {4}/{5}", o.ID, d.Side, o.Quantity, o.Contract.Symbol, o.Price, o.Price2);
             d.Account.Orders.Add(o);
             SetState(o, OrderState.Sent, null);
             SetState(o, OrderState.Working, null);
@@ -324,7 +320,6 @@ namespace OEC.API
             lock (Sync)
             {
                 var c = Find(symbol);
-                c.CurrentPrice.LastPrice = price;
                 c.CurrentPrice.LastDateTime = DateTime.Now;
                 OECClient.RaisePrice(c, new Ticks { PriceList = new[] { price }, TimestampList = new[] { DateTime.Now }, VolumeList = new[] { volume } });
             }

@@ -10,7 +10,6 @@ namespace OEC
     public interface ILogImpl
     {
         void Start(string path);
-        void Stop();
         void WriteLine(Severity severity, string format, params object[] args);
     }
 }
@@ -18,10 +17,10 @@ namespace OEC
 namespace OEC.Data
 {
     public enum OrderState { None, Sent, Working, PartialFilled, Filled, CancelPending, Recalled, Completed, Failed }
-    public enum FailReason { InvalidUserOrPassword, ConnectionFailed }
+    public enum FailReason { InvalidUserOrPassword }
     public enum OrderType { Market, Limit, Stop, StopLimit }
-    public enum ContractType { All, Future, Option }
-    public enum SymbolLookupMode { AllMonths, FrontMonth }
+    public enum ContractType { All }
+    public enum SymbolLookupMode { AllMonths }
     public enum OrderSide { Buy, Sell }
     [Flags] public enum OrderFlags { None = 0, FlashOrder = 1, GoodTillMonth = 2 }
 }
@@ -40,11 +39,11 @@ namespace OEC.API
         void Post(APIAction action);
     }
 
-    public enum LogLevel { Error, Warning, Info, Debug }
+    public enum LogLevel { Info, Debug }
 
     public class LoggingConfiguration { public LogLevel Level { get; set; } = LogLevel.Info; }
 
-    /// <summary>The API's log: lines at or above the configured level go to the installed ILogImpl.</summary>
+    /// <summary>The API's log: its debug lines go to the installed ILogImpl when the configured level is Debug.</summary>
     public static class Log
     {
         private static ILogImpl _impl;
@@ -52,10 +51,10 @@ namespace OEC.API
         public static void Initialize(ILogImpl impl) { _impl = impl; }
         public static void Start() { _impl?.Start(null); }
 
-        internal static void Write(LogLevel level, string format, params object[] args)
+        internal static void Debug(string format, params object[] args)
         {
-            if (level <= Level)
-                _impl?.WriteLine(level == LogLevel.Debug ? Severity.Debug : level == LogLevel.Info ? Severity.Info : level == LogLevel.Warning ? Severity.Warning : Severity.Error, format, args);
+            if (Level == LogLevel.Debug)
+                _impl?.WriteLine(Severity.Debug, format, args);
         }
     }
 
@@ -65,7 +64,7 @@ namespace OEC.API
         public static readonly DateTime MaximumEnd = new DateTime(2100, 1, 1);
     }
 
-    public class Currency { public string Name { get; set; } = "USD"; }
+    public class Currency { }
     public class Balance { public double Cash { get; set; } public double OpenPnL { get; set; } public double RealizedPnL { get; set; } }
 
     public class Account
@@ -77,7 +76,7 @@ namespace OEC.API
     }
 
     public class Exchange { public string Name { get; set; } }
-    public class Route { public string Name { get; set; } }
+    public class Route { }
 
     public class DOM
     {
@@ -93,7 +92,6 @@ namespace OEC.API
     public class Price
     {
         public DateTime LastDateTime { get; set; }
-        public double LastPrice { get; set; }
         public double BidPrice { get; set; }
         public int BidVol { get; set; }
         public double AskPrice { get; set; }
@@ -108,7 +106,7 @@ namespace OEC.API
         public double TickSize { get; set; }
         public double ContractSize { get; set; }
         public DOM DOM { get; } = new DOM();
-        public Price CurrentPrice { get; } = new Price();
+        internal readonly Price CurrentPrice = new Price();
     }
 
     public class ContractList : List<Contract> { }
@@ -171,9 +169,7 @@ namespace OEC.API
         public OrderType Type { get; set; }
         public double Price { get; set; }
         public double Price2 { get; set; }
-        public Dictionary<string, string> ExtData { get; } = new Dictionary<string, string>();
-
-        public void ClearExtData() { ExtData.Clear(); }
+        public void ClearExtData() { }
 
         public OrderParts GetInvalidParts()
         {
@@ -200,7 +196,6 @@ namespace OEC.API
         public OrderType Type { get; internal set; }
         public double Price { get; internal set; }
         public double Price2 { get; internal set; }
-        public OrderFlags Flags { get; internal set; }
         public FillList Fills { get; } = new FillList();
         public OrderStateList States { get; } = new OrderStateList();
         public OrderState CurrentState => States.Current.State;

@@ -6,11 +6,11 @@ using System.Threading.Tasks;
 
 namespace SmartCOM3Lib
 {
-    public enum StPortfolioStatus { StPortfolioStatus_Broker, StPortfolioStatus_TrustedManagement, StPortfolioStatus_ReadOnly, StPortfolioStatus_Blocked, StPortfolioStatus_Restricted }
+    public enum StPortfolioStatus { StPortfolioStatus_Broker }
     public enum StOrder_Action { StOrder_Action_Buy = 1, StOrder_Action_Sell, StOrder_Action_Short, StOrder_Action_Cover }
     public enum StOrder_Type { StOrder_Type_Market = 1, StOrder_Type_Limit, StOrder_Type_Stop, StOrder_Type_StopLimit }
     public enum StOrder_Validity { StOrder_Validity_Day = 1, StOrder_Validity_Gtc }
-    public enum StOrder_State { StOrder_State_Pending, StOrder_State_Open, StOrder_State_Partial, StOrder_State_Filled, StOrder_State_Cancel, StOrder_State_Expired, StOrder_State_SystemReject, StOrder_State_ContragentReject }
+    public enum StOrder_State { StOrder_State_Pending, StOrder_State_Open, StOrder_State_Partial, StOrder_State_Filled, StOrder_State_Cancel, StOrder_State_SystemReject, StOrder_State_ContragentReject }
 
     public delegate void ConnectedHandler();
     public delegate void TextHandler(string text);
@@ -47,17 +47,11 @@ namespace SmartCOM3Lib
         public event UpdateBidAskHandler UpdateBidAsk;
         public event AddTickHandler AddTick;
 
-        public string Address { get; private set; }
-        public int Port { get; private set; }
-
         /// <summary>Events leave in order on a pool thread, as the API's own thread raises them.</summary>
         private void Fire(Action a) { lock (_sync) _tail = _tail.ContinueWith(t => a()); }
 
         public void connect(string ip, int port, string login, string password)
         {
-            Address = ip;
-            Port = port;
-
             lock (StServer.Sync)
             {
                 if (!StServer.Users.TryGetValue(login ?? "", out var u) || u.Password != password)

@@ -79,7 +79,7 @@ namespace com.omnesys.rapi
 			lock (Sync)
 			{
 				var i = Get(exchange, symbol);
-				var info = new PriceIncrInfo { Exchange = exchange, Symbol = symbol, Context = ctx, RpCode = i == null ? 7 : 0 };
+				var info = new PriceIncrInfo { Context = ctx, RpCode = i == null ? 7 : 0 };
 				if (i != null) info.Rows.Add(new PriceIncrRow { PriceIncr = i.Incr });
 				e.Post(c => c.PriceIncrUpdate(info));
 			}
@@ -90,7 +90,7 @@ namespace com.omnesys.rapi
 			lock (Sync)
 			{
 				var i = Get(exchange, symbol);
-				var info = new RefDataInfo { Exchange = exchange, Symbol = symbol, Context = ctx, RpCode = i == null ? 7 : 0 };
+				var info = new RefDataInfo { Context = ctx, RpCode = i == null ? 7 : 0 };
 				if (i != null) { info.SinglePointValue = i.PointValue; info.ExpirationTime = ((long)(i.Expiration - new DateTime(1970, 1, 1)).TotalSeconds).ToString(); }
 				e.Post(c => c.RefData(info));
 			}
@@ -118,7 +118,7 @@ namespace com.omnesys.rapi
 
 		private static T Level<T>(Instr i, KeyValuePair<double, int> l, object ctx, CallbackType type) where T : BidInfo, new()
 		{
-			var q = new T { Exchange = i.Exchange, Symbol = i.Symbol, Price = l.Key, Size = l.Value, NumOrders = l.Value > 0 ? 1 : 0, Context = ctx, CallbackType = type };
+			var q = new T { Price = l.Key, Size = l.Value, NumOrders = l.Value > 0 ? 1 : 0, Context = ctx, CallbackType = type };
 			Stamp(q);
 			return q;
 		}
@@ -128,7 +128,7 @@ namespace com.omnesys.rapi
 			lock (Sync)
 			{
 				var i = Get(exchange, symbol);
-				var book = new OrderBookInfo { Exchange = exchange, Symbol = symbol, Context = ctx, RpCode = i == null ? 7 : 0 };
+				var book = new OrderBookInfo { Context = ctx, RpCode = i == null ? 7 : 0 };
 				if (i != null)
 				{
 					book.Asks.AddRange(i.Asks.Select(l => Level<AskInfo>(i, l, ctx, CallbackType.New)));
@@ -179,7 +179,7 @@ namespace com.omnesys.rapi
 				i.Last = price;
 				foreach (var s in Subscribers(i, SubscriptionFlags.Prints))
 				{
-					var t = new TradeInfo { Exchange = exchange, Symbol = symbol, Price = price, Size = size, AggressorSide = aggressorSide, Context = s.Value, CallbackType = CallbackType.Update };
+					var t = new TradeInfo { Price = price, Size = size, AggressorSide = aggressorSide, Context = s.Value, CallbackType = CallbackType.Update };
 					Stamp(t);
 					s.Key.Post(c => c.TradePrint(t));
 				}
@@ -200,7 +200,7 @@ namespace com.omnesys.rapi
 		{
 			var p = o.P;
 			var l = new LineInfo { Account = p.Account, OrderNum = o.Num, Symbol = p.Symbol, Exchange = p.Exchange, BuySellType = p.BuySellType, OrderType = o.Type, Status = o.Status,
-				EntryType = p.EntryType, OrderDuration = p.Duration, Text = p.UserMsg, ExchOrdId = o.Num, Tag = p.Tag, TradeRoute = p.TradeRoute, PriceToFill = p.Price,
+				EntryType = p.EntryType, OrderDuration = p.Duration, Text = p.UserMsg, ExchOrdId = o.Num, PriceToFill = p.Price,
 				TriggerPrice = p.TriggerPrice, QuantityToFill = p.Qty, Filled = o.Filled, Context = ctx };
 			Stamp(l);
 			return l;
@@ -348,7 +348,7 @@ namespace com.omnesys.rapi
 		private PnlInfo Pnl(Pos p)
 		{
 			var last = double.IsNaN(p.I.Last) ? p.Avg : p.I.Last;
-			return new PnlInfo { Account = p.Account, Symbol = p.I.Symbol, Exchange = p.I.Exchange, Position = new IntData { Use = true, Value = p.Qty },
+			return new PnlInfo { Account = p.Account, Symbol = p.I.Symbol, Exchange = p.I.Exchange, Position = new IntData { Value = p.Qty },
 				AvgOpenFillPrice = new DoubleData { Use = p.Qty != 0, Value = p.Avg }, OpenPnl = new DoubleData { Use = true, Value = (last - p.Avg) * p.Qty * p.I.PointValue },
 				ClosedPnl = new DoubleData { Use = true, Value = p.Closed } };
 		}
@@ -364,7 +364,7 @@ namespace com.omnesys.rapi
 		{
 			lock (Sync)
 			{
-				var r = new OrderReplayInfo { Account = a, Context = ctx };
+				var r = new OrderReplayInfo { Context = ctx };
 				r.Orders.AddRange(_orders.Where(o => o.P.Account.AccountId == a.AccountId).Select(o => Snapshot(o, null)));
 				e.Post(c => c.OrderReplay(r));
 			}
@@ -374,7 +374,7 @@ namespace com.omnesys.rapi
 		{
 			lock (Sync)
 			{
-				var r = new ExecutionReplayInfo { Account = a, Context = ctx };
+				var r = new ExecutionReplayInfo { Context = ctx };
 				r.Executions.AddRange(_fills.Where(f => f.Account.AccountId == a.AccountId));
 				e.Post(c => c.ExecutionReplay(r));
 			}
@@ -384,7 +384,7 @@ namespace com.omnesys.rapi
 		{
 			lock (Sync)
 			{
-				var r = new PnlReplayInfo { Account = a, Context = ctx };
+				var r = new PnlReplayInfo { Context = ctx };
 				r.PnlInfoList.Add(AccountPnl(a));
 				r.PnlInfoList.AddRange(_pos.Values.Where(p => p.Account.AccountId == a.AccountId).Select(Pnl));
 				e.Post(c => c.PnlReplay(r));

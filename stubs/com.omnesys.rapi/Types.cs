@@ -10,7 +10,7 @@ namespace com.omnesys.rapi
 	{
 		public const string TRADE_ROUTE_STATUS_UP = "UP", TRADE_ROUTE_STATUS_DOWN = "DOWN";
 		public const string ORDER_DURATION_DAY = "DAY", ORDER_DURATION_GTC = "GTC";
-		public const string ORDER_ENTRY_TYPE_MANUAL = "manual", ORDER_ENTRY_TYPE_AUTO = "auto";
+		public const string ORDER_ENTRY_TYPE_MANUAL = "manual";
 		public const string BUY_SELL_TYPE_BUY = "B", BUY_SELL_TYPE_SELL = "S";
 		public const string ORDER_TYPE_LIMIT = "LMT", ORDER_TYPE_MARKET = "MKT", ORDER_TYPE_STOP_LIMIT = "STP LMT", ORDER_TYPE_STOP_MARKET = "STP",
 			ORDER_TYPE_MKT_IF_TOUCHED = "MIT", ORDER_TYPE_LMT_IF_TOUCHED = "LIT";
@@ -21,7 +21,7 @@ namespace com.omnesys.rapi
 			LINE_STATUS_ORDER_RCVD_BY_EXCH_GWAY = "received by exchange gateway";
 	}
 
-	public enum AlertType { ConnectionOpened, ConnectionClosed, ConnectionBroken, LoginComplete, LoginFailed, ForcedLogout, ShutdownSignal }
+	public enum AlertType { ConnectionClosed, ConnectionBroken, LoginComplete, LoginFailed, ForcedLogout, ShutdownSignal }
 	public enum ConnectionId { MarketData, TradingSystem, PnL, History }
 	public enum CallbackType { New, Update }
 
@@ -45,11 +45,11 @@ namespace com.omnesys.rapi
 	}
 
 	public struct DoubleData { public bool Use; public double Value; }
-	public struct IntData { public bool Use; public int Value; }
+	public struct IntData { public int Value; }
 
 	public class AccountInfo
 	{
-		public string AccountId, FcmId, IbId, AccountName;
+		public string AccountId, FcmId, IbId;
 		public override string ToString() => AccountId;
 	}
 
@@ -58,33 +58,33 @@ namespace com.omnesys.rapi
 
 	public class BidInfo : RInfo
 	{
-		public double Price; public int Size, NumOrders; public CallbackType CallbackType; public string Exchange, Symbol;
+		public double Price; public int Size, NumOrders; public CallbackType CallbackType;
 	}
 	public class AskInfo : BidInfo { }
 	public class TradeInfo : RInfo
 	{
-		public double Price; public int Size; public string AggressorSide, Exchange, Symbol; public CallbackType CallbackType;
+		public double Price; public int Size; public string AggressorSide; public CallbackType CallbackType;
 	}
-	public class OrderBookInfo : RInfo { public string Exchange, Symbol; public List<AskInfo> Asks = new List<AskInfo>(); public List<BidInfo> Bids = new List<BidInfo>(); }
+	public class OrderBookInfo : RInfo { public List<AskInfo> Asks = new List<AskInfo>(); public List<BidInfo> Bids = new List<BidInfo>(); }
 	public class PriceIncrRow { public double PriceIncr; }
-	public class PriceIncrInfo : RInfo { public string Exchange, Symbol; public List<PriceIncrRow> Rows = new List<PriceIncrRow>(); }
-	public class RefDataInfo : RInfo { public string Exchange, Symbol, ExpirationTime; public double SinglePointValue; }
+	public class PriceIncrInfo : RInfo { public List<PriceIncrRow> Rows = new List<PriceIncrRow>(); }
+	public class RefDataInfo : RInfo { public string ExpirationTime; public double SinglePointValue; }
 
 	public class LineInfo : RInfo
 	{
 		public AccountInfo Account;
-		public string OrderNum, Symbol, Exchange, BuySellType, OrderType, Status, EntryType, OrderDuration, Text, ExchOrdId, Tag, TradeRoute;
+		public string OrderNum, Symbol, Exchange, BuySellType, OrderType, Status, EntryType, OrderDuration, Text, ExchOrdId;
 		public double PriceToFill = double.NaN, TriggerPrice = double.NaN;
 		public int QuantityToFill, Filled;
 	}
-	public class OrderReplayInfo : RInfo { public AccountInfo Account; public List<LineInfo> Orders = new List<LineInfo>(); }
+	public class OrderReplayInfo : RInfo { public List<LineInfo> Orders = new List<LineInfo>(); }
 
 	public class PnlInfo : RInfo
 	{
 		public AccountInfo Account; public string Symbol, Exchange;
 		public DoubleData AccountBalance, ClosedPnl, OpenPnl, AvgOpenFillPrice; public IntData Position;
 	}
-	public class PnlReplayInfo : RInfo { public AccountInfo Account; public List<PnlInfo> PnlInfoList = new List<PnlInfo>(); }
+	public class PnlReplayInfo : RInfo { public List<PnlInfo> PnlInfoList = new List<PnlInfo>(); }
 
 	public class OrderReport : RInfo
 	{
@@ -103,9 +103,9 @@ namespace com.omnesys.rapi
 	public class OrderTriggerPulledReport : OrderReport { }
 	public class OrderTriggerReport : OrderReport { }
 	public class SodReport : RInfo { }
-	public class ExecutionReplayInfo : RInfo { public AccountInfo Account; public List<OrderFillReport> Executions = new List<OrderFillReport>(); }
+	public class ExecutionReplayInfo : RInfo { public List<OrderFillReport> Executions = new List<OrderFillReport>(); }
 
-	public class TradeRouteInfo : RInfo { public string Exchange, TradeRoute, Status, FcmId, IbId; }
+	public class TradeRouteInfo : RInfo { public string Exchange, TradeRoute, Status; }
 	public class TradeRouteListInfo : RInfo { public List<TradeRouteInfo> TradeRoutes = new List<TradeRouteInfo>(); }
 
 	// Callbacks this stand-in never raises.

@@ -12,9 +12,9 @@ namespace ru.micexrts.cgate
 {
 	public enum State { Closed, Error, Opening, Active }
 
-	public enum ErrorCode { Ok = 0, TimeOut, IncorrectState, InvalidArgument, NotFound }
+	public enum ErrorCode { Ok = 0, TimeOut, IncorrectState }
 
-	public enum MessageKeyType { KeyName, KeyId }
+	public enum MessageKeyType { KeyName }
 
 	public enum PublishFlag { NeedReply = 1 }
 
@@ -61,9 +61,7 @@ namespace ru.micexrts.cgate
 		internal readonly List<Listener> Listeners = new List<Listener>();
 		internal readonly AutoResetEvent Signal = new AutoResetEvent(false);
 
-		public Connection(string settings) { Settings = settings; }
-
-		public string Settings { get; }
+		public Connection(string settings) { }
 
 		public void Open(string settings)
 		{

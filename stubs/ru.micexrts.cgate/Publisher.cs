@@ -11,9 +11,7 @@ namespace ru.micexrts.cgate
 		private static long _lastId;
 		private readonly Connection _conn;
 
-		public Publisher(Connection conn, string settings) { _conn = conn; Settings = settings; }
-
-		public string Settings { get; }
+		public Publisher(Connection conn, string settings) { _conn = conn; }
 
 		public void Open(string settings)
 		{
