@@ -127,15 +127,13 @@ namespace OBVENO.SbeConnector.IR
         }
     }
 
-    /// <summary>A decoded IR: each message's tokens by id.</summary>
+    /// <summary>A decoded IR; nothing reads its schema identity or message tokens, so it keeps none.</summary>
     public sealed class IntermediateRepresentation
     {
-        private readonly Dictionary<long, IList<Token>> messages = new Dictionary<long, IList<Token>>();
-
         public IntermediateRepresentation(string packageName, string namespaceName, int id, int version, string semanticVersion, IList<Token> headerTokens)
         {
         }
 
-        public void AddMessage(long messageId, IList<Token> messageTokens) => messages[messageId] = messageTokens;
+        public void AddMessage(long messageId, IList<Token> messageTokens) { }
     }
 }
