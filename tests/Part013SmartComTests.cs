@@ -63,6 +63,13 @@ namespace Tests.Part013
             Assert.True(books.TryTake(out var b2, 5000));
             Assert.Equal("Bid100000x6;Bid99990x0", b2);
 
+            // Unsubscribed from bid/ask, a new quote no longer reaches the connector; ticks still do.
+            c.UnsubscribeFromMarketData(ri, SubscriptionType.BidAndAsk);
+            StServer.SetBidAsk("RTS-12.24_FT", 100000, 4, 100010, 2);
+            StServer.AddTick("RTS-12.24_FT", 100010, 1, StOrder_Action.StOrder_Action_Buy);
+            Wait(() => ticks.Count == 2, "tick after unsubscribing");
+            Assert.Equal((2, 5), (best.Count, ri.BestBidVolume));
+
             var resting = NewOrder(21, ri, bp, OrderTypes.Limit, 99000, 0, 2);
             c.RegisterOrder(resting);
             Wait(() => resting.State == OrderStates.Active && !string.IsNullOrEmpty(resting.Id), "resting order");

@@ -219,6 +219,18 @@ namespace OBVENO.DataFeedsCore
 			}
 		}
 
+		public void UnsubscribeFromMarketData(Security security, SubscriptionType subscriptionTypes)
+		{
+			try
+			{
+				OnUnsubscribeMarketData(security, subscriptionTypes);
+			}
+			catch (Exception ex)
+			{
+				RaiseError(ex);
+			}
+		}
+
 		public IEnumerable<string> GetRoutes(Security security) => OnGetRoutes(security);
 
 		public IEnumerable<Portfolio> GetPortfolios(Security security) => OnGetPortfolios(security);

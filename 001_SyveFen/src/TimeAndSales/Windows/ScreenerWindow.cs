@@ -56,8 +56,16 @@ namespace TimeAndSales.Windows
                     return;
                 case 2:
                     this.ItemList = (ListBox) target;
-                    // The two category panels it switched DetailsHost to (GeneralSettingsControl,
-                    // StatusLabelsControl) stand nowhere in the code, so a category selects nothing.
+                    this.ItemList.SelectionChanged += delegate (object sender, SelectionChangedEventArgs args) {
+                        if (this.ItemList.SelectedItem.ToString().Contains(StringTable.aba(-1745266139)))
+                        {
+                            this.DetailsHost.Content = new GeneralSettingsControl();
+                        }
+                        if (this.ItemList.SelectedItem.ToString().Contains(StringTable.aba(-1745256457)))
+                        {
+                            this.DetailsHost.Content = new StatusLabelsControl();
+                        }
+                    };
                     return;
                     case 3:
                     this.DetailsHost = (ContentControl) target;
