@@ -89,7 +89,7 @@ namespace Tests.Part005
 
                 pair.Connect();
                 Assert.True(pair.Client.IsConnected);
-                Assert.Equal("trader/secret", login);
+                Assert.Equal("trader/secret", Wait(() => login, l => l != null));
                 // After logon the client asks for positions; an empty Account falls back to the sender.
                 Assert.Equal("trader", Wait(() => account, a => a != null));
 
