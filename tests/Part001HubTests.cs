@@ -133,10 +133,11 @@ namespace Tests.Part001
             hub.PositionsChanged += p => { lock (changed) changed.AddRange(p); };
             StServer.SetBidAsk(s.SecurityId, 99, 10, 100, 10);
             hub.RegisterOrder(O(pf, s, OrderTypes.Market, OrderDirections.Buy, 0, null));
-            Assert.True(WaitFor(() => added.Any(p => p.Volume == 1)));
+            Assert.True(WaitFor(() => { lock (added) return added.Any(p => p.Volume == 1); }));
             hub.RegisterOrder(O(pf, s, OrderTypes.Market, OrderDirections.Buy, 0, null));
-            Assert.True(WaitFor(() => changed.Any(p => p.Volume == 2)));
-            Assert.Equal(new[] { (pf, s) }, added.Concat(changed).Select(p => (p.Portfolio, p.Security)).Distinct());
+            Assert.True(WaitFor(() => { lock (changed) return changed.Any(p => p.Volume == 2); }));
+            lock (added) lock (changed)
+                Assert.Equal(new[] { (pf, s) }, added.Concat(changed).Select(p => (p.Portfolio, p.Security)).Distinct());
             Assert.Single(hub.Positions, p => p.Security == s);
         }
 

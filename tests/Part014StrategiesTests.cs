@@ -108,10 +108,14 @@ namespace Tests.Part014
 		{
 			var s = new NewsStrategy { Offset = 10, Slippage = 5, Volume = 1 };
 			var d = new IBDesk(s, 17143);
+			// The strategy starts its clock loop at its first depth update: the start second is set once one has come.
+			var depth = new ManualResetEventSlim();
+			d.Connector.MarketDepthsUpdate += m => { if (m.Any(x => x.Security == s.Security)) depth.Set(); };
 			d.Other(OrderDirections.Buy, 4000m);
 			d.Other(OrderDirections.Sell, 4000.5m);
 			d.Other(OrderDirections.Sell, 4003m, 2);
-			s.StartTime = DateTime.Now.AddSeconds(1).TimeOfDay;
+			Assert.True(depth.Wait(5000), "no depth update came");
+			s.StartTime = DateTime.Now.AddSeconds(2).TimeOfDay;
 			s.IsEnabled = true;
 
 			var buy = d.Wait(o => o.Type == OrderTypes.StopLimit && o.Direction == OrderDirections.Buy);

@@ -318,7 +318,8 @@ namespace OBVENO.FixConnector
         {
             LoggerHelper.LogInfo(this, "Вызов ToDisconnect");
 
-            if (_thread == null)
+            var thread = _thread;
+            if (thread == null)
             {
                 LoggerHelper.LogWarn(this, "Поток не было создан. Прервать сессию невозможно");
                 return;
@@ -327,7 +328,7 @@ namespace OBVENO.FixConnector
             // The loop checks the token once per Read wait of up to 1000 ms, so Join can block for
             // about that long.
             _cts.Cancel();
-            _thread.Join();
+            thread.Join();
 
             LoggerHelper.LogInfo(this, "Конец прерывания соединения");
         }
