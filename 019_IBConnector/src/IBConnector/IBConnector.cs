@@ -381,7 +381,10 @@ namespace IBConnector
 			order.ExtId = transmitOrderId;
 			order.Id = transmitOrderId.ToString();
 			// Dictionary.Add throws on a duplicate id, and in that case placeOrder is not reached.
-			m_orderIdToOrder.Add(transmitOrderId, order);
+			lock (m_orders)
+			{
+				m_orderIdToOrder.Add(transmitOrderId, order);
+			}
 
 			m_client.placeOrder(transmitOrderId, contract, ibOrd);
 		}
