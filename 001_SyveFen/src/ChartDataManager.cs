@@ -670,9 +670,9 @@ public sealed partial class ChartDataManager
             {
             }
 
-            // Integer division; if the summed span is still under Count seconds, num is 0 and the
-            // following division yields infinity, which Convert.ToInt32 rejects with an exception.
-            int num = (int) timeSpan2.TotalSeconds / Candles.Count;
+            // Integer division; if the summed span is still under Count seconds, num is raised to 1
+            // so the following division stays finite.
+            int num = Math.Max(1, (int) timeSpan2.TotalSeconds / Candles.Count);
             if (dt > Candles[Candles.Count - 1].BeginTime)
             {
                 double totalSeconds = (dt - Candles[Candles.Count - 1].BeginTime).TotalSeconds;
