@@ -65,7 +65,7 @@ namespace ChartWindows
 			}
 			else
 			{
-				MessageBoxResult exitAnswer = WPFMessageBox.Show(this, SyveFen.Properties.Resources.UMessageBoxInformation, SyveFen.Properties.Resources.UMessageBoxInformation, MessageBoxButton.YesNo, MessageBoxImage.Question);
+				MessageBoxResult exitAnswer = WPFMessageBox.Show(this, SyveFen.Properties.Resources.NBrokerLastOrderEnabledClosingQuestion, SyveFen.Properties.Resources.UMessageBoxInformation, MessageBoxButton.YesNo, MessageBoxImage.Question);
 				if (exitAnswer == MessageBoxResult.No)
 				{
 					e.Cancel = true;
