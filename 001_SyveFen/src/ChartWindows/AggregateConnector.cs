@@ -237,7 +237,7 @@ namespace ChartWindows
 				// Materialize once so the handlers and the count check see the same sequence
 				// rather than enumerating it twice.
 				Security[] obj = (securities as Security[] ?? securities.ToArray());
-				Owner.Owner.securityFilterHandlers.SafeInvoke(Owner.Filter, null, obj);
+				Owner.Owner.securityFilterHandlers.SafeInvoke(Owner.Filter, error, obj);
 				// Depth is subscribed only when the search succeeded and found exactly one
 				// security; zero or several matches subscribe to nothing.
 				if (error == null && obj.Count() == 1)
