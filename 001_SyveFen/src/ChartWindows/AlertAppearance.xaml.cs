@@ -74,7 +74,7 @@ namespace ChartWindows
 
             lock (this)
             {
-                if (alert.SoundPath != "")
+                if (SoundEnabled && alert.SoundPath != "")
                 {
                     try
                     {
@@ -99,9 +99,9 @@ namespace ChartWindows
                     data.color = new SolidColorBrush(alert.ForeGround);
                     data.Instrument = alert.Instrument;
                     data.Message = alert.Message;
-                    // The hour is on a 12-hour clock with no AM/PM, and the fraction has four
-                    // digits. For example, 14:05:09.1234 shows as 02:05:09:1234.
-                    data.Time = alert.Time.ToString("hh:mm:ss:ffff");
+                    // The hour is on a 24-hour clock, and the fraction has four digits. For
+                    // example, 14:05:09.1234 shows as 14:05:09:1234.
+                    data.Time = alert.Time.ToString("HH:mm:ss:ffff");
                     printsCollection.Insert(0, data);
                 });
             }
