@@ -29,7 +29,7 @@ namespace ChartWindows
 		  var lines = new List<string>();
 
 		  foreach (var bar in (List<SerializedBar>)data) {
-			var line = $"{bar.Time.ToString("hh:mm:ss.fff")}@{bar.Open.ToString(CultureInfo.InvariantCulture)}x{bar.High.ToString(CultureInfo.InvariantCulture)} {bar.Low.ToString(CultureInfo.InvariantCulture)}{bar.Close.ToString(CultureInfo.InvariantCulture)}";
+			var line = $"{bar.Time.ToString("HH:mm:ss.fff")}@{bar.Open.ToString(CultureInfo.InvariantCulture)}x{bar.High.ToString(CultureInfo.InvariantCulture)} {bar.Low.ToString(CultureInfo.InvariantCulture)} {bar.Close.ToString(CultureInfo.InvariantCulture)}";
 			lines.Add(line);
 		  }
 
@@ -38,7 +38,11 @@ namespace ChartWindows
 		  Dispatcher.BeginInvoke(new Action(() => {
 			StatusLabel.Content = "Loaded, version 23.12.2080";
 			ExportButton.IsEnabled = true;
-			System.IO.File.WriteAllLines(exportSettings.GetLabel(), lines);
+			try {
+			  System.IO.File.WriteAllLines(exportSettings.GetLabel(), lines);
+			} catch (Exception ex) {
+			  StatusLabel.Content = "Export failed: " + ex.Message;
+			}
 		  }));
 		} catch {
 		}
@@ -50,6 +54,7 @@ namespace ChartWindows
 	  var settings = (TimeWindowSettings)OptionsGrid.SelectedObject;
 	  // Kept in a field so the completion handler can name the output file.
 	  exportSettings = settings;
+	  ExportButton.IsEnabled = false;
 	  AppSession.GetChartSettings()
 	  .EnqueueBarsRequest(new TradeMarkerItem(spreadCalculator, settings.GetCount(), changeNotifier, settings.GetWindowStart(), settings.GetWindowEnd(), 0, 0, 0, 0));
 	}
