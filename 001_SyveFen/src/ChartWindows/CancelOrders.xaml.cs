@@ -114,7 +114,7 @@ namespace ChartWindows
                                     Time = now,
                                     OrderDirection = position.Volume > 0 ? OrderDirections.Buy : OrderDirections.Sell,
                                     Price = position.AveragePrice,
-                                    Volume = position.Volume,
+                                    Volume = Math.Abs(position.Volume),
                                     Id = $"TimeCentral.Close.{now}.{id}",
                                     OrderId = $"TimeCentral.Close.{now}.{id}"
                                 }
