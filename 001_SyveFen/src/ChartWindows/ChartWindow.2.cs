@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -62,7 +63,7 @@ namespace ChartWindows
                         // 41250 with a step of 0.25 is written as 10312.5.
                         var fc =
                             new List<string>(
-                                this.Chart.Data.Candles.Select(id => string.Format(
+                                this.Chart.Data.Candles.Select(id => string.Format(CultureInfo.InvariantCulture,
                                     "{0}, {1}, {2}, {3}, {4}",
                                     id.BeginTime.ToString("yy/MM/dd HH:mm:ss"),
                                     id.Open * Chart.Parameters.minPriceStep,
