@@ -344,19 +344,11 @@ namespace ChartWindows
                     this.Chart.Data.LastPriceText = this.Chart.Data.FormatPrice((double)this.Chart.Data.LastClose);
                     this.Chart.Parameters.НомерПоследнейСвечки = this.Chart.Data.Candles.Count - 1;
                     // The template is applied on the UI dispatcher, and only after the chart host
-                    // has a window handle. The loop polls every 500 ms until it does, and it
-                    // blocks that thread while it waits.
+                    // has a window handle. It polls every 500 ms until it does, without
+                    // blocking that thread while it waits.
                     OBVENO.Common.Extensions.GuiAsync(base.Dispatcher, delegate
                     {
-                        while (!this.chartRefresher.IsHandleCreated)
-                        {
-                            System.Threading.Thread.Sleep(500);
-                        }
-                        if (this.currentTemplate != null)
-                        {
-                            this.ApplyTemplate(this.currentTemplate);
-                        }
-                        this.showVolume = false;
+                        this.ApplyTemplateWhenHandleReady();
                     });
                     int num  = this.Chart.Data.GetPanelsHeight(this.Chart.Parameters.barsType);
                     // The plot area height is floored at 30 pixels, so a small window or tall
@@ -430,6 +422,27 @@ namespace ChartWindows
             // The menu is re-enabled whether loading succeeded or threw, which balances the
             // DisableMenu in LoadChart.
             OBVENO.Common.Extensions.GuiAsync(base.Dispatcher, new System.Action(this.EnableMenu));
+        }
+
+        private void ApplyTemplateWhenHandleReady()
+        {
+            if (!this.chartRefresher.IsHandleCreated)
+            {
+                System.Windows.Threading.DispatcherTimer timer = new System.Windows.Threading.DispatcherTimer();
+                timer.Interval = System.TimeSpan.FromMilliseconds(500);
+                timer.Tick += delegate
+                {
+                    timer.Stop();
+                    this.ApplyTemplateWhenHandleReady();
+                };
+                timer.Start();
+                return;
+            }
+            if (this.currentTemplate != null)
+            {
+                this.ApplyTemplate(this.currentTemplate);
+            }
+            this.showVolume = false;
         }
 
         private void OnBarTimeChanged(System.DateTime time, int index)
