@@ -128,11 +128,13 @@ namespace ChartWindows
 
         /// <summary>
         /// Runs forever on a background thread. Each wake drains every pending notice into flags
-        /// under the lock, then rescales and requests one redraw. Any exception ends the loop
-        /// silently, and after that no further notices are processed.
+        /// under the lock, then rescales and requests one redraw. Any exception is logged and
+        /// the loop keeps waiting for further notices.
         /// </summary>
         private void ProcessChanges()
         {
+            while (true)
+            {
             try
             {
                 while (true)
@@ -259,9 +261,10 @@ namespace ChartWindows
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                LoggerHelper.LogError(this, string.Empty, ex);
+            }
             }
         }
 
