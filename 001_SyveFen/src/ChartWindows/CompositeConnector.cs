@@ -257,8 +257,12 @@ namespace ChartWindows
 
                 this.RegisterOrder(order);
             }
-            catch
+            catch (Exception ex)
             {
+                LoggerHelper.LogWarn(this, "{0}", new object[]
+                {
+                    ex
+                });
             }
         }
 
