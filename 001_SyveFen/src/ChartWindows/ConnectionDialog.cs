@@ -39,11 +39,16 @@ namespace ChartWindows
 			// The cast throws unless the Owner is set to a ConnectionsWindow before the dialog is
 			// shown.
 			ConnectionsWindow owner = (ConnectionsWindow)base.Owner;
+			if (!portUpDown.Value.HasValue || !clientIdUpDown.Value.HasValue)
+			{
+				System.Windows.MessageBox.Show(this, "Port and client ID must be specified.");
+				return;
+			}
 			if (isNewConnection)
 			{
 				SyveFen.ConnectionWindows.IBConnectionParams newParams = new SyveFen.ConnectionWindows.IBConnectionParams();
 				newParams.Host = hostTextBox.Text;
-				// Value is nullable; an empty up-down makes .Value throw here.
+				// Value is nullable; empty up-downs are rejected above.
 				newParams.Port = portUpDown.Value.Value;
 				newParams.ClientID = clientIdUpDown.Value.Value;
 				owner.SaveConnection(newParams, isNewConnection);
