@@ -359,7 +359,7 @@ namespace ChartWindows
             base.OnPreviewMouseLeftButtonDown(e);
             // Handled is true only in design mode and only for clicks outside the bare canvas.
             // Child controls therefore get no clicks while being designed.
-            e.Handled = HandleMouseDown(e.Source as UIElement, Mouse.GetPosition(this));
+            e.Handled = HandleMouseDown(e.Source as DependencyObject, Mouse.GetPosition(this));
         }
 
         protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
@@ -405,7 +405,7 @@ namespace ChartWindows
                 // and is reset at the end of each pass.
                 dce.IsFrozen = true;
 
-                if (e.HeightChanged)
+                if (e.HeightChanged && Math.Abs(e.PreviousSize.Height) >= double.Epsilon)
                 {
                     // A previous size of zero means this is the first layout pass. Applying the
                     // delta then would grow or shift elements by the whole canvas size.
@@ -439,7 +439,7 @@ namespace ChartWindows
                     }
                 }
 
-                if (e.WidthChanged)
+                if (e.WidthChanged && Math.Abs(e.PreviousSize.Width) >= double.Epsilon)
                 {
                     if (Math.Abs(e.PreviousSize.Width) < double.Epsilon)
                         continue;
