@@ -65,6 +65,10 @@ namespace ChartWindows
 		private void OnConnectClick(object e, RoutedEventArgs g)
 		{
 			ConnectionsWindow connectionsWindow = (ConnectionsWindow)base.Owner;
+			if (!((Xceed.Wpf.Toolkit.Primitives.UpDownBase<int?>)portUpDown).Value.HasValue)
+			{
+				return;
+			}
 			if (isNew)
 			{
 				connectionsWindow.SaveConnection(new FixConnectionParams
