@@ -98,7 +98,7 @@ namespace ChartWindows
 		/// <summary>
 		/// Serializes every open, undisposed window and the current layout state into one WorkSpace
 		/// JSON, then writes it to settings storage or to a file. Any exception is logged at debug
-		/// level and swallowed, so a failed save never reaches the caller.
+		/// level and reported to the user through the error message, but never reaches the caller.
 		/// </summary>
 		public void SaveWorkspace(string path, string name, bool useStorage)
 		{
@@ -219,6 +219,7 @@ namespace ChartWindows
 			catch (Exception ex)
 			{
 				LoggerHelper.LogDebug(this, ex.Message, new object[0]);
+				base.Dispatcher.GuiAsync(new Action(ShowErrorMessage));
 			}
 		}
 	}
