@@ -72,7 +72,7 @@ namespace ChartWindows
             }
             if (args.Key == Key.Return)
             {
-                base.Close();
+                this.ConfirmButton_Click(sender, args);
             }
         }
 
