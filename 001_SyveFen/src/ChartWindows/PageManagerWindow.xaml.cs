@@ -32,8 +32,10 @@ namespace ChartWindows
 				mainWindow.SaveWorkspace(pageName + ResourceStrings.LookupString(-1879460797), ResourceStrings.LookupString(-1879460791), true);
 				LoadPages();
 			}
-			catch
+			catch (Exception ex)
 			{
+				LoggerHelper.LogDebug(this, ex.Message, new object[0]);
+				OBVENO.View.WPFMessageBox.WPFMessageBox.Show(this, ex.Message, string.Empty, MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 		}
 
