@@ -252,6 +252,7 @@ namespace ChartWindows
             LoginTextBox.Text = pammWindowSettings.Login;
             PasswordBox.Password = pammWindowSettings.Password;
             PlaceOrdersCheckBox.IsChecked = new Nullable<bool>(pammWindowSettings.PlaceOrdersAutomatically);
+            PortfolioSelector.SelectedValue = pammWindowSettings.AccountId;
             OrdersList.Load(pammWindowSettings.OrdersColumns);
             base.LoadSettings(pammWindowSettings);
         }
