@@ -44,7 +44,7 @@ namespace ChartWindows
         {
             this.InitializeComponent();
             base.DataContext = this._viewmodel;
-            AppSession.GetFeedClient().AddConnectorAddedHandler(new Action<IDataFeedConnector>(connector => this.UpdateStatusPanelAsync()));
+            AppSession.GetFeedClient().AddConnectorAddedHandler(new Action<IDataFeedConnector>(this.TapeWindow_OnConnectorAdded));
             AppSession.GetFeedClient().AddConnectorRemovedHandler(new Action<IDataFeedConnector>(this.TapeWindow_OnConnectorRemoved));
             this.TitleLabel.Text = Strings.Reconnecting;
             this.tickerTimer = new DispatcherTimer(TimeSpan.FromMilliseconds(100.0), DispatcherPriority.Normal, delegate (object s, EventArgs a) {
@@ -97,6 +97,8 @@ namespace ChartWindows
         private void TapeWindow_OnClosing(object sender, CancelEventArgs e)
         {
             this.tickerTimer.Stop();
+            AppSession.GetFeedClient().RemoveConnectorAddedHandler(new Action<IDataFeedConnector>(this.TapeWindow_OnConnectorAdded));
+            AppSession.GetFeedClient().RemoveConnectorRemovedHandler(new Action<IDataFeedConnector>(this.TapeWindow_OnConnectorRemoved));
             this.Instrument = null;
             if (this.key != null)
             {
@@ -186,6 +188,11 @@ namespace ChartWindows
                     }
                 }
             }
+        }
+
+        private void TapeWindow_OnConnectorAdded(IDataFeedConnector obj)
+        {
+            this.UpdateStatusPanelAsync();
         }
 
         private void TapeWindow_OnConnectorRemoved(IDataFeedConnector obj)
