@@ -208,7 +208,7 @@ namespace ChartWindows
 
 		public List<IStrategy> GetStrategiesForSecurity(Security security, Portfolio portfolio)
 		{
-			lock (StrategyTypes)
+			lock (strategies)
 				return strategies.Where(t => t.Security == security && t.Portfolio == portfolio).ToList();
 		}
 
