@@ -266,11 +266,21 @@ internal static class ContractHelper
                 // a digit, or the lookup or conversion throws.
                 string shortLetter = veryShortMonth[0].ToString(CultureInfo.InvariantCulture);
                 int shortYear = Convert.ToInt32(veryShortMonth[1].ToString(CultureInfo.InvariantCulture));
+                int currentYear = DateTime.Today.Year;
+                int fullYear = currentYear - currentYear % 10 + shortYear;
+                if (fullYear > currentYear + 5)
+                {
+                    fullYear -= 10;
+                }
+                else if (fullYear < currentYear - 5)
+                {
+                    fullYear += 10;
+                }
 
-                month = MonthNames[shortLetter] + ResourceStrings.LookupString(-1879445204) + (2010 + shortYear).ToString(CultureInfo.InvariantCulture);
-                // The year is 2010 plus one digit, so only 2010 to 2019 can be produced, e.g.
-                // digit 4 gives 2014. The day is fixed at 15, not the real expiry day.
-                expDate = new DateTime(2010 + shortYear, MonthNumbers[shortLetter], 15);
+                month = MonthNames[shortLetter] + ResourceStrings.LookupString(-1879445204) + fullYear.ToString(CultureInfo.InvariantCulture);
+                // The year is the one ending in the digit that lies nearest the current year.
+                // The day is fixed at 15, not the real expiry day.
+                expDate = new DateTime(fullYear, MonthNumbers[shortLetter], 15);
             }
         }
         catch (Exception ex)
