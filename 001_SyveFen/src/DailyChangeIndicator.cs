@@ -84,11 +84,12 @@ public sealed class DailyChangeIndicator : Indicator
 
     public override void Draw(Graphics g, IPanel p, ChartLayout cc, TimeAndSalesSettings settings)
     {
+        Font format = null;
         try
         {
             var s = (DailyChangeIndicatorSettings)Settings;
 
-            var format = new Font(ResourceStrings.LookupString(-1879445717), s.Size, FontStyle.Regular, GraphicsUnit.Point, 204);
+            format = new Font(ResourceStrings.LookupString(-1879445717), s.Size, FontStyle.Regular, GraphicsUnit.Point, 204);
 
             string preffix = string.Empty;
             string text = string.Empty;
@@ -146,14 +147,22 @@ public sealed class DailyChangeIndicator : Indicator
                 rect = new Rectangle(cc.plotArea.Width - width, cc.plotArea.Height - 10 - height, width, height);
             }
 
-            g.FillRectangle(new SolidBrush(background), rect);
+            using (var backBrush = new SolidBrush(background))
+            using (var textBrush = new SolidBrush(cl))
+            {
+                g.FillRectangle(backBrush, rect);
 
-            g.DrawString(text, format, new SolidBrush(cl), rect, _format);
+                g.DrawString(text, format, textBrush, rect, _format);
+            }
         }
         catch(Exception ex)
         {
             // Drawing errors are only logged so a bad frame does not interrupt chart painting.
             this.LogDebug(ex.Message);
+        }
+        finally
+        {
+            format?.Dispose();
         }
     }
 
