@@ -210,10 +210,13 @@ internal sealed class ExternalChartIndicator : Indicator
 
 	public override void Draw(Graphics graphics, IPanel panel, ChartLayout layout, TimeAndSalesSettings settings)
 	{
-		// Reads the rectangles without taking syncRoot, unlike the calculation paths.
-		foreach (RectangleObj item in rectangles)
+		// Reads the rectangles under syncRoot, like the calculation paths.
+		lock (syncRoot)
 		{
-			item.Draw(graphics);
+			foreach (RectangleObj item in rectangles)
+			{
+				item.Draw(graphics);
+			}
 		}
 	}
 }
