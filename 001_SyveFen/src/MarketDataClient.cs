@@ -473,13 +473,13 @@ public sealed class MarketDataClient : BaseLoggerSource
 		if (range.IsEnabled)
 		{
 			// When the whole window lies strictly inside the stored range, the reply is built
-			// locally and nothing is sent. bars[Count - 1] throws if the filter leaves no bars.
+			// locally and nothing is sent. If the filter leaves no bars, DateTime.Now is the last time.
 			if (this.IsDateInBounds(newTimeStart, range.StartTime, range.EndTime) && this.IsDateInBounds(newTimeEnd, range.StartTime, range.EndTime))
 			{
 				List<SerializedBar> bars = AppSession.GetTradingSettings().MergeRecords(message.Label, new List<SerializedBar>())
 					.Where((SerializedBar a) => a.Time >= message.StartTime && a.Time <= message.EndTime)
 					.ToList<SerializedBar>();
-				Tuple<List<SerializedBar>, DateTime> data = new Tuple<List<SerializedBar>, DateTime>(bars, bars[bars.Count - 1].Time);
+				Tuple<List<SerializedBar>, DateTime> data = new Tuple<List<SerializedBar>, DateTime>(bars, bars.Count != 0 ? bars[bars.Count - 1].Time : DateTime.Now);
 				LoggerHelper.LogInfo(this, ResourceStrings.LookupString(-1879449628), new object[] { message.Counter });
 				lock (this._messages)
 				{
