@@ -276,9 +276,9 @@ public sealed class MarketDepthTracker
                     maxVolume = maxValue;
 
                     // Crossed levels are dropped: asks at or below the best bid, and bids at or
-                    // above the best ask. Bids are kept when no best ask is known yet (price 0).
-                    _asksList.RemoveAll(e => e.price <= BestBidPrice());
-                    _bidsList.RemoveAll(e => BestAskPrice() != 0 && e.price >= BestAskPrice());
+                    // above the best ask. Bids are kept when no priced ask remains in the book.
+                    _asksList.RemoveAll(e => e.price <= (bestBidOrder != null ? bestBidOrder.price : 0));
+                    _bidsList.RemoveAll(e => bestAskOrder != null && e.price >= bestAskOrder.price);
 
                     if (_traderCleared)
                     {
