@@ -269,7 +269,7 @@ public sealed class MarketDivergenceIndicator : Indicator
                 // False only when replaying from bigTrades, so the list keeps one entry per trade.
                 if (addInList)
                 {
-                    this.bigTrades.Add(scaledTrade);
+                    this.bigTrades.Add(bigTrade);
                 }
 
                 int lastPrice = scaledTrade.LastPrice;
@@ -634,11 +634,19 @@ public sealed class MarketDivergenceIndicator : Indicator
             {
                 int price = ds.GetFirstVisibleRow() + row;
                 // Rows outside the traded range, or with no level, are left as bare background.
-                if (price <= maxPrice && price >= minPrice && this.PriceLevels.ContainsKey(price))
+                PriceLevel3 cumulativeLine = null;
+                if (price <= maxPrice && price >= minPrice)
+                {
+                    lock (this.syncRoot)
+                    {
+                        this.PriceLevels.TryGetValue(price, out cumulativeLine);
+                    }
+                }
+
+                if (cumulativeLine != null)
                 {
                     int rowTop = ds.GetRowY(price, true) + 1;
                     int textY = rowTop - 1;
-                    PriceLevel3 cumulativeLine = this.PriceLevels[price];
                     if (settings.ShowBidsColumn)
                     {
                         if (showStrings)
