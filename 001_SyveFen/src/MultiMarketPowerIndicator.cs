@@ -70,8 +70,8 @@ public sealed class MultiMarketPowerIndicator : Indicator
         _workspace = wcc;
         _instrument = wcc.Data.Instrument;
 
-        // With no instrument, every series and the settings stay unset, and later calls that use
-        // them will fail.
+        // With no instrument, every series and the settings stay unset, and CalculateBar does
+        // nothing.
         if (_instrument == null)
             return;
 
@@ -270,7 +270,11 @@ public sealed class MultiMarketPowerIndicator : Indicator
     /// A live trade always lands on the last candle, and flag set lets a repeated trade overwrite
     /// the previous one.
     /// </summary>
-    private void OnNewBigTrade(BigTrade bigTrade) => Calculate(bigTrade, true, _workspace.Data.Candles.Count - 1, true);
+    private void OnNewBigTrade(BigTrade bigTrade)
+    {
+        lock (_asyncLock)
+            Calculate(bigTrade, true, _workspace.Data.Candles.Count - 1, true);
+    }
 
     #endregion
 
@@ -278,6 +282,9 @@ public sealed class MultiMarketPowerIndicator : Indicator
 
     public override void CalculateBar(int bar)
     {
+        if (_instrument == null)
+            return;
+
         if (_accountState)
         {
             _accountState = false;
