@@ -95,7 +95,7 @@ internal sealed class ObjectValue : ValueNode
     public override ValueNode Clone()
     {
         // The new instance gets the same stored value and the same runtime type.
-        ObjectValue objectValue = new ObjectValue(this._data);
+        ObjectValue objectValue = new ObjectValue(System.Runtime.CompilerServices.RuntimeHelpers.GetObjectValue(this._data));
         objectValue.SetRuntimeType(this.GetRuntimeType());
         return objectValue;
     }
