@@ -68,6 +68,10 @@ public sealed class OrderTradeAggregator
                 });
                 // Signed size is quantity times multiplier, negative for sells, e.g. 2 x 10 sell
                 // gives -20.
+                if (match.Value == null)
+                {
+                    continue;
+                }
                 int num2 = fd.Quantity * Convert.ToInt32(fd.Multiplier) * ((fd.Direction == OrderDirections.Buy) ? 1 : (-1));
                 // The price is the signed, size-weighted sum of leg average prices, e.g. 20 at 50
                 // minus 20 at 48 gives 40.
