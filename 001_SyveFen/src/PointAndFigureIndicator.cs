@@ -143,7 +143,15 @@ public sealed class PointAndFigureIndicator : Indicator
 
             // Bars before Period return early, which also keeps the lookbacks of bar - 1, bar - 2
             // and the Period-long window from going below index 0.
-            if (bar < settings.Period) return;
+            if (bar < settings.Period)
+            {
+                if (bar > 0)
+                {
+                    upper.SetValue(upper.GetValue(bar - 1), bar);
+                    lower.SetValue(lower.GetValue(bar - 1), bar);
+                }
+                return;
+            }
 
             var kc = squeezePlus.GetValue(bar);
             kc.value = MovingCalculations.CalcSmoothedAverage(bar, closeSeries, squeezePlus, settings.multiplierValue);
