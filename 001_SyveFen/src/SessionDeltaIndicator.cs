@@ -85,11 +85,11 @@ public sealed class SessionDeltaIndicator : Indicator
                 isStartOfLine = true;
             }
 
-            // The first bar seeds the total with Ask minus Bid and adds it to whatever _delta
-            // still holds, which is zero after construction or a settings change.
+            // The first bar seeds the total with Ask minus Bid, replacing whatever _delta
+            // still holds from an earlier pass.
             if (bar == 0)
             {
-                _delta += Candles[bar].Ask - Candles[bar].Bid;
+                _delta = Candles[bar].Ask - Candles[bar].Bid;
             }
             else if (settings.SessionDeltaMode && bar > 0 && _instrument.IsNewSession(Candles[bar - 1].BeginTime, Candles[bar].BeginTime, true))
             {
