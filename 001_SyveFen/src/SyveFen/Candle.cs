@@ -289,7 +289,7 @@ namespace SyveFen
         {
             // The written layout is the new one read back by the BinaryReader constructor with
             // isNewVersion set: 56 header bytes followed by AllPrices.Count levels.
-            lock (this)
+            lock (syncRoot)
             {
                 var bytes = new List<byte>();
                 try
@@ -343,6 +343,10 @@ namespace SyveFen
             if(scaleByLowerValue)
             {
                 remainder *= -1;
+            }
+            else if (remainder != 0)
+            {
+                remainder = Math.Sign(value) * scale - remainder;
             }
             int result = (value + remainder) / scale;
             return result;
@@ -668,10 +672,17 @@ namespace SyveFen
         {
             lock (syncRoot) //Чтобы не "встрял" оффлайн тик
             {
+                int baseDelta = Delta;
                 foreach (var i in candle.AllPrices.Values)
                     AddPriceInfo(i, true);
                 if (candle.LastTime > LastTime)
                     LastTime = candle.LastTime;
+                if (candle.Close != 0)
+                    Close = candle.Close;
+                if (baseDelta + candle.MaxDelta > MaxDelta || MaxDelta == 0)
+                    MaxDelta = baseDelta + candle.MaxDelta;
+                if (baseDelta + candle.MinDelta < MinDelta || MinDelta == 0)
+                    MinDelta = baseDelta + candle.MinDelta;
                 // The merged bar's open interest replaces this one, as it is treated as the later
                 // bar.
                 OI = candle.OI;
