@@ -824,7 +824,10 @@ public class ChartBoxKeysAndMouseWorker
 
 			lock (this.TradingManager.TradingObjects)
 			{
-				TradingManager.TradingObjects = TradingManager.TradingObjects.OrderBy((DrawingObject x) => x.Size).ToList();
+				var sortedTrading = TradingManager.TradingObjects.OrderBy((DrawingObject x) => x.Size).ToList();
+				TradingManager.TradingObjects.Clear();
+				foreach (var item in sortedTrading)
+					TradingManager.TradingObjects.Add(item);
 
 				var trading = TradingManager.TradingObjects
 					.OrderByDescending((DrawingObject c) => c.Size)
