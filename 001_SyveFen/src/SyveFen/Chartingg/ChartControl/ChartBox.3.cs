@@ -268,13 +268,16 @@ namespace SyveFen.Chartingg.ChartControl
 																 });
 
 					// если офлайн то будем отрисовывать из истории
-					if (!Historical && candles.Count != 0)
+					if (!Historical)
 					{
 						// The ticks after the last loaded candle are replayed before the live
 						// events are subscribed, so no trade that arrived during the load is lost.
-						var cn = Instrument.GetTicks(candles[candles.Count - 1].LastTime);
+						if (candles.Count != 0)
+						{
+							var cn = Instrument.GetTicks(candles[candles.Count - 1].LastTime);
 
-						OnNewTicks(cn); // обработаем новые сделки
+							OnNewTicks(cn); // обработаем новые сделки
+						}
 						Instrument.OnNewTick += OnNewTicks; // добавим событие приёма новых сделок
 						Instrument.OnNewBigTrades += OnNewBigTrades;
 						Instrument.OnUpdateBigTrade += OnBigTradeUpdated;
