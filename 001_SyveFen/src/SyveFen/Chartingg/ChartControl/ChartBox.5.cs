@@ -37,7 +37,7 @@ namespace SyveFen.Chartingg.ChartControl
                 }
                 // Average seconds per candle. Example: 600 s over 10 candles gives 60, so a time
                 // 180 s after the last begin maps to Count - 1 + 3.
-                var kof = (int)r.TotalSeconds / Candles.Count;
+                var kof = r.TotalSeconds / Candles.Count;
                 if (time > Candles[Candles.Count - 1].BeginTime)
                 {
                     var re = time - Candles[Candles.Count - 1].BeginTime;
@@ -327,7 +327,7 @@ namespace SyveFen.Chartingg.ChartControl
                         if (x + ШиринаБаров > 0)
                         {
                             if (Candles[i].High == 0 || Candles[i].Low == 0)
-                                Candles.Remove(Candles[i]);
+                                continue;
 
                             if (Candles[i].High > maxValue || maxValue == 0)
                                 maxValue = Candles[i].High;
@@ -398,6 +398,8 @@ namespace SyveFen.Chartingg.ChartControl
                 for (var i = 0; i <= КоличествоБаров + 1; i++)
                 {
                     ind = ind - 1;
+                    if (ind < 0)
+                        break;
 
                     if (Candles[ind].High > max)
                         max = Candles[ind].High;
