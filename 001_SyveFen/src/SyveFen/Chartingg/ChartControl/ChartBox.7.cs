@@ -419,9 +419,9 @@ namespace SyveFen.Chartingg.ChartControl
                                     // so the result matches a single pass.
                                     if (i.TotalAskIcebergs + i.TotalBidIcebergs != 0)
                                     {
-                                        var num3 = _histLeftX + 1 + Convert.ToInt32(i.TotalBidIcebergs * (histWidth - 1) / (i.TotalAskIcebergs + i.TotalBidIcebergs));
+                                        var num3 = 1 + Convert.ToInt32(i.TotalBidIcebergs * (histWidth - 1) / (i.TotalAskIcebergs + i.TotalBidIcebergs));
                                         var totalNegativeBidPx = num3;
-                                        var num4 = histWidth - num3 - _histLeftX;
+                                        var num4 = histWidth - num3;
                                         var num5 = ОбластьОтрисовкиКластеров.Y + ОбластьОтрисовкиКластеров.Height - 12;
                                         var r = new Rectangle(new Point(_histLeftX, num5), new Size(totalNegativeBidPx, 14));
                                         e.FillRectangle(ColorHelper.GetGradientBrushOpacility(askColor, _backGround, 30, 100, true), r);
