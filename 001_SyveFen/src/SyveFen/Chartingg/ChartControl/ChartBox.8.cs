@@ -167,6 +167,10 @@ namespace SyveFen.Chartingg.ChartControl
         new Point(axisX + 7, y + halfHeight)
       };
       g.FillPolygon(filBrush, fill);
+      if (outLinePen != null)
+      {
+        g.DrawPolygon(outLinePen, outline);
+      }
       // The text box starts at the top-left of the fill, past the arrow tip, and is text width + 7
       // by 14 pixels.
       Rectangle layoutRectangle = new Rectangle(fill[1], new Size(Convert.ToInt32(sizeF.Width) + 7, 2 * halfHeight));
