@@ -394,7 +394,7 @@ namespace SyveFen.Chartingg.ChartControl
                 }
 
                 Dictionary<decimal, List<Order>> sellOrdersForPrices = new Dictionary<decimal, List<Order>>();
-                foreach (Order order in Orders.Where(e => e.Portfolio == portfolio && e.Type != OrderTypes.Limit))
+                foreach (Order order in Orders.Where(e => e.Portfolio == portfolio && e.Direction == OrderDirections.Sell))
                 {
                     decimal price = order.Price;
                     if (order.Type == OrderTypes.Stop || order.Type == OrderTypes.StopLimit)
