@@ -350,8 +350,10 @@ namespace SyveFen.Chartingg
 						for (int iCandlePointer = 0; iCandlePointer <= Parameters.tickStep + 1; iCandlePointer++)
 						{
 							j--;
-							if (j < 0 || j > Data.Candles.Count - 1)
+							if (j < 0)
 								break;
+							if (j > Data.Candles.Count - 1)
+								continue;
 
 							Value item = series.GetValue(j);
 							if (item != null)
@@ -381,8 +383,10 @@ namespace SyveFen.Chartingg
 						for (int iCandlePointer = 0; iCandlePointer <= Parameters.tickStep + 1; iCandlePointer++)
 						{
 							j--;
-							if (j < 0 || j > Data.Candles.Count - 1)
+							if (j < 0)
 								break;
+							if (j > Data.Candles.Count - 1)
+								continue;
 
 							MaxMin maxMinInItem = additionalPanel.GetMaxMin(j);
 
