@@ -68,7 +68,10 @@ namespace SyveFen.Chartingg
         {
             // Layers are painted bottom to top, with the mouse layer last and so on top. The back
             // layer holds the copy of the main chart.
-            g.DrawImage(this.backLayer.Bitmap, new Point(0, 0));
+            lock (this.backLayer)
+            {
+                g.DrawImage(this.backLayer.Bitmap, new Point(0, 0));
+            }
             lock (this.drawingObjectsLayer)
             {
                 g.DrawImage(this.drawingObjectsLayer.Bitmap, new Point(0, 0));
