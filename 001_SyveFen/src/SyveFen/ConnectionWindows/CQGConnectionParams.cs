@@ -117,7 +117,8 @@ namespace SyveFen.ConnectionWindows
                 if (indServ != -1)
                 {
                     connector.Address = Host.Substring(0, indServ);
-                    connector.Port = Convert.ToInt32(Host.Substring(indServ + 1));
+                    if (int.TryParse(Host.Substring(indServ + 1), out var port))
+                        connector.Port = port;
                 }
                 else
                     connector.Address = Host;
