@@ -138,6 +138,7 @@ namespace SyveFen {
 						}
 
 						AsksLevelsCount = BidsLevelsCount = CumAsksVolume = CumBidsVolume = 0;
+						BestAsk = WorstAsk = BestBid = WorstBid = null;
 
 						var num = 0;
 						var num2 = 0;
@@ -200,9 +201,10 @@ namespace SyveFen {
 
 						MaxDepthVolume = num3;
 
-						// Drops crossed levels using the best prices computed above, so the cached
-						// best and worst entries may point at removed levels.
+						// Drops crossed levels using the best prices computed above, refreshing the
+						// best ask in between, so the cached worst ask may point at a removed level.
 						_asks.RemoveAll(e => e.price <= BestBidPrice);
+						BestAsk = _asks.Where(e => e.price != 0).OrderBy(e => e.price).FirstOrDefault();
 						_bids.RemoveAll(_eReturn);
 
 						if (!_ePWithMainBidAsk)
