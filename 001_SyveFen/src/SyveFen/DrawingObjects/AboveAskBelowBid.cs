@@ -788,6 +788,7 @@ namespace SyveFen.DrawingObjects
             if (receiverID != _bigTradesReceiver.ReceiverId)
                 return;
 
+            lock (_locker)
             try
             {
                 // Each reply replaces the previous statistics entirely, and High and Low start
@@ -980,6 +981,7 @@ namespace SyveFen.DrawingObjects
         private System.Windows.Forms.MouseEventArgs pressedPosition = null;
         public void DrawData(Graphics g)
         {
+            lock (_locker)
             try
             {
                 // Six columns, each 70 px wide, 420 px in all. In order they show AtBid with the
