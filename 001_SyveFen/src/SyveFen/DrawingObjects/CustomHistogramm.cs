@@ -826,7 +826,7 @@ namespace SyveFen.DrawingObjects
                         // left half, aligned right.
                         width2 = -width2;
                         _format = StringRightFormat;
-                        rect = new Rectangle(PosCL, line, posHists / 2, height1);
+                        rect = new Rectangle(axiz - posHists / 2, line, posHists / 2, height1);
                         histRect = new Rectangle(new Point(axiz - width2, line), size);
                     }
                 }
