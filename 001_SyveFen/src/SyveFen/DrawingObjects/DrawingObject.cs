@@ -303,7 +303,8 @@ public partial class DrawingObject
 		{
 		}
 		double totalSeconds = timeSpan.TotalSeconds;
-		double num = (double)((int)totalSeconds / Data.Candles.Count);
+		// A mean under one second is raised to 1, so the divisions below stay finite.
+		double num = (double)Math.Max(1, (int)totalSeconds / Data.Candles.Count);
 		if (time > Data.Candles[Data.Candles.Count - 1].BeginTime)
 		{
 			double totalSeconds2 = (time - Data.Candles[Data.Candles.Count - 1].BeginTime).TotalSeconds;
@@ -374,6 +375,10 @@ public partial class DrawingObject
 			new Point(axisX + 7, y + num2)
 		};
 		g.FillPolygon(filBrush, points2);
+		if (outLinePen != null)
+		{
+			g.DrawPolygon(outLinePen, points);
+		}
 		Rectangle layoutRectangle = new Rectangle(points2[1], new Size(Convert.ToInt32(sizeF.Width) + 7, 2 * num2));
 		g.DrawString(curPriceTxt, Parameters.titleFont, txtBrush, layoutRectangle, stringAxisFormat);
 	}
