@@ -109,10 +109,15 @@ namespace SyveFen.DrawingObjects
 				// alpha 100 of 255 so the new price stands out.
 				if ((modificationRequested || Pressed))
 				{
+					brush.Dispose();
+					textBrush.Dispose();
+					textPen.Dispose();
 					brush = new SolidBrush(System.Drawing.Color.FromArgb(100, tempColor));
 					textBrush = new SolidBrush(System.Drawing.Color.FromArgb(100, _textColor));
 					textPen = new Pen(textBrush);
 				}
+                try
+                {
                 string priceLabel = GetPriceString(_price);
                 string modifiedPriceLabel = GetPriceString(_modifiedPrice);
                 priceY = Coordinates.GetRowY(Convert.ToInt32(_price), false);
@@ -132,7 +137,8 @@ namespace SyveFen.DrawingObjects
 				
                 // The line and the move area start at the price axis and end at the same point, so
                 // the volume offset is removed from their left edge.
-                g.DrawLine(new Pen(tempColor), ПравыйНижнийУгол.X, priceY, ПравыйНижнийУгол.X - width + additionalWidthFromVolume, priceY);
+                using (var linePen = new Pen(tempColor))
+                g.DrawLine(linePen, ПравыйНижнийУгол.X, priceY, ПравыйНижнийУгол.X - width + additionalWidthFromVolume, priceY);
                 _moveAreaRect = new Rectangle(ПравыйНижнийУгол.X - width + additionalWidthFromVolume, priceY - 2, width - additionalWidthFromVolume, 4);
                 // From right to left the marker is laid out as a 70-pixel label, a 25-pixel
                 // quantity box and a 14-pixel cancel box, all 14 pixels high and centred on the
@@ -167,7 +173,8 @@ namespace SyveFen.DrawingObjects
                 {
                     НарисоватьЦенуНаОси(modifiedPriceLabel, modifiedPriceY, textPen, textBrush, brush, g,
 						ПравыйНижнийУгол.X, StringAxisFormat);
-		            g.DrawLine(new Pen(tempColor), ПравыйНижнийУгол.X, modifiedPriceY, ПравыйНижнийУгол.X - 90, modifiedPriceY);
+		            using (var linePen = new Pen(tempColor))
+		            g.DrawLine(linePen, ПравыйНижнийУгол.X, modifiedPriceY, ПравыйНижнийУгол.X - 90, modifiedPriceY);
 		            // The copy drawn at the dragged price keeps the x positions of the label and
 		            // quantity boxes and moves only their rows.
 		            rect.Y = rect1.Y = modifiedPriceY - 7;
@@ -177,6 +184,13 @@ namespace SyveFen.DrawingObjects
                     g.FillRectangle(brush, rect1);
                     g.DrawRectangle(textPen, rect1);
                     g.DrawString(xx.ToString(), Parameters.OrderFont, textBrush, rect1, FormatSF);
+                }
+                }
+                finally
+                {
+                    brush.Dispose();
+                    textBrush.Dispose();
+                    textPen.Dispose();
                 }
             }
             catch (Exception ex)
