@@ -255,13 +255,16 @@ namespace SyveFen.DrawingObjects
 				if (!_tradingManager.CheckAllowingToOpenPosition("Невозможно закрыть позицию"))
 					return true;
 
-				// Exceptions from ClosePosition are swallowed, and _inGrip is cleared either way.
+				// Exceptions from ClosePosition are logged, and _inGrip is cleared either way.
 				try
 				{
 					this.LogInfo($"Close: {Position}");
 					_tradingManager.ClosePosition(Position);
 				}
-				catch {}
+				catch (Exception exc)
+				{
+					this.LogError(String.Empty, exc);
+				}
 
 				_inGrip = false;
 				
