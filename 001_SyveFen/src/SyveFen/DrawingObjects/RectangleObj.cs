@@ -183,8 +183,8 @@ namespace SyveFen.DrawingObjects
 
                 // The bar indexes are clamped to the candle list so a rectangle reaching past
                 // either end still reads a valid open and close.
-                int kk = Data.Candles[Math.Max(FirstPos, 0)].Open;
-                int cc = Data.Candles[Math.Min(SecondPos, Data.Candles.Count - 1)].Close;
+                int kk = Data.Candles[Math.Min(Math.Max(FirstPos, 0), Data.Candles.Count - 1)].Open;
+                int cc = Data.Candles[Math.Max(Math.Min(SecondPos, Data.Candles.Count - 1), 0)].Close;
 
                 StartX = Coordinates.GetColumnCenter(FirstPos, false);
                 // SecondPos + 1 makes the right edge the end of the last bar, so a one-bar
