@@ -84,7 +84,7 @@ namespace SyveFen.Indicators.OtherIndicatorsSource
                 {
                     this.DataSerieses[0].Values[barIndex] = new Value
                     {
-                        value = Candles[barIndex].OI,
+                        value = currOI,
                         Color = ((OpenInterestIndicatorSettings)Settings).Color
 
                     };
