@@ -143,6 +143,8 @@ namespace SyveFen.NewTape
             EBidAskColumnWidth = settings.EBidAskColumnWidth;
             FIcebergsColumnWidth = settings.FIcebergsColumnWidth;
             GAverageColumnWidth = settings.GAverageColumnWidth;
+            G1MMColumnWidth = settings.G1MMColumnWidth;
+            H1ShowMMColumn = settings.H1ShowMMColumn;
             // PriceDigits clamps at zero, so -3 becomes 0 here.
             PriceDigits = settings.PriceDigits;
             ShowMilliseconds = settings.ShowMilliseconds;
