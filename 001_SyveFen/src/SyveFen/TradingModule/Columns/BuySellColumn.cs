@@ -280,6 +280,8 @@ namespace SyveFen.TradingModule.Columns {
 								_latestAskPrice = _bestask.price;
 							}
 						}
+						if (!_dictionary.ContainsKey(key))
+							_dictionary.Add(key, new Pair<int, DateTime>(0, DateTime.Now));
 						_dictionary[key].First += tick.Print.Volume;
 						found = true;
 					}
@@ -298,6 +300,8 @@ namespace SyveFen.TradingModule.Columns {
 								_latestBidPrice = _bestbid.price;
 							}
 						}
+						if (!_dictionary.ContainsKey(key))
+							_dictionary.Add(key, new Pair<int, DateTime>(0, DateTime.Now));
 						_dictionary[key].First += tick.Print.Volume;
 						found = true;
 					}
@@ -388,7 +392,8 @@ namespace SyveFen.TradingModule.Columns {
 			ButtonColor = ButtonColor;
 			ColumnColor = ColumnColor;
 			FontColor = FontColor;
-			ColumnColor = ColumnColor;
+			BestPriceColor = BestPriceColor;
+			ButtonFontColor = ButtonFontColor;
 			SelectionColor = SelectionColor;
 		}
 
