@@ -529,7 +529,8 @@ namespace SyveFen.TradingModule.Columns
             this.ButtonColor = this.ButtonColor;
             this.ColumnColor = this.ColumnColor;
             this.FontColor = this.FontColor;
-            this.ColumnColor = this.ColumnColor;
+            this.BestPriceColor = this.BestPriceColor;
+            this.ButtonFontColor = this.ButtonFontColor;
             this.SelectionColor = this.SelectionColor;
             this.HistogramColor = this.HistogramColor;
         }
@@ -564,9 +565,9 @@ namespace SyveFen.TradingModule.Columns
             DateTime dateTime = tim;
             dateTime = dateTime.AddMilliseconds((double) -dateTime.Millisecond);
             dateTime = dateTime.AddSeconds((double) -dateTime.Second);
-            // ResetInterval is a divisor here, so a value of 0 makes the modulo NaN and
-            // Convert.ToInt32 throws.
-            int num = Convert.ToInt32((dateTime - new DateTime()).TotalMinutes % (double) this.ResetInterval);
+            // ResetInterval is a divisor here, so a value of 0 skips the rounding and keeps the
+            // whole minute.
+            int num = this.ResetInterval == 0u ? 0 : Convert.ToInt32((dateTime - new DateTime()).TotalMinutes % (double) this.ResetInterval);
             return dateTime.AddMinutes((double) -num).AddMilliseconds((double) -dateTime.Millisecond).AddSeconds((double) -dateTime.Second);
         }
 
