@@ -39,6 +39,6 @@ namespace SyveFen.other
         /// <summary>
         /// Registered as decimal, so the getter unboxes the stored value as decimal.
         /// </summary>
-        public static readonly DependencyProperty ComissionProperty = DependencyProperty.Register("ComissionValue", typeof(decimal), typeof(ComissionData), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty ComissionProperty = DependencyProperty.Register("ComissionValue", typeof(decimal), typeof(ComissionData), new UIPropertyMetadata(default(decimal)));
     }
 }
