@@ -535,8 +535,8 @@ internal sealed class TapeViewModel : INotifyPropertyChanged
         return;
       // A replaced trade is matched by both ID and Time. All of its old rows, snapshots and
       // history entries are removed before the new version is added, so it is not counted twice.
-      this.fVolumesBuysCounters.RemoveAll((Predicate<BigTradeSnapshot>) (dx => dx.Id == e.ID && dx.Timestamp == e.Time));
-      this.fVolumesCounters.RemoveAll((Predicate<BigTradeSnapshot>) (dx => dx.Id == e.ID && dx.Timestamp == e.Time));
+      int removedSnapshots = this.fVolumesBuysCounters.RemoveAll((Predicate<BigTradeSnapshot>) (dx => dx.Id == e.ID && dx.Timestamp == e.Time));
+      removedSnapshots += this.fVolumesCounters.RemoveAll((Predicate<BigTradeSnapshot>) (dx => dx.Id == e.ID && dx.Timestamp == e.Time));
       IEnumerable<BigTradeViewModel> list = this.fItems.Where((Func<BigTradeViewModel, bool>) (dx => dx.ID == e.ID && dx.Parent.Time == e.Time)).ToList();
       foreach (BigTradeViewModel item in list)
         this.fItems.Remove(item);
@@ -550,6 +550,13 @@ internal sealed class TapeViewModel : INotifyPropertyChanged
         this.lastBigTrade = this.bTrades[this.bTrades.Count - 1];
       this.bTrades.Add(e);
       this.AddPrint(e, true);
+      if (removedSnapshots > 0 && e.Direction == TradeDirection.Buy)
+        this.fVolumesBuysCounters.Add(new BigTradeSnapshot(e));
+      if (removedSnapshots > 0 && e.Direction == TradeDirection.Sell)
+        this.fVolumesCounters.Add(new BigTradeSnapshot(e));
+      this.TotalBuys = this.fVolumesBuysCounters.Sum((Func<BigTradeSnapshot, int>) (dx => dx.CumulativeVolume));
+      this.TotalSells = this.fVolumesCounters.Sum((Func<BigTradeSnapshot, int>) (dx => dx.CumulativeVolume));
+      this.BuySellPower = (double) this.TotalSells / (this.TotalBuys + this.TotalSells);
     }
   }
 
