@@ -26,6 +26,7 @@ namespace TimeAndSales.Windows
         private readonly ChartHost _tapePanelControl;
         private readonly Random r = new Random();
         private SyveFen.Instrument instrument;
+        private volatile bool _closed;
 
         public BigTradesWindow(SyveFen.Instrument instrument)
         {
@@ -52,19 +53,19 @@ namespace TimeAndSales.Windows
                 InitializeComponent();
             _tapePanelControl = new ChartHost(this);
             FormsHost.Child = _tapePanelControl;
-            // Redraws run on a pool thread forever, requesting a panel refresh on the UI thread
+            // Redraws run on a pool thread until the window closes, requesting a panel refresh on the UI thread
             // about every 50 ms.
+            Closed += (s, e) => _closed = true;
             ThreadPool.QueueUserWorkItem(RefreshTape); 
         }
 
         void RefreshTape(object o)
         {
-            while (true)
+            while (!_closed)
             {
                 Thread.Sleep(50);
-                Dispatcher.GuiAsync(() => { _tapePanelControl.Refresh(); });
+                Dispatcher.GuiAsync(() => { if (!_closed) _tapePanelControl.Refresh(); });
             }
-            // ReSharper disable once FunctionNeverReturns
         }
     }
 }
