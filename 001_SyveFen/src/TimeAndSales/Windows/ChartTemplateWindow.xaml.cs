@@ -335,8 +335,12 @@ namespace TimeAndSales.Windows
             string templatesPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             templatesFolder = $@"{templatesPath}\Strategies\{System.IO.Path.GetFileName(SettingsStorage.RootFolder)}\Templates\Charts";
 
-            // Only the snapshot folder is created when missing; a missing template folder makes
-            // GetFiles throw from the constructor.
+            // Both the template and the snapshot folders are created when missing.
+            if (!Directory.Exists(templatesFolder))
+            {
+                Directory.CreateDirectory(templatesFolder);
+            }
+
             var tempatesList = Directory.GetFiles(templatesFolder);
 
             foreach (var filePename in tempatesList)
