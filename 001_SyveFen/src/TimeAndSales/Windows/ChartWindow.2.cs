@@ -124,7 +124,7 @@ namespace TimeAndSales.Windows
 				// Labels are refreshed only when the best ask price or size differs from the last
 				// shown pair, so depth updates that leave the top of book unchanged cause no UI
 				// work.
-				if (this.instrument.Dom.BestAsk.price != this.lastAskPrice || this.instrument.Dom.BestAsk.Volume != this.lastAskVolume)
+				if (this.instrument.Dom.BestAsk != null && (this.instrument.Dom.BestAsk.price != this.lastAskPrice || this.instrument.Dom.BestAsk.Volume != this.lastAskVolume))
 				{
 					this.lastAskPrice = this.instrument.Dom.BestAsk.price;
 					this.lastAskVolume = this.instrument.Dom.BestAsk.Volume;
