@@ -236,7 +236,15 @@ namespace TimeAndSales.Windows
                 Order order_cl = AppState.FeedRegistry.gpw(p);
                 SubmitOrder(order_cl);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                try
+                {
+                    Dialogs.dld(ex.Message, StringTable.aba(-1745232857),
+                                MessageBoxButton.OK, MessageBoxImage.Error);
+                }
+                catch { }
+            }
         }
 
         public void ModifyOrder(Order oldOrder, Order changes)
