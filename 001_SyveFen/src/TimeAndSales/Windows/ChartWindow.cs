@@ -656,6 +656,7 @@ namespace TimeAndSales.Windows
                 this.Resources.MergedDictionaries.Add(dict);
             }
             catch {
+                throw;
             }
         }
         
