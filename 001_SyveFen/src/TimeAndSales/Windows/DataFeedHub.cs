@@ -554,7 +554,7 @@ namespace TimeAndSales.Windows
                             if (tick.Time >= instrument.LastPos)
                                 instrument.AddTicks(new List<OBVENO.Types.Tick> { tick });
 
-                            return;
+                            continue;
                         }
 
                         instrument.OnNewTrade(trade);
@@ -818,8 +818,12 @@ namespace TimeAndSales.Windows
 
                 connector.RegisterOrder(order);
             }
-            catch
+            catch (Exception ex)
             {
+                lock (_sentOrders)
+                    _sentOrders.Remove(order);
+
+                OrdersRegisterFailed.SafeInvoke(ex.Message, order);
             }
         }
 
@@ -1408,7 +1412,7 @@ namespace TimeAndSales.Windows
         /// <summary>
         /// Trades are filed per portfolio with a commission, and the whole batch is also offered to
         /// every pending spread order. A spread order completes when TryFill returns a trade.
-        /// NewMyTrades and ProcessOrdersChanged listeners run while _portfolios is held.
+        /// NewMyTrades and ProcessOrdersChanged run after _portfolios is released.
         /// </summary>
         private void OnNewMyTrades(IEnumerable<MyTrade> myTrades, IDataFeedConnector connector)
         {
@@ -1423,10 +1427,11 @@ namespace TimeAndSales.Windows
                     }
                 }
 
+                var newTrades = new List<MyTrade>();
+                var filledOrders = new List<Order>();
+
                 lock (_portfolios)
                 {
-                    var newTrades = new List<MyTrade>();
-                    var filledOrders = new List<Order>();
 
                     foreach (var myTrade in myTrades)
                     {
@@ -1487,12 +1492,13 @@ namespace TimeAndSales.Windows
                             _pendingSpreadOrders.Remove(completedOrder);
                     }
 
-                    if (newTrades.Count != 0)
-                        NewMyTrades.SafeInvoke(newTrades);
-
-                    if (filledOrders.Count != 0)
-                        ProcessOrdersChanged(filledOrders);
                 }
+
+                if (newTrades.Count != 0)
+                    NewMyTrades.SafeInvoke(newTrades);
+
+                if (filledOrders.Count != 0)
+                    ProcessOrdersChanged(filledOrders);
             }
             catch (Exception ex)
             {
@@ -1582,7 +1588,7 @@ namespace TimeAndSales.Windows
                     if (order.Status() == OrderStatus.Placed)
                     {
                         if (order.Type == OrderTypes.Market)
-                            return;
+                            continue;
 
                         lock (_modifiedOrders)
                         {
@@ -1618,7 +1624,7 @@ namespace TimeAndSales.Windows
                             lock (_placedOrders)
                             {
                                 if (_placedOrders.Contains(order))
-                                    return;
+                                    continue;
 
                                 _placedOrders.Add(order);
                             }
