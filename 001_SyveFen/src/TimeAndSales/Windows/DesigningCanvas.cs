@@ -453,7 +453,7 @@ namespace TimeAndSales.Windows
 		{
 			DesigningCanvasSettings designingCanvasSettings = new DesigningCanvasSettings();
 			foreach (FrameworkElement frameworkElement in from fe in this.Children.OfType<FrameworkElement>()
-			where fe.Name != null
+			where !string.IsNullOrEmpty(fe.Name)
 			select fe)
 			{
 				DesigningCanvasElement designingCanvasElement = this.elementDesigns.TryGetValue(frameworkElement);
@@ -550,11 +550,11 @@ namespace TimeAndSales.Windows
 				// IsFrozen is held true while the Design* values are adjusted and cleared once the
 				// child is done, so edits made during this pass are marked on the design object.
 				designingCanvasElement.IsFrozen = true;
-				bool heightChanged = sizeInfo.HeightChanged;
+				bool heightChanged = sizeInfo.HeightChanged && Math.Abs(sizeInfo.PreviousSize.Height) >= double.Epsilon;
 				if (heightChanged)
 				{
 					// A previous size of zero means the first layout pass. A delta taken from it
-					// would shift every child by the whole canvas size, so the child is skipped.
+					// would shift every child by the whole canvas size, so the adjustment is skipped.
 					bool flag2 = Math.Abs(sizeInfo.PreviousSize.Height) < double.Epsilon;
 					if (flag2)
 					{
@@ -587,7 +587,7 @@ namespace TimeAndSales.Windows
 						}
 					}
 				}
-				bool widthChanged = sizeInfo.WidthChanged;
+				bool widthChanged = sizeInfo.WidthChanged && Math.Abs(sizeInfo.PreviousSize.Width) >= double.Epsilon;
 				if (widthChanged)
 				{
 					bool flag6 = Math.Abs(sizeInfo.PreviousSize.Width) < double.Epsilon;
@@ -635,16 +635,16 @@ namespace TimeAndSales.Windows
 					switch (e.Key)
 					{
 					case Key.Left:
-						System.Windows.Controls.Canvas.SetLeft(this.GetSelectedElement(), this.selectedLeft - 1.0);
+						System.Windows.Controls.Canvas.SetLeft(this.GetSelectedElement(), System.Windows.Controls.Canvas.GetLeft(this.GetSelectedElement()) - 1.0);
 						break;
 					case Key.Up:
-						System.Windows.Controls.Canvas.SetTop(this.GetSelectedElement(), this.selectedTop - 1.0);
+						System.Windows.Controls.Canvas.SetTop(this.GetSelectedElement(), System.Windows.Controls.Canvas.GetTop(this.GetSelectedElement()) - 1.0);
 						break;
 					case Key.Right:
-						System.Windows.Controls.Canvas.SetLeft(this.GetSelectedElement(), this.selectedLeft + 1.0);
+						System.Windows.Controls.Canvas.SetLeft(this.GetSelectedElement(), System.Windows.Controls.Canvas.GetLeft(this.GetSelectedElement()) + 1.0);
 						break;
 					case Key.Down:
-						System.Windows.Controls.Canvas.SetTop(this.GetSelectedElement(), this.selectedTop + 1.0);
+						System.Windows.Controls.Canvas.SetTop(this.GetSelectedElement(), System.Windows.Controls.Canvas.GetTop(this.GetSelectedElement()) + 1.0);
 						break;
 					}
 					// The cached corner is refreshed after every key, not only after arrow keys.
