@@ -43,6 +43,9 @@ namespace TimeAndSales.Windows
         /// </summary>
         private void OnOKClick(object sender, RoutedEventArgs e)
         {
+            if (!PortUpDown.Value.HasValue || !ClientIdUpDown.Value.HasValue)
+                return;
+
             if (_isConnect)
             {
                 // Owner must be set to a ConnectionsWindow before the dialog is shown, or this
@@ -60,7 +63,6 @@ namespace TimeAndSales.Windows
             else
             {
                 _params.Host = HostTextBox.Text;
-                // Value is int? and .Value throws if an up-down box was left empty.
                 _params.Port = PortUpDown.Value.Value;
                 _params.ClientID = ClientIdUpDown.Value.Value;
                 
