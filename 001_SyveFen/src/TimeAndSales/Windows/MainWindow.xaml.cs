@@ -929,6 +929,13 @@ namespace TimeAndSales.Windows
                         instrumentNames.Add(settings.instrument);
                     if (!layoutNameList.Contains(settings.LayoutName))
                         layoutNameList.Add(settings.LayoutName);
+                    if (settings.IsContinious)
+                    {
+                        var saved = AppState.Instruments.FirstOrDefault(x => x.Name == settings.instrument);
+                        var current = saved == null ? null : AppState.Instruments.FirstOrDefault(x => x.Class == saved.Class && x.IsCurrentCont);
+                        if (current != null && !instrumentNames.Contains(current.Name))
+                            instrumentNames.Add(current.Name);
+                    }
                 }
                 foreach (var settings in workspace.tickCharts)
                 {
