@@ -57,6 +57,7 @@ namespace TimeAndSales.Windows
                 case 2:
                     this.ItemList = (ListBox) target;
                     this.ItemList.SelectionChanged += delegate (object sender, SelectionChangedEventArgs args) {
+                        if (this.ItemList.SelectedItem == null) { return; }
                         if (this.ItemList.SelectedItem.ToString().Contains(StringTable.aba(-1745266139)))
                         {
                             this.DetailsHost.Content = new GeneralSettingsControl();
