@@ -43,6 +43,7 @@ namespace TimeAndSales.Windows
 		{
 			try
 			{
+				pauseRequested = false;
 				if (closeStoryboard != null)
 				{
 					closeStoryboard.Resume();
