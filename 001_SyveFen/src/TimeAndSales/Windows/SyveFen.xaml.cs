@@ -393,7 +393,11 @@ namespace TimeAndSales.Windows
                 // trip and set again after it.
                 var indicator2 = AppSession.GetFeedClient().Indicators.Load(AppSession.GetFeedClient().Indicators.Save(indicator), indicatorDataProvider);
                 indicator2.Panel = panelId;
-                indicator.Dispose();
+                if (indicator == previewIndicator)
+                {
+                    indicator.Dispose();
+                    previewIndicator = null;
+                }
                 // The two fixed ids mean "main chart" and "new panel". Any other id must name an
                 // existing panel; if none matches, the indicator is still listed but belongs to no
                 // panel.
