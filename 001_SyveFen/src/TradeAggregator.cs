@@ -94,28 +94,10 @@ public sealed class TradeAggregator
                     return;
                 }
 
-                // The first trade after a flush fixes the batch direction. A Between trade is
-                // classed by price against the current ask and bid, and it stays Between if the
-                // price falls strictly inside the spread.
+                // The first trade after a flush starts the batch.
                 if (_isBestPriceMove)
                 {
-                    _directionOfNew = data.Direction;
-                    _directionForCache = data.Direction;
-
-                    if (_directionForCache == TradeDirection.Between)
-                    {
-                        if (data.Price >= _bestPrice.Price)
-                        {
-                            _directionForCache = TradeDirection.Buy;
-                        }
-                        else if (data.Price <= _bestAskClone.Price)
-                        {
-                            _directionForCache = TradeDirection.Sell;
-                        }
-                    }
-
-                    _isBestPriceMove = false;
-                    _topMarketDepthTime = data.Time;
+                    StartBatch(data);
                 }
                 else if (_directionOfNew != data.Direction ||
                     _directionForCache == TradeDirection.Buy && data.Price < _previousTradePrice ||
@@ -135,9 +117,11 @@ public sealed class TradeAggregator
                         _bestBidClone.Volume = Math.Max(_bestAskClone.Volume - 100, 0);
                     }
 
-                    // The triggering trade is flushed as part of the previous run, then added
-                    // below as the first trade of the new run.
+                    // The previous run is flushed without the triggering trade, which starts the
+                    // new run and is added below as its first trade.
                     FlushTrades();
+
+                    StartBatch(data);
                 }
 
                 _ticks.Add(data);
@@ -156,6 +140,31 @@ public sealed class TradeAggregator
         }
     }
 
+
+    /// <summary>
+    /// The first trade of a batch fixes its direction. A Between trade is classed by price against
+    /// the current ask and bid, and it stays Between if the price falls strictly inside the spread.
+    /// </summary>
+    private void StartBatch(UniversalMarketData data)
+    {
+        _directionOfNew = data.Direction;
+        _directionForCache = data.Direction;
+
+        if (_directionForCache == TradeDirection.Between)
+        {
+            if (data.Price >= _bestPrice.Price)
+            {
+                _directionForCache = TradeDirection.Buy;
+            }
+            else if (data.Price <= _bestAskClone.Price)
+            {
+                _directionForCache = TradeDirection.Sell;
+            }
+        }
+
+        _isBestPriceMove = false;
+        _topMarketDepthTime = data.Time;
+    }
 
     private void AddBestPrice(UniversalMarketData data)
     {
