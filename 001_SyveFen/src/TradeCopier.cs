@@ -770,6 +770,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 		{
 			return;
 		}
+		Order order;
 		lock (sentOrders)
 		{
 			// Only one sync order per security is in flight at a time. While one is outstanding,
@@ -788,8 +789,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 				LoggerHelper.LogInfo(this, Resources.ShouldSendOrderButOtherTransactedOrdersForTheSameSecurity, new object[] { security });
 				return;
 			}
-		}
-		Order order = new Order
+		order = new Order
 		{
 			Portfolio = FollowerPortfolio,
 			Security = security,
@@ -797,8 +797,6 @@ public sealed class TradeCopier : INotifyPropertyChanged
 			Direction = ((quantity > 0) ? OrderDirections.Buy : OrderDirections.Sell),
 			QuantityToFill = Math.Abs(quantity)
 		};
-		lock (sentOrders)
-		{
 			sentOrders.Add(order);
 		}
 		AppSession.GetFeedClient().RegisterOrder(order);
@@ -824,7 +822,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 		{
 			foreach (Position item in waitingPositions)
 			{
-				Instrument2 loaded = instruments[item.Security];
+				Instrument2 loaded = instruments.TryGetValue(item.Security);
 				if (instrument == loaded)
 				{
 					list.Add(item);
@@ -842,7 +840,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 		{
 			foreach (Order item3 in waitingOrders)
 			{
-				Instrument2 loaded2 = instruments[item3.Security];
+				Instrument2 loaded2 = instruments.TryGetValue(item3.Security);
 				if (instrument == loaded2)
 				{
 					list2.Add(item3);
@@ -860,7 +858,7 @@ public sealed class TradeCopier : INotifyPropertyChanged
 		{
 			foreach (Security item5 in waitingSecurities)
 			{
-				Instrument2 loaded3 = instruments[item5];
+				Instrument2 loaded3 = instruments.TryGetValue(item5);
 				if (instrument == loaded3)
 				{
 					list3.Add(item5);
