@@ -283,7 +283,7 @@ internal sealed class TradePrintsViewModel : INotifyPropertyChanged
         // Dates are entered in the instrument's local time and shifted back by its offset for the
         // request; the result arrives through DataSourceOnCandleUpdate, which re-enables the
         // controls.
-        instrument.RequestHistory(startDate.AddHours(-instrument.TimeZoneOffset), endDate.AddHours(-instrument.TimeZoneOffset), eventHub.TrackedIndex);
+        instrument.RequestHistory(startDate == DateTime.MinValue ? startDate : startDate.AddHours(-instrument.TimeZoneOffset), endDate.AddHours(-instrument.TimeZoneOffset), eventHub.TrackedIndex);
     }
 
     #endregion
@@ -501,10 +501,10 @@ internal sealed class TradePrintsViewModel : INotifyPropertyChanged
     // ReSharper disable once UnusedParameter.Local
     private void DataSourceOnCandleUpdate(Candle candleUpdate, int arg2)
     {
-        // The history result replaces both the custom and the displayed candle at the current
+        // The history result replaces the custom candle unscaled and is displayed at the current
         // scale.
         var scaledCandle = candleUpdate.ScaleIt(priceScale, false);
-        customPeriodCandle = scaledCandle;
+        customPeriodCandle = candleUpdate;
         candle = scaledCandle;
         // If the loaded data ends within 60 seconds of the instrument's last time, live ticks
         // continue it.
