@@ -88,10 +88,10 @@ public sealed class TradeSession
         int num = 0;
         // Starting one day past the session end and stepping back a day minus a millisecond each
         // time, every day that has a working session moves startTime earlier. With days = 3, three
-        // working sessions are counted and weekends are skipped. The loop only ends after that
-        // many sessions are found.
+        // working sessions are counted and weekends are skipped. Unless no session was found above,
+        // the loop only ends after that many sessions are found.
         DateTime dateTime = endTime.AddDays(1.0);
-        while (num < days)
+        while (workingDateTime != null && num < days)
         {
             dateTime = dateTime.AddDays(-1.0).AddMilliseconds(-1.0);
             Tuple<DateTime, DateTime> workingDateTime2 = instrument.Exchange.GetWorkingDateTime(dateTime, true);
