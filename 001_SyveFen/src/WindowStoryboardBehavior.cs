@@ -26,14 +26,12 @@ internal sealed class WindowStoryboardBehavior : Behavior<Window>
     {
         if (Storyboard != null)
             Storyboard.Resume(AssociatedObject);
-        MessageBox.Show("Work");
     }
 
     void ConFocus(object sender, RoutedEventArgs e)
     {
         if (Storyboard != null)
             Storyboard.Pause(AssociatedObject);
-        MessageBox.Show("Work2");
     }
 
     private void OnWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -49,6 +47,6 @@ internal sealed class WindowStoryboardBehavior : Behavior<Window>
         AssociatedObject.Closing -= this.OnWindowClosing;
         this.Storyboard.Completed += (s, args) => AssociatedObject.Close();
         // Pause and Resume find this storyboard by the same window.
-        this.Storyboard.Begin(AssociatedObject);
+        this.Storyboard.Begin(AssociatedObject, true);
     }
 }
