@@ -124,4 +124,19 @@ internal sealed class XorStream : Stream
     {
         this.InnerStream().SetLength(value);
     }
+
+    protected override void Dispose(bool disposing)
+    {
+        try
+        {
+            if (disposing && this.innerStream != null)
+            {
+                this.innerStream.Dispose();
+            }
+        }
+        finally
+        {
+            base.Dispose(disposing);
+        }
+    }
 }
