@@ -21,6 +21,7 @@ namespace OBVENO.BlackwoodConnector
 		private readonly Dictionary<int, long> _modifications = new Dictionary<int, long>();
 		private readonly Dictionary<int, long> _intermediateIds = new Dictionary<int, long>();
 		private readonly MarketDepthCache _depthsStorage = new MarketDepthCache();
+		private readonly HashSet<string> _marketDataCodes = new HashSet<string>();
 		private readonly object _sync = new object();
 		private BWSession _session;
 		private bool _isOrdersConnected;
@@ -293,6 +294,8 @@ namespace OBVENO.BlackwoodConnector
 				stock.OnLevel1Update3 += CastMessage;
 				stock.OnInfo3 += CastMessage;
 				stock.OnTrade3 += CastMessage;
+				lock (_marketDataCodes)
+					_marketDataCodes.Add(security.Code);
 				stock.Subscribe();
 			}
 
@@ -315,6 +318,8 @@ namespace OBVENO.BlackwoodConnector
 			{
 				// Price and best bid/ask share one subscription, so removing either one stops
 				// both.
+				lock (_marketDataCodes)
+					_marketDataCodes.Remove(security.Code);
 				stock.Unsubscribe();
 				stock.OnSymbolDataUpdate3 -= CastMessage;
 				stock.OnLevel1Update3 -= CastMessage;
@@ -429,7 +434,13 @@ namespace OBVENO.BlackwoodConnector
 				//отключаемся
 				var stock = _session.GetStock(symbol.Symbol);
 				stock.OnSymbolDataUpdate3 -= CastMessage;
-				stock.Unsubscribe();
+
+				bool isMarketData;
+				lock (_marketDataCodes)
+					isMarketData = _marketDataCodes.Contains((string) symbol.Symbol);
+
+				if (!isMarketData)
+					stock.Unsubscribe();
 
 				RaiseSearchSecuritiesResult(filter, null, new[] { security });
 			}
