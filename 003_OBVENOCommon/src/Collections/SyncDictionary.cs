@@ -97,7 +97,7 @@ namespace OBVENO.Common.Collections
             get
             {
                 lock (_syncRoot)
-                    return _items.Keys;
+                    return new List<TKey>(_items.Keys);
             }
         }
 
@@ -109,7 +109,7 @@ namespace OBVENO.Common.Collections
             get
             {
                 lock (_syncRoot)
-                    return _items.Values;
+                    return new List<TValue>(_items.Values);
             }
         }
 
@@ -208,7 +208,7 @@ namespace OBVENO.Common.Collections
         public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
         {
             lock (_syncRoot)
-                return _items.GetEnumerator();
+                return new List<KeyValuePair<TKey, TValue>>(_items).GetEnumerator();
         }
 
         #endregion
