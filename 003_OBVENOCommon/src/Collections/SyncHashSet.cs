@@ -241,7 +241,7 @@ namespace OBVENO.Common.Collections
         public IEnumerator<T> GetEnumerator()
         {
             lock (_syncRoot)
-                return _items.GetEnumerator();
+                return new List<T>(_items).GetEnumerator();
         }
 
         #endregion
