@@ -101,14 +101,20 @@ namespace OBVENO.Common.Collections
                 // Set under disposeLock so Suspend, Resume and Refresh cannot flip the flag
                 // partway through the batch.
                 this.isSupressNotification = true;
-                foreach (var item in items)
+                try
                 {
-                    this.InsertItem(this.Count, item);
+                    foreach (var item in items)
+                    {
+                        this.InsertItem(this.Count, item);
+                    }
+                }
+                finally
+                {
+                    // Turns notification back on even if it was suspended before the call, so a batch
+                    // ends any earlier Suspend.
+                    this.isSupressNotification = false;
                 }
 
-                // Turns notification back on even if it was suspended before the call, so a batch
-                // ends any earlier Suspend.
-                this.isSupressNotification = false;
                 this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             }
         }
@@ -122,12 +128,18 @@ namespace OBVENO.Common.Collections
             lock (this.disposeLock)
             {
                 this.isSupressNotification = true;
-                foreach (var item in items)
+                try
                 {
-                    base.Remove(item);
+                    foreach (var item in items)
+                    {
+                        base.Remove(item);
+                    }
+                }
+                finally
+                {
+                    this.isSupressNotification = false;
                 }
 
-                this.isSupressNotification = false;
                 this.OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             }
         }
