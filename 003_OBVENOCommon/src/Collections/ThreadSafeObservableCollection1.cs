@@ -45,8 +45,8 @@ namespace OBVENO.Common.Collections
         private readonly object syncRoot = new object();
 
         /// <summary>
-        /// Exists only while changes are waiting; created by Synchronize and disposed by FlushQueue
-        /// when a tick finds the queue empty.
+        /// Exists only while changes are waiting; created by Synchronize, or by FlushQueue when
+        /// changes arrived during a flush, and disposed by FlushQueue when a tick finds the queue empty.
         /// </summary>
         private Timer timer;
 
@@ -122,22 +122,28 @@ namespace OBVENO.Common.Collections
         #region Implementation of ICollection
 
         /// <summary>
-        /// items is changed without taking syncRoot, so concurrent writers on several threads are
-        /// not coordinated with each other.
+        /// items is changed under syncRoot, so writers on several threads are applied one at a
+        /// time.
         /// </summary>
         public virtual void Add(T item)
         {
-            this.items.Add(item);
-            this.Synchronize(new PendingChange(MessageType.Add, item));
+            lock (this.syncRoot)
+            {
+                this.items.Add(item);
+                this.Synchronize(new PendingChange(MessageType.Add, item));
+            }
         }
 
         public virtual bool Remove(T item)
         {
             // The Remove message is queued even when the item was not found; a message for a
             // missing item then removes nothing from itemsTemp.
-            bool success = this.items.Remove(item);
-            this.Synchronize(new PendingChange(MessageType.Remove, item));
-            return success;
+            lock (this.syncRoot)
+            {
+                bool success = this.items.Remove(item);
+                this.Synchronize(new PendingChange(MessageType.Remove, item));
+                return success;
+            }
         }
 
         int IList.Add(object value)
@@ -155,8 +161,11 @@ namespace OBVENO.Common.Collections
 
         public virtual void Clear()
         {
-            this.items.Clear();
-            this.Synchronize(new PendingChange(MessageType.Clear));
+            lock (this.syncRoot)
+            {
+                this.items.Clear();
+                this.Synchronize(new PendingChange(MessageType.Clear));
+            }
         }
 
         int IList.IndexOf(object value)
@@ -248,16 +257,22 @@ namespace OBVENO.Common.Collections
 
         public void Insert(int index, T item)
         {
-            this.items.Insert(index, item);
-            this.Synchronize(new PendingChange(MessageType.Insert, index, item));
+            lock (this.syncRoot)
+            {
+                this.items.Insert(index, item);
+                this.Synchronize(new PendingChange(MessageType.Insert, index, item));
+            }
         }
 
         public void RemoveAt(int index)
         {
-            this.items.RemoveAt(index);
-            // Only the index is queued; ProcessMessage reads the item from itemsTemp when it is
-            // applied.
-            this.Synchronize(new PendingChange(MessageType.RemoveAt, index, default(T)));
+            lock (this.syncRoot)
+            {
+                this.items.RemoveAt(index);
+                // Only the index is queued; ProcessMessage reads the item from itemsTemp when it is
+                // applied.
+                this.Synchronize(new PendingChange(MessageType.RemoveAt, index, default(T)));
+            }
         }
 
         object IList.this[int index]
@@ -295,7 +310,8 @@ namespace OBVENO.Common.Collections
 
         /// <summary>
         /// Off the GUI thread the change is queued and a timer is started if none is running; on
-        /// the GUI thread, or with no dispatcher, it is applied at once.
+        /// the GUI thread it is applied at once unless earlier changes are still waiting, and with
+        /// no dispatcher it is applied at once.
         /// </summary>
         private void Synchronize(PendingChange message)
         {
@@ -334,6 +350,15 @@ namespace OBVENO.Common.Collections
             }
             else
             {
+                lock (this.syncRoot)
+                {
+                    if (this.dispatcher != null && (this.queue.Count > 0 || this.isFlushing || this.timer != null))
+                    {
+                        this.queue.Enqueue(message);
+                        return;
+                    }
+                }
+
                 this.ProcessMessage(message);
             }
         }
@@ -441,6 +466,10 @@ namespace OBVENO.Common.Collections
                     // Cleared under the lock so Synchronize and the next tick see a consistent
                     // flag.
                     this.isFlushing = false;
+                    if (this.queue.Count > 0 && this.timer == null)
+                    {
+                        this.timer = new Timer(this.FlushQueue, null, this.messagePublicationFrequency, this.messagePublicationFrequency);
+                    }
                 }
                 finally
                 {
