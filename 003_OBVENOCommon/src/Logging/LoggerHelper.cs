@@ -21,6 +21,11 @@ namespace OBVENO.Common.Logging
 		/// </summary>
 		private static readonly ConcurrentDictionary<object, ILog> _loggersCollection = new ConcurrentDictionary<object, ILog>();
 
+		/// <summary>
+		/// Level that SetLoggerLevel last gave each logger, by logger name.
+		/// </summary>
+		private static readonly ConcurrentDictionary<string, Level> _appliedLevels = new ConcurrentDictionary<string, Level>();
+
 		#endregion
 
 		#region Public methods
@@ -159,6 +164,7 @@ namespace OBVENO.Common.Logging
 					logger.Level = Level.Info;
 					break;
 			}
+			_appliedLevels[logger.Name] = logger.Level;
 		}
 
 		#endregion
@@ -178,10 +184,13 @@ namespace OBVENO.Common.Logging
 				loggerSource.LoggingSettingsChanged += () =>
 				{
 					// The cached entry is dropped and replaced so the next call picks up the new
-					// name and level. log4net returns the same logger for the same name, so the
-					// level check in SetLoggerLevel may keep the previously set level.
+					// name and level. log4net returns the same logger for the same name, so a level
+					// that SetLoggerLevel gave it is cleared first; a level from configuration is kept.
 					DisposeLogger(loggerSource);
 					var logImpl = (LogImpl)LogManager.GetLogger(loggerSource.ToString());
+					var logger = (log4net.Repository.Hierarchy.Logger)logImpl.Logger;
+					if (_appliedLevels.TryGetValue(logger.Name, out var applied) && applied == logger.Level)
+						logger.Level = null;
 					SetLoggerLevel(logImpl, loggerSource.LoggingLevel);
 					_loggersCollection[loggerSource] = logImpl;
 				};
