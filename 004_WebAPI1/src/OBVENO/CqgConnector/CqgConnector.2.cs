@@ -1029,7 +1029,12 @@ namespace Obveno.CqgConnector
         {
             var order = _ordersExtIndex.TryGetValue(val.request_id);
             if (order != null)
-                OnOrderArrived(order, string.Format(Ccs.el, val.reject_code, val.text_message), _ordersToAdd.Remove(order));
+            {
+                bool isNew;
+                lock (_ordersToAdd)
+                    isNew = _ordersToAdd.Remove(order);
+                OnOrderArrived(order, string.Format(Ccs.el, val.reject_code, val.text_message), isNew);
+            }
             else
                 this.LogError(Ccs.fz, val.request_id, val.reject_code, val.text_message);
         }
@@ -1098,7 +1103,9 @@ namespace Obveno.CqgConnector
             if (os != 0)
                 order.State = os;
 
-            OnOrderArrived(order, null, hasChanges || _ordersToAdd.Remove(order));
+            lock (_ordersToAdd)
+                hasChanges = hasChanges || _ordersToAdd.Remove(order);
+            OnOrderArrived(order, null, hasChanges);
         }
 
         /// <summary>
@@ -1468,7 +1475,7 @@ namespace Obveno.CqgConnector
             }
             catch (Exception exception)
             {
-                OnOrderArrived(order, exception.Message, true);
+                OnOrderArrived(order, exception.Message, false);
             }
         }
 
@@ -1497,7 +1504,8 @@ namespace Obveno.CqgConnector
                 // The ExtId doubles as request id and cl_order_id, so both rejects and statuses
                 // map back to this order.
                 order.ExtId = CqgMsgHelper.GetNextIndex();
-                _ordersToAdd.Add(order);
+                lock (_ordersToAdd)
+                    _ordersToAdd.Add(order);
                 // The order is indexed before sending, so a reply that arrives immediately on the
                 // listener thread finds it.
                 _ordersExtIndex.SafeGet(order.ExtId, id => order);
@@ -1574,7 +1582,8 @@ namespace Obveno.CqgConnector
 
                 var reqId = CqgMsgHelper.GetNextIndex();
                 neworder.ExtId = (long)reqId;
-                _ordersToAdd.Add(neworder);
+                lock (_ordersToAdd)
+                    _ordersToAdd.Add(neworder);
                 _ordersExtIndex.SafeGet(neworder.ExtId, id => neworder);
 
                 var qMsg = new ClientMsg();
