@@ -783,7 +783,7 @@ namespace OBVENO.CqgConnector
                                                                                 {
                                                                                     portfolio.Data = data.account_id;
                                                                                     portfolio.Currency = collateralStatus.currency.ConvertCurrency();
-                                                                                    portfolio.ClosedPnL = (decimal)collateralStatus.total_margin;
+                                                                                    this.LogDebug("Account {0} total margin {1}", accountId, collateralStatus.total_margin);
                                                                                     portfolio.OpenPnL = (decimal)collateralStatus.ote;
                                                                                 });
             }
