@@ -102,7 +102,7 @@ namespace WebAPI
       {
         // No-op when the requested state already holds, so setting Specified to true keeps an
         // existing value instead of overwriting it with false.
-        if (value == (_is_most_active == null)) return;
+        if (value == (_is_most_active != null)) return;
         // Setting true on an unset field stores the getter's default (false), so the field then
         // serializes as an explicit false; setting false clears it to null and drops it from the
         // wire.
@@ -138,7 +138,7 @@ namespace WebAPI
       get { return _last_trading_date != null; }
       set
       {
-        if (value == (_last_trading_date == null)) return;
+        if (value == (_last_trading_date != null)) return;
         // Same pattern as is_most_active: turning Specified on with no value stores 0, which is
         // then sent explicitly.
         _last_trading_date = value ? this.last_trading_date : (long?)null;
@@ -168,7 +168,7 @@ namespace WebAPI
       get { return _first_notice_date != null; }
       set
       {
-        if (value == (_first_notice_date == null)) return;
+        if (value == (_first_notice_date != null)) return;
         _first_notice_date = value ? this.first_notice_date : (long?)null;
       }
     }
@@ -197,7 +197,7 @@ namespace WebAPI
       get { return _underlying_contract_symbol != null; }
       set
       {
-        if (value == (_underlying_contract_symbol == null)) return;
+        if (value == (_underlying_contract_symbol != null)) return;
         // Turning Specified on with no value stores the empty string, which is then serialized as
         // a present, empty field.
         _underlying_contract_symbol = value ? this.underlying_contract_symbol : null;
@@ -229,7 +229,7 @@ namespace WebAPI
       get { return _margin_style != null; }
       set
       {
-        if (value == (_margin_style == null)) return;
+        if (value == (_margin_style != null)) return;
         _margin_style = value ? this.margin_style : (uint?)null;
       }
     }
@@ -271,7 +271,7 @@ namespace WebAPI
       get { return _mic != null; }
       set
       {
-        if (value == (_mic == null)) return;
+        if (value == (_mic != null)) return;
         _mic = value ? this.mic : null;
       }
     }
@@ -311,7 +311,7 @@ namespace WebAPI
       get { return _delay != null; }
       set
       {
-        if (value == (_delay == null)) return;
+        if (value == (_delay != null)) return;
         _delay = value ? this.delay : (long?)null;
       }
     }
@@ -371,7 +371,7 @@ namespace WebAPI
       get { return _tick_sizes_by_dte_id != null; }
       set
       {
-        if (value == (_tick_sizes_by_dte_id == null)) return;
+        if (value == (_tick_sizes_by_dte_id != null)) return;
         _tick_sizes_by_dte_id = value ? this.tick_sizes_by_dte_id : (uint?)null;
       }
     }
