@@ -57,7 +57,7 @@ namespace WebAPI
       {
         // Does nothing when the requested state already holds, so setting true keeps any existing
         // value.
-        if (value == (_is_primary == null)) 
+        if (value == (_is_primary != null)) 
           return;
         // Turning it on stores the current getter value (false if unset); turning it off clears
         // the value.
