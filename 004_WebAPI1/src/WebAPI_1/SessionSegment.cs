@@ -37,7 +37,7 @@ namespace WebAPI
       {
         // Returns early when the state already matches, so an existing value survives setting true
         // again.
-        if (value == (_deleted == null)) 
+        if (value == (_deleted != null)) 
           return;
         _deleted = value ? this.deleted : (bool?)null;
       }
@@ -64,7 +64,7 @@ namespace WebAPI
       set 
       {
         // Setting Specified to true without a prior value stores 0, which will then be sent.
-        if (value == (_from_utc_time == null)) 
+        if (value == (_from_utc_time != null)) 
           return;
         _from_utc_time = value ? this.from_utc_time : (long?)null;
       }
@@ -92,7 +92,7 @@ namespace WebAPI
       get { return _to_utc_time != null; }
       set 
       {
-        if (value == (_to_utc_time == null)) 
+        if (value == (_to_utc_time != null)) 
           return;
         _to_utc_time = value ? this.to_utc_time : (long?)null;
       }
