@@ -164,7 +164,7 @@ namespace WebAPI
                 // no-op, so an existing value is never overwritten. Setting true on a cleared
                 // field stores the getter's default, 0, which then marks it present and sends an
                 // explicit zero on the wire.
-                if (value != (this._settlement_price == null))
+                if (value == (this._settlement_price == null))
                 {
                     this._settlement_price = value ? new int?(this.settlement_price) : null;
                 }
@@ -180,7 +180,7 @@ namespace WebAPI
             }
             set
             {
-                if (value != (this._volume == null))
+                if (value == (this._volume == null))
                 {
                     this._volume = value ? new ulong?(this.volume) : null;
                 }
@@ -196,7 +196,7 @@ namespace WebAPI
             }
             set
             {
-                if (value != (this._commodity_volume == null))
+                if (value == (this._commodity_volume == null))
                 {
                     this._commodity_volume = value ? new ulong?(this.commodity_volume) : null;
                 }
@@ -212,7 +212,7 @@ namespace WebAPI
             }
             set
             {
-                if (value != (this._trade_date == null))
+                if (value == (this._trade_date == null))
                 {
                     this._trade_date = value ? new long?(this.trade_date) : null;
                 }
@@ -228,7 +228,7 @@ namespace WebAPI
             }
             set
             {
-                if (value != (this._open_price == null))
+                if (value == (this._open_price == null))
                 {
                     this._open_price = value ? new int?(this.open_price) : null;
                 }
@@ -244,7 +244,7 @@ namespace WebAPI
             }
             set
             {
-                if (value != (this._high_price == null))
+                if (value == (this._high_price == null))
                 {
                     this._high_price = value ? new int?(this.high_price) : null;
                 }
@@ -260,7 +260,7 @@ namespace WebAPI
             }
             set
             {
-                if (value != (this._low_price == null))
+                if (value == (this._low_price == null))
                 {
                     this._low_price = value ? new int?(this.low_price) : null;
                 }
@@ -276,7 +276,7 @@ namespace WebAPI
             }
             set
             {
-                if (value != (this._close_price == null))
+                if (value == (this._close_price == null))
                 {
                     this._close_price = value ? new int?(this.close_price) : null;
                 }
@@ -292,7 +292,7 @@ namespace WebAPI
             }
             set
             {
-                if (value != (this._open_interest == null))
+                if (value == (this._open_interest == null))
                 {
                     this._open_interest = value ? new uint?(this.open_interest) : null;
                 }
@@ -308,7 +308,7 @@ namespace WebAPI
             }
             set
             {
-                if (value != (this._commodity_open_interest == null))
+                if (value == (this._commodity_open_interest == null))
                 {
                     this._commodity_open_interest = value ? new uint?(this.commodity_open_interest) : null;
                 }
