@@ -515,10 +515,9 @@ internal static class FeedMappingExtensions
 		{
 			throw new InvalidOperationException("Order doesnt contain expire date");
 		}
-		// Formatting a DateTime? with "{0}" uses the current culture's default date and time
-		// pattern, including the time part. GetExpireTime reads it back with DateTime.Parse under
-		// the same culture.
-		return new ExpireDate(string.Format("{0}", @this.ExpiryDate));
+		// The expiry is sent as a FIX local market date, yyyyMMdd, with no time part and no
+		// dependence on the current culture.
+		return new ExpireDate(@this.ExpiryDate.Value.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
 	}
 
 	public static string GetExecutionSecurityKey(this ExecutionReport @this)
@@ -550,11 +549,11 @@ internal static class FeedMappingExtensions
 
 	public static DateTime? GetExpireTime(this ExecutionReport @this)
 	{
-		// Null is returned only when both TimeInForce and ExpireDate are absent. Otherwise the
-		// switch reads TimeInForce.
-		if (!@this.IsSetTimeInForce() && !@this.IsSetExpireDate())
+		// Without TimeInForce, ExpireDate is read when present and null is returned otherwise.
+		// Otherwise the switch reads TimeInForce.
+		if (!@this.IsSetTimeInForce())
 		{
-			return null;
+			return @this.IsSetExpireDate() ? DateTime.ParseExact(@this.ExpireDate.Obj, "yyyyMMdd", CultureInfo.InvariantCulture) : (DateTime?)null;
 		}
 		char obj = @this.TimeInForce.Obj;
 		switch (obj)
@@ -573,9 +572,9 @@ internal static class FeedMappingExtensions
 				}
 			case TimeInForce.GOOD_TILL_DATE:
 				{
-					// GOOD_TILL_DATE relies on ExpireDate being present, and its text is parsed
-					// with the current culture.
-					return DateTime.Parse(@this.ExpireDate.Obj);
+					// GOOD_TILL_DATE relies on ExpireDate being present, as yyyyMMdd like
+					// ToFixExpireDate writes it.
+					return DateTime.ParseExact(@this.ExpireDate.Obj, "yyyyMMdd", CultureInfo.InvariantCulture);
 				}
 			// These time-in-force values, GOOD_TILL_CANCEL, and any value not listed all give
 			// null, the same result as "no expiry".
@@ -741,16 +740,16 @@ internal static class FeedMappingExtensions
 
 	public static int? GetLeavesQuantity(this ExecutionReport @this, bool throwExceptionOnNull)
 	{
-		// OrderQty minus CumQty takes priority over LeavesQty when both tags are present. For
-		// example, 100 ordered and 30 filled gives 70. The decimal-to-int cast drops any fraction
+		// LeavesQty takes priority over OrderQty minus CumQty when both are present. Without
+		// LeavesQty, 100 ordered and 30 filled gives 70. The decimal-to-int cast drops any fraction
 		// and throws OverflowException outside the int range.
-		if (@this.IsSetOrderQty() && @this.IsSetCumQty())
-		{
-			return new int?((int)(@this.OrderQty.Obj - @this.CumQty.Obj));
-		}
 		if (@this.IsSetLeavesQty())
 		{
 			return new int?((int)@this.LeavesQty.Obj);
+		}
+		if (@this.IsSetOrderQty() && @this.IsSetCumQty())
+		{
+			return new int?((int)(@this.OrderQty.Obj - @this.CumQty.Obj));
 		}
 		// As a last resort, an order with OrdStatus '0' (new) is treated as wholly unfilled, so
 		// its full OrderQty is left.
