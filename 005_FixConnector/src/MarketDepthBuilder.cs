@@ -217,7 +217,16 @@ internal class MarketDepthBuilder : IMarketDataFeed
 
             if (pos > 0)
             {
-                GetSide(type).RemoveAt(pos - 1);
+                List<MarketDepth> side = GetSide(type);
+
+                if (pos <= side.Count)
+                {
+                    side.RemoveAt(pos - 1);
+                }
+                else
+                {
+                    side.Remove(existing);
+                }
             }
 
             if (price != 0)
