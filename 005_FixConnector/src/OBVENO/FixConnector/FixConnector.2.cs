@@ -188,6 +188,8 @@ namespace OBVENO.FixConnector
 
             if(Session.IsConnected)
                 Session.Send(new Logout());
+            else if(!marketDataSession.IsConnected)
+                cancellationSource.Cancel();
 
             // Blocks until RunMessageLoop sees cancellationSource cancelled.
             messageThread.Join();
