@@ -342,9 +342,18 @@ namespace OBVENO.FixConnector
       for (var i = 1; i <= message.NoMDEntries.Obj; i++)
       {
         var mDEntryGroup = (MarketDataIncrementalRefresh.NoMDEntriesGroup)message.GetGroup(i, Tags.NoMDEntries);
-        if (security is null)
+        // Without MDReqID an entry naming its own instrument is looked up by it, and one naming
+        // none falls under the entry before it. The feed takes one security at a time, so the
+        // changes gathered so far go out before the instrument switches.
+        if (security is null || !message.IsSetMDReqID() && (mDEntryGroup.IsSetSecurityID() || mDEntryGroup.IsSetSymbol() && mDEntryGroup.IsSetSecurityExchange()))
         {
-          security = this.securities.TryGetValue(FeedMappingExtensions.GetIncrementalSecurityKey(mDEntryGroup));
+          var entrySecurity = this.securities.TryGetValue(FeedMappingExtensions.GetIncrementalSecurityKey(mDEntryGroup));
+          if (entrySecurity != security)
+          {
+            this.connection.Reconnect();
+            this.connection.ClearSubscriptions();
+          }
+          security = entrySecurity;
         }
 
         if (security is null)
@@ -421,7 +430,10 @@ namespace OBVENO.FixConnector
           }
 
           if (message.ExecType.Obj == ExecType.TRADE)
+          {
             this.OnExecutionReport2(message);
+            return;
+          }
           break;
 
         // Obveno and Quik reports go straight to the ExecType switch.
