@@ -524,6 +524,7 @@ namespace OBVENO.FixConnector
             lock (_readWriteSync)
             {
                 _messages.Clear();
+                _isSending = false;
             }
 
             LoggerHelper.LogInfo(this, "Поток сессии завершен");
