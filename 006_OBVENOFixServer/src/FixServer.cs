@@ -155,6 +155,9 @@ namespace OBVENO.FixServer {
 			} catch (Exception error) {
 				this.LogError("Accept client error.", error);
 				this.Error.SafeInvoke(error);
+
+				if (_state == ServerStates.Started || _state == ServerStates.Starting)
+					_serverSocket.BeginAccept(AcceptCallback, result.AsyncState);
 			}
 		}
 
