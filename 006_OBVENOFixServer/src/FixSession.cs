@@ -94,10 +94,19 @@ namespace OBVENO.FixServer
         public void Stop()
         {
             LoggerHelper.LogDebug(this, "Stopping...");
-            Socket.Shutdown(SocketShutdown.Both);
+            if (Socket != null)
+            {
+                try
+                {
+                    Socket.Shutdown(SocketShutdown.Both);
+                }
+                catch (SocketException ex)
+                {
+                    LoggerHelper.LogWarn(this, "Shutdown for {0} failed: {1}", Id, ex.Message);
+                }
 
-            if (Socket != null && Socket.Connected)
                 Socket.Close();
+            }
 
             LoggerHelper.LogDebug(this, "Stopped.");
         }
@@ -164,7 +173,7 @@ namespace OBVENO.FixServer
                 message.Header.SetField(new TargetCompID(Id.TargetId));
             }
 
-            message.Header.SetField(new SendingTime(DateTime.Now));
+            message.Header.SetField(new SendingTime(DateTime.UtcNow));
 
             lock (_sync)
             {
