@@ -55,7 +55,7 @@ namespace OBVENO.FixServer
                 // SenderId and TargetId are known.
                 s.Header.SetField(new SenderCompID(SenderId));
                 s.Header.SetField(new TargetCompID(TargetId));
-                s.Header.SetField(new SendingTime(DateTime.Now));
+                s.Header.SetField(new SendingTime(DateTime.UtcNow));
 
                 var str = s.ToString();
 
