@@ -719,8 +719,8 @@ namespace OBVENO.OecConnector
 			var code = filter.Code;
 
 			// The last two characters of the code are removed to find the root. Codes shorter than
-			// two characters throw here.
-			var replaced = filter.Code.Substring(0, filter.Code.Length - 2);
+			// two characters are used as they are.
+			var replaced = filter.Code.Length < 2 ? filter.Code : filter.Code.Substring(0, filter.Code.Length - 2);
 
 			if (_symbols.ContainsKey(replaced))
 				code = _symbols[replaced] + filter.Code.Substring(2);
@@ -789,10 +789,14 @@ namespace OBVENO.OecConnector
 			{
 				var subscription = _subscriptions.TryGetValue(contract);
 
-				// The handle stays in _subscriptions after cancelling, so subscribing to trades
-				// again for the same contract throws.
+				// The handle is removed from _subscriptions after cancelling, so trades for the same
+				// contract can be subscribed again.
 				if (subscription != null)
+				{
 					_client.CancelSubscription(subscription);
+					lock (_subscribtionsSyncRoot)
+						_subscriptions.Remove(contract);
+				}
 				else
 					this.LogWarn("Subscription for {0} not found.", security);
 			}
