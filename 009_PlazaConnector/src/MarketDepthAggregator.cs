@@ -127,6 +127,7 @@ internal sealed class MarketDepthAggregator
                 }
                 else
                 {
+                    _cache[price] = update;
                     _referencePrices.Remove(price);
                 }
             }
