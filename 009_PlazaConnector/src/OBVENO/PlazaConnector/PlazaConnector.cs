@@ -155,9 +155,10 @@ namespace OBVENO.PlazaConnector
         static Process FindHandlerProcess(string path)
         {
             var fileName = FillFileName(path);
-            var res = Process.GetProcessesByName(Environment.Is64BitProcess ? "phmain.exe" : "phmain.exe").FirstOrDefault(p => {
+            var exeName = Path.Combine(Path.GetDirectoryName(fileName), @"phmain.exe");
+            var res = Process.GetProcessesByName(Environment.Is64BitProcess ? "phmain" : "phmain").FirstOrDefault(p => {
                 try {
-                    return p.MainModule.FileName == fileName;
+                    return string.Equals(p.MainModule.FileName, exeName, StringComparison.OrdinalIgnoreCase);
                 } catch {
                     return false;
                 }
@@ -749,6 +750,7 @@ namespace OBVENO.PlazaConnector
                     return;
                 _sentErrorAt = now;
             }
+            Error.SafeInvoke(ex);
             this.LogInfo("Reconnecting");
         }
 
@@ -834,10 +836,10 @@ namespace OBVENO.PlazaConnector
                                 string.Format(Resources2.GetResourceString2(), Login, LocalPassword, serversList));
 
             _process = new Process {
-                StartInfo = new ProcessStartInfo(fileName, @"Standard") {
+                StartInfo = new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(fileName), @"phmain.exe"), @"Standard") {
                     WorkingDirectory = path,
                     CreateNoWindow = true,
-                    UseShellExecute = true,
+                    UseShellExecute = false,
                     WindowStyle = ProcessWindowStyle.Hidden
                 }
             };
@@ -1191,7 +1193,7 @@ namespace OBVENO.PlazaConnector
                 case Schemas.FORTS.SessionState.Ended:
                     // Only active orders with no expiry date are disabled at session end, and each
                     // one is reported through OrderChanged.
-                    foreach (var order in _orders.Values.Where(o => o.State == OrderStates.Active && o.ExpiryDate == null))
+                    foreach (var order in Orders.Where(o => o.State == OrderStates.Active && o.ExpiryDate == null).ToArray())
                     {
                         order.State = OrderStates.Done;
                         ProcessOrder(order, null, false, false);
