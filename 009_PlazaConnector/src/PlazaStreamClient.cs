@@ -128,7 +128,7 @@ internal sealed class PlazaStreamClient : BaseLoggerSource
 		private string GetListenerScheme()
 		{
 			var builder = new StringBuilder();
-			builder.AppendFormat("p2repl://repl?scheme={2}|{3}", (_trader._redLine ? " " : null), _stream.Name, Path.Combine(_basesPath, "forts", _stream.SchemeFileName), _stream.SchemeName);
+			builder.AppendFormat("p2repl://{1}?scheme={2}|{3}", (_trader._redLine ? " " : null), _stream.Name, Path.Combine(_basesPath, "forts", _stream.SchemeFileName), _stream.SchemeName);
 
 			if (_trader._redLine)
 				builder.AppendFormat("&scheme2={1};{0};{2}"
@@ -157,7 +157,7 @@ internal sealed class PlazaStreamClient : BaseLoggerSource
 			{
 				builder.AppendFormat(":clear_deleted_lifenum={0}", _lifeNum);
 
-				foreach (var scheme in _schemesByName.Values)
+				foreach (var scheme in _schemesByName.Values.Distinct())
 					builder.AppendFormat(":{0}={1}", scheme.TableName, scheme.SaveRevisions ? scheme.Revision : 0L);
 			}
 			else
@@ -183,7 +183,7 @@ internal sealed class PlazaStreamClient : BaseLoggerSource
 			{
 				var serializer = new XmlSerializer(typeof(StreamRevisions));
 
-				var tableNames = _schemesByName.Values.Where(x => x.SaveRevisions);
+				var tableNames = _schemesByName.Values.Distinct().Where(x => x.SaveRevisions);
 
 				// Casting the life number to int and back keeps every bit, so values above
 				// int.MaxValue survive the round trip.
@@ -301,17 +301,17 @@ internal sealed class PlazaStreamClient : BaseLoggerSource
 						SetState(StreamState.Online);
 						break;
 					case MessageType.MsgTnBegin:
-						_schemesByName.Values.ForEach(scheme => _trader.OnSchemeBegun(scheme));
+						_schemesByName.Values.Distinct().ForEach(scheme => _trader.OnSchemeBegun(scheme));
 						break;
 					case MessageType.MsgTnCommit:
-						_schemesByName.Values.ForEach(scheme => _trader.OnSchemeCommitted(scheme));
+						_schemesByName.Values.Distinct().ForEach(scheme => _trader.OnSchemeCommitted(scheme));
 						break;
 					case MessageType.MsgP2ReplClearDeleted:
 						var revision = ((P2ReplClearDeletedMessage)msg).TableRev;
 
 						_trader.LogInfo("Listener '{0}' clear deleted data {1}.", _stream.Name, revision);
 
-						_schemesByName.Values.ForEach(scheme => _trader.OnSchemeCleared(scheme, revision));
+						_schemesByName.Values.Distinct().ForEach(scheme => _trader.OnSchemeCleared(scheme, revision));
 						break;
 					case MessageType.MsgP2ReplReplState:
 						// Trailing NUL characters are trimmed because the replstate is put back
