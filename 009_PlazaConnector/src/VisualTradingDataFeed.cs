@@ -218,6 +218,7 @@ internal sealed class TradeDepthFeed
 		{
 			book.SetSession(session);
 			book.GetPriceLevels().Clear();
+			book.GetPendingTradePrices().Clear();
 		}
 
 		var orderId = message.Get<long>(F.FutBaseOrdTable.OrderId);
