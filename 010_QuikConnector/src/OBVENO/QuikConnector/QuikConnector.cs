@@ -269,7 +269,7 @@ namespace OBVENO.QuikConnector
 					// isNew is true for the first row of an order sent by RegisterOrder, because
 					// it is still in pendingOrders. That row raises NewOrders; later rows raise
 					// OrderChanged.
-					this.RaiseOrder(order, null, isJustCreated || this.pendingOrders.Remove(order), true);
+					this.RaiseOrder(order, null, this.pendingOrders.Remove(order) || isJustCreated, true);
 				});
 			});
 
@@ -1275,7 +1275,10 @@ namespace OBVENO.QuikConnector
 					var portfolio = this.portfolios.TryGetValue(positionKey.Item1);
 					// The depositary name is copied onto the portfolio only when its first
 					// position row arrives.
-					portfolio.DepoName = m.Get<string>(EquityPositionsTableScheme.DepoName);
+					if (portfolio != null)
+					{
+						portfolio.DepoName = m.Get<string>(EquityPositionsTableScheme.DepoName);
+					}
 					
 					var position = new Position
 					{
