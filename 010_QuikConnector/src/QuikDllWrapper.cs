@@ -232,9 +232,9 @@ internal sealed class QuikDllWrapper
 		{
 			LoggerHelper.LogError(this, ResourceStrings.km(427165657), ex);
 			ReleaseLibrary();
-			// Unlike the callback paths, this uses a plain Invoke. It throws
-			// NullReferenceException when no listener has been added.
-			connectionStateChanged.Invoke(Trans2QuikState.Disconnected, ex);
+			// Unlike the callback paths, this uses a plain Invoke. Nothing is invoked
+			// when no listener has been added.
+			connectionStateChanged?.Invoke(Trans2QuikState.Disconnected, ex);
 		}
 	}
 
@@ -257,7 +257,7 @@ internal sealed class QuikDllWrapper
 		}
 		catch (Exception ex)
 		{
-			connectionStateChanged.Invoke(Trans2QuikState.Disconnected, ex);
+			connectionStateChanged?.Invoke(Trans2QuikState.Disconnected, ex);
 		}
 		finally
 		{
