@@ -72,6 +72,18 @@ internal sealed class QuikRowHandler : SchemeHandlerBase
           }
 
           fieldIndex++;
+
+          // A record may run on into the next row, so a full row is raised and a new one begun.
+          if (fieldIndex == fieldCount && curRead < size)
+          {
+            this.LogDebug("Message: {0}", m);
+            RaiseMessageReceived(m);
+
+            r++;
+            m = new Message(Scheme);
+            m.Add(SchemaFields.SequenceField, r);
+            fieldIndex = 0;
+          }
         }
         while (curRead < size);
       }
