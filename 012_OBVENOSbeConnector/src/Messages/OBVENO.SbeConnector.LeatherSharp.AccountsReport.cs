@@ -247,12 +247,17 @@ namespace OBVENO.SbeConnector.Messages
 
             public void WrapForEncode(AccountsReport parentMessage, DirectBuffer buffer, int count)
             {
+                if (count > byte.MaxValue)
+                {
+                    throw new ArgumentOutOfRangeException("count", count, "Entries count must fit in one byte.");
+                }
+
                 _parentMessage = parentMessage;
                 _buffer = buffer;
                 _dimensions.Wrap(buffer, parentMessage.Limit, _actingVersion);
                 _dimensions.BlockLength = (SbeBlockLength);
-                // NumInGroup is one byte, so the cast keeps only the low 8 bits. A count of 256 is
-                // written as 0 while _count keeps 256.
+                // NumInGroup is one byte, so counts above 255 are rejected before the header is
+                // written.
                 _dimensions.NumInGroup = (byte)count;
                 _index = -1;
                 _count = count;
