@@ -55,12 +55,20 @@ namespace OBVENO.SbeConnector
 			DirectBuffer db;
 			int offset = 0;
 			// Peek first and dequeue only after copying, so an item that would overflow the 32 KB
-			// buffer stays queued for the next send.
+			// buffer stays queued for the next send; an item larger than the buffer is sent alone.
 			while (items.TryPeek(out db))
 			{
 				var count = db.Buffer.Length;
 				if (offset + count > rcvBuf.Length)
+				{
+					if (offset == 0)
+					{
+						items.TryDequeue(out db);
+						e.SetBuffer(db.Buffer, 0, count);
+						return;
+					}
 					break;
+				}
 				Buffer.BlockCopy(db.Buffer, 0, rcvBuf, offset, count);
 				offset += count;
 
