@@ -446,7 +446,7 @@ namespace OBVENO.Strategies
                     lock (tempOrders.SyncRoot)
                     {
                         // collect the cancelled orders
-                        removeCandidates = tempOrders.Where(o => o.Key.Canceled).ToList();
+                        removeCandidates = tempOrders.Where(o => o.Key.Canceled && (o.Value == null || IsPlaced(GetLast(o.Value)))).ToList();
 
                         // Then we clear this list of canceled orders
                         foreach (var order in removeCandidates)
@@ -548,7 +548,7 @@ namespace OBVENO.Strategies
                         else
                         {
                             // the new order replaces the previous one after its cancellation
-                            tempOrders.Add(prevStopOrder, _longOrder);
+                            tempOrders[prevStopOrder] = _longOrder;
 
                             // If the previous order is not active yet, its replacement stays
                             // queued in tempOrders until the order's state changes.
@@ -583,7 +583,7 @@ namespace OBVENO.Strategies
                         else
                         {
                             // the new order replaces the previous one after its cancellation
-                            tempOrders.Add(prevProfitOrder, _shortOrder);
+                            tempOrders[prevProfitOrder] = _shortOrder;
 
                             if (prevProfitOrder.State == OrderStates.Active)
                             {
@@ -595,9 +595,9 @@ namespace OBVENO.Strategies
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // ignored
+                SendMessage("NewsStrategy.Process: " + ex.Message);
             }
         }
 
@@ -615,12 +615,13 @@ namespace OBVENO.Strategies
                 // if not
                 else if (!_longOrder.Canceled)
                 {
-                    // Orders that are neither active nor cancelled are recorded here rather than
-                    // cancelled.
+                    // Orders that are neither active nor cancelled are recorded here and queued
+                    // for cancellation once they become active.
                     lock (_activeOrders)
                     {
                         _activeOrders.Add(_longOrder);
                     }
+                    tempOrders[_longOrder] = null;
                 }
 
                 // if that order object is active
@@ -635,6 +636,7 @@ namespace OBVENO.Strategies
                     {
                         _activeOrders.Add(_shortOrder);
                     }
+                    tempOrders[_shortOrder] = null;
                 }
             }
             catch
@@ -656,6 +658,14 @@ namespace OBVENO.Strategies
             // go through the chain
 
             return tempOrders.ContainsKey(order) ? GetLast(tempOrders[order]) : order;
+        }
+
+        private bool IsPlaced(Order order)
+        {
+            lock (tempStopOrders)
+            {
+                return order == null || tempStopOrders.Contains(order);
+            }
         }
     }
 }
