@@ -303,10 +303,11 @@ namespace OBVENO.Strategies
 						return;
 					}
 
-					// && binds tighter than ||, so the short-side clause is not guarded by the
-					// null check; a stale opposite-side stop from a reversed position drops the
-					// edited and breakeven prices.
-					if (_currentStopLoss != null && CurrentPosition > 0 && _stopLossOrder.Direction == OrderDirections.Buy ||
+					// The stop clauses have no null check, and && binds tighter than ||, so the
+					// short-side target clause is not guarded by its null check; a stale
+					// opposite-side stop from a reversed position drops the edited and breakeven
+					// prices.
+					if (CurrentPosition > 0 && _stopLossOrder.Direction == OrderDirections.Buy ||
 						CurrentPosition < 0 && _stopLossOrder.Direction == OrderDirections.Sell)
 						BreakevenPrice = _currentStopLoss = null;
 
