@@ -68,7 +68,10 @@ namespace OBVENO.Strategies
 					}
 				}
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				this.LogInfo("Breakeven processing error: {0}", ex);
+			}
 		}
 	}
 }
