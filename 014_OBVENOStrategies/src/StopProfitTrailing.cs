@@ -1,6 +1,7 @@
 namespace OBVENO.Strategies
 {
 	using System;
+	using System.Diagnostics;
 	using OBVENO.Common.Localization;
 	using OBVENO.Strategies.Properties;
 
@@ -88,7 +89,10 @@ namespace OBVENO.Strategies
 					}
 				}
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				Trace.TraceError("StopProfitTrailing: trailing stop update failed: {0}", ex);
+			}
 		}
 	}
 }
