@@ -93,6 +93,8 @@ namespace OBVENO.Types
         {
             PlusMinusCount = parent.PlusMinusCount;
             ID = parent.ID;
+            TradesCount = parent.TradesCount;
+            Market = parent.Market;
             _closeTime = parent._closeTime;
             _hasCloseTime = parent._hasCloseTime;
             CumulativeVol = parent.CumulativeVol;
@@ -172,9 +174,8 @@ namespace OBVENO.Types
             {
                 way = "logc.png";
             }
-            // The format has four arguments but only three placeholders, so the ask volume is
-            // never shown and the image name appears as the bid volume.
-            return string.Format("Volume : {0}\r\nBid Volume : {1}\r\nAsk Volume : {2}\r\nBig Trade Prints", CumulativeVol, way, NewBid.Volume, NewAsk.Volume);
+            // The image name is passed as an argument but not shown in the text.
+            return string.Format("Volume : {0}\r\nBid Volume : {2}\r\nAsk Volume : {3}\r\nBig Trade Prints", CumulativeVol, way, NewBid.Volume, NewAsk.Volume);
         }
 
         public DateTime Time
