@@ -227,7 +227,7 @@ namespace OBVENO.View
 				WindowState = WindowState.Normal;
 			}
 			else
-				WindowState = settings.WindowState;
+				WindowState = settings.WindowState == WindowState.Minimized ? WindowState.Normal : settings.WindowState;
 			Topmost = settings.Topmost;
 
 			// Custom settings are skipped unless both the JSON and its type name are present.
