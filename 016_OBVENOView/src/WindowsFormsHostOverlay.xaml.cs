@@ -21,17 +21,7 @@ namespace OBVENO.View
 				Owner.SizeChanged += PositionAndResize;
 				// The overlay is a separate top-level window, so it shows and hides with its
 				// owner.
-				Owner.IsVisibleChanged += (param0, param1) =>
-				{
-					if (Owner.IsVisible)
-					{
-						Show();
-					}
-					else
-					{
-						Hide();
-					}
-				};
+				Owner.IsVisibleChanged += Owner_IsVisibleChanged;
 
 				if (Owner.IsVisible)
 				{
@@ -49,14 +39,32 @@ namespace OBVENO.View
 			if (Owner != null)
 			{
 				Owner.LocationChanged -= PositionAndResize;
+				Owner.SizeChanged -= PositionAndResize;
+				Owner.IsVisibleChanged -= Owner_IsVisibleChanged;
 			}
 			_target.LayoutUpdated -= PositionAndResize;
 		}
 
+		private void Owner_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+		{
+			if (Owner.IsVisible)
+			{
+				Show();
+			}
+			else
+			{
+				Hide();
+			}
+		}
+
 		private void PositionAndResize(object sender, System.EventArgs e)
 		{
-			var pos = _target.PointToScreen(new Point());
 			var src = PresentationSource.FromVisual(_target);
+			if (src == null || src.CompositionTarget == null)
+			{
+				return;
+			}
+			var pos = _target.PointToScreen(new Point());
 			// PointToScreen returns device pixels while Left and Top are device-independent units,
 			// so divide by the DPI scale; at 144 DPI, M11 is 1.5 and a screen X of 300 gives Left
 			// 200.
