@@ -21,6 +21,10 @@ namespace CustomStrategies
 
 		private bool isActive;
 
+		private static readonly object ocoGroupLock = new object();
+
+		private static DateTime lastOCOGroupTime;
+
 		public event Action<string> OnMessages;
 
 		public event Action Activated;
@@ -67,6 +71,10 @@ namespace CustomStrategies
 			}
 			catch (Exception ex)
 			{
+				lock (this.cancellingOrders)
+				{
+					this.cancellingOrders.Remove(order);
+				}
 				SendMessage(ex.ToString());
 			}
 		}
@@ -124,6 +132,8 @@ namespace CustomStrategies
 				// Stop resets this.
 				if (!this.isActive)
 				{
+					Unsubscribe();
+					Subscribe();
 					this.isActive = true;
 					this.Activated.SafeInvoke();
 				}
@@ -264,9 +274,19 @@ namespace CustomStrategies
 
 		protected string GetOCOGroup()
 		{
-			// A time stamp to the millisecond used as a group name. Two calls in the same
-			// millisecond return the same value.
-			return $"{(object)DateTime.Now:dd.MM.HH:mm:ss.fff}";
+			// A time stamp to the millisecond used as a group name. A call in the same
+			// millisecond as the previous one moves to the next millisecond, so values differ.
+			DateTime now = DateTime.Now;
+			now = new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerMillisecond, now.Kind);
+			lock (ocoGroupLock)
+			{
+				if (now <= lastOCOGroupTime)
+				{
+					now = lastOCOGroupTime.AddMilliseconds(1);
+				}
+				lastOCOGroupTime = now;
+			}
+			return $"{(object)now:dd.MM.HH:mm:ss.fff}";
 		}
 
 		public IStrategy Clone()
@@ -619,8 +639,9 @@ namespace CustomStrategies
 				UpdatePnL();
 				OnNewMyTrades(array);
 			}
-			catch
+			catch (Exception ex)
 			{
+				SendMessage(ex.ToString());
 			}
 		}
 
