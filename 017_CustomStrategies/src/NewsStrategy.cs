@@ -348,27 +348,33 @@ namespace CustomStrategies
 
                 // If one protective order is cancelled, its partner is cancelled too. A partner
                 // that is not active yet is queued so it gets cancelled when it becomes active.
-                if (args.Canceled && args == _limitOrder)
+                lock (_sync)
                 {
-                    if (_stopOrder.State == OrderStates.Active)
+                    lock (_ordersToClear)
                     {
-                        CancelOrder(_stopOrder);
-                    }
-                    else
-                    {
-                        _ordersToClear.Add(_stopOrder);
-                    }
-                }
+                        if (args.Canceled && args == _limitOrder)
+                        {
+                            if (_stopOrder.State == OrderStates.Active)
+                            {
+                                CancelOrder(_stopOrder);
+                            }
+                            else
+                            {
+                                _ordersToClear.Add(_stopOrder);
+                            }
+                        }
 
-                if (args.Canceled && args == _stopOrder)
-                {
-                    if (_limitOrder.State == OrderStates.Active)
-                    {
-                        CancelOrder(_limitOrder);
-                    }
-                    else
-                    {
-                        _ordersToClear.Add(_limitOrder);
+                        if (args.Canceled && args == _stopOrder)
+                        {
+                            if (_limitOrder.State == OrderStates.Active)
+                            {
+                                CancelOrder(_limitOrder);
+                            }
+                            else
+                            {
+                                _ordersToClear.Add(_limitOrder);
+                            }
+                        }
                     }
                 }
             }
