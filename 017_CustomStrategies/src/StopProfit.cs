@@ -170,9 +170,9 @@ namespace CustomStrategies
 					}
 					else
 					{
-						// && binds tighter than ||, so the short-position half of this test does
-						// not require _stopPrice to have a value.
-						if (_stopPrice.HasValue && CurrentPosition > 0 && _stopOrder.Direction == OrderDirections.Buy || CurrentPosition < 0 && _stopOrder.Direction == OrderDirections.Sell)
+						// Both halves of this test apply whenever a manual or breakeven stop price
+						// is held.
+						if ((_stopPrice.HasValue || BreakevenPrice.HasValue) && (CurrentPosition > 0 && _stopOrder.Direction == OrderDirections.Buy || CurrentPosition < 0 && _stopOrder.Direction == OrderDirections.Sell))
 						{
 							_stopPrice = BreakevenPrice = null;
 						}
