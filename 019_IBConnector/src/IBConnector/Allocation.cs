@@ -34,8 +34,8 @@ namespace IBConnector
             string output = "<Allocation><Acct>";
             output += this.m_acctName;
             output += "</Acct><Amount>";
-            // The amount is written with the current culture's number format.
-            output += this.m_amount;
+            // The amount is written with the invariant culture's number format.
+            output += this.m_amount.ToString(System.Globalization.CultureInfo.InvariantCulture);
             output += "</Amount></Allocation>";
             return output;
         }
