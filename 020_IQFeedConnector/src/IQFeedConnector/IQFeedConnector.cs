@@ -276,7 +276,12 @@ namespace IQFeedConnector
 				Send("S,CONNECT\r\n", SocketTarget.LOOK);
 				StartReceive("L2");
 			}
-			catch (SocketException) { }
+			catch (SocketException ex)
+			{
+				this.LogError("Connecting error to IQFeed Connect.", ex);
+				CloseSockets();
+				Disconnected?.SafeInvoke();
+			}
 		}
 
 		private void ConnectQuoteSocket()
@@ -288,7 +293,7 @@ namespace IQFeedConnector
 			try
 			{
 				quoteSocket.Connect(ep);
-				Send("S,SET PROTOCOL,6.1", SocketTarget.L1);
+				Send("S,SET PROTOCOL,6.1\r\n", SocketTarget.L1);
 				StartReceive("L1");
 			}
 			catch (SocketException) { }
@@ -348,18 +353,23 @@ namespace IQFeedConnector
 				{
 					var count = quoteSocket.EndReceive(ar);
 					quoteReceiveReady = true;
+					if (count == 0)
+					{
+						CloseSockets();
+						Disconnected?.SafeInvoke();
+						return;
+					}
 					text = Encoding.ASCII.GetString(quoteBuffer, 0, count);
 					text = quoteRemainder + text;
 					quoteRemainder = string.Empty;
 					var line = string.Empty;
 					var index = -1;
 					// Splits on '\n' and carries any unterminated tail into the next receive. A
-					// '\n' at index 0 is treated like no newline at all, so the text waits as a
-					// remainder until more data arrives.
+					// '\n' at index 0 yields an empty line.
 					while (text.Length > 0)
 					{
 						index = text.IndexOf('\n');
-						if (index > 0)
+						if (index >= 0)
 						{
 							line = text.Substring(0, index);
 							ProcessQuoteLine(line);
@@ -380,6 +390,12 @@ namespace IQFeedConnector
 				{
 					var count = lookupSocket.EndReceive(ar);
 					lookupReceiveReady = true;
+					if (count == 0)
+					{
+						CloseSockets();
+						Disconnected?.SafeInvoke();
+						return;
+					}
 					text = Encoding.ASCII.GetString(lookupBuffer, 0, count);
 					text = lookupRemainder + text;
 					lookupRemainder = string.Empty;
@@ -560,8 +576,9 @@ namespace IQFeedConnector
 
 		/// <summary>
 		/// Builds the watch symbol from the table prefix, the month letter and the year, where the
-		/// year is 10 plus the last digit of Code. For example, Code "AUDH5" gives "6A0" + 'H' + 15
-		/// = "6A0H15". Code must hold at least two characters and end in a digit, or Substring or
+		/// year is the current decade plus the last digit of Code. For example, in the 2020s Code
+		/// "AUDH5" gives "6A0" + 'H' + 25 = "6A0H25". Code must hold at least two characters and
+		/// end in a digit, or Substring or
 		/// Convert throws.
 		/// </summary>
 		private string GetFeedSymbol(OBVENO.DataFeedsCore.Security security)
@@ -631,7 +648,7 @@ namespace IQFeedConnector
 			var monthCode = security.Code[security.Code.Length - 2];
 			var year = 0;
 			var yearDigit = security.Code[security.Code.Length - 1];
-			year = 10 + Convert.ToInt32(yearDigit.ToString());
+			year = DateTime.Now.Year / 10 % 10 * 10 + Convert.ToInt32(yearDigit.ToString());
 			// "GE" is mapped to the "CGG" key before the lookup, and so gets the "CD0" prefix.
 			if (text == "GE")
 			{
@@ -757,7 +774,7 @@ namespace IQFeedConnector
 		{
 			depthSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			var address = IPAddress.Parse(IQClientIP);
-			var port = GetPort("Port.Admin");
+			var port = GetPort("Port.Level2");
 			var endpoint = new IPEndPoint(address, port);
 			try
 			{
@@ -806,6 +823,10 @@ namespace IQFeedConnector
 					var count = 0;
 					count = depthSocket.EndReceive(ar);
 					depthReceiveReady = true;
+					if (count == 0)
+					{
+						return;
+					}
 					depthText = depthRemainder + Encoding.ASCII.GetString(depthBuffer, 0, count);
 					depthRemainder = string.Empty;
 					var index = depthText.IndexOf('\n');
