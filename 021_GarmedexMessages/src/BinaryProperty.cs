@@ -6,8 +6,8 @@ namespace Garmedex.Messages
 
         public int Size()
         {
-            // Throws if the property was set to a null array.
-            return IsSet ? m_oValue.Length : 0;
+            // A property set to a null array has size zero.
+            return IsSet && m_oValue != null ? m_oValue.Length : 0;
         }
 
         public void Clear()
