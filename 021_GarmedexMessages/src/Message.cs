@@ -33,7 +33,7 @@ namespace Garmedex.Messages
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Type.GetHashCode();
         }
 
         public virtual string ToAdvString()
@@ -217,7 +217,7 @@ namespace Garmedex.Messages
         protected void Set(int field, BinaryProperty prop)
         {
             mapSet(field, prop.Size());
-            if (!prop.IsSet)
+            if (prop.Size() == 0)
                 return;
             int offset = m_iOutHeaderSize + m_iRunningOffset - prop.Size();
             for (int i = 0; i < prop.Value.Length; i++)
@@ -227,7 +227,7 @@ namespace Garmedex.Messages
         protected void Set(int field, StringProperty prop)
         {
             mapSet(field, prop.Size());
-            if (!prop.IsSet)
+            if (prop.Size() == 0)
                 return;
             int offset = m_iOutHeaderSize + m_iRunningOffset - prop.Size();
             for (int i = 0; i < prop.Value.Length; i++)
