@@ -90,8 +90,8 @@ namespace Garmedex.Messages
         static MsgAdminAccessDataWithEq() { SetFieldIndex(typeof(MsgAdminAccessDataWithEq)); }
         public MsgAdminAccessDataWithEq() : base() { AdminData = new List<AdminItem>(); }
         /// <summary>
-        /// These constructors do not create AdminData, so the Deserialize methods depend on the
-        /// base or another path having done it.
+        /// These constructors do not create AdminData; Clear and the Deserialize methods create it
+        /// when it is missing.
         /// </summary>
         public MsgAdminAccessDataWithEq(byte[] buffer, int offset) : base(buffer, offset) { }
         public MsgAdminAccessDataWithEq(byte[] buffer, int index, bool vTable) : base(buffer, index, vTable) { }
@@ -101,6 +101,7 @@ namespace Garmedex.Messages
             base.Clear();
             Count.Clear();
             BinData.Clear();
+            if (AdminData == null) AdminData = new List<AdminItem>();
             AdminData.Clear();
         }
 
@@ -141,6 +142,7 @@ namespace Garmedex.Messages
             // allows at most 2 items.
             if ((int)Count < 0 || (int)Count > BinData.Size() / ADMIN_ITEM_SIZE)
                 throw new ArgumentOutOfRangeException("buffer", "Admin item count exceeds the admin data length.");
+            if (AdminData == null) AdminData = new List<AdminItem>();
             for (int i = 0; i < Count; i++)
             {
                 AdminData.Add(new AdminItem(BinData, i * ADMIN_ITEM_SIZE, true));
@@ -159,6 +161,7 @@ namespace Garmedex.Messages
             Count = count;
             BinData = new byte[(int)Count * OLD_ADMIN_ITEM_SIZE];
             Array.Copy(Data, offset + 4, BinData, 0, BinData.Size());
+            if (AdminData == null) AdminData = new List<AdminItem>();
             for (int i = 0; i < Count; i++)
             {
                 AdminData.Add(new AdminItem(BinData, i * OLD_ADMIN_ITEM_SIZE, false));
