@@ -53,7 +53,6 @@ namespace Garmedex.Messages
 			Get( FEEDID, ref FeedID );
 			Get( RESOURCEID, ref ResourceID );
 			Get( NEWSDATA, ref NewsData );
-			NewsData = OldGetString( buffer, index + 60, buffer.Length - index - 60 );
 		}
 
 		public override void Deserialize( byte[] buff, int index, bool vTable )
