@@ -198,7 +198,7 @@ namespace Garmedex.Messages
 
 			if ( m_optionData.Size() > 0 )
 			{
-				System.Array.Copy( ( byte[] ) m_optionData, 0, buffer, offset + 32, 16 );
+				System.Array.Copy( ( byte[] ) m_optionData, 0, buffer, offset + 36, m_optionData.Size() );
 			}
 				
 			return buffer;
@@ -225,7 +225,7 @@ namespace Garmedex.Messages
 
 		protected override int OldSize( bool vTable )
 		{
-			return base.OldSize( vTable ) + 48;
+			return base.OldSize( vTable ) + Math.Max( 48, 36 + m_optionData.Size() );
 		}
 	}
 }
