@@ -128,7 +128,7 @@ namespace Garmedex.Messages
 				oRet.Level1 = (MsgLevel1)	s_oMsgFactory.Parse(this.Level1.Serialize());
 			if (this.LastTrade != null)
 				oRet.LastTrade = (MsgTrade)	s_oMsgFactory.Parse(this.LastTrade.Serialize());
-			if (this.MarketBooks != null && this.MarketBooks.Count > 0)
+			if (this.MarketBooks != null)
 			{
 				oRet.MarketBooks = Hashtable.Synchronized(new Hashtable());
 
@@ -144,7 +144,7 @@ namespace Garmedex.Messages
 					}
 				}
 			}
-			if (this.ECNBooks != null && this.ECNBooks.Count > 0)
+			if (this.ECNBooks != null)
 			{
 				oRet.ECNBooks = Hashtable.Synchronized(new Hashtable());
 
@@ -160,7 +160,23 @@ namespace Garmedex.Messages
 					}
 				}
 			}
-			if (this.Trades != null && this.Trades.Count > 0)
+			if (this.CombinedECNBooks != null)
+			{
+				oRet.CombinedECNBooks = Hashtable.Synchronized(new Hashtable());
+
+				IDictionaryEnumerator	myEnumerator	=	this.CombinedECNBooks.GetEnumerator();
+				while (myEnumerator.MoveNext())
+				{
+					EcnComboBook	oMB = new EcnComboBook();
+					oRet.CombinedECNBooks.Add(myEnumerator.Key, oMB);
+
+					foreach (DictionaryEntry oEntry in (EcnComboBook) myEnumerator.Value)
+					{
+						oMB.Add(oEntry.Key, oEntry.Value);
+					}
+				}
+			}
+			if (this.Trades != null)
 			{
 				oRet.Trades = Hashtable.Synchronized(new Hashtable());
 
@@ -354,7 +370,7 @@ namespace Garmedex.Messages
 				byte[] infoData = new Byte[248];
 				Array.Copy(buff, i, infoData, 0, 248);
 				Info = (MsgInfo) s_oMsgFactory.Create(typeof(MsgInfo));
-				Info.Deserialize(infoData, index, vTable);
+				Info.Deserialize(infoData, 0, vTable);
 				i += 248;
 				
 				if(Info == null)
@@ -363,20 +379,20 @@ namespace Garmedex.Messages
 				byte[] l1data = new Byte[72];
 				Array.Copy(buff, i, l1data, 0, 72);
 				Level1 = (MsgLevel1) s_oMsgFactory.Create(typeof(MsgLevel1));
-				Level1.Deserialize(l1data, index, vTable);
+				Level1.Deserialize(l1data, 0, vTable);
 				i += 72;
 
 				byte[] voldata = new Byte[44];
 				Array.Copy(buff, i, voldata, 0, 44);
 				MsgVolume vol = (MsgVolume) s_oMsgFactory.Create(typeof(MsgVolume));
-				vol.Deserialize(voldata, index, vTable);
+				vol.Deserialize(voldata, 0, vTable);
 				Volume = vol.Volume;
 				i += 44;
 				
 				byte[] ltdata = new Byte[72];
 				Array.Copy(buff, i, ltdata, 0, 72);
 				LastTrade = (MsgTrade) s_oMsgFactory.Create(typeof(MsgTrade));
-				LastTrade.Deserialize(ltdata, index, vTable);
+				LastTrade.Deserialize(ltdata, 0, vTable);
 				i += 72;
 
 				// Market Books
@@ -402,7 +418,7 @@ namespace Garmedex.Messages
 					{
 						Array.Copy(buff, i, mbData, 0, 60);
 						MsgLevel2 level2 = (MsgLevel2) s_oMsgFactory.Create(typeof(MsgLevel2));
-						level2.Deserialize(mbData, index, vTable);
+						level2.Deserialize(mbData, 0, vTable);
 						marketBook[level2.MarketMaker.Value] = level2;
 						i += 60;
 					}
@@ -435,7 +451,7 @@ namespace Garmedex.Messages
 					{
 						Array.Copy(buff, i, ecnlvl2Data, 0, 60);
 						MsgLevel2 level2 = (MsgLevel2) s_oMsgFactory.Create(typeof(MsgLevel2));
-						level2.Deserialize(ecnlvl2Data, index, vTable);
+						level2.Deserialize(ecnlvl2Data, 0, vTable);
 						ecnBook[level2.EcnOrder.Value] = level2;
 						i += 60;
 					}
@@ -463,7 +479,7 @@ namespace Garmedex.Messages
 					{
 						Array.Copy(buff, i, cLvl2Data, 0, 60);
 						MsgLevel2 level2 = (MsgLevel2) s_oMsgFactory.Create(typeof(MsgLevel2));
-						level2.Deserialize(cLvl2Data, index, vTable);
+						level2.Deserialize(cLvl2Data, 0, vTable);
 						combinedEcnBook[level2.Bid.Value] = level2;
 						i += 60;
 					}
@@ -491,7 +507,7 @@ namespace Garmedex.Messages
 					{
 						Array.Copy(buff, i, ltData, 0, 72);
 						MsgTrade trade = (MsgTrade) s_oMsgFactory.Create(typeof(MsgTrade));
-						trade.Deserialize(ltData, index, vTable);
+						trade.Deserialize(ltData, 0, vTable);
 						list.Add(trade);
 						i += 72;
 					}
