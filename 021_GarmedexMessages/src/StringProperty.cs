@@ -14,7 +14,7 @@ namespace Garmedex.Messages
         /// </summary>
         public int Size()
         {
-            return IsSet ? (m_oValue.Length + 1) : 0;
+            return (IsSet && null != m_oValue) ? (m_oValue.Length + 1) : 0;
         }
 
         public void Clear()
@@ -48,8 +48,8 @@ namespace Garmedex.Messages
         {
             get
             {
-                // Throws if the property is set to a null value.
-                return IsSet && m_oValue.Equals("");
+                // A property set to a null value is not an empty string.
+                return IsSet && "".Equals(m_oValue);
             }
         }
 
@@ -81,17 +81,17 @@ namespace Garmedex.Messages
             if (!IsSet)
                 return false;
             else if (obj is StringProperty)
-                return m_oValue.Equals(((StringProperty)obj).Value);
+                return string.Equals(m_oValue, ((StringProperty)obj).Value);
             else if (obj is string)
-                return m_oValue.Equals(obj);
+                return string.Equals(m_oValue, (string)obj);
             else
                 return false;
         }
 
         public override int GetHashCode()
         {
-            // Throws when the value is null, which is the state of an unset default instance.
-            return m_oValue.GetHashCode();
+            // A null value, which is the state of an unset default instance, hashes to zero.
+            return null == m_oValue ? 0 : m_oValue.GetHashCode();
         }
         #endregion
 
