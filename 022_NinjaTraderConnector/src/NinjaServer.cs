@@ -69,15 +69,12 @@ namespace NinjaTraderConnector
                                 };
                                 connection.OnNewOrders += RaiseNewOrders;
                                 connection.OnNewTrades += RaiseNewTrades;
-                                // These events are attached to the current subscriber list of this
-                                // server, not to the server's own event. Handlers added to
-                                // NewTrades, BestBidAskUpdates or MarketDepthsUpdate after this
-                                // client connects never reach this connection. A client that
-                                // connects while an event has no subscribers passes on nothing for
-                                // it.
-                                connection.NewTrades += NewTrades;
-                                connection.BestBidAskUpdates += BestBidAskUpdates;
-                                connection.MarketDepthsUpdate += MarketDepthsUpdate;
+                                // These events forward to this server's own events at raise time,
+                                // so handlers added to NewTrades, BestBidAskUpdates or
+                                // MarketDepthsUpdate after this client connects still receive data.
+                                connection.NewTrades += t => { var h = NewTrades; if (h != null) h(t); };
+                                connection.BestBidAskUpdates += d => { var h = BestBidAskUpdates; if (h != null) h(d); };
+                                connection.MarketDepthsUpdate += d => { var h = MarketDepthsUpdate; if (h != null) h(d); };
                                 connection.Start();
                                 lock (_connections)
                                 {
