@@ -38,8 +38,13 @@ internal sealed class DepthBook
 
             // The removed level is reported with zero volume before it leaves the book, so
             // consumers drop it too.
-            removeItem.Volume = 0;
-            secData.AddTrade(removeItem);
+            secData.AddTrade(new MarketDepth
+            {
+                Time = removeItem.Time,
+                Price = removeItem.Price,
+                Volume = 0,
+                Type = removeItem.Type
+            });
             secData.RemoveLevel(price);
         }
         else
@@ -60,8 +65,13 @@ internal sealed class DepthBook
             // zero volume, then reports the new entry.
             if (oldItem != null && oldItem.Type != bidOrAsk.Value)
             {
-                oldItem.Volume = 0;
-                secData.AddTrade(oldItem);
+                secData.AddTrade(new MarketDepth
+                {
+                    Time = oldItem.Time,
+                    Price = oldItem.Price,
+                    Volume = 0,
+                    Type = oldItem.Type
+                });
             }
 
             var newItem = new MarketDepth
