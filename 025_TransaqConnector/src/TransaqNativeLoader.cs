@@ -304,19 +304,19 @@ sealed class TransaqNativeLoader : BaseLoggerSource
     }
 
     /// <summary>
-    /// Uses the ANSI read only to find the terminator length, then copies the raw bytes and decodes
+    /// Scans for the zero terminator to find the byte length, then copies the raw bytes and decodes
     /// them as UTF-8; every non-null pointer passed here is released with FreeMemory, so it must
     /// not be read twice.
     /// </summary>
     private string ReadString(IntPtr data)
     {
-        var str = Marshal.PtrToStringAnsi(data);
-
         // A null pointer yields an empty string and nothing is freed.
-        if (str == null)
+        if (data == IntPtr.Zero)
             return string.Empty;
 
-        var len = str.Length;
+        var len = 0;
+        while (Marshal.ReadByte(data, len) != 0)
+            len++;
         var bytes = new byte[len];
 
         Marshal.Copy(data, bytes, 0, len);
