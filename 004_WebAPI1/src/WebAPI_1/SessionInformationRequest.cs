@@ -36,7 +36,7 @@ namespace WebAPI
       {
         // No-op if the state already matches; turning it on keeps the current value, or 0 when
         // none.
-        if (value == (_from_utc_time == null)) 
+        if (value == (_from_utc_time != null)) 
           return;
         _from_utc_time = value ? this.from_utc_time : (long?)null;
       }
@@ -65,7 +65,7 @@ namespace WebAPI
       set 
       {
         // Turning it off clears the value, so the field is left out of the message.
-        if (value == (_to_utc_time == null)) 
+        if (value == (_to_utc_time != null)) 
           return;
         _to_utc_time = value ? this.to_utc_time : (long?)null;
       }
