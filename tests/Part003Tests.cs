@@ -52,6 +52,9 @@ namespace Tests.Part003
                 Assert.Contains("WARN " + name + " shown 2", text);
                 Assert.Contains("ERROR " + name + " failed", text);
                 Assert.Contains("boom", text);
+                src.LoggingLevel = LoggingLevel.Info;
+                src.LogInfo("later {0}", 3);
+                Assert.Contains("INFO " + name + " later 3", ReadShared(file));
                 Assert.Contains(src, LoggerHelper.GetSources());
                 src.DisposeLogger();
                 Assert.DoesNotContain(src, LoggerHelper.GetSources());

@@ -159,6 +159,7 @@ namespace Tests.Part004
         public void CrossingOrdersFillIntoTradesAndPositions()
         {
             _server.AddAccount(8, "Other", "B8", 1000);
+            _server.AddContract(101, "EPZ5", "EPZ5", "E-mini", "USD", 0.25, 12.5, 0.25, 500); // each open lot holds 500 margin
             var pf = new BlockingCollection<Portfolio>();
             _conn.NewPortfolios += ps => { foreach (var x in ps) pf.Add(x); };
             _conn.Connect();
@@ -194,6 +195,13 @@ namespace Tests.Part004
             }
             Assert.Equal(4989.67m, Math.Round(mine.AveragePrice, 2));
             Assert.Same(sec, mine.Security);
+
+            // a later quote shows the fills' messages are done; the margin held is no loss
+            var bba = new BlockingCollection<MarketDepth>();
+            _conn.BestBidAskUpdates += bba.Add;
+            _server.SendQuotes(101, (BestBid, 19960, 1UL));
+            Next(bba);
+            Assert.Equal(1000m, pf.ToArray().Single(x => x.AccountID == "Acc (B7) (USD)").Balance);
         }
     }
 }

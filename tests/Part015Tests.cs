@@ -144,6 +144,7 @@ namespace Tests.Part015
 			Assert.Equal(TradeDirection.Buy, bt.Direction);
 			Assert.Equal(new DateTime(2020, 1, 1, 10, 0, 0), bt.Time);
 			Assert.Equal(new DateTime(2020, 1, 1, 10, 0, 1), bt.LastTime);
+			Assert.Equal("Volume : 9\r\nBid Volume : " + bt.NewBid.Volume + "\r\nAsk Volume : " + bt.NewAsk.Volume + "\r\nBig Trade Prints", bt.GetToolTip());
 		}
 
 		[Fact]
@@ -186,6 +187,7 @@ namespace Tests.Part015
 			var scaled = bt.ScaleIt(5, true);
 			Assert.Equal(new[] { 200, 201, 2 }, new[] { scaled.Minprice, scaled.Maxprice, scaled.PriceCount });
 			Assert.Equal(201, scaled.NewBid.Price);
+			Assert.Equal(2, scaled.TradesCount);
 			Assert.Equal(1008, bt.NewBid.Price);
 			Assert.Equal(1003, bt.Prints[0].Print.Price);
 		}
