@@ -84,6 +84,23 @@ namespace Tests.Part014
 		}
 
 		[Fact]
+		public void AShortWithABreakevenStopThatTurnsLongGetsItsStopBelowTheMarket()
+		{
+			var s = new StopProfitBreakeven { Breakeven = 5, BreakevenOffset = 1 };
+			var d = new IBDesk(s, 17144);
+			d.Enter(OrderDirections.Sell, 4000m);
+			d.Wait(o => o.Type == OrderTypes.Stop && o.Direction == OrderDirections.Buy && o.TriggerPrice == 4002.5m);
+			d.Other(OrderDirections.Sell, 3998.75m, 2);
+			d.Wait(o => o.Type == OrderTypes.Stop && o.TriggerPrice == 3999.75m);
+
+			// A 2-lot market buy on the 3998.75 offer turns the short into a long.
+			s.CallOpenOrder(new Order { Security = s.Security, Portfolio = s.Portfolio, Type = OrderTypes.Market, Direction = OrderDirections.Buy, QuantityToFill = 2, Unfilled = 2 });
+			d.Wait(o => o.Type == OrderTypes.Stop && o.Direction == OrderDirections.Sell && o.TriggerPrice < 3998.75m);
+			Assert.Equal(1, s.CurrentPosition);
+			d.Connector.Disconnect();
+		}
+
+		[Fact]
 		public void TrailingStopFollowsTheBidAndDeactivatingCancelsTheBracket()
 		{
 			var s = new StopProfitTrailing { TrailingStop = 10, TrailingStep = 5, ProfitTarget = 40 };

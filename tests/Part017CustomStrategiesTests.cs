@@ -34,5 +34,29 @@ namespace Tests.Part017
 			}
 			finally { try { Directory.Delete(dir, true); } catch { } }
 		}
+
+		private sealed class OcoProbe : BaseATMStrategy
+		{
+			public string Group() => GetOCOGroup();
+		}
+
+		[Fact]
+		public void OcoGroupsDifferAndAStoppedStrategyProtectsItsNextEntry()
+		{
+			var p = new OcoProbe();
+			Assert.NotEqual(p.Group(), p.Group());
+
+			var s = new StopProfit();
+			var d = new IBDesk(s, 17172);
+			d.Enter(OrderDirections.Buy, 4000m);
+			d.Wait(o => o.Type == OrderTypes.Stop && o.TriggerPrice == 3997.5m);
+			d.Other(OrderDirections.Buy, 4002.5m);
+			d.WaitNone(OrderTypes.Stop);
+
+			s.Stop();
+			d.Enter(OrderDirections.Buy, 4000m);
+			d.Wait(o => o.Type == OrderTypes.Stop && o.TriggerPrice == 3997.5m);
+			d.Connector.Disconnect();
+		}
 	}
 }

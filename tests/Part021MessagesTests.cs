@@ -42,6 +42,23 @@ namespace Tests.Part021
             Assert.Equal((-40, 9.5, 2.5, -1.0), (p.PosSize.Value, p.AveragePriceNoOvernights.Value, p.Profit.Value, p.CloseProfit.Value));
             var a = RoundTrip(new MsgAccount { BuyingPower = 5000, OpenProfit = 12.5, ClosedProfit = -3 });
             Assert.Equal((5000.0, 12.5, -3.0), (a.BuyingPower.Value, a.OpenProfit.Value, a.ClosedProfit.Value));
+            var story = RoundTrip(new MsgNewsTradeStory { ResourceID = "R1", NewsData = "Fed holds rates" });
+            Assert.Equal(("R1", "Fed holds rates"), (story.ResourceID.Value, story.NewsData.Value));
+        }
+
+        [Fact]
+        public void EqualMessagesHashAlikeAndNullOrEmptyValuesAreSafe()
+        {
+            Assert.Contains(new MsgTrade(), new HashSet<Message> { new MsgTrade() });
+            BinaryProperty bin = (byte[])null;
+            Assert.Equal(0, bin.Size());
+            Assert.Single(new HashSet<StringProperty> { default(StringProperty) });
+
+            var data = new MsgSymbolData();
+            var copy = data.DeepCopy();
+            copy.MarketBooks[1] = new MarketBook();
+            copy.CombinedECNBooks[1] = new EcnComboBook();
+            Assert.Equal((0, 0), (data.MarketBooks.Count, data.CombinedECNBooks.Count));
         }
 
         [Fact]

@@ -91,10 +91,14 @@ namespace Tests.Part022
 					Assert.Equal(MarketDataType.Bid, Take(best).Type);
 					Assert.Equal(3999.75m, sec.BestBidPrice);
 
+					// A handler added to the server after the client connected still gets its trades.
+					var late = new BlockingCollection<Trade>();
+					conn.Server.NewTrades += x => { foreach (var y in x) late.Add(y); };
 					Tick(w, 2, 43200, 4000, 2, 2);
 					var t = Take(trades);
 					Assert.Equal(TradeDirection.Sell, t.OrderDirection);
 					Assert.Equal(4000m, t.Price);
+					Assert.Same(t, Take(late));
 
 					w.Write((byte)3);
 					Str(w, "o1;o2");
