@@ -144,9 +144,9 @@ namespace SyveFen.ConnectionWindows
                 if (indServ != -1)
                 {
                     connector.OrderAddress = OrdersHost.Substring(0, indServ);
-                    // Convert.ToInt32 throws on a non-numeric port, such as "host:abc", and the
-                    // exception leaves the property setter.
-                    connector.OrderPort = Convert.ToInt32(OrdersHost.Substring(indServ + 1));
+                    // A non-numeric port, such as "host:abc", keeps the previous port.
+                    if (int.TryParse(OrdersHost.Substring(indServ + 1), out var orderPort))
+                        connector.OrderPort = orderPort;
                 }
             }
 
@@ -159,7 +159,8 @@ namespace SyveFen.ConnectionWindows
                 if (indIndAcc != -1)
                 {
                     connector.Address = PriceHost.Substring(0, indIndAcc);
-                    connector.Port = Convert.ToInt32(PriceHost.Substring(indIndAcc + 1));
+                    if (int.TryParse(PriceHost.Substring(indIndAcc + 1), out var port))
+                        connector.Port = port;
                 }
             }
         }

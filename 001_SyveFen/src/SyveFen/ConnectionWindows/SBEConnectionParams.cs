@@ -137,9 +137,9 @@ namespace SyveFen.ConnectionWindows
                 if (indexSemicolon != -1)
                 {
                     this.sbeConnector.Address = this.Host.Substring(0, indexSemicolon);
-                    // A non-numeric or out-of-range port throws from Convert, and the exception
-                    // reaches whichever setter or GetDataFeedConnector triggered the parse.
-                    this.sbeConnector.Port = Convert.ToInt32(this.Host.Substring(indexSemicolon + 1));
+                    // A non-numeric or out-of-range port keeps the previous port.
+                    if (int.TryParse(this.Host.Substring(indexSemicolon + 1), out var port))
+                        this.sbeConnector.Port = port;
                 }
             }
 

@@ -175,10 +175,10 @@ namespace SyveFen.ConnectionWindows
                 if (index != -1)
                 {
                     connector.StunnelAddress = this.Host.Substring(0, index);
-                    // Convert.ToInt32 throws FormatException for a non-numeric port ("host:" or
-                    // "host:abc") and OverflowException beyond the int range; the setter that
-                    // triggered the call then throws too.
-                    connector.StunnelPort = Convert.ToInt32(Host.Substring(index + 1));
+                    // A non-numeric or out-of-range port ("host:" or "host:abc") keeps the
+                    // previous port.
+                    if (int.TryParse(Host.Substring(index + 1), out var port))
+                        connector.StunnelPort = port;
                 }
                 else
                     connector.StunnelAddress = this.Host;

@@ -243,9 +243,9 @@ namespace SyveFen.ConnectionWindows
                 if (splittedExecutorHost != -1)
                 {
                     connector.ExecutorAddress = this.OrdersHost.Substring(0, splittedExecutorHost);
-                    // A non-numeric or out-of-range port throws from Convert.ToInt32 and aborts
-                    // the rest of the update; the address has already been set by then.
-                    connector.ExecutorPort = Convert.ToInt32(OrdersHost.Substring(splittedExecutorHost + 1));
+                    // A non-numeric or out-of-range port keeps the previous port.
+                    if (int.TryParse(OrdersHost.Substring(splittedExecutorHost + 1), out var executorPort))
+                        connector.ExecutorPort = executorPort;
                 }
             }
             if (!string.IsNullOrEmpty(PriceHost))
@@ -255,7 +255,8 @@ namespace SyveFen.ConnectionWindows
                 if (splittedMarketDataHost != -1)
                 {
                     connector.MarketDataAddress = this.PriceHost.Substring(0, splittedMarketDataHost);
-                    connector.MarketDataPort = Convert.ToInt32(PriceHost.Substring(splittedMarketDataHost + 1));
+                    if (int.TryParse(PriceHost.Substring(splittedMarketDataHost + 1), out var marketDataPort))
+                        connector.MarketDataPort = marketDataPort;
                 }
             }
         }
