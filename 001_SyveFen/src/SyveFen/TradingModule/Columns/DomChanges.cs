@@ -495,7 +495,8 @@ namespace SyveFen.TradingModule.Columns
             this.ButtonColor = this.ButtonColor;
             this.ColumnColor = this.ColumnColor;
             this.FontColor = this.FontColor;
-            this.ColumnColor = this.ColumnColor;
+            this.BestPriceColor = this.BestPriceColor;
+            this.ButtonFontColor = this.ButtonFontColor;
             // Without this the hover brush stays unset until the selection color is changed by
             // hand.
             this.SelectionColor = this.SelectionColor;

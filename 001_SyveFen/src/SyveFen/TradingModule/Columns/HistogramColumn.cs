@@ -404,7 +404,7 @@ namespace SyveFen.TradingModule.Columns
             HeaderFontColor = HeaderFontColor;
             ColumnColor = ColumnColor;
             FontColor = FontColor;
-            ColumnColor = ColumnColor;
+            BestPriceColor = BestPriceColor;
             
             HistogramColor = HistogramColor;
             MaxValueColor = MaxValueColor;
