@@ -186,6 +186,21 @@ namespace Tests.Part005
             Assert.Throws<InvalidOperationException>(() => new FixConnector { Address = "127.0.0.1", Port = 0, Login = "a", Password = "b" }.Connect());
         }
 
+        [Fact]
+        public void ExpiryGoesOutAsAFixDate()
+        {
+            using (var pair = new FixPair())
+            {
+                DateTime? expiry = null;
+                var got = new ManualResetEventSlim();
+                pair.Server.OrderRegisterRequest += r => { expiry = r.Order.ExpiryDate; got.Set(); };
+                pair.Connect();
+                pair.Client.RegisterOrder(new Order { Security = pair.Search(), Portfolio = new Portfolio { AccountID = "trader" }, Direction = OrderDirections.Buy, Type = OrderTypes.Limit, Price = 100m, QuantityToFill = 1, ExpiryDate = DateTime.Today.AddDays(3) });
+                Assert.True(got.Wait(5000), "no order at the server");
+                Assert.Equal(DateTime.Today.AddDays(3), expiry);
+            }
+        }
+
         static void Report(FixServer s, ClientId client, Order o, string id, OrderStates state)
         {
             o.Id = id;
@@ -257,6 +272,69 @@ namespace Tests.Part005
                 // The change comes in, and the deleted bid is handed on with zero volume.
                 Assert.Equal(new[] { "Bid 99 5", "Ask 101 7;Bid 99 0" }, got);
                 lock (updates) Assert.All(securities, x => Assert.Same(found, x));
+            }
+            finally
+            {
+                client.Disconnect();
+                listener.Stop();
+            }
+        }
+
+        /// <summary>An incremental refresh without MDReqID whose entries each name their own instrument.</summary>
+        [Fact]
+        public void IncrementalEntriesGoToTheirOwnInstruments()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var secs = new[] { new Security { Code = "SBER", Exchange = "TQBR", Type = SecType.Stock }, new Security { Code = "GAZP", Exchange = "TQBR", Type = SecType.Stock } };
+            listener.BeginAcceptSocket(ar =>
+            {
+                SimpleFixSession session = null;
+                session = new SimpleFixSession(listener.EndAcceptSocket(ar), (x, m) =>
+                {
+                    switch (m.Header.GetField(Tags.MsgType))
+                    {
+                        case "A":
+                            x.SenderId = m.Header.GetField(Tags.SenderCompID);
+                            x.TargetId = m.Header.GetField(Tags.TargetCompID);
+                            x.SendLogon();
+                            break;
+                        case "x":
+                            x.SendSecurities(((SecurityListRequest)m).SecurityReqID.Obj, secs);
+                            break;
+                        case "V":
+                            var report = new MarketDataIncrementalRefresh();
+                            foreach (var e in new[] { Tuple.Create("SBER", MDEntryType.BID, 99m, 5m), Tuple.Create("GAZP", MDEntryType.OFFER, 150m, 2m) })
+                                report.AddGroup(new MarketDataIncrementalRefresh.NoMDEntriesGroup { Symbol = new Symbol(e.Item1), SecurityExchange = new SecurityExchange("TQBR"), MDEntryType = new MDEntryType(e.Item2), MDEntryPx = new MDEntryPx(e.Item3), MDEntrySize = new MDEntrySize(e.Item4), MDUpdateAction = new MDUpdateAction(MDUpdateAction.CHANGE) });
+                            x.Send(report);
+                            break;
+                        case "5":
+                            x.SendLogout("bye");
+                            break;
+                    }
+                });
+                session.Start();
+            }, null);
+
+            var client = new FixConnector { Address = "127.0.0.1", Port = port, Login = "trader", Password = "secret", MarketDataStreamEnabled = true, ReconnectPeriod = TimeSpan.Zero };
+            var updates = new List<string>();
+            client.MarketDepthsUpdate += d => { lock (updates) updates.Add(string.Join(";", d.Select(x => $"{x.Security.Code} {x.Type} {x.Price} {x.Volume}"))); };
+            Security[] found = null;
+            var ok = new ManualResetEventSlim();
+            client.Connected += ok.Set;
+            client.SearchSecuritiesResult += (f, e, s) => { found = s.ToArray(); ok.Set(); };
+            try
+            {
+                client.Connect();
+                Assert.True(ok.Wait(5000));
+                ok.Reset();
+                client.SearchSecurities(new SecurityFilter { Code = "SBER" });
+                Assert.True(ok.Wait(5000));
+                client.RegisterSecurity(found.First(x => x.Code == "SBER"));
+
+                var got = Wait(() => { lock (updates) return updates.ToArray(); }, u => u.Length >= 2);
+                Assert.Equal(new[] { "SBER Bid 99 5", "GAZP Ask 150 2" }, got);
             }
             finally
             {

@@ -63,6 +63,11 @@ namespace Tests.Part008
             Wait(() => best.Count == 2 && ticks.Count == 1 && books.Count == 2, "market data");
             Assert.Equal((80m, 80.05m), (cl.BestBidPrice, cl.BestAskPrice));
             Assert.Equal((80.05m, 4, cl), (ticks.Single().Price, ticks.Single().Volume, ticks.Single().Security));
+            // Trades can be subscribed again after unsubscribing.
+            c.UnsubscribeFromMarketData(cl, SubscriptionType.Trades);
+            c.SubscribeToMarketData(cl, SubscriptionType.Trades);
+            OECServer.AddTrade("GCLZ4", 80.05, 1);
+            Wait(() => ticks.Count == 2, "ticks after subscribing again");
 
             var resting = NewOrder(11, cl, pf, OrderTypes.Limit, 79, 3);
             c.RegisterOrder(resting);

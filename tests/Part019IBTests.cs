@@ -162,6 +162,21 @@ namespace Tests.Part019
 		}
 
 		[Fact]
+		public void AllocationAmountIsWrittenWithAPointInAnyCulture()
+		{
+			var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal("<Allocation><Acct>DU100001</Acct><Amount>12.5</Amount></Allocation>", new Allocation("DU100001", 12.5).ToXmlString());
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
 		public void StartUpLoadsAdviserProfilesPositionsOpenOrdersAndFills()
 		{
 			var tws = Tws.At(17105);
