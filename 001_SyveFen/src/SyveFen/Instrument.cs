@@ -375,8 +375,8 @@ namespace SyveFen
 
         /// <summary>
         /// Splits a contract name into display name, expiration text, month string and an
-        /// expiration date on the 15th of the month; the year is 2010 plus one digit, so year digit
-        /// 5 gives 2015.
+        /// expiration date on the 15th of the month; the year is the one ending in the year digit
+        /// that lies nearest the current year.
         /// </summary>
         public static object[] ConvertInstrument(string name)
         {
@@ -463,8 +463,15 @@ namespace SyveFen
                     {
                         var monthCode = expe[0].ToString(CultureInfo.InvariantCulture);
                         var yearl = Convert.ToInt32(expe[1].ToString(CultureInfo.InvariantCulture));
-                        expiration = _monthCodes[monthCode] + StringTable.Get(-1745239876) + (2010 + yearl).ToString(CultureInfo.InvariantCulture);
-                        expdate = new DateTime(2010 + yearl, _monthNumbers[monthCode], 15);
+                        // The year is the one ending in the digit that lies nearest the current year.
+                        var currentYear = DateTime.Today.Year;
+                        yearl += currentYear - currentYear % 10;
+                        if (yearl > currentYear + 5)
+                            yearl -= 10;
+                        else if (yearl < currentYear - 5)
+                            yearl += 10;
+                        expiration = _monthCodes[monthCode] + StringTable.Get(-1745239876) + yearl.ToString(CultureInfo.InvariantCulture);
+                        expdate = new DateTime(yearl, _monthNumbers[monthCode], 15);
                     }
                 }
                 else
