@@ -68,6 +68,10 @@ namespace TimeAndSales.Windows
             this.RefreshLoadingImage();
             AppSession.GetFeedClient().AddConnectorAddedHandler(action ?? (action = new Action<IDataFeedConnector>(x => this.RefreshLoadingImage())));
             AppSession.GetFeedClient().AddConnectorRemovedHandler(action2 ?? (action2 = new Action<IDataFeedConnector>(y => this.RefreshLoadingImage())));
+            base.Closed += delegate {
+                AppSession.GetFeedClient().RemoveConnectorAddedHandler(action);
+                AppSession.GetFeedClient().RemoveConnectorRemovedHandler(action2);
+            };
             this.StatusText.Text = AppSession.Login;
         }
 
