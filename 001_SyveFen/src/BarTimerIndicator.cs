@@ -55,10 +55,11 @@ public sealed class BarTimerIndicator : Indicator
         if (chartSettings.chartPeriod != ChartPeriod.Seconds && chartSettings.chartPeriod != ChartPeriod.TimeFrame)
             return;
 
+        Font font = null;
         try
         {
             BarTimerIndicatorSettings settings = (BarTimerIndicatorSettings)Settings;
-            var font = new Font("Tahoma", settings.Size, FontStyle.Regular, GraphicsUnit.Point, (byte)204);
+            font = new Font("Tahoma", settings.Size, FontStyle.Regular, GraphicsUnit.Point, (byte)204);
 
             // After the bar closes and before the next CalculateBar this span is negative.
             TimeSpan ts = lastCandleEndTime - DateTime.UtcNow;
@@ -90,14 +91,22 @@ public sealed class BarTimerIndicator : Indicator
                     width, heigh);
 
 
-            g.FillRectangle(new SolidBrush(background), rect);
-            g.DrawString(str, font, new SolidBrush(color), rect, format);
+            using (var backBrush = new SolidBrush(background))
+            using (var textBrush = new SolidBrush(color))
+            {
+                g.FillRectangle(backBrush, rect);
+                g.DrawString(str, font, textBrush, rect, format);
+            }
         }
         catch (Exception exception)
         {
             // Drawing failures are logged and swallowed, so a bad frame never breaks the chart
             // paint.
             this.LogDebug(exception.Message);
+        }
+        finally
+        {
+            font?.Dispose();
         }
     }
 
