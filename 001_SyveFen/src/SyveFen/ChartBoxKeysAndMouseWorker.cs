@@ -761,7 +761,12 @@ namespace SyveFen
 			// Both lists are re-sorted by size on every click, so the checks that follow see a
 			// fresh order.
 			chartBox.DrawingObjects = chartBox.DrawingObjects.OrderBy(x => x.Size).ToList();
-			chartBox.TradingObjects = chartBox.TradingObjects.OrderBy(x => x.Size).ToList();
+			lock (chartBox.TradingObjects)
+			{
+				var sortedTrading = chartBox.TradingObjects.OrderBy(x => x.Size).ToList();
+				chartBox.TradingObjects.Clear();
+				chartBox.TradingObjects.AddRange(sortedTrading);
+			}
 
 			foreach (var obj in chartBox.TradingObjects.OrderByDescending(x => x.Size).Where(x=>x.GetType() != typeof(OrderPlacer)))
 			{
