@@ -174,5 +174,18 @@ namespace Tests.Part001
             Assert.Same(last, removed);
             Assert.Equal(6, Assert.Single(c.RawCandles).Volume);
         }
+
+        // A chart scale of 5 rounding up (not by the lower value): a loaded bar's levels land on the rows the live
+        // ticks land on (a spread's price can be negative).
+        [Fact]
+        public void ScaledBarLevelsMatchScaledTicks()
+        {
+            foreach (var price in new[] { 16, 18, -17 })
+            {
+                var bar = new Candle();
+                bar.CalculateTick(T(0, price, 1));
+                Assert.Equal(new[] { T(0, price, 1).ScaleIt(5, false).Print.Price }, bar.ScaleIt(5, false).AllPrices.Keys);
+            }
+        }
     }
 }

@@ -136,6 +136,8 @@ namespace Tests.Part001
             var b = (PriceBar)session.DataSerieses[1].GetValue(1).AdditionalObj;
             Assert.Equal((4d, 0d, -3d), (b.Open, b.High, b.Low));
             Assert.True(session.DataSerieses[1].GetValue(2).IsStartOfLine);
+            session.CalculateBar(0); // worked out again, as the live bar is while it is the only one: no carry-over
+            Assert.Equal(4d, Line(session, 1, 3)[0]);
         }
 
         [Fact]
@@ -146,6 +148,17 @@ namespace Tests.Part001
             tc.Init();
             NextDay(bars);
             Assert.Equal(new[] { 3d, 3, 2 }, Line(tc, 0, 3));
+        }
+
+        [Fact]
+        public void OpenInterestCumulativeHeldAtLimit()
+        {
+            var c = new CandleCreator(1m, null);
+            c.AddCandles(new[] { 100, 200 }.Select(oi => new SyveFen.Candle { Open = 10, High = 11, Low = 9, Close = 10, OI = oi }).ToList());
+            var ind = new SyveFen.Indicators.OtherIndicatorsSource.OpenInterestIndicator(c, "oi",
+                new OpenInterestIndicatorSettings { Mode = OpenInterestIndicatorSettings.OpenInterestMode.Cumulative, Limit = 150 }, null);
+            ind.Init();
+            Assert.Equal(new[] { 100d, 150 }, Line(ind, 0, 2));
         }
 
         [Fact]

@@ -53,6 +53,18 @@ namespace Tests.Part001
             Assert.Equal(new[] { 94, 95, 96, 97, 98, 99 }, t.GetBidsSnapshot().Select(x => x.price).OrderBy(x => x));
         }
 
+        // Once every bid is deleted, a new ask under the old best bid is a real level: no bid crosses it.
+        [Fact]
+        public void AsksStayOnceAllBidsAreDeleted()
+        {
+            var t = new MarketDepthTracker();
+            t.ApplyUpdates(new List<OBVENOMarketDepthEventArgs> { new OBVENOMarketDepthEventArgs { type = MarketDataType.Bid, price = 100, Volume = 1 },
+                new OBVENOMarketDepthEventArgs { type = MarketDataType.Ask, price = 101, Volume = 1 } });
+            t.ApplyUpdates(new List<OBVENOMarketDepthEventArgs> { new OBVENOMarketDepthEventArgs { type = MarketDataType.Bid, price = 100, Volume = 0 },
+                new OBVENOMarketDepthEventArgs { type = MarketDataType.Ask, price = 99, Volume = 2 } });
+            Assert.Equal(new[] { 99, 101 }, t.GetAsksSnapshot().Select(x => x.price).OrderBy(x => x));
+        }
+
         // Queue ahead of an own limit order (DomControl keeps one tracker per order, the Queue column shows its minimum):
         // the first level sets it, a new low lowers it, growth behind the order keeps it, a later fall eats into it.
         [Fact]

@@ -192,6 +192,10 @@ namespace Tests.Part001
             Assert.Equal("PrevAsk:102x40 PrevBid:100x190 PrintBuy:102x1 NewAsk:102x0 NewBid:100x190", B(1));
             Assert.All(batches[1], t => Assert.NotEqual(batches[0][0].ObvenoMarketData.BigTradeId, t.ObvenoMarketData.BigTradeId));
             Assert.Single(batches[0].Select(t => t.ObvenoMarketData.BigTradeId).Distinct());
+
+            // The Sell trade that broke the run opens the next one as a Sell, so a Buy after it closes it.
+            M(MarketDataType.Trade, 102, 1, TradeDirection.Buy);
+            Assert.Equal("PrevAsk:102x0 PrevBid:100x190 PrintSell:100x4 NewBid:100x90 NewAsk:102x0", B(2));
         }
 
         private static OBVENOMarketDepthEventArgs L(MarketDataType side, int price, int volume) =>
@@ -210,6 +214,13 @@ namespace Tests.Part001
             Assert.Equal(new[] { 101, 99 }, dom.GetBidRow.Select(x => x.price).OrderByDescending(x => x));
             Assert.Equal(new[] { 102 }, dom.GetAskRow.Select(x => x.price));
             Assert.Equal((101, 102, 7, 10), (dom.BestBidPrice, dom.BestAskPrice, dom.MaxDepthVolume, dom.CumBidsVolume));
+
+            // A bid above the best ask drops the crossed ask and stays; a side emptied shows no best or worst price.
+            dom.CalculateDepth(new[] { L(MarketDataType.Bid, 103, 4) });
+            Assert.Equal(new[] { 103, 101, 99 }, dom.GetBidRow.Select(x => x.price).OrderByDescending(x => x));
+            Assert.Empty(dom.GetAskRow);
+            dom.CalculateDepth(new[] { L(MarketDataType.Bid, 103, 0), L(MarketDataType.Bid, 101, 0), L(MarketDataType.Bid, 99, 0) });
+            Assert.Equal((0, 0, 0, 0), (dom.BestBidPrice, dom.MinBidPrice, dom.BestAskPrice, dom.MaxAskPrice));
         }
         // A trade ahead of its position (as HandleMyTrades and UpdatePositions call the tracker; HandleMyTrades itself
         // needs WPF): counted on the portfolio at once and on the position when it arrives.
