@@ -67,6 +67,9 @@ namespace Tests.Part002
             Assert.Equal(("IBM", "IBM@EX_NYSE"), (ibm.Code, ibm.SecurityId));
             c.SubscribeToMarketData(ibm, SubscriptionType.MarketData | SubscriptionType.MarketDepth);
             Assert.Contains("AEX", c.GetRoutes(ibm));
+            // searching a subscribed security again leaves its price feed on
+            c.SearchSecurities(new SecurityFilter { Code = "IBM" });
+            Wait(() => found.Count == 2, "search again");
 
             var buy = new Order { ExtId = 101, Security = ibm, Direction = OrderDirections.Buy, Type = OrderTypes.Limit, Price = 10, QuantityToFill = 100, Route = "AEX" };
             c.RegisterOrder(buy);

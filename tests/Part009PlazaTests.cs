@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using OBVENO.DataFeedsCore;
 using Xunit;
 
@@ -30,6 +31,24 @@ namespace Tests.Part009
             Assert.Equal(3, limit.QuantityToFill);
             Assert.Equal(0L, limit.ExtId);
             connector.Disconnect(); // not connected: only logged
+        }
+
+        [Fact]
+        public void LevelResentWithTheSameVolumeOutlivesAPruneOfOlderLevels()
+        {
+            var type = typeof(OBVENO.PlazaConnector.PlazaConnector).Assembly.GetType("MarketDepthAggregator");
+            var book = System.Activator.CreateInstance(type, true);
+            void Call(string name, params object[] args) => type.GetMethod(name).Invoke(book, args);
+            var sent = new List<MarketDepth>();
+            var security = new Security { Code = "SBER" };
+            Call("SubscribeDepth", new System.Action<IEnumerable<MarketDepth>>(d => sent.AddRange(d)));
+            Call("ResetSecurity", security);
+            Call("UpdateDepth", security, 0L, 0L, 1L, System.DateTime.Now, 100m, 5, MarketDataType.Bid);
+            Call("FlushChanges");
+            Call("UpdateDepth", security, 0L, 0L, 3L, System.DateTime.Now, 100m, 5, MarketDataType.Bid);
+            Call("PruneOlderThan", 2L);
+            Call("FlushChanges");
+            Assert.Equal(new[] { 5 }, sent.Select(d => d.Volume));
         }
     }
 }

@@ -40,7 +40,7 @@ namespace Tests.Part010
             var ms = new MemoryStream();
             var w = new BinaryWriter(ms);
             w.Write((short)16); w.Write((short)4); w.Write((short)rows.Length); w.Write((short)rows[0].Length);
-            foreach (var row in rows)
+            foreach (var row in new[] { rows.SelectMany(x => x).ToArray() }) // the cells of all rows in turn, so a record runs on into the next row
                 for (var i = 0; i < row.Length;)
                 {
                     var isStr = row[i] is string;
@@ -91,6 +91,19 @@ namespace Tests.Part010
         }
 
         [Fact]
+        public void RowsOfOneBlockSharingARecordEachGiveARow()
+        {
+            DllConnected();
+            var portfolios = new List<Portfolio>();
+            var both = new ManualResetEventSlim();
+            c.NewPortfolios += p => { portfolios.AddRange(p); if (portfolios.Count == 2) both.Set(); };
+            // the last text cell of the first row and the first of the second share one record
+            Poke("Кл срочный рынок - Динамика по счету", new object[] { "C1", 1000, 10, 5, "L" }, new object[] { "C2", 2000, 20, 6, "L" });
+            Assert.True(both.Wait(5000));
+            Assert.Equal(new[] { ("C1", 1000m), ("C2", 2000m) }, portfolios.Select(p => (p.AccountID, p.Balance)));
+        }
+
+        [Fact]
         public void OrderRowsGiveTheOrderState()
         {
             DllConnected();
@@ -102,6 +115,24 @@ namespace Tests.Part010
             var changed = Wait<Order>(h => { c.OrderChanged += h;
                 Poke("Заявки", new object[] { 0, 12345, "C1", "SBER", "TQBR", 250, 10, 0, "S", "исполнена", "01.02.2024", "10:00:00", 0, "GTC", "L", "" }); });
             Assert.Equal(OrderStates.Done, changed.State);
+        }
+
+        [Fact]
+        public void RegisteredOrderIsNewOnlyOnce()
+        {
+            DllConnected();
+            Wait<IEnumerable<Security>>(h => { c.NewSecurities += h; Poke("Инструменты", Sec("SBER", "TQBR")); });
+            // as RegisterOrder leaves it once sent (sending needs the Windows library)
+            var sent = new Order { ExtId = 777, Id = "0" };
+            ((HashSet<Order>)typeof(QuikConnector).GetField("pendingOrders", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c)).Add(sent);
+            ((Dictionary<long, Order>)typeof(QuikConnector).GetField("ordersByTransId", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c)).Add(777, sent);
+            var news = 0;
+            c.NewOrders += o => news++;
+            Wait<IEnumerable<Order>>(h => { c.NewOrders += h;
+                Poke("Заявки", new object[] { 777, 12346, "C1", "SBER", "TQBR", 250, 10, 10, "S", "активна", "01.02.2024", "10:00:00", 0, "GTC", "L", "" }); });
+            Wait<Order>(h => { c.OrderChanged += h;
+                Poke("Заявки", new object[] { 777, 12346, "C1", "SBER", "TQBR", 250, 10, 4, "S", "активна", "01.02.2024", "10:00:00", 0, "GTC", "L", "" }); });
+            Assert.Equal((1, 4), (news, sent.Unfilled));
         }
 
         [Fact]

@@ -219,5 +219,36 @@ namespace Tests.Part012
             Assert.Equal(TimeInForce.FILL_OR_KILL, new Order { ExpiryDate = DateTime.MinValue }.GetTimeInForce());
             Assert.Equal(TimeInForce.GOOD_TILL_DATE, new Order { ExpiryDate = DateTime.Today.AddDays(3) }.GetTimeInForce());
         }
+
+        // A message bigger than the 32 KB send buffer goes out whole, and the one queued after it follows.
+        [Fact]
+        public void MessageLargerThanTheSendBufferIsSent()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var socket = new System.Net.Sockets.Socket(System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+            socket.Connect(System.Net.IPAddress.Loopback, ((System.Net.IPEndPoint)listener.LocalEndpoint).Port);
+            var peer = listener.AcceptSocket();
+            var session = new SbeSession(socket, (s, m) => { });
+            try
+            {
+                var big = new byte[40000];
+                big[39999] = 1;
+                System.Threading.Tasks.Task.Run(() => { session.Send(new OBVENO.SbeConnector.Base.DirectBuffer(big)); session.Send(new OBVENO.SbeConnector.Base.DirectBuffer(new byte[] { 2 })); });
+                var got = new byte[40001];
+                for (var n = 0; n < got.Length;)
+                {
+                    Assert.True(peer.Poll(5000000, System.Net.Sockets.SelectMode.SelectRead), "timed out");
+                    n += peer.Receive(got, n, got.Length - n, System.Net.Sockets.SocketFlags.None);
+                }
+                Assert.Equal(new byte[] { 1, 2 }, new[] { got[39999], got[40000] });
+            }
+            finally
+            {
+                session.Stop();
+                peer.Close();
+                listener.Stop();
+            }
+        }
     }
 }

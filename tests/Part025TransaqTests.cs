@@ -51,5 +51,24 @@ namespace Tests.Part025
 			Assert.Equal(("SiZ5@FORTS", "FORTS", SecType.Future), (si.SecurityId, si.Exchange, si.Type));
 			Assert.Equal(2, c.Securities.Count());
 		}
+
+		/// <summary>A level's removal is sent as a new zero-volume entry; the entry sent before keeps its volume.</summary>
+		[Fact]
+		public void RemovedLevelLeavesTheEarlierReportAlone()
+		{
+			var c = new TransaqConnector.TransaqConnector();
+			var callback = (Action<string>)Delegate.CreateDelegate(typeof(Action<string>), c,
+				c.GetType().GetMethod("Enqueue", BindingFlags.NonPublic | BindingFlags.Instance));
+			var depths = new BlockingCollection<MarketDepth>();
+			c.MarketDepthsUpdate += d => { foreach (var x in d) depths.Add(x); };
+
+			callback("<securities><security secid=\"7\" active=\"true\"><seccode>SBER</seccode><board>TQBR</board><market>2</market><decimals>2</decimals><minstep>0.01</minstep></security></securities>");
+			callback("<quotes><quote secid=\"7\"><price>100</price><buy>5</buy></quote></quotes>");
+			var set = Take(depths);
+			callback("<quotes><quote secid=\"7\"><price>100</price><buy>-1</buy></quote></quotes>");
+			var removed = Take(depths);
+			Assert.Equal((MarketDataType.Bid, 100m, 0), (removed.Type, removed.Price, removed.Volume));
+			Assert.Equal(5, set.Volume);
+		}
 	}
 }
