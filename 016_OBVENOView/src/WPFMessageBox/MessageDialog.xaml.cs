@@ -40,7 +40,7 @@ namespace OBVENO.View.WPFMessageBox
 			current.Topmost = true;
 			// The view model is set before ShowDialog because OnSourceInitialized and the key
 			// handler read it.
-			current.viewModel = new bj(current, aCaption, aMessageBoxText, aButtons, aIcon, aDefaultResult, aOptions);
+			current.viewModel = new MessageDialogViewModel(current, aCaption, aMessageBoxText, aButtons, aIcon, aDefaultResult, aOptions);
 			current.DataContext = current.viewModel;
 			// Blocks until the dialog closes. Only then is Result read.
 			current.ShowDialog();
@@ -75,21 +75,21 @@ namespace OBVENO.View.WPFMessageBox
 
 		protected override void OnSourceInitialized(EventArgs e)
 		{
-			bg.aqh(this);
+			MessageDialogWindowStyle.RemoveTitleBarIcon(this);
 			// An exact match on RightAlign is required, so combined option flags skip this step.
-			if (viewModel.ars() == MessageBoxOptions.RightAlign)
+			if (viewModel.GetOptions() == MessageBoxOptions.RightAlign)
 			{
-				bg.aqi(this);
+				MessageDialogWindowStyle.AlignTextRight(this);
 			}
 
-			var eventHookUpHelper = new cv(this);
+			var titleBarButtons = new MessageDialogTitleBarButtons(this);
 			// This call is made only for a YesNo button set.
-			if (viewModel.arq() == MessageBoxButton.YesNo)
+			if (viewModel.GetButtons() == MessageBoxButton.YesNo)
 			{
-				eventHookUpHelper.bhq(true);
+				titleBarButtons.DisableCloseButton(true);
 			}
 
-			eventHookUpHelper.bhs(true);
+			titleBarButtons.HideMinimizeMaximizeBoxes(true);
 		}
 
 		protected override void OnClosed(EventArgs e)
@@ -97,7 +97,7 @@ namespace OBVENO.View.WPFMessageBox
 			base.OnClosed(e);
 			// Runs after the base close handling, whether the dialog was closed by a button, by
 			// Escape or by the window frame.
-			viewModel.arv().Execute(null);
+			viewModel.GetClosedCommand().Execute(null);
 		}
 
 		[System.Diagnostics.DebuggerNonUserCode]
@@ -125,7 +125,7 @@ namespace OBVENO.View.WPFMessageBox
 					// Escape runs a view-model command; no other key is handled here.
 					if (args.Key == Key.Escape)
 					{
-						viewModel.aru().Execute(null);
+						viewModel.GetEscapeCommand().Execute(null);
 					}
 				};
 			}
@@ -138,7 +138,7 @@ namespace OBVENO.View.WPFMessageBox
 		[ThreadStatic] private static MessageDialog
 			current;
 
-		private bj viewModel;
+		private MessageDialogViewModel viewModel;
 
 		private bool contentLoaded;
 	}

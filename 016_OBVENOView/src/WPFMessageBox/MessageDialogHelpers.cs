@@ -12,7 +12,7 @@ namespace OBVENO.View.WPFMessageBox
 	/// without a button give the box's cancelling answer: Cancel where there is a Cancel button, OK for an OK box;
 	/// a Yes/No box has none.
 	/// </summary>
-	internal sealed class bj
+	internal sealed class MessageDialogViewModel
 	{
 		private readonly Window window;
 		private readonly MessageBoxButton buttons;
@@ -20,7 +20,7 @@ namespace OBVENO.View.WPFMessageBox
 		private readonly ICommand escapeCommand;
 		private readonly ICommand closedCommand;
 
-		public bj(Window window, string caption, string text, MessageBoxButton buttons, MessageBoxImage icon, MessageBoxResult defaultResult, MessageBoxOptions options)
+		public MessageDialogViewModel(Window window, string caption, string text, MessageBoxButton buttons, MessageBoxImage icon, MessageBoxResult defaultResult, MessageBoxOptions options)
 		{
 			this.window = window;
 			this.buttons = buttons;
@@ -41,15 +41,15 @@ namespace OBVENO.View.WPFMessageBox
 
 		public MessageBoxResult Result { get; private set; }
 
-		public MessageBoxButton arq() => buttons;
+		public MessageBoxButton GetButtons() => buttons;
 
-		public MessageBoxOptions ars() => options;
+		public MessageBoxOptions GetOptions() => options;
 
 		/// <summary>Run on Escape.</summary>
-		public ICommand aru() => escapeCommand;
+		public ICommand GetEscapeCommand() => escapeCommand;
 
 		/// <summary>Run when the dialog has closed.</summary>
-		public ICommand arv() => closedCommand;
+		public ICommand GetClosedCommand() => closedCommand;
 
 		private MessageBoxResult CancelResult()
 		{
@@ -83,14 +83,14 @@ namespace OBVENO.View.WPFMessageBox
 	}
 
 	/// <summary>Window looks of a message box: no icon in the title bar; right-aligned text.</summary>
-	internal static class bg
+	internal static class MessageDialogWindowStyle
 	{
 		private const int GWL_EXSTYLE = -20;
 		private const int WS_EX_DLGMODALFRAME = 0x0001;
 		private const int SWP_NOSIZE = 0x0001, SWP_NOMOVE = 0x0002, SWP_NOZORDER = 0x0004, SWP_FRAMECHANGED = 0x0020;
 
 		/// <summary>Takes the icon off the title bar (a modal dialog frame).</summary>
-		public static void aqh(Window window)
+		public static void RemoveTitleBarIcon(Window window)
 		{
 			IntPtr hwnd = new WindowInteropHelper(window).Handle;
 			SetWindowLong(hwnd, GWL_EXSTYLE, GetWindowLong(hwnd, GWL_EXSTYLE) | WS_EX_DLGMODALFRAME);
@@ -98,7 +98,7 @@ namespace OBVENO.View.WPFMessageBox
 		}
 
 		/// <summary>Aligns the window's text to the right.</summary>
-		public static void aqi(Window window)
+		public static void AlignTextRight(Window window)
 		{
 			TextBlock.SetTextAlignment(window, TextAlignment.Right);
 		}
@@ -114,7 +114,7 @@ namespace OBVENO.View.WPFMessageBox
 	}
 
 	/// <summary>The title bar buttons of a message box: its close button disabled, its minimize and maximize boxes hidden.</summary>
-	internal sealed class cv
+	internal sealed class MessageDialogTitleBarButtons
 	{
 		private const int GWL_STYLE = -16;
 		private const int WS_MINIMIZEBOX = 0x20000, WS_MAXIMIZEBOX = 0x10000;
@@ -122,22 +122,22 @@ namespace OBVENO.View.WPFMessageBox
 
 		private readonly IntPtr hwnd;
 
-		public cv(Window window)
+		public MessageDialogTitleBarButtons(Window window)
 		{
 			hwnd = new WindowInteropHelper(window).Handle;
 		}
 
 		/// <summary>Disables (or enables again) the close button and the system menu's Close.</summary>
-		public void bhq(bool disable)
+		public void DisableCloseButton(bool disable)
 		{
 			EnableMenuItem(GetSystemMenu(hwnd, false), SC_CLOSE, MF_BYCOMMAND | (disable ? MF_GRAYED : MF_ENABLED));
 		}
 
 		/// <summary>Hides (or shows again) the minimize and maximize boxes.</summary>
-		public void bhs(bool hide)
+		public void HideMinimizeMaximizeBoxes(bool hide)
 		{
-			int style = bg.GetWindowLong(hwnd, GWL_STYLE);
-			bg.SetWindowLong(hwnd, GWL_STYLE, hide ? style & ~(WS_MINIMIZEBOX | WS_MAXIMIZEBOX) : style | WS_MINIMIZEBOX | WS_MAXIMIZEBOX);
+			int style = MessageDialogWindowStyle.GetWindowLong(hwnd, GWL_STYLE);
+			MessageDialogWindowStyle.SetWindowLong(hwnd, GWL_STYLE, hide ? style & ~(WS_MINIMIZEBOX | WS_MAXIMIZEBOX) : style | WS_MINIMIZEBOX | WS_MAXIMIZEBOX);
 		}
 
 		[DllImport("user32.dll")]
