@@ -123,7 +123,7 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
                 eventHub.SubscribeBlackBoxUpdated(OnBlackBoxUpdated);
 
                 // The final argument is 0 here and 3 for incremental requests in OnNewObvenoCandle.
-                instrument.fqz(candles, eventHub.TrackedIndex, 0);
+                instrument.RequestBlackBoxSignals(candles, eventHub.TrackedIndex, 0);
             }
         }
         catch (Exception exception)
@@ -162,7 +162,7 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
             if (candles.Count < 200)
                 return;
 
-            instrument.fqz(candles, eventHub.TrackedIndex, 3);
+            instrument.RequestBlackBoxSignals(candles, eventHub.TrackedIndex, 3);
         }
         catch (Exception exception)
         {

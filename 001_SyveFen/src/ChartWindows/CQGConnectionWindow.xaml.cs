@@ -130,12 +130,12 @@ namespace ChartWindows
 			base.Dispatcher.GuiAsync(Close);
 		}
 
-		private void CancelButton_Click(object e, RoutedEventArgs g)
+		private void CancelButton_Click(object sender, RoutedEventArgs args)
 		{
 			Close();
 		}
 
-		private void ConnectButton_Click(object e, RoutedEventArgs g)
+		private void ConnectButton_Click(object sender, RoutedEventArgs args)
 		{
 			ConnectionsWindow connectionsWindow = (ConnectionsWindow)base.Owner;
 			if (isNew)
@@ -158,7 +158,7 @@ namespace ChartWindows
 			Close();
 		}
 
-		private void RegisterButton_Click(object e, RoutedEventArgs g)
+		private void RegisterButton_Click(object sender, RoutedEventArgs args)
 		{
 			if (FirstNameTextBox.Text == string.Empty || !IsAscii(FirstNameTextBox.Text))
 			{
@@ -212,11 +212,11 @@ namespace ChartWindows
 			return match.Success;
 		}
 
-		private void Window_Closing(object e, CancelEventArgs g)
+		private void Window_Closing(object sender, CancelEventArgs args)
 		{
 			if (isBusy)
 			{
-				g.Cancel = true;
+				args.Cancel = true;
 			}
 		}
 
@@ -234,94 +234,94 @@ namespace ChartWindows
 		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
 		[DebuggerNonUserCode]
 		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int e, object g)
+		void IComponentConnector.Connect(int connectionId, object target)
 		{
-			switch (e)
+			switch (connectionId)
 			{
 			case 1:
-				((CQGConnectionWindow)g).Closing += Window_Closing;
+				((CQGConnectionWindow)target).Closing += Window_Closing;
 				break;
 			case 2:
-				LoginTab = (TabItem)g;
+				LoginTab = (TabItem)target;
 				break;
 			case 3:
-				CancelButton = (Button)g;
+				CancelButton = (Button)target;
 				CancelButton.Click += CancelButton_Click;
 				break;
 			case 4:
-				ConnectButton = (Button)g;
+				ConnectButton = (Button)target;
 				ConnectButton.Click += ConnectButton_Click;
 				break;
 			case 5:
-				LoginGrid = (Grid)g;
+				LoginGrid = (Grid)target;
 				break;
 			case 6:
-				LoginLogoImage = (Image)g;
+				LoginLogoImage = (Image)target;
 				break;
 			case 7:
-				LoginLabel = (Label)g;
+				LoginLabel = (Label)target;
 				break;
 			case 8:
-				PasswordLabel = (Label)g;
+				PasswordLabel = (Label)target;
 				break;
 			case 9:
-				LoginTextBox = (TextBox)g;
+				LoginTextBox = (TextBox)target;
 				LoginTextBox.KeyDown += delegate
 				{
 				};
 				break;
 			case 10:
-				PasswordBox = (PasswordBox)g;
+				PasswordBox = (PasswordBox)target;
 				break;
 			case 11:
-				ServerLabel = (Label)g;
+				ServerLabel = (Label)target;
 				break;
 			case 12:
-				HostComboBox = (ComboBox)g;
+				HostComboBox = (ComboBox)target;
 				break;
 			case 13:
-				LogLevelComboBox = (ComboBox)g;
+				LogLevelComboBox = (ComboBox)target;
 				break;
 			case 14:
-				RegisterTab = (TabItem)g;
+				RegisterTab = (TabItem)target;
 				break;
 			case 15:
-				RegisterCancelButton = (Button)g;
+				RegisterCancelButton = (Button)target;
 				RegisterCancelButton.Click += delegate
 				{
 					Close();
 				};
 				break;
 			case 16:
-				RegisterButton = (Button)g;
+				RegisterButton = (Button)target;
 				RegisterButton.Click += RegisterButton_Click;
 				break;
 			case 17:
-				RegisterGrid = (Grid)g;
+				RegisterGrid = (Grid)target;
 				break;
 			case 18:
-				RegisterLogoImage = (Image)g;
+				RegisterLogoImage = (Image)target;
 				break;
 			case 19:
-				FirstNameLabel = (Label)g;
+				FirstNameLabel = (Label)target;
 				break;
 			case 20:
-				LastNameLabel = (Label)g;
+				LastNameLabel = (Label)target;
 				break;
 			case 21:
-				FirstNameTextBox = (TextBox)g;
+				FirstNameTextBox = (TextBox)target;
 				break;
 			case 22:
-				LastNameTextBox = (TextBox)g;
+				LastNameTextBox = (TextBox)target;
 				break;
 			case 23:
-				EmailLabel = (Label)g;
+				EmailLabel = (Label)target;
 				break;
 			case 24:
-				EmailTextBox = (TextBox)g;
+				EmailTextBox = (TextBox)target;
 				break;
 			case 25:
-				LoginProgressBar = (ProgressBar)g;
+				LoginProgressBar = (ProgressBar)target;
 				break;
 			default:
 				_contentLoaded = true;

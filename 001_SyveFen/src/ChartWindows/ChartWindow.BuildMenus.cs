@@ -50,7 +50,7 @@ namespace ChartWindows
                     // dropped with no message, and no file is left behind.
                     try
                     {
-                        var tdg = new SaveFileDialog()
+                        var saveFileDialog = new SaveFileDialog()
                         {
                             FileName = "SyveFen.csv",
                             DefaultExt = ".csv",
@@ -61,17 +61,16 @@ namespace ChartWindows
                         // is open. Prices are stored as counts of the chart's price step (tick
                         // size times chart scale) and multiplied by it; for example, a Close of
                         // 41250 with a step of 0.25 is written as 10312.5.
-                        var fc =
+                        var rows =
                             new List<string>(
-                                this.Chart.Data.Candles.Select(id => string.Format(CultureInfo.InvariantCulture,
+                                this.Chart.Data.Candles.Select(candle => string.Format(CultureInfo.InvariantCulture,
                                     "{0}, {1}, {2}, {3}, {4}",
-                                    id.BeginTime.ToString("yy/MM/dd HH:mm:ss"),
-                                    id.Open * Chart.Parameters.minPriceStep,
-                                    id.High * Chart.Parameters.minPriceStep,
-                                    id.Low * Chart.Parameters.minPriceStep,
-                                    id.Close * Chart.Parameters.minPriceStep)));
+                                    candle.BeginTime.ToString("yy/MM/dd HH:mm:ss"),
+                                    candle.Open * Chart.Parameters.minPriceStep,
+                                    candle.High * Chart.Parameters.minPriceStep,
+                                    candle.Low * Chart.Parameters.minPriceStep,
+                                    candle.Close * Chart.Parameters.minPriceStep)));
 
-                        var saveFileDialog = tdg;
                         var result = saveFileDialog.ShowDialog();
                         // Cancelling the dialog discards the rows and writes nothing.
                         if (result == System.Windows.Forms.DialogResult.OK)
@@ -80,7 +79,7 @@ namespace ChartWindows
                             // This replaces an existing file of the same name. With no candles it
                             // still writes a file, which is then empty. Encoding.UTF8 also puts a
                             // byte order mark at the start of the file.
-                            File.WriteAllLines(filename, fc, Encoding.UTF8);
+                            File.WriteAllLines(filename, rows, Encoding.UTF8);
                         }
                     }
                     catch
@@ -133,7 +132,7 @@ namespace ChartWindows
                 importMenu.Size = new System.Drawing.Size(183, 22);
                 importMenu.Text = SyveFen.Properties.Resources.Indicators;
                 importMenu.Image = SyveFen.Properties.Resources.analysis__4_;
-                importMenu.Click += OnRefreshRequested;
+                importMenu.Click += OnIndicatorsMenuClick;
                 // These eight period entries appear in this order in the period submenu: 5 s, 15
                 // s, 1 min, 5 min, 15 min, 1 h, daily, custom.
                 resetMenu.DropDownItems.AddRange(new ToolStripItem[]
@@ -167,7 +166,7 @@ namespace ChartWindows
                 unlockMenu.Name = "ic15Seconds";
                 unlockMenu.Size = new System.Drawing.Size(116, 22);
                 unlockMenu.Text = @"15 seconds";
-                unlockMenu.Click += OnAddItemClicked;
+                unlockMenu.Click += On15SecondsMenuClick;
 
                 minuteMenu.Name = "ic1Min";
                 minuteMenu.Size = new System.Drawing.Size(116, 22);
@@ -182,17 +181,17 @@ namespace ChartWindows
                 hideLegendMenu.Name = "ic5Min";
                 hideLegendMenu.Size = new System.Drawing.Size(116, 22);
                 hideLegendMenu.Text = @"5 minutes";
-                hideLegendMenu.Click += OnRemoveItemClicked;
+                hideLegendMenu.Click += On5MinutesMenuClick;
 
                 zoomInMenu.Name = "ic15Min";
                 zoomInMenu.Size = new System.Drawing.Size(116, 22);
                 zoomInMenu.Text = @"15 minutes";
-                zoomInMenu.Click += OnEditItemClicked;
+                zoomInMenu.Click += On15MinutesMenuClick;
 
                 zoomOutMenu.Name = "ic1Hour";
                 zoomOutMenu.Size = new System.Drawing.Size(116, 22);
                 zoomOutMenu.Text = @"1 hour";
-                zoomOutMenu.Click += OnResetItemClicked;
+                zoomOutMenu.Click += On1HourMenuClick;
 
                 fitToScreenMenu.Name = "icDaily";
                 // autoScaleMenu gets its Name here, ahead of fitToScreenMenu's size and text, and
@@ -238,12 +237,12 @@ namespace ChartWindows
                 volumeMenu.Name = "icCandles";
                 volumeMenu.Size = new System.Drawing.Size(180, 22);
                 volumeMenu.Text = SyveFen.Properties.Resources.Candles;
-                volumeMenu.Click += OnCopySettingsClicked;
+                volumeMenu.Click += OnCandlesMenuClick;
                 crosshairMenu.Image = Resources2.GetBitmap25();
                 crosshairMenu.Name = "icTransparentCandle";
                 crosshairMenu.Size = new System.Drawing.Size(180, 22);
                 crosshairMenu.Text = SyveFen.Properties.Resources.Transparentcandles;
-                crosshairMenu.Click += OnPasteSettingsClicked;
+                crosshairMenu.Click += OnTransparentCandlesMenuClick;
                 timeAxisMenu.Image = Resources2.GetBitmap19();
                 timeAxisMenu.Name = "icLine";
                 timeAxisMenu.Size = new System.Drawing.Size(180, 22);
@@ -253,7 +252,7 @@ namespace ChartWindows
                 priceAxisMenu.Name = "icCluster";
                 priceAxisMenu.Size = new System.Drawing.Size(180, 22);
                 priceAxisMenu.Text = SyveFen.Properties.Resources.Clusters;
-                priceAxisMenu.Click += OnExportClicked;
+                priceAxisMenu.Click += OnClustersMenuClick;
                 colorsMenu.Image = Resources2.GetBitmap22();
                 colorsMenu.Name = "icMarketProfile";
                 colorsMenu.Size = new System.Drawing.Size(180, 22);
@@ -274,7 +273,7 @@ namespace ChartWindows
                 gridColorMenu.Name = "icTrendLine";
                 gridColorMenu.Size = new System.Drawing.Size(219, 22);
                 gridColorMenu.Text = SyveFen.Properties.Resources.TrendLine;
-                gridColorMenu.Click += OnImportClicked;
+                gridColorMenu.Click += OnTrendLineMenuClick;
                 candleColorMenu.Image = Resources2.GetBitmap17();
                 candleColorMenu.Name = "icVerticalLine";
                 candleColorMenu.Size = new System.Drawing.Size(219, 22);
@@ -284,7 +283,7 @@ namespace ChartWindows
                 textColorMenu.Name = "icHorizontalLine";
                 textColorMenu.Size = new System.Drawing.Size(219, 22);
                 textColorMenu.Text = SyveFen.Properties.Resources.HorizontalLine;
-                textColorMenu.Click += OnResetDefaultsClicked;
+                textColorMenu.Click += OnHorizontalLineMenuClick;
                 fontMenu.Image = Resources2.GetBitmap12();
                 fontMenu.Name = "icFibonacci";
                 fontMenu.Size = new System.Drawing.Size(219, 22);
@@ -304,14 +303,14 @@ namespace ChartWindows
                 precisionMenu.Name = "icRectangle";
                 precisionMenu.Size = new System.Drawing.Size(219, 22);
                 precisionMenu.Text = SyveFen.Properties.Resources.Rectangle;
-                precisionMenu.Click += OnShowGridClicked;
+                precisionMenu.Click += OnRectangleMenuClick;
                 timeframeMenu.Image = SyveFen.Properties.Resources.performance_10;
                 timeframeMenu.Name = "icMarketProfile";
                 // This item uses the same Name as colorsMenu in the mode submenu, so a lookup by
                 // Name can match either of the two.
                 timeframeMenu.Size = new System.Drawing.Size(219, 22);
                 timeframeMenu.Text = SyveFen.Properties.Resources.MarketProfile;
-                timeframeMenu.Click += OnHideGridClicked;
+                timeframeMenu.Click += OnCustomHistogramMenuClick;
                 // The markers submenu holds four text and label entries, a separator, and then
                 // five shape markers.
                 copyMenu.DropDownItems.AddRange(new ToolStripItem[]
@@ -326,12 +325,12 @@ namespace ChartWindows
                 pasteMenu.Name = "icText";
                 pasteMenu.Size = new System.Drawing.Size(162, 22);
                 pasteMenu.Text = SyveFen.Properties.Resources.TextTxt;
-                pasteMenu.Click += OnSelectAllClicked;
+                pasteMenu.Click += OnTextMenuClick;
                 cutMenu.Image = SyveFen.Properties.Resources.FBLabel;
                 cutMenu.Name = "icLabel";
                 cutMenu.Size = new System.Drawing.Size(162, 22);
                 cutMenu.Text = SyveFen.Properties.Resources.Label;
-                cutMenu.Click += OnClearSelectionClicked;
+                cutMenu.Click += OnLabelMenuClick;
                 selectAllMenu.Image = SyveFen.Properties.Resources.A_left_1x;
                 selectAllMenu.Name = "icRightPriceLabel";
                 selectAllMenu.Size = new System.Drawing.Size(162, 22);
@@ -341,7 +340,7 @@ namespace ChartWindows
                 printMenu.Name = "icLeftPriceLabel";
                 printMenu.Size = new System.Drawing.Size(162, 22);
                 printMenu.Text = SyveFen.Properties.Resources.LeftPriceLabel;
-                printMenu.Click += OnMoveUpClicked;
+                printMenu.Click += OnLeftPriceLabelMenuClick;
                 helpSeparator.Name = "toolStripSeparator4";
                 // Separators are 6 high and 3 narrower than their neighbours (159 against 162),
                 // which keeps them inside the item area.
@@ -350,12 +349,12 @@ namespace ChartWindows
                 helpMenu.Name = "icDotMarker";
                 helpMenu.Size = new System.Drawing.Size(162, 22);
                 helpMenu.Text = SyveFen.Properties.Resources.DotTxt;
-                helpMenu.Click += OnMoveDownClicked;
+                helpMenu.Click += OnDotMenuClick;
                 aboutMenu.Image = SyveFen.Properties.Resources.circle;
                 aboutMenu.Name = "icDiamondMarker";
                 aboutMenu.Size = new System.Drawing.Size(162, 22);
                 aboutMenu.Text = SyveFen.Properties.Resources.DiamondTxt;
-                aboutMenu.Click += OnDuplicateClicked;
+                aboutMenu.Click += OnDiamondMenuClick;
                 feedbackMenu.Image = SyveFen.Properties.Resources.icons8_rectangle_50_1_;
                 feedbackMenu.Name = "icSquareMarker";
                 feedbackMenu.Size = new System.Drawing.Size(162, 22);
@@ -380,14 +379,14 @@ namespace ChartWindows
                 historyMenu.Name = "icDeleteAll";
                 historyMenu.Size = new System.Drawing.Size(219, 22);
                 historyMenu.Text = SyveFen.Properties.Resources.DeleteAll;
-                historyMenu.Click += OnDeleteRowClicked;
+                historyMenu.Click += OnDeleteAllMenuClick;
                 addIndicatorSeparator.Name = "toolStripSeparator12";
                 addIndicatorSeparator.Size = new System.Drawing.Size(216, 6);
                 removeMenu.Image = SyveFen.Properties.Resources.Copy_1_;
                 removeMenu.Name = "icCopyAll";
                 removeMenu.Size = new System.Drawing.Size(219, 22);
                 removeMenu.Text = SyveFen.Properties.Resources.CopyAll;
-                removeMenu.Click += OnApplyClicked;
+                removeMenu.Click += OnCopyAllMenuClick;
                 renameMenu.Image = SyveFen.Properties.Resources._3dots;
                 renameMenu.Name = "icCopySelected";
                 renameMenu.Size = new System.Drawing.Size(219, 22);
@@ -412,7 +411,7 @@ namespace ChartWindows
                 redoMenu.Name = "icReportBug";
                 redoMenu.Size = new System.Drawing.Size(139, 22);
                 redoMenu.Text = SyveFen.Properties.Resources.ReportaBug;
-                redoMenu.Click += OnZoomInClicked;
+                redoMenu.Click += OnReportBugMenuClick;
                 clearDrawingsMenu.Name = "icTutorial";
                 clearDrawingsMenu.Size = new System.Drawing.Size(139, 22);
                 clearDrawingsMenu.Text = SyveFen.Properties.Resources.Tutorial;
@@ -434,7 +433,7 @@ namespace ChartWindows
                 deleteTemplateMenu.Name = "icVisualSettings";
                 deleteTemplateMenu.Size = new System.Drawing.Size(183, 22);
                 deleteTemplateMenu.Text = SyveFen.Properties.Resources.VisualSettings;
-                deleteTemplateMenu.Click += OnZoomOutClicked;
+                deleteTemplateMenu.Click += OnVisualSettingsMenuClick;
                 copySeparator.Name = "toolStripSeparator6";
                 copySeparator.Size = new System.Drawing.Size(180, 6);
             }

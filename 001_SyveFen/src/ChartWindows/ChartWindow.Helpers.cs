@@ -410,7 +410,7 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnRefreshRequested(object sender, EventArgs args)
+		private void OnIndicatorsMenuClick(object sender, EventArgs args)
 		{
 			OnOpenChartOptionsClick(null, null);
 		}
@@ -419,7 +419,7 @@ namespace ChartWindows
 		/// Toolbar buttons reuse the menu handler by passing a temporary MenuItem whose Name
 		/// identifies the command; the handler receives no event arguments.
 		/// </summary>
-		private void OnAddItemClicked(object sender, EventArgs args)
+		private void On15SecondsMenuClick(object sender, EventArgs args)
 		{
 			OnMenuItemClick(new MenuItem
 			{
@@ -427,7 +427,7 @@ namespace ChartWindows
 			}, null);
 		}
 
-		private void OnRemoveItemClicked(object sender, EventArgs args)
+		private void On5MinutesMenuClick(object sender, EventArgs args)
 		{
 			OnMenuItemClick(new MenuItem
 			{
@@ -435,7 +435,7 @@ namespace ChartWindows
 			}, null);
 		}
 
-		private void OnEditItemClicked(object sender, EventArgs args)
+		private void On15MinutesMenuClick(object sender, EventArgs args)
 		{
 			OnMenuItemClick(new MenuItem
 			{
@@ -443,7 +443,7 @@ namespace ChartWindows
 			}, null);
 		}
 
-		private void OnResetItemClicked(object sender, EventArgs args)
+		private void On1HourMenuClick(object sender, EventArgs args)
 		{
 			OnMenuItemClick(new MenuItem
 			{
@@ -455,82 +455,82 @@ namespace ChartWindows
 		/// These toolbar handlers forward to the matching menu or button handlers with null sender
 		/// and arguments, so those handlers must not rely on either.
 		/// </summary>
-		private void OnCopySettingsClicked(object sender, EventArgs args)
+		private void OnCandlesMenuClick(object sender, EventArgs args)
 		{
 			OnSelectBarsTypeThree(null, null);
 		}
 
-		private void OnPasteSettingsClicked(object sender, EventArgs args)
+		private void OnTransparentCandlesMenuClick(object sender, EventArgs args)
 		{
 			OnSelectBarsTypeFour(null, null);
 		}
 
-		private void OnExportClicked(object sender, EventArgs args)
+		private void OnClustersMenuClick(object sender, EventArgs args)
 		{
 			OnSelectStandardView(null, null);
 		}
 
-		private void OnImportClicked(object sender, EventArgs args)
+		private void OnTrendLineMenuClick(object sender, EventArgs args)
 		{
 			OnAddTrendLineClick(null, null);
 		}
 
-		private void OnResetDefaultsClicked(object sender, EventArgs args)
+		private void OnHorizontalLineMenuClick(object sender, EventArgs args)
 		{
 			OnAddHorizontalLineClick(null, null);
 		}
 
-		private void OnShowGridClicked(object sender, EventArgs args)
+		private void OnRectangleMenuClick(object sender, EventArgs args)
 		{
 			OnAddRectangleClick(null, null);
 		}
 
-		private void OnHideGridClicked(object sender, EventArgs args)
+		private void OnCustomHistogramMenuClick(object sender, EventArgs args)
 		{
 			OnAddCustomHistogramClick(null, null);
 		}
 
-		private void OnSelectAllClicked(object sender, EventArgs args)
+		private void OnTextMenuClick(object sender, EventArgs args)
 		{
 			OnAddTextMarkClick(null, null);
 		}
 
-		private void OnClearSelectionClicked(object sender, EventArgs args)
+		private void OnLabelMenuClick(object sender, EventArgs args)
 		{
 			OnAddLabelClick(null, null);
 		}
 
-		private void OnMoveUpClicked(object sender, EventArgs args)
+		private void OnLeftPriceLabelMenuClick(object sender, EventArgs args)
 		{
 			OnAddLeftPriceMarkClick(null, null);
 		}
 
-		private void OnMoveDownClicked(object sender, EventArgs args)
+		private void OnDotMenuClick(object sender, EventArgs args)
 		{
 			OnAddDotClick(null, null);
 		}
 
-		private void OnDuplicateClicked(object sender, EventArgs args)
+		private void OnDiamondMenuClick(object sender, EventArgs args)
 		{
 			OnAddDiamondClick(null, null);
 		}
 
-		private void OnDeleteRowClicked(object sender, EventArgs args)
+		private void OnDeleteAllMenuClick(object sender, EventArgs args)
 		{
 			OnDataCommandOneClick(null, null);
 		}
 
-		private void OnApplyClicked(object sender, EventArgs args)
+		private void OnCopyAllMenuClick(object sender, EventArgs args)
 		{
 			OnDataCommandThreeClick(null, null);
 		}
 
-		private void OnZoomInClicked(object sender, EventArgs args)
+		private void OnReportBugMenuClick(object sender, EventArgs args)
 		{
 			OnNewTickWindowClick(null, null);
 		}
 
-		private void OnZoomOutClicked(object sender, EventArgs args)
+		private void OnVisualSettingsMenuClick(object sender, EventArgs args)
 		{
 			OnTogglePropertyPanelClick(null, null);
 		}
@@ -560,7 +560,7 @@ namespace ChartWindows
 
 		private bool IsCandleAfterStart(Candle candle)
 		{
-			// A candle beginning exactly at fio counts as after the start.
+			// A candle beginning exactly at Enddate counts as after the start.
 			return candle.BeginTime >= Chart.Parameters.Enddate;
 		}
 

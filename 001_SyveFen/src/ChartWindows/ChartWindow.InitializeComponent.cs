@@ -1,4 +1,4 @@
-// No ChartWindow.xaml exists: this creates the elements Connect (ChartWindow.2.g.cs) names, in its id order.
+// No ChartWindow.xaml exists: this creates the elements Connect (ChartWindow.Connect.cs) names, in its id order.
 using System;
 using System.Collections.Generic;
 using System.Windows;

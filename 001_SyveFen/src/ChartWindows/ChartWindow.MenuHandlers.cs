@@ -15,7 +15,7 @@ namespace ChartWindows
 {
 	public sealed partial class ChartWindow : StyledWindow, ILayoutItem, ILoggerSource, IInstrumentObserver, IChartWindow, INotifyPropertyChanged
 	{
-		private void OnOpenTradingClick(object e, EventArgs g)
+		private void OnOpenTradingClick(object sender, EventArgs args)
 		{
 			// With a live source, the tick cache under the request's label is dropped; without one,
 			// the candle cache of the session. The chart is then reloaded in both cases.
@@ -31,14 +31,14 @@ namespace ChartWindows
 			this.LoadChart(true, null);
 		}
 
-		private void OnSaveLayoutClick(object e, EventArgs g)
+		private void OnSaveLayoutClick(object sender, EventArgs args)
 		{
 			this.SaveLayoutAs(this.LayoutName);
 		}
 
-		private void OnOpenOrderMenuClick(object e, EventArgs g)
+		private void OnOpenOrderMenuClick(object sender, EventArgs args)
 		{
-			System.Windows.Forms.ToolStripMenuItem toolStripMenuItem = (System.Windows.Forms.ToolStripMenuItem)e;
+			System.Windows.Forms.ToolStripMenuItem toolStripMenuItem = (System.Windows.Forms.ToolStripMenuItem)sender;
 			// Tag must hold a boxed decimal. Any other type throws on unboxing, and this handler
 			// has no catch.
 			decimal price = (decimal)toolStripMenuItem.Tag;
@@ -66,10 +66,10 @@ namespace ChartWindows
 			}
 		}
 
-		private void RefreshAsync(bool yu)
+		private void RefreshAsync(bool isSpacePressed)
 		{
 			DispatchState state = new DispatchState();
-			state.IsSpacePressed = yu;
+			state.IsSpacePressed = isSpacePressed;
 			state.Owner = this;
 			// The GUI update is posted only when isReadOnly is set. The space state travels in
 			// DispatchState, with this window as owner.
@@ -101,13 +101,13 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnChartScrolled(object e, System.Windows.Controls.Primitives.ScrollEventArgs g)
+		private void OnChartScrolled(object sender, System.Windows.Controls.Primitives.ScrollEventArgs args)
 		{
 			try
 			{
 				// Both values are truncated to int before comparing, so 499.7 becomes 499 and does
 				// not count as reaching a Maximum of 500.
-				int num = (int)g.NewValue;
+				int num = (int)args.NewValue;
 				int num2 = (int)this.ScrollBar.Maximum;
 				// Only a scroll to the very end keeps the default right offset. With Maximum 500,
 				// NewValue 500 sets maxCandles to DefaultoffsetX, while 499 sets it to 0.
@@ -121,7 +121,7 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnWindowClosing(object e, EventArgs g)
+		private void OnWindowClosing(object sender, EventArgs args)
 		{
 			try
 			{
@@ -198,7 +198,7 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnResetDefaultsClick(object e, RoutedEventArgs g)
+		private void OnResetDefaultsClick(object sender, RoutedEventArgs args)
 		{
 			try
 			{
@@ -213,7 +213,7 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnSelectBarsTypeOne(object e, RoutedEventArgs g)
+		private void OnSelectBarsTypeOne(object sender, RoutedEventArgs args)
 		{
 			try
 			{
@@ -230,7 +230,7 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnSelectBarsTypeTwo(object e, RoutedEventArgs g)
+		private void OnSelectBarsTypeTwo(object sender, RoutedEventArgs args)
 		{
 			try
 			{
@@ -245,7 +245,7 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnSelectBarsTypeThree(object e, RoutedEventArgs g)
+		private void OnSelectBarsTypeThree(object sender, RoutedEventArgs args)
 		{
 			try
 			{
@@ -260,7 +260,7 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnSelectBarsTypeFour(object e, RoutedEventArgs g)
+		private void OnSelectBarsTypeFour(object sender, RoutedEventArgs args)
 		{
 			try
 			{
@@ -275,7 +275,7 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnSelectVolumeHistogram(object e, RoutedEventArgs g)
+		private void OnSelectVolumeHistogram(object sender, RoutedEventArgs args)
 		{
 			try
 			{
@@ -293,7 +293,7 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnSelectStandardView(object e, RoutedEventArgs g)
+		private void OnSelectStandardView(object sender, RoutedEventArgs args)
 		{
 			try
 			{
@@ -308,89 +308,89 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnAddTrendLineClick(object e, RoutedEventArgs g)
+		private void OnAddTrendLineClick(object sender, RoutedEventArgs args)
 		{
 			// Each click adds a new, separate object bound to this chart. Repeated clicks add more
 			// objects and never reuse an earlier one.
 			this.Chart.Data.AddDrawingObject(new TrendLine(this.Chart));
 		}
 
-		private void OnAddVerticalLineClick(object e, RoutedEventArgs g)
+		private void OnAddVerticalLineClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new VerticalLine(this.Chart));
 		}
 
-		private void OnAddHorizontalLineClick(object e, RoutedEventArgs g)
+		private void OnAddHorizontalLineClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new HLine(this.Chart));
 		}
 
-		private void OnAddFiboRetracementClick(object e, RoutedEventArgs g)
+		private void OnAddFiboRetracementClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new FiboRetracement(this.Chart));
 		}
 
-		private void OnAddRulerClick(object e, RoutedEventArgs g)
+		private void OnAddRulerClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new Ruler(this.Chart));
 		}
 
-		private void OnAddTriangleClick(object e, RoutedEventArgs g)
+		private void OnAddTriangleClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new Triangle(this.Chart));
 		}
 
-		private void OnAddRectangleClick(object e, RoutedEventArgs g)
+		private void OnAddRectangleClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new RectangleObj(this.Chart));
 		}
 
-		private void OnAddCustomHistogramClick(object e, RoutedEventArgs g)
+		private void OnAddCustomHistogramClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new CustomHistogramm(this.Chart));
 		}
 
-		private void OnAddTextMarkClick(object e, RoutedEventArgs g)
+		private void OnAddTextMarkClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new TextMetka(this.Chart));
 		}
 
-		private void OnAddLabelClick(object e, RoutedEventArgs g)
+		private void OnAddLabelClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new Label(this.Chart));
 		}
 
-		private void OnAddRightPriceMarkClick(object e, RoutedEventArgs g)
+		private void OnAddRightPriceMarkClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new RightPriceMetka(this.Chart));
 		}
 
-		private void OnAddLeftPriceMarkClick(object e, RoutedEventArgs g)
+		private void OnAddLeftPriceMarkClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new LeftPriceMetka(this.Chart));
 		}
 
-		private void OnAddDotClick(object e, RoutedEventArgs g)
+		private void OnAddDotClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new Dot(this.Chart));
 		}
 
-		private void OnAddDiamondClick(object e, RoutedEventArgs g)
+		private void OnAddDiamondClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new Diamond(this.Chart));
 		}
 
-		private void OnAddSquareClick(object e, RoutedEventArgs g)
+		private void OnAddSquareClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new Square(this.Chart));
 		}
 
-		private void OnAddUpArrowClick(object e, RoutedEventArgs g)
+		private void OnAddUpArrowClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new UpArrow(this.Chart));
 		}
 
-		private void OnAddDownArrowClick(object e, RoutedEventArgs g)
+		private void OnAddDownArrowClick(object sender, RoutedEventArgs args)
 		{
 			this.Chart.Data.AddDrawingObject(new DownArrow(this.Chart));
 		}

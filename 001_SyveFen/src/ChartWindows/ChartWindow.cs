@@ -382,7 +382,7 @@ namespace ChartWindows
 						{
 							CountOpenedWindows += 1;
 							tapeWindow = new TapeWindow();
-							tapeWindow.BindKey(this, tapeSetting);
+							tapeWindow.LinkToChart(this, tapeSetting);
 							((System.Windows.Window)tapeWindow).Show();
 							indicatorPanels.Add(tapeWindow);
 						}
@@ -409,7 +409,7 @@ namespace ChartWindows
 								// that is not a TapeWindow fails here and is logged and skipped.
 								linkedWindow = (TapeWindow)System.Activator.CreateInstance(windowType);
 								linkedWindow.ApplyDefaultLayout = false;
-								linkedWindow.BindKey(this, (SyveFen.TapeWindowSetting)null);
+								linkedWindow.LinkToChart(this, (SyveFen.TapeWindowSetting)null);
 								linkedWindow.Load(windowSettings);
 								((System.Windows.Window)linkedWindow).Show();
 								indicatorPanels.Add(linkedWindow);

@@ -207,7 +207,7 @@ namespace ChartWindows {
             try {
                 CountOpenedWindows = CountOpenedWindows + 1;
                 TapeWindow window = new TapeWindow();
-                window.BindKey(this, (TapeWindowSetting)null);
+                window.LinkToChart(this, (TapeWindowSetting)null);
                 window.Show();
                 indicatorPanels.Add(window);
             } catch {

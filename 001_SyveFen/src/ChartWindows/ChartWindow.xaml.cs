@@ -14,14 +14,14 @@ namespace ChartWindows
 {
     public sealed partial class ChartWindow : StyledWindow, ILayoutItem, ILoggerSource, IInstrumentObserver, IChartWindow, INotifyPropertyChanged
     {
-        public void ApplySettings(string inp)
+        public void ApplySettings(string fileName)
         {
             try
             {
                 // The decoded text goes through several fixed string replacements before JSON
                 // parsing. Their order matters if one replacement's output contains another's
                 // search text.
-                var content1 = SettingsStorage.Load(inp, ResourceStrings.LookupString(-1879457394));
+                var content1 = SettingsStorage.Load(fileName, ResourceStrings.LookupString(-1879457394));
                 string oldValue = ResourceStrings.LookupString(-1879457410);
                 string oldValue1 = ResourceStrings.LookupString(-1879457443);
                 string value = content1.Replace(oldValue, oldValue1);
@@ -82,13 +82,13 @@ namespace ChartWindows
         /// Never returns null. Bad input, a decode failure or a null parse result all give a
         /// default ChartTemplate.
         /// </summary>
-        public ChartTemplate ParseTemplate(string inp)
+        public ChartTemplate ParseTemplate(string fileName)
         {
             string text = string.Empty;
             var def = new ChartTemplate();
             try
             {
-                string content1 = SettingsStorage.Load(inp, ResourceStrings.LookupString(-1879441842));
+                string content1 = SettingsStorage.Load(fileName, ResourceStrings.LookupString(-1879441842));
                 text = content1;
                 ChartTemplate def0 = JSONHelper.Deserialize<ChartTemplate>(text);
                 if (def0 != null)

@@ -62,7 +62,7 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnConnectClick(object e, RoutedEventArgs g)
+		private void OnConnectClick(object sender, RoutedEventArgs args)
 		{
 			ConnectionsWindow connectionsWindow = (ConnectionsWindow)base.Owner;
 			if (!((Xceed.Wpf.Toolkit.Primitives.UpDownBase<int?>)portUpDown).Value.HasValue)
@@ -94,7 +94,7 @@ namespace ChartWindows
 			base.Close();
 		}
 
-		private void OnCancelClick(object e, RoutedEventArgs g)
+		private void OnCancelClick(object sender, RoutedEventArgs args)
 		{
 			base.Close();
 		}
@@ -114,56 +114,56 @@ namespace ChartWindows
 		[System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
 		[System.Diagnostics.DebuggerNonUserCode]
 		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int e, object g)
+		void IComponentConnector.Connect(int connectionId, object target)
 		{
-			switch (e)
+			switch (connectionId)
 			{
 			case 1:
-				cancelButton = (Button)g;
+				cancelButton = (Button)target;
 				cancelButton.Click += OnCancelClick;
 				break;
 			case 2:
-				connectButton = (Button)g;
+				connectButton = (Button)target;
 				connectButton.Click += OnConnectClick;
 				break;
 			case 3:
-				contentGrid = (Grid)g;
+				contentGrid = (Grid)target;
 				break;
 			case 4:
-				headerText = (TextBlock)g;
+				headerText = (TextBlock)target;
 				break;
 			case 5:
-				hostLabel = (Label)g;
+				hostLabel = (Label)target;
 				break;
 			case 6:
-				portLabel = (Label)g;
+				portLabel = (Label)target;
 				break;
 			case 7:
-				loginLabel = (Label)g;
+				loginLabel = (Label)target;
 				break;
 			case 8:
-				hostTextBox = (TextBox)g;
+				hostTextBox = (TextBox)target;
 				break;
 			case 9:
-				portUpDown = (Xceed.Wpf.Toolkit.IntegerUpDown)g;
+				portUpDown = (Xceed.Wpf.Toolkit.IntegerUpDown)target;
 				break;
 			case 10:
-				loginTextBox = (TextBox)g;
+				loginTextBox = (TextBox)target;
 				break;
 			case 11:
-				passwordBox = (PasswordBox)g;
+				passwordBox = (PasswordBox)target;
 				break;
 			case 12:
-				passwordLabel = (Label)g;
+				passwordLabel = (Label)target;
 				break;
 			case 13:
-				targetExecutorLabel = (Label)g;
+				targetExecutorLabel = (Label)target;
 				break;
 			case 14:
-				targetExecutorTextBox = (TextBox)g;
+				targetExecutorTextBox = (TextBox)target;
 				break;
 			case 15:
-				targetMarketDataTextBox = (TextBox)g;
+				targetMarketDataTextBox = (TextBox)target;
 				break;
 			default:
 				_contentLoaded = true;

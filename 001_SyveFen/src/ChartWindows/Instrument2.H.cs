@@ -14,7 +14,7 @@ namespace ChartWindows
         }
 
         /// <summary>Closes sent to the black box signal calculation; the items come back to appId.</summary>
-        public void fqz(List<TimeStamped> candles, int appId, int timeFrame)
+        public void RequestBlackBoxSignals(List<TimeStamped> candles, int appId, int timeFrame)
         {
             AppSession.GetSoundPlayer()?.SendCandles(candles, timeFrame, InstrumentId, appId);
         }

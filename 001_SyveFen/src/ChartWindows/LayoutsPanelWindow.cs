@@ -9,7 +9,7 @@ namespace ChartWindows
 {
   public sealed partial class LayoutsPanelWindow : OBVENO.View.StyledWindow
   {
-	private dje_q4YP4XNVXSN8SZ55BSSMAMNA9Z4ZA9WQU6A7JSN977LB74B6NAZM4GTYCU3MDD6JM4QYTT8FS82YKR_ejd layoutStore;
+	private MainWindow layoutStore;
 	private bool isLoaded;
 
 	public LayoutsPanelWindow()
@@ -44,7 +44,7 @@ namespace ChartWindows
 	  };
 	}
 
-	public void SetLayoutStore(dje_q4YP4XNVXSN8SZ55BSSMAMNA9Z4ZA9WQU6A7JSN977LB74B6NAZM4GTYCU3MDD6JM4QYTT8FS82YKR_ejd store)
+	public void SetLayoutStore(MainWindow store)
 	{
 	  layoutStore = store;
 	}
@@ -54,7 +54,7 @@ namespace ChartWindows
 	  // Rebuilding clears old buttons first so repeated calls do not duplicate them.
 	  ButtonPanel.Children.Clear();
 
-	  foreach (var layout in dje_q4YP4XNVXSN8SZ55BSSMAMNA9Z4ZA9WQU6A7JSN977LB74B6NAZM4GTYCU3MDD6JM4QYTT8FS82YKR_ejd.Layouts) {
+	  foreach (var layout in MainWindow.Layouts) {
 		var btn = new System.Windows.Controls.Button();
 
 		btn.Content = layout;
@@ -62,7 +62,7 @@ namespace ChartWindows
 		btn.Height = 25;
 
 		// The current layout is highlighted with a blue background.
-		if (layout == dje_q4YP4XNVXSN8SZ55BSSMAMNA9Z4ZA9WQU6A7JSN977LB74B6NAZM4GTYCU3MDD6JM4QYTT8FS82YKR_ejd.CurrentLayout) {
+		if (layout == MainWindow.CurrentLayout) {
 		  btn.Background = new SolidColorBrush(Color.FromRgb(0, 122, 204));
 		}
 
@@ -78,7 +78,7 @@ namespace ChartWindows
 		string layoutName = (string)((System.Windows.Controls.Button)sender).Content;
 		// The name is checked again because the layout list may have changed since the buttons
 		// were built.
-		if (!dje_q4YP4XNVXSN8SZ55BSSMAMNA9Z4ZA9WQU6A7JSN977LB74B6NAZM4GTYCU3MDD6JM4QYTT8FS82YKR_ejd.Layouts.Contains(layoutName)) return;
+		if (!MainWindow.Layouts.Contains(layoutName)) return;
 		// Needs SetLayoutStore to have been called; any exception, including a missing store, is
 		// caught and ignored.
 		layoutStore.SwitchLayout(layoutName);

@@ -189,7 +189,7 @@ namespace ChartWindows
             }
         }
 
-        private void  OnIgnoredEvent( object e, EventArgs g ) { }
+        private void  OnIgnoredEvent( object sender, EventArgs args ) { }
 
 
         #region Сервисные функции 
@@ -253,7 +253,7 @@ namespace ChartWindows
         /// </summary>
         /// <param name="e"></param>
         /// <param name="g"></param>
-        private void  OpenTradingDom(object e, RoutedEventArgs g)
+        private void  OpenTradingDom(object sender, RoutedEventArgs args)
         {
 
             SupportWindow A = new SupportWindow(SyveFen.ViewModel.Support.WindowType.TradingDOM) {Owner = this };
@@ -264,11 +264,11 @@ namespace ChartWindows
 
         }
 
-        private void  ClosePosition( object e, RoutedEventArgs g)
+        private void  ClosePosition( object sender, RoutedEventArgs args)
         {
 
             // вывод окна 
-            var p = ((FrameworkElement) e).DataContext as Position;
+            var p = ((FrameworkElement) sender).DataContext as Position;
             // The sender's DataContext must be a Position; a null or flat position has nothing to
             // close, so no order is sent.
             if (p == null || p.Volume == 0 )
@@ -295,7 +295,7 @@ namespace ChartWindows
 
 
 
-        private void  ClearCaches(object e, RoutedEventArgs g)
+        private void  ClearCaches(object sender, RoutedEventArgs args)
         {
             LoggerHelper.LogInfo( this, ResourceStrings.LookupString(-1879458828) );
 
@@ -313,14 +313,14 @@ namespace ChartWindows
 
 
 
-        private void  OnLayoutMenuItemClick( object e, RoutedEventArgs g)
+        private void  OnLayoutMenuItemClick( object sender, RoutedEventArgs args)
         {
 
             // Any failure here, such as a sender that is not a MenuItem or a Tag that is not a
             // string, is swallowed, so a bad menu item does nothing and raises no error.
             try
             {
-                var menuItem = (System.Windows.Controls.MenuItem) e;
+                var menuItem = (System.Windows.Controls.MenuItem) sender;
                 var layoutName = (string) menuItem.Tag;
 
                 // Selection is ignored while something is already loaded; ClearCaches must unload
@@ -350,7 +350,7 @@ namespace ChartWindows
         /// </summary>
         /// <param name="e"></param>
         /// <param name="g"></param>
-        private void  OpenSettingsWindow(object e, RoutedEventArgs g)
+        private void  OpenSettingsWindow(object sender, RoutedEventArgs args)
         {
             new MainSettingsWindow { Owner = this }.ShowDialog();
         }

@@ -205,10 +205,10 @@ namespace ChartWindows
             }
         }
         
-        private void OpenAboutDialog(object e, MouseButtonEventArgs g)
+        private void OpenAboutDialog(object sender, MouseButtonEventArgs args)
         {
             // Only a single click opens the dialog; double clicks are ignored.
-            if (g.ClickCount != 1)
+            if (args.ClickCount != 1)
             {
                 return;
             }
@@ -222,7 +222,7 @@ namespace ChartWindows
             i.ShowDialog();
         }
         
-        private void ExportLog(object e, RoutedEventArgs g)
+        private void ExportLog(object sender, RoutedEventArgs args)
         {
             Microsoft.Win32.SaveFileDialog i = new Microsoft.Win32.SaveFileDialog();
             
@@ -315,7 +315,7 @@ namespace ChartWindows
             return ResourceStrings.LookupString(-1879458476);
         }
         
-        private void OpenTapeVisualizer(object e, RoutedEventArgs g)
+        private void OpenTapeVisualizer(object sender, RoutedEventArgs args)
         {
             SupportWindow i = new SupportWindow(SyveFen.ViewModel.Support.WindowType.TapeVizualizer);
 
@@ -324,7 +324,7 @@ namespace ChartWindows
             i.ShowDialog();
         }
         
-        private void OpenHelpWindow(object e, RoutedEventArgs g)
+        private void OpenHelpWindow(object sender, RoutedEventArgs args)
         {
             // The source list hands its owner to the connection dialog it opens, which saves into
             // its owner, a connections window.
@@ -386,13 +386,13 @@ namespace ChartWindows
             propertyChangedEventHandler(this, new PropertyChangedEventArgs(e));
         }
         
-        private void OnListSelectionChanged(object e, SelectionChangedEventArgs g)
+        private void OnListSelectionChanged(object sender, SelectionChangedEventArgs args)
         {
             try
             {
                 // The sender is expected to be a ListBox; any exception here, including a failed
                 // layout switch, is logged instead of propagating.
-                ListBox listBox = e as ListBox;
+                ListBox listBox = sender as ListBox;
 
                 // Clearing the selection raises this event too; a null item is ignored.
                 if (listBox.SelectedItem == null)
@@ -410,15 +410,15 @@ namespace ChartWindows
             }
         }
         
-        private void CanExecuteCommand(object e, CanExecuteRoutedEventArgs g)
+        private void CanExecuteCommand(object sender, CanExecuteRoutedEventArgs args)
         {
             // Portfolio commands are always enabled; the remove handler does its own checks.
-            g.CanExecute = true;
+            args.CanExecute = true;
         }
         
-        private void EditPortfolio(object e, ExecutedRoutedEventArgs g)
+        private void EditPortfolio(object sender, ExecutedRoutedEventArgs args)
         {
-            Portfolio portfolio = (Portfolio)g.Parameter;
+            Portfolio portfolio = (Portfolio)args.Parameter;
 
             // The editor works on a copy, so cancelling leaves the live portfolio untouched.
             Portfolio portfolio2 = portfolio.Clone();
@@ -444,11 +444,11 @@ namespace ChartWindows
             AppSession.GetDataCache().Save(portfolio, true, false);
         }
         
-        private void RemovePortfolio(object e, ExecutedRoutedEventArgs g)
+        private void RemovePortfolio(object sender, ExecutedRoutedEventArgs args)
         {
             PortfolioFilter p = new PortfolioFilter();
 
-            p.Portfolio = (Portfolio)g.Parameter;
+            p.Portfolio = (Portfolio)args.Parameter;
             
             String coloredAccountId = string.Format(ResourceStrings.LookupString(-1879458494), SyveFen.Properties.Resources.RemovePortfolioGroup, p.Portfolio.AccountID);
             

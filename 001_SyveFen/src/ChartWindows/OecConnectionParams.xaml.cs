@@ -54,12 +54,12 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnCancelClick(object e, RoutedEventArgs g)
+		private void OnCancelClick(object sender, RoutedEventArgs args)
 		{
 			base.Close();
 		}
 
-		private void OnConnectClick(object e, RoutedEventArgs g)
+		private void OnConnectClick(object sender, RoutedEventArgs args)
 		{
 			ConnectionsWindow connectionsWindow = (ConnectionsWindow)base.Owner;
 			if (isNew)
@@ -98,44 +98,44 @@ namespace ChartWindows
 		[System.Diagnostics.DebuggerNonUserCode]
 		[System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
 		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int e, object g)
+		void IComponentConnector.Connect(int connectionId, object target)
 		{
-			switch (e)
+			switch (connectionId)
 			{
 			case 1:
-				cancelButton = (Button)g;
+				cancelButton = (Button)target;
 				cancelButton.Click += OnCancelClick;
 				break;
 			case 2:
-				connectButton = (Button)g;
+				connectButton = (Button)target;
 				connectButton.Click += OnConnectClick;
 				break;
 			case 3:
-				contentGrid = (Grid)g;
+				contentGrid = (Grid)target;
 				break;
 			case 4:
-				logoImage = (Image)g;
+				logoImage = (Image)target;
 				break;
 			case 5:
-				titleLabel = (Label)g;
+				titleLabel = (Label)target;
 				break;
 			case 6:
-				loginLabel = (Label)g;
+				loginLabel = (Label)target;
 				break;
 			case 7:
-				passwordLabel = (Label)g;
+				passwordLabel = (Label)target;
 				break;
 			case 8:
-				loginTextBox = (TextBox)g;
+				loginTextBox = (TextBox)target;
 				break;
 			case 9:
-				passwordBox = (PasswordBox)g;
+				passwordBox = (PasswordBox)target;
 				break;
 			case 10:
-				accountTypeComboBox = (ComboBox)g;
+				accountTypeComboBox = (ComboBox)target;
 				break;
 			case 11:
-				logLevelComboBox = (ComboBox)g;
+				logLevelComboBox = (ComboBox)target;
 				break;
 			default:
 				_contentLoaded = true;

@@ -49,12 +49,12 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnCancelClick(object e, RoutedEventArgs g)
+		private void OnCancelClick(object sender, RoutedEventArgs args)
 		{
 			base.Close();
 		}
 
-		private void OnConnectClick(object e, RoutedEventArgs g)
+		private void OnConnectClick(object sender, RoutedEventArgs args)
 		{
 			ConnectionsWindow connectionsWindow = (ConnectionsWindow)base.Owner;
 			if (isNew)
@@ -91,45 +91,45 @@ namespace ChartWindows
 		[System.Diagnostics.DebuggerNonUserCode]
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		[System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		void IComponentConnector.Connect(int e, object g)
+		void IComponentConnector.Connect(int connectionId, object target)
 		{
-			switch (e)
+			switch (connectionId)
 			{
 			case 1:
-				cancelButton = (Button)g;
+				cancelButton = (Button)target;
 				cancelButton.Click += OnCancelClick;
 				break;
 			case 2:
-				connectButton = (Button)g;
+				connectButton = (Button)target;
 				connectButton.Click += OnConnectClick;
 				break;
 			case 3:
-				contentGrid = (Grid)g;
+				contentGrid = (Grid)target;
 				break;
 			case 4:
-				logoImage = (Image)g;
+				logoImage = (Image)target;
 				logoImage.MouseUp += delegate
 				{
 					System.Diagnostics.Process.Start(ResourceStrings.LookupString(-1879454756));
 				};
 				break;
 			case 5:
-				titleLabel = (Label)g;
+				titleLabel = (Label)target;
 				break;
 			case 6:
-				serverLabel = (Label)g;
+				serverLabel = (Label)target;
 				break;
 			case 7:
-				passwordLabel = (Label)g;
+				passwordLabel = (Label)target;
 				break;
 			case 8:
-				loginTextBox = (TextBox)g;
+				loginTextBox = (TextBox)target;
 				break;
 			case 9:
-				passwordBox = (PasswordBox)g;
+				passwordBox = (PasswordBox)target;
 				break;
 			case 10:
-				serverComboBox = (ComboBox)g;
+				serverComboBox = (ComboBox)target;
 				break;
 			default:
 				_contentLoaded = true;

@@ -103,7 +103,7 @@ namespace ChartWindows
             {
                 if (alarm)
                 {
-                    alert = new Alert(dje_q4YP4XNVXSN8SZ55BSSMAMNA9Z4ZA9WQU6A7JSN977LB74B6NAZM4GTYCU3MDD6JM4QYTT8FS82YKR_ejd.CurrentLayout);
+                    alert = new Alert(MainWindow.CurrentLayout);
                     alert.Time = DateTime.Now;
                     alert.Instrument = "Alarm";
                     alert.Message = newOrders.First<Order>().ToString();
@@ -147,7 +147,7 @@ namespace ChartWindows
             Alert alert;
             if (alarm)
             {
-                alert = new Alert(dje_q4YP4XNVXSN8SZ55BSSMAMNA9Z4ZA9WQU6A7JSN977LB74B6NAZM4GTYCU3MDD6JM4QYTT8FS82YKR_ejd.CurrentLayout);
+                alert = new Alert(MainWindow.CurrentLayout);
                 alert.Time = DateTime.Now;
                 alert.Instrument = "Alarm";
                 alert.Message = changedOrder.ToString();

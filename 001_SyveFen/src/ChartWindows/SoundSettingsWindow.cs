@@ -135,9 +135,9 @@ namespace ChartWindows
         {
           try
           {
-            SoundFileSetting ing = ((FrameworkElement)obj).DataContext as SoundFileSetting;
+            SoundFileSetting setting = ((FrameworkElement)obj).DataContext as SoundFileSetting;
             SoundPlayer mediaPlayer = new SoundPlayer();
-            mediaPlayer.SoundLocation = ing.Path;
+            mediaPlayer.SoundLocation = setting.Path;
             SoundPlayer soundPlayer = mediaPlayer;
             soundPlayer.Play();
           }
@@ -150,18 +150,18 @@ namespace ChartWindows
       case 5:
         ((Image)target).MouseUp += delegate(object o, MouseButtonEventArgs e)
         {
-          if (((FrameworkElement)o).DataContext is SoundFileSetting csb)
+          if (((FrameworkElement)o).DataContext is SoundFileSetting setting)
           {
             try
             {
               OpenFileDialog dialog = new OpenFileDialog();
               dialog.DefaultExt = ResourceStrings.LookupString(-1879503818);
-              dialog.InitialDirectory = csb.Path;
+              dialog.InitialDirectory = setting.Path;
               dialog.Filter = ResourceStrings.LookupString(-1879503814);
-              dialog.FileName = csb.Path;
+              dialog.FileName = setting.Path;
               if (dialog.ShowDialog().GetValueOrDefault(false))
               {
-                csb.Path = dialog.FileName;
+                setting.Path = dialog.FileName;
               }
             }
             catch

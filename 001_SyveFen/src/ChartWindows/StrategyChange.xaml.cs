@@ -96,7 +96,7 @@ namespace ChartWindows
 			while (action != action2);
 		}
 
-		private void OnOkClick(object e, RoutedEventArgs g)
+		private void OnOkClick(object sender, RoutedEventArgs args)
 		{
 			IStrategy o;
 			try
@@ -111,24 +111,24 @@ namespace ChartWindows
 			}
 		}
 
-		private void OnCancelClick(object e, RoutedEventArgs g)
+		private void OnCancelClick(object sender, RoutedEventArgs args)
 		{
 			base.Close();
 		}
 
-		private void OnWindowKeyDown(object e, KeyEventArgs g)
+		private void OnWindowKeyDown(object sender, KeyEventArgs args)
 		{
-			if (g.Key == Key.Escape)
+			if (args.Key == Key.Escape)
 			{
 				base.Close();
 			}
-			if (g.Key == Key.Return)
+			if (args.Key == Key.Return)
 			{
-				OnOkClick(e, null);
+				OnOkClick(sender, null);
 			}
 		}
 
-		private void OnWindowClosing(object e, CancelEventArgs g)
+		private void OnWindowClosing(object sender, CancelEventArgs args)
 		{
 			if (!isChosen)
 			{
@@ -151,31 +151,31 @@ namespace ChartWindows
 		[System.Diagnostics.DebuggerNonUserCode]
 		[System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
 		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int e, object g)
+		void IComponentConnector.Connect(int connectionId, object target)
 		{
-			switch (e)
+			switch (connectionId)
 			{
 			case 1:
-				((StrategySelectionWindow)g).KeyDown += OnWindowKeyDown;
-				((StrategySelectionWindow)g).Closing += OnWindowClosing;
+				((StrategySelectionWindow)target).KeyDown += OnWindowKeyDown;
+				((StrategySelectionWindow)target).Closing += OnWindowClosing;
 				break;
 			case 2:
-				okButton = (Button)g;
+				okButton = (Button)target;
 				okButton.Click += OnOkClick;
 				break;
 			case 3:
-				cancelButton = (Button)g;
+				cancelButton = (Button)target;
 				cancelButton.Click += OnCancelClick;
 				break;
 			case 4:
-				strategyListBox = (ListBox)g;
+				strategyListBox = (ListBox)target;
 				strategyListBox.SelectionChanged += delegate
 				{
 					propertyGrid.SelectedObject = strategyListBox.SelectedItem;
 				};
 				break;
 			case 5:
-				propertyGrid = (Xceed.Wpf.Toolkit.PropertyGrid.PropertyGrid)g;
+				propertyGrid = (Xceed.Wpf.Toolkit.PropertyGrid.PropertyGrid)target;
 				break;
 			default:
 				_contentLoaded = true;

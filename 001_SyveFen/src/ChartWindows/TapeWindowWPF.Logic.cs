@@ -34,17 +34,17 @@ namespace ChartWindows
             this.LoadHistory();
         }
 
-        public void BindKey(ChartWindow ins, TapeWindowSetting setting)
+        public void LinkToChart(ChartWindow chartWindow, TapeWindowSetting setting)
         {
-            this.Instrument = ins.Chart.Data.Instrument;
+            this.Instrument = chartWindow.Chart.Data.Instrument;
             this.LayoutName = MainWindow.CurrentLayout;
-            this.key = ins;
-            this._viewmodel.SetInstrument(ins.Chart.Data.Instrument);
-            base.Title = ins.Chart.Data.Instrument.Name + " " + Strings.Tape;
+            this.linkedChart = chartWindow;
+            this._viewmodel.SetInstrument(chartWindow.Chart.Data.Instrument);
+            base.Title = chartWindow.Chart.Data.Instrument.Name + " " + Strings.Tape;
             // When chart data finishes loading, the tracked index is reset before history is
             // re-requested for the loaded range. The filter is enabled only for continuous data.
             // The callback is skipped once the window is disposed.
-            ins.Chart.Data.AddVisibleRangeHandler(delegate (DateTime s, DateTime f, bool isContinuous) {
+            chartWindow.Chart.Data.AddVisibleRangeHandler(delegate (DateTime s, DateTime f, bool isContinuous) {
                 if (!this.IsDisposed)
                 {
                     this._viewmodel.IsEnabled = isContinuous;

@@ -25,7 +25,7 @@ namespace ChartWindows
         /// itself on Loaded instead of showing an empty tape.
         /// </summary>
         private bool _isClossing;
-        public ChartWindow key;
+        public ChartWindow linkedChart;
         private MarketEventHub _eventHub;
         private Instrument2 _instrument;
         private DispatcherTimer tickerTimer;
@@ -100,9 +100,9 @@ namespace ChartWindows
             AppSession.GetFeedClient().RemoveConnectorAddedHandler(new Action<IDataFeedConnector>(this.TapeWindow_OnConnectorAdded));
             AppSession.GetFeedClient().RemoveConnectorRemovedHandler(new Action<IDataFeedConnector>(this.TapeWindow_OnConnectorRemoved));
             this.Instrument = null;
-            if (this.key != null)
+            if (this.linkedChart != null)
             {
-                this.key.CountOpenedWindows -= 1;
+                this.linkedChart.CountOpenedWindows -= 1;
             }
         }
 

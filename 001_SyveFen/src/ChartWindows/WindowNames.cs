@@ -8,4 +8,3 @@ global using FloatLayoutWindow = TimeAndSales.Windows.TradingDomWindow;
 global using AccountItem = TimeAndSales.Windows.BigTradeTapeWindow;
 global using DialogLayoutWindow = TimeAndSales.Windows.BigTradeTapeWindow;
 global using SupportWindow = TimeAndSales.Windows.InstrumentWindow;
-global using dje_q4YP4XNVXSN8SZ55BSSMAMNA9Z4ZA9WQU6A7JSN977LB74B6NAZM4GTYCU3MDD6JM4QYTT8FS82YKR_ejd = ChartWindows.MainWindow;
