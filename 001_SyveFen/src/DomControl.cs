@@ -685,7 +685,7 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 		}
 	}
 
-	private void HandleMouseClick(object e, MouseEventArgs g)
+	private void HandleMouseClick(object sender, MouseEventArgs e)
 	{
 		if (IsLocked())
 		{
@@ -693,38 +693,38 @@ public sealed partial class DomControl : PictureBox, ILoggerSource
 		}
 		foreach (IColumn column in Columns)
 		{
-			column.MouseClick(g);
+			column.MouseClick(e);
 		}
 		Focus();
 	}
 
-	private void HandleKeyPress(object e, KeyPressEventArgs g)
+	private void HandleKeyPress(object sender, KeyPressEventArgs e)
 	{
 		IsLocked();
 	}
 
-	private void HandleMouseMove(object e, MouseEventArgs g)
+	private void HandleMouseMove(object sender, MouseEventArgs e)
 	{
 		if (IsLocked())
 		{
 			return;
 		}
-		lastMouseArgs = g;
+		lastMouseArgs = e;
 		foreach (IColumn column in Columns)
 		{
-			column.MouseMove(g);
+			column.MouseMove(e);
 		}
 	}
 
-	public void HandleMouseWheel(object e, MouseEventArgs g)
+	public void HandleMouseWheel(object sender, MouseEventArgs e)
 	{
 		if (!IsLocked())
 		{
-			if (g.Delta > 0)
+			if (e.Delta > 0)
 			{
 				topPrice += 1m;
 			}
-			if (g.Delta < 0)
+			if (e.Delta < 0)
 			{
 				topPrice -= 1m;
 			}

@@ -13,7 +13,7 @@ sealed class FloatSetting : ValueNode
     }
     public override object GetValue()
     {
-        return (object)this.GetAmount();
+        return this.GetAmount();
     }
     public override void SetValue(object value)
     {
@@ -24,7 +24,7 @@ sealed class FloatSetting : ValueNode
         var copy = new FloatSetting();
         copy.SetAmount(this.amount);
         copy.SetRuntimeType(this.GetRuntimeType());
-        return (ValueNode)copy;
+        return copy;
     }
     public override ValueKind GetKind()
     {
@@ -74,6 +74,6 @@ sealed class FloatSetting : ValueNode
             default:
                 throw new ArgumentOutOfRangeException();
         }
-        return (ValueNode)this;
+        return this;
     }
 }

@@ -307,7 +307,7 @@ internal sealed class ObjectValueContainer : ValueNode
     {
         this.SetRuntimeType(source.GetRuntimeType());
         this.SetStoredValue(source.GetValue());
-        return (ValueNode)this;
+        return this;
     }
 
     /// <summary>
@@ -318,7 +318,7 @@ internal sealed class ObjectValueContainer : ValueNode
         ObjectValueContainer container = new ObjectValueContainer();
         container.SetStoredValue(this.storedValue);
         container.SetRuntimeType(this.GetRuntimeType());
-        return (ValueNode)container;
+        return container;
     }
 }
 
@@ -531,7 +531,7 @@ internal sealed class IntegerStateItem : NullValue
         // The cast relies on the kind check above. Any node reporting Int32 must be an
         // IntegerStateItem.
         this.SetStoredInt(((IntegerStateItem)source).GetStoredInt());
-        return (ValueNode)this;
+        return this;
     }
 
     public override ValueNode Clone()
@@ -539,7 +539,7 @@ internal sealed class IntegerStateItem : NullValue
         IntegerStateItem item = new IntegerStateItem();
         item.SetStoredInt(this.storedInt);
         item.SetRuntimeType(this.GetRuntimeType());
-        return (ValueNode)item;
+        return item;
     }
 }
 

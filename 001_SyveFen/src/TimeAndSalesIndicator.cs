@@ -418,7 +418,7 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 		base.Delete();
 	}
 
-	private void OnSettingsChanged(object e, EventArgs g)
+	private void OnSettingsChanged(object sender, EventArgs e)
 	{
 		speedInterval = ((SyveFen.Indicators.IndicatorsParameters.OrderFlowIndicatorSettings)Settings).SpeedInterval;
 		Refresh();

@@ -191,7 +191,7 @@ namespace TimeAndSales.Windows
                 tickWindow.Show();
                 // This runs after Show, so the tick window is already on screen when it receives
                 // chartBox.
-                tickWindow.xi(chartBox);
+                tickWindow.LinkToChart(chartBox);
                 // Children are tracked here so that Recalculate and PropagateToChildren can reach
                 // them later. Windows are never removed from this list; disposed ones are skipped
                 // by the checks in Recalculate.
@@ -303,13 +303,13 @@ namespace TimeAndSales.Windows
                     // Disposed children are skipped instead of removed, because the lists are
                     // never pruned.
                     if (!tickWindow.IsDisposed)
-                        tickWindow.__nefb412e2866c73e730ef45e4();
+                        tickWindow.UpdateVisibility();
                 }
 
                 foreach (var tapeWindow in tapeWindows)
                 {
                     if (!tapeWindow.IsDisposed)
-                        tapeWindow.__nefb412e2866c73e730ef45e4();
+                        tapeWindow.UpdateVisibility();
                 }
 
                 foreach (var tickWindow in spreadTapeWindows)
@@ -336,12 +336,12 @@ namespace TimeAndSales.Windows
                 // them.
                 foreach (var tickWindow in tickWindows)
                 {
-                    tickWindow.__n9b68774c7513870231df2a96(accaunt);
+                    tickWindow.ApplyLayout(accaunt);
                 }
 
                 foreach (var tapeWindow in tapeWindows)
                 {
-                    tapeWindow.__n9b68774c7513870231df2a96(accaunt);
+                    tapeWindow.ApplyLayout(accaunt);
                 }
 
                 foreach (var tickWindow in spreadTapeWindows)

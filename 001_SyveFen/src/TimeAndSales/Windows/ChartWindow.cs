@@ -629,7 +629,7 @@ namespace TimeAndSales.Windows
                             this.chartBox.CountOpenedWindows++;
                             var w = new TickWindow(this.instrument, setting);
                             w.Show();
-                            w.xi(this.chartBox);
+                            w.LinkToChart(this.chartBox);
                             tickWindows.Add(w);
                         }
                         foreach (SyveFen.TapeWindowSetting setting in windowSetting.LinkedTapes) {

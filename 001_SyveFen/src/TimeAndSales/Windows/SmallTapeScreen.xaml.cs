@@ -15,7 +15,7 @@ namespace TimeAndSales.Windows
 {
     public sealed partial class SpreadTapeWindow : Window, IChartHost, IInstrumentObserver, IChartEvents
     {
-        public ObservableCollection<item> PrintsCollection
+        public ObservableCollection<TapeRow> PrintsCollection
         {
             get { return prints; }
         }
@@ -35,7 +35,7 @@ namespace TimeAndSales.Windows
         /// not one lock per window.
         /// </summary>
         private static readonly object _lockPrint = new object();
-        private readonly ObservableCollection<item> prints = new ObservableCollection<item>();
+        private readonly ObservableCollection<TapeRow> prints = new ObservableCollection<TapeRow>();
 
         /// <summary>
         /// Running cumulative delta. Buy volume adds and sell volume subtracts; it is reset only by

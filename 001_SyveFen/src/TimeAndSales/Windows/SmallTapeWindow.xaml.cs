@@ -205,7 +205,7 @@ namespace TimeAndSales.Windows
                     delta += bidMarketData.Volume - askMarketData.Volume;
 
                     int index = 0;
-                    PrintsCollection.Insert(index, new item(this)
+                    PrintsCollection.Insert(index, new TapeRow(this)
                     {
                         Time = tempTrade.Time,
                         Bid = FormatPrice(askMarketData.Price),
@@ -240,7 +240,7 @@ namespace TimeAndSales.Windows
 
                         // Row 0 is replaced rather than edited, so the ObservableCollection raises
                         // a change and the list redraws.
-                        item tempitem = new item(this);
+                        TapeRow tempitem = new TapeRow(this);
                         tempitem.Time = prints[0].Time;
                         tempitem.Bid = prints[0].Bid;
                         tempitem.Ask = prints[0].Ask;
@@ -250,7 +250,7 @@ namespace TimeAndSales.Windows
                         tempitem.DeltaKK = bidMarketData.Volume - askMarketData.Volume;
                         tempitem.Delta = delta.ToString(CultureInfo.InvariantCulture);
 
-                        item temp1 = tempitem;
+                        TapeRow temp1 = tempitem;
                         prints[0] = temp1;
                     }
                 }

@@ -153,7 +153,7 @@ namespace TimeAndSales.Windows
 							// Clicking the text runs the action from the ActionViewModel
 							// DataContext; a wrong or missing context is ignored.
 							ActionViewModel viewModel = (ActionViewModel)DataContext;
-							viewModel.dmr().Invoke();
+							viewModel.GetClickAction().Invoke();
 						}
 						catch
 						{

@@ -4,9 +4,9 @@ using System.Windows;
 namespace TimeAndSales.Windows
 {
 	/// <summary>One row of the spread tape: best bid/ask and the volumes traded at and between them.</summary>
-	public sealed class item
+	public sealed class TapeRow
 	{
-		public item(Window owner) { }
+		public TapeRow(Window owner) { }
 		public DateTime Time { get; set; }
 		public string Bid { get; set; }
 		public string TradesBid { get; set; }
