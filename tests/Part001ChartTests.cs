@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Part001
 {
-    // Indicator math of 001 as a chart runs it from its bars (issue 19). Drawing needs WPF; OBVENO.Indicators.Technical
+    // Indicator math of 001 as a chart runs it from its bars. Drawing needs WPF; OBVENO.Indicators.Technical
     // (SMA/EMA/RSI/ATR/LinearReg/BollingerBands) cannot load under Mono: ValueDataSeries holds a WPF Color field.
     // Indicators that read a ChartCore (ATR, cluster statistics, OI/big-trade clusters, big trades, tape, market power,
     // divergence, DOM, dynamic levels, profile, swing volume, P&F, bar timer, BlackBox) cannot: ChartCore.Owner is a WPF Window;

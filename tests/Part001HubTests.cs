@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests.Part001
 {
-    // Trading side of 001 (issue 20) as far as it loads without WPF. The hub (ChartWindows.TradingCore) loads, but
+    // Trading side of 001 as far as it loads without WPF. The hub (ChartWindows.TradingCore) loads, but
     // TradingCore.AddConnection takes an IConnectionParams, whose ShowConnectionWindow(Window, bool) makes every
     // connection params class fail to load under Mono, and TradeCopier holds a WPF Window field. So 013's SmartCOM
     // connector on its stand-in is joined with the hub's own ConnectState forwarders and handlers, subscribed as
