@@ -141,13 +141,13 @@ namespace SyveFen
 						{
 							nshift = 0.1;
 						}
-						int nwe = (delta > 0) ? 1 : -1;
+						int direction = (delta > 0) ? 1 : -1;
 
 						// Half of the change in visible row count is added to or taken from the
 						// bottom price so the zoom stays roughly centred. Example: height 400, row
 						// 10, step 1 gives (40 - 36.36) / 2, which rounds to 2 rows.
 						var count = Convert.ToInt32((chartBox.ОбластьОтрисовкиКластеров.Height / chartBox.ВысотаСтрок - chartBox.ОбластьОтрисовкиКластеров.Height / (chartBox.ВысотаСтрок + nshift)) / 2);
-						if (nwe == -1)
+						if (direction == -1)
 						{
 							count = Convert.ToInt32((chartBox.ОбластьОтрисовкиКластеров.Height / (chartBox.ВысотаСтрок - nshift) - chartBox.ОбластьОтрисовкиКластеров.Height / chartBox.ВысотаСтрок) / 2);
 						}
@@ -156,11 +156,11 @@ namespace SyveFen
 
 						// Shrinking is allowed only while the row height stays at 0.1 or more;
 						// growing is always allowed.
-						if (chartBox.ВысотаСтрок - nshift >= 0.1 || nwe == 1)
+						if (chartBox.ВысотаСтрок - nshift >= 0.1 || direction == 1)
 						{
-							chartBox.ВысотаСтрок = chartBox.ВысотаСтрок + nshift * nwe;
+							chartBox.ВысотаСтрок = chartBox.ВысотаСтрок + nshift * direction;
 							chartBox.ИзменилиШиринуВРучную = true;
-							chartBox.НижняяЦена = chartBox.НижняяЦена + count * nwe;
+							chartBox.НижняяЦена = chartBox.НижняяЦена + count * direction;
 						}
 
 						chartBox.DrawNow(true);

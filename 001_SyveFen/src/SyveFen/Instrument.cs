@@ -1397,9 +1397,9 @@ namespace SyveFen
                     // stays on null.
                     if (securities.Count() > 1)
                     {
-                        foreach (var frd in securities)
+                        foreach (var security in securities)
                         {
-                            LoggerHelper.LogInfo(this, StringTable.Get(-1745254263), frd.Instrument, frd.Exchange);
+                            LoggerHelper.LogInfo(this, StringTable.Get(-1745254263), security.Instrument, security.Exchange);
                         }
                     }
                     else

@@ -189,15 +189,15 @@ namespace SyveFen.Chartingg
 
                         var lastLevelForegroundSolidBrush =
                             new SolidBrush(colorse.AxisCurrentForeColor.To());
-                        string ttt = Data.FormatPrice(Parameters.topMargin);
+                        string priceText = Data.FormatPrice(Parameters.topMargin);
                         // When the origin is below the drawing area, the callout shows the value
                         // under the origin instead of the level's price.
                         if (Parameters.origin.Y > GetLayout().plotArea.Height)
                         {
-                            ttt = GetValueText(Parameters.origin.Y);
+                            priceText = GetValueText(Parameters.origin.Y);
                         }
 
-                        DrawCallout(ttt, y, axisBorderPen,
+                        DrawCallout(priceText, y, axisBorderPen,
                             lastLevelForegroundSolidBrush, labelBrush, g,
                             GetLayout().offsetPoint.X, axisLabelFormat, false, 1, true, DashStyle.Solid);
                     }
@@ -233,15 +233,15 @@ namespace SyveFen.Chartingg
                         int xCross = GetLayout().FindColumnAt(Data.CrossHair.FirstBar, false);
                         int yCross = GetLayout().GetRowY(Data.CrossHair.FirstPrice, false);
 
-                        var myp = new Pen(textBrush, 2);
+                        var crossPen = new Pen(textBrush, 2);
 
                         // Always true in this branch, because the outer if has already ruled out
                         // the other case.
                         if (inMemory == string.Empty || Data.CrossHair.Pressed)
                         {
-                            g.DrawLine(myp, xCross, yCross, Parameters.origin.X, Parameters.origin.Y);
-                            g.DrawLine(myp, xCross - 10, yCross, xCross + 10, yCross);
-                            g.DrawLine(myp, xCross, yCross - 10, xCross, yCross + 10);
+                            g.DrawLine(crossPen, xCross, yCross, Parameters.origin.X, Parameters.origin.Y);
+                            g.DrawLine(crossPen, xCross - 10, yCross, xCross + 10, yCross);
+                            g.DrawLine(crossPen, xCross, yCross - 10, xCross, yCross + 10);
                         }
 
                         FillRectangleIfChanged(g, new SolidBrush(Color.FromArgb(255, 12, 52, 52)), rectForStr);
@@ -270,10 +270,10 @@ namespace SyveFen.Chartingg
                     {
                         g.DrawString(GetClusterText(), Parameters.labelFont, brushText, forText, RightFormat);
 
-                        string ttt = Data.FormatPrice(Parameters.topMargin);
+                        string priceText = Data.FormatPrice(Parameters.topMargin);
                         if (Parameters.origin.Y + 25 < GetLayout().plotArea.Height)
                         {
-                            g.DrawString(ttt, Parameters.labelFont, brushText, forText.X,
+                            g.DrawString(priceText, Parameters.labelFont, brushText, forText.X,
                                 Parameters.origin.Y + 7, RightFormat);
                         }
                     }

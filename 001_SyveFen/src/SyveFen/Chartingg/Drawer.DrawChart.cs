@@ -1575,12 +1575,12 @@ namespace SyveFen.Chartingg
                                 }
                                 if (clusterSettings.BorderType == ClusterSettings.ClusterBorderType.Candle)
                                 {
-                                    int xxx = cellX + clusterWidth / 2;
-                                    context.DrawLine(clusterBorderPen, new Point(xxx, GetLayout().GetRowY(candle.High, true)), new Point(xxx, GetLayout().GetRowY(Math.Max(candle.Open, candle.Close), true)));
+                                    int wickX = cellX + clusterWidth / 2;
+                                    context.DrawLine(clusterBorderPen, new Point(wickX, GetLayout().GetRowY(candle.High, true)), new Point(wickX, GetLayout().GetRowY(Math.Max(candle.Open, candle.Close), true)));
                                     // The lower wick runs from the bottom of the Low row up to the
                                     // bottom of the body, so both ends use price - 1, matching the
                                     // cell edges.
-                                    context.DrawLine(clusterBorderPen, new Point(xxx, GetLayout().GetRowY(candle.Low - 1, true)), new Point(xxx, GetLayout().GetRowY(Math.Min(candle.Open, candle.Close) - 1, true)));
+                                    context.DrawLine(clusterBorderPen, new Point(wickX, GetLayout().GetRowY(candle.Low - 1, true)), new Point(wickX, GetLayout().GetRowY(Math.Min(candle.Open, candle.Close) - 1, true)));
                                 }
                             }
                         }

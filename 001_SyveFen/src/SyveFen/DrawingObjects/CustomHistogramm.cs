@@ -800,16 +800,16 @@ namespace SyveFen.DrawingObjects
 
                 if (_type == ProfileType.Delta)
                 {
-                    int axiz = PosCL + posHists / 2;
+                    int deltaAxisX = PosCL + posHists / 2;
                     if (!dir)
-                        axiz = PosCL - posHists / 2;
+                        deltaAxisX = PosCL - posHists / 2;
                     
                     // realvalue1 is the outer x of the bar, used as the outline point for Solid
                     // mode.
-                    realvalue1 = axiz + size.Width;
+                    realvalue1 = deltaAxisX + size.Width;
 
                     if (width2 < 0)
-                        realvalue1 = axiz - size.Width;
+                        realvalue1 = deltaAxisX - size.Width;
 
 
                     if (width2 >= 0)
@@ -817,8 +817,8 @@ namespace SyveFen.DrawingObjects
                         // _format is a shared static that is reassigned for each row before it is
                         // used.
                         _format = StringLeftFormat;
-                        rect = new Rectangle(axiz, line, width2, height1);
-                        histRect = new Rectangle(new Point(axiz, line), size);
+                        rect = new Rectangle(deltaAxisX, line, width2, height1);
+                        histRect = new Rectangle(new Point(deltaAxisX, line), size);
                     }
                     else
                     {
@@ -826,8 +826,8 @@ namespace SyveFen.DrawingObjects
                         // left half, aligned right.
                         width2 = -width2;
                         _format = StringRightFormat;
-                        rect = new Rectangle(axiz - posHists / 2, line, posHists / 2, height1);
-                        histRect = new Rectangle(new Point(axiz - width2, line), size);
+                        rect = new Rectangle(deltaAxisX - posHists / 2, line, posHists / 2, height1);
+                        histRect = new Rectangle(new Point(deltaAxisX - width2, line), size);
                     }
                 }
                 else
@@ -946,7 +946,7 @@ namespace SyveFen.DrawingObjects
             {
                 g.FillRectangle(filterBrush, area);
             }
-            // The grid is drawn only when both row height and the fhg value are above 4, so the
+            // The grid is drawn only when both row height and BarWidth are above 4, so the
             // lines do not crowd together.
             if (ShowGrid && Parameters.BarWidth > 4 && Parameters.ВысотаСтрок > 4)
             {

@@ -91,7 +91,7 @@ namespace SyveFen.DrawingObjects
                 // before mapping it to Y.
                 int yPos = Coordinates.ValueToY(Convert.ToInt32(Price));
                 // Anchored one pixel left of the X of the bar after FirstPos. In cluster mode it
-                // moves left by half of fhg.
+                // moves left by half of BarWidth.
                 int actualCellX = Coordinates.FindColumnAt(FirstPos + 1) - 1;
 
                 if (Parameters.barsType == BarsType.Clusters)
@@ -99,7 +99,7 @@ namespace SyveFen.DrawingObjects
 
                 if (yPos > ОбластьОтрисовкиКластеров.Height || yPos < 0) return;
 
-                // The tick is at least 5 px long, even when fhg is smaller.
+                // The tick is at least 5 px long, even when BarWidth is smaller.
                 int width = (int) Parameters.BarWidth;
                 if (width < 5) width = 5;
 

@@ -63,7 +63,7 @@ namespace SyveFen.DrawingObjects
             if (_tradingManager.TradingSettings.ShowTrades == ChartTradingSettings.TradingObjectVisibility.VisibleWhenChartTraderIsEnabled)
                 if (!Parameters.ChartTraderIsEnabled) return;
 
-            // Bar and price are computed once and cached. Price is divided by fgt and rounded; for
+            // Bar and price are computed once and cached. Price is divided by TickSize and rounded; for
             // example, 100.25 / 0.25 gives 401.
             if (_bar == -1)
             {

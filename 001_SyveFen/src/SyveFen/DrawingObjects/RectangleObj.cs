@@ -183,8 +183,8 @@ namespace SyveFen.DrawingObjects
 
                 // The bar indexes are clamped to the candle list so a rectangle reaching past
                 // either end still reads a valid open and close.
-                int kk = Data.Candles[Math.Min(Math.Max(FirstPos, 0), Data.Candles.Count - 1)].Open;
-                int cc = Data.Candles[Math.Max(Math.Min(SecondPos, Data.Candles.Count - 1), 0)].Close;
+                int firstOpen = Data.Candles[Math.Min(Math.Max(FirstPos, 0), Data.Candles.Count - 1)].Open;
+                int lastClose = Data.Candles[Math.Max(Math.Min(SecondPos, Data.Candles.Count - 1), 0)].Close;
 
                 StartX = Coordinates.GetColumnCenter(FirstPos, false);
                 // SecondPos + 1 makes the right edge the end of the last bar, so a one-bar
@@ -208,40 +208,40 @@ namespace SyveFen.DrawingObjects
                 // nearest level.
                 int level_max = Convert.ToInt32(Math.Max(FirstPrice, SecondPrice));
                 int level_min = Convert.ToInt32(Math.Min(FirstPrice, SecondPrice));
-                // gg and kj are the body's low and high from the first bar's open and the last
+                // bodyLow and bodyHigh are the body's low and high from the first bar's open and the last
                 // bar's close.
-                int gg = Math.Min(kk, cc);
-                int kj = Math.Max(kk, cc);
+                int bodyLow = Math.Min(firstOpen, lastClose);
+                int bodyHigh = Math.Max(firstOpen, lastClose);
 
                 int Y3 = 0;
                 int Y2 = 0;
 
                 if (Parameters.BarsType == BarsType.Clusters)
                 {
-                    StartY = Coordinates.GetRowY(Convert.ToInt32(level_min - 1), true);
-                    EndY = Coordinates.GetRowY(Convert.ToInt32(level_max), true);
+                    StartY = Coordinates.GetRowY(level_min - 1, true);
+                    EndY = Coordinates.GetRowY(level_max, true);
 
-                    Y3 = Coordinates.GetRowY(Convert.ToInt32(kj), true);
-                    Y2 = Coordinates.GetRowY(Convert.ToInt32(gg - 1), true);
+                    Y3 = Coordinates.GetRowY(bodyHigh, true);
+                    Y2 = Coordinates.GetRowY(bodyLow - 1, true);
                 }
                 else
                 if (Parameters.BarsType != BarsType.Line)
                 {
                     // In every mode one level is subtracted at the bottom so the lowest price
                     // level is included in the box.
-                    StartY = Coordinates.GetRowYClamped(Convert.ToInt32(level_min - 1), true, false);
-                    EndY = Coordinates.GetRowYClamped(Convert.ToInt32(level_max), true, false);
+                    StartY = Coordinates.GetRowYClamped(level_min - 1, true, false);
+                    EndY = Coordinates.GetRowYClamped(level_max, true, false);
 
-                    Y3 = Coordinates.GetRowYClamped(Convert.ToInt32(kj), true, false);
-                    Y2 = Coordinates.GetRowYClamped(Convert.ToInt32(gg - 1), true, false);
+                    Y3 = Coordinates.GetRowYClamped(bodyHigh, true, false);
+                    Y2 = Coordinates.GetRowYClamped(bodyLow - 1, true, false);
                 }
                 else
                 {//line
-                    StartY = Coordinates.GetRowY(Convert.ToInt32(level_min - 1), true);
-                    EndY = Coordinates.GetRowY(Convert.ToInt32(level_max), true);
+                    StartY = Coordinates.GetRowY(level_min - 1, true);
+                    EndY = Coordinates.GetRowY(level_max, true);
 
-                    Y3 = Coordinates.GetRowY(Convert.ToInt32(kj), true);
-                    Y2 = Coordinates.GetRowY(Convert.ToInt32(gg - 1), true);
+                    Y3 = Coordinates.GetRowY(bodyHigh, true);
+                    Y2 = Coordinates.GetRowY(bodyLow - 1, true);
                 }
 
                 int ClusterH = ОбластьОтрисовкиКластеров.Height;
@@ -361,7 +361,7 @@ namespace SyveFen.DrawingObjects
 
                 // With UseColorDirection, a falling span (last close below first open) uses
                 // Colordown.
-                Pen p = new Pen((cc < kk && UseColorDirection ? Colordown : _color), _width);
+                Pen p = new Pen((lastClose < firstOpen && UseColorDirection ? Colordown : _color), _width);
                 p.DashStyle = Style;
 
                 // In candle mode the box is the wick range, and the body is drawn between the

@@ -61,7 +61,7 @@ namespace SyveFen.DrawingObjects
         /// </summary>
         [DataMember]
         [LocalizedDisplayName(typeof(Resources), nameof(Resources.TextLabel))]
-        public string Text { get => lmr; set => lmr = value; }
+        public string Text { get => _text; set => _text = value; }
 
         /// <summary>
         /// Text size
@@ -268,7 +268,7 @@ namespace SyveFen.DrawingObjects
 
         private MouseEventArgs pressedPosition;
 
-        private string lmr;
+        private string _text;
 
         /// <summary>
         /// Pressed up

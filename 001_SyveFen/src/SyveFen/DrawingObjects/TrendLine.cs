@@ -175,7 +175,7 @@ namespace SyveFen.DrawingObjects
             }
         }
 
-        private int lms = 0;
+        private int _barsDiff = 0;
 
         [DataMember]
         [Browsable(false)]
@@ -183,11 +183,11 @@ namespace SyveFen.DrawingObjects
         {
             get
             {
-                return this.lms;
+                return this._barsDiff;
             }
             set
             {
-                this.lms = value;
+                this._barsDiff = value;
             }
         }
 

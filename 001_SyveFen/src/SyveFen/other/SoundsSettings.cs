@@ -58,7 +58,7 @@ namespace SyveFen.other
 			{
 			}
 
-			System.Collections.Generic.Dictionary<string, string> aa = new System.Collections.Generic.Dictionary<string, string>
+			System.Collections.Generic.Dictionary<string, string> defaultSounds = new System.Collections.Generic.Dictionary<string, string>
 			{
 
 				{
@@ -124,10 +124,9 @@ namespace SyveFen.other
 
 			// The defaults map each event name to a sound path, and every default is enabled. The
 			// keys match the names passed to PlaySound by the methods below.
-			System.Collections.Generic.Dictionary<string, string> eee8 = aa;
 			// Settings are replaced wholesale, so any partial data read above is dropped.
 			AppSession.SoundsSettings = new SoundsSettings();
-			foreach (System.Collections.Generic.KeyValuePair<string, string> keyValuePair in eee8)
+			foreach (System.Collections.Generic.KeyValuePair<string, string> keyValuePair in defaultSounds)
 			{
 				AppSession.SoundsSettings.Settings.Add(new SoundFileSetting()
 				{

@@ -10,45 +10,45 @@ namespace SyveFen.Chartingg.ChartControl
 	public partial class ChartBox : PictureBox, INotifyPropertyChanged
 	{
 		/// <summary>
-		/// Skips the fill when p is set and the brush equals t, or when the same rectangle and
+		/// Skips the fill when useSkipBrush is set and the brush equals skipBrush, or when the same rectangle and
 		/// brush were filled last; the last pair is cached in lastFilledRect and lastFillBrush, so
 		/// a repeat call never redraws.
 		/// </summary>
-		private void FillRectIfChanged(System.Drawing.Brush e, System.Drawing.Rectangle g, System.Drawing.Graphics i, bool o, bool p, System.Drawing.Brush t)
+		private void FillRectIfChanged(System.Drawing.Brush brush, System.Drawing.Rectangle rect, System.Drawing.Graphics graphics, bool topRowOnly, bool useSkipBrush, System.Drawing.Brush skipBrush)
 		{
-			if (p && e == t)
+			if (useSkipBrush && brush == skipBrush)
 			{
 				return;
 			}
-			if (g.Location == lastFilledRect.Location && g.Size == lastFilledRect.Size && e == lastFillBrush)
+			if (rect.Location == lastFilledRect.Location && rect.Size == lastFilledRect.Size && brush == lastFillBrush)
 			{
 				return;
 			}
-			lastFilledRect = g;
-			lastFillBrush = e;
-			// With o set, only the top one-pixel row of the rectangle is filled, while the cache
+			lastFilledRect = rect;
+			lastFillBrush = brush;
+			// With topRowOnly set, only the top one-pixel row of the rectangle is filled, while the cache
 			// still records the whole rectangle.
-			if (o)
+			if (topRowOnly)
 			{
-				i.FillRectangle(e, g.X, g.Y, g.Width, 1);
+				graphics.FillRectangle(brush, rect.X, rect.Y, rect.Width, 1);
 				return;
 			}
-			i.FillRectangle(e, g);
+			graphics.FillRectangle(brush, rect);
 		}
 		/// <summary>
 		/// Rebuilds both batches from scratch: gridBatch gets tick and vertical guide actions per
 		/// labelled bar, axisBatch gets the axis background and the labels. Any exception drops the
 		/// rest of the pass silently.
 		/// </summary>
-		private void DrawTimeAxis(System.Drawing.Graphics e, System.Drawing.Pen g, System.Drawing.Pen i, System.Drawing.Brush o, System.Drawing.Brush p)
+		private void DrawTimeAxis(System.Drawing.Graphics graphics, System.Drawing.Pen linePen, System.Drawing.Pen gridPen, System.Drawing.Brush textBrush, System.Drawing.Brush fillBrush)
 		{
 			ChartBox.DrawContext context = new ChartBox.DrawContext
 			{
-				Canvas = e,
-				LinePen = g,
-				GridPen = i,
-				TextBrush = o,
-				FillBrush = p,
+				Canvas = graphics,
+				LinePen = linePen,
+				GridPen = gridPen,
+				TextBrush = textBrush,
+				FillBrush = fillBrush,
 				Chart = this
 			};
 			try
@@ -203,102 +203,97 @@ namespace SyveFen.Chartingg.ChartControl
 			}
 		}
 		/// <summary>
-		/// Builds both batches on every call but plays back only one: the grid when e is set,
+		/// Builds both batches on every call but plays back only one: the grid when drawGrid is set,
 		/// otherwise the axis.
 		/// </summary>
-		private void RenderGridAndAxis(bool e, System.Drawing.Graphics g, System.Drawing.Pen i, System.Drawing.Pen o, System.Drawing.Brush p, System.Drawing.Brush t)
+		private void RenderGridAndAxis(bool drawGrid, System.Drawing.Graphics graphics, System.Drawing.Pen linePen, System.Drawing.Pen gridPen, System.Drawing.Brush textBrush, System.Drawing.Brush fillBrush)
 		{
-			this.DrawTimeAxis(g, i, o, p, t);
-			if (e)
+			this.DrawTimeAxis(graphics, linePen, gridPen, textBrush, fillBrush);
+			if (drawGrid)
 			{
 				this.gridBatch.Play();
 				return;
 			}
 			this.axisBatch.Play();
 		}
-		private void DrawPriceLabel(System.Drawing.Point e, System.Drawing.Size g, System.Drawing.Pen i, System.Drawing.Brush o, System.Drawing.Graphics p, int t, string x)
+		private void DrawPriceLabel(System.Drawing.Point location, System.Drawing.Size size, System.Drawing.Pen outlinePen, System.Drawing.Brush fillBrush, System.Drawing.Graphics graphics, int price, string text)
 		{
-			int y = this.GetYByPrice(t, false);
+			int y = this.GetYByPrice(price, false);
 			// Centres the label box vertically on the price's Y.
-			e.Y = y - g.Height / 2;
-			Rectangle rectangle = new Rectangle(e, g);
-			Rectangle rectangle2 = rectangle;
-			int center = System.Convert.ToInt32(Math.Round(System.Convert.ToDouble(rectangle2.Y + rectangle2.Size.Height / 2), 0));
-			this.НарисоватьЦенуНаОси(x, center, i, new SolidBrush(OBVENO.Types.ColorHelper.ColorConverter(this.Settings.AxisCurrentForeColor)), o, p, this.ПравыйНижнийУгол.X, this.StringAxisFormat, false, 1, true, DashStyle.Solid);
+			location.Y = y - size.Height / 2;
+			Rectangle rectangle = new Rectangle(location, size);
+			int center = rectangle.Y + rectangle.Size.Height / 2;
+			this.НарисоватьЦенуНаОси(text, center, outlinePen, new SolidBrush(OBVENO.Types.ColorHelper.ColorConverter(this.Settings.AxisCurrentForeColor)), fillBrush, graphics, this.ПравыйНижнийУгол.X, this.StringAxisFormat, false, 1, true, DashStyle.Solid);
 		}
-		private void DrawSplitLabelWithColors(System.Drawing.Graphics e, int g, int i, System.Drawing.Font o, System.Drawing.Brush p, System.Drawing.Rectangle t, bool x, System.Drawing.Brush y, System.Drawing.Brush @as)
+		private void DrawSplitLabelWithColors(System.Drawing.Graphics graphics, int leftValue, int rightValue, System.Drawing.Font font, System.Drawing.Brush separatorBrush, System.Drawing.Rectangle bounds, bool showSeparator, System.Drawing.Brush leftBrush, System.Drawing.Brush rightBrush)
 		{
 			// The separator width sets the middle gap; the numbers are drawn right-aligned to its
 			// left and left-aligned to its right, each overlapping it by 2 pixels.
-			Size size = e.MeasureString(StringTable.aba(-1745238195), o).ToSize();
-			size.Width = size.Width;
-			Rectangle rectangle = new Rectangle(System.Convert.ToInt32((double)t.X + (double)t.Width / 2.0 - (double)size.Width / 2.0), t.Y, size.Width, t.Height);
-			if (x)
+			Size size = graphics.MeasureString(StringTable.aba(-1745238195), font).ToSize();
+			Rectangle rectangle = new Rectangle(System.Convert.ToInt32((double)bounds.X + (double)bounds.Width / 2.0 - (double)size.Width / 2.0), bounds.Y, size.Width, bounds.Height);
+			if (showSeparator)
 			{
-				e.DrawString(StringTable.aba(-1745238195), o, p, rectangle, this.centerFormat);
+				graphics.DrawString(StringTable.aba(-1745238195), font, separatorBrush, rectangle, this.centerFormat);
 			}
 			else
 			{
 				// When the separator is hidden the gap is halved, so the two numbers sit closer to
 				// the centre.
 				size.Width = size.Width / 2;
-				size.Width = size.Width;
-				rectangle = new Rectangle(System.Convert.ToInt32((double)t.X + (double)t.Width / 2.0 - (double)size.Width / 2.0), t.Y, size.Width, t.Height);
+				rectangle = new Rectangle(System.Convert.ToInt32((double)bounds.X + (double)bounds.Width / 2.0 - (double)size.Width / 2.0), bounds.Y, size.Width, bounds.Height);
 			}
 			// A side is skipped when no room is left, which can happen if the box is narrower than
 			// the separator.
-			int num = rectangle.X - t.X + 2;
+			int num = rectangle.X - bounds.X + 2;
 			if (num > 0)
 			{
-				Rectangle layoutRectangle = new Rectangle(t.X, t.Y, num, t.Height);
-				e.DrawString(g.ToString(CultureInfo.InvariantCulture), o, y, layoutRectangle, this.StringRightFormat);
+				Rectangle layoutRectangle = new Rectangle(bounds.X, bounds.Y, num, bounds.Height);
+				graphics.DrawString(leftValue.ToString(CultureInfo.InvariantCulture), font, leftBrush, layoutRectangle, this.StringRightFormat);
 			}
-			int num2 = t.X + t.Width - rectangle.X - rectangle.Width + 2;
+			int num2 = bounds.X + bounds.Width - rectangle.X - rectangle.Width + 2;
 			if (num2 > 0)
 			{
-				Rectangle layoutRectangle2 = new Rectangle(rectangle.X + rectangle.Width - 2, t.Y, num2, t.Height);
-				e.DrawString(i.ToString(CultureInfo.InvariantCulture), o, @as, layoutRectangle2, this.StringLeftFormat);
+				Rectangle layoutRectangle2 = new Rectangle(rectangle.X + rectangle.Width - 2, bounds.Y, num2, bounds.Height);
+				graphics.DrawString(rightValue.ToString(CultureInfo.InvariantCulture), font, rightBrush, layoutRectangle2, this.StringLeftFormat);
 			}
 		}
-		private void DrawSplitLabel(System.Drawing.Graphics e, int g, int i, System.Drawing.Font o, System.Drawing.Brush p, System.Drawing.Rectangle t, bool x)
+		private void DrawSplitLabel(System.Drawing.Graphics graphics, int leftValue, int rightValue, System.Drawing.Font font, System.Drawing.Brush brush, System.Drawing.Rectangle bounds, bool showSeparator)
 		{
-			Size size = e.MeasureString(StringTable.aba(-1745238195), o).ToSize();
-			size.Width = size.Width;
-			Rectangle rectangle = new Rectangle(System.Convert.ToInt32((double)t.X + (double)t.Width / 2.0 - (double)size.Width / 2.0), t.Y, size.Width, t.Height);
-			if (x)
+			Size size = graphics.MeasureString(StringTable.aba(-1745238195), font).ToSize();
+			Rectangle rectangle = new Rectangle(System.Convert.ToInt32((double)bounds.X + (double)bounds.Width / 2.0 - (double)size.Width / 2.0), bounds.Y, size.Width, bounds.Height);
+			if (showSeparator)
 			{
-				e.DrawString(StringTable.aba(-1745238195), o, p, rectangle, this.centerFormat);
+				graphics.DrawString(StringTable.aba(-1745238195), font, brush, rectangle, this.centerFormat);
 			}
 			else
 			{
 				size.Width = size.Width / 2;
-				size.Width = size.Width;
-				rectangle = new Rectangle(System.Convert.ToInt32((double)t.X + (double)t.Width / 2.0 - (double)size.Width / 2.0), t.Y, size.Width, t.Height);
+				rectangle = new Rectangle(System.Convert.ToInt32((double)bounds.X + (double)bounds.Width / 2.0 - (double)size.Width / 2.0), bounds.Y, size.Width, bounds.Height);
 			}
-			int num = rectangle.X - t.X + 2;
+			int num = rectangle.X - bounds.X + 2;
 			if (num > 0)
 			{
-				Rectangle layoutRectangle = new Rectangle(t.X, t.Y, num, t.Height);
-				e.DrawString(g.ToString(CultureInfo.InvariantCulture), o, p, layoutRectangle, this.StringRightFormat);
+				Rectangle layoutRectangle = new Rectangle(bounds.X, bounds.Y, num, bounds.Height);
+				graphics.DrawString(leftValue.ToString(CultureInfo.InvariantCulture), font, brush, layoutRectangle, this.StringRightFormat);
 			}
-			int num2 = t.X + t.Width - rectangle.X - rectangle.Width + 2;
+			int num2 = bounds.X + bounds.Width - rectangle.X - rectangle.Width + 2;
 			if (num2 > 0)
 			{
-				Rectangle layoutRectangle2 = new Rectangle(rectangle.X + rectangle.Width - 2, t.Y, num2, t.Height);
-				e.DrawString(i.ToString(CultureInfo.InvariantCulture), o, p, layoutRectangle2, this.StringLeftFormat);
+				Rectangle layoutRectangle2 = new Rectangle(rectangle.X + rectangle.Width - 2, bounds.Y, num2, bounds.Height);
+				graphics.DrawString(rightValue.ToString(CultureInfo.InvariantCulture), font, brush, layoutRectangle2, this.StringLeftFormat);
 			}
 		}
-		private void DrawCandleInfo(System.Drawing.Graphics e)
+		private void DrawCandleInfo(System.Drawing.Graphics graphics)
 		{
 			try
 			{
 				// A non-empty State message takes the place of the hovered-candle readout.
 				if (this.State != string.Empty)
 				{
-					System.Drawing.SizeF stateSize = e.MeasureString(this.State, this.Axisfont);
+					System.Drawing.SizeF stateSize = graphics.MeasureString(this.State, this.Axisfont);
 					Rectangle rectangle = new Rectangle(0, 0, (int)stateSize.Width + 5, (int)stateSize.Height);
-					e.FillRectangle(new SolidBrush(this.BackColor), rectangle);
-					e.DrawString(this.State, this.Axisfont, new SolidBrush(OBVENO.Types.ColorHelper.ColorConverter(this.Settings.StateColor)), rectangle);
+					graphics.FillRectangle(new SolidBrush(this.BackColor), rectangle);
+					graphics.DrawString(this.State, this.Axisfont, new SolidBrush(OBVENO.Types.ColorHelper.ColorConverter(this.Settings.StateColor)), rectangle);
 				}
 				else
 				{
@@ -311,30 +306,30 @@ namespace SyveFen.Chartingg.ChartControl
 							if (this.НомерВыделенногоМышьюТрейда >= 0)
 							{
 								SolidBrush textBrush = new SolidBrush(OBVENO.Types.ColorHelper.ColorConverter(this.Settings.StateColor));
-								System.Drawing.SizeF timeSize = e.MeasureString(this.Candles[this.НомерВыделенногоМышьюТрейда].BeginTime.AddHours((double)this.TimeZone).ToString(StringTable.aba(-1745238203)), this.Axisfont);
-								System.Drawing.SizeF priceSize = e.MeasureString(StringTable.aba(-1745238165) + this.GetPriceString((double)this.Candles[this.НомерВыделенногоМышьюТрейда].Open), this.Axisfont);
-								System.Drawing.SizeF volumeSize = e.MeasureString(StringTable.aba(-1745238174) + this.Candles[this.НомерВыделенногоМышьюТрейда].Volume.ToString(CultureInfo.InvariantCulture), this.Axisfont);
+								System.Drawing.SizeF timeSize = graphics.MeasureString(this.Candles[this.НомерВыделенногоМышьюТрейда].BeginTime.AddHours((double)this.TimeZone).ToString(StringTable.aba(-1745238203)), this.Axisfont);
+								System.Drawing.SizeF priceSize = graphics.MeasureString(StringTable.aba(-1745238165) + this.GetPriceString((double)this.Candles[this.НомерВыделенногоМышьюТрейда].Open), this.Axisfont);
+								System.Drawing.SizeF volumeSize = graphics.MeasureString(StringTable.aba(-1745238174) + this.Candles[this.НомерВыделенногоМышьюТрейда].Volume.ToString(CultureInfo.InvariantCulture), this.Axisfont);
 								Rectangle layoutRectangle = new Rectangle(0, 0, (int)timeSize.Width + 5, (int)timeSize.Height);
 								// Background width assumes the open, high, low and close texts
 								// each take the width measured for the open text; a wider high or
 								// close can run past the filled area. Height is at least 16
 								// pixels.
 								Rectangle layoutRectangle2 = new Rectangle(0, 0, (int)(25f + timeSize.Width + 4f * priceSize.Width + volumeSize.Width), Math.Max(16, (int)timeSize.Height));
-								e.FillRectangle(new SolidBrush(this.BackColor), layoutRectangle2);
-								e.DrawString(this.Candles[this.НомерВыделенногоМышьюТрейда].BeginTime.AddHours((double)this.TimeZone).ToString(StringTable.aba(-1745238203)), this.Axisfont, textBrush, layoutRectangle);
+								graphics.FillRectangle(new SolidBrush(this.BackColor), layoutRectangle2);
+								graphics.DrawString(this.Candles[this.НомерВыделенногоМышьюТрейда].BeginTime.AddHours((double)this.TimeZone).ToString(StringTable.aba(-1745238203)), this.Axisfont, textBrush, layoutRectangle);
 								// Price cells are all sized from the open text and placed side by
 								// side after the time cell, so a longer price can overlap the next
 								// cell.
 								Rectangle layoutRectangle3 = new Rectangle(layoutRectangle.Width, 0, (int)priceSize.Width + 5, (int)priceSize.Height);
-								e.DrawString(StringTable.aba(-1745238165) + this.GetPriceString((double)this.Candles[this.НомерВыделенногоМышьюТрейда].Open), this.Axisfont, textBrush, layoutRectangle3);
+								graphics.DrawString(StringTable.aba(-1745238165) + this.GetPriceString((double)this.Candles[this.НомерВыделенногоМышьюТрейда].Open), this.Axisfont, textBrush, layoutRectangle3);
 								Rectangle layoutRectangle4 = new Rectangle(layoutRectangle.Width + layoutRectangle3.Width, 0, (int)priceSize.Width + 5, (int)priceSize.Height);
-								e.DrawString(StringTable.aba(-1745238151) + this.GetPriceString((double)this.Candles[this.НомерВыделенногоМышьюТрейда].High), this.Axisfont, textBrush, layoutRectangle4);
+								graphics.DrawString(StringTable.aba(-1745238151) + this.GetPriceString((double)this.Candles[this.НомерВыделенногоМышьюТрейда].High), this.Axisfont, textBrush, layoutRectangle4);
 								Rectangle layoutRectangle5 = new Rectangle(layoutRectangle.Width + 2 * layoutRectangle3.Width, 0, (int)priceSize.Width + 5, (int)priceSize.Height);
-								e.DrawString(StringTable.aba(-1745238160) + this.GetPriceString((double)this.Candles[this.НомерВыделенногоМышьюТрейда].Low), this.Axisfont, textBrush, layoutRectangle5);
+								graphics.DrawString(StringTable.aba(-1745238160) + this.GetPriceString((double)this.Candles[this.НомерВыделенногоМышьюТрейда].Low), this.Axisfont, textBrush, layoutRectangle5);
 								Rectangle layoutRectangle6 = new Rectangle(layoutRectangle.Width + 3 * layoutRectangle3.Width, 0, (int)priceSize.Width + 5, (int)priceSize.Height);
-								e.DrawString(StringTable.aba(-1745238265) + this.GetPriceString((double)this.Candles[this.НомерВыделенногоМышьюТрейда].Close), this.Axisfont, textBrush, layoutRectangle6);
+								graphics.DrawString(StringTable.aba(-1745238265) + this.GetPriceString((double)this.Candles[this.НомерВыделенногоМышьюТрейда].Close), this.Axisfont, textBrush, layoutRectangle6);
 								Rectangle layoutRectangle7 = new Rectangle(layoutRectangle.Width + 4 * layoutRectangle3.Width, 0, (int)volumeSize.Width + 20, (int)volumeSize.Height);
-								e.DrawString(StringTable.aba(-1745238174) + this.Candles[this.НомерВыделенногоМышьюТрейда].Volume.ToString(CultureInfo.InvariantCulture), this.Axisfont, textBrush, layoutRectangle7);
+								graphics.DrawString(StringTable.aba(-1745238174) + this.Candles[this.НомерВыделенногоМышьюТрейда].Volume.ToString(CultureInfo.InvariantCulture), this.Axisfont, textBrush, layoutRectangle7);
 							}
 						}
 					}
@@ -345,116 +340,116 @@ namespace SyveFen.Chartingg.ChartControl
 				OBVENO.Common.Logging.LoggerHelper.LogDebug(this, ex.Message, new object[0]);
 			}
 		}
-		private void DrawCircleMarker(int e, System.Drawing.Point g, System.Drawing.Pen i, System.Drawing.Brush o, System.Drawing.Graphics p)
+		private void DrawCircleMarker(int radius, System.Drawing.Point center, System.Drawing.Pen pen, System.Drawing.Brush brush, System.Drawing.Graphics graphics)
 		{
-			Point point = new Point(g.X - e, g.Y - e);
-			Rectangle rect = new Rectangle(point, new Size(2 * e, 2 * e));
-			p.DrawEllipse(i, rect);
-			p.FillEllipse(o, rect);
+			Point point = new Point(center.X - radius, center.Y - radius);
+			Rectangle rect = new Rectangle(point, new Size(2 * radius, 2 * radius));
+			graphics.DrawEllipse(pen, rect);
+			graphics.FillEllipse(brush, rect);
 		}
-		private void DrawTriangleMarker(int e, System.Drawing.Point g, System.Drawing.Pen i, System.Drawing.Brush o, System.Drawing.Graphics p)
+		private void DrawTriangleMarker(int radius, System.Drawing.Point center, System.Drawing.Pen pen, System.Drawing.Brush brush, System.Drawing.Graphics graphics)
 		{
-			// The angle is roughly 30 degrees, so the base corners sit at about 0.87e sideways and
-			// 0.5e below the centre, giving a near-equilateral triangle pointing up.
-			int num = System.Convert.ToInt32((double)e * Math.Cos(0.52358333333333329));
-			int num2 = Math.Abs(System.Convert.ToInt32((double)e * Math.Sin(0.52358333333333329)));
+			// The angle is roughly 30 degrees, so the base corners sit at about 0.87 * radius sideways and
+			// 0.5 * radius below the centre, giving a near-equilateral triangle pointing up.
+			int num = System.Convert.ToInt32((double)radius * Math.Cos(0.52358333333333329));
+			int num2 = Math.Abs(System.Convert.ToInt32((double)radius * Math.Sin(0.52358333333333329)));
 			Point[] apts = new Point[]
 			{
-				new Point(g.X, g.Y - e),
-				new Point(g.X - num, g.Y + num2),
-				new Point(g.X + num, g.Y + num2)
+				new Point(center.X, center.Y - radius),
+				new Point(center.X - num, center.Y + num2),
+				new Point(center.X + num, center.Y + num2)
 			};
-			p.DrawPolygon(i, apts);
-			p.FillPolygon(o, apts);
+			graphics.DrawPolygon(pen, apts);
+			graphics.FillPolygon(brush, apts);
 		}
-		private void DrawDiamondMarker(int e, System.Drawing.Point g, System.Drawing.Pen i, System.Drawing.Brush o, System.Drawing.Graphics p)
+		private void DrawDiamondMarker(int radius, System.Drawing.Point center, System.Drawing.Pen pen, System.Drawing.Brush brush, System.Drawing.Graphics graphics)
 		{
 			Point[] apts = new Point[]
 			{
-				new Point(g.X, g.Y - e),
-				new Point(g.X - e, g.Y),
-				new Point(g.X, g.Y + e),
-				new Point(g.X + e, g.Y)
+				new Point(center.X, center.Y - radius),
+				new Point(center.X - radius, center.Y),
+				new Point(center.X, center.Y + radius),
+				new Point(center.X + radius, center.Y)
 			};
-			p.DrawPolygon(i, apts);
-			p.FillPolygon(o, apts);
+			graphics.DrawPolygon(pen, apts);
+			graphics.FillPolygon(brush, apts);
 		}
-		private void DrawSquareMarker(int e, System.Drawing.Point g, System.Drawing.Pen i, System.Drawing.Brush o, System.Drawing.Graphics p)
+		private void DrawSquareMarker(int radius, System.Drawing.Point center, System.Drawing.Pen pen, System.Drawing.Brush brush, System.Drawing.Graphics graphics)
 		{
-			Point point = new Point(g.X - e, g.Y - e);
-			Rectangle rect = new Rectangle(point, new Size(2 * e, 2 * e));
-			p.DrawRectangle(i, rect);
-			p.FillRectangle(o, rect);
+			Point point = new Point(center.X - radius, center.Y - radius);
+			Rectangle rect = new Rectangle(point, new Size(2 * radius, 2 * radius));
+			graphics.DrawRectangle(pen, rect);
+			graphics.FillRectangle(brush, rect);
 		}
-		private void DrawArrowMarker(System.Drawing.Graphics e, int g, bool i, int o, System.Drawing.Color p)
+		private void DrawArrowMarker(System.Drawing.Graphics graphics, int x, bool pointsUp, int y, System.Drawing.Color color)
 		{
 			Point[] array = new Point[7];
-            array[0] = new Point(g, o);
-			// With i set the arrow points up, its tip at (g, o) and its body below; otherwise it
+            array[0] = new Point(x, y);
+			// With pointsUp set the arrow points up, its tip at (x, y) and its body below; otherwise it
 			// is mirrored. The 7 points form a 5-pixel head and a 10-pixel, 4-pixel-wide shaft.
-			if (i)
+			if (pointsUp)
 			{
-                array[1] = new Point(g + 5, o + 5);
-                array[2] = new Point(array[1].X - 3, o + 5);
+                array[1] = new Point(x + 5, y + 5);
+                array[2] = new Point(array[1].X - 3, y + 5);
                 array[3] = new Point(array[2].X, array[2].Y + 10);
                 array[4] = new Point(array[3].X - 4, array[3].Y);
-                array[5] = new Point(array[3].X - 4, o + 5);
-                array[6] = new Point(array[5].X - 3, o + 5);
+                array[5] = new Point(array[3].X - 4, y + 5);
+                array[6] = new Point(array[5].X - 3, y + 5);
 			}
 			else
 			{
-                array[1] = new Point(g + 5, o - 5);
-                array[2] = new Point(array[1].X - 3, o - 5);
+                array[1] = new Point(x + 5, y - 5);
+                array[2] = new Point(array[1].X - 3, y - 5);
                 array[3] = new Point(array[2].X, array[2].Y - 10);
                 array[4] = new Point(array[3].X - 4, array[3].Y);
-                array[5] = new Point(array[3].X - 4, o - 5);
-                array[6] = new Point(array[5].X - 3, o - 5);
+                array[5] = new Point(array[3].X - 4, y - 5);
+                array[6] = new Point(array[5].X - 3, y - 5);
 			}
-			e.FillPolygon(new SolidBrush(p), array);
+			graphics.FillPolygon(new SolidBrush(color), array);
 		}
-		private void DrawDotMarker(System.Drawing.Graphics e, int g, int i, System.Drawing.Color o)
+		private void DrawDotMarker(System.Drawing.Graphics graphics, int x, int y, System.Drawing.Color color)
 		{
-			// The 8-pixel dot sits just above (g, i), not centred on it.
-			e.FillEllipse(new SolidBrush(o), new Rectangle(new Point(g - 4, i - 8), new Size(8, 8)));
+			// The 8-pixel dot sits just above (x, y), not centred on it.
+			graphics.FillEllipse(new SolidBrush(color), new Rectangle(new Point(x - 4, y - 8), new Size(8, 8)));
 		}
-		private void DrawVerticalGridLine(int e, System.Drawing.Pen g, int i, System.Drawing.Graphics o, bool p)
+		private void DrawVerticalGridLine(int x, System.Drawing.Pen pen, int candleIndex, System.Drawing.Graphics graphics, bool drawLabel)
 		{
 			// Guides at or past the right plot edge are skipped, while a time label may still be
 			// drawn.
-			if (e < this.ПравыйНижнийУгол.X)
+			if (x < this.ПравыйНижнийУгол.X)
 			{
-				o.DrawLine(g, new Point(e, 0), new Point(e, this.ПравыйНижнийУгол.Y));
+				graphics.DrawLine(pen, new Point(x, 0), new Point(x, this.ПравыйНижнийУгол.Y));
 			}
 			// The time label is drawn only for a valid candle index.
-			if (p && i >= 0 && i < this.Candles.Count)
+			if (drawLabel && candleIndex >= 0 && candleIndex < this.Candles.Count)
 			{
-				System.DateTime y = this.Candles[i].BeginTime;
-				this.DrawCurrentTimeLabel(y.AddHours((double)this.TimeZone), o, e);
+				System.DateTime y = this.Candles[candleIndex].BeginTime;
+				this.DrawCurrentTimeLabel(y.AddHours((double)this.TimeZone), graphics, x);
 			}
 		}
-		private void DrawTimeLabel(System.DateTime e, System.Drawing.Graphics g, int x)
+		private void DrawTimeLabel(System.DateTime time, System.Drawing.Graphics graphics, int x)
 		{
 			SolidBrush solidBrush = new SolidBrush(this.timeLabelColor);
 			// Uses the current culture's full date and time, unlike the axis labels, which use the
 			// chart's format.
-			string s = e.ToString(CultureInfo.CurrentCulture);
+			string s = time.ToString(CultureInfo.CurrentCulture);
 			Brush axisBrush = new SolidBrush(OBVENO.Types.ColorHelper.ColorConverter(this.Settings.AxisColor));
-			int num = System.Convert.ToInt32(g.MeasureString(s, this.Axisfont).Width / 2f);
-			g.DrawLine(new Pen(solidBrush), x, this.ПравыйНижнийУгол.Y, x, this.ПравыйНижнийУгол.Y + 6);
+			int num = System.Convert.ToInt32(graphics.MeasureString(s, this.Axisfont).Width / 2f);
+			graphics.DrawLine(new Pen(solidBrush), x, this.ПравыйНижнийУгол.Y, x, this.ПравыйНижнийУгол.Y + 6);
 			Rectangle rectangle = new Rectangle(new Point(x - num, this.ПравыйНижнийУгол.Y + 6), new Size(2 * num + 3, this.ВысотаНижнейОси - 8));
-			g.FillRectangle(axisBrush, rectangle);
-			g.DrawRectangle(new Pen(solidBrush), rectangle);
-			g.DrawString(s, this.Axisfont, solidBrush, rectangle, this.centerFormat);
+			graphics.FillRectangle(axisBrush, rectangle);
+			graphics.DrawRectangle(new Pen(solidBrush), rectangle);
+			graphics.DrawString(s, this.Axisfont, solidBrush, rectangle, this.centerFormat);
 		}
-		private void DrawCurrentTimeLabel(DateTime e, Graphics g, int x)
+		private void DrawCurrentTimeLabel(DateTime time, Graphics graphics, int x)
 		{
-			string text = e.ToString(CultureInfo.CurrentCulture);
+			string text = time.ToString(CultureInfo.CurrentCulture);
 			Brush brush = new SolidBrush(this.timeLabelColor);
 			Brush brush2 = new SolidBrush(OBVENO.Types.ColorHelper.ColorConverter(this.Settings.AxisCurrentForeColor));
-			int num = System.Convert.ToInt32(g.MeasureString(text, this.Axisfont).Width / 2f);
+			int num = System.Convert.ToInt32(graphics.MeasureString(text, this.Axisfont).Width / 2f);
 			Rectangle rectangle = new Rectangle(new Point(x - num, this.ПравыйНижнийУгол.Y + 6), new Size(2 * num + 3, this.ВысотаНижнейОси - 8));
-			g.FillRectangle(brush, rectangle);
-			g.DrawString(text, this.Axisfont, brush2, rectangle, this.centerFormat);
+			graphics.FillRectangle(brush, rectangle);
+			graphics.DrawString(text, this.Axisfont, brush2, rectangle, this.centerFormat);
 		}
 	}
 }

@@ -161,11 +161,11 @@ namespace SyveFen.Chartingg.ChartControl
 				{
 					var res = new List<Candle>();
 
-					foreach (Candle kus in candles)
+					foreach (Candle candle in candles)
 					{
 						if (res.Count == 0)
 						{
-							res.Add(kus);
+							res.Add(candle);
 							continue;
 						}
 
@@ -174,21 +174,21 @@ namespace SyveFen.Chartingg.ChartControl
 						DateTime tt2H = now.AddHours(TimeZone);
 						DateTime d2H = tt2H.Date;
 
-						DateTime t = kus.BeginTime;
+						DateTime t = candle.BeginTime;
 
 						var tisek = t.AddHours(TimeZone);
 						var dd2h = tisek.Date;
 
 						if (d2H != dd2h)
 						{
-							res.Add(kus);
+							res.Add(candle);
 						}
 						else
 						{
 							// AddCandle merges the cluster data, but Close is set separately so
 							// the merged bar ends on the later bar's close.
-							res[res.Count - 1].AddCandle(kus);
-							res[res.Count - 1].Close = kus.Close;
+							res[res.Count - 1].AddCandle(candle);
+							res[res.Count - 1].Close = candle.Close;
 						}
 					}
 
@@ -320,17 +320,17 @@ namespace SyveFen.Chartingg.ChartControl
 
 					LoadTemplate(); // выставим значения сохранённого темплейта
 
-					int sbh = 0;
+					int bottomPanelsHeight = 0;
 					lock (Panels)
 						foreach (IPanel panel in Panels)
 							if (!panel.OverlayOnPrice && panel.IsVisibleAtBottomPanels)
 								if (BarsType == BarsType.Clusters || panel.ShowDigits)
-									sbh += panel.Height;
+									bottomPanelsHeight += panel.Height;
 
 					// The cluster area takes the height left after the bottom axis and the panels
 					// shown below, but never less than 30 px.
 					ОбластьОтрисовкиКластеров = new Rectangle(new Point(0, 0),
-															   new Size(Width - _axisWidth, Math.Max(Height - ВысотаНижнейОси - sbh, 30)));
+															   new Size(Width - _axisWidth, Math.Max(Height - ВысотаНижнейОси - bottomPanelsHeight, 30)));
 
 					var Количество = Convert.ToInt32(ОбластьОтрисовкиКластеров.Height / ВысотаСтрок); // количество необходимых отображения цен
 
@@ -381,9 +381,9 @@ namespace SyveFen.Chartingg.ChartControl
 
 				_chartForm.RefreshMyTrades();
 
-				foreach (DrawingObject dro in DrawingObjects)
+				foreach (DrawingObject drawingObject in DrawingObjects)
 				{
-					dro.Recalculate(this);
+					drawingObject.Recalculate(this);
 				}
 				_chartForm.UpdateMaxScroll((Candles.Count() - 1), true);
 				_chartForm.SetFocus();

@@ -37,17 +37,17 @@ namespace SyveFen.Chartingg.ChartControl
                 }
                 // Average seconds per candle. Example: 600 s over 10 candles gives 60, so a time
                 // 180 s after the last begin maps to Count - 1 + 3.
-                var kof = r.TotalSeconds / Candles.Count;
+                var secondsPerCandle = r.TotalSeconds / Candles.Count;
                 if (time > Candles[Candles.Count - 1].BeginTime)
                 {
                     var re = time - Candles[Candles.Count - 1].BeginTime;
                     var difSeconds = re.TotalSeconds;
-                    var countBars = Convert.ToInt32(difSeconds / kof);
+                    var countBars = Convert.ToInt32(difSeconds / secondsPerCandle);
                     return Candles.Count - 1 + countBars;
                 }
 
                 var rr = (Candles[0].BeginTime - time).TotalSeconds;
-                var countBars3 = Convert.ToInt32(rr / kof);
+                var countBars3 = Convert.ToInt32(rr / secondsPerCandle);
                 return -countBars3;
             }
 

@@ -379,12 +379,12 @@ namespace SyveFen.Chartingg.ChartControl
         /// Each big trade becomes one candle built from its prints and its zen prints; candles with
         /// Open still 0 are dropped as empty.
         /// </summary>
-        private void BuildCandlesFromBigTrades(List<BigTrade> e, int g)
+        private void BuildCandlesFromBigTrades(List<BigTrade> bigTrades, int windowId)
         {
             try
             {
                 var candles = new List<Candle>();
-                foreach (var bt in e)
+                foreach (var bt in bigTrades)
                 {
                     var candle = new Candle();
                     foreach (var tick in bt.Prints)

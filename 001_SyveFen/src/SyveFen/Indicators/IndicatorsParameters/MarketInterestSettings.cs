@@ -234,30 +234,30 @@ namespace SyveFen.Indicators.IndicatorsParameters
             // Compare-and-swap loop: a new combined delegate is built and published only if
             // _changed still holds the snapshot it was built from; otherwise it retries with the
             // latest value. This keeps concurrent adds and removes from losing each other.
-            System.EventHandler lp = _changed;
-            System.EventHandler lq;
+            System.EventHandler current = _changed;
+            System.EventHandler snapshot;
             do
             {
-                lq = lp;
-                System.EventHandler lr = System.Delegate.Combine(lq, eh) as System.EventHandler;
-                lp = System.Threading.Interlocked.CompareExchange(ref _changed, lr, lq);
+                snapshot = current;
+                System.EventHandler updated = System.Delegate.Combine(snapshot, eh) as System.EventHandler;
+                current = System.Threading.Interlocked.CompareExchange(ref _changed, updated, snapshot);
             }
-            while (lp != lq);
+            while (current != snapshot);
         }
 
         public void RemoveChangedHandler(System.EventHandler eh)
         {
-            System.EventHandler lp = _changed;
-            System.EventHandler lq;
+            System.EventHandler current = _changed;
+            System.EventHandler snapshot;
             do
             {
-                lq = lp;
+                snapshot = current;
                 // Removing a handler that was never added leaves the list unchanged; removing the
                 // last one sets _changed to null.
-                System.EventHandler lr = System.Delegate.Remove(lq, eh) as System.EventHandler;
-                lp = System.Threading.Interlocked.CompareExchange(ref _changed, lr, lq);
+                System.EventHandler updated = System.Delegate.Remove(snapshot, eh) as System.EventHandler;
+                current = System.Threading.Interlocked.CompareExchange(ref _changed, updated, snapshot);
             }
-            while (lp != lq);
+            while (current != snapshot);
         }
 
         private void RaiseSettingsChanged()

@@ -15,15 +15,15 @@ namespace SyveFen.Indicators.IndicatorsParameters
     /// </summary>
     public sealed class MarketPowerSettings : ShowLegendedSettings
     {
-        private int lun;
+        private int volFrom;
 
-        private int luo;
+        private int volTo;
 
-        private bool luk = true;
+        private bool showSma = true;
 
-        private bool lul = true;
+        private bool showHighLow = true;
 
-        private bool lum = true;
+        private bool showCumulative = true;
 
         public System.Drawing.Color HighLow = System.Drawing.Color.SkyBlue;
 
@@ -46,7 +46,7 @@ namespace SyveFen.Indicators.IndicatorsParameters
 
         /// <summary>
         /// A chart with no instrument is treated as a spread chart and is offered only when spread
-        /// charts are supported, which the constructor turns off. Otherwise the instrument's fqh()
+        /// charts are supported, which the constructor turns off. Otherwise the instrument's IsRussianMarket()
         /// result selects which market flag must be set.
         /// </summary>
         public override bool IsAvailableForChartBox(ChartCore e)
@@ -89,12 +89,12 @@ namespace SyveFen.Indicators.IndicatorsParameters
         {
             get
             {
-                return this.luk;
+                return this.showSma;
             }
 
             set
             {
-                luk = value;
+                showSma = value;
                 CreateEvent();
             }
         }
@@ -105,12 +105,12 @@ namespace SyveFen.Indicators.IndicatorsParameters
         {
             get
             {
-                return this.lul;
+                return this.showHighLow;
             }
 
             set
             {
-                lul = value;
+                showHighLow = value;
                 CreateEvent();
             }
         }
@@ -121,12 +121,12 @@ namespace SyveFen.Indicators.IndicatorsParameters
         {
             get
             {
-                return this.lum;
+                return this.showCumulative;
             }
 
             set
             {
-                lum = value;
+                showCumulative = value;
                 CreateEvent();
             }
         }
@@ -141,13 +141,13 @@ namespace SyveFen.Indicators.IndicatorsParameters
         {
             get
             {
-                return this.lun;
+                return this.volFrom;
             }
 
             set
             {
                 // Negative input is clamped, for example -5 is stored as 0.
-                lun = Math.Max(value, 0);
+                volFrom = Math.Max(value, 0);
                 CreateEvent();
             }
         }
@@ -158,12 +158,12 @@ namespace SyveFen.Indicators.IndicatorsParameters
         {
             get
             {
-                return this.luo;
+                return this.volTo;
             }
 
             set
             {
-                luo = Math.Max(value, 0);
+                volTo = Math.Max(value, 0);
                 CreateEvent();
             }
         }
