@@ -16,9 +16,9 @@ internal interface IMarketDataFeed
 
     void UnsubscribeMarketData(Action<Security, MarketDataType, DateTime, decimal, int> handler);
 
-    void ClearSubscriptions();
+    void ClearCurrentSecurity();
 
-    void Reconnect();
+    void FlushDepthChanges();
 
     void RaiseMarketData(Security security, DateTime time, int index, decimal price, int volume, MarketDataType dataType, bool? isBuy, string id);
 }

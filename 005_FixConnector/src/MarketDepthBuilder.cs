@@ -5,7 +5,7 @@ using OBVENO.Common;
 using OBVENO.DataFeedsCore;
 
 /// <summary>
-/// Same single-security rule as MarketDepthFeed2. Depth changes go out on Reconnect; trade prints
+/// Same single-security rule as MarketDepthFeed2. Depth changes go out on FlushDepthChanges; trade prints
 /// go out as they arrive.
 /// </summary>
 internal class MarketDepthBuilder : IMarketDataFeed
@@ -37,12 +37,12 @@ internal class MarketDepthBuilder : IMarketDataFeed
         NewTradePrint -= handler;
     }
 
-    public void ClearSubscriptions()
+    public void ClearCurrentSecurity()
     {
         _security = null;
     }
 
-    public void Reconnect()
+    public void FlushDepthChanges()
     {
         if (_security == null)
         {

@@ -6,7 +6,7 @@ using OBVENO.Common;
 
 /// <summary>
 /// Keeps one depth book per instrument but accepts updates for only one instrument at a time.
-/// Queued level changes reach subscribers only when Reconnect runs.
+/// Queued level changes reach subscribers only when FlushDepthChanges runs.
 /// </summary>
 internal sealed class MarketDepthFeed : IMarketDataFeed
 {
@@ -35,12 +35,12 @@ internal sealed class MarketDepthFeed : IMarketDataFeed
         TickReceived -= handler;
     }
 
-    public void ClearSubscriptions()
+    public void ClearCurrentSecurity()
     {
         _security = null;
     }
 
-    public void Reconnect()
+    public void FlushDepthChanges()
     {
         if (_security == null)
             return;
@@ -55,7 +55,7 @@ internal sealed class MarketDepthFeed : IMarketDataFeed
     public void RaiseMarketData(
         Security security, DateTime time, int id, decimal price, int size, MarketDataType type,bool? isTrade, string ecn)
     {
-        // A different security is rejected until ClearSubscriptions resets _security. Its book
+        // A different security is rejected until ClearCurrentSecurity resets _security. Its book
         // stays in _mdStorage.
         if (_security != null && _security != security)
             throw new Exception(TextResolver.DecodeText(-1887945341));

@@ -5,7 +5,7 @@ using OBVENO.Common;
 using OBVENO.DataFeedsCore;
 
 /// <summary>
-/// Keeps a book per security but accepts only one security until ClearSubscriptions resets it.
+/// Keeps a book per security but accepts only one security until ClearCurrentSecurity resets it.
 /// Stored books survive the reset.
 /// </summary>
 internal class MarketDepthFeed2 : IMarketDataFeed
@@ -38,12 +38,12 @@ internal class MarketDepthFeed2 : IMarketDataFeed
 		NewTradePrint -= handler;
 	}
 
-	public void ClearSubscriptions()
+	public void ClearCurrentSecurity()
 	{
 		_security = null;
 	}
 
-	public void Reconnect()
+	public void FlushDepthChanges()
 	{
 		if (_security == null)
 		{

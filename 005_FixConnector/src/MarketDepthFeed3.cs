@@ -105,13 +105,13 @@ internal sealed class MarketDepthFeed3 : IMarketDataFeed
 		while (current != original);
 	}
 
-	public void ClearSubscriptions()
+	public void ClearCurrentSecurity()
 	{
 		// Books and handlers are kept; only the security binding is dropped.
 		this._security = null;
 	}
 
-	public void Reconnect()
+	public void FlushDepthChanges()
 	{
 		if (this._security == null)
 		{
@@ -128,7 +128,7 @@ internal sealed class MarketDepthFeed3 : IMarketDataFeed
 
 	public void RaiseMarketData(Security security, DateTime time, int side, decimal price, int volume, MarketDataType operation, bool? isFull = null, string symbol = null)
 	{
-		// Updates for a second security are refused until ClearSubscriptions resets the bound one.
+		// Updates for a second security are refused until ClearCurrentSecurity resets the bound one.
 		if (this._security != null && this._security != security)
 		{
 			throw new Exception(TextResolver.DecodeText(-1887945341));
@@ -147,13 +147,12 @@ internal sealed class MarketDepthFeed3 : IMarketDataFeed
 		marketDepth.Price = price;
 		marketDepth.Volume = volume;
 		marketDepth.Type = operation;
-		MarketDepth marketDepth2 = marketDepth;
-		marketDepthManager.SetLevel(price, marketDepth2);
+		marketDepthManager.SetLevel(price, marketDepth);
 		// The level is stored either way; only side 1 with nonzero price and volume is also
 		// reported as a trade.
-		if (side == 1 && marketDepth2.Price != 0m && marketDepth2.Volume != 0)
+		if (side == 1 && marketDepth.Price != 0m && marketDepth.Volume != 0)
 		{
-			this._newTrade.SafeInvoke(security, operation, time, marketDepth2.Price, marketDepth2.Volume);
+			this._newTrade.SafeInvoke(security, operation, time, marketDepth.Price, marketDepth.Volume);
 		}
 	}
 }

@@ -507,7 +507,7 @@ namespace OBVENO.FixConnector
                     OnPositionReport((PositionReport)message);
                     break;
                 case "UHI":
-                    OnPositionReport2((PositionReport)message);
+                    OnTradingTechnologiesPositionReport((PositionReport)message);
                     break;
                 case "AO":
                     OnCollateralReport((CollateralReport)message);

@@ -31,7 +31,7 @@ namespace OBVENO.FixConnector
         private Timer reconnectTimer;
         private Process stunnelProcess;
         private IdGenerator idGenerator;
-        private IMarketDataFeed connection;
+        private IMarketDataFeed depthFeed;
         private readonly object syncRoot = new object();
         private readonly BlockingCollection<Message> messageQueue = new BlockingCollection<Message>();
         private readonly SyncHashSet<Security> subscribedSecurities = new SyncHashSet<Security>();

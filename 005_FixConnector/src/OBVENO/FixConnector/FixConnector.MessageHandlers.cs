@@ -147,7 +147,7 @@ namespace OBVENO.FixConnector
       switch (this.ConnecionType)
       {
         case FixConnecionType.Obveno: this.RequestPositions(); break;
-        case FixConnecionType.TradingTechnologies: this.RequestPositions2(); break;
+        case FixConnecionType.TradingTechnologies: this.RequestTradingTechnologiesPositions(); break;
         // Cts sends nothing on logon.
         case FixConnecionType.Cts: break;
         case FixConnecionType.Quik: this.RequestPositions(); break;
@@ -235,7 +235,7 @@ namespace OBVENO.FixConnector
               security = this.ResolveSecurity(securityRequest, message, out bSendSubscribe);
               break;
             case FixConnecionType.TradingTechnologies:
-              security = this.ResolveSecurity2(securityRequest, message, out bSendSubscribe);
+              security = this.ResolveTradingTechnologiesSecurity(securityRequest, message, out bSendSubscribe);
               break;
             default:
               throw new ArgumentOutOfRangeException();
@@ -280,9 +280,9 @@ namespace OBVENO.FixConnector
       if (!subscribedSecurities.Contains(security))
         return;
 
-      // The whole message is raised between ClearSubscriptions and Reconnect. Reconnect runs only
-      // after the last entry.
-      this.connection.ClearSubscriptions();
+      // The whole message is raised between ClearCurrentSecurity and FlushDepthChanges.
+      // FlushDepthChanges runs only after the last entry.
+      this.depthFeed.ClearCurrentSecurity();
       {
         for (var i = 1; i <= message.NoMDEntries.Obj; i++)
         {
@@ -310,7 +310,7 @@ namespace OBVENO.FixConnector
               var mdEntrySize = FeedMappingExtensions.GetIncrementalEntrySize(mDEntryGroup);
               // A snapshot always passes true where an incremental update passes its update
               // action.
-              this.connection.RaiseMarketData(security, time, id, mDEntryPx, mdEntrySize, t, true, ddsource);
+              this.depthFeed.RaiseMarketData(security, time, id, mDEntryPx, mdEntrySize, t, true, ddsource);
               break;
             case MDEntryType.TRADE:
             case MDEntryType.OPENING_PRICE:
@@ -331,14 +331,14 @@ namespace OBVENO.FixConnector
           }
         }
       }
-      this.connection.Reconnect();
+      this.depthFeed.FlushDepthChanges();
     }
 
     private void OnMarketDataIncrementalRefresh(MarketDataIncrementalRefresh message)
     {
       var security = message.IsSetMDReqID() ? this.securitiesByRequestId.TryGetValue(message.MDReqID.Obj) : null;
 
-      this.connection.ClearSubscriptions();
+      this.depthFeed.ClearCurrentSecurity();
       for (var i = 1; i <= message.NoMDEntries.Obj; i++)
       {
         var mDEntryGroup = (MarketDataIncrementalRefresh.NoMDEntriesGroup)message.GetGroup(i, Tags.NoMDEntries);
@@ -350,8 +350,8 @@ namespace OBVENO.FixConnector
           var entrySecurity = this.securities.TryGetValue(FeedMappingExtensions.GetIncrementalSecurityKey(mDEntryGroup));
           if (entrySecurity != security)
           {
-            this.connection.Reconnect();
-            this.connection.ClearSubscriptions();
+            this.depthFeed.FlushDepthChanges();
+            this.depthFeed.ClearCurrentSecurity();
           }
           security = entrySecurity;
         }
@@ -380,7 +380,7 @@ namespace OBVENO.FixConnector
             var id = FeedMappingExtensions.GetIncrementalEntryPositionNo(mDEntryGroup);
             var mDEntryPx = FeedMappingExtensions.GetIncrementalEntryPrice(mDEntryGroup) * security.PriceMultiplier;
             var mdEntrySize = FeedMappingExtensions.GetIncrementalEntrySize(mDEntryGroup);
-            this.connection.RaiseMarketData(security, time, id, mDEntryPx, mdEntrySize, t, action, ddsource);
+            this.depthFeed.RaiseMarketData(security, time, id, mDEntryPx, mdEntrySize, t, action, ddsource);
             break;
           case MDEntryType.TRADE:
           case MDEntryType.OPENING_PRICE:
@@ -399,7 +399,7 @@ namespace OBVENO.FixConnector
             break;
         }
       }
-      this.connection.Reconnect();
+      this.depthFeed.FlushDepthChanges();
     }
 
     private void OnExecutionReport(ExecutionReport message)
@@ -431,7 +431,7 @@ namespace OBVENO.FixConnector
 
           if (message.ExecType.Obj == ExecType.TRADE)
           {
-            this.OnExecutionReport2(message);
+            this.HandleTradeExecution(message);
             return;
           }
           break;
@@ -460,7 +460,7 @@ namespace OBVENO.FixConnector
           this.HandleExecutionWithOrderId(message, FeedMappingExtensions.GetOrigOrderNumber(message));
           break;
         case ExecType.TRADE:
-          this.OnExecutionReport2(message);
+          this.HandleTradeExecution(message);
           break;
         case ExecType.PENDING_NEW:
         case ExecType.RESTATED:

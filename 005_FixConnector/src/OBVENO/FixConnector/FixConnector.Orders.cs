@@ -299,7 +299,7 @@ namespace OBVENO.FixConnector
 
 		#region FixReply message handling
 
-		private void OnExecutionReport2(ExecutionReport msg)
+		private void HandleTradeExecution(ExecutionReport msg)
 		{
 			var context = new ExecutionReportContext { Connector = this };
 			var extId = msg.GetOrderNumber();
@@ -445,7 +445,7 @@ namespace OBVENO.FixConnector
 					if (messages != null)
 					{
 						this.LogInfo("PreOrderExecutionReports is not empty {0} {1} {2}", messages.Count, order.Id, order.ExtId);
-						messages.ForEach(m => OnExecutionReport2((ExecutionReport)m));
+						messages.ForEach(m => HandleTradeExecution((ExecutionReport)m));
 					}
 				}
 				else

@@ -491,10 +491,10 @@ namespace OBVENO.FixConnector
 			var updater = new PositionUpdater
 			{
 				Owner = reportContext,
-				PortfolioName2 = reportContext.Report.GetPositionSecurityKey()
+				SecurityKey = reportContext.Report.GetPositionSecurityKey()
 			};
 
-			RouteSecurityMessage(updater.PortfolioName2, reportContext.Report, updater.ProcessPositionReports);
+			RouteSecurityMessage(updater.SecurityKey, reportContext.Report, updater.ProcessPositionReports);
 		}
 
 		private void InitializeWithCredentials()
@@ -658,7 +658,7 @@ namespace OBVENO.FixConnector
 					ApplyCollateralTotals(message);
 					return;
 				case 4:
-					OnCollateralReport2(message);
+					ApplyCollateralPosition(message);
 					return;
 				case 1:
 				case 2:

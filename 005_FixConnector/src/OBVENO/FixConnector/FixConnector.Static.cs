@@ -11,15 +11,15 @@ namespace OBVENO.FixConnector
 
     public partial class FixConnector : BaseLoggerSource, IDataFeedConnector
     {
-        private void OnCollateralReport2(QuickFix.FIX44.CollateralReport report)
+        private void ApplyCollateralPosition(QuickFix.FIX44.CollateralReport report)
         {
             // The security key is computed once and used both to route the report and, inside the
             // handler, as the second half of the position key.
             CollateralReportHandler handler = new CollateralReportHandler();
             handler.Report = report;
             handler.Connector = this;
-            handler.PortfolioName5 = FeedMappingExtensions.GetCollateralSecurityKey(handler.Report);
-            this.RouteSecurityMessage(handler.PortfolioName5, handler.Report, new Action<Security>(handler.ApplyCollateral));
+            handler.SecurityKey = FeedMappingExtensions.GetCollateralSecurityKey(handler.Report);
+            this.RouteSecurityMessage(handler.SecurityKey, handler.Report, new Action<Security>(handler.ApplyCollateral));
         }
 
         private void Initialize()
@@ -52,7 +52,7 @@ namespace OBVENO.FixConnector
             this.GetActiveSession().Send(request);
         }
 
-        private Security ResolveSecurity2(SecurityRequestState state, QuickFix.FIX44.SecurityDefinition securityDef, out bool isNew)
+        private Security ResolveTradingTechnologiesSecurity(SecurityRequestState state, QuickFix.FIX44.SecurityDefinition securityDef, out bool isNew)
         {
             SecurityDefinitionBuilder builder = new SecurityDefinitionBuilder();
             builder.Request = state;
@@ -79,14 +79,13 @@ namespace OBVENO.FixConnector
             return security;
         }
 
-        private void RequestPositions2()
+        private void RequestTradingTechnologiesPositions()
         {
             this.GetPortfolio(this.PortfolioName);
             string requestID = this.idGenerator.GetString();
-            QuickFix.FIX44.RequestForPositions requestForPositions = new QuickFix.FIX44.RequestForPositions();
+            QuickFix.FIX44.RequestForPositions request = new QuickFix.FIX44.RequestForPositions();
             // '1' requests a snapshot plus later updates.
-            requestForPositions.SubscriptionRequestType = new SubscriptionRequestType('1');
-            QuickFix.FIX44.RequestForPositions request = requestForPositions;
+            request.SubscriptionRequestType = new SubscriptionRequestType('1');
             request.Header.SetField(new MsgType("AN"));
             request.SetField(new StringField(0x4146, requestID));
             // Position reports are accepted only when they carry this same tag with value 0.
@@ -105,13 +104,13 @@ namespace OBVENO.FixConnector
         /// Collects position-report data and hands it to ApplyPositionReport through the security
         /// routed by key.
         /// </summary>
-        private void OnPositionReport2(QuickFix.FIX44.PositionReport report)
+        private void OnTradingTechnologiesPositionReport(QuickFix.FIX44.PositionReport report)
         {
             PositionReportHandler handler = new PositionReportHandler();
             handler.Report = report;
             handler.Connector = this;
             // Reports whose tag 0x4157 is zero are dropped. So are reports whose tag 0x4154 is
-            // non-zero, the same tag RequestPositions2 sends as 0. GetInt throws if either tag is
+            // non-zero, the same tag RequestTradingTechnologiesPositions sends as 0. GetInt throws if either tag is
             // absent.
             if (handler.Report.GetInt(0x4157) == 0)
             {
@@ -121,8 +120,8 @@ namespace OBVENO.FixConnector
             {
                 return;
             }
-            handler.PortfolioName3 = FeedMappingExtensions.GetPositionSecurityKey(handler.Report);
-            this.RouteSecurityMessage(handler.PortfolioName3, handler.Report, new Action<Security>(handler.ApplyPositionReport));
+            handler.SecurityKey = FeedMappingExtensions.GetPositionSecurityKey(handler.Report);
+            this.RouteSecurityMessage(handler.SecurityKey, handler.Report, new Action<Security>(handler.ApplyPositionReport));
         }
 
         private static Security SecurityValue(KeyValuePair<string, Security> x) => 
@@ -209,7 +208,7 @@ namespace OBVENO.FixConnector
         private sealed class PositionUpdater
         {
             public PositionReportContext Owner;
-            public string PortfolioName2;
+            public string SecurityKey;
 
             /// <summary>
             /// Reads every entry of the NoPositions group by PosType and applies it to the position
@@ -265,7 +264,7 @@ namespace OBVENO.FixConnector
                     }
                 }
                 factory.Created = false;
-                PositionInfo pos = this.Owner.Connector.positionsByKey.SafeGet<Tuple<string, string>, PositionInfo>(new Tuple<string, string>(factory.AccountId, this.PortfolioName2), new Func<Tuple<string, string>, PositionInfo>(factory.CreatePositionInfo));
+                PositionInfo pos = this.Owner.Connector.positionsByKey.SafeGet<Tuple<string, string>, PositionInfo>(new Tuple<string, string>(factory.AccountId, this.SecurityKey), new Func<Tuple<string, string>, PositionInfo>(factory.CreatePositionInfo));
                 // Outside Quik every field is overwritten, and a missing value resets it to zero.
                 // Under Quik the volume goes through Process(volume), and for FORTS securities the
                 // average price is left untouched.
@@ -392,7 +391,7 @@ namespace OBVENO.FixConnector
 
         private sealed class PositionReportHandler
         {
-            public string PortfolioName3;
+            public string SecurityKey;
             public FixConnector Connector;
             public QuickFix.FIX44.PositionReport Report;
 
@@ -401,11 +400,11 @@ namespace OBVENO.FixConnector
                 PositionInfoFactory factory = new PositionInfoFactory();
                 factory.Parent = this;
                 factory.Security = security;
-                factory.PortfolioName4 = this.Connector.PortfolioName;
+                factory.PortfolioName = this.Connector.PortfolioName;
                 factory.Created = false;
                 // Unlike the account-keyed handlers, this one keys the position by the connector's
                 // PortfolioName. Every entry it creates is built with the flag set to true.
-                PositionInfo pos = this.Connector.positionsByKey.SafeGet<Tuple<string, string>, PositionInfo>(new Tuple<string, string>(factory.PortfolioName4, this.PortfolioName3), new Func<Tuple<string, string>, PositionInfo>(factory.CreatePositionInfo));
+                PositionInfo pos = this.Connector.positionsByKey.SafeGet<Tuple<string, string>, PositionInfo>(new Tuple<string, string>(factory.PortfolioName, this.SecurityKey), new Func<Tuple<string, string>, PositionInfo>(factory.CreatePositionInfo));
                 // Missing fields reset volume, average price and realized PnL to zero rather than
                 // keeping the previous values.
                 pos.Position.Volume = this.Report.IsSetField(0x20) ? this.Report.GetInt(0x20) : 0;
@@ -418,7 +417,7 @@ namespace OBVENO.FixConnector
             internal sealed class PositionInfoFactory
             {
                 public PositionReportHandler Parent;
-                public string PortfolioName4;
+                public string PortfolioName;
                 public bool Created;
                 public Security Security;
 
@@ -426,7 +425,7 @@ namespace OBVENO.FixConnector
                 {
                     this.Created = true;
                     Position position = new Position {
-                        Portfolio = this.Parent.Connector.GetPortfolio(this.PortfolioName4),
+                        Portfolio = this.Parent.Connector.GetPortfolio(this.PortfolioName),
                         Security = this.Security
                     };
                     // The starting volume is always 0 here, and the flag is always true.
@@ -646,7 +645,7 @@ namespace OBVENO.FixConnector
 
         private sealed class CollateralReportHandler
         {
-            public string PortfolioName5;
+            public string SecurityKey;
             public FixConnector Connector;
             public QuickFix.FIX44.CollateralReport Report;
 
@@ -659,7 +658,7 @@ namespace OBVENO.FixConnector
                 factory.Created = false;
                 // The position entry is created before the quantity check, so a report without
                 // quantity still leaves an entry behind but sends no notification.
-                PositionInfo pos = this.Connector.positionsByKey.SafeGet<Tuple<string, string>, PositionInfo>(new Tuple<string, string>(factory.AccountId, this.PortfolioName5), new Func<Tuple<string, string>, PositionInfo>(factory.CreateCollateralPosition));
+                PositionInfo pos = this.Connector.positionsByKey.SafeGet<Tuple<string, string>, PositionInfo>(new Tuple<string, string>(factory.AccountId, this.SecurityKey), new Func<Tuple<string, string>, PositionInfo>(factory.CreateCollateralPosition));
                 if (!this.Report.IsSetQuantity())
                 {
                     return;

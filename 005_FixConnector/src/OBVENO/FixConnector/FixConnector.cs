@@ -223,30 +223,30 @@ namespace OBVENO.FixConnector
             }
 
             // The feed is created and subscribed only after the sessions are initialized.
-            CreateConnection();
+            CreateDepthFeed();
         }
 
-        private void CreateConnection()
+        private void CreateDepthFeed()
         {
             switch (ConnecionType)
             {
                 case FixConnecionType.Obveno:
-                    connection = new MarketDepthFeed();
+                    depthFeed = new MarketDepthFeed();
                     break;
                 case FixConnecionType.Quik:
-                    connection = new MarketDepthFeed2();
+                    depthFeed = new MarketDepthFeed2();
                     break;
                 case FixConnecionType.Cts:
-                    connection = new MarketDepthBuilder();
+                    depthFeed = new MarketDepthBuilder();
                     break;
                 case FixConnecionType.TradingTechnologies:
-                    connection = new MarketDepthFeed3();
+                    depthFeed = new MarketDepthFeed3();
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
             }
 
-            connection.SubscribeMarketDepth(new Action<IEnumerable<MarketDepth>>(marketDepths =>
+            depthFeed.SubscribeMarketDepth(new Action<IEnumerable<MarketDepth>>(marketDepths =>
             {
                 // While streaming is off, depth updates are dropped, not buffered.
                 if (!MarketDataStreamEnabled)
@@ -255,7 +255,7 @@ namespace OBVENO.FixConnector
                 marketDepthsUpdateHandler.SafeInvoke(marketDepths);
             }));
 
-            connection.SubscribeMarketData(new Action<Security, MarketDataType, DateTime, decimal, int>((security, type, time, price, volume) =>
+            depthFeed.SubscribeMarketData(new Action<Security, MarketDataType, DateTime, decimal, int>((security, type, time, price, volume) =>
             {
                 // Quotes for securities that are not subscribed are dropped before they touch any
                 // price.
