@@ -266,19 +266,9 @@ internal static class ContractHelper
                 // a digit, or the lookup or conversion throws.
                 string shortLetter = veryShortMonth[0].ToString(CultureInfo.InvariantCulture);
                 int shortYear = Convert.ToInt32(veryShortMonth[1].ToString(CultureInfo.InvariantCulture));
-                int currentYear = DateTime.Today.Year;
-                int fullYear = currentYear - currentYear % 10 + shortYear;
-                if (fullYear > currentYear + 5)
-                {
-                    fullYear -= 10;
-                }
-                else if (fullYear < currentYear - 5)
-                {
-                    fullYear += 10;
-                }
+                int fullYear = NearestYearEndingIn(shortYear);
 
                 month = MonthNames[shortLetter] + ResourceStrings.LookupString(-1879445204) + fullYear.ToString(CultureInfo.InvariantCulture);
-                // The year is the one ending in the digit that lies nearest the current year.
                 // The day is fixed at 15, not the real expiry day.
                 expDate = new DateTime(fullYear, MonthNumbers[shortLetter], 15);
             }
@@ -289,6 +279,24 @@ internal static class ContractHelper
         }
 
         return new object[] { resultSymbol, month, letter, expDate };
+    }
+
+    /// <summary>
+    /// The year ending in the given digit that lies nearest the current year.
+    /// </summary>
+    public static int NearestYearEndingIn(int digit)
+    {
+        int currentYear = DateTime.Today.Year;
+        int year = currentYear - currentYear % 10 + digit;
+        if (year > currentYear + 5)
+        {
+            year -= 10;
+        }
+        else if (year < currentYear - 5)
+        {
+            year += 10;
+        }
+        return year;
     }
 
     public static bool IsSpecialCode(this string name)

@@ -463,13 +463,7 @@ namespace SyveFen
                     {
                         var monthCode = expe[0].ToString(CultureInfo.InvariantCulture);
                         var yearl = Convert.ToInt32(expe[1].ToString(CultureInfo.InvariantCulture));
-                        // The year is the one ending in the digit that lies nearest the current year.
-                        var currentYear = DateTime.Today.Year;
-                        yearl += currentYear - currentYear % 10;
-                        if (yearl > currentYear + 5)
-                            yearl -= 10;
-                        else if (yearl < currentYear - 5)
-                            yearl += 10;
+                        yearl = ContractHelper.NearestYearEndingIn(yearl);
                         expiration = _monthCodes[monthCode] + StringTable.Get(-1745239876) + yearl.ToString(CultureInfo.InvariantCulture);
                         expdate = new DateTime(yearl, _monthNumbers[monthCode], 15);
                     }
