@@ -210,14 +210,11 @@ namespace Tests.Part005
             s.Send(client, o);
         }
 
-        /// <summary>Market data: a one-level snapshot then an incremental change/delete, served through 006's SimpleFixSession.</summary>
-        [Fact]
-        public void SnapshotAndIncrementalReachDepth()
+        /// <summary>006's SimpleFixSession on a free port: it logs on, lists the securities, answers a market data request with onRequest and a logout with a logout.</summary>
+        static TcpListener ServeMarketData(Security[] secs, Action<SimpleFixSession> onRequest)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            var sec = new Security { Code = "SBER", Exchange = "TQBR", Instrument = "Sberbank", Type = SecType.Stock, TickSize = 0.01m, TickCost = 0.1m };
             listener.BeginAcceptSocket(ar =>
             {
                 SimpleFixSession session = null;
@@ -231,16 +228,10 @@ namespace Tests.Part005
                             x.SendLogon();
                             break;
                         case "x":
-                            x.SendSecurities(((SecurityListRequest)m).SecurityReqID.Obj, new[] { sec });
+                            x.SendSecurities(((SecurityListRequest)m).SecurityReqID.Obj, secs);
                             break;
                         case "V":
-                            var now = DateTime.Now;
-                            x.SendMarketDepth(new MarketDepth { Security = sec, Type = MarketDataType.Bid, Price = 99m, Volume = 5, Time = now });
-                            x.SendMarketDepths(sec, new[]
-                            {
-                                new MarketDepth { Security = sec, Type = MarketDataType.Ask, Price = 101m, Volume = 7, Time = now },
-                                new MarketDepth { Security = sec, Type = MarketDataType.Bid, Price = 99m, Volume = 0, Time = now },
-                            });
+                            onRequest(x);
                             break;
                         case "5":
                             x.SendLogout("bye");
@@ -249,6 +240,25 @@ namespace Tests.Part005
                 });
                 session.Start();
             }, null);
+            return listener;
+        }
+
+        /// <summary>Market data: a one-level snapshot then an incremental change/delete, served through 006's SimpleFixSession.</summary>
+        [Fact]
+        public void SnapshotAndIncrementalReachDepth()
+        {
+            var sec = new Security { Code = "SBER", Exchange = "TQBR", Instrument = "Sberbank", Type = SecType.Stock, TickSize = 0.01m, TickCost = 0.1m };
+            var listener = ServeMarketData(new[] { sec }, x =>
+            {
+                var now = DateTime.Now;
+                x.SendMarketDepth(new MarketDepth { Security = sec, Type = MarketDataType.Bid, Price = 99m, Volume = 5, Time = now });
+                x.SendMarketDepths(sec, new[]
+                {
+                    new MarketDepth { Security = sec, Type = MarketDataType.Ask, Price = 101m, Volume = 7, Time = now },
+                    new MarketDepth { Security = sec, Type = MarketDataType.Bid, Price = 99m, Volume = 0, Time = now },
+                });
+            });
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
 
             var client = new FixConnector { Address = "127.0.0.1", Port = port, Login = "trader", Password = "secret", MarketDataStreamEnabled = true, ReconnectPeriod = TimeSpan.Zero };
             var updates = new List<string>();
@@ -284,38 +294,15 @@ namespace Tests.Part005
         [Fact]
         public void IncrementalEntriesGoToTheirOwnInstruments()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             var secs = new[] { new Security { Code = "SBER", Exchange = "TQBR", Type = SecType.Stock }, new Security { Code = "GAZP", Exchange = "TQBR", Type = SecType.Stock } };
-            listener.BeginAcceptSocket(ar =>
+            var listener = ServeMarketData(secs, x =>
             {
-                SimpleFixSession session = null;
-                session = new SimpleFixSession(listener.EndAcceptSocket(ar), (x, m) =>
-                {
-                    switch (m.Header.GetField(Tags.MsgType))
-                    {
-                        case "A":
-                            x.SenderId = m.Header.GetField(Tags.SenderCompID);
-                            x.TargetId = m.Header.GetField(Tags.TargetCompID);
-                            x.SendLogon();
-                            break;
-                        case "x":
-                            x.SendSecurities(((SecurityListRequest)m).SecurityReqID.Obj, secs);
-                            break;
-                        case "V":
-                            var report = new MarketDataIncrementalRefresh();
-                            foreach (var e in new[] { Tuple.Create("SBER", MDEntryType.BID, 99m, 5m), Tuple.Create("GAZP", MDEntryType.OFFER, 150m, 2m) })
-                                report.AddGroup(new MarketDataIncrementalRefresh.NoMDEntriesGroup { Symbol = new Symbol(e.Item1), SecurityExchange = new SecurityExchange("TQBR"), MDEntryType = new MDEntryType(e.Item2), MDEntryPx = new MDEntryPx(e.Item3), MDEntrySize = new MDEntrySize(e.Item4), MDUpdateAction = new MDUpdateAction(MDUpdateAction.CHANGE) });
-                            x.Send(report);
-                            break;
-                        case "5":
-                            x.SendLogout("bye");
-                            break;
-                    }
-                });
-                session.Start();
-            }, null);
+                var report = new MarketDataIncrementalRefresh();
+                foreach (var e in new[] { Tuple.Create("SBER", MDEntryType.BID, 99m, 5m), Tuple.Create("GAZP", MDEntryType.OFFER, 150m, 2m) })
+                    report.AddGroup(new MarketDataIncrementalRefresh.NoMDEntriesGroup { Symbol = new Symbol(e.Item1), SecurityExchange = new SecurityExchange("TQBR"), MDEntryType = new MDEntryType(e.Item2), MDEntryPx = new MDEntryPx(e.Item3), MDEntrySize = new MDEntrySize(e.Item4), MDUpdateAction = new MDUpdateAction(MDUpdateAction.CHANGE) });
+                x.Send(report);
+            });
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
 
             var client = new FixConnector { Address = "127.0.0.1", Port = port, Login = "trader", Password = "secret", MarketDataStreamEnabled = true, ReconnectPeriod = TimeSpan.Zero };
             var updates = new List<string>();
