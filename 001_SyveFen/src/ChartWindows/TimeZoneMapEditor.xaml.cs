@@ -112,7 +112,8 @@ namespace ChartWindows
         }
 
         /// <summary>
-        /// Propagation runs only when an exchange row is selected (_currentIndex 0). Each symbol
+        /// Propagation runs only when an exchange row is selected (_currentIndex 0) and its value
+        /// changes, not when selecting a row only loads that row's value into the editor. Each symbol
         /// row of that exchange takes the new value only if it is 0 or still equals the exchange's
         /// previous value, so symbol offsets set by hand survive. Example: exchange 3 changed to 5
         /// moves symbols at 0 or 3 to 5 and leaves a symbol at 7 alone.
@@ -127,7 +128,7 @@ namespace ChartWindows
                     // against the old exchange value.
                     var defaultTimeZone = _currentTimeZoneItem.TimeZone;
                     _currentTimeZoneItem.TimeZone = (Int32)TimeZoneUpDown.Value;
-                    if (_currentIndex == 0)
+                    if (_currentIndex == 0 && _currentTimeZoneItem.TimeZone != defaultTimeZone)
                     {
                         foreach (var item in TimeZoneBySymbol)
                         {
