@@ -142,7 +142,7 @@ namespace ChartWindows
 						// date keeps the picked day and sets the flag.
 						if (sessionStart.Date <= startDatePicker.SelectedDate.Value)
 						{
-							time = _theme.Chart.Data.Instrument.LastTradingDayStart.AddHours(-_theme.Chart.Data.Instrument.SessionBeginHour);
+							time = _theme.Chart.Data.Instrument.LastTradingDayStart.AddHours(_theme.Chart.Data.Instrument.SessionBeginHour);
 							_theme.Chart.Data.FirstCandletimeinUTC = false;
 						}
 						else
