@@ -90,7 +90,7 @@ namespace Tests.Part001
 
         // An order on a grouped portfolio goes out as one child per account (quantity x ratio), each through the
         // connector holding that account; the parent is done only when every child is filled. A group with an
-        // unknown account sends nothing.
+        // unknown account sends nothing, and an order on an account no connection holds is refused.
         [Fact]
         public void GroupOrderSplitPerAccountAndDoneWhenAllFilled()
         {
@@ -120,6 +120,12 @@ namespace Tests.Part001
             hub.RegisterOrder(O(grp, s1, OrderTypes.Limit, OrderDirections.Buy, 100, null));
             Thread.Sleep(200);
             Assert.Equal(2, c1.Orders.Concat(c2.Orders).Count());
+
+            var refused = new List<Order>();
+            hub.OrdersRegisterFailed += (m, o) => refused.Add(o);
+            var stray = O(new Portfolio { AccountID = "A4" }, s1, OrderTypes.Limit, OrderDirections.Buy, 100, null);
+            hub.RegisterOrder(stray);
+            Assert.Equal(new[] { stray }, refused);
         }
 
         // Positions gathered per account: the first one for a security is raised as new, a later one as changed.

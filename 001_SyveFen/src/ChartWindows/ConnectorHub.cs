@@ -402,6 +402,13 @@ namespace ChartWindows
 
             var connectos = FindConnector(order.Portfolio);
 
+            // An order whose account no connection has announced can't be sent and is rejected.
+            if (connectos == null)
+            {
+                RemoveRejectedOrder(ResourceStrings.LookupString(-1879454144), order);
+                return;
+            }
+
             // Orders on a NetPositionSecurity skip the checks for OCO and stop support and go
             // straight to SubmitOrder; an OCO member among them is still tracked in ocoOrders.
             if (order.Security is NetPositionSecurity)
