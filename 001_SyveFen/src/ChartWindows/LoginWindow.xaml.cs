@@ -229,6 +229,7 @@ namespace ChartWindows
 					{
 						if (!this.mainWindowOpened)
 						{
+							this.mainWindowOpened = true;
 							Extensions.GuiAsync(base.Dispatcher, delegate
 							{
 								this.ConnectionState = ResourceStrings.LookupString(-1879504524);
