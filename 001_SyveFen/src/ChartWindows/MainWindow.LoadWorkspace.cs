@@ -262,7 +262,7 @@ namespace ChartWindows
 				{
 					window.Close();
 				}
-				foreach (var window in Rows)
+				foreach (var window in Rows.ToList())
 				{
 					window.Close();
 				}
