@@ -46,8 +46,8 @@ namespace Tests.Part001
 
         // A connector's trades and best bid/ask followed from the hub (TradingCore's trade handler, as AddConnection
         // subscribes it, and its best bid/ask handler) through Instrument2 into the cumulative-trades chart, joined as
-        // ChartDataManager joins it: each big trade is listed once and is one bar; a Russian trade's growth in a later
-        // batch reaches the update handlers and replaces its bar.
+        // ChartDataManager joins it: each big trade is listed once and is one bar; a Russian trade's growth, in its own
+        // batch or a later one, reaches the update handlers and replaces its bar.
         [Fact]
         public void ConnectorTradesBuildBigTradesThroughTheHub()
         {
@@ -90,11 +90,10 @@ namespace Tests.Part001
             Trades(siSec, (1, 90001m, 4, TradeDirection.Buy));
             Trades(siSec, (2, 89999m, 2, TradeDirection.Sell));
             Assert.Equal(new[] { 3, 2 }, siListed.Select(t => t.CumulativeVol));
-            var grown = Assert.Single(siUpdated);
-            Assert.Equal((siListed[0].ID, siListed[0].Time, 7), (grown.ID, grown.Time, grown.CumulativeVol));
+            Assert.Equal(new[] { (siListed[0].ID, siListed[0].Time, 12), (siListed[0].ID, siListed[0].Time, 16) }, siUpdated.Select(t => (t.ID, t.Time, t.CumulativeVol)));
             Assert.NotEqual(siListed[0].ID, siListed[1].ID);
-            Assert.Equal(new[] { 7, 2 }, siBars.RawCandles.Select(b => b.Volume));
-            Assert.Equal(new[] { 90000, 90001, 89999 }, si.GetHistory(DateTime.MinValue).Select(t => t.Print.Price));
+            Assert.Equal(new[] { 16, 2 }, siBars.RawCandles.Select(b => b.Volume));
+            Assert.Equal(new[] { 90000, 90001, 90001, 89999 }, si.GetHistory(DateTime.MinValue).Select(t => t.Print.Price));
         }
     }
 }

@@ -64,9 +64,8 @@ namespace ChartWindows
 
                         var id = SecurityStates[t.Security];
 
-                        // When IsRussianMarket() holds, the first matching trade becomes a Tick with its
-                        // price divided by the tick size, and the whole batch ends there, so later trades
-                        // in the same batch are not processed. For example, a price of 4500.25 with a
+                        // When IsRussianMarket() holds, each matching trade becomes a Tick with its
+                        // price divided by the tick size. For example, a price of 4500.25 with a
                         // tick size of 0.25 gives 18001.
                         if (id.IsRussianMarket())
                         {
@@ -85,7 +84,7 @@ namespace ChartWindows
                                 });
                             }
 
-                            return;
+                            continue;
                         }
 
                         id.ApplyTrade(t);
