@@ -173,6 +173,12 @@ namespace Tests.Part001
             c.OnBigTradeUpdate(Trade(3, 7, 4, 12));
             Assert.Same(last, removed);
             Assert.Equal(6, Assert.Single(c.RawCandles).Volume);
+            // A trade listed before its prints makes no bar; its update adds its own, leaving the earlier bar be.
+            var unprinted = new BigTrade { ID = 4, CumulativeVol = 8 };
+            c.OnBigTrade(unprinted);
+            unprinted.Prints.Add(T(4, 103, 8));
+            c.OnBigTradeUpdate(unprinted);
+            Assert.Equal(new[] { 6, 8 }, c.RawCandles.Select(b => b.Volume));
         }
 
         // A chart scale of 5 rounding up (not by the lower value): a loaded bar's levels land on the rows the live

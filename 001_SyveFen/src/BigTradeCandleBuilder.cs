@@ -39,10 +39,10 @@ public sealed class BigTradeCandleBuilder : CandleCreator
                 {
                     this.AddCandle(candle);
                     this.UpdateLastCandle(this.RawCandles[this.RawCandles.Count - 1]);
+                    // Remembered only with its candle, so a later update replaces that candle and
+                    // never another trade's.
+                    this.lastTrade = trade;
                 }
-                // Remembered even when no candle was added, so a later update can replace the last
-                // candle.
-                this.lastTrade = trade;
             }
         }
     }
