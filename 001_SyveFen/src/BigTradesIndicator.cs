@@ -173,8 +173,9 @@ public sealed class BigTradesIndicator : Indicator
                 Load_Please = set.AutoFilter;
 
                 // Live updates are ignored until the new history arrives and sets the flag back to
-                // true.
+                // true; the last trade's copy went with the cleared clusters, so no repeat rolls back.
                 big = false;
+                _lastTrade = null;
                 DataSerieses[0].Values.Clear();
                 DataSerieses[1].Values.Clear();
 
@@ -325,7 +326,6 @@ public sealed class BigTradesIndicator : Indicator
             var trade = _mainChart.Parameters.ChartScale != 1
                 ? item.ScaleIt(_mainChart.Parameters.ChartScale, _mainChart.Parameters.ScaleByLowerValue)
                 : item;
-            curindex = nBar;
 
             bool condition = false;
             // Disposal of the chart is checked at most once every 10 seconds to limit the cost.
@@ -348,8 +348,10 @@ public sealed class BigTradesIndicator : Indicator
             if (settings.CalculationMode == BigTradesSettings.BigTradeCalculationMode.CumulativeTrades)
                 if (trade.CumulativeVol < settings.MinVol || (trade.CumulativeVol >= settings.MaxVol && settings.MaxVol != 0))
                     return;
-            // Remembered so that a repeat of this trade can be recognised later.
-            _lastTrade = trade;
+            // A buy or sell is remembered with its bar, so that a repeat of this trade rolls back that
+            // bar's copy kept below; other directions keep no copy, so they have nothing to roll back.
+            _lastTrade = trade.Direction == TradeDirection.Buy || trade.Direction == TradeDirection.Sell ? trade : null;
+            curindex = nBar;
             var value = DataSerieses[0].GetValue(nBar);
             value.CLusterGradientRate = 100 - settings.Transparency;
             value.GradientRate = 100 - settings.VisualObjectsTransparency;
