@@ -36,6 +36,9 @@ namespace ChartWindows
     public BigTradeWindow(Instrument2 instrument)
     {
       this.instrument = instrument;
+      this.InitializeComponent();
+      this.bubbleView = new TradeBubbleView(this);
+      this.canvasHost.Child = this.bubbleView;
       this.instrument.AddBigTradesHandler(new Instrument2.BigTradeHandler(delegate(List<BigTrade> trades)
       {
         List<BigTrade> expired = this.TradeBubbles.Where(pair => pair.Value.Timestamp < DateTime.Now.AddSeconds(-this.MaxAgeSeconds)).Select(GetTradeKey).ToList();
@@ -52,9 +55,6 @@ namespace ChartWindows
           this.TradeBubbles.Add(trade, entry);
         }
       }));
-      this.InitializeComponent();
-      this.bubbleView = new TradeBubbleView(this);
-      this.canvasHost.Child = this.bubbleView;
       ThreadPool.QueueUserWorkItem(delegate(object state)
       {
         this.RefreshLoop();
