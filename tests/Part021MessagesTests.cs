@@ -91,6 +91,11 @@ namespace Tests.Part021
             var m = F.Parse(old, 0, old.Length) as MsgOrder;
             Assert.NotNull(m);
             Assert.Equal(("OLD", "77", OrderSide.Buy, 10, 2.5), (m.Symbol.Value, m.OrderRef.Value, m.Side.Value, m.OrderSize.Value, m.Price.Value));
+
+            var oldCr = new MsgCancelReplace { Symbol = "OLD", OrderBranch = "B1", CancelSymbol = "IBM", CancelOrderID = 9, CancelFirmName = "FIRM", CancelPrice = 2.5, ValidOrder = true }.ToByteArray(true);
+            var cr = F.Parse(oldCr, 0, oldCr.Length) as MsgCancelReplace;
+            Assert.NotNull(cr);
+            Assert.Equal(("B1", "IBM", 9, "FIRM", 2.5, true), (cr.OrderBranch.Value, cr.CancelSymbol.Value, cr.CancelOrderID.Value, cr.CancelFirmName.Value, cr.CancelPrice.Value, cr.ValidOrder.Value));
         }
 
         [Fact]
