@@ -38,18 +38,21 @@ namespace Tests.Part025
 				"<security secid=\"7\" active=\"true\"><seccode>SBER</seccode><board>TQBR</board><market>2</market><decimals>2</decimals><minstep>0.01</minstep><point_cost>1</point_cost><lotsize>10</lotsize></security>" +
 				"<security secid=\"8\" active=\"false\"><seccode>OLD</seccode><board>TQBR</board><market>2</market></security>" +
 				"<security secid=\"9\" active=\"true\"><seccode>SiZ5</seccode><board>FUT</board><market>4</market><decimals>0</decimals><minstep>1</minstep><point_cost>100</point_cost><lotsize>1</lotsize></security>" +
+				"<security secid=\"10\" active=\"true\"><seccode>GAZP</seccode><board>TQBR</board><market>1</market><decimals>2</decimals><minstep>0.01</minstep><point_cost>1</point_cost><lotsize>10</lotsize></security>" +
 				"</securities>");
 
 			Assert.True(Take(connected));
 			Assert.True(c.IsConnected);
 			Assert.Equal(("C1", "1"), (Take(portfolios).AccountID, c.Portfolios.Single().DepoName));
-			var secs = new[] { Take(securities), Take(securities) };
+			var secs = new[] { Take(securities), Take(securities), Take(securities) };
 			var sber = secs.Single(s => s.Code == "SBER");
 			// Point cost 1, step 0.01, 2 decimals: 1 * 0.01 * 100 / 100.
 			Assert.Equal(("SBER@TQBR", SecType.Stock, 10, 0.01m), (sber.SecurityId, sber.Type, sber.LotSize, sber.TickCost));
 			var si = secs.Single(s => s.Code == "SiZ5");
 			Assert.Equal(("SiZ5@FORTS", "FORTS", SecType.Future), (si.SecurityId, si.Exchange, si.Type));
-			Assert.Equal(2, c.Securities.Count());
+			// Market 1 is the stock market, as 2 is; only 4 is futures.
+			Assert.Equal(SecType.Stock, secs.Single(s => s.Code == "GAZP").Type);
+			Assert.Equal(3, c.Securities.Count());
 		}
 
 		/// <summary>A level's removal is sent as a new zero-volume entry; the entry sent before keeps its volume.</summary>
