@@ -673,17 +673,17 @@ namespace TimeAndSales.Windows
 
                 case 0x74:
                     this.cancelBuyButton = (System.Windows.Controls.Button) target;
-                    this.cancelBuyButton.Click += new RoutedEventHandler(this.CancelBuyOrders);
+                    this.cancelBuyButton.Click += new RoutedEventHandler(this.CancelOrdersForSecurity);
                     return;
 
                 case 0x75:
                     this.cancelSellButton = (System.Windows.Controls.Button) target;
-                    this.cancelSellButton.Click += new RoutedEventHandler(this.CancelSellOrders);
+                    this.cancelSellButton.Click += new RoutedEventHandler(this.CancelBuyOrders);
                     return;
 
                 case 0x76:
                     this.moveStopButton = (System.Windows.Controls.Button) target;
-                    this.moveStopButton.Click += new RoutedEventHandler(this.CancelOrdersForSecurity);
+                    this.moveStopButton.Click += new RoutedEventHandler(this.CancelSellOrders);
                     return;
 
                 case 0x77:

@@ -31,8 +31,8 @@ namespace TimeAndSales.Windows {
         }
 
         private void CancelBuyOrders(object sender, System.Windows.RoutedEventArgs args) {
-            OBVENO.Common.Logging.LoggerHelper.LogInfo(this, "ButtonCancelAll_Click", new object[0]);
-            if (!this.CheckAllowingToOpenPosition("Do you want to cancel all the current orders?")) {
+            OBVENO.Common.Logging.LoggerHelper.LogInfo(this, "ButtonCancelAllBuys_Click", new object[0]);
+            if (!this.CheckAllowingToOpenPosition("Do you want to cancel all the current BUY orders?")) {
                 return;
             }
             try {
@@ -84,8 +84,8 @@ namespace TimeAndSales.Windows {
 
         private void CancelSellOrders(object sender, System.Windows.RoutedEventArgs args) {
             try {
-                OBVENO.Common.Logging.LoggerHelper.LogInfo(this, "ButtonCancelAllBuys_Click", new object[0]);
-                if (!this.CheckAllowingToOpenPosition("Do you want to cancel all the current BUY orders?")) {
+                OBVENO.Common.Logging.LoggerHelper.LogInfo(this, "ButtonCancelAllSells_Click", new object[0]);
+                if (!this.CheckAllowingToOpenPosition("Do you want to cancel all the current SELL orders?")) {
                     return;
                 }
 
@@ -133,8 +133,8 @@ namespace TimeAndSales.Windows {
 
         private void CancelOrdersForSecurity(object sender, System.Windows.RoutedEventArgs args) {
             try {
-                OBVENO.Common.Logging.LoggerHelper.LogInfo(this, "ButtonCancelAllSells_Click", new object[0]);
-                if (!this.CheckAllowingToOpenPosition("Do you want to cancel all the current SELL orders?")) {
+                OBVENO.Common.Logging.LoggerHelper.LogInfo(this, "ButtonCancelAll_Click", new object[0]);
+                if (!this.CheckAllowingToOpenPosition("Do you want to cancel all the current orders?")) {
                     return;
                 }
                 bool lockTaken = false;
