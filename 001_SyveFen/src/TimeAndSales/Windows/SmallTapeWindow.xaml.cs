@@ -120,10 +120,12 @@ namespace TimeAndSales.Windows
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 Title = "Spread tape - " + Instrument.Name;
-                // Clears the rows and resets delta together, so the running delta always matches
-                // the rows shown.
+                // Clears the rows and resets delta and the level pair together, so the running
+                // delta always matches the rows shown and the next trade opens a row as on open.
                 PrintsCollection.Clear();
                 delta = 0;
+                bidMarketData = new MarketData();
+                askMarketData = new MarketData();
             }
             ));
         }
