@@ -93,11 +93,11 @@ internal static class ValueNodeFactory
 		}
 		else if (ValueNodeFactory.IsTypeOf<sbyte>(reqType))
 		{
-			node = new DoubleValue();
+			node = new SByteHolder();
 		}
 		else if (ValueNodeFactory.IsTypeOf<double>(reqType))
 		{
-			node = new SByteHolder();
+			node = new DoubleValue();
 		}
 		else if (ValueNodeFactory.IsTypeOf<float>(reqType))
 		{
