@@ -563,8 +563,8 @@ namespace SyveFen.DrawingObjects
 			return base.ProcessMouseUp(e);
 		}
 		/// <summary>
-		/// Recomputes the figures shown in the label. An index outside Candles in the time
-		/// calculation throws, and the exception is logged, leaving the earlier values in place.
+		/// Recomputes the figures shown in the label. With no candles the time calculation throws,
+		/// and the exception is logged, leaving the earlier values in place.
 		/// </summary>
 		private void UpdateParams()
 		{
@@ -576,7 +576,11 @@ namespace SyveFen.DrawingObjects
 				_yValue = GetPriceString(_ticks);
 				// Both end bars are counted: positions 5 and 8 give 4 bars.
 				_bars = Math.Abs(SecondPos - FirstPos) + 1;
-				_time = SecondPos >= FirstPos ? Data.Candles[SecondPos].LastTime - Data.Candles[FirstPos].BeginTime : Data.Candles[FirstPos].LastTime - Data.Candles[SecondPos].BeginTime;
+				// The time runs over the candles that exist: a point past either end of the candle
+				// list is held to the first or last candle.
+				int firstBar = Math.Min(Math.Max(Math.Min(FirstPos, SecondPos), 0), Data.Candles.Count - 1);
+				int lastBar = Math.Min(Math.Max(Math.Max(FirstPos, SecondPos), 0), Data.Candles.Count - 1);
+				_time = Data.Candles[lastBar].LastTime - Data.Candles[firstBar].BeginTime;
 				// Volume and delta add up every candle between the two points, both ends included,
 				// and skip positions outside the candle list.
 				for (int i = Math.Min(FirstPos, SecondPos); i <= Math.Max(SecondPos, FirstPos); i++)
