@@ -236,10 +236,12 @@ public sealed class BigTradesIndicator2 : Indicator
                 Monitor.Enter(lockObject = syncRoot, ref lockTaken);
                 var filter = new TimeWindowFilter();
                 trades = trades.OrderBy(trade => trade.Time).ToList();
-                filter.day = trades.Last().Time.Date;
-                var recentTrades = trades.Where(filter.IsInWindow);
-                this.maxVolume = recentTrades.Max(trade => trade.CumulativeVol);
-                this.minVolume = recentTrades.Min(trade => trade.CumulativeVol);
+                filter.day = trades.Count == 0 ? default(DateTime) : trades.Last().Time.Date;
+                // With no trade in the window (none loaded, or all on the last trade's day) both
+                // volumes are 0, and every cluster is drawn at the largest size.
+                var recentTrades = trades.Where(filter.IsInWindow).Select(trade => trade.CumulativeVol).DefaultIfEmpty();
+                this.maxVolume = recentTrades.Max();
+                this.minVolume = recentTrades.Min();
                 var startBar = 0;
                 foreach (var trade in trades)
                 {
