@@ -147,5 +147,15 @@ namespace Tests.Part010
             c.CancelOrder(new Order { Security = new Security(), Portfolio = new Portfolio(), Id = "5", State = OrderStates.Active });
             Assert.Equal("QUIK is not started", failure);
         }
+
+        // ModifyOrder's one-transaction move on a derivatives class (sending it needs the Windows library)
+        [Fact]
+        public void MoveOrderTransactionCarriesTheModeAndTheNewPriceAndQuantity()
+        {
+            var build = typeof(QuikConnector).Assembly.GetType("OrderExtensions").GetMethod("BuildOrderTransaction");
+            var moved = new Order { ExtId = 9, Security = new Security { Code = "RIH4", Exchange = "SPBFUT" }, Price = 100m, QuantityToFill = 3 };
+            Assert.Equal("TRANS_ID=9;SECCODE=RIH4;CLASSCODE=SPBFUT;ACTION=MOVE_ORDERS;MODE=1;FIRST_ORDER_NUMBER=12345;FIRST_ORDER_NEW_PRICE=100;FIRST_ORDER_NEW_QUANTITY=3;",
+                build.Invoke(null, new object[] { moved, 12345L, 1 }));
+        }
     }
 }

@@ -272,7 +272,7 @@ internal static class OrderExtensions
         return builder.ToString();
     }
 
-    public static string BuildOrderTransaction(this Order order, long id, int option_tick_multiplier)
+    public static string BuildOrderTransaction(this Order order, long id, int move_mode)
     {
         StringBuilder builder = new StringBuilder();
 
@@ -281,10 +281,10 @@ internal static class OrderExtensions
         builder.AppendFormat("CLASSCODE={0};", order.Security.Exchange);
 
         builder.AppendFormat("ACTION=MOVE_ORDERS;");
-        builder.AppendFormat("FIRST_ORDER_KEY={0};", option_tick_multiplier);
+        builder.AppendFormat("MODE={0};", move_mode);
         builder.AppendFormat("FIRST_ORDER_NUMBER={0};", id);
-        builder.AppendFormat("FIRST_ORDER_PRICE={0};", order.Price);
-        builder.AppendFormat("FIRST_ORDER_QUANTITY={0};", order.QuantityToFill);
+        builder.AppendFormat("FIRST_ORDER_NEW_PRICE={0};", order.Price);
+        builder.AppendFormat("FIRST_ORDER_NEW_QUANTITY={0};", order.QuantityToFill);
 
         return builder.ToString();
     }
