@@ -218,6 +218,15 @@ namespace Tests.Part012
             Assert.Equal(TimeInForce.DAY, new Order { ExpiryDate = DateTime.Today }.GetTimeInForce());
             Assert.Equal(TimeInForce.FILL_OR_KILL, new Order { ExpiryDate = DateTime.MinValue }.GetTimeInForce());
             Assert.Equal(TimeInForce.GOOD_TILL_DATE, new Order { ExpiryDate = DateTime.Today.AddDays(3) }.GetTimeInForce());
+            // a server reading a client's GTD order (the wire carries no date) reports it back as GTD
+            var gtd = new NewOrder();
+            gtd.WrapForEncode(new OBVENO.SbeConnector.Base.DirectBuffer(new byte[NewOrder.BlockLength]), 0);
+            gtd.TimeInForce = TimeInForce.GOOD_TILL_DATE;
+            Assert.Equal(TimeInForce.GOOD_TILL_DATE, new Order { ExpiryDate = gtd.GetExpiryDate() }.GetTimeInForce());
+            var amend = new OrderCancelReplaceRequest();
+            amend.WrapForEncode(new OBVENO.SbeConnector.Base.DirectBuffer(new byte[OrderCancelReplaceRequest.BlockLength]), 0);
+            amend.TimeInForce = TimeInForce.GOOD_TILL_DATE;
+            Assert.Equal(TimeInForce.GOOD_TILL_DATE, new Order { ExpiryDate = amend.GetExpiryDate() }.GetTimeInForce());
         }
 
         // A message bigger than the 32 KB send buffer goes out whole, and the one queued after it follows.

@@ -743,9 +743,9 @@ namespace OBVENO.SbeConnector
         }
 
         /// <summary>
-        /// Maps a client TimeInForce to the stored expiry date. FOK becomes MinValue and DAY
-        /// becomes today, which GetTimeInForce reads back the same way. Unknown values fall back to
-        /// no expiry.
+        /// Maps a client TimeInForce to the stored expiry date. FOK becomes MinValue, DAY becomes
+        /// today and GTD, whose date the message does not carry, MaxValue, which GetTimeInForce reads
+        /// back the same way. Unknown values fall back to no expiry.
         /// </summary>
         public static DateTime? GetExpiryDate(this NewOrder message)
         {
@@ -761,7 +761,7 @@ namespace OBVENO.SbeConnector
                 case TimeInForce.DAY:
                     return DateTime.Today;
                 case TimeInForce.GOOD_TILL_DATE:
-                    return DateTime.Today;
+                    return DateTime.MaxValue;
                 case TimeInForce.GOOD_TILL_CANCEL:
                     return null;
                 default:
@@ -787,7 +787,7 @@ namespace OBVENO.SbeConnector
                 case TimeInForce.DAY:
                     return DateTime.Today;
                 case TimeInForce.GOOD_TILL_DATE:
-                    return DateTime.Today;
+                    return DateTime.MaxValue;
                 case TimeInForce.GOOD_TILL_CANCEL:
                     return null;
                 default:
