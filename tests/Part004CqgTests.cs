@@ -139,6 +139,14 @@ namespace Tests.Part004
         }
 
         [Fact]
+        public void OrderInModifyStaysPendingNotDone()
+        {
+            var convert = typeof(CqgConnector).Assembly.GetType("NativeMethodHelper").GetMethod("ConvertState");
+            var status = new WebAPI.OrderStatus { status = (uint)WebAPI.OrderStatus.Status.IN_MODIFY };
+            Assert.Equal(OrderStates.Pending, convert.Invoke(null, new object[] { status }));
+        }
+
+        [Fact]
         public void OcoPairIsSentTogetherAndCancelledTogether()
         {
             var p = Connect();

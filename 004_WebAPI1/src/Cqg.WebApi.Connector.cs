@@ -125,6 +125,7 @@ internal static class NativeMethodHelper
         {
             case OrderStatus.Status.IN_TRANSIT:
             case OrderStatus.Status.IN_CANCEL:
+            case OrderStatus.Status.IN_MODIFY:
             case OrderStatus.Status.SUSPENDED:
                 return OrderStates.Pending;
             case OrderStatus.Status.WORKING:
@@ -134,7 +135,6 @@ internal static class NativeMethodHelper
             case OrderStatus.Status.DISCONNECTED:
                 return OrderStates.Failed;
             case OrderStatus.Status.EXPIRED:
-            case OrderStatus.Status.IN_MODIFY:
             case OrderStatus.Status.CANCELLED:
             case OrderStatus.Status.FILLED:
                 return OrderStates.Done;
