@@ -290,6 +290,28 @@ namespace Tests.Part005
             }
         }
 
+        /// <summary>QUIK's book: after a batch that only repeats its levels, a batch that omits one reports it gone.</summary>
+        [Fact]
+        public void QuikBookDropsALevelOmittedAfterAnUnchangedBatch()
+        {
+            var type = typeof(FixConnector).Assembly.GetType("MarketDepthFeed2");
+            var feed = Activator.CreateInstance(type, true);
+            void Call(string name, params object[] args) => type.GetMethod(name).Invoke(feed, args);
+            var sec = new Security { Code = "SBER" };
+            var sent = new List<string>();
+            Call("SubscribeMarketDepth", new Action<IEnumerable<MarketDepth>>(d => sent.Add(string.Join(";", d.Select(x => $"{x.Price} {x.Volume}")))));
+            void Batch(params decimal[] prices)
+            {
+                Call("ClearCurrentSecurity");
+                foreach (var p in prices) Call("RaiseMarketData", sec, DateTime.Now, 0, p, 5, MarketDataType.Bid, true, null);
+                Call("FlushDepthChanges");
+            }
+            Batch(99m, 98m);
+            Batch(99m, 98m);
+            Batch(99m);
+            Assert.Equal(new[] { "99 5;98 5", "98 0" }, sent);
+        }
+
         /// <summary>An incremental refresh without MDReqID whose entries each name their own instrument.</summary>
         [Fact]
         public void IncrementalEntriesGoToTheirOwnInstruments()

@@ -56,8 +56,8 @@ internal class MarketDepthFeed2 : IMarketDataFeed
 			// TakeChanges hands out the book's own list, so subscribers run before ClearChanges
 			// empties it and must not keep the reference.
 			this.NewMarketDepths.SafeInvoke(list);
-			securityBook.ClearChanges();
 		}
+		securityBook.ClearChanges();
 	}
 
 	public void RaiseMarketData(Security sec, DateTime time, int pos, decimal price, int volume, MarketDataType type, bool? isSnapshot, string propertyName)
