@@ -131,7 +131,6 @@ internal static class XElementExtensions
 		switch (marketId)
 		{
 			case "1":
-				return SecType.Stock;
 			case "2":
 				return SecType.Stock;
 			case "4":
