@@ -164,12 +164,16 @@ namespace Tests.Part001
             Assert.Equal(CommissionTracker.OperationResult.None, ct.RegisterTrade(T("1", 5, 0, d), 2m));
             Assert.Equal(CommissionTracker.OperationResult.Added, ct.RegisterTrade(T("2", 1, -3, d), 2m));
             Assert.Equal((-13m, -13m), (pf.Commission, pos.Commission));
+            // A second security's position starts the next day anew too, though that day's first trade is not its own.
+            var posB = new Position { Portfolio = pf, Security = new Security { Code = "NQ" } };
+            ct.UpsertPosition(posB);
+            ct.RegisterTrade(new MyTrade { Id = "4", Security = posB.Security, Volume = 1, Commission = -2, Time = d }, 2m);
 
             ct.RegisterTrade(T("3", 1, -4, d.AddDays(1)), 2m);
-            Assert.Equal((-4m, -4m), (pf.Commission, pos.Commission));
+            Assert.Equal((-4m, -4m, 0m), (pf.Commission, pos.Commission, posB.Commission));
             var pos2 = new Position { Portfolio = pf, Security = s };
             Assert.Equal(CommissionTracker.OperationResult.Modified, ct.UpsertPosition(pos2));
-            Assert.Equal(new[] { pos2 }, ct.Positions);
+            Assert.Equal(new[] { posB, pos2 }, ct.Positions);
         }
 
         // Trades grouped into one batch (as SyveFen.Instrument feeds them): a run closes when the quote it hit moves or

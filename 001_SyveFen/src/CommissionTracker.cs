@@ -54,16 +54,16 @@ public sealed class CommissionTracker
                         _pendingTrades.Add(myTrade, sign);
                     }
 
-                // The first trade of a new calendar day zeroes the portfolio total and only the
-                // matched position's total; other positions keep yesterday's value until their own
-                // trade resets nothing.
+                // The first trade of a new calendar day zeroes the portfolio total and every
+                // position's total.
                 if (_tradeDay != myTrade.Time.Date)
                 {
                     _tradeDay = myTrade.Time.Date;
                     Portfolio.Commission = 0;
-                    if (position != null)
+                    lock (Positions)
                     {
-                        position.Commission = 0;
+                        foreach (var p in Positions)
+                            p.Commission = 0;
                     }
                 }
 
