@@ -37,7 +37,8 @@ namespace Tests.Part001
             Assert.Equal(new[] { 402 }, ins.Depth.GetAsksSnapshot().Select(x => x.price));
         }
 
-        // Once both sides have shown the same depth above 5, that depth caps each side: the farthest levels are trimmed.
+        // Once both sides have shown the same depth above 5, that depth caps each side: the farthest levels are trimmed,
+        // and the totals and extremes count only the levels kept.
         [Fact]
         public void BookCappedAtLearnedDepth()
         {
@@ -51,6 +52,7 @@ namespace Tests.Part001
             t.ApplyUpdates(new List<OBVENOMarketDepthEventArgs> { new OBVENOMarketDepthEventArgs { type = MarketDataType.Bid, price = 90, Volume = 1 } });
             Assert.Equal(new[] { 101, 102, 103, 104, 105, 106 }, t.GetAsksSnapshot().Select(x => x.price).OrderBy(x => x));
             Assert.Equal(new[] { 94, 95, 96, 97, 98, 99 }, t.GetBidsSnapshot().Select(x => x.price).OrderBy(x => x));
+            Assert.Equal((106, 94, 6, 6), (t.HighestAskPrice(), t.LowestBidPrice(), t.bidCount, t.bidVolume));
         }
 
         // Once every bid is deleted, a new ask under the old best bid is a real level: no bid crosses it.

@@ -271,8 +271,8 @@ public sealed class MarketDepthTracker
                         _lastMaxCount = _asksList.Count;
                     }
 
-                    // maxVolume is the largest single level across both sides before trimming; it
-                    // is 0 when the book is empty.
+                    // maxVolume is the largest single level across both sides; it is 0 when the
+                    // book is empty.
                     maxVolume = maxValue;
 
                     // Crossed levels are dropped: asks at or below the best bid, and bids at or
@@ -299,6 +299,13 @@ public sealed class MarketDepthTracker
                             var lowestPrice = _bidsList.Min(e => e.price);
                             _bidsList.RemoveAll(e => e.price == lowestPrice);
                         }
+                    }
+
+                    // Levels dropped above still sit in the totals, extremes and best prices, so
+                    // these are rebuilt once more from the levels that are left.
+                    if (_bidsList.Count != bidCount || _asksList.Count != askCount)
+                    {
+                        ApplyUpdates(new List<OBVENOMarketDepthEventArgs>());
                     }
                 }
             }
