@@ -488,10 +488,11 @@ namespace SyveFen.TradingModule.Columns
                         type = OrderTypes.Stop;
                         
                  // Market orders carry no price, so the price passed on becomes 0.
+                 var orderPrice = _openOrderPrice;
                  if (type == OrderTypes.Market)
-                    _openOrderPrice = 0;
+                    orderPrice = 0;
                     
-               Dombox.ConfirmPlaceOrder(direction, type, _openOrderPrice);
+               Dombox.ConfirmPlaceOrder(direction, type, orderPrice);
             }
         }
 
