@@ -33,13 +33,17 @@ namespace ChartWindows
 
     private Random random = new Random();
 
+    private Instrument2.BigTradeHandler bigTradesHandler;
+
+    private volatile bool closed;
+
     public BigTradeWindow(Instrument2 instrument)
     {
       this.instrument = instrument;
       this.InitializeComponent();
       this.bubbleView = new TradeBubbleView(this);
       this.canvasHost.Child = this.bubbleView;
-      this.instrument.AddBigTradesHandler(new Instrument2.BigTradeHandler(delegate(List<BigTrade> trades)
+      this.instrument.AddBigTradesHandler(this.bigTradesHandler = new Instrument2.BigTradeHandler(delegate(List<BigTrade> trades)
       {
         List<BigTrade> expired = this.TradeBubbles.Where(pair => pair.Value.Timestamp < DateTime.Now.AddSeconds(-this.MaxAgeSeconds)).Select(GetTradeKey).ToList();
         foreach (BigTrade trade in expired)
@@ -67,11 +71,18 @@ namespace ChartWindows
       {
         this.bubbleView.Refresh();
       };
-      while (true)
+      while (!this.closed)
       {
         Thread.Sleep(50);
         base.Dispatcher.GuiAsync(refresh);
       }
+    }
+
+    protected override void OnClosed(EventArgs e)
+    {
+      this.closed = true;
+      this.instrument.RemoveBigTradesHandler(this.bigTradesHandler);
+      base.OnClosed(e);
     }
 
     [DebuggerNonUserCode]
