@@ -102,9 +102,8 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
         {
             if (needsFullLoad)
             {
-                // The flag is cleared before the candle check, so with fewer than 201 candles
-                // nothing is requested again until Load sets it back.
-                needsFullLoad = false;
+                // The flag is cleared only after the candle check, so with fewer than 201 candles
+                // the full load is tried again on later bars until enough candles have arrived.
                 var candles = new List<TimeStamped>();
                 for (var i = 0; i < chartCore.Data.CandleCreator.RawCandles.Count; i++)
                 {
@@ -118,6 +117,7 @@ public sealed class BlackBoxIndicator : SyveFen.Indicators.Indicator
                     return;
                 }
 
+                needsFullLoad = false;
                 // The handler is subscribed on every full load, including each reload from a
                 // settings change.
                 eventHub.SubscribeBlackBoxUpdated(OnBlackBoxUpdated);
