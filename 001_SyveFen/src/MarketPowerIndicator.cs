@@ -214,7 +214,8 @@ public sealed class MarketPowerIndicator : Indicator
 	}
 	private void OnNewTrade(BigTrade vbt)
     {
-    	ProcessBigTrade(vbt, true, this.chart.Data.Candles.Count - 1 , true);
+    	lock (obj)
+    		ProcessBigTrade(vbt, true, this.chart.Data.Candles.Count - 1 , true);
     }
 	public override void CalculateBar(int i)
 	  {
