@@ -126,6 +126,9 @@ public sealed class TapePatternsIndicator : Indicator
         DataSerieses[FilterIndex].Values.Clear();
         DataSerieses[NetFilterSellIndex].Values.Clear();
         DataSerieses[NetFilterBuyIndex].Values.Clear();
+        ClearCalc();
+        _lastPrintTime = default(DateTime);
+        _minGroup = _maxGroup = 0;
         DownloadHistorical();
     }
 
