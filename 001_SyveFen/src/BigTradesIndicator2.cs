@@ -65,7 +65,7 @@ public sealed class BigTradesIndicator2 : Indicator
     private int GetObjectSize(int volume)
     {
         var settings = (IndicatorsParameters.AgressiveTradesSettings)this.Settings;
-        var ratio = ((double)volume - this.minVolume) / (this.maxVolume - this.minVolume);
+        var ratio = this.maxVolume == this.minVolume ? 1 : ((double)volume - this.minVolume) / (this.maxVolume - this.minVolume);
         var size = settings.MinSize + ratio * (settings.MaxSize - settings.MinSize);
         if (size > settings.MaxSize)
             size = settings.MaxSize;
