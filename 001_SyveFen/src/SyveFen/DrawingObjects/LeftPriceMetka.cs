@@ -159,8 +159,8 @@ namespace SyveFen.DrawingObjects
 
                     IsUnderCursor = false;
                     Color = DefaultLineColor;
-                    // Placement takes price and bar from chart parameters. FirstPos is bottomMargin (the bar under the mouse) - 1
-                    // here, whereas dragging uses bottomMargin.
+                    // Placement takes price and bar from chart parameters. FirstPos is bottomMargin (the bar under the mouse) - 1,
+                    // as in dragging, because Draw reads the bar after FirstPos.
                     Price = Parameters.topMargin;
                     TextSize = DefaultTextSize;
                     FirstPos = Parameters.bottomMargin - 1;
@@ -245,7 +245,7 @@ namespace SyveFen.DrawingObjects
 					
                 // The price comes from the owning panel when there is one, otherwise from topMargin (the price under the mouse).
                 Price = Owner != null ? ((IPanel)Owner).GetValueByY(e.Y) : Parameters.topMargin;
-                FirstPos = Parameters.bottomMargin;
+                FirstPos = Parameters.bottomMargin - 1;
                 _firstTime = GetTimeByPos(FirstPos);
 
                 return true;

@@ -277,7 +277,7 @@ namespace SyveFen.DrawingObjects
 				}
 
 				this.Price = this.Owner != null ? ((IPanel)this.Owner).GetValueByY(e.Y) : Parameters.topMargin;
-				this.FirstPos = Parameters.bottomMargin;
+				this.FirstPos = Parameters.bottomMargin + 1;
 				this._firstTime = GetTimeByPos(FirstPos);
 
 				return true;
