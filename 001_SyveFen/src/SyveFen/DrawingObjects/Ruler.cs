@@ -306,7 +306,7 @@ namespace SyveFen.DrawingObjects
 				}
 			}
 			// Slope and intercept of the first-to-second segment in screen pixels; a vertical
-			// segment (equal x) gets slope 0, so the clipping below treats it as horizontal.
+			// segment (equal x) gets slope 0, so the clipping below keeps its x.
 			_k = _x1 - _x != 0 ? (double)(_y1 - _y) / (_x1 - _x) : 0;
 			_b = _y - _k * _x;
 			if (_x > rightBorder && _x1 > rightBorder)
@@ -336,40 +336,36 @@ namespace SyveFen.DrawingObjects
 			if (_y < upBorder)
 			{
 				_y = upBorder;
-				// With a near-zero slope the line never meets the border at a finite x, so the
-				// segment is not drawn at all.
-				if (Math.Abs(_k) < 0.00000001d)
+				// A near-zero slope here is a vertical segment, which meets the border at its own
+				// x, so x is solved from the line only for other slopes.
+				if (Math.Abs(_k) >= 0.00000001d)
 				{
-					return;
+					_x = Convert.ToInt32((_y - _b) / _k);
 				}
-				_x = Convert.ToInt32((_y - _b) / _k);
 			}
 			if (_y1 < upBorder)
 			{
 				_y1 = upBorder;
-				if (Math.Abs(_k) < 0.00000001d)
+				if (Math.Abs(_k) >= 0.00000001d)
 				{
-					return;
+					_x1 = Convert.ToInt32((_y1 - _b) / _k);
 				}
-				_x1 = Convert.ToInt32((_y1 - _b) / _k);
 			}
 			if (_y > downBorder)
 			{
 				_y = downBorder;
-				if (Math.Abs(_k) < 0.00000001d)
+				if (Math.Abs(_k) >= 0.00000001d)
 				{
-					return;
+					_x = Convert.ToInt32((_y - _b) / _k);
 				}
-				_x = Convert.ToInt32((_y - _b) / _k);
 			}
 			if (_y1 > downBorder)
 			{
 				_y1 = downBorder;
-				if (Math.Abs(_k) < 0.00000001d)
+				if (Math.Abs(_k) >= 0.00000001d)
 				{
-					return;
+					_x1 = Convert.ToInt32((_y1 - _b) / _k);
 				}
-				_x1 = Convert.ToInt32((_y1 - _b) / _k);
 			}
 			Pen pen = new Pen(_color, _width) { DashStyle = this.Style };
 			g.DrawLine(pen, _x, _y, _x1, _y1);
@@ -665,10 +661,13 @@ namespace SyveFen.DrawingObjects
 				return Selection.ThirdRect;
 			if (e.Y >= _rect.Y && e.Y <= _rect.Y + _rect.Height && e.X >= _rect.X && e.X <= _rect.X + _rect.Width) 
 				return Selection.Line;
-			// Line hits need the cursor inside the segment's vertical range and within 4 pixels
-			// vertically of the line through both points.
-			if (e.Y >= Math.Min(_y, _y1) && e.Y <= Math.Max(_y, _y1))
+			// Line hits need the cursor inside the segment's box grown by 4 pixels and within 4
+			// pixels vertically of the line through both points, or horizontally of a vertical one.
+			if (e.Y >= Math.Min(_y, _y1) - 4 && e.Y <= Math.Max(_y, _y1) + 4 &&
+				e.X >= Math.Min(_x, _x1) - 4 && e.X <= Math.Max(_x, _x1) + 4)
 			{
+				if (_x1 == _x && Math.Abs(_x - e.X) <= 4)
+					return Selection.Line;
 				var y = _k * e.X + _b;
 				if (Math.Abs(y - e.Y) <= 4) 
 					return Selection.Line;

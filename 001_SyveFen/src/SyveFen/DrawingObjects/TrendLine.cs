@@ -306,37 +306,33 @@ namespace SyveFen.DrawingObjects
                 _y1 = Convert.ToInt32(_k * _x1 + _b);
             }
             // Clamping to the top or bottom solves x from the line equation. A slope of 0 would
-            // divide by zero here, so drawing stops instead. That also covers a vertical line
-            // whose ends leave the band.
+            // divide by zero here; it can only be a vertical line whose ends leave the band, and
+            // that keeps its x.
             if (_y < min)
             {
-                if (_k == 0)
-                    return;
                 _y = min;
-                _x = Convert.ToInt32((_y - _b) / _k);
+                if (_k != 0)
+                    _x = Convert.ToInt32((_y - _b) / _k);
             }
             if (_y1 < min)
             {
-                if (_k == 0)
-                    return;
                 _y1 = min;
-                _x1 = Convert.ToInt32((_y1 - _b) / _k);
+                if (_k != 0)
+                    _x1 = Convert.ToInt32((_y1 - _b) / _k);
             }
             // The max clamps run after the min clamps, so an end is tested against the top first
             // and the bottom second.
             if (_y > max)
             {
-                if (_k == 0)
-                    return;
                 _y = max;
-                _x = Convert.ToInt32((_y - _b) / _k);
+                if (_k != 0)
+                    _x = Convert.ToInt32((_y - _b) / _k);
             }
             if (_y1 > max)
             {
-                if (_k == 0)
-                    return;
                 _y1 = max;
-                _x1 = Convert.ToInt32((_y1 - _b) / _k);
+                if (_k != 0)
+                    _x1 = Convert.ToInt32((_y1 - _b) / _k);
             }
             var pen = new Pen(_color, _width) { DashStyle = Style };
             // Thin pens get a larger arrow cap (5x5) and pens of width 3 or more a smaller one
@@ -605,10 +601,12 @@ namespace SyveFen.DrawingObjects
             {
                 return Selection.SecondRect;
             }
-            // The line is hit within 4 px vertically of y = k*x + b, checked only between the two
-            // end ys. A vertical line uses a 4 px horizontal band, since its slope is stored as 0.
-            // The test uses the ends as last drawn, after clipping and ray extension.
-            if (e.Y >= Math.Min(this._y, this._y1) && e.Y <= Math.Max(this._y, this._y1))
+            // The line is hit within 4 px vertically of y = k*x + b, checked only inside the box of
+            // the two ends grown by 4 px. A vertical line uses a 4 px horizontal band, since its
+            // slope is stored as 0. The test uses the ends as last drawn, after clipping and ray
+            // extension.
+            if (e.Y >= Math.Min(this._y, this._y1) - 4 && e.Y <= Math.Max(this._y, this._y1) + 4 &&
+                e.X >= Math.Min(this._x, this._x1) - 4 && e.X <= Math.Max(this._x, this._x1) + 4)
             {
                 var dy = this._k * e.X + this._b;
                 if (this._x1 == _x && Math.Abs(this._x - e.X) <= 4)
