@@ -183,8 +183,8 @@ namespace OBVENO.Common.Collections
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            // Blocks handlers from changing the collection while it is being raised; a handler
-            // that runs later through the dispatcher is outside this block.
+            // Blocks handlers from changing the collection while it is being raised, those run
+            // through a dispatcher included.
             using (this.BlockReentrancy())
             {
                 if (this.isSupressNotification)
@@ -230,7 +230,7 @@ namespace OBVENO.Common.Collections
                             // without a dispatcher runs at once on the calling thread.
                             if (handler.Target != null && handler.Target.GetType().Name.Contains("BindingListCollectionView"))
                             {
-                                Application.Current.Dispatcher.GuiAsync(
+                                Application.Current.Dispatcher.Invoke(
                                     action = () => handler(this, e));
                             }
                             else
@@ -240,9 +240,9 @@ namespace OBVENO.Common.Collections
                         }
                         else
                         {
-                            // Queued, not run now, so by the time the handler runs the collection
-                            // may already hold later changes than e describes.
-                            dispatcherObject.Dispatcher.GuiAsync(() =>
+                            // Run before the change returns, so the handler reads the collection
+                            // as e describes it and no later change runs beside it.
+                            dispatcherObject.Dispatcher.Invoke(() =>
                             {
                                 try
                                 {
