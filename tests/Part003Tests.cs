@@ -56,6 +56,10 @@ namespace Tests.Part003
                 src.LogInfo("later {0}", 3);
                 Assert.Contains("INFO " + name + " later 3", ReadShared(file));
                 Assert.Contains(src, LoggerHelper.GetSources());
+                var plain = new object();
+                plain.LogInfo("plain {0}", 4);
+                Assert.Contains("INFO System.Object plain 4", ReadShared(file));
+                Assert.DoesNotContain(plain, LoggerHelper.GetSources());
                 src.DisposeLogger();
                 Assert.DoesNotContain(src, LoggerHelper.GetSources());
             }

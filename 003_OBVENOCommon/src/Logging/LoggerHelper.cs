@@ -16,8 +16,8 @@ namespace OBVENO.Common.Logging
 		#region Static and constant fields
 
 		/// <summary>
-		/// Keyed by the sender object itself, so each instance gets its own logger entry; entries
-		/// stay until DisposeLogger removes them.
+		/// Keyed by the source object itself, so each source gets its own logger entry; entries
+		/// stay until DisposeLogger removes them. Any other sender is keyed by its type.
 		/// </summary>
 		private static readonly ConcurrentDictionary<object, ILog> _loggersCollection = new ConcurrentDictionary<object, ILog>();
 
@@ -132,8 +132,9 @@ namespace OBVENO.Common.Logging
 				throw new ArgumentNullException("sender");
 
 			// GetOrAdd may run GetLogger more than once under contention, which would subscribe
-			// the settings handler more than once.
-			return _loggersCollection.GetOrAdd(sender, GetLogger);
+			// the settings handler more than once. A sender that is no source shares its type's
+			// logger, so the type is kept and not the sender.
+			return _loggersCollection.GetOrAdd(sender is ILoggerSource ? sender : sender.GetType(), GetLogger);
 		}
 
 		private static void SetLoggerLevel(LogImpl loggerImpl, LoggingLevel loggingLevel)
@@ -200,7 +201,7 @@ namespace OBVENO.Common.Logging
 			}
 			else
 			{
-				log = (LogImpl)LogManager.GetLogger(sender.GetType());
+				log = (LogImpl)LogManager.GetLogger((Type)sender);
 				SetLoggerLevel(log, LoggingLevel.Info);
 			}
 			return log;
