@@ -132,7 +132,7 @@ namespace IBConnector
                     return OrderStates.Pending;
 
                 case "PartiallyFilled":
-                    return OrderStates.Done;
+                    return OrderStates.Active;
 
                 // Unrecognised or null status text is treated as still pending.
                 default:
