@@ -109,6 +109,7 @@ namespace Tests.Part021
             Assert.Equal(new object[] { "EXECUTION", "3", "IBM", "R42", "25", "4.5", "Sell" },
                 new[] { row["MsgType"], row["OrderID"], row["Symbol"], row["OrderRef"], row["Size"], row["Price"], row["Side"] });
             Assert.Equal(DBNull.Value, row["ExecutionID"]);
+            Assert.Contains("|Price=4|", new MsgExecution { Symbol = "IBM", Price = 4, OrderPrice = 5 }.ToString());
         }
     }
 }

@@ -444,7 +444,7 @@ namespace Garmedex.Messages
         + "|Sym=" + Symbol
         + "|Size=" + ExecSize
         + "|Left=" + Left
-        + "|Price=" + OrderPrice
+        + "|Price=" + Price
         + "|Side=" + side()
         + "|Status=" + Status
         + "|Venue=" + feed()
