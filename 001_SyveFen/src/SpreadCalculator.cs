@@ -183,15 +183,13 @@ public sealed class SpreadCalculator : BaseLoggerSource
           {
             string key = ResourceStrings.LookupString(-1879482915) + instrument.InstrumentId.ToString((IFormatProvider) CultureInfo.InvariantCulture);
             key = key.Replace('-', '~');
-            // A key already present is neither re-added nor substituted. The search then moves on
-            // from startIndex + 1.
+            // A key already present is not re-added, but each occurrence is substituted. The search
+            // then moves on from startIndex + 1.
             if (!this.instruments.ContainsKey(key))
-            {
               this.instruments.Add(key, instrument);
-              // Replacing by position changes the string length. The next IndexOf starts just past
-              // startIndex, inside the inserted key.
-              this.LowerFormula = this.LowerFormula.Remove(startIndex, length).Insert(startIndex, key);
-            }
+            // Replacing by position changes the string length. The next IndexOf starts just past
+            // startIndex, inside the inserted key.
+            this.LowerFormula = this.LowerFormula.Remove(startIndex, length).Insert(startIndex, key);
           }
         }
       }
