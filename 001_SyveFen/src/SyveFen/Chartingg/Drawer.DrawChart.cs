@@ -1781,10 +1781,10 @@ namespace SyveFen.Chartingg
                                         zeroLevel = (int)item.CashMinValue;
                                     }
                                     double zeroValue = zeroLevel;
-                                    if (item.IsNewVersion)
+                                    if (item.OverlayOnPrice && item.IsNewVersion)
                                     {
-                                        // For new-version panels the baseline goes back to price
-                                        // units before conversion to Y, undoing the tick
+                                        // For new-version overlay panels the baseline goes back to
+                                        // price units before conversion to Y, undoing the tick
                                         // conversion above.
                                         zeroValue *= Parameters.minPriceStep * Parameters.ChartScale;
                                     }
