@@ -546,12 +546,12 @@ namespace SyveFen.DrawingObjects
             }
             // If the line starts before the first loaded candle and ends after it, the earlier
             // time cannot be mapped to a bar. The later point is placed from its time, and the
-            // other is set BarsDiff bars before it as FirstPos. This can swap which point comes
-            // first.
+            // other is set BarsDiff bars before it. Each point keeps its own price.
             if (t2 < candle && t1 > candle && this.BarsDiff != 0)
             {
-                this.SecondPos = this.GetPosByTime(t1);
-                this.FirstPos = this.SecondPos - this.BarsDiff;
+                var laterPos = this.GetPosByTime(t1);
+                this.FirstPos = _firstTime > _secondTime ? laterPos : laterPos - this.BarsDiff;
+                this.SecondPos = _firstTime > _secondTime ? laterPos - this.BarsDiff : laterPos;
             }
             else
             {
