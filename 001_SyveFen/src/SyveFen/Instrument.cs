@@ -1203,7 +1203,7 @@ namespace SyveFen
                                 // Any big trade from another local date than the last stored one
                                 // empties the today list before the new trade is added, so it only
                                 // ever holds one day.
-                                if (todaybigtradeList[todaybigtradeList.Count - 1].Time.AddHours(-TimeZone).Date != item.Time.AddHours(-TimeZone).Date)
+                                if (todaybigtradeList[todaybigtradeList.Count - 1].Time.AddHours(TimeZone).Date != item.Time.AddHours(TimeZone).Date)
                                     todaybigtradeList.Clear();
                             }
 
