@@ -269,8 +269,8 @@ namespace SyveFen.TradingModule.Columns
             }
             var tempQty = 0;
             var text = string.Empty;
-            // Every order in MyOrders adds to this row, with no price filter. Buys add their
-            // unfilled size and sells subtract it, so on the offer side the total is negative. The
+            // Every order in MyOrders adds to this row, with no price filter. Each side adds the
+            // unfilled size of its own orders (buys on the bid, sells on the offer). The
             // label shows the running total with the type of the last matching order, for example
             // buys of 2 LMT then 3 STP give "5STP".
             foreach (var item in Dombox.levelOrders)
@@ -291,7 +291,7 @@ namespace SyveFen.TradingModule.Columns
                 }
                 if (Side == Side.Offer && item.Direction == OrderDirections.Sell)
                 {
-                    tempQty -= item.Unfilled;
+                    tempQty += item.Unfilled;
                     if (item.Type == OrderTypes.Limit)
                     {
                         text = tempQty + "LMT";
@@ -328,8 +328,7 @@ namespace SyveFen.TradingModule.Columns
                 br = _modifyBrush;
             }
             g.FillRectangle(br, rect);
-            // Text is drawn only when the net size is non-zero. An offer total that crosses back
-            // to 0 hides the label even though the row stays coloured.
+            // Text is drawn only when the total size is non-zero.
             if (tempQty != 0)
             {
                 g.DrawString(text, _font, TextBrush, rect, ColorHelper.StringCenterFormat);
