@@ -233,6 +233,8 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 			var row = o.gridStep + o.labelStep / 2;
 			var rowHeight = i.GetRowY(row + 1, true) - i.GetRowY(row + 2, true);
 			var textBrush = new SolidBrush(settings.textColor);
+			var sellBrush = new SolidBrush(settings.SellColor);
+			var buyBrush = new SolidBrush(settings.BuyColor);
 			var firstY = 0;
 			// Walks from newest to oldest, so x moves left and drawing stops once a position falls
 			// off the left edge.
@@ -273,7 +275,7 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 				previous = trade;
 				count++;
 				var left = 0;
-				var brush = trade.Direction == OBVENO.DataFeedsCore.TradeDirection.Sell ? new SolidBrush(settings.SellColor) : new SolidBrush(settings.BuyColor);
+				var brush = trade.Direction == OBVENO.DataFeedsCore.TradeDirection.Sell ? sellBrush : buyBrush;
 				if (settings.Mode == SyveFen.Indicators.IndicatorsParameters.OrderFlowIndicatorSettings.VisualMode.Circles)
 				{
 					left = x - count * settings.Spacing;
@@ -339,14 +341,17 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 			if (points.Count > 2) points.Insert(0, new Point(startX - settings.Offset, firstY));
 			if (settings.Mode == SyveFen.Indicators.IndicatorsParameters.OrderFlowIndicatorSettings.VisualMode.Circles)
 			{
-				if (points.Count > 3) e.DrawLines(new Pen(settings.LineColor, settings.width), points.ToArray());
+				if (points.Count > 3)
+					using (var linePen = new Pen(settings.LineColor, settings.width))
+						e.DrawLines(linePen, points.ToArray());
 				foreach (var shape in shapes.Where(s => s.Thickness == 0))
 				{
 					// Shapes below the plot area are skipped.
 					if (shape.X + 1 <= i.plotArea.Height)
 					{
 						e.FillEllipse(shape.Fill, shape.Y - 2, shape.X - 2, 4, 4);
-						e.DrawEllipse(new Pen(shape.Fill), shape.Y - 2, shape.X - 2, 4, 4);
+						using (var pen = new Pen(shape.Fill))
+							e.DrawEllipse(pen, shape.Y - 2, shape.X - 2, 4, 4);
 					}
 				}
 
@@ -364,7 +369,8 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 						var radius = (int)(e.MeasureString(text, o.labelFont).Width * 0.6);
 						var bounds = new Rectangle(shape.Y - radius, shape.X - radius, 2 * radius, 2 * radius);
 						e.FillEllipse(shape.Fill, bounds);
-						e.DrawEllipse(new Pen(shape.Fill), bounds);
+						using (var pen = new Pen(shape.Fill))
+							e.DrawEllipse(pen, bounds);
 						e.DrawString(text, o.labelFont, textBrush, bounds, stringFormat);
 					}
 				}
@@ -384,6 +390,10 @@ public sealed class TimeAndSalesIndicator : SyveFen.Indicators.Indicator
 					}
 				}
 			}
+
+			textBrush.Dispose();
+			sellBrush.Dispose();
+			buyBrush.Dispose();
 		}
 		catch (Exception ex)
 		{
