@@ -289,6 +289,7 @@ public sealed class BigTradesIndicator2 : Indicator
             Monitor.Enter(lockObject = syncRoot, ref lockTaken);
             if (!this.isLoaded)
                 return;
+            var bar = Candles.Count - 1;
             if (this.lastTrade != null && this.lastTrade.ID == trade.ID && this.lastTrade.Time == trade.Time && trade.Direction == this.lastTrade.Direction)
             {
                 var series = DataSerieses[lastTradeIsBuy ? 0 : 1];
@@ -297,8 +298,9 @@ public sealed class BigTradesIndicator2 : Indicator
                 cluster.Values.Clear();
                 foreach (var level in previousLevels)
                     cluster.Values.Add(level);
+                bar = this.lastTradeBar;
             }
-            this.AddTrade(trade, Candles.Count - 1);
+            this.AddTrade(trade, bar);
         }
         finally
         {
@@ -348,7 +350,6 @@ public sealed class BigTradesIndicator2 : Indicator
             if (this.IsInTimeRange(time.AddHours(chartCore.Data.TimeZone), settings.TimeFrom, settings.TimeTo) == false)
                 return;
             var scaledTrade = this.chartCore.Parameters.ChartScale == 1 ? trade : trade.ScaleIt(this.chartCore.Parameters.ChartScale, this.chartCore.Parameters.ScaleByLowerValue);
-            this.lastTradeBar = bar;
             var isDisposed = false;
             if (DateTime.Now > this.lastDisposeCheck.AddSeconds(10))
             {
@@ -368,6 +369,7 @@ public sealed class BigTradesIndicator2 : Indicator
             if (scaledTrade.CumulativeVol < this.minimumVolume)
                 return;
             this.lastTrade = scaledTrade;
+            this.lastTradeBar = bar;
             var buyValue = DataSerieses[0].GetValue(bar);
             buyValue.CLusterGradientRate = 100 - settings.Transparency;
             buyValue.GradientRate = 100 - settings.VisualObjectsTransparency; // Real visual transparency of objects(for dots and colors)
