@@ -1155,7 +1155,7 @@ internal sealed class DataFeedClient : BaseLoggerSource
 				Thread.Sleep(100);
 			}
 		}
-		lock (DataFeedClient.writeLock)
+		lock (this.writer)
 		{
 			try
 			{
