@@ -42,6 +42,7 @@ public sealed class TapePatternsIndicator : Indicator
     private int _sumBuyVol;
     private int _sumVol;
     private PriceLevel _lastObj;
+    private int _lastIndex;
     private readonly SortedDictionary<int, int> _values = new SortedDictionary<int, int>();
 
     #endregion
@@ -323,6 +324,10 @@ public sealed class TapePatternsIndicator : Indicator
             return;
         }
 
+        // A running cluster stays on the bar where it was first drawn.
+        if (_lastObj != null)
+            index = _lastIndex;
+
         Value lastValue;
         // Net delta picks the series: positive goes to the filter series, negative to sell, zero
         // to the net-buy series.
@@ -351,6 +356,14 @@ public sealed class TapePatternsIndicator : Indicator
         lastValue.Color = _sumBuyVol > 0 ? _settings.BuyColor : (_sumBuyVol < 0 ? _settings.SellColor : _settings.betweencolor);
 
         var tapeAdd = (ClusterData2)lastValue.AdditionalObj;
+        // When the net delta changes sign, the running cluster moves to the series it now
+        // belongs to.
+        if (_lastObj != null && !tapeAdd.Values.Contains(_lastObj))
+        {
+            foreach (var series in DataSerieses)
+                (series.GetValue(index).AdditionalObj as ClusterData2)?.Values.Remove(_lastObj);
+            tapeAdd.Values.Add(_lastObj);
+        }
         // One PriceLevel per cluster, reused until ClearCalc; its price bounds and volume are
         // fixed at creation and only the text is refreshed.
         if (_lastObj == null)
@@ -361,6 +374,7 @@ public sealed class TapePatternsIndicator : Indicator
                 OpenPrice = _minGroup,
                 MaxVolume = _sumVol
             };
+            _lastIndex = index;
 
             tapeAdd.Values.Add(_lastObj);
         }
