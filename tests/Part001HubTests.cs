@@ -128,6 +128,29 @@ namespace Tests.Part001
             Assert.Equal(new[] { stray }, refused);
         }
 
+        // A cancel the connector throws on (019's IB reads the order id as a number; an order it never sent has none) is
+        // reported as failed, and a second cancel of it reaches the connector again. The hub learns IB's account as Joined does.
+        [Fact]
+        public void CancelThrownByConnectorReportedAndRetried()
+        {
+            IBApi.Tws.At(17111).Accounts["DU100001"] = 100000;
+            var ib = new IBConnector.IBConnector { Port = 17111, ClientId = 1 };
+            var hub = new TradingCore();
+            var st = Activator.CreateInstance(typeof(TradingCore).GetNestedType("ConnectState", BindingFlags.NonPublic));
+            st.GetType().GetField("owner").SetValue(st, hub);
+            st.GetType().GetField("connector").SetValue(st, ib);
+            var e = typeof(IDataFeedConnector).GetEvent("NewPortfolios");
+            e.AddEventHandler(ib, Delegate.CreateDelegate(e.EventHandlerType, st, st.GetType().GetMethod("ForwardPortfoliosLoaded", Any)));
+            ib.Connect();
+            Assert.True(WaitFor(() => ib.IsConnected && ib.Portfolios.Any(p => hub.FindConnector(p) == ib)));
+            var failed = new List<Order>();
+            hub.OrdersCancelFailed += (m, o) => failed.Add(o);
+            var order = new Order { Portfolio = ib.Portfolios.First(p => hub.FindConnector(p) == ib), State = OrderStates.Active };
+            hub.CancelOrder(order);
+            hub.CancelOrder(order);
+            Assert.Equal(new[] { order, order }, failed);
+        }
+
         // Positions gathered per account: the first one for a security is raised as new, a later one as changed.
         [Fact]
         public void PositionsGatheredPerAccount()

@@ -306,8 +306,11 @@ namespace ChartWindows
 
                 con.CancelOrder(order);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A cancel the connector throws on is reported as a failed cancel, which also
+                // frees the order in activeOrders for a later cancel.
+                RemoveCanceledOrder(ex.Message, order);
             }
         }
 
