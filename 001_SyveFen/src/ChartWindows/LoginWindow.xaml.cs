@@ -248,7 +248,9 @@ namespace ChartWindows
 			{
 				base.Close();
 			}
-			if (e.Key == Key.Return)
+			// Enter stands for the Connect button, so it connects only while the form is enabled,
+			// not while an attempt is in progress.
+			if (e.Key == Key.Return && this.RootGrid.IsEnabled)
 			{
 				this.Connect_Click(sender, null);
 			}
