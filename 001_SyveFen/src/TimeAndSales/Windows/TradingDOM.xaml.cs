@@ -949,8 +949,9 @@ namespace TimeAndSales.Windows
                 else
                     AppSession.GetFeedClient().RegisterOrder(order);
             }
-            catch
+            catch (Exception ex)
             {
+                OBVENO.View.WPFMessageBox.WPFMessageBox.Show(ex.Message, StringTable.Get(-1745232857), MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
 
