@@ -57,6 +57,9 @@ namespace TimeAndSales.Windows
 
         public bool IsClosing;
 
+        /// <summary>The feed's connect handler hooked in the constructor, kept so closing can unhook it.</summary>
+        private Action<bool> connectedHandler;
+
         private readonly HotKeyHandler hotkeys = new HotKeyHandler();
 
         private readonly List<IStrategy> strategies = new List<IStrategy>();
@@ -168,7 +171,7 @@ namespace TimeAndSales.Windows
                 AppSession.GetFeedClient().AddConnectedHandler(OnConnectedChanged);
                 AppSession.GetFeedClient().NewPortfolios += OnNewPortfolios;
                 AppSession.GetFeedClient().NewSecurities += OnNewSecurities;
-                AppSession.GetFeedClient().AddConnectedHandler(connected => Dispatcher.GuiAsync(connected ? (Action)ReloadPortfolios :
+                AppSession.GetFeedClient().AddConnectedHandler(connectedHandler = connected => Dispatcher.GuiAsync(connected ? (Action)ReloadPortfolios :
                     () => loadingGrid.Visibility = Visibility.Collapsed));
                 AppSession.GetFeedClient().NewPositions += UpdatePositions;
                 AppSession.GetFeedClient().PositionsChanged += UpdatePositions;
@@ -1215,6 +1218,24 @@ namespace TimeAndSales.Windows
         {
             IsClosing = true;
             MainWindow.RemoveShutdownHandler(RefreshDom);
+            // The feed, instrument and theme handlers hooked by this window are unhooked, so the
+            // closed window is no longer kept alive or updated by them.
+            AppSession.GetFeedClient().RemoveConnectedHandler(OnConnectedChanged);
+            AppSession.GetFeedClient().RemoveConnectedHandler(connectedHandler);
+            AppSession.GetFeedClient().NewPortfolios -= OnNewPortfolios;
+            AppSession.GetFeedClient().NewSecurities -= OnNewSecurities;
+            AppSession.GetFeedClient().NewPositions -= UpdatePositions;
+            AppSession.GetFeedClient().PositionsChanged -= UpdatePositions;
+            AppSession.GetFeedClient().OrderChanged -= OnOrderChanged;
+            AppSession.GetFeedClient().NewOrders -= OnNewOrders;
+            OBVENO.View.Themes.ThemeSelector.ThemeChanged -= OnThemeChanged;
+            if (instrument != null)
+            {
+                instrument.RemoveDepthHandler(OnNewDepthData);
+                instrument.RemoveTicksHandler(OnNewTick);
+                instrument.RemoveSecurityHandler(OnSecurityReceived);
+                instrument.NewDay -= OnNewDay;
+            }
         }
 
         private void OnDesignMenuClick(object sender, RoutedEventArgs e)
