@@ -156,6 +156,18 @@ namespace Tests.Part010
             var moved = new Order { ExtId = 9, Security = new Security { Code = "RIH4", Exchange = "SPBFUT" }, Price = 100m, QuantityToFill = 3 };
             Assert.Equal("TRANS_ID=9;SECCODE=RIH4;CLASSCODE=SPBFUT;ACTION=MOVE_ORDERS;MODE=1;FIRST_ORDER_NUMBER=12345;FIRST_ORDER_NEW_PRICE=100;FIRST_ORDER_NEW_QUANTITY=3;",
                 build.Invoke(null, new object[] { moved, 12345L, 1 }));
+
+            // prices go out with a dot on a machine whose culture writes a decimal comma
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+            try
+            {
+                moved.Price = 100.5m;
+                Assert.Contains("FIRST_ORDER_NEW_PRICE=100.5;", (string)build.Invoke(null, new object[] { moved, 12345L, 1 }));
+                var order = new Order { ExtId = 9, Security = moved.Security, Portfolio = new Portfolio { AccountID = "C1" }, Price = 100.5m, QuantityToFill = 3, Type = OrderTypes.Limit };
+                Assert.Contains(";PRICE=100.5;", (string)build.DeclaringType.GetMethod("BuildOrderMessage").Invoke(null, new object[] { order, "", 0 }));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
     }
 }

@@ -207,7 +207,7 @@ internal static class OrderExtensions
 
         builder.AppendFormat("OPERATION={0};", order.Direction == OrderDirections.Buy ? "B" : "S");
 
-        builder.AppendFormat("PRICE={0};", order.Price);
+        builder.AppendFormat(CultureInfo.InvariantCulture, "PRICE={0};", order.Price);
         builder.AppendFormat("QUANTITY={0};", order.QuantityToFill);
 
         switch (order.Type)
@@ -225,7 +225,7 @@ internal static class OrderExtensions
             case OrderTypes.StopLimit:
 
                 builder.AppendFormat("ACTION=NEW_STOP_ORDER;");
-                builder.AppendFormat("STOPPRICE={0};", order.TriggerPrice);
+                builder.AppendFormat(CultureInfo.InvariantCulture, "STOPPRICE={0};", order.TriggerPrice);
 
                 break;
 
@@ -283,7 +283,7 @@ internal static class OrderExtensions
         builder.AppendFormat("ACTION=MOVE_ORDERS;");
         builder.AppendFormat("MODE={0};", move_mode);
         builder.AppendFormat("FIRST_ORDER_NUMBER={0};", id);
-        builder.AppendFormat("FIRST_ORDER_NEW_PRICE={0};", order.Price);
+        builder.AppendFormat(CultureInfo.InvariantCulture, "FIRST_ORDER_NEW_PRICE={0};", order.Price);
         builder.AppendFormat("FIRST_ORDER_NEW_QUANTITY={0};", order.QuantityToFill);
 
         return builder.ToString();
