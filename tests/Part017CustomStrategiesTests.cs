@@ -45,6 +45,12 @@ namespace Tests.Part017
 		{
 			var p = new OcoProbe();
 			Assert.NotEqual(p.Group(), p.Group());
+			// a clone keeps its own orders and fills
+			var clone = (BaseATMStrategy)p.Clone();
+			p.SetActiveOrders(new System.Collections.Generic.List<Order> { new Order() });
+			p.SetTrades(new System.Collections.Generic.List<MyTrade> { new MyTrade { Id = "1" } });
+			Assert.Empty(clone.Orders);
+			Assert.Empty(clone.MyTrades);
 
 			var s = new StopProfit();
 			var d = new IBDesk(s, 17172);

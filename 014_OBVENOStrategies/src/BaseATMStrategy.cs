@@ -5,6 +5,6 @@ namespace OBVENO.Strategies
 	/// </summary>
 	public abstract class BaseATMStrategy : CustomStrategies.BaseATMStrategy, IStrategy
 	{
-		IStrategy IStrategy.Clone() => (IStrategy)MemberwiseClone();
+		IStrategy IStrategy.Clone() => (IStrategy)base.Clone();
 	}
 }

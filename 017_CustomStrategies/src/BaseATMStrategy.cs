@@ -11,11 +11,11 @@ namespace CustomStrategies
 {
 	public abstract class BaseATMStrategy : IStrategy, ICustomTypeDescriptor
 	{
-		private readonly HashSet<Order> orders = new HashSet<Order>();
+		private HashSet<Order> orders = new HashSet<Order>();
 
-		private readonly HashSet<Order> cancellingOrders = new HashSet<Order>();
+		private HashSet<Order> cancellingOrders = new HashSet<Order>();
 
-		private readonly HashSet<MyTrade> myTrades = new HashSet<MyTrade>();
+		private HashSet<MyTrade> myTrades = new HashSet<MyTrade>();
 
 		private IDataFeedConnector dataFeedConnector;
 
@@ -291,9 +291,13 @@ namespace CustomStrategies
 
 		public IStrategy Clone()
 		{
-			// Shallow copy: the clone shares the order, cancel and fill sets, the connector and
-			// event subscribers with this instance.
-			return (IStrategy)MemberwiseClone();
+			// Shallow copy: the clone shares the connector and event subscribers with this
+			// instance, but starts with its own empty order, cancel and fill sets.
+			BaseATMStrategy clone = (BaseATMStrategy)MemberwiseClone();
+			clone.orders = new HashSet<Order>();
+			clone.cancellingOrders = new HashSet<Order>();
+			clone.myTrades = new HashSet<MyTrade>();
+			return clone;
 		}
 
 		public void SetConnector(IDataFeedConnector connector)
