@@ -114,6 +114,9 @@ namespace Tests.Part019
 			Assert.Equal(7350m, Wait(best, d => d.ECN != null).Price);
 			c.RegisterOrder(Limit(c, cl, OrderDirections.Buy, 7350m, 1));
 			Assert.Equal(7350m, Wait(trades, t => true).Price);
+			// An order on another security object of the same instrument, whose contract details are not stored, goes out on the stored contract, scaled.
+			c.RegisterOrder(Limit(c, new Security { Code = cl.Code, Instrument = cl.Instrument }, OrderDirections.Sell, 7360m, 1));
+			Wait(depth, d => d.Type == MarketDataType.Ask && d.Price == 7360m);
 			c.Disconnect();
 		}
 

@@ -314,21 +314,10 @@ namespace IBConnector
 
 			Contract contract = this.GetContract(order.Security, order.Route);
 
-			// CL prices are kept on the platform scale, which is 100 times the broker's. They are
-			// divided here and multiplied back by k in openOrder and execDetails, by the bridge
-			// factor of 100 for quotes, and in TickSize in contractDetailsEnd. Worked example: a
-			// platform limit price of 7350 is sent as 73.50. All of these places must change
-			// together.
-			if (contract.Symbol == "CL")
-			{
-				auxPriceBuffer /= 100;
-				priceCoeff /= 100;
-			}
-
-			// A contract with no exchange cannot be routed. This falls back to the contract stored
-			// for a known security with the same Instrument. Otherwise it subscribes first, then
-			// reads whatever contract is registered for the order's security.
-			if (contract.Exchange == null)
+			// A missing contract, or one with no exchange, cannot be routed. This falls back to the
+			// contract stored for a known security with the same Instrument. Otherwise it
+			// subscribes first, then reads whatever contract is registered for the order's security.
+			if (contract == null || contract.Exchange == null)
 			{
 				Security sec;
 				lock (m_securities)
@@ -345,6 +334,17 @@ namespace IBConnector
 					this.SubscribeToMarketData(order.Security, SubscriptionType.BestAsk);
 					contract = this.GetContract(order.Security);
 				}
+			}
+
+			// CL prices are kept on the platform scale, which is 100 times the broker's. They are
+			// divided here and multiplied back by k in openOrder and execDetails, by the bridge
+			// factor of 100 for quotes, and in TickSize in contractDetailsEnd. Worked example: a
+			// platform limit price of 7350 is sent as 73.50. All of these places must change
+			// together.
+			if (contract.Symbol == "CL")
+			{
+				auxPriceBuffer /= 100;
+				priceCoeff /= 100;
 			}
 
 			// Only Limit and StopLimit orders carry a limit price. Every other type sends 0,
