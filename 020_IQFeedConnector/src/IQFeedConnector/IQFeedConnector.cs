@@ -670,7 +670,7 @@ namespace IQFeedConnector
 		}
 
 		/// <summary>
-		/// Only the first character and the fields of the first line are inspected. Lines starting
+		/// Only the first character and the fields of the line are inspected. Lines starting
 		/// with 'T' or with anything other than '2' are dropped. The second field must exactly
 		/// match a key in subscriptions, which are the symbols built by GetFeedSymbol.
 		/// </summary>
@@ -810,9 +810,8 @@ namespace IQFeedConnector
 		}
 
 		/// <summary>
-		/// Unlike OnReceive, this passes every complete line of the chunk to ProcessDepthLine as
-		/// one string, and keeps only the text after the last '\n' as a remainder. Exceptions are
-		/// swallowed without disconnecting.
+		/// Passes each complete line of the chunk to ProcessDepthLine, and keeps only the text
+		/// after the last '\n' as a remainder. Exceptions are swallowed without disconnecting.
 		/// </summary>
 		private void OnDepthReceive(IAsyncResult ar)
 		{
@@ -843,7 +842,10 @@ namespace IQFeedConnector
 						depthRemainder = depthText.Substring(end);
 						depthText = depthText.Remove(end);
 					}
-					ProcessDepthLine(depthText);
+					foreach (var line in depthText.Split('\n'))
+					{
+						ProcessDepthLine(line);
+					}
 					depthText = string.Empty;
 					StartDepthReceive("L1U");
 				}
