@@ -1399,8 +1399,6 @@ internal sealed class DataFeedClient : BaseLoggerSource
 
 	public static double ServerProtocolVersion = 1d;
 
-	private static readonly object writeLock = new object();
-
 	private static readonly object sequenceLock = new object();
 
 	private static int sequence = 0;
